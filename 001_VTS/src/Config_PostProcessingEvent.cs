@@ -1,0 +1,7 @@
+/// <summary>
+/// This event takes no options; the empty config only satisfies the generic handler.
+/// </summary>
+public class Config_PostProcessingEvent : IAPIEventConfig
+{
+    public Config_PostProcessingEvent() {}
+}

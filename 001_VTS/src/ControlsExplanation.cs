@@ -1,0 +1,61 @@
+using Lean.Gui;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class ControlsExplanation : MonoBehaviour
+{
+	private int showCounter = 0;
+
+	private int showHowManyTimes = 2;
+
+	public RawImage ExplanationImage;
+
+	public ConfigTab_General GeneralConfig;
+
+	private void Start()
+	{
+		if (!PlatformHelper.IsDesktop)
+		{
+			Object.Destroy(base.gameObject);
+			return;
+		}
+		RectTransform component = (RectTransform)base.transform;
+		CanvasGroup component2 = GetComponent<CanvasGroup>();
+		component.SetLeft(0f);
+		component.SetRight(0f);
+		component2.alpha = 0f;
+		Hide();
+	}
+
+	public void Show()
+	{
+		if (GeneralConfig.ShouldControlsBeShown())
+		{
+			if (PlatformHelper.SupportsSteam)
+			{
+				CollabState collabState = SingletonMonoBehaviour<CollabState>.Instance();
+				if (collabState != null && collabState.IsActive())
+				{
+					// During an active collaboration the counter is pushed past the limit, so the
+					// hint stays hidden for the rest of the session.
+					showCounter = showHowManyTimes + 1;
+					return;
+				}
+			}
+			CanvasGroup component = GetComponent<CanvasGroup>();
+			LeanWindow component2 = GetComponent<LeanWindow>();
+			// The hint is shown at most twice per session and not while already visible.
+			if (!component2.On && showCounter < showHowManyTimes)
+			{
+				component.alpha = 1f;
+				component2.TurnOn();
+				showCounter++;
+			}
+		}
+	}
+
+	public void Hide()
+	{
+		GetComponent<LeanWindow>().TurnOff();
+	}
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// <summary>
+/// An empty component with no fields or behaviour.
+/// </summary>
+public class SecurityChecker : MonoBehaviour {}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+////Slitscan Camera////
+internal class SlitScanCam : MonoBehaviour
+{
+}

@@ -1,0 +1,6 @@
+[System.Serializable]
+public class TestEvent : IAPIMessage
+{
+    public string yourTestMessage;
+    public int counter;
+}

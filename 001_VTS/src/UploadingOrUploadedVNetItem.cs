@@ -1,0 +1,13 @@
+using System;
+using VTS.Live2D.Netcode;
+
+[Serializable]
+public class UploadingOrUploadedVNetItem
+{
+    public string ItemName = string.Empty;
+    public string ItemFileName = string.Empty;
+    public ulong Owner;
+    public VNetAssetType ItemType;
+    public VNetItemUploadState UploadState;
+    public string SessionID = string.Empty;
+}
