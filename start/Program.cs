@@ -1,0 +1,66 @@
+// The start: plays the host's part (what the engine's scene would do). It creates the data folder layout and the
+// project's manager objects in the engine's order, then runs the engine stand-in's frame loop.
+using System;
+using System.IO;
+using UnityEngine;
+
+public static partial class Program
+{
+    public static int Main(string[] args)
+    {
+        string data = Environment.GetEnvironmentVariable("VTS_DATA");
+        int frames = -1;
+        for (int i = 0; i < args.Length - 1; i++)
+        {
+            if (args[i] == "--data") data = args[i + 1];
+            if (args[i] == "--frames") frames = int.Parse(args[i + 1]);
+        }
+        if (string.IsNullOrEmpty(data))
+        {
+            Console.Error.WriteLine("usage: VTS --data <folder> [--frames N]");
+            return 2;
+        }
+        Boot(data);
+        int ran = EngineHost.RunUntilQuit(frames);
+        Log("ran " + ran + " frames, data in " + Path.GetFullPath(data));
+        EngineHost.Quit();
+        return 0;
+    }
+
+    public static void Log(string line)
+    {
+        Console.WriteLine("[Start] " + line);
+    }
+
+    public static T Create<T>(string name = null) where T : Component
+    {
+        T component = new GameObject(name ?? typeof(T).Name).AddComponent<T>();
+        Log("started " + typeof(T).Name);
+        return component;
+    }
+
+    public static void Boot(string data)
+    {
+        Directory.CreateDirectory(data);
+        EngineHost.Init(Path.GetFullPath(data));
+        StartCore();
+        StartModels();
+        StartApi();
+        StartHotkeysUi();
+        StartItems();
+        StartTwitch();
+        StartCollab();
+        StartTrackers();
+        StartEffects();
+    }
+
+    static partial void StartCore();
+    static partial void StartModels();
+    static partial void StartApi();
+    static partial void StartHotkeysUi();
+    static partial void StartItems();
+    static partial void StartTwitch();
+    static partial void StartCollab();
+    static partial void StartTrackers();
+    static partial void StartEffects();
+}
