@@ -71,6 +71,12 @@ namespace UnityEngine
             Vector3 t = 2f * Vector3.Cross(u, v);
             return v + q.w * t + Vector3.Cross(u, t);
         }
+        public static Quaternion FromToRotation(Vector3 from, Vector3 to)
+        {
+            Vector3 axis = Vector3.Cross(from, to);
+            float angle = MathF.Acos(Math.Clamp(Vector3.Dot(from.normalized, to.normalized), -1f, 1f)) * 180f / MathF.PI;
+            return axis.magnitude < 1e-6f ? identity : AngleAxis(angle, axis);
+        }
         public static Quaternion Inverse(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);
         public static Quaternion AngleAxis(float angle, Vector3 axis)
         {

@@ -1,0 +1,141 @@
+// Stand-in for the engine's Application (UnityEngine): paths under the data folder EngineHost.Init was given,
+// player facts (a Windows player, not the editor), quit requests and the log message events.
+using System;
+
+namespace UnityEngine
+{
+    public enum RuntimePlatform
+    {
+        OSXEditor = 0,
+        OSXPlayer = 1,
+        WindowsPlayer = 2,
+        WindowsEditor = 7,
+        IPhonePlayer = 8,
+        Android = 11,
+        LinuxPlayer = 13,
+        LinuxEditor = 16,
+        WebGLPlayer = 17
+    }
+
+    public enum SystemLanguage
+    {
+        Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian,
+        Faroese, Finnish, French, German, Greek, Hebrew, Hugarian, Icelandic, Indonesian, Italian, Japanese, Korean,
+        Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian,
+        Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown,
+        Hungarian = 18
+    }
+
+    public enum NetworkReachability
+    {
+        NotReachable,
+        ReachableViaCarrierDataNetwork,
+        ReachableViaLocalAreaNetwork
+    }
+
+    public static partial class Application
+    {
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+
+        public static event LogCallback logMessageReceived;
+        public static event LogCallback logMessageReceivedThreaded;
+        public static event Action quitting;
+        public static event Func<bool> wantsToQuit;
+        public static event Action<bool> focusChanged;
+        public static event Action unloading;
+        public static event Action lowMemory;
+        public static event Action<string> deepLinkActivated;
+
+        public static string dataPath { get; internal set; } = "Data";
+        public static string streamingAssetsPath { get; internal set; } = ".";
+        public static string persistentDataPath { get; internal set; } = "Persistent";
+        public static string temporaryCachePath { get; internal set; } = "Temp";
+        public static string consoleLogPath => System.IO.Path.Combine(persistentDataPath, "Player.log");
+        public static string absoluteURL => "";
+        public static bool isEditor => false;
+        public static bool isPlaying => true;
+        public static bool isFocused => true;
+        public static bool isBatchMode => false;
+        public static bool isMobilePlatform => false;
+        public static bool isConsolePlatform => false;
+        public static bool genuine => true;
+        public static bool genuineCheckAvailable => false;
+        public static string version => "1.0.0";
+        public static string unityVersion => "2022.3.0f1";
+        public static string identifier => "com.DefaultCompany.VTS";
+        public static string productName => "VTS";
+        public static string companyName => "DefaultCompany";
+        public static string buildGUID => "";
+        public static string cloudProjectId => "";
+        public static RuntimePlatform platform => RuntimePlatform.WindowsPlayer;
+        public static SystemLanguage systemLanguage => SystemLanguage.English;
+        public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
+        public static bool runInBackground { get; set; } = true;
+        public static int targetFrameRate { get; set; } = -1;
+
+        public static void Quit() => Quit(0);
+
+        public static void Quit(int exitCode)
+        {
+            if (wantsToQuit != null)
+            {
+                foreach (Func<bool> handler in wantsToQuit.GetInvocationList())
+                {
+                    if (!handler())
+                    {
+                        return;
+                    }
+                }
+            }
+            EngineHost.QuitRequested = true;
+        }
+
+        public static void OpenURL(string url)
+        {
+            Console.WriteLine("[Application.OpenURL] " + url);
+        }
+
+        public static bool CanStreamedLevelBeLoaded(string levelName) => true;
+
+        public static bool HasUserAuthorization(UserAuthorization mode) => true;
+
+        public static AsyncOperation RequestUserAuthorization(UserAuthorization mode)
+        {
+            var op = new AsyncOperation();
+            op.Finish();
+            return op;
+        }
+
+        internal static void RaiseQuitting() => quitting?.Invoke();
+
+        internal static void RaiseFocus(bool focus) => focusChanged?.Invoke(focus);
+
+        internal static void RaiseLog(string condition, string stackTrace, LogType type)
+        {
+            logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
+            logMessageReceived?.Invoke(condition, stackTrace, type);
+        }
+
+        internal static bool HasLogListeners => logMessageReceived != null || logMessageReceivedThreaded != null;
+
+        internal static void ClearEvents()
+        {
+            logMessageReceived = null;
+            logMessageReceivedThreaded = null;
+            quitting = null;
+            wantsToQuit = null;
+            focusChanged = null;
+            unloading = null;
+            lowMemory = null;
+            deepLinkActivated = null;
+            runInBackground = true;
+            targetFrameRate = -1;
+        }
+    }
+
+    public enum UserAuthorization
+    {
+        WebCam = 1,
+        Microphone = 2
+    }
+}
