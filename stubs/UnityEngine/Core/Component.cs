@@ -89,7 +89,10 @@ namespace UnityEngine
             {
                 Messages.Call(this, "OnDestroy");
             }
-            go?.RemoveComponent(this);
+            if (!(this is Transform))
+            {
+                go?.RemoveComponent(this);
+            }
             Unregister();
         }
 

@@ -371,16 +371,11 @@ namespace UnityEngine
             }
             if (activeInHierarchy)
             {
-                SetActiveRawHierarchyOff();
+                PropagateActive(false);
             }
-            DestroyTree();
             transform.SetParentRaw(null);
             Transform.roots.Remove(transform);
-        }
-
-        void SetActiveRawHierarchyOff()
-        {
-            PropagateActive(false);
+            DestroyTree();
         }
 
         void DestroyTree()

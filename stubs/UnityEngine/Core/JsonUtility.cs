@@ -33,9 +33,7 @@ namespace UnityEngine
             protected override IList<JsonProperty> CreateProperties(Type type, MemberSerialization memberSerialization)
             {
                 var props = new List<JsonProperty>();
-                var fields = new List<FieldInfo>(SceneFill.SerializedFields(type));
-                fields.Reverse();
-                foreach (FieldInfo f in fields)
+                foreach (FieldInfo f in SceneFill.SerializedFields(type))
                 {
                     if (!Serializable(f.FieldType) || typeof(Object).IsAssignableFrom(f.FieldType))
                     {
@@ -84,7 +82,15 @@ namespace UnityEngine
                 {
                     return Array.CreateInstance(t.GetElementType(), 0);
                 }
-                return typeof(IList).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface ? Activator.CreateInstance(t) : null;
+                if (typeof(IList).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface)
+                {
+                    return Activator.CreateInstance(t);
+                }
+                if (SceneFill.IsSerializableClass(t) && Array.TrueForAll(SceneFill.SerializedFields(t), x => x.FieldType != t))
+                {
+                    return Activator.CreateInstance(t, true);
+                }
+                return null;
             }
         }
 
