@@ -176,7 +176,7 @@ namespace UnityEngine
         private static float EvaluateSegment(Keyframe k0, Keyframe k1, float time)
         {
             float dt = k1.time - k0.time;
-            if (dt <= 0f)
+            if (dt <= 0f || time >= k1.time)
             {
                 return k1.value;
             }
