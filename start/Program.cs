@@ -52,9 +52,11 @@ public static partial class Program
         StartCollab();
         StartTrackers();
         StartEffects();
+        StartCoreLate();
     }
 
     static partial void StartCore();
+    static partial void StartCoreLate();
     static partial void StartModels();
     static partial void StartApi();
     static partial void StartHotkeysUi();

@@ -6,15 +6,17 @@ using Xunit;
 [CollectionDefinition("engine", DisableParallelization = true)]
 public class EngineCollection { }
 
-/// Boots the start in a new temporary data folder; Dispose resets the engine stand-in.
+/// Boots the start in a data folder (a new temporary one unless given); Dispose resets the engine stand-in.
 public class TestHost : IDisposable
 {
     public string Data { get; }
+    private readonly bool ownsData;
 
-    public TestHost(Action<string> prepare = null)
+    public TestHost(Action<string> prepare = null, string data = null)
     {
         EngineHost.Reset();
-        Data = Path.Combine(Path.GetTempPath(), "vts-test-" + Guid.NewGuid().ToString("N"));
+        ownsData = data == null;
+        Data = data ?? Path.Combine(Path.GetTempPath(), "vts-test-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Data);
         prepare?.Invoke(Data);
         EngineHost.StepSeconds = 0.02f;
@@ -23,6 +25,13 @@ public class TestHost : IDisposable
 
     public static TestHost Boot(Action<string> prepare = null) => new TestHost(prepare);
 
+    /// Quits the running program as the engine does at exit and starts it again on the same data folder.
+    public TestHost Restart()
+    {
+        EngineHost.Quit();
+        return new TestHost(null, Data);
+    }
+
     public void Frames(int n) => EngineHost.RunFrames(n);
 
     public string PathOf(params string[] parts) => Path.Combine(Data, Path.Combine(parts));
@@ -30,6 +39,9 @@ public class TestHost : IDisposable
     public void Dispose()
     {
         EngineHost.Reset();
-        try { Directory.Delete(Data, true); } catch (IOException) { }
+        if (ownsData)
+        {
+            try { Directory.Delete(Data, true); } catch (IOException) { }
+        }
     }
 }
