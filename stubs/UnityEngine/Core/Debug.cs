@@ -52,7 +52,12 @@ namespace UnityEngine
 
         public void LogException(Exception exception, Object context)
         {
-            Debug.Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "");
+            string stack = exception.StackTrace ?? "";
+            for (Exception inner = exception.InnerException; inner != null; inner = inner.InnerException)
+            {
+                stack += "\nRethrow as " + inner.GetType().Name + ": " + inner.Message + "\n" + inner.StackTrace;
+            }
+            Debug.Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, stack);
         }
     }
 
@@ -136,6 +141,10 @@ namespace UnityEngine
                 else
                 {
                     Console.Error.WriteLine(prefix + text);
+                    if (type == LogType.Exception && !string.IsNullOrEmpty(stackTrace))
+                    {
+                        Console.Error.WriteLine(stackTrace);
+                    }
                 }
             }
             if (inHandler || !Application.HasLogListeners)

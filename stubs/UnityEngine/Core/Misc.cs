@@ -1,6 +1,7 @@
 // Stand-in for small engine types (UnityEngine): LayerMask, UnityEngine.Assertions.Assert,
 // UnityEngine.Diagnostics.Utils and the UnityEngine.PlayerLoop namespace.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -19,11 +20,34 @@ namespace UnityEngine
 
         public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
 
-        static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
+        // The project's own layers (its settings) are given the next free user layer when first named.
+        static readonly List<string> names = new List<string> { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "" };
 
-        public static string LayerToName(int layer) => layer >= 0 && layer < names.Length ? names[layer] : "";
+        public static string LayerToName(int layer)
+        {
+            lock (names)
+            {
+                return layer >= 0 && layer < names.Count ? names[layer] : "";
+            }
+        }
 
-        public static int NameToLayer(string layerName) => Array.IndexOf(names, layerName);
+        public static int NameToLayer(string layerName)
+        {
+            if (string.IsNullOrEmpty(layerName))
+            {
+                return -1;
+            }
+            lock (names)
+            {
+                int index = names.IndexOf(layerName);
+                if (index < 0 && names.Count < 32)
+                {
+                    names.Add(layerName);
+                    index = names.Count - 1;
+                }
+                return index;
+            }
+        }
 
         public static int GetMask(params string[] layerNames)
         {
