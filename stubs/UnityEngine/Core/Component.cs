@@ -55,7 +55,7 @@ namespace UnityEngine
 
         internal void RunEnable()
         {
-            if (enableCalled || !EnabledFlag || destroyed || !awoken)
+            if (enableCalled || !EnabledFlag || destroyed || !awoken || go == null || !go.activeInHierarchy)
             {
                 return;
             }

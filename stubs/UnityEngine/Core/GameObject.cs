@@ -330,13 +330,9 @@ namespace UnityEngine
             {
                 return;
             }
-            if (activeInHierarchy)
-            {
-                PropagateActive(false);
-            }
+            DestroyTree();
             transform.SetParentRaw(null);
             Transform.roots.Remove(transform);
-            DestroyTree();
         }
 
         void DestroyTree()
