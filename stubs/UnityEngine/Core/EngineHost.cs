@@ -157,6 +157,17 @@ namespace UnityEngine
             }
 
             RunStarts(list);
+            if (Time.frameCount == 1)
+            {
+                foreach (Component c in list)
+                {
+                    if (c.enableCalled && !c.destroyed)
+                    {
+                        Messages.Call(c, "OnApplicationPause", false);
+                        Messages.Call(c, "OnApplicationFocus", true);
+                    }
+                }
+            }
             foreach (Component c in list)
             {
                 if (c.started && c.enableCalled && !c.destroyed)
