@@ -1,0 +1,489 @@
+// Stand-in for the engine's audio module (UnityEngine): AudioClip keeps real sample arrays, AudioSource keeps its
+// settings and tracks play position on the engine clock (no sound is output), AudioSettings keeps its configuration,
+// Microphone reports no devices.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using UnityEngine.Audio;
+
+namespace UnityEngine
+{
+    public enum AudioType { UNKNOWN = 0, ACC = 1, AIFF = 2, IT = 10, MOD = 12, MPEG = 13, OGGVORBIS = 14, S3M = 17, WAV = 20, XM = 21, XMA = 22, VAG = 23, AUDIOQUEUE = 24 }
+
+    public enum FFTWindow { Rectangular = 0, Triangle = 1, Hamming = 2, Hanning = 3, Blackman = 4, BlackmanHarris = 5 }
+
+    public enum AudioSpeakerMode { Mono = 1, Stereo = 2, Quad = 3, Surround = 4, Mode5point1 = 5, Mode7point1 = 6, Prologic = 7 }
+
+    public enum AudioRolloffMode { Logarithmic = 0, Linear = 1, Custom = 2 }
+
+    public enum AudioDataLoadState { Unloaded = 0, Loading = 1, Loaded = 2, Failed = 3 }
+
+    public enum AudioClipLoadType { DecompressOnLoad = 0, CompressedInMemory = 1, Streaming = 2 }
+
+    public enum AudioVelocityUpdateMode { Auto = 0, Fixed = 1, Dynamic = 2 }
+
+    public partial struct AudioConfiguration
+    {
+        public AudioSpeakerMode speakerMode;
+        public int dspBufferSize;
+        public int sampleRate;
+        public int numRealVoices;
+        public int numVirtualVoices;
+    }
+
+    public sealed partial class AudioClip : Object
+    {
+        public delegate void PCMReaderCallback(float[] data);
+
+        public delegate void PCMSetPositionCallback(int position);
+
+        private float[] data = new float[0];
+
+        public int samples { get; private set; }
+        public int channels { get; private set; }
+        public int frequency { get; private set; }
+        public float length { get { return frequency > 0 ? (float)samples / frequency : 0f; } }
+        public AudioClipLoadType loadType { get { return AudioClipLoadType.DecompressOnLoad; } }
+        public AudioDataLoadState loadState { get { return AudioDataLoadState.Loaded; } }
+        public bool preloadAudioData { get { return true; } }
+        public bool loadInBackground { get { return false; } }
+        public bool ambisonic { get { return false; } }
+
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
+        {
+            return Create(name, lengthSamples, channels, frequency, stream, null, null);
+        }
+
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream, PCMReaderCallback pcmreadercallback)
+        {
+            return Create(name, lengthSamples, channels, frequency, stream, pcmreadercallback, null);
+        }
+
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream, PCMReaderCallback pcmreadercallback, PCMSetPositionCallback pcmsetpositioncallback)
+        {
+            if (lengthSamples <= 0 || channels <= 0 || frequency <= 0)
+            {
+                throw new ArgumentException("AudioClip.Create: length, channels and frequency must be greater than zero");
+            }
+            AudioClip clip = new AudioClip();
+            clip.name = name;
+            clip.samples = lengthSamples;
+            clip.channels = channels;
+            clip.frequency = frequency;
+            clip.data = new float[lengthSamples * channels];
+            pcmreadercallback?.Invoke(clip.data);
+            return clip;
+        }
+
+        // Decodes PCM WAV (8/16/24/32-bit integer or 32-bit float) the way the engine's file loader would; other data gives null.
+        internal static AudioClip FromFileBytes(string name, byte[] bytes)
+        {
+            if (bytes == null || bytes.Length < 44 || System.Text.Encoding.ASCII.GetString(bytes, 0, 4) != "RIFF" || System.Text.Encoding.ASCII.GetString(bytes, 8, 4) != "WAVE")
+            {
+                return null;
+            }
+            int pos = 12, format = 0, ch = 0, rate = 0, bits = 0;
+            while (pos + 8 <= bytes.Length)
+            {
+                string id = System.Text.Encoding.ASCII.GetString(bytes, pos, 4);
+                int len = BitConverter.ToInt32(bytes, pos + 4);
+                int body = pos + 8;
+                if (id == "fmt ")
+                {
+                    format = BitConverter.ToUInt16(bytes, body);
+                    ch = BitConverter.ToUInt16(bytes, body + 2);
+                    rate = BitConverter.ToInt32(bytes, body + 4);
+                    bits = BitConverter.ToUInt16(bytes, body + 14);
+                    if (format == 0xFFFE && len >= 26)
+                    {
+                        format = BitConverter.ToUInt16(bytes, body + 24);
+                    }
+                }
+                else if (id == "data" && ch > 0 && bits >= 8)
+                {
+                    int step = bits / 8;
+                    int count = Math.Min(len, bytes.Length - body) / step;
+                    if (count / ch == 0)
+                    {
+                        return null;
+                    }
+                    AudioClip clip = Create(name, count / ch, ch, rate, false);
+                    for (int i = 0; i < count / ch * ch; i++)
+                    {
+                        int o = body + i * step;
+                        clip.data[i] = format == 3 && bits == 32 ? BitConverter.ToSingle(bytes, o)
+                            : bits == 8 ? (bytes[o] - 128) / 128f
+                            : bits == 16 ? BitConverter.ToInt16(bytes, o) / 32768f
+                            : bits == 24 ? ((bytes[o] << 8 | bytes[o + 1] << 16 | bytes[o + 2] << 24) >> 8) / 8388608f
+                            : BitConverter.ToInt32(bytes, o) / 2147483648f;
+                    }
+                    return clip;
+                }
+                pos = body + len + (len & 1);
+            }
+            return null;
+        }
+
+        public bool GetData(float[] data, int offsetSamples)
+        {
+            if (data == null || this.data.Length == 0)
+            {
+                return false;
+            }
+            int total = this.data.Length;
+            int start = ((offsetSamples * channels) % total + total) % total;
+            for (int i = 0; i < data.Length; i++)
+            {
+                data[i] = this.data[(start + i) % total];
+            }
+            return true;
+        }
+
+        public bool GetData(Span<float> data, int offsetSamples)
+        {
+            float[] copy = new float[data.Length];
+            bool ok = GetData(copy, offsetSamples);
+            copy.CopyTo(data);
+            return ok;
+        }
+
+        public bool SetData(float[] data, int offsetSamples)
+        {
+            if (data == null || this.data.Length == 0)
+            {
+                return false;
+            }
+            int total = this.data.Length;
+            int start = ((offsetSamples * channels) % total + total) % total;
+            for (int i = 0; i < data.Length; i++)
+            {
+                this.data[(start + i) % total] = data[i];
+            }
+            return true;
+        }
+
+        public bool LoadAudioData()
+        {
+            return true;
+        }
+
+        public bool UnloadAudioData()
+        {
+            return true;
+        }
+    }
+
+    public partial class AudioSource : Behaviour
+    {
+        private AudioClip sourceClip;
+        private bool playing;
+        private bool paused;
+        private double startTime;
+        private float pausedAt;
+
+        public float volume { get; set; } = 1f;
+        public float pitch { get; set; } = 1f;
+        public bool loop { get; set; }
+        public bool mute { get; set; }
+        public bool playOnAwake { get; set; } = true;
+        public bool bypassEffects { get; set; }
+        public bool bypassListenerEffects { get; set; }
+        public bool bypassReverbZones { get; set; }
+        public bool ignoreListenerVolume { get; set; }
+        public bool ignoreListenerPause { get; set; }
+        public float panStereo { get; set; }
+        public float spatialBlend { get; set; }
+        public bool spatialize { get; set; }
+        public float reverbZoneMix { get; set; } = 1f;
+        public float dopplerLevel { get; set; } = 1f;
+        public float spread { get; set; }
+        public int priority { get; set; } = 128;
+        public float minDistance { get; set; } = 1f;
+        public float maxDistance { get; set; } = 500f;
+        public AudioRolloffMode rolloffMode { get; set; }
+        public AudioVelocityUpdateMode velocityUpdateMode { get; set; }
+        public AudioMixerGroup outputAudioMixerGroup { get; set; }
+
+        public AudioClip clip
+        {
+            get { return sourceClip; }
+            set
+            {
+                sourceClip = value;
+                playing = false;
+                paused = false;
+                pausedAt = 0f;
+            }
+        }
+
+        private static double Now()
+        {
+            return Time.timeAsDouble;
+        }
+
+        private float Elapsed()
+        {
+            return paused ? pausedAt : (float)((Now() - startTime) * pitch);
+        }
+
+        public bool isPlaying
+        {
+            get
+            {
+                if (!playing || paused || sourceClip == null)
+                {
+                    return false;
+                }
+                if (!loop && Elapsed() >= sourceClip.length)
+                {
+                    playing = false;
+                    return false;
+                }
+                return true;
+            }
+        }
+
+        public bool isVirtual { get { return false; } }
+
+        public float time
+        {
+            get
+            {
+                if (sourceClip == null || sourceClip.length <= 0f || (!playing && !paused))
+                {
+                    return pausedAt;
+                }
+                float t = Elapsed();
+                return loop ? t % sourceClip.length : Math.Min(t, sourceClip.length);
+            }
+            set
+            {
+                pausedAt = value;
+                startTime = Now() - (pitch != 0f ? value / pitch : 0f);
+            }
+        }
+
+        public int timeSamples
+        {
+            get { return sourceClip != null ? (int)(time * sourceClip.frequency) : 0; }
+            set { time = sourceClip != null && sourceClip.frequency > 0 ? (float)value / sourceClip.frequency : 0f; }
+        }
+
+        public void Play()
+        {
+            Play(0UL);
+        }
+
+        public void Play(ulong delay)
+        {
+            playing = sourceClip != null;
+            paused = false;
+            pausedAt = 0f;
+            startTime = Now();
+        }
+
+        public void PlayDelayed(float delay)
+        {
+            Play();
+            startTime = Now() + delay;
+        }
+
+        public void PlayScheduled(double time)
+        {
+            Play();
+        }
+
+        public void SetScheduledEndTime(double time)
+        {
+        }
+
+        public void PlayOneShot(AudioClip clip)
+        {
+        }
+
+        public void PlayOneShot(AudioClip clip, float volumeScale)
+        {
+        }
+
+        public void Stop()
+        {
+            playing = false;
+            paused = false;
+            pausedAt = 0f;
+        }
+
+        public void Pause()
+        {
+            if (playing && !paused)
+            {
+                pausedAt = Elapsed();
+                paused = true;
+            }
+        }
+
+        public void UnPause()
+        {
+            if (paused)
+            {
+                paused = false;
+                startTime = Now() - (pitch != 0f ? pausedAt / pitch : 0f);
+            }
+        }
+
+        public void GetOutputData(float[] samples, int channel)
+        {
+            Array.Clear(samples, 0, samples.Length);
+        }
+
+        public void GetSpectrumData(float[] samples, int channel, FFTWindow window)
+        {
+            Array.Clear(samples, 0, samples.Length);
+        }
+
+        public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume = 1f)
+        {
+        }
+    }
+
+    public partial class AudioListener : Behaviour
+    {
+        public static float volume { get; set; } = 1f;
+        public static bool pause { get; set; }
+
+        public static void GetOutputData(float[] samples, int channel)
+        {
+            Array.Clear(samples, 0, samples.Length);
+        }
+
+        public static void GetSpectrumData(float[] samples, int channel, FFTWindow window)
+        {
+            Array.Clear(samples, 0, samples.Length);
+        }
+    }
+
+    public sealed partial class AudioSettings
+    {
+        public delegate void AudioConfigurationChangeHandler(bool deviceWasChanged);
+
+        private static readonly Stopwatch clock = Stopwatch.StartNew();
+        private static AudioConfiguration configuration = new AudioConfiguration
+        {
+            speakerMode = AudioSpeakerMode.Stereo, dspBufferSize = 1024, sampleRate = 48000, numRealVoices = 32, numVirtualVoices = 512
+        };
+
+        public static event AudioConfigurationChangeHandler OnAudioConfigurationChanged;
+
+        public static int outputSampleRate { get { return configuration.sampleRate; } }
+        public static AudioSpeakerMode driverCapabilities { get { return AudioSpeakerMode.Stereo; } }
+        public static AudioSpeakerMode speakerMode { get { return configuration.speakerMode; } set { configuration.speakerMode = value; } }
+        public static double dspTime { get { return clock.Elapsed.TotalSeconds; } }
+
+        public static AudioConfiguration GetConfiguration()
+        {
+            return configuration;
+        }
+
+        public static bool Reset(AudioConfiguration config)
+        {
+            configuration = config;
+            OnAudioConfigurationChanged?.Invoke(false);
+            return true;
+        }
+
+        public static void GetDSPBufferSize(out int bufferLength, out int numBuffers)
+        {
+            bufferLength = configuration.dspBufferSize;
+            numBuffers = 4;
+        }
+    }
+
+    public sealed partial class Microphone
+    {
+        private static readonly List<string> present = new List<string>();
+
+        public static string[] devices { get { return present.ToArray(); } }
+
+        public static AudioClip Start(string deviceName, bool loop, int lengthSec, int frequency)
+        {
+            if (present.Count == 0 || (!string.IsNullOrEmpty(deviceName) && !present.Contains(deviceName)))
+            {
+                Debug.LogError("Starting Microphone failed. No microphone device found: \"" + deviceName + "\"");
+                return null;
+            }
+            return AudioClip.Create(deviceName, Math.Max(1, lengthSec * frequency), 1, frequency, false);
+        }
+
+        public static void End(string deviceName)
+        {
+        }
+
+        public static bool IsRecording(string deviceName)
+        {
+            return false;
+        }
+
+        public static int GetPosition(string deviceName)
+        {
+            return 0;
+        }
+
+        public static void GetDeviceCaps(string deviceName, out int minFreq, out int maxFreq)
+        {
+            minFreq = 0;
+            maxFreq = 0;
+        }
+    }
+}
+
+namespace UnityEngine.Audio
+{
+    public partial class AudioMixer : Object
+    {
+        private readonly Dictionary<string, float> parameters = new Dictionary<string, float>();
+
+        public AudioMixerGroup outputAudioMixerGroup { get; set; }
+        public AudioMixerUpdateMode updateMode { get; set; }
+
+        public bool SetFloat(string name, float value)
+        {
+            parameters[name] = value;
+            return true;
+        }
+
+        public bool GetFloat(string name, out float value)
+        {
+            return parameters.TryGetValue(name, out value);
+        }
+
+        public bool ClearFloat(string name)
+        {
+            return parameters.Remove(name);
+        }
+
+        public AudioMixerGroup[] FindMatchingGroups(string subPath)
+        {
+            return new AudioMixerGroup[0];
+        }
+
+        public AudioMixerSnapshot FindSnapshot(string name)
+        {
+            return null;
+        }
+    }
+
+    public enum AudioMixerUpdateMode { Normal = 0, UnscaledTime = 1 }
+
+    public partial class AudioMixerGroup : Object
+    {
+        public AudioMixer audioMixer { get; set; }
+    }
+
+    public partial class AudioMixerSnapshot : Object
+    {
+        public AudioMixer audioMixer { get; set; }
+
+        public void TransitionTo(float timeToReach)
+        {
+        }
+    }
+}
