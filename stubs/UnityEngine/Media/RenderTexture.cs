@@ -1,5 +1,6 @@
 // Stand-in for the engine's RenderTexture and RenderTextureDescriptor (UnityEngine): keeps size, format and
-// creation state; no GPU surface behind it.
+// creation state; a CPU pixel surface stands in for the GPU one (Graphics.Blit copies into it, ReadPixels reads it).
+using System;
 using System.Collections.Generic;
 using UnityEngine.Experimental.Rendering;
 using UnityEngine.Rendering;
@@ -75,6 +76,19 @@ namespace UnityEngine
         public int volumeDepth { get; set; } = 1;
         public bool isPowerOfTwo { get { return (width & (width - 1)) == 0 && (height & (height - 1)) == 0; } }
         internal bool isTemporaryInUse;
+        private Color32[] surface;
+
+        internal override Color32[] PixelData
+        {
+            get
+            {
+                if (surface == null || surface.Length != width * height)
+                {
+                    surface = new Color32[Math.Max(0, width * height)];
+                }
+                return surface;
+            }
+        }
 
         public RenderTextureFormat format
         {

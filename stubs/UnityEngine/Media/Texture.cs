@@ -51,6 +51,21 @@ namespace UnityEngine
         public uint updateCount { get; private set; }
         public Vector2 texelSize { get { return new Vector2(width > 0 ? 1f / width : 0f, height > 0 ? 1f / height : 0f); } }
 
+        internal virtual Color32[] PixelData { get { return null; } }
+
+        // Nearest-pixel read in texture coordinates (0..1 from the bottom left), used by the Blit/readback stand-ins.
+        internal Color32 Sample(float u, float v)
+        {
+            Color32[] px = PixelData;
+            if (px == null || width <= 0 || height <= 0 || px.Length < width * height)
+            {
+                return new Color32(0, 0, 0, 0);
+            }
+            int x = Math.Clamp((int)Math.Floor(u * width), 0, width - 1);
+            int y = Math.Clamp((int)Math.Floor(v * height), 0, height - 1);
+            return px[y * width + x];
+        }
+
         public IntPtr GetNativeTexturePtr()
         {
             return IntPtr.Zero;

@@ -75,6 +75,8 @@ namespace UnityEngine
 
         internal Color32[] RawPixels { get { return pixels; } }
 
+        internal override Color32[] PixelData { get { return pixels; } }
+
         public override int width { get { return texWidth; } set { throw new NotSupportedException("Texture2D width is read-only"); } }
         public override int height { get { return texHeight; } set { throw new NotSupportedException("Texture2D height is read-only"); } }
 
@@ -246,6 +248,23 @@ namespace UnityEngine
 
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)
         {
+            Color32[] src = RenderTexture.active != null ? RenderTexture.active.PixelData : null;
+            if (src == null)
+            {
+                return;
+            }
+            int srcW = RenderTexture.active.width, srcH = RenderTexture.active.height;
+            for (int y = 0; y < (int)source.height; y++)
+            {
+                for (int x = 0; x < (int)source.width; x++)
+                {
+                    int sx = (int)source.x + x, sy = (int)source.y + y, dx = destX + x, dy = destY + y;
+                    if (sx >= 0 && sy >= 0 && sx < srcW && sy < srcH && dx >= 0 && dy >= 0 && dx < texWidth && dy < texHeight)
+                    {
+                        pixels[dy * texWidth + dx] = src[sy * srcW + sx];
+                    }
+                }
+            }
         }
 
         private int BytesPerPixel()

@@ -1,5 +1,6 @@
 // Stand-in for the engine's UnityEngine.Rendering module: CommandBuffer records nothing, AsyncGPUReadback requests
-// complete (with zeroed data) when asked whether they are done or on WaitAllRequests, SortingGroup keeps its values.
+// copy the texture's CPU pixels (RGBA bytes) and complete when asked whether they are done or on WaitAllRequests,
+// SortingGroup keeps its values.
 using System;
 using System.Collections.Generic;
 using Unity.Collections;
@@ -229,6 +230,18 @@ namespace UnityEngine.Rendering
             int w = src != null ? src.width : 0;
             int h = src != null ? src.height : 0;
             AsyncGPUReadbackRequest.State s = new AsyncGPUReadbackRequest.State { data = new byte[w * h * 4], target = target, callback = callback, width = w, height = h };
+            Color32[] px = src != null ? src.PixelData : null;
+            for (int i = 0; px != null && i < px.Length && i < w * h; i++)
+            {
+                s.data[i * 4] = px[i].r;
+                s.data[i * 4 + 1] = px[i].g;
+                s.data[i * 4 + 2] = px[i].b;
+                s.data[i * 4 + 3] = px[i].a;
+            }
+            if (target is NativeArray<byte> bytes)
+            {
+                s.data.AsSpan(0, Math.Min(s.data.Length, bytes.Length)).CopyTo(bytes.AsSpan());
+            }
             pending.Add(s);
             return new AsyncGPUReadbackRequest(s);
         }
