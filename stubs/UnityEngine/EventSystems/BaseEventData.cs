@@ -1,0 +1,19 @@
+// Stand-in for the engine's BaseEventData (UnityEngine.EventSystems): the data handed to UI event handlers.
+namespace UnityEngine.EventSystems
+{
+    public partial class BaseEventData
+    {
+        public BaseEventData(EventSystem eventSystem)
+        {
+            this.eventSystem = eventSystem;
+        }
+
+        public EventSystem eventSystem { get; }
+
+        public GameObject selectedObject
+        {
+            get { return eventSystem != null ? eventSystem.currentSelectedGameObject : null; }
+            set { eventSystem?.SetSelectedGameObject(value); }
+        }
+    }
+}

@@ -1,0 +1,31 @@
+// Stand-in for the engine's PointerEventData (UnityEngine.EventSystems): pointer state handed to pointer/drag handlers.
+namespace UnityEngine.EventSystems
+{
+    public partial class PointerEventData : BaseEventData
+    {
+        public enum InputButton
+        {
+            Left = 0,
+            Right = 1,
+            Middle = 2
+        }
+
+        public PointerEventData(EventSystem eventSystem) : base(eventSystem)
+        {
+        }
+
+        public Vector2 position { get; set; }
+
+        public Vector2 delta { get; set; }
+
+        public InputButton button { get; set; }
+
+        public int pointerId { get; set; }
+
+        public int clickCount { get; set; }
+
+        public GameObject pointerEnter { get; set; }
+
+        public GameObject pointerPress { get; set; }
+    }
+}
