@@ -23,11 +23,6 @@ namespace UnityEngine
         public int height { get; set; }
 
         public int refreshRate { get; set; }
-
-        public override string ToString()
-        {
-            return $"{width} x {height} @ {refreshRate}Hz";
-        }
     }
 
     public static partial class Screen
