@@ -1,0 +1,4 @@
+// Stand-in for DOTween (DG.Tweening): the project only imports the namespace.
+namespace DG.Tweening
+{
+}

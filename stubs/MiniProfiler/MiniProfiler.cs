@@ -1,0 +1,4 @@
+// Stand-in for kleberswf's Mini Profiler (kleberswf.tools.miniprofiler): the project only imports the namespace.
+namespace kleberswf.tools.miniprofiler
+{
+}
