@@ -35,7 +35,7 @@ public partial class MinMaxSlider : MonoBehaviour
 
     private string maxTextOverride;
 
-    private GenericRequestEventID multiSelectionItemID;
+    private object multiSelectionItemID;
 
     partial void ValuesChanged();
 
@@ -46,7 +46,7 @@ public partial class MinMaxSlider : MonoBehaviour
         return false;
     }
 
-    public void SetMultiSelectionItemID(GenericRequestEventID id)
+    public void SetMultiSelectionItemID(object id)
     {
         multiSelectionItemID = id;
     }

@@ -1,7 +1,7 @@
 // Stand-in for Lean GUI's LeanDrag (Lean.Gui), in the project's extended form: pointer drags move
 // a drag end position kept inside HorizontalMin/Max and VerticalMin/Max (when min <= max); the
-// owner reads it with DragTargetPos and moves the rect itself. A click that is not a drag is
-// reported as a click.
+// owner reads it with DragTargetPos and moves the rect itself. Drag starts/ends (DragStartedStopped)
+// and clicks that are not drags (Clicked) are sent to the widget set with SetWidget.
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -23,9 +23,12 @@ namespace Lean.Gui
 
         private bool pressed;
 
-        partial void DragStartedStopped(bool started);
+        private MonoBehaviour widget;
 
-        partial void Clicked(PointerEventData eventData);
+        public void SetWidget(MonoBehaviour widget)
+        {
+            this.widget = widget;
+        }
 
         public bool IsDragging()
         {
@@ -66,7 +69,7 @@ namespace Lean.Gui
             if (dragging)
             {
                 dragging = false;
-                DragStartedStopped(false);
+                Tell("DragStartedStopped", false);
             }
         }
 
@@ -84,7 +87,7 @@ namespace Lean.Gui
         {
             if (!dragging)
             {
-                Clicked(eventData);
+                Tell("Clicked", eventData);
             }
         }
 
@@ -93,7 +96,7 @@ namespace Lean.Gui
             if (isActiveAndEnabled && !dragging)
             {
                 dragging = true;
-                DragStartedStopped(true);
+                Tell("DragStartedStopped", true);
             }
         }
 
@@ -108,6 +111,14 @@ namespace Lean.Gui
         public void OnEndDrag(PointerEventData eventData)
         {
             CancelIfDragging();
+        }
+
+        private void Tell(string method, object value)
+        {
+            if (widget != null)
+            {
+                widget.SendMessage(method, value, SendMessageOptions.DontRequireReceiver);
+            }
         }
     }
 }

@@ -1,4 +1,6 @@
-// Stand-in for Lean GUI's LeanHover (Lean.Gui): tracks whether a pointer is over the object.
+// Stand-in for Lean GUI's LeanHover (Lean.Gui), in the project's extended form: tracks whether a
+// pointer is over the object and sends hover starts/ends (HoverStartedStopped) to the widget set
+// with SetWidget.
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -8,14 +10,19 @@ namespace Lean.Gui
     {
         private bool hovering;
 
-        partial void HoverStartedStopped(bool started);
+        private MonoBehaviour widget;
+
+        public void SetWidget(MonoBehaviour widget)
+        {
+            this.widget = widget;
+        }
 
         public void OnPointerEnter(PointerEventData eventData)
         {
             if (!hovering)
             {
                 hovering = true;
-                HoverStartedStopped(true);
+                Tell(true);
             }
         }
 
@@ -24,7 +31,15 @@ namespace Lean.Gui
             if (hovering)
             {
                 hovering = false;
-                HoverStartedStopped(false);
+                Tell(false);
+            }
+        }
+
+        private void Tell(bool started)
+        {
+            if (widget != null)
+            {
+                widget.SendMessage("HoverStartedStopped", started, SendMessageOptions.DontRequireReceiver);
             }
         }
     }
