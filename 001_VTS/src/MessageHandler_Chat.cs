@@ -22,12 +22,12 @@ public class MessageHandler_Chat : VNetSingletonMonoBehaviour<MessageHandler_Cha
     /// </summary>
     private const int MAX_NUM_MESSAGES_STORED     = 50;
 
-    private struct Message_ClientToServer_ChatMessage : NetworkMessage
+    public struct Message_ClientToServer_ChatMessage : NetworkMessage
     {
         public VNetChatMessage Message;
     }
 
-    private struct Message_ServerToClient_ChatMessage : NetworkMessage
+    public struct Message_ServerToClient_ChatMessage : NetworkMessage
     {
         public List<VNetChatMessage> Messages; // New messages that were recently added, or entire chat history, depending on when the message is sent from server
     }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 public class MessageHandler_CollabParticipantUpdate : VNetSingletonMonoBehaviour<MessageHandler_CollabParticipantUpdate>
 {
-    private struct Message_ServerToClient_Participants : NetworkMessage
+    public struct Message_ServerToClient_Participants : NetworkMessage
     {
         public List<ulong> PlayerIDs;
     }

@@ -14,12 +14,12 @@ public class MessageHandler_CrossPin : VNetSingletonMonoBehaviour<MessageHandler
         public VNetItemPinData PinData;
     }
 
-    private struct Message_ClientToServer_CrossPin : NetworkMessage
+    public struct Message_ClientToServer_CrossPin : NetworkMessage
     {
         public VNetCrossPinData CrossPin;
     }
 
-    private struct Message_ServerToClient_CrossPin : NetworkMessage
+    public struct Message_ServerToClient_CrossPin : NetworkMessage
     {
         public VNetCrossPinData CrossPin;
     }

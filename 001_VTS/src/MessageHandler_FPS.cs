@@ -7,7 +7,7 @@ public class MessageHandler_FPS : VNetSingletonMonoBehaviour<MessageHandler_FPS>
     public const int MIN_SEND_FPS     =  10;
     public const int MAX_SEND_FPS     =  60;
 
-    private struct Message_ServerToClient_FPS : NetworkMessage
+    public struct Message_ServerToClient_FPS : NetworkMessage
     {
         public int FPS;
     }

@@ -8,23 +8,23 @@ public class MessageHandler_ItemLoaded : VNetSingletonMonoBehaviour<MessageHandl
     public const float LOAD_SEND_DELAY_SECONDS = 0.1f;
 
     //============ Messages
-    private struct Message_ClientToServer_ItemLoadUpdate : NetworkMessage {
+    public struct Message_ClientToServer_ItemLoadUpdate : NetworkMessage {
         public bool Initial;
         public List<VNetItemMetadata> Items;
     }
-    private struct Message_ServerToClient_SingleItemLoadUpdate : NetworkMessage {
+    public struct Message_ServerToClient_SingleItemLoadUpdate : NetworkMessage {
         public VNetItemMetadata Item;
     }
-    private struct Message_ServerToClient_FullParticipantItemStateUpdate : NetworkMessage {
+    public struct Message_ServerToClient_FullParticipantItemStateUpdate : NetworkMessage {
         public ulong Owner;
         public List<VNetItemMetadata> Items;
     }
 
-    private struct Message_ClientToServer_RemoveItem : NetworkMessage {
+    public struct Message_ClientToServer_RemoveItem : NetworkMessage {
         public ulong Owner;
         public int VNetItemID;
     }
-    private struct Message_ServerToClient_RemoveItem : NetworkMessage {
+    public struct Message_ServerToClient_RemoveItem : NetworkMessage {
         public ulong Owner;
         public int VNetItemID;
     }

@@ -6,10 +6,10 @@ using UnityEngine;
 public class MessageHandler_ItemPosition : VNetSingletonMonoBehaviour<MessageHandler_ItemPosition> {
 
     //============ Messages
-    private struct Message_ClientToServer_ItemPosition : NetworkMessage {
+    public struct Message_ClientToServer_ItemPosition : NetworkMessage {
         public List<VNetItemPositionState> ItemPositions;
     }
-    private struct Message_ServerToClient_ItemPositionsUpdated : NetworkMessage {
+    public struct Message_ServerToClient_ItemPositionsUpdated : NetworkMessage {
         public List<ulong> Users;
         public List<List<VNetItemPositionState>> ItemPositions;
     }

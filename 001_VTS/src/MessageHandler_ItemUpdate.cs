@@ -15,18 +15,18 @@ public class MessageHandler_ItemUpdate : VNetSingletonMonoBehaviour<MessageHandl
     private static CollabState collabState = null;
 
     // Client and server messages:
-    struct Message_ClientToServer_SharedAsset : NetworkMessage
+    public struct Message_ClientToServer_SharedAsset : NetworkMessage
     {
         public VNetAssetShareResult SharedAsset;
     }
 
-    struct Message_ServerToClient_NewAssetInfoForClient : NetworkMessage
+    public struct Message_ServerToClient_NewAssetInfoForClient : NetworkMessage
     {
         public List<VNetAssetShareResult> SharedAssets;
     }
 
     // Sent only to the client that shared the asset.
-    struct Message_ServerToClient_ReceivedSharedAsset : NetworkMessage
+    public struct Message_ServerToClient_ReceivedSharedAsset : NetworkMessage
     {
         public String SharedAssetID;
         public byte[] SessionID;

@@ -18,7 +18,7 @@ public class MessageHandler_ModelChanged : VNetSingletonMonoBehaviour<MessageHan
     private string activeModelID;
 
     // Message 1 - Client send to server
-    private struct Message_ClientToServer_ModelChanged : NetworkMessage
+    public struct Message_ClientToServer_ModelChanged : NetworkMessage
     {
         // True if the client has any model loaded, false if the client has no model loaded.
         public bool Loaded;
@@ -28,7 +28,7 @@ public class MessageHandler_ModelChanged : VNetSingletonMonoBehaviour<MessageHan
     }
 
     // Message 2 - Server sends to all clients
-    private struct Message_ServerToClient_ModelChanged : NetworkMessage
+    public struct Message_ServerToClient_ModelChanged : NetworkMessage
     {
         // True if the client has any model loaded.
         public bool Loaded;

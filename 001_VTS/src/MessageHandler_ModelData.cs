@@ -41,11 +41,11 @@ public class MessageHandler_ModelData : VNetSingletonMonoBehaviour<MessageHandle
         public int DraggingPhysics;
     }
 
-    private struct Message_ClientToServer_ModelStateData : NetworkMessage
+    public struct Message_ClientToServer_ModelStateData : NetworkMessage
     {
         public VNetModelStateData ModelData;
     }
-    private struct Message_ServerToClient_ModelStateData : NetworkMessage
+    public struct Message_ServerToClient_ModelStateData : NetworkMessage
     {
         public List<VNetModelStateData> ModelData;
     }

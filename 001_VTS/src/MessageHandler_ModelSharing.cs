@@ -10,7 +10,7 @@ public class MessageHandler_ModelSharing : VNetSingletonMonoBehaviour<MessageHan
 
     private static List<byte[]> allowedSessions = new List<byte[]>();
 
-    private struct Message_ClientToServer_ModelSharing : NetworkMessage
+    public struct Message_ClientToServer_ModelSharing : NetworkMessage
     {
         public bool AllowSharing;//only for host to send
     }

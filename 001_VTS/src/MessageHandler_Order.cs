@@ -9,11 +9,11 @@ public class MessageHandler_Order : VNetSingletonMonoBehaviour<MessageHandler_Or
     private static List<ulong> userOrders = new List<ulong>();
     private static List<ulong> userOrders_ItemMode = new List<ulong>();
 
-    private struct Message_ClientToServer_Order : NetworkMessage
+    public struct Message_ClientToServer_Order : NetworkMessage
     {
         public ulong PlayerID;
     }
-    private struct Message_ServerToClient_Order : NetworkMessage
+    public struct Message_ServerToClient_Order : NetworkMessage
     {
         public List<ulong> PlayerIDs;//in order from lowest to highest
     }

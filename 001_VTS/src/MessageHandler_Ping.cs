@@ -34,7 +34,7 @@ public class MessageHandler_Ping : VNetSingletonMonoBehaviour<MessageHandler_Pin
 
     //All messages must be dumb data only - no functionality, only serializable types.
 
-    private struct Message_ClientToServer_Ping : NetworkMessage
+    public struct Message_ClientToServer_Ping : NetworkMessage
     {
         public int Ping;
         public byte UploadDownloadState;
@@ -45,7 +45,7 @@ public class MessageHandler_Ping : VNetSingletonMonoBehaviour<MessageHandler_Pin
     /// The lists are parallel: index i in each list refers to PlayerIDs[i]. The receiver drops the
     /// whole message if Ping or UploadDownloadState differ in length from PlayerIDs.
     /// </summary>
-    private struct Message_ServerToClient_Ping : NetworkMessage
+    public struct Message_ServerToClient_Ping : NetworkMessage
     {
         public List<ulong> PlayerIDs;
         public List<string> Nicknames;

@@ -165,7 +165,7 @@ public class MessageHandler_Recolor : VNetSingletonMonoBehaviour<MessageHandler_
 
     //These are never persisted or serialized, only sent directly to networked clients.
 
-    private enum RecolorType : int
+    public enum RecolorType : int
     {
         Live2DModel,
         Live2DItem,
@@ -174,7 +174,7 @@ public class MessageHandler_Recolor : VNetSingletonMonoBehaviour<MessageHandler_
     /// Invariant checked by GetUserModelRecolorKey: ArtMeshIDs, ScreenColors and MultiplyColors
     /// have equal counts, and entry i across the three lists describes one ArtMesh.
     /// </summary>
-    private class ModelArtMeshColorState
+    public class ModelArtMeshColorState
     {
         public ulong PlayerID;
         public float FadeTime;
@@ -191,14 +191,14 @@ public class MessageHandler_Recolor : VNetSingletonMonoBehaviour<MessageHandler_
         public List<Color> MultiplyColors;
     }
 
-    private struct Message_ClientToServer_ColorUpdate : NetworkMessage
+    public struct Message_ClientToServer_ColorUpdate : NetworkMessage
     {
         /// <summary>Key-only - This is here to help server code avoid O(n) lookups in the ColorStateUpdate</summary>
         public ulong PlayerID;
         public ModelArtMeshColorState ColorStateUpdate;
     }
 
-    private struct Message_ServerToClient_ColorUpdate : NetworkMessage
+    public struct Message_ServerToClient_ColorUpdate : NetworkMessage
     {
         /// <summary>Key-only - This is here to help client code avoid O(n) lookups in the ColorStateUpdate</summary>
         public ulong PlayerID;

@@ -23,7 +23,7 @@ public class MessageHandler_SoundEffects : VNetSingletonMonoBehaviour<MessageHan
     /// Carries no sender identity; the server stamps the sender's SteamID when relaying, so clients
     /// never choose whose playback they refer to.
     /// </summary>
-    private struct Message_ClientToServer_Sound : NetworkMessage
+    public struct Message_ClientToServer_Sound : NetworkMessage
     {
         public SoundMessageType MessageType;
         public int PlaybackID;
@@ -40,7 +40,7 @@ public class MessageHandler_SoundEffects : VNetSingletonMonoBehaviour<MessageHan
     /// SteamID is always set by the server from the sending connection. Clients use it together
     /// with PlaybackID to key their tracked playbacks.
     /// </summary>
-    private struct Message_ServerToClient_Sound : NetworkMessage
+    public struct Message_ServerToClient_Sound : NetworkMessage
     {
         public SoundMessageType MessageType;
 

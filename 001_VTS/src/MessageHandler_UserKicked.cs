@@ -9,7 +9,7 @@ public class MessageHandler_UserKicked : VNetSingletonMonoBehaviour<MessageHandl
 {
     public MultiplayerSetupWindow MultiplayerWindow;
 
-    private struct Message_ServerToClient_UserKicked : NetworkMessage
+    public struct Message_ServerToClient_UserKicked : NetworkMessage
     {
         public ulong KickedUser;
     }

@@ -9,13 +9,7 @@ using System.Security.Cryptography;
 using UnityEngine;
 using UnityEngine.Networking;
 
-using Amazon;
-using Amazon.S3;
-using Amazon.S3.Model;
 using Amazon.Runtime;
-using Amazon.Runtime.Internal;
-using Amazon.S3.Transfer;
-using Amazon.S3.Util;
 
 using InfoWindowNamespace;
 

@@ -91,6 +91,7 @@ public enum VNetModelPositionControlType
 /// </summary>
 public enum VNetStatusID
 {
+    None = -1,
     Online = 0,
     Offline = 1,
     HardShutdown = 2,
