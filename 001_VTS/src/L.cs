@@ -3,9 +3,9 @@ using System.Numerics;
 using System.Collections.Generic;
 using UnityEngine;
 
-using CatJson;
 
 using System.IO;
+using System.Globalization;
 
 #if PLATFORM_STANDALONE_WIN
 #endif
@@ -38,5 +38,167 @@ public class AvailableLanguage
         this.translatedBy = translatedBy;
         this.translatedPercent = translatedPercent;
         this.fileName = fileName;
+    }
+}
+
+/// <summary>
+/// Localisation: strings come from the language files ("VTS Community Localization - [Language].csv",
+/// one key,"text" row each) in the Language folder; the language is the config's main language,
+/// English if none is set. A key with no text is returned as it is.
+/// </summary>
+public class L : MonoBehaviour
+{
+    private const string FILE_PREFIX = "VTS Community Localization - ";
+    private const string DEFAULT_LANGUAGE = "English";
+    private const string KEY_LANGUAGE_NAME = "language_name";
+    private const string KEY_LANGUAGE_CODES = "language_codes";
+    private const string KEY_TRANSLATED_BY = "translated_by";
+    private const string KEY_TRANSLATED_PERCENT = "translated_percent";
+
+    public static CultureInfo culture = CultureInfo.InvariantCulture;
+    public static bool debugLogGetStringRequests = false;
+
+    private static Dictionary<string, string> strings;
+    private static Dictionary<string, string> englishStrings;
+    private static List<AvailableLanguage> availableLanguages;
+    private static string currentLanguage;
+
+    private void Awake()
+    {
+        LoadLanguage();
+    }
+
+    private static void LoadLanguage()
+    {
+        availableLanguages = new List<AvailableLanguage>();
+        strings = new Dictionary<string, string>();
+        englishStrings = new Dictionary<string, string>();
+        currentLanguage = ConfigManager.GetString(ConfigManager.C_MAIN_LANGUAGE, DEFAULT_LANGUAGE);
+        if (string.IsNullOrWhiteSpace(currentLanguage))
+        {
+            currentLanguage = DEFAULT_LANGUAGE;
+        }
+
+        string currentFile = null;
+        if (Directory.Exists(IOHelper.GetLanguageFolderPath()))
+        {
+            foreach (string file in IOHelper.FindAllTranslationFiles(false))
+            {
+                string englishName = Path.GetFileNameWithoutExtension(file).Replace(FILE_PREFIX, string.Empty).Trim();
+                Dictionary<string, string> fileStrings = ReadLanguageFile(file);
+                if (englishName == DEFAULT_LANGUAGE)
+                {
+                    englishStrings = fileStrings;
+                }
+                if (string.Equals(englishName, currentLanguage, StringComparison.OrdinalIgnoreCase))
+                {
+                    strings = fileStrings;
+                    currentFile = file;
+                }
+                fileStrings.TryGetValue(KEY_LANGUAGE_NAME, out string languageName);
+                fileStrings.TryGetValue(KEY_LANGUAGE_CODES, out string codes);
+                fileStrings.TryGetValue(KEY_TRANSLATED_BY, out string translatedBy);
+                fileStrings.TryGetValue(KEY_TRANSLATED_PERCENT, out string translatedPercent);
+                List<string> codeList = new List<string>((codes ?? string.Empty).Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries));
+                availableLanguages.Add(new AvailableLanguage(codeList, languageName ?? englishName, englishName, translatedBy ?? string.Empty, translatedPercent ?? string.Empty, Path.GetFileName(file)));
+            }
+        }
+
+        if (currentFile == null)
+        {
+            currentLanguage = DEFAULT_LANGUAGE;
+            strings = englishStrings;
+        }
+        Debug.Log($"[LOC] Language: {currentLanguage} ({strings.Count} strings, {availableLanguages.Count} languages available).");
+    }
+
+    private static Dictionary<string, string> ReadLanguageFile(string file)
+    {
+        Dictionary<string, string> result = new Dictionary<string, string>();
+        foreach (string line in File.ReadAllLines(file))
+        {
+            int comma = line.IndexOf(',');
+            if (comma <= 0)
+            {
+                continue;
+            }
+            string value = line.Substring(comma + 1).Trim();
+            if (value.Length >= 2 && value.StartsWith("\"") && value.EndsWith("\""))
+            {
+                value = value.Substring(1, value.Length - 2).Replace("\"\"", "\"");
+            }
+            result[line.Substring(0, comma).Trim()] = value.Replace("\\n", "\n");
+        }
+        return result;
+    }
+
+    private static void EnsureLoaded()
+    {
+        if (strings == null)
+        {
+            LoadLanguage();
+        }
+    }
+
+    public static string GetString(string key, params object[] args)
+    {
+        EnsureLoaded();
+        if (debugLogGetStringRequests)
+        {
+            Debug.Log("[LOC] GetString: " + key);
+        }
+        if (key == null)
+        {
+            return string.Empty;
+        }
+        if (!strings.TryGetValue(key, out string text) && !englishStrings.TryGetValue(key, out text))
+        {
+            text = key;
+        }
+        if (args == null || args.Length == 0)
+        {
+            return text;
+        }
+        try
+        {
+            return string.Format(text, args);
+        }
+        catch (FormatException)
+        {
+            return text;
+        }
+    }
+
+    public static string YesNoLocalized(bool yes)
+    {
+        return GetString(yes ? "general_yes" : "general_no");
+    }
+
+    public static string CurrentLanguage()
+    {
+        EnsureLoaded();
+        return currentLanguage;
+    }
+
+    public static bool IsJapanese()
+    {
+        return CurrentLanguage() == "Japanese";
+    }
+
+    public static List<AvailableLanguage> FullListOfAvailableLanguages()
+    {
+        EnsureLoaded();
+        return new List<AvailableLanguage>(availableLanguages);
+    }
+
+    public static bool IsRealLanguage(string languageNameEnglish)
+    {
+        return FullListOfAvailableLanguages().Exists(l => string.Equals(l.languageNameEnglish, languageNameEnglish, StringComparison.OrdinalIgnoreCase));
+    }
+
+    public static string GetLanguageLocalized(string languageNameEnglish)
+    {
+        AvailableLanguage language = FullListOfAvailableLanguages().Find(l => string.Equals(l.languageNameEnglish, languageNameEnglish, StringComparison.OrdinalIgnoreCase));
+        return language != null ? language.languageName : languageNameEnglish;
     }
 }

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public static class ColorHelper
+{
+    public static Color MultiplyAlpha(Color color, float factor)
+    {
+        return new Color(color.r, color.g, color.b, color.a * factor);
+    }
+
+    public static Color GetRandomColor()
+    {
+        return new Color(RandomHelper.RandomFloat01Inclusive(), RandomHelper.RandomFloat01Inclusive(), RandomHelper.RandomFloat01Inclusive(), 1f);
+    }
+}

@@ -1,0 +1,109 @@
+using System.Collections.Generic;
+
+public static class ListHelper
+{
+    public static bool AddIfNotContained<T>(List<T> list, T item)
+    {
+        if (list.Contains(item))
+        {
+            return false;
+        }
+        list.Add(item);
+        return true;
+    }
+
+    public static bool AddIfNotContainedAndNotNull<T>(List<T> list, T item)
+    {
+        return item != null && AddIfNotContained(list, item);
+    }
+
+    public static void AddIfNotNull<T>(List<T> list, params T[] items)
+    {
+        if (items == null)
+        {
+            return;
+        }
+        foreach (T item in items)
+        {
+            if (item != null)
+            {
+                list.Add(item);
+            }
+        }
+    }
+
+    public static void AddIfNotNullOrEmptyOrWhitespace(List<string> list, string item)
+    {
+        if (!string.IsNullOrWhiteSpace(item))
+        {
+            list.Add(item);
+        }
+    }
+
+    public static void AddRangeIfNotNullOrEmptyOrWhitespace(List<string> list, IEnumerable<string> items)
+    {
+        if (items == null)
+        {
+            return;
+        }
+        foreach (string item in items)
+        {
+            AddIfNotNullOrEmptyOrWhitespace(list, item);
+        }
+    }
+
+    /// <summary>
+    /// Removes the item (every occurrence if removeAll) and tells whether it was in the list.
+    /// </summary>
+    public static bool RemoveIfContained<T>(List<T> list, T item, bool removeAll = false)
+    {
+        if (list == null)
+        {
+            return false;
+        }
+        if (removeAll)
+        {
+            return list.RemoveAll(x => EqualityComparer<T>.Default.Equals(x, item)) > 0;
+        }
+        return list.Remove(item);
+    }
+
+    public static void TrimListToMax<T>(ref List<T> list, int max)
+    {
+        list ??= new List<T>();
+        if (list.Count > max)
+        {
+            list.RemoveRange(max, list.Count - max);
+        }
+    }
+
+    /// <summary>
+    /// Makes the list exactly count long: nulls become empty strings, missing entries are added
+    /// as empty strings.
+    /// </summary>
+    public static void FillStringListAndOverwriteNullOrEmptyWithEmptyStrings(ref List<string> list, int count)
+    {
+        list ??= new List<string>();
+        TrimListToMax(ref list, count);
+        for (int i = 0; i < list.Count; i++)
+        {
+            if (string.IsNullOrEmpty(list[i]))
+            {
+                list[i] = string.Empty;
+            }
+        }
+        while (list.Count < count)
+        {
+            list.Add(string.Empty);
+        }
+    }
+
+    public static T RandomItem<T>(List<T> list)
+    {
+        if (list == null || list.Count == 0)
+        {
+            return default;
+        }
+        return list[RandomHelper.RandomIntInclusive(0, list.Count - 1)];
+    }
+}

@@ -1,0 +1,152 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// Number helpers, callable as extensions on the value.
+/// </summary>
+public static class MathExtensions
+{
+    private const float DEFAULT_TOLERANCE = 0.00001f;
+
+    public static float Clamp01(this float f)
+    {
+        return ClampBetween(f, 0f, 1f);
+    }
+
+    public static float ClampPlusMinusOne(this float f)
+    {
+        return ClampBetween(f, -1f, 1f);
+    }
+
+    /// <summary>
+    /// NaN becomes min.
+    /// </summary>
+    public static float ClampBetween(this float f, float min, float max)
+    {
+        if (float.IsNaN(f) || f < min)
+        {
+            return min;
+        }
+        return f > max ? max : f;
+    }
+
+    public static float ClampBetween(this float f, MinMax range)
+    {
+        return ClampBetween(f, range.Min, range.Max);
+    }
+
+    public static int ClampBetween(this int f, int min, int max)
+    {
+        return f < min ? min : (f > max ? max : f);
+    }
+
+    /// <summary>
+    /// Clamps the value in place and tells whether it had to be changed.
+    /// </summary>
+    public static bool ClampBetweenAndCheck(ref int f, int min, int max)
+    {
+        int clamped = ClampBetween(f, min, max);
+        bool changed = clamped != f;
+        f = clamped;
+        return changed;
+    }
+
+    public static bool ClampBetweenAndCheck(ref float f, float min, float max)
+    {
+        float clamped = ClampBetween(f, min, max);
+        bool changed = clamped != f;
+        f = clamped;
+        return changed;
+    }
+
+    public static float Average(params float[] values)
+    {
+        if (values == null || values.Length == 0)
+        {
+            return 0f;
+        }
+        float sum = 0f;
+        foreach (float value in values)
+        {
+            sum += value;
+        }
+        return sum / values.Length;
+    }
+
+    /// <summary>
+    /// Maps value from the range [fromMin, fromMax] onto [toMin, toMax], extrapolating outside it.
+    /// </summary>
+    public static float Map(this float value, float fromMin, float fromMax, float toMin, float toMax)
+    {
+        if (fromMax == fromMin)
+        {
+            return toMin;
+        }
+        return toMin + (value - fromMin) * (toMax - toMin) / (fromMax - fromMin);
+    }
+
+    public static float MapAndClamp(this float value, float fromMin, float fromMax, float toMin, float toMax)
+    {
+        return ClampBetween(Map(value, fromMin, fromMax, toMin, toMax), Math.Min(toMin, toMax), Math.Max(toMin, toMax));
+    }
+
+    public static bool IsValidNumber(this float f)
+    {
+        return !float.IsNaN(f) && !float.IsInfinity(f);
+    }
+
+    public static bool IsValidNumberBetween(this float f, float min = 0f, float max = 1f)
+    {
+        return IsValidNumber(f) && f >= min && f <= max;
+    }
+
+    public static bool FloatEquals(this float a, float b, float tolerance = DEFAULT_TOLERANCE)
+    {
+        return Math.Abs(a - b) <= tolerance;
+    }
+
+    /// <summary>
+    /// Euler angles in degrees, each between -180 and 180.
+    /// </summary>
+    public static Vector3 QuaternionToEuler(Quaternion q)
+    {
+        return Make360AngleBetweenPlusMinus180(q.eulerAngles);
+    }
+
+    public static Quaternion EulerToQuaternion(Vector3 euler)
+    {
+        return Quaternion.Euler(euler);
+    }
+
+    public static Vector3 Make360AngleBetweenPlusMinus180(Vector3 angles)
+    {
+        return new Vector3(toPlusMinus180(angles.x), toPlusMinus180(angles.y), toPlusMinus180(angles.z));
+    }
+
+    private static float toPlusMinus180(float angle)
+    {
+        angle %= 360f;
+        if (angle > 180f)
+        {
+            angle -= 360f;
+        }
+        else if (angle < -180f)
+        {
+            angle += 360f;
+        }
+        return angle;
+    }
+
+    /// <summary>
+    /// Smooths each Euler angle towards the target, taking the short way around.
+    /// </summary>
+    public static Quaternion SmoothDampQuaternion(Quaternion current, Quaternion target, ref Vector3 velocity, float smoothTime)
+    {
+        Vector3 c = current.eulerAngles;
+        Vector3 t = target.eulerAngles;
+        return Quaternion.Euler(
+            Mathf.SmoothDampAngle(c.x, t.x, ref velocity.x, smoothTime),
+            Mathf.SmoothDampAngle(c.y, t.y, ref velocity.y, smoothTime),
+            Mathf.SmoothDampAngle(c.z, t.z, ref velocity.z, smoothTime));
+    }
+}

@@ -1,0 +1,2 @@
+// MinMax is the project's MinMaxValues under its other name.
+global using MinMax = MinMaxValues;

@@ -1,0 +1,9 @@
+using System.IO;
+
+public static class PathExtensions
+{
+    public static string GetRelativePath(string basePath, string path)
+    {
+        return Path.GetRelativePath(basePath, path);
+    }
+}
