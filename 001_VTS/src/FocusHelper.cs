@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public static class FocusHelper
+{
+    public static bool AppHasFocus => Application.isFocused;
+}

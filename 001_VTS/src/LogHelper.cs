@@ -1,0 +1,4 @@
+public static class LogHelper
+{
+    public const string VNetPrefix = "[VNet]";
+}

@@ -1,0 +1,4 @@
+public static class Logs
+{
+    public const string twitchInteractionLog = "[TwitchInteraction]";
+}
