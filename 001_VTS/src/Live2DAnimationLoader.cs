@@ -1,4 +1,5 @@
 using Live2D.Cubism.Framework.Json;
+using Live2D.Cubism.Framework.MotionFade;
 using System;
 using System.IO;
 using UnityEngine;
@@ -22,7 +23,7 @@ public static class Live2DAnimationLoader
             CubismMotion3Json motion3File = CubismMotion3Json.LoadFrom(
                 vNetAssetToLoadFrom == null ? IOHelper.ReadTextFile(animationPath) : IOHelper.ReadVNetAssetFileAsString(vNetAssetToLoadFrom, animationPath));
 
-            return new Live2DAnimation(animName, motion3File, motion3File.ToAnimationClip(false, false, false));
+            return new Live2DAnimation(animName, motion3File, motion3File.ToAnimationClip(false, false, false), CubismFadeMotionData.CreateInstance(motion3File, animName, motion3File.Meta.Duration), false);
         }
         catch (Exception e)
         {

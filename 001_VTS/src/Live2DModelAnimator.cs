@@ -557,7 +557,7 @@ public class Live2DModelAnimator : MonoBehaviour
         if (newModel != null)
         {
             availableVTSModels.Add(newModel, new LastKnownLive2DParamValues());
-            if (newModel.ModelType == VTubeStudioModel.VTSModelType.MainModel)
+            if (newModel.ModelType == VTubeStudioModelType.MainModel)
             {
                 mainModel = newModel;
             }

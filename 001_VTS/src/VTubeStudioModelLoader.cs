@@ -2,11 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Live2D.Cubism.Core;
+using Live2D.Cubism.Framework;
+using Live2D.Cubism.Framework.MotionFade;
+using Live2D.Cubism.Framework.Physics;
+using Live2D.Cubism.Framework.Raycasting;
 using UnityEngine;
 using UnityEngine.Events;
 
 /// <summary>
 /// Finds, loads, unloads and saves the VTS models (.vtube.json beside a .model3.json in the model folder).
+/// Loading reads the Live2D model through Live2DModelLoader and builds the VTubeStudioModel with its mixers.
 /// </summary>
 public class VTubeStudioModelLoader : SingletonMonoBehaviour<VTubeStudioModelLoader>
 {
@@ -15,7 +21,9 @@ public class VTubeStudioModelLoader : SingletonMonoBehaviour<VTubeStudioModelLoa
 
     public UnityEvent<ModelDefinitionJSON> modelLoadStarted;
     public UnityEvent<VTubeStudioModel> modelLoaded;
+    public UnityEvent<VTubeStudioModel> modelUnloaded;
     public Camera Live2DCamera;
+    public Live2DModelAnimator ModelAnimator;
 
     private static VTubeStudioModel mainModel;
     private static bool loadingMainModel;
@@ -57,6 +65,8 @@ public class VTubeStudioModelLoader : SingletonMonoBehaviour<VTubeStudioModelLoa
     {
         return !string.IsNullOrWhiteSpace(modelID) && modelID.Length <= 64 && modelID.All(char.IsLetterOrDigit);
     }
+
+    #region Saving
 
     public void SaveModel(ModelDefinitionJSON model)
     {
@@ -105,6 +115,10 @@ public class VTubeStudioModelLoader : SingletonMonoBehaviour<VTubeStudioModelLoa
             return false;
         }
     }
+
+    #endregion
+
+    #region Finding
 
     /// <summary>
     /// Every readable .vtube.json inside a subfolder of the model folder.
@@ -181,6 +195,10 @@ public class VTubeStudioModelLoader : SingletonMonoBehaviour<VTubeStudioModelLoa
             ?? all.FirstOrDefault(m => string.Equals(Path.GetFileName(m.FilePath), fileNameOrModelID, StringComparison.OrdinalIgnoreCase));
     }
 
+    #endregion
+
+    #region Loading and unloading
+
     public ModelLoadRequestResult LoadModelByFileNameOrModelIDIfPossibleAtThisMoment(string fileNameOrModelID, ModelLoadPositionType positionType)
     {
         ModelDefinitionJSON model = findModel(fileNameOrModelID);
@@ -194,7 +212,291 @@ public class VTubeStudioModelLoader : SingletonMonoBehaviour<VTubeStudioModelLoa
             return ModelLoadRequestResult.LoadingFailedBecauseConfigWindowsOpen;
         }
 
+        LoadModel(model, positionType);
         return ModelLoadRequestResult.LoadingStarted;
+    }
+
+    /// <summary>
+    /// Joined to the model selection's modelSelectedEvent.
+    /// </summary>
+    public void LoadModel(ModelDefinitionJSON model)
+    {
+        LoadModel(model, ModelLoadPositionType.LoadAtPreviousPositionForThisModel);
+    }
+
+    /// <summary>
+    /// Unloads the main model and loads the given one in its place. On failure no main model is left.
+    /// </summary>
+    public VTubeStudioModel LoadModel(ModelDefinitionJSON model, ModelLoadPositionType positionType)
+    {
+        if (model == null || loadingMainModel)
+        {
+            return null;
+        }
+
+        loadingMainModel = true;
+        Transform previous = mainModel != null ? mainModel.transform : null;
+        Vector3 previousPosition = previous != null ? previous.localPosition : Vector3.zero;
+        Quaternion previousRotation = previous != null ? previous.localRotation : Quaternion.identity;
+        Vector3 previousScale = previous != null ? previous.localScale : Vector3.one;
+
+        Debug.Log($"{LOG_TAG} Loading model \"{model.Name}\" from \"{model.FilePath}\".");
+        PlayerPrefs.SetString(IOHelper.LOADING_MODEL_PP_KEY, model.Name ?? string.Empty);
+        PlayerPrefs.SetString(IOHelper.LOADING_FILE_PP_KEY_MODEL, model.FileReferences?.Model ?? string.Empty);
+        PlayerPrefs.Save();
+
+        modelLoadStarted?.Invoke(model);
+        UnoadModelFast();
+        if (ModelAnimator != null)
+        {
+            ModelAnimator.NewMainModelLoadStarted();
+        }
+
+        VTubeStudioModel vtsModel = null;
+        try
+        {
+            vtsModel = buildModel(model, VTubeStudioModelType.MainModel, null);
+        }
+        finally
+        {
+            PlayerPrefs.DeleteKey(IOHelper.LOADING_MODEL_PP_KEY);
+            PlayerPrefs.DeleteKey(IOHelper.LOADING_FILE_PP_KEY_MODEL);
+            PlayerPrefs.Save();
+            loadingMainModel = false;
+        }
+
+        if (vtsModel == null)
+        {
+            return null;
+        }
+
+        Transform t = vtsModel.transform;
+        if (positionType == ModelLoadPositionType.LoadAtPositionOfCurrentlyLoadedModel && previous != null)
+        {
+            t.localPosition = previousPosition;
+            t.localRotation = previousRotation;
+            t.localScale = previousScale;
+        }
+        else if (positionType == ModelLoadPositionType.LoadAtPreviousPositionForThisModel && model.SavedModelPosition != null)
+        {
+            t.localPosition = model.SavedModelPosition.Position;
+            t.localRotation = model.SavedModelPosition.Rotation;
+            t.localScale = model.SavedModelPosition.Scale;
+        }
+
+        vtsModel.InitialPosition = t.localPosition;
+        vtsModel.CurrentPosition = t.localPosition;
+        mainModel = vtsModel;
+        vtsModel.ExpressionMixer.LoadPreviouslyActiveExpressions(vtsModel, false);
+        SaveModelNoLog(model);
+        Debug.Log($"{LOG_TAG} Loaded model \"{model.Name}\" with {vtsModel.Live2DModel.Parameters.Length} parameters.");
+        modelLoaded?.Invoke(vtsModel);
+        return vtsModel;
+    }
+
+    public static VTubeStudioModel LoadLive2DItem(ModelDefinitionJSON modelJSON, ItemMetadata itemInfo)
+    {
+        return buildModel(modelJSON, VTubeStudioModelType.ItemModel, itemInfo);
+    }
+
+    private static VTubeStudioModel buildModel(ModelDefinitionJSON json, VTubeStudioModelType type, ItemMetadata itemInfo)
+    {
+        string folder = Path.GetDirectoryName(json.FilePath);
+        string model3Path = Path.Combine(folder, json.FileReferences?.Model ?? string.Empty);
+        Live2DModelLoadResult result = Live2DModelLoader.LoadCubismModelFromModel3Json(model3Path, itemInfo?.VNetAsset);
+        if (result.result != Live2DModelLoadResult.Live2DModelLoadResultState.Success || result.model == null)
+        {
+            Debug.LogError($"{LOG_TAG} Failed to load model \"{json.Name}\": {result.result}. Missing files: {string.Join(", ", result.missingFiles)}. Missing folders: {string.Join(", ", result.missingFolders)}.");
+            return null;
+        }
+
+        json.ModelFolder = folder;
+        json.ItemSettings ??= new Live2DItemSettings();
+        json.ItemSettings.ItemInfo = itemInfo;
+        json.GeneralSettings ??= new GeneralSettings();
+        json.PhysicsSettings ??= new PhysicsSettings();
+        json.ModelPositionMovement ??= new ModelPositionMovement();
+        json.ParameterSettings ??= new List<ParameterSetting>();
+        json.PhysicsCustomizationSettings ??= new PhysicsCustomizationSettings();
+        json.ArtMeshDetails ??= new ArtMeshDetails();
+
+        CubismModel live2DModel = result.model;
+        GameObject go = live2DModel.gameObject;
+        go.AddComponent<CubismRaycaster>();
+        foreach (CubismDrawable drawable in live2DModel.Drawables)
+        {
+            drawable.gameObject.AddComponent<CubismRaycastable>().enabled = false;
+        }
+
+        VTubeStudioModel vtsModel = go.AddComponent<VTubeStudioModel>();
+        vtsModel.ModelType = type;
+        vtsModel.ModelJSON = json;
+        vtsModel.Live2DModel = live2DModel;
+        vtsModel.Live2DModelJson = result.json;
+        vtsModel.ValidPhysicsFile = result.validPhysicsFile;
+        vtsModel.BiggestTextureLength = result.biggestTextureLength;
+        vtsModel.ExpressionFolderPath = folder;
+        vtsModel.AnimationFolderPath = folder;
+        vtsModel.ModelDistanceScaleTransform = go.transform;
+        vtsModel.ModelRaycastCamera = Instance() != null ? Instance().Live2DCamera : null;
+        vtsModel.ModelAnimator = Instance() != null ? Instance().ModelAnimator : FindFirstObjectByType<Live2DModelAnimator>();
+
+        vtsModel.NamedParams = new Dictionary<string, CubismParameter>();
+        vtsModel.IndexedParameters = new Dictionary<string, int>();
+        for (int i = 0; i < live2DModel.Parameters.Length; i++)
+        {
+            vtsModel.NamedParams[live2DModel.Parameters[i].Id] = live2DModel.Parameters[i];
+            vtsModel.IndexedParameters[live2DModel.Parameters[i].Id] = i;
+        }
+
+        vtsModel.NamedParts = new Dictionary<string, CubismPart>();
+        foreach (CubismPart part in live2DModel.Parts)
+        {
+            vtsModel.NamedParts[part.Id] = part;
+        }
+
+        vtsModel.IndexedArtMeshes = new Dictionary<string, int>();
+        for (int i = 0; i < live2DModel.Drawables.Length; i++)
+        {
+            vtsModel.IndexedArtMeshes[live2DModel.Drawables[i].Id] = i;
+        }
+
+        vtsModel.Renderers = live2DModel.Drawables.Select(d => d.GetComponent<MeshRenderer>()).Where(r => r != null).ToList();
+        vtsModel.RepeatParameters = new List<string>();
+        vtsModel.ModelVolume = json.GeneralSettings.ModelVolume;
+        vtsModel.UsePhysics = json.PhysicsSettings.Use;
+        vtsModel.UseLegacyPhysics = json.PhysicsSettings.UseLegacyPhysics;
+        vtsModel.PhysicsStrength = json.PhysicsSettings.PhysicsStrength;
+        vtsModel.WindStrength = json.PhysicsSettings.WindStrength;
+        vtsModel.DraggingPhysicsStrength = json.PhysicsSettings.DraggingPhysicsStrength;
+        vtsModel.UsePositionMovement = json.ModelPositionMovement.Use;
+        vtsModel.PositionMovementMultiplier = new Vector3Int(json.ModelPositionMovement.X, json.ModelPositionMovement.Y, json.ModelPositionMovement.Z);
+        vtsModel.PhysicsMultipliers = IOHelper.DictFromJSONDict(json.PhysicsCustomizationSettings.PhysicsMultipliersPerPhysicsGroup);
+        vtsModel.WindMultipliers = IOHelper.DictFromJSONDict(json.PhysicsCustomizationSettings.WindMultipliersPerPhysicsGroup);
+        vtsModel.WorldSpacePhysicsMultipliers = IOHelper.DictFromJSONDict(json.PhysicsCustomizationSettings.DraggingPhysicsMultipliersPerPhysicsGroup);
+        vtsModel.LightingMultipliers = IOHelper.DictFromJSONDict(json.ArtMeshDetails.ArtMeshSceneLightingMultipliers);
+        vtsModel.ColorMultiplyScreenOverrides = new Dictionary<string, Tuple<Color, Color>>();
+
+        vtsModel.SmoothingFilters = new Dictionary<string, OneEuroFilter>();
+        foreach (ParameterSetting setting in json.ParameterSettings)
+        {
+            if (!string.IsNullOrEmpty(setting.OutputLive2D) && vtsModel.NamedParams.TryGetValue(setting.OutputLive2D, out CubismParameter parameter) && !vtsModel.SmoothingFilters.ContainsKey(setting.OutputLive2D))
+            {
+                float paramSize = Mathf.Abs(parameter.MaximumValue - parameter.MinimumValue);
+                vtsModel.SmoothingFilters.Add(setting.OutputLive2D, new OneEuroFilter(new OneEuroFilter.OneEuroParams(setting.Smoothing, paramSize)));
+            }
+        }
+
+        foreach (string axis in new[] { "X", "Y", "Z" })
+        {
+            int smoothing = axis == "X" ? json.ModelPositionMovement.SmoothingX : axis == "Y" ? json.ModelPositionMovement.SmoothingY : json.ModelPositionMovement.SmoothingZ;
+            vtsModel.SmoothingFilters[$"SpecialParameter-Face{axis}-Position"] = new OneEuroFilter(new OneEuroFilter.OneEuroParams(smoothing, 20f));
+        }
+
+        CubismPhysicsController physics = go.GetComponent<CubismPhysicsController>();
+        vtsModel.PhysicsOutputParameters = new List<CubismParameter>();
+        if (physics != null && physics.Rig != null)
+        {
+            physics.SetVTubeStudioModel(vtsModel);
+            foreach (CubismPhysicsOutput output in physics.Rig.SubRigs.SelectMany(s => s.Output))
+            {
+                if (output.DestinationId != null && vtsModel.NamedParams.TryGetValue(output.DestinationId, out CubismParameter parameter) && !vtsModel.PhysicsOutputParameters.Contains(parameter))
+                {
+                    vtsModel.PhysicsOutputParameters.Add(parameter);
+                }
+            }
+
+            PhysicsCustomization.SetPhysicsCustomizationForModel(vtsModel, type == VTubeStudioModelType.ItemModel);
+        }
+
+        vtsModel.BlinkController = go.AddComponent<CubismEyeBlinkController>();
+        vtsModel.BlinkInput = go.AddComponent<CubismAutoEyeBlinkInput>();
+
+        vtsModel.ParameterNameAndGroupInfo = go.AddComponent<ParameterFolderInfo>();
+        foreach (var group in result.json.DisplayInfo3Json.ParameterGroups)
+        {
+            vtsModel.ParameterNameAndGroupInfo.AddFolder(group);
+        }
+
+        vtsModel.ParameterNameAndGroupInfo.AddParameters(result.json.DisplayInfo3Json.Parameters, live2DModel.Parameters);
+
+        vtsModel.ParamStateController = go.AddComponent<ModelParamStateController>();
+        vtsModel.ParamStateController.Initialize(vtsModel, live2DModel);
+        vtsModel.AnimationMixer = go.AddComponent<Live2DAnimationMixer>();
+        vtsModel.AnimationMixer.InitializeForModel(vtsModel);
+        vtsModel.ExpressionMixer = go.AddComponent<Live2DExpressionMixer>();
+        vtsModel.ExpressionMixer.InitializeForModel(vtsModel);
+        vtsModel.ParamSoundTriggerManager = go.AddComponent<ModelParameterSoundManager>();
+        vtsModel.UserCustomizationHelper = go.AddComponent<UserCustomizationHelper>();
+
+        UpdateExpressionsForModel(vtsModel);
+        UpdateAnimationsForModel(vtsModel);
+
+        if (vtsModel.ModelAnimator != null)
+        {
+            vtsModel.ModelAnimator.UpdateModel(vtsModel);
+            if (json.FileReferences != null && !string.IsNullOrEmpty(json.FileReferences.IdleAnimation) && vtsModel.Animations.TryGetValue(json.FileReferences.IdleAnimation, out Live2DAnimation idle))
+            {
+                vtsModel.ModelAnimator.PlayAnimation(vtsModel, idle, Live2DAnimationType.IdleAnimation);
+            }
+        }
+
+        vtsModel.ParamSoundTriggerManager.LoadParameterSoundTriggers(vtsModel, type == VTubeStudioModelType.ItemModel);
+        return vtsModel;
+    }
+
+    /// <summary>
+    /// Reads every .exp3.json below the model's folder again, keyed by file name.
+    /// </summary>
+    public static void UpdateExpressionsForModel(VTubeStudioModel model)
+    {
+        if (model == null)
+        {
+            return;
+        }
+
+        VNetAssetShareResult asset = model.ModelJSON.ItemSettings?.ItemInfo?.VNetAsset;
+        model.Expressions = new Dictionary<string, Live2DExpression>();
+        foreach (string file in asset == null ? Live2DExpressionLoader.FindAllLive2DExpressions(model) : new string[0])
+        {
+            Live2DExpression expression = Live2DExpressionLoader.LoadCubismExpressionFromExp3Json(file, asset);
+            if (expression == null || model.Expressions.ContainsKey(expression.name))
+            {
+                continue;
+            }
+
+            expression.fullFilePathIncludingName = file;
+            expression.model = model;
+            expression.SyncParamsWithModel(model);
+            model.Expressions.Add(expression.name, expression);
+        }
+
+        if (model.ExpressionMixer != null)
+        {
+            model.ExpressionMixer.ExpressionsForModelWereUpdated();
+        }
+    }
+
+    /// <summary>
+    /// Reads every .motion3.json below the model's folder again, keyed by file name.
+    /// </summary>
+    public static void UpdateAnimationsForModel(VTubeStudioModel model)
+    {
+        if (model == null)
+        {
+            return;
+        }
+
+        VNetAssetShareResult asset = model.ModelJSON.ItemSettings?.ItemInfo?.VNetAsset;
+        model.Animations = new Dictionary<string, Live2DAnimation>();
+        foreach (string file in asset == null ? Live2DAnimationLoader.FindAllLive2DAnimations(model) : new string[0])
+        {
+            Live2DAnimation animation = Live2DAnimationLoader.LoadCubismAnimationFromMotion3Json(file, asset);
+            if (animation != null && !model.Animations.ContainsKey(animation.name))
+            {
+                model.Animations.Add(animation.name, animation);
+            }
+        }
     }
 
     public ModelUnloadRequestResult UnloadModelIfPossibleAtThisMoment()
@@ -209,6 +511,7 @@ public class VTubeStudioModelLoader : SingletonMonoBehaviour<VTubeStudioModelLoa
             return ModelUnloadRequestResult.UnloadingFailedBecauseConfigWindowsOpen;
         }
 
+        modelLoadStarted?.Invoke(null);
         UnoadModelFast();
         return ModelUnloadRequestResult.UnloadingStarted;
     }
@@ -220,24 +523,29 @@ public class VTubeStudioModelLoader : SingletonMonoBehaviour<VTubeStudioModelLoa
 
     public void UnoadModelFast()
     {
-        if (mainModel != null)
+        if (mainModel == null)
         {
-            Destroy(mainModel.gameObject);
+            mainModel = null;
+            return;
         }
 
+        VTubeStudioModel unloaded = mainModel;
         mainModel = null;
+        if (ModelAnimator != null)
+        {
+            ModelAnimator.NewMainModelLoadStarted();
+        }
+
+        modelUnloaded?.Invoke(unloaded);
+        Destroy(unloaded.gameObject);
+        Debug.Log($"{LOG_TAG} Unloaded model \"{unloaded.ModelJSON?.Name}\".");
     }
 
-    public static VTubeStudioModel LoadLive2DItem(ModelDefinitionJSON modelJSON, ItemMetadata itemInfo)
+    public void OnDestroy()
     {
-        return null;
+        mainModel = null;
+        loadingMainModel = false;
     }
 
-    public static void UpdateExpressionsForModel(VTubeStudioModel model)
-    {
-    }
-
-    public static void UpdateAnimationsForModel(VTubeStudioModel model)
-    {
-    }
+    #endregion
 }

@@ -60,6 +60,14 @@ namespace Live2D.Cubism.Framework.Json
             }
         }
 
+        [JsonIgnore]
+        public CubismDisplayInfo3Json DisplayInfo3Json
+        {
+            get { return displayInfo ??= CubismDisplayInfo3Json.LoadFrom(LoadReferencedAsset(typeof(string), FileReferences.DisplayInfo) as string) ?? new CubismDisplayInfo3Json(); }
+        }
+
+        private CubismDisplayInfo3Json displayInfo;
+
         public static CubismModel3Json LoadAtPath(string assetPath, LoadAssetAtPathHandler loadAssetAtPath)
         {
             string text = loadAssetAtPath(typeof(string), assetPath) as string;
@@ -89,8 +97,7 @@ namespace Live2D.Cubism.Framework.Json
             }
 
             Texture2D[] modelTextures = Textures;
-            CubismDisplayInfo3Json displayInfo = CubismDisplayInfo3Json.LoadFrom(LoadReferencedAsset(typeof(string), FileReferences.DisplayInfo) as string)
-                ?? new CubismDisplayInfo3Json();
+            CubismDisplayInfo3Json displayInfo = DisplayInfo3Json;
 
             string modelName = Path.GetFileName(AssetPath);
             modelName = modelName.EndsWith(".model3.json", StringComparison.OrdinalIgnoreCase) ? modelName.Substring(0, modelName.Length - ".model3.json".Length) : modelName;

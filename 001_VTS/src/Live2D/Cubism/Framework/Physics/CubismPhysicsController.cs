@@ -301,7 +301,7 @@ namespace Live2D.Cubism.Framework.Physics
             {
                 // The thread is not joined, so unloading is not held up. It may still finish one
                 // evaluation afterwards.
-                if (vtsModel.ModelType == VTubeStudioModel.VTS_MODEL_TYPE.LIVE2D)
+                if (vtsModel.ModelType == VTubeStudioModelType.MainModel)
                     stopPhysicsThread(joinThread: false);
             }
         }
