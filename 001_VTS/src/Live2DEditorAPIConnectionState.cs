@@ -1,0 +1,9 @@
+namespace VTS.Core
+{
+    public enum Live2DEditorAPIConnectionState
+    {
+        Disconnected,
+        Connecting,
+        Connected
+    }
+}
