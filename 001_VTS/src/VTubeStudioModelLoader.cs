@@ -428,6 +428,7 @@ public class VTubeStudioModelLoader : SingletonMonoBehaviour<VTubeStudioModelLoa
         vtsModel.ExpressionMixer.InitializeForModel(vtsModel);
         vtsModel.ParamSoundTriggerManager = go.AddComponent<ModelParameterSoundManager>();
         vtsModel.UserCustomizationHelper = go.AddComponent<UserCustomizationHelper>();
+        go.AddComponent<CubismTextureReplacer>();
 
         UpdateExpressionsForModel(vtsModel);
         UpdateAnimationsForModel(vtsModel);
