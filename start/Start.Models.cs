@@ -1,0 +1,29 @@
+// The models part of the start: the model loader with its camera and animator, the parameter sources the animator
+// reads, and the model selection, which loads the last model at its Start when "remember last model" is set.
+using UnityEngine;
+
+public static partial class Program
+{
+    static partial void StartModels()
+    {
+        Create<SpecialParameters>();
+        Create<AnimationWindowLive2DParameterOverride>();
+        Live2DModelAnimator animator = Create<Live2DModelAnimator>();
+
+        VTubeStudioModelLoader loader = Create<VTubeStudioModelLoader>();
+        loader.Live2DCamera = new GameObject("Live2D Camera").AddComponent<Camera>();
+        loader.ModelAnimator = animator;
+
+        VTubeStudioModelSelection selection = Create<VTubeStudioModelSelection>();
+        selection.vtsModelLoader = loader;
+        selection.initialVTSModelCreator = Object.FindFirstObjectByType<InitialVTSModelCreator>() ?? selection.initialVTSModelCreator;
+        selection.modelSelectedEvent.AddListener(loader.LoadModel);
+        loader.modelLoaded.AddListener(selection.ModelLoaded);
+
+        PhysicsCustomization physicsCustomization = Create<PhysicsCustomization>();
+        physicsCustomization.ModelLoader = loader;
+        loader.modelLoaded.AddListener(physicsCustomization.ModelLoaded);
+
+        Log("models folder: " + IOHelper.GetModelFolderPath());
+    }
+}
