@@ -131,6 +131,8 @@ namespace UnityEngine
         public T[] GetComponentsInParent<T>(bool includeInactive) => go.GetComponentsInParent<T>(includeInactive);
         public void GetComponentsInParent<T>(bool includeInactive, List<T> results) => go.GetComponentsInParent(includeInactive, results);
         public Component[] GetComponentsInParent(Type type, bool includeInactive = false) => go.GetComponentsInParent(type, includeInactive);
+
+        public void SendMessage(string methodName, object value, SendMessageOptions options) => go.SendMessage(methodName, value, options);
     }
 
     public partial class Behaviour : Component
@@ -223,6 +225,17 @@ namespace UnityEngine
             }
             Invoke(c, m, args.Length == 0 ? null : args);
             return true;
+        }
+
+        internal static bool Send(Component c, string name, object value)
+        {
+            MethodInfo m = Find(c.GetType(), name, 1);
+            if (m != null && (value == null || m.GetParameters()[0].ParameterType.IsInstanceOfType(value)))
+            {
+                Invoke(c, m, new[] { value });
+                return true;
+            }
+            return Call(c, name);
         }
 
         internal static void Invoke(Component c, MethodInfo m, object[] args)

@@ -322,6 +322,19 @@ namespace UnityEngine
         public Component[] GetComponentsInParent(Type type, bool includeInactive = false) =>
             SelfAndAncestors(includeInactive).SelectMany(g => g.components).Where(type.IsInstanceOfType).ToArray();
 
+        public void SendMessage(string methodName, object value, SendMessageOptions options)
+        {
+            bool received = false;
+            foreach (Component c in components.ToArray())
+            {
+                received |= Messages.Send(c, methodName, value);
+            }
+            if (!received && options == SendMessageOptions.RequireReceiver)
+            {
+                Debug.LogError("SendMessage " + methodName + " has no receiver!");
+            }
+        }
+
         // --- destruction ---
 
         internal override void DestroyNow()
