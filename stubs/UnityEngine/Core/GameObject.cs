@@ -59,17 +59,17 @@ namespace UnityEngine
 
         internal void SetActiveRaw(bool value) => active = value;
 
-        public void SetActive(bool value)
+        public void SetActive(bool state)
         {
-            if (value == active || destroyed)
+            if (state == active || destroyed)
             {
                 return;
             }
             bool was = activeInHierarchy;
-            active = value;
+            active = state;
             if (was != activeInHierarchy)
             {
-                PropagateActive(value);
+                PropagateActive(state);
             }
         }
 
