@@ -186,6 +186,12 @@ namespace UnityEngine
             colors32 = inColors.ToArray();
         }
 
+        public void GetNormals(List<Vector3> result)
+        {
+            result.Clear();
+            result.AddRange(normals);
+        }
+
         public void SetNormals(List<Vector3> inNormals)
         {
             normals = inNormals.ToArray();

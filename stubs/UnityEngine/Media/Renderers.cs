@@ -275,6 +275,7 @@ namespace UnityEngine
         public int numCornerVertices { get; set; }
         public LineAlignment alignment { get; set; }
         public LineTextureMode textureMode { get; set; }
+        public bool generateLightingData { get; set; }
 
         public int positionCount
         {
