@@ -201,6 +201,7 @@ namespace UnityEngine
             public Vector3 position { get { return v.Get(Vector3.zero); } set { v.Set(value); } }
             public Vector3 rotation { get { return v.Get(Vector3.zero); } set { v.Set(value); } }
             public Vector3 scale { get { return v.Get(Vector3.one); } set { v.Set(value); } }
+            public Vector3 boxThickness { get { return v.Get(Vector3.zero); } set { v.Set(value); } }
         }
 
         public partial struct SizeOverLifetimeModule
@@ -210,6 +211,12 @@ namespace UnityEngine
             public bool enabled { get { return v.Get(false); } set { v.Set(value); } }
             public MinMaxCurve size { get { return v.Get<MinMaxCurve>(1f); } set { v.Set(value); } }
             public float sizeMultiplier { get { return v.Get(1f); } set { v.Set(value); } }
+            public MinMaxCurve x { get { return v.Get<MinMaxCurve>(1f); } set { v.Set(value); } }
+            public MinMaxCurve y { get { return v.Get<MinMaxCurve>(1f); } set { v.Set(value); } }
+            public MinMaxCurve z { get { return v.Get<MinMaxCurve>(1f); } set { v.Set(value); } }
+            public float xMultiplier { get { return v.Get(1f); } set { v.Set(value); } }
+            public float yMultiplier { get { return v.Get(1f); } set { v.Set(value); } }
+            public float zMultiplier { get { return v.Get(1f); } set { v.Set(value); } }
             public bool separateAxes { get { return v.Get(false); } set { v.Set(value); } }
         }
 
@@ -232,6 +239,9 @@ namespace UnityEngine
             public MinMaxCurve x { get { return v.Get<MinMaxCurve>(0f); } set { v.Set(value); } }
             public MinMaxCurve y { get { return v.Get<MinMaxCurve>(0f); } set { v.Set(value); } }
             public MinMaxCurve z { get { return v.Get<MinMaxCurve>(0f); } set { v.Set(value); } }
+            public float xMultiplier { get { return v.Get(1f); } set { v.Set(value); } }
+            public float yMultiplier { get { return v.Get(1f); } set { v.Set(value); } }
+            public float zMultiplier { get { return v.Get(1f); } set { v.Set(value); } }
             public ParticleSystemSimulationSpace space { get { return v.Get(ParticleSystemSimulationSpace.Local); } set { v.Set(value); } }
         }
 
@@ -242,6 +252,10 @@ namespace UnityEngine
             public bool enabled { get { return v.Get(false); } set { v.Set(value); } }
             public MinMaxCurve strength { get { return v.Get<MinMaxCurve>(1f); } set { v.Set(value); } }
             public float strengthMultiplier { get { return v.Get(1f); } set { v.Set(value); } }
+            public MinMaxCurve strengthX { get { return v.Get<MinMaxCurve>(1f); } set { v.Set(value); } }
+            public MinMaxCurve strengthY { get { return v.Get<MinMaxCurve>(1f); } set { v.Set(value); } }
+            public MinMaxCurve strengthZ { get { return v.Get<MinMaxCurve>(1f); } set { v.Set(value); } }
+            public bool separateAxes { get { return v.Get(false); } set { v.Set(value); } }
             public float frequency { get { return v.Get(0.5f); } set { v.Set(value); } }
             public MinMaxCurve scrollSpeed { get { return v.Get<MinMaxCurve>(0f); } set { v.Set(value); } }
             public bool damping { get { return v.Get(true); } set { v.Set(value); } }

@@ -274,11 +274,11 @@ namespace UnityEngine.Rendering.PostProcessing
             {
                 if (instance == null && sharedProfile != null)
                 {
-                    instance = CreateInstance<PostProcessProfile>();
+                    instance = ScriptableObject.CreateInstance<PostProcessProfile>();
                     instance.name = sharedProfile.name;
                     foreach (PostProcessEffectSettings s in sharedProfile.settings)
                     {
-                        PostProcessEffectSettings copy = (PostProcessEffectSettings)CreateInstance(s.GetType());
+                        PostProcessEffectSettings copy = (PostProcessEffectSettings)ScriptableObject.CreateInstance(s.GetType());
                         copy.name = s.name;
                         copy.active = s.active;
                         List<ParameterOverride> from = new List<ParameterOverride>(s.parameters);
