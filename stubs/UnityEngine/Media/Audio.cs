@@ -373,6 +373,12 @@ namespace UnityEngine
 
         public static event AudioConfigurationChangeHandler OnAudioConfigurationChanged;
 
+        static AudioSettings()
+        {
+            AudioConfiguration initial = configuration;
+            EngineHost.Resetting += () => configuration = initial;
+        }
+
         public static int outputSampleRate { get { return configuration.sampleRate; } }
         public static AudioSpeakerMode driverCapabilities { get { return AudioSpeakerMode.Stereo; } }
         public static AudioSpeakerMode speakerMode { get { return configuration.speakerMode; } set { configuration.speakerMode = value; } }

@@ -11,6 +11,15 @@ namespace UnityEngine
         internal static readonly Dictionary<int, object> globals = new Dictionary<int, object>();
         private static readonly HashSet<string> globalKeywords = new HashSet<string>();
 
+        static Shader()
+        {
+            EngineHost.Resetting += () =>
+            {
+                globals.Clear();
+                globalKeywords.Clear();
+            };
+        }
+
         public int maximumLOD { get; set; } = -1;
         public int renderQueue { get; set; } = 2000;
         public bool isSupported { get { return true; } }

@@ -251,7 +251,12 @@ namespace UnityEngine
             }
         }
 
-        internal static void ResetStandIn()
+        static RenderTexture()
+        {
+            EngineHost.Resetting += ResetStandIn;
+        }
+
+        private static void ResetStandIn()
         {
             temporaryPool.Clear();
             active = null;

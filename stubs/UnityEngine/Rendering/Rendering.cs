@@ -225,6 +225,11 @@ namespace UnityEngine.Rendering
     {
         private static readonly List<AsyncGPUReadbackRequest.State> pending = new List<AsyncGPUReadbackRequest.State>();
 
+        static AsyncGPUReadback()
+        {
+            EngineHost.Resetting += pending.Clear;
+        }
+
         private static AsyncGPUReadbackRequest Start(Texture src, object target, Delegate callback)
         {
             int w = src != null ? src.width : 0;
