@@ -75,8 +75,38 @@ namespace UnityEngine
 
     public partial class Material : Object
     {
-        private readonly Dictionary<int, object> values = new Dictionary<int, object>();
-        private readonly HashSet<string> keywords = new HashSet<string>();
+        private Dictionary<int, object> valueStore = new Dictionary<int, object>();
+        private HashSet<string> keywordStore = new HashSet<string>();
+        private Material storeOwner;
+
+        // Instantiate copies a material member-wise; the copy takes its own property tables on first use.
+        private Dictionary<int, object> values
+        {
+            get
+            {
+                Own();
+                return valueStore;
+            }
+        }
+
+        private HashSet<string> keywords
+        {
+            get
+            {
+                Own();
+                return keywordStore;
+            }
+        }
+
+        private void Own()
+        {
+            if (!ReferenceEquals(storeOwner, this))
+            {
+                valueStore = new Dictionary<int, object>(valueStore);
+                keywordStore = new HashSet<string>(keywordStore);
+                storeOwner = this;
+            }
+        }
         private int queue = -1;
 
         public Shader shader { get; set; }

@@ -8,7 +8,27 @@ namespace UnityEngine
 {
     public partial class Texture2D : Texture
     {
-        private Color32[] pixels;
+        private Color32[] pixelStore;
+        private Texture2D pixelOwner;
+
+        // Instantiate copies a texture member-wise; the copy takes its own pixel array on first use.
+        private Color32[] pixels
+        {
+            get
+            {
+                if (!ReferenceEquals(pixelOwner, this))
+                {
+                    pixelStore = (Color32[])pixelStore?.Clone();
+                    pixelOwner = this;
+                }
+                return pixelStore;
+            }
+            set
+            {
+                pixelStore = value;
+                pixelOwner = this;
+            }
+        }
         private static Texture2D white;
         private static Texture2D black;
 
