@@ -75,12 +75,21 @@ namespace UnityEngine
             return clip;
         }
 
-        // Decodes PCM WAV (8/16/24/32-bit integer or 32-bit float) the way the engine's file loader would; other data gives null.
+        // Decodes PCM WAV (8/16/24/32-bit integer or 32-bit float) the way the engine's file loader would. Ogg Vorbis and
+        // MP3 give a silent clip of the file's length, channels and rate (no decoder here); other data gives null.
         internal static AudioClip FromFileBytes(string name, byte[] bytes)
         {
-            if (bytes == null || bytes.Length < 44 || System.Text.Encoding.ASCII.GetString(bytes, 0, 4) != "RIFF" || System.Text.Encoding.ASCII.GetString(bytes, 8, 4) != "WAVE")
+            if (bytes == null || bytes.Length < 44)
             {
                 return null;
+            }
+            if (System.Text.Encoding.ASCII.GetString(bytes, 0, 4) == "OggS")
+            {
+                return FromOgg(name, bytes);
+            }
+            if (System.Text.Encoding.ASCII.GetString(bytes, 0, 4) != "RIFF" || System.Text.Encoding.ASCII.GetString(bytes, 8, 4) != "WAVE")
+            {
+                return FromMp3(name, bytes);
             }
             int pos = 12, format = 0, ch = 0, rate = 0, bits = 0;
             while (pos + 8 <= bytes.Length)
@@ -122,6 +131,61 @@ namespace UnityEngine
                 pos = body + len + (len & 1);
             }
             return null;
+        }
+
+        private static AudioClip FromOgg(string name, byte[] b)
+        {
+            int id = IndexOf(b, "\u0001vorbis", 0);
+            if (id < 0 || id + 16 > b.Length)
+            {
+                return null;
+            }
+            int ch = b[id + 11];
+            int rate = BitConverter.ToInt32(b, id + 12);
+            long granule = -1;
+            for (int p = IndexOf(b, "OggS", 0); p >= 0 && p + 14 <= b.Length; p = IndexOf(b, "OggS", p + 4))
+            {
+                granule = Math.Max(granule, BitConverter.ToInt64(b, p + 6));
+            }
+            return ch > 0 && rate > 0 && granule > 0 ? Create(name, (int)Math.Min(granule, int.MaxValue / ch), ch, rate, false) : null;
+        }
+
+        private static AudioClip FromMp3(string name, byte[] b)
+        {
+            int[] rates1 = { 32, 40, 48, 56, 64, 80, 96, 112, 128, 160, 192, 224, 256, 320 };
+            int[] rates2 = { 8, 16, 24, 32, 40, 48, 56, 64, 80, 96, 112, 128, 144, 160 };
+            int p = 0;
+            if (b[0] == 'I' && b[1] == 'D' && b[2] == '3')
+            {
+                p = 10 + (b[6] << 21 | b[7] << 14 | b[8] << 7 | b[9]);
+            }
+            long samples = 0;
+            int rate = 0, ch = 0;
+            while (p + 4 <= b.Length)
+            {
+                int version = (b[p + 1] >> 3) & 3, layer = (b[p + 1] >> 1) & 3, brIndex = b[p + 2] >> 4, srIndex = (b[p + 2] >> 2) & 3;
+                if (b[p] != 0xFF || (b[p + 1] & 0xE0) != 0xE0 || version == 1 || layer != 1 || brIndex == 0 || brIndex == 15 || srIndex == 3)
+                {
+                    if (samples > 0)
+                    {
+                        break;
+                    }
+                    p++;
+                    continue;
+                }
+                bool mpeg1 = version == 3;
+                rate = (mpeg1 ? new[] { 44100, 48000, 32000 } : new[] { 22050, 24000, 16000 })[srIndex] / (version == 0 ? 2 : 1);
+                ch = (b[p + 3] >> 6) == 3 ? 1 : 2;
+                int bitrate = (mpeg1 ? rates1 : rates2)[brIndex - 1] * 1000;
+                p += (mpeg1 ? 144 : 72) * bitrate / rate + ((b[p + 2] >> 1) & 1);
+                samples += mpeg1 ? 1152 : 576;
+            }
+            return samples > 0 ? Create(name, (int)samples, ch, rate, false) : null;
+        }
+
+        private static int IndexOf(byte[] data, string ascii, int from)
+        {
+            return from >= data.Length ? -1 : data.AsSpan(from).IndexOf(System.Text.Encoding.ASCII.GetBytes(ascii)) is int i && i >= 0 ? from + i : -1;
         }
 
         public bool GetData(float[] data, int offsetSamples)
