@@ -172,7 +172,7 @@ namespace UnityEngine
                 return 0;
             }
             uint crc = 0xFFFFFFFFu;
-            foreach (char ch in name)
+            foreach (byte ch in System.Text.Encoding.UTF8.GetBytes(name))
             {
                 crc ^= ch;
                 for (int k = 0; k < 8; k++)
