@@ -373,6 +373,7 @@ namespace UnityEngine
             Application.ClearEvents();
             PlayerPrefs.Unload();
             Resources.Clear();
+            SceneFill.ClearBlanks();
             Time.ResetClock();
             StepSeconds = -1f;
             QuitRequested = false;

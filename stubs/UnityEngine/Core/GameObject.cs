@@ -174,10 +174,15 @@ namespace UnityEngine
                 return null;
             }
             bool isTransform = typeof(Transform).IsAssignableFrom(componentType);
+            List<Component> blanks = isTransform || SceneFill.IsVendor(componentType) ? null : SceneFill.TakeBlanks(componentType);
             Component c = AddComponentRaw(componentType);
             if (!isTransform)
             {
                 SceneFill.Fill(c);
+                if (blanks?.Count > 0)
+                {
+                    SceneFill.Relink(blanks, c);
+                }
                 if (activeInHierarchy)
                 {
                     c.RunAwake();

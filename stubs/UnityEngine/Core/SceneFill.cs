@@ -4,10 +4,10 @@
 // class → new (its fields filled too, depth 7). A field typed as one of the project's own components gets the live
 // object of that type, else a new blank one on a new GameObject. A GameObject or other component field (engine or
 // outside package) gets a new blank scene object. "Own" = not in a stand-in vendor namespace (VendorRoots).
+// When the start later adds the real component of a type that got a blank, the blank gives way (TakeBlanks/Relink).
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
 using System.Reflection;
 using UnityEngine.Events;
 
@@ -175,8 +175,47 @@ namespace UnityEngine
             {
                 return null;
             }
-            return Creating(t, () => new GameObject(t.Name).AddComponent(t));
+            object blank = Creating(t, () => new GameObject(t.Name).AddComponent(t));
+            if (blank is Component made && !IsVendor(t))
+            {
+                blanks.Add(made);
+            }
+            return blank;
         }
+
+        // A blank stand-in of one of the project's components gives way when the start adds the real one: the blank
+        // is destroyed and the references to it are pointed at the new component, as if the scene had linked them.
+        static readonly List<Component> blanks = new List<Component>();
+
+        internal static List<Component> TakeBlanks(Type t)
+        {
+            List<Component> taken = blanks.FindAll(b => b.GetType() == t && !b.destroyed);
+            blanks.RemoveAll(b => b.destroyed || b.GetType() == t);
+            foreach (Component b in taken)
+            {
+                b.gameObject.DestroyNow();
+            }
+            return taken;
+        }
+
+        internal static void Relink(List<Component> old, Component replacement)
+        {
+            foreach (GameObject go in GameObject.all.ToArray())
+            {
+                foreach (Component c in go.components)
+                {
+                    foreach (FieldInfo f in SerializedFields(c.GetType()))
+                    {
+                        if (f.FieldType.IsInstanceOfType(replacement) && f.GetValue(c) is Component v && old.Contains(v))
+                        {
+                            f.SetValue(c, replacement);
+                        }
+                    }
+                }
+            }
+        }
+
+        internal static void ClearBlanks() => blanks.Clear();
 
         static object Creating(Type t, Func<object> make)
         {
