@@ -275,17 +275,23 @@ namespace UnityEngine
             }
         }
 
-        // Runs frames at about 60 per second until Application.Quit (or maxFrames); returns the frames run.
+        // Runs frames at Application.targetFrameRate (else about 60) per second until Application.Quit (or maxFrames); returns the frames run.
         public static int RunUntilQuit(int maxFrames = -1)
         {
             int ran = 0;
             var pace = Stopwatch.StartNew();
+            double next = 0;
             while (!QuitRequested && (maxFrames < 0 || ran < maxFrames))
             {
                 RunFrame();
                 ran++;
-                double wait = ran / 60.0 - pace.Elapsed.TotalSeconds;
-                if (wait > 0 && StepSeconds < 0f)
+                next += 1.0 / (Application.targetFrameRate > 0 ? Application.targetFrameRate : 60);
+                double wait = next - pace.Elapsed.TotalSeconds;
+                if (wait < -0.25)
+                {
+                    next = pace.Elapsed.TotalSeconds;
+                }
+                else if (wait > 0 && StepSeconds < 0f)
                 {
                     Thread.Sleep(TimeSpan.FromSeconds(wait));
                 }

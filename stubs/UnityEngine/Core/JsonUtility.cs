@@ -104,9 +104,9 @@ namespace UnityEngine
             {
                 return t.GetArrayRank() == 1 && Serializable(t.GetElementType());
             }
-            if (t.IsGenericType)
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
             {
-                return t.GetGenericTypeDefinition() == typeof(List<>) && Serializable(t.GetGenericArguments()[0]);
+                return Serializable(t.GetGenericArguments()[0]);
             }
             if (t.IsValueType && t.Namespace == "UnityEngine")
             {
