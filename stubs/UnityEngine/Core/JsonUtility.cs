@@ -118,7 +118,8 @@ namespace UnityEngine
 
         static readonly JsonSerializerSettings settings = new JsonSerializerSettings
         {
-            ContractResolver = new FieldsOnlyResolver(),
+            ContractResolver = new FieldsOnlyResolver { IgnoreSerializableInterface = true },
+            ConstructorHandling = ConstructorHandling.AllowNonPublicDefaultConstructor,
             ObjectCreationHandling = ObjectCreationHandling.Replace,
             MissingMemberHandling = MissingMemberHandling.Ignore,
             ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
