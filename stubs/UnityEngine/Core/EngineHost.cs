@@ -24,7 +24,6 @@ namespace UnityEngine
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal static readonly List<Invocation> invokes = new List<Invocation>();
         static readonly List<(Object obj, float at)> pendingDestroy = new List<(Object, float)>();
-        static readonly System.Collections.Concurrent.ConcurrentQueue<Action> posted = new System.Collections.Concurrent.ConcurrentQueue<Action>();
         static double lastFrameClock;
         static float fixedAccumulator;
 
@@ -85,11 +84,6 @@ namespace UnityEngine
             }
         }
 
-        // Runs the action on the main thread at the start of the next frame (stand-ins finishing work off the main thread).
-        public static void Post(Action action) => posted.Enqueue(action);
-
-        public static bool IsMainThread => Thread.CurrentThread == MainThread;
-
         internal static void Track(Component c)
         {
             lock (tracked)
@@ -131,11 +125,6 @@ namespace UnityEngine
             Time.deltaTime = delta * Time.timeScale;
             Time.time += Time.deltaTime;
             Time.smoothDeltaTime = Time.smoothDeltaTime == 0f ? Time.deltaTime : Time.smoothDeltaTime * 0.8f + Time.deltaTime * 0.2f;
-
-            while (posted.TryDequeue(out Action action))
-            {
-                Safe(action, null);
-            }
 
             Component[] list;
             lock (tracked)
@@ -385,7 +374,6 @@ namespace UnityEngine
             }
             coroutines.Clear();
             invokes.Clear();
-            posted.Clear();
             GameObject.all.Clear();
             Transform.roots.Clear();
             Application.ClearEvents();
