@@ -41,32 +41,18 @@ namespace UnityEngine
         public static event LogCallback logMessageReceivedThreaded;
         public static event Action quitting;
         public static event Func<bool> wantsToQuit;
-        public static event Action<bool> focusChanged;
-        public static event Action unloading;
-        public static event Action lowMemory;
-        public static event Action<string> deepLinkActivated;
 
         public static string dataPath { get; internal set; } = "Data";
         public static string streamingAssetsPath { get; internal set; } = ".";
         public static string persistentDataPath { get; internal set; } = "Persistent";
         public static string temporaryCachePath { get; internal set; } = "Temp";
-        public static string consoleLogPath => System.IO.Path.Combine(persistentDataPath, "Player.log");
-        public static string absoluteURL => "";
         public static bool isEditor => false;
         public static bool isPlaying => true;
         public static bool isFocused => true;
-        public static bool isBatchMode => false;
-        public static bool isMobilePlatform => false;
-        public static bool isConsolePlatform => false;
-        public static bool genuine => true;
-        public static bool genuineCheckAvailable => false;
         public static string version => "1.0.0";
         public static string unityVersion => "2022.3.0f1";
-        public static string identifier => "com.DefaultCompany.VTS";
         public static string productName => "VTS";
         public static string companyName => "DefaultCompany";
-        public static string buildGUID => "";
-        public static string cloudProjectId => "";
         public static RuntimePlatform platform => RuntimePlatform.WindowsPlayer;
         public static SystemLanguage systemLanguage => SystemLanguage.English;
         public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
@@ -95,20 +81,7 @@ namespace UnityEngine
             Console.WriteLine("[Application.OpenURL] " + url);
         }
 
-        public static bool CanStreamedLevelBeLoaded(string levelName) => true;
-
-        public static bool HasUserAuthorization(UserAuthorization mode) => true;
-
-        public static AsyncOperation RequestUserAuthorization(UserAuthorization mode)
-        {
-            var op = new AsyncOperation();
-            op.Finish();
-            return op;
-        }
-
         internal static void RaiseQuitting() => quitting?.Invoke();
-
-        internal static void RaiseFocus(bool focus) => focusChanged?.Invoke(focus);
 
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {
@@ -124,18 +97,9 @@ namespace UnityEngine
             logMessageReceivedThreaded = null;
             quitting = null;
             wantsToQuit = null;
-            focusChanged = null;
-            unloading = null;
-            lowMemory = null;
-            deepLinkActivated = null;
             runInBackground = true;
             targetFrameRate = -1;
         }
     }
 
-    public enum UserAuthorization
-    {
-        WebCam = 1,
-        Microphone = 2
-    }
 }

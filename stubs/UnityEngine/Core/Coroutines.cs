@@ -260,8 +260,4 @@ namespace UnityEngine
         }
     }
 
-    public partial class ResourceRequest : AsyncOperation
-    {
-        public Object asset { get; internal set; }
-    }
 }

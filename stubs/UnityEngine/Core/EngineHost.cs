@@ -325,7 +325,6 @@ namespace UnityEngine
 
         public static void SendApplicationFocus(bool focus)
         {
-            Application.RaiseFocus(focus);
             foreach (Component c in LiveComponents())
             {
                 Messages.Call(c, "OnApplicationFocus", focus);

@@ -23,14 +23,6 @@ namespace UnityEngine
         // The project's own layers (its settings) are given the next free user layer when first named.
         static readonly List<string> names = new List<string> { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "" };
 
-        public static string LayerToName(int layer)
-        {
-            lock (names)
-            {
-                return layer >= 0 && layer < names.Count ? names[layer] : "";
-            }
-        }
-
         public static int NameToLayer(string layerName)
         {
             if (string.IsNullOrEmpty(layerName))
@@ -47,20 +39,6 @@ namespace UnityEngine
                 }
                 return index;
             }
-        }
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (string n in layerNames)
-            {
-                int layer = NameToLayer(n);
-                if (layer >= 0)
-                {
-                    mask |= 1 << layer;
-                }
-            }
-            return mask;
         }
     }
 }
@@ -103,14 +81,6 @@ namespace UnityEngine.Assertions
             }
         }
 
-        public static void IsNull(object value, string message = null)
-        {
-            if (!(value is Object o ? o == null : value == null))
-            {
-                Fail("Value was not Null", message);
-            }
-        }
-
         public static void IsNotNull(object value, string message = null)
         {
             if (value is Object o ? o == null : value == null)
@@ -127,13 +97,6 @@ namespace UnityEngine.Assertions
             }
         }
 
-        public static void AreNotEqual<T>(T expected, T actual, string message = null)
-        {
-            if (Equals(expected, actual))
-            {
-                Fail("Values are equal: " + actual, message);
-            }
-        }
     }
 }
 

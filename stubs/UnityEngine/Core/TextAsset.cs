@@ -49,32 +49,6 @@ namespace UnityEngine
 
         public static T Load<T>(string path) where T : Object => Load(path) as T;
 
-        public static T[] LoadAll<T>(string path) where T : Object
-        {
-            var found = new List<T>();
-            foreach (var pair in registered)
-            {
-                if ((pair.Key == path || pair.Key.StartsWith(path.TrimEnd('/') + "/") || path == "") && pair.Value is T t && t != null)
-                {
-                    found.Add(t);
-                }
-            }
-            return found.ToArray();
-        }
-
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object
-        {
-            var request = new ResourceRequest { asset = Load<T>(path) };
-            request.Finish();
-            return request;
-        }
-
-        public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.FindObjectsOfType<T>(true);
-
-        public static void UnloadAsset(Object assetToUnload)
-        {
-        }
-
         public static AsyncOperation UnloadUnusedAssets()
         {
             var op = new AsyncOperation();
