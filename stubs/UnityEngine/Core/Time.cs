@@ -19,7 +19,6 @@ namespace UnityEngine
             internal set => dt = value;
         }
         public static float unscaledTime { get; internal set; }
-        public static double unscaledTimeAsDouble => unscaledTime;
         public static float unscaledDeltaTime
         {
             get => inFixed ? fixedDt : unscaledDt;
@@ -27,20 +26,15 @@ namespace UnityEngine
         }
         public static float smoothDeltaTime { get; internal set; }
         public static float fixedTime { get; internal set; }
-        public static float fixedUnscaledTime { get; internal set; }
         public static float fixedDeltaTime
         {
             get => fixedDt;
             set => fixedDt = value > 0f ? value : 0.0001f;
         }
-        public static float fixedUnscaledDeltaTime => fixedDt;
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
-        public static int renderedFrameCount => frameCount;
         public static float timeSinceLevelLoad => time - levelLoadTime;
-        public static bool inFixedTimeStep => inFixed;
-        public static int captureFramerate { get; set; }
         internal static float levelLoadTime;
 
         public static double realtimeSinceStartupAsDouble =>
@@ -52,7 +46,7 @@ namespace UnityEngine
         {
             clock.Restart();
             stepped = 0;
-            time = unscaledTime = fixedTime = fixedUnscaledTime = levelLoadTime = 0f;
+            time = unscaledTime = fixedTime = levelLoadTime = 0f;
             dt = unscaledDt = smoothDeltaTime = 0f;
             fixedDt = 0.02f;
             timeScale = 1f;
