@@ -159,9 +159,9 @@ namespace UnityEngine
         void ReplaceTransform()
         {
             Transform old = transform;
-            components.Remove(old);
+            RemoveRef(components, old);
             var rt = (RectTransform)CreateComponent(typeof(RectTransform));
-            components.Remove(rt);
+            RemoveRef(components, rt);
             components.Insert(0, rt);
             rt.TakeOver(old);
             old.Unregister();
@@ -194,7 +194,7 @@ namespace UnityEngine
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
-        internal void RemoveComponent(Component c) => components.Remove(c);
+        internal void RemoveComponent(Component c) => RemoveRef(components, c);
 
         public Component GetComponent(Type type)
         {
@@ -350,7 +350,7 @@ namespace UnityEngine
             }
             DestroyTree();
             transform.SetParentRaw(null);
-            Transform.roots.Remove(transform);
+            RemoveRef(Transform.roots, transform);
         }
 
         void DestroyTree()
@@ -359,14 +359,14 @@ namespace UnityEngine
             {
                 child.gameObject.DestroyTree();
                 child.gameObject.Unregister();
-                all.Remove(child.gameObject);
+                RemoveRef(all, child.gameObject);
             }
             foreach (Component c in components.ToArray())
             {
                 c.DestroyComponent();
             }
             Unregister();
-            all.Remove(this);
+            RemoveRef(all, this);
         }
 
         // --- static find ---

@@ -85,6 +85,16 @@ namespace UnityEngine
 
         public static implicit operator bool(Object o) => !IsNull(o);
 
+        // Object.Equals follows "==" (destroyed objects equal null), so the engine's own lists remove by reference.
+        internal static void RemoveRef<T>(List<T> list, T item) where T : Object
+        {
+            int index = list.FindIndex(x => ReferenceEquals(x, item));
+            if (index >= 0)
+            {
+                list.RemoveAt(index);
+            }
+        }
+
         internal void Unregister()
         {
             destroyed = true;

@@ -206,7 +206,7 @@ namespace UnityEngine
                 {
                     foreach (FieldInfo f in SerializedFields(c.GetType()))
                     {
-                        if (f.FieldType.IsInstanceOfType(replacement) && f.GetValue(c) is Component v && old.Contains(v))
+                        if (f.FieldType.IsInstanceOfType(replacement) && f.GetValue(c) is Component v && old.Exists(b => ReferenceEquals(b, v)))
                         {
                             f.SetValue(c, replacement);
                         }

@@ -57,7 +57,7 @@ namespace UnityEngine
 
         internal void SetParentRaw(Transform p)
         {
-            SiblingList.Remove(this);
+            RemoveRef(SiblingList, this);
             parentT = p;
             if (!destroyed)
             {
@@ -75,10 +75,10 @@ namespace UnityEngine
         internal virtual void TakeOver(Transform old)
         {
             CopyLocalFrom(old);
-            roots.Remove(this);
+            RemoveRef(roots, this);
             parentT = old.parentT;
             List<Transform> siblings = SiblingList;
-            int index = siblings.IndexOf(old);
+            int index = siblings.FindIndex(t => ReferenceEquals(t, old));
             if (index >= 0)
             {
                 siblings[index] = this;
@@ -172,12 +172,12 @@ namespace UnityEngine
             return current;
         }
 
-        public int GetSiblingIndex() => SiblingList.IndexOf(this);
+        public int GetSiblingIndex() => SiblingList.FindIndex(t => ReferenceEquals(t, this));
 
         public void SetSiblingIndex(int index)
         {
             List<Transform> siblings = SiblingList;
-            siblings.Remove(this);
+            RemoveRef(siblings, this);
             siblings.Insert(Math.Clamp(index, 0, siblings.Count), this);
         }
 
