@@ -154,7 +154,7 @@ namespace UnityEngine
             inHandler = true;
             try
             {
-                Application.RaiseLog(text, stackTrace ?? new StackTrace(3, true).ToString(), type);
+                Application.RaiseLog(text, stackTrace ?? CallerStack(), type);
             }
             catch (Exception)
             {
@@ -163,6 +163,28 @@ namespace UnityEngine
             {
                 inHandler = false;
             }
+        }
+
+        // The caller's stack in the engine's "Type:Method () (at file:line)" form, without the logging frames.
+        static string CallerStack()
+        {
+            var text = new System.Text.StringBuilder();
+            foreach (StackFrame frame in new StackTrace(2, true).GetFrames())
+            {
+                System.Reflection.MethodBase method = frame.GetMethod();
+                Type type = method?.DeclaringType;
+                if (type == null || type == typeof(Debug) || typeof(ILogHandler).IsAssignableFrom(type))
+                {
+                    continue;
+                }
+                text.Append(type.FullName).Append(':').Append(method.Name).Append(" ()");
+                if (frame.GetFileName() != null)
+                {
+                    text.Append(" (at ").Append(frame.GetFileName()).Append(':').Append(frame.GetFileLineNumber()).Append(')');
+                }
+                text.Append('\n');
+            }
+            return text.ToString();
         }
 
         public static void Log(object message) => unityLogger.Log(LogType.Log, message);
