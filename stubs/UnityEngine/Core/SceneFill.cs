@@ -98,7 +98,7 @@ namespace UnityEngine
                     {
                         continue;
                     }
-                    object value = NewValue(f.FieldType, references);
+                    object value = NewValue(f.FieldType, references, f.Name);
                     if (value != null)
                     {
                         f.SetValue(target, value);
@@ -111,7 +111,7 @@ namespace UnityEngine
             }
         }
 
-        static object NewValue(Type t, bool references)
+        static object NewValue(Type t, bool references, string fieldName)
         {
             if (t == typeof(string))
             {
@@ -149,7 +149,7 @@ namespace UnityEngine
             }
             if (t == typeof(GameObject))
             {
-                return new GameObject("GameObject");
+                return new GameObject(fieldName);
             }
             if (typeof(ScriptableObject).IsAssignableFrom(t) && !t.IsAbstract)
             {
@@ -161,7 +161,7 @@ namespace UnityEngine
             }
             if (t == typeof(Component) || t == typeof(Transform))
             {
-                return new GameObject("GameObject").transform;
+                return new GameObject(fieldName).transform;
             }
             if (!IsVendor(t))
             {
