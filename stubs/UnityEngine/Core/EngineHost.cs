@@ -322,22 +322,6 @@ namespace UnityEngine
             }
         }
 
-        public static void SendApplicationFocus(bool focus)
-        {
-            foreach (Component c in LiveComponents())
-            {
-                Messages.Call(c, "OnApplicationFocus", focus);
-            }
-        }
-
-        public static void SendApplicationPause(bool pause)
-        {
-            foreach (Component c in LiveComponents())
-            {
-                Messages.Call(c, "OnApplicationPause", pause);
-            }
-        }
-
         static void DestroyAll()
         {
             lock (pendingDestroy)
