@@ -7,6 +7,11 @@ public static class ColorHelper
         return new Color(color.r, color.g, color.b, color.a * factor);
     }
 
+    public static Color WithAlpha(this Color color, float alpha)
+    {
+        return new Color(color.r, color.g, color.b, alpha);
+    }
+
     public static Color GetRandomColor()
     {
         return new Color(RandomHelper.RandomFloat01Inclusive(), RandomHelper.RandomFloat01Inclusive(), RandomHelper.RandomFloat01Inclusive(), 1f);
