@@ -9,11 +9,5 @@ namespace UnityEngine.EventSystems
         }
 
         public EventSystem eventSystem { get; }
-
-        public GameObject selectedObject
-        {
-            get { return eventSystem != null ? eventSystem.currentSelectedGameObject : null; }
-            set { eventSystem?.SetSelectedGameObject(value); }
-        }
     }
 }

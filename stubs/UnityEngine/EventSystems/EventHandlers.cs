@@ -54,14 +54,4 @@ namespace UnityEngine.EventSystems
     {
         void OnScroll(PointerEventData eventData);
     }
-
-    public interface ISelectHandler : IEventSystemHandler
-    {
-        void OnSelect(BaseEventData eventData);
-    }
-
-    public interface IDeselectHandler : IEventSystemHandler
-    {
-        void OnDeselect(BaseEventData eventData);
-    }
 }

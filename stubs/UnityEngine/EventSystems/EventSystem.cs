@@ -1,4 +1,4 @@
-// Stand-in for the engine's EventSystem (UnityEngine.EventSystems): keeps the selection; no pointer device, so raycasts find nothing.
+// Stand-in for the engine's EventSystem (UnityEngine.EventSystems): no pointer device, so raycasts find nothing.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -20,10 +20,6 @@ namespace UnityEngine.EventSystems
             set { s_Current = value; }
         }
 
-        public GameObject currentSelectedGameObject { get; private set; }
-
-        public bool alreadySelecting { get; private set; }
-
         protected virtual void OnEnable()
         {
             if (s_Current == null)
@@ -38,32 +34,6 @@ namespace UnityEngine.EventSystems
             {
                 s_Current = null;
             }
-        }
-
-        public void SetSelectedGameObject(GameObject selected)
-        {
-            if (alreadySelecting || selected == currentSelectedGameObject)
-            {
-                return;
-            }
-            alreadySelecting = true;
-            var data = new BaseEventData(this);
-            if (currentSelectedGameObject != null)
-            {
-                foreach (var handler in currentSelectedGameObject.GetComponents<IDeselectHandler>())
-                {
-                    handler.OnDeselect(data);
-                }
-            }
-            currentSelectedGameObject = selected;
-            if (selected != null)
-            {
-                foreach (var handler in selected.GetComponents<ISelectHandler>())
-                {
-                    handler.OnSelect(data);
-                }
-            }
-            alreadySelecting = false;
         }
 
         public bool IsPointerOverGameObject()

@@ -19,13 +19,5 @@ namespace UnityEngine.EventSystems
         public Vector2 delta { get; set; }
 
         public InputButton button { get; set; }
-
-        public int pointerId { get; set; }
-
-        public int clickCount { get; set; }
-
-        public GameObject pointerEnter { get; set; }
-
-        public GameObject pointerPress { get; set; }
     }
 }

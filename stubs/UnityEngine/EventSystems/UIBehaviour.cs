@@ -3,9 +3,5 @@ namespace UnityEngine.EventSystems
 {
     public abstract partial class UIBehaviour : MonoBehaviour
     {
-        public virtual bool IsActive()
-        {
-            return isActiveAndEnabled;
-        }
     }
 }

@@ -18,12 +18,9 @@ namespace UnityEngine.Networking
             get { return received == null ? null : Encoding.UTF8.GetString(received).TrimStart('\uFEFF'); }
         }
 
-        public bool isDone { get; private set; }
-
         internal virtual void Receive(byte[] bytes)
         {
             received = bytes;
-            isDone = true;
         }
 
         public virtual void Dispose()

@@ -1,11 +1,10 @@
-// Stand-in for the engine's Button (UnityEngine.UI): a click (code or pointer) invokes onClick when interactable.
+// Stand-in for the engine's Button (UnityEngine.UI): a click is onClick.Invoke(); nothing is drawn.
 using System;
 using UnityEngine.Events;
-using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public partial class Button : Selectable, IPointerClickHandler
+    public partial class Button : Selectable
     {
         [Serializable]
         public partial class ButtonClickedEvent : UnityEvent
@@ -19,14 +18,6 @@ namespace UnityEngine.UI
         {
             get { return m_OnClick; }
             set { m_OnClick = value; }
-        }
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable())
-            {
-                m_OnClick.Invoke();
-            }
         }
     }
 }

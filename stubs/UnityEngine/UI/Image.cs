@@ -1,23 +1,9 @@
-// Stand-in for the engine's Image (UnityEngine.UI): keeps sprite, fill and type; nothing is drawn.
+// Stand-in for the engine's Image (UnityEngine.UI): keeps sprite and fill; nothing is drawn.
 namespace UnityEngine.UI
 {
     public partial class Image : MaskableGraphic
     {
-        public enum Type
-        {
-            Simple,
-            Sliced,
-            Tiled,
-            Filled
-        }
-
         private Sprite m_Sprite;
-
-        [SerializeField]
-        private Type m_Type = Type.Simple;
-
-        [SerializeField]
-        private bool m_PreserveAspect;
 
         [SerializeField]
         private float m_FillAmount = 1f;
@@ -33,18 +19,6 @@ namespace UnityEngine.UI
                     SetAllDirty();
                 }
             }
-        }
-
-        public Type type
-        {
-            get { return m_Type; }
-            set { m_Type = value; }
-        }
-
-        public bool preserveAspect
-        {
-            get { return m_PreserveAspect; }
-            set { m_PreserveAspect = value; }
         }
 
         public float fillAmount

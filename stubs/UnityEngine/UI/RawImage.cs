@@ -1,12 +1,9 @@
-// Stand-in for the engine's RawImage (UnityEngine.UI): keeps texture and UV rectangle; nothing is drawn.
+// Stand-in for the engine's RawImage (UnityEngine.UI): keeps its texture; nothing is drawn.
 namespace UnityEngine.UI
 {
     public partial class RawImage : MaskableGraphic
     {
         private Texture m_Texture;
-
-        [SerializeField]
-        private Rect m_UVRect = new Rect(0f, 0f, 1f, 1f);
 
         public Texture texture
         {
@@ -22,12 +19,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public Rect uvRect
-        {
-            get { return m_UVRect; }
-            set { m_UVRect = value; }
-        }
-
         public override Texture mainTexture
         {
             get { return m_Texture != null ? m_Texture : base.mainTexture; }
@@ -37,7 +28,7 @@ namespace UnityEngine.UI
         {
             if (m_Texture != null && rectTransform != null)
             {
-                rectTransform.sizeDelta = new Vector2(m_Texture.width * uvRect.width, m_Texture.height * uvRect.height);
+                rectTransform.sizeDelta = new Vector2(m_Texture.width, m_Texture.height);
             }
         }
     }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Selectable (UnityEngine.UI): base of the interactive controls; keeps interactable and selection.
+// Stand-in for the engine's Selectable (UnityEngine.UI): base of the interactive controls; keeps interactable.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -12,19 +12,6 @@ namespace UnityEngine.UI
         {
             get { return m_Interactable; }
             set { m_Interactable = value; }
-        }
-
-        public virtual bool IsInteractable()
-        {
-            return m_Interactable && isActiveAndEnabled;
-        }
-
-        public virtual void Select()
-        {
-            if (EventSystem.current != null && !EventSystem.current.alreadySelecting)
-            {
-                EventSystem.current.SetSelectedGameObject(gameObject);
-            }
         }
     }
 }
