@@ -3,5 +3,9 @@ namespace UnityEngine.EventSystems
 {
     public abstract partial class UIBehaviour : MonoBehaviour
     {
+        public virtual bool IsActive()
+        {
+            return isActiveAndEnabled;
+        }
     }
 }

@@ -20,6 +20,11 @@ namespace UnityEngine
 
         public static Vector2 mouseScrollDelta { get; set; }
 
+        public static int touchCount
+        {
+            get { return 0; }
+        }
+
         public static DeviceOrientation deviceOrientation { get; set; } = DeviceOrientation.Unknown;
 
         public static bool GetKey(KeyCode key)

@@ -14,5 +14,7 @@ namespace UnityEngine
         public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
 
         public float scaleFactor { get; set; } = 1f;
+
+        public Camera worldCamera { get; set; }
     }
 }

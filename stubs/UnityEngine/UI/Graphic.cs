@@ -57,6 +57,11 @@ namespace UnityEngine.UI
             get { return transform as RectTransform; }
         }
 
+        public Canvas canvas
+        {
+            get { return GetComponentInParent<Canvas>(); }
+        }
+
         public CanvasRenderer canvasRenderer
         {
             get { return GetComponent<CanvasRenderer>(); }
