@@ -1,7 +1,7 @@
 // Stand-in for Lean GUI's LeanDrag (Lean.Gui), in the project's extended form: pointer drags move
 // a drag end position kept inside HorizontalMin/Max and VerticalMin/Max (when min <= max); the
 // owner reads it with DragTargetPos and moves the rect itself. Drag starts/ends (DragStartedStopped)
-// and clicks that are not drags (Clicked) are sent to the widget set with SetWidget.
+// and clicks that are not drags (Clicked) are passed to the widget set with SetWidget.
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -117,7 +117,7 @@ namespace Lean.Gui
         {
             if (widget != null)
             {
-                widget.SendMessage(method, value, SendMessageOptions.DontRequireReceiver);
+                widget.GetType().GetMethod(method)?.Invoke(widget, new[] { value });
             }
         }
     }

@@ -1,5 +1,5 @@
 // Stand-in for Lean GUI's LeanHover (Lean.Gui), in the project's extended form: tracks whether a
-// pointer is over the object and sends hover starts/ends (HoverStartedStopped) to the widget set
+// pointer is over the object and passes hover starts/ends (HoverStartedStopped) to the widget set
 // with SetWidget.
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -39,7 +39,7 @@ namespace Lean.Gui
         {
             if (widget != null)
             {
-                widget.SendMessage("HoverStartedStopped", started, SendMessageOptions.DontRequireReceiver);
+                widget.GetType().GetMethod("HoverStartedStopped")?.Invoke(widget, new object[] { started });
             }
         }
     }
