@@ -7,9 +7,9 @@ namespace Lean.Gui
 {
     public partial class LeanWindowCloser : MonoBehaviour
     {
-        private static readonly List<LeanWindow> WindowOrder = new List<LeanWindow>();
+        private static readonly List<LeanToggle> WindowOrder = new List<LeanToggle>();
 
-        public static void Register(LeanWindow window)
+        public static void Register(LeanToggle window)
         {
             WindowOrder.RemoveAll(w => w == null || !w.On || w == window);
             WindowOrder.Add(window);
