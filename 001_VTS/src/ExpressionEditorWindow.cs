@@ -12,7 +12,6 @@ using Lean.Gui;
 using System.Collections;
 using System.Collections.Generic;
 using Colors;
-using Live2D.Cubism.Framework.Expression;
 
 public class ExpressionEditorWindow : AutoScaleWindow, IEnhancedScrollerDelegate
 {

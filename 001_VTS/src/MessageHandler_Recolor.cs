@@ -1,4 +1,3 @@
-using Live2D.Cubism.Framework.MouthMovement;
 using Mirror;
 using System.Collections.Generic;
 using System.Linq;

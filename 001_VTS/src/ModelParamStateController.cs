@@ -3,11 +3,9 @@ using Live2D.Cubism.Core;
 using System;
 using System.Linq;
 using Cubism = Live2D.Cubism.Core;
-using Live2D.Cubism.Framework.LookAt;
 using UnityEngine.Events;
 using Live2D.Cubism.Framework;
 using UnityEngine;
-using Live2D.Cubism.Framework.MouthMovement;
 using UnityEngine.Serialization;
 
 

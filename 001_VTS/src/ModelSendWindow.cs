@@ -1,6 +1,5 @@
 using UnityEngine;
 using Lean.Gui;
-using VTS.Common.Extensions;
 
 /// <summary>
 /// Progress popup for sending a model; it only rescales while its LeanWindow is on.

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
-using VTS.Common.Extensions;
-using static CustomModelManager;
 
 
 /// <summary>

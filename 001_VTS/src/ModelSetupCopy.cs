@@ -5,9 +5,7 @@ using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
 using Live2D.Cubism.Core;
-using Live2D.Cubism.Framework.Expression;
 using Live2D.Cubism.Framework.Physics;
-using Live2D.Cubism.Framework.Motion;
 using Live2D.Cubism.Rendering;
 using InfoWindowNamespace;
 

@@ -1,7 +1,5 @@
 using Live2D.Cubism.Core;
-using Live2D.Cubism.Framework.Expression;
 using Live2D.Cubism.Framework.Json;
-using Live2D.Cubism.Framework.Motion;
 using Mirror;
 using System;
 using System.Linq;

@@ -8,8 +8,8 @@ using UnityEngine.UI;
 using VTS;
 using VTS.Animations;
 using VTS.Core;
-using static VTube.Helpers.ExpEditorData;
-using static VTube.Helpers.ItemSelectionProxy;
+using static ExpEditorData;
+using static ItemSelectionProxy;
 
 /// <summary>
 /// Editor for one parameter's or folder's customization: hidden flag, space-after, folder icon and

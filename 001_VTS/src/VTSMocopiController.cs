@@ -4,7 +4,6 @@ using UnityEngine;
 using TMPro;
 using Lean.Gui;
 using Live2D.Cubism.Core;
-using Live2D.Cubism.Framework.MouthMovement;
 using InfoWindowNamespace;
 
 public class VTSMocopiController : SingletonMonoBehaviour<VTSMocopiController>

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Live2D.Cubism.Core;
 using Live2D.Cubism.Rendering;
 using UnityEngine;
-using Live2D.Cubism.Framework.MouseEvent;
 
 /// <summary>
 /// Desktop-only click raycaster for the loaded model.
