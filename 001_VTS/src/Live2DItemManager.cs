@@ -1,4 +1,3 @@
-using Live2DCubismCore;
 using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;

@@ -1,4 +1,3 @@
-using WELNERIX.VTUBE.MODEL;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Live2D.Cubism.Core;
 using UnityEngine;
-using AutoSetup;
+using static AutoSetup;
 using static Live2DParamNames;
 
 /// <summary>
