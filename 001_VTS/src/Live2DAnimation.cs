@@ -69,20 +69,20 @@ public class Live2DAnimation
                 // length is about zero, since no playback time could reach them.
                 if (customEvent.Time >= 0f && customEvent.Time <= length && length > 0.0001f)
                 {
-                    string data = customEvent.Value.Trim().ReplaceNewlinesWithSingleSpace().Trim();
+                    string eventData = customEvent.Value.Trim().ReplaceNewlinesWithSingleSpace().Trim();
                     float time = Mathf.Clamp(customEvent.Time, 0f, length);
                     string anim = name.Trim();
 
                     // Custom data equal to the start or end marker, in any letter case, is
                     // rejected so listeners can't confuse it with the built-in boundary events.
                     if (!StringHelper.IsNullOrEmptyOrWhitespace(anim) && anim.Length >= 1 &&
-                        !data.Equals(Live2DAnimation.ANIM_START_EVENT, StringComparison.InvariantCultureIgnoreCase) &&
-                        !data.Equals(Live2DAnimation.ANIM_END_EVENT, StringComparison.InvariantCultureIgnoreCase))
+                        !eventData.Equals(Live2DAnimation.ANIM_START_EVENT, StringComparison.InvariantCultureIgnoreCase) &&
+                        !eventData.Equals(Live2DAnimation.ANIM_END_EVENT, StringComparison.InvariantCultureIgnoreCase))
                     {
-                        events.Add(new Live2DAnimationEvent(animationEventIDCounter++, data, time, length, false, false, anim));
+                        events.Add(new Live2DAnimationEvent(animationEventIDCounter++, eventData, time, length, false, false, anim));
 
                         if (logCustomEvents)
-                            Debug.Log($"{LOG_TAG} Added custom animation event at time {time} seconds with data \"{data}\".");
+                            Debug.Log($"{LOG_TAG} Added custom animation event at time {time} seconds with data \"{eventData}\".");
                     }
                 }
             }
