@@ -6,7 +6,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using VTS;
-using VTS.Animations;
 using VTS.Core;
 using static ExpEditorData;
 using static ItemSelectionProxy;
