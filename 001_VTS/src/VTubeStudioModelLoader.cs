@@ -393,10 +393,12 @@ public class VTubeStudioModelLoader : SingletonMonoBehaviour<VTubeStudioModelLoa
             vtsModel.SmoothingFilters[$"SpecialParameter-Face{axis}-Position"] = new OneEuroFilter(new OneEuroFilter.OneEuroParams(smoothing, 20f));
         }
 
-        CubismPhysicsController physics = go.GetComponent<CubismPhysicsController>();
         vtsModel.PhysicsOutputParameters = new List<CubismParameter>();
-        if (physics != null && physics.Rig != null)
+        string physics3Json = result.validPhysicsFile ? result.json.Physics3Json : null;
+        if (physics3Json != null)
         {
+            CubismPhysicsController physics = go.AddComponent<CubismPhysicsController>();
+            physics.Initialize(CubismPhysicsRig.FromPhysics3Json(physics3Json));
             physics.SetVTubeStudioModel(vtsModel);
             foreach (CubismPhysicsOutput output in physics.Rig.SubRigs.SelectMany(s => s.Output))
             {

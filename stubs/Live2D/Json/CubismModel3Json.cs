@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Live2D.Cubism.Core;
-using Live2D.Cubism.Framework.Physics;
 using Live2D.Cubism.Framework.UserData;
 using Live2D.Cubism.Rendering;
 using Newtonsoft.Json;
@@ -68,6 +67,14 @@ namespace Live2D.Cubism.Framework.Json
 
         private CubismDisplayInfo3Json displayInfo;
 
+        private string physics3Json;
+
+        [JsonIgnore]
+        public string Physics3Json
+        {
+            get { return physics3Json ??= LoadReferencedAsset(typeof(string), FileReferences.Physics) as string; }
+        }
+
         public static CubismModel3Json LoadAtPath(string assetPath, LoadAssetAtPathHandler loadAssetAtPath)
         {
             string text = loadAssetAtPath(typeof(string), assetPath) as string;
@@ -97,6 +104,7 @@ namespace Live2D.Cubism.Framework.Json
             }
 
             Texture2D[] modelTextures = Textures;
+            _ = Physics3Json;
             CubismDisplayInfo3Json displayInfo = DisplayInfo3Json;
 
             string modelName = Path.GetFileName(AssetPath);
@@ -175,12 +183,6 @@ namespace Live2D.Cubism.Framework.Json
                         target.gameObject.AddComponent<CubismUserDataTag>().Value = entry.Value;
                     }
                 }
-            }
-
-            string physics = LoadReferencedAsset(typeof(string), FileReferences.Physics) as string;
-            if (physics != null)
-            {
-                root.AddComponent<CubismPhysicsController>().Initialize(CubismPhysicsRig.FromPhysics3Json(physics));
             }
 
             return model;

@@ -3,6 +3,7 @@
 using System;
 using System.Linq;
 using Newtonsoft.Json.Linq;
+using UnityEngine;
 
 namespace Live2D.Cubism.Framework.Physics
 {
@@ -11,7 +12,7 @@ namespace Live2D.Cubism.Framework.Physics
     {
         public CubismPhysicsSubRig[] SubRigs = new CubismPhysicsSubRig[0];
 
-        public CubismPhysicsController Controller { get; set; }
+        public MonoBehaviour Controller { get; set; }
 
         public static CubismPhysicsRig FromPhysics3Json(string physics3Json)
         {

@@ -1,6 +1,7 @@
 // Stand-in for the Live2D Cubism SDK's CubismPhysicsSubRig (Live2D.Cubism.Framework.Physics) as the program's
 // physics customisation uses it: one physics group with its strength, wind and world-space multipliers.
 using System;
+using UnityEngine;
 
 namespace Live2D.Cubism.Framework.Physics
 {
@@ -32,9 +33,9 @@ namespace Live2D.Cubism.Framework.Physics
         public CubismPhysicsRig Rig;
 
         [NonSerialized]
-        public ItemMovementTracker MovementTracker;
+        public MonoBehaviour MovementTracker;
 
         [NonSerialized]
-        public VTubeStudioModel VTSModel;
+        public MonoBehaviour VTSModel;
     }
 }
