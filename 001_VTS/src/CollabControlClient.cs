@@ -1,3 +1,4 @@
+using VTS;
 using System;
 using System.Collections;
 using System.Collections.Generic;

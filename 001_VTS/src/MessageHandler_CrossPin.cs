@@ -1,6 +1,5 @@
 using UnityEngine;
 using Mirror;
-using VTS.Models;
 
 public class MessageHandler_CrossPin : VNetSingletonMonoBehaviour<MessageHandler_CrossPin>
 {

@@ -1,3 +1,4 @@
+using VTS;
 using UnityEngine; // Debug.Log
 using Mirror;
 

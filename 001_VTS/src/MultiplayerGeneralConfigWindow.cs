@@ -8,10 +8,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Utils;
-using Valve.VR;
-using static HotkeyActions.MappableActionSet;
-using static SDK.VTubeStudioSDK;
 
 /// <summary>
 /// Settings window for collab sessions. Each row's GenericData holds the ConfigManager key of its

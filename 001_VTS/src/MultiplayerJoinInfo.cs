@@ -2,7 +2,6 @@ using Live2D.Cubism.Core;
 using Mirror;
 using TMPro;
 using UnityEngine;
-using Utils;
 
 /// <summary>
 /// Join dialog. OK allows asset sharing for this session; Cancel stops the collab and exits.

@@ -10,8 +10,6 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Globalization;
-using VTS.Steam;
-using ExtensionMethods;
 using Steamworks;
 using uLipSync;
 using UnityEngine.Rendering.PostProcessing;

@@ -1,5 +1,4 @@
 using System;
-using VTS.Live2D.Netcode;
 
 [Serializable]
 public class UploadingOrUploadedVNetItem

@@ -1,4 +1,3 @@
-using WELNERIX.VTUBE.MODEL;
 using Live2D.Cubism.Core;
 using Mirror;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using WELNERIX.VTUBE.MODEL;
 using UnityEngine;
 
 public abstract class BufferableTimestampedData

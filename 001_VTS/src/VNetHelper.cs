@@ -2,7 +2,6 @@ using UnityEngine;
 using Mirror;
 using Steamworks;
 using System.Collections.Generic;
-using WELNERIX.VTUBE.MODEL;
 
 
 public static class VNetHelper

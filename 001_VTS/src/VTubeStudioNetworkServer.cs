@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System;
 using UnityEngine.UI;
 using TelepathyVTS;
-using WinFormsApp;
 using Lean.Gui;
 using System.Linq;
 using System.Text;

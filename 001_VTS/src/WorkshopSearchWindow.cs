@@ -1,3 +1,4 @@
+using PlatformTests;
 using System.Collections.Generic;
 using System.Linq;
 using Lean.Gui;

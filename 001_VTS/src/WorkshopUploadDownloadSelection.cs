@@ -2,9 +2,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using VTS.Web;
 using System.IO;
-using VTS.Web.Steamworks;
 
 using UnityEngine.UI;
 using Steamworks;
