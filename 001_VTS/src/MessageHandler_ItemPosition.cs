@@ -166,8 +166,8 @@ public class MessageHandler_ItemPosition : VNetSingletonMonoBehaviour<MessageHan
                 VNetItemPositionState itemUpdate = otherClientUpdatedItemPositions[m];
                 int itemID = itemUpdate.ItemID;
                 string itemUpdateDictKey = $"{otherClientSteamID}_{itemID}";
-                positionUpdatesFromClients_CLIENT[itemUpdateDictKey] = itemUpdate;
                 itemUpdate.Owner = otherClientSteamID;
+                positionUpdatesFromClients_CLIENT[itemUpdateDictKey] = itemUpdate;
                 otherClientItemUpdated(itemUpdate);
             }
         }

@@ -266,7 +266,7 @@ public class MessageHandler_Ping : VNetSingletonMonoBehaviour<MessageHandler_Pin
             {
                 participantPings.Remove(participantData.SteamID);
             }
-            if (participantUploadProgressDetails.ContainsKey(participantData.SteamID))
+            if (participantUploadDownloadStates.ContainsKey(participantData.SteamID))
             {
                 participantUploadDownloadStates.Remove(participantData.SteamID);
             }

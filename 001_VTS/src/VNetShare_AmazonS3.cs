@@ -114,7 +114,7 @@ public class VNetShare_AmazonS3 : VNetShare
         progress.IsUpload = isUpload;
         progress.ProgressPercent = processedPercent;
         progress.IsValid = progressInitialized;
-        progress.TotalActive = isUpload ? activeUploads : activeUploads;
+        progress.TotalActive = isUpload ? activeUploads : activeDownloads;
         return progress;
     }
 
