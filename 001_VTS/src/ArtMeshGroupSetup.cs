@@ -7,8 +7,6 @@ using Live2D.Cubism.Core;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using VTS.Extensions;
-using VTS.ThemeColors;
 
 public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 {
