@@ -6,6 +6,7 @@ using UnityEngine;
 
 using System.IO;
 using System.Globalization;
+using System.Linq;
 
 #if PLATFORM_STANDALONE_WIN
 #endif
@@ -43,11 +44,14 @@ public class AvailableLanguage
 
 /// <summary>
 /// Localisation: strings come from the language files ("VTS Community Localization - [Language].csv",
-/// one key,"text" row each) in the Language folder; the language is the config's main language,
-/// English if none is set. A key with no text is returned as it is.
+/// one key,"text" row each) in the Language folder of the data folder; the language is the config's
+/// main language (ConfigManager.C_MAIN_LANGUAGE), English if none is set. A key with no text in the
+/// language or in English is returned as it is.
 /// </summary>
 public class L : MonoBehaviour
 {
+    private const string LANGUAGE_FOLDER_NAME = "Language";
+    private const string CONFIG_KEY_MAIN_LANGUAGE = "vts_main_language";
     private const string FILE_PREFIX = "VTS Community Localization - ";
     private const string DEFAULT_LANGUAGE = "English";
     private const string KEY_LANGUAGE_NAME = "language_name";
@@ -73,16 +77,17 @@ public class L : MonoBehaviour
         availableLanguages = new List<AvailableLanguage>();
         strings = new Dictionary<string, string>();
         englishStrings = new Dictionary<string, string>();
-        currentLanguage = ConfigManager.GetString(ConfigManager.C_MAIN_LANGUAGE, DEFAULT_LANGUAGE);
+        currentLanguage = FileBasedPrefs.GetString(CONFIG_KEY_MAIN_LANGUAGE, DEFAULT_LANGUAGE);
         if (string.IsNullOrWhiteSpace(currentLanguage))
         {
             currentLanguage = DEFAULT_LANGUAGE;
         }
 
         string currentFile = null;
-        if (Directory.Exists(IOHelper.GetLanguageFolderPath()))
+        string folder = Path.Combine(PlatformHelper.IsSmartphone ? Application.persistentDataPath : Application.streamingAssetsPath, LANGUAGE_FOLDER_NAME);
+        if (Directory.Exists(folder))
         {
-            foreach (string file in IOHelper.FindAllTranslationFiles(false))
+            foreach (string file in Directory.GetFiles(folder, FILE_PREFIX + "*.csv", SearchOption.AllDirectories).OrderBy(f => Path.GetFileNameWithoutExtension(f) != FILE_PREFIX + DEFAULT_LANGUAGE))
             {
                 string englishName = Path.GetFileNameWithoutExtension(file).Replace(FILE_PREFIX, string.Empty).Trim();
                 Dictionary<string, string> fileStrings = ReadLanguageFile(file);

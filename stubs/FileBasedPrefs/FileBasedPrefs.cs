@@ -1,6 +1,7 @@
 // Stand-in for the FileBasedPrefs package: a small working replacement. Key/values of five types are
-// kept in one JSON file in the config folder (Config/vts_config.json) and written on ManualySave.
-// A new data folder (a new start) reads that folder's file again.
+// kept in one JSON file in the data folder's config folder (Config/vts_config.json; on smartphones
+// under the persistent data path) and written on ManualySave. A new data folder (a new start) reads
+// that folder's file again.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -8,6 +9,7 @@ using Newtonsoft.Json;
 
 public static partial class FileBasedPrefs
 {
+    private const string CONFIG_FOLDER_NAME = "Config";
     private const string SAVE_FILE_NAME = "vts_config.json";
 
     private class SaveData
@@ -25,7 +27,8 @@ public static partial class FileBasedPrefs
 
     public static string GetSaveFilePath()
     {
-        return Path.Combine(IOHelper.GetConfigFolderPath(), SAVE_FILE_NAME);
+        string dataFolder = PlatformHelper.IsSmartphone ? UnityEngine.Application.persistentDataPath : UnityEngine.Application.streamingAssetsPath;
+        return Path.Combine(dataFolder, CONFIG_FOLDER_NAME, SAVE_FILE_NAME);
     }
 
     private static SaveData current()
