@@ -121,7 +121,7 @@ public static class StringHelper
     /// <summary>
     ///   Color the given text. For example, colors the string text given to colorToSet color.
     /// </summary>
-    public static string GetInColor(string text, Color colorToSet, bool includeAlpha)
+    public static string GetInColor(this string text, Color colorToSet, bool includeAlpha = false)
     {
         // Null yields an empty string rather than an empty colour tag.
         if (text == null) return string.Empty;
@@ -135,7 +135,7 @@ public static class StringHelper
     public static string GetInColor(int integerToShowInColor, Color colorToSet, bool includeAlpha)
         => GetInColor(integerToShowInColor.ToString(), colorToSet, includeAlpha);
 
-    public static string GetWithAlphaModified(string text, float alpha)
+    public static string GetWithAlphaModified(this string text, float alpha)
     {
         // Scaling truncates before clamping. Example: alpha 0.5 gives 127, written as "7F"; values
         // above 1 become FF and negatives 00.
@@ -160,7 +160,7 @@ public static class StringHelper
     /// <summary>
     ///   Emphasizes string text parameter without making it bold. Give the text contrasting color.  <para />
     /// </summary>
-    public static string EmphasisNonBold(string text) => "<color=#FF00AA>" + text + "</color>";
+    public static string EmphasisNonBold(this string text) => "<color=#FF00AA>" + text + "</color>";
 
 
     /// <summary>
@@ -295,7 +295,7 @@ public static class StringHelper
     /// </summary>
     /// <param name="stringToChangeSizeOf"></param>
     /// <param name="newSizeBetweenZeroAndThousand"></param>
-    public static string SizePercent(string stringToChangeSizeOf, int newSizeBetweenZeroAndThousand)
+    public static string SizePercent(this string stringToChangeSizeOf, int newSizeBetweenZeroAndThousand)
     {
         if (stringToChangeSizeOf == null)
             return string.Empty;
@@ -338,7 +338,7 @@ public static class StringHelper
         return false;
     }
 
-    public static string GetInQuotes(string stringToQuote) => stringToQuote == null ? "\"\"" : "\"" + stringToQuote + "\"";
+    public static string GetInQuotes(this string stringToQuote) => stringToQuote == null ? "\"\"" : "\"" + stringToQuote + "\"";
 
     /// <summary>
     ///   Parse from 3rd party sources to protect TMPro from rich text injection. <para />
@@ -567,7 +567,7 @@ public static class StringHelper
     }
 
 
-    public static string ReplaceNewlinesWithSingleSpace(string text)
+    public static string ReplaceNewlinesWithSingleSpace(this string text)
     {
         if (text == null)
         {
@@ -620,7 +620,7 @@ public static class StringHelper
 
     public static bool OnlyHexCharsInString(string test) => Regex.IsMatch(test, @"\A\b[0-9a-fA-F]+\b\Z");
 
-    public static bool ContainsMatchInsensitive(string searchInThis, string forThis)
+    public static bool ContainsMatchInsensitive(this string searchInThis, string forThis)
     {
         if (searchInThis.IsNullOrEmpty() && forThis.IsNullOrEmpty()) return true;
 
@@ -636,7 +636,7 @@ public static class StringHelper
     /// </summary>
     /// <param name="string1"></param>
     /// <param name="string2"></param>
-    public static bool ExactMatchCaseSensitiveTrimmed(string string1, string string2)
+    public static bool ExactMatchCaseSensitiveTrimmed(this string string1, string string2)
     {
         if (string1 == null && string2 == null) return true;
 
@@ -655,7 +655,7 @@ public static class StringHelper
     /// <param name="cutOffAfter"></param> Max blurred leftover of the "effective characters" text.
     /// <param name="cutOffString"></param> Max blurred leftover of the "effective characters" text.
     /// <returns></returns>
-    public static string CensorAfterXChars(string stringToCensor, string useThisToCensor, int censorAfter, int cutOffAfter, string cutOffString = "...")
+    public static string CensorAfterXChars(this string stringToCensor, string useThisToCensor, int censorAfter, int cutOffAfter, string cutOffString = "...")
     {
         if (stringToCensor == null || stringToCensor.IsNullOrEmptyOrWhitespace())
             return string.Empty;
@@ -722,7 +722,7 @@ public static class StringHelper
     ///   sort given list of string in alphabethical order.
     /// </summary>
     /// <param name="stringList"></param>
-    public static void SortAlphabetically(List<string> stringList)
+    public static void SortAlphabetically(this List<string> stringList)
     {
         // stringList is passed by value, so a null list stays null for the caller; the assignment
         // has no outside effect.
@@ -785,9 +785,9 @@ public static class StringHelper
         return uniqueNames;
     }
 
-    public static string OnOff(bool on, bool capitalize = false)
+    public static string OnOff(this bool on, bool uppercase = false)
     {
-        if (capitalize)
+        if (uppercase)
         {
             return on ? "On" : "Off";
         }
@@ -1019,7 +1019,7 @@ public static class StringHelper
     /// </summary>
     /// <param name="input"></param>
     /// <returns></returns>
-    public static string FirstLetterUppercase(string input)
+    public static string FirstLetterUppercase(this string input)
     {
         if (string.IsNullOrEmpty(input))
         {
@@ -1032,7 +1032,7 @@ public static class StringHelper
         }
     }
 
-    public static string YesNo(bool yes, bool lowercase = false)
+    public static string YesNo(this bool yes, bool lowercase = false)
         => lowercase ? yes ? "yes" : "no" : yes ? "Yes" : "No";
     public static string Enabled(bool enabled, bool lowercase = false) => lowercase ? enabled ? "enabled" : "disabled" : enabled ? "Enabled" : "Disabled";
 
@@ -1050,7 +1050,7 @@ public static class StringHelper
     /// <param name="stringToShorten"></param>
     /// <param name="maxChars"></param>
     /// <returns></returns>
-    public static string ShortenIfLongerThan(string stringToShorten, int maxChars)
+    public static string ShortenIfLongerThan(this string stringToShorten, int maxChars)
     {
         if ((stringToShorten == null) || maxChars <= 0)
             return string.Empty;
@@ -1123,7 +1123,7 @@ public static class StringHelper
         }
     }
 
-    public static bool TryContainsMatchInsensitive(string searchInThis, string forThis, out string beforeMatch, out string matched, out string afterMatch)
+    public static bool TryContainsMatchInsensitive(this string searchInThis, string forThis, out string beforeMatch, out string matched, out string afterMatch)
     {
         beforeMatch = string.Empty;
         matched = string.Empty;

@@ -1,47 +1,38 @@
-using System;
-using System.Diagnostics;
-using System.Linq;
+using System.IO;
+using UnityEngine;
 
 /// <summary>
-/// Several copies of the app can run at once; each gets a number (1 for the first) by its start
-/// order, shown in its window title.
+/// Several copies of the app can run at once; each gets a number (1 for the first) shown in its
+/// window title: the lowest number whose lock file in the app's temp folder no other running copy
+/// holds. The lock is held until the process ends.
 /// </summary>
 public static class WindowNameController
 {
+    private const int MAX_INSTANCES = 64;
     private static int instanceNumber;
+    private static FileStream instanceLock;
 
     public static int GetWindowInstanceNumber()
     {
         if (instanceNumber == 0)
         {
-            try
+            instanceNumber = 1;
+            string folder = Application.temporaryCachePath;
+            for (int n = 1; n <= MAX_INSTANCES && !string.IsNullOrEmpty(folder); n++)
             {
-                using Process self = Process.GetCurrentProcess();
-                Process[] copies = Process.GetProcessesByName(self.ProcessName);
-                instanceNumber = 1 + copies.Count(p => p.Id != self.Id && startedBefore(p, self));
-                foreach (Process copy in copies)
+                try
                 {
-                    copy.Dispose();
+                    Directory.CreateDirectory(folder);
+                    instanceLock = new FileStream(Path.Combine(folder, $"instance_{n}.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+                    instanceNumber = n;
+                    break;
                 }
-            }
-            catch (Exception)
-            {
-                instanceNumber = 1;
+                catch (IOException)
+                {
+                }
             }
         }
         return instanceNumber;
-    }
-
-    private static bool startedBefore(Process other, Process self)
-    {
-        try
-        {
-            return other.StartTime < self.StartTime;
-        }
-        catch (Exception)
-        {
-            return false;
-        }
     }
 
     public static string GetWindowTitle()
