@@ -70,7 +70,7 @@ public static class IOHelper
     /// <summary>
     /// Checks if a directory exists and creates it if it doesn't already exist. False if something went wrong.
     /// </summary>
-    public static bool CreateFolderIfItDoesntExist(string folderPath)
+    public static bool CreateFolderIfItDoesntExist(this string folderPath)
     {
         if (!Directory.Exists(folderPath))
         {
@@ -283,12 +283,12 @@ public static class IOHelper
         return null;
     }
 
-    public static bool CheckIfFileExists(string fileName)
+    public static bool CheckIfFileExists(this string fileName)
     {
         return File.Exists(fileName);
     }
 
-    public static bool CheckIfDirExists(string directoryName)
+    public static bool CheckIfDirExists(this string directoryName)
     {
         return Directory.Exists(directoryName);
     }
@@ -1110,7 +1110,7 @@ public static class IOHelper
         IOExtensions.CopyFilesRecursively(sourcePath, targetPath, overwriteExisting: true, useSymlinks: false, fileExtensionWhitelist: fileExtensionWhitelist);
     }
 
-    public static void CopyFile(string sourcePath, string targetPath)
+    public static void CopyFile(this string sourcePath, string targetPath)
     {
         IOExtensions.CopyFile(sourcePath, targetPath, overwrite: true);
     }

@@ -36,8 +36,12 @@ public static class PlatformHelper
     public static bool SupportsControllerInput => IsDesktop;
     public static bool SupportsLive2DEditorAPI => IsDesktop;
     public static bool SupportsTooltips => IsDesktop;
-    public static bool SupportsRTX => IsWindows;
     public static bool SupportsMocopi => IsDesktop;
+
+    /// <summary>
+    /// The NVIDIA tracker needs an RTX card on Windows; the Logger sets this from the GPU at startup.
+    /// </summary>
+    public static bool SupportsRTX { get; set; }
 
     public static bool HasNotch()
     {

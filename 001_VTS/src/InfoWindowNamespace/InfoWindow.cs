@@ -32,6 +32,7 @@ namespace InfoWindowNamespace
         public bool LastShownAsError { get; private set; }
         public string LastButtonText { get; private set; }
         public string LastCloseButtonText { get; private set; }
+        public bool LastAsksBeforeOpeningLink { get; private set; }
         public readonly List<string> ShownMessages = new List<string>();
 
         private readonly HashSet<string> doNotShowAgain = new HashSet<string>();
@@ -47,9 +48,11 @@ namespace InfoWindowNamespace
             int priority = -1, string buttonID = DEFAULT_BUTTON_ID, string cancelButtonID = null, bool hardClose = false,
             bool goBackOnClickedOrClosed = false, bool enableSecretSkipper = false, string appendTitle = null,
             Action onButtonPressed = null, Action onClosed = null, Action onShown = null, bool showBean = false,
-            string closeButtonID = DEFAULT_CLOSE_BUTTON_ID, string bottomButtonKey = null, string buttonB1Text = null)
+            string closeButtonID = DEFAULT_CLOSE_BUTTON_ID, string bottomButtonKey = null, string buttonB1Text = null,
+            bool askBeforeOpeningLink = false)
         {
             show(stringToShow, eventId, showAsWarning, showAsError, buttonID, bottomButtonKey ?? buttonB1Text ?? closeButtonID, appendTitle, onButtonPressed, onClosed);
+            LastAsksBeforeOpeningLink = askBeforeOpeningLink;
             onShown?.Invoke();
         }
 
@@ -78,6 +81,7 @@ namespace InfoWindowNamespace
             LastShownAsError = asError;
             LastButtonText = LastLinkOrEventID != null && buttonID != null ? L.GetString(buttonID) : null;
             LastCloseButtonText = L.GetString(closeButtonID ?? DEFAULT_CLOSE_BUTTON_ID);
+            LastAsksBeforeOpeningLink = false;
             onButton = buttonCallback;
             onClose = closeCallback;
             IsShown = true;
