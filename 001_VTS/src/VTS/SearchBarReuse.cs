@@ -1,7 +1,6 @@
 using UnityEngine;
 using TMPro;
 using UnityEngine.Events;
-using VTS.UI;
 
 namespace VTS
 {
