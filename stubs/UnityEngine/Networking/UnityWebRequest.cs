@@ -21,7 +21,7 @@ namespace UnityEngine.Networking
             DataProcessingError
         }
 
-        private static readonly HttpClient httpClient = new HttpClient(new HttpClientHandler { UseCookies = false })
+        private static readonly HttpClient httpClient = new HttpClient(new HttpClientHandler { UseCookies = false, UseProxy = false })
         {
             Timeout = Timeout.InfiniteTimeSpan
         };
