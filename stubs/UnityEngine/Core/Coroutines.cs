@@ -197,7 +197,7 @@ namespace UnityEngine
         public override bool keepWaiting => predicate();
     }
 
-    // Stand-ins that run work for an AsyncOperation call Finish() when it is done.
+    // Stand-ins that run work for an AsyncOperation call Finish() when it is done (a worker thread may call it).
     public partial class AsyncOperation : YieldInstruction
     {
         Action<AsyncOperation> onCompleted;
@@ -227,16 +227,27 @@ namespace UnityEngine
         {
             add
             {
-                if (isDone)
+                bool doneNow;
+                lock (this)
+                {
+                    doneNow = isDone;
+                    if (!doneNow)
+                    {
+                        onCompleted += value;
+                    }
+                }
+                if (doneNow)
                 {
                     value?.Invoke(this);
                 }
-                else
+            }
+            remove
+            {
+                lock (this)
                 {
-                    onCompleted += value;
+                    onCompleted -= value;
                 }
             }
-            remove => onCompleted -= value;
         }
 
         public void Finish()
@@ -253,9 +264,13 @@ namespace UnityEngine
             }
             finishPending = false;
             progress = 1f;
-            isDone = true;
-            Action<AsyncOperation> handlers = onCompleted;
-            onCompleted = null;
+            Action<AsyncOperation> handlers;
+            lock (this)
+            {
+                isDone = true;
+                handlers = onCompleted;
+                onCompleted = null;
+            }
             handlers?.Invoke(this);
         }
     }
