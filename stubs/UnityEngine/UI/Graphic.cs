@@ -13,19 +13,10 @@ namespace UnityEngine.UI
         [SerializeField]
         private bool m_RaycastTarget = true;
 
-        private Material m_Material;
-
         public virtual Color color
         {
             get { return m_Color; }
-            set
-            {
-                if (m_Color != value)
-                {
-                    m_Color = value;
-                    SetVerticesDirty();
-                }
-            }
+            set { m_Color = value; }
         }
 
         public virtual bool raycastTarget
@@ -34,22 +25,13 @@ namespace UnityEngine.UI
             set { m_RaycastTarget = value; }
         }
 
+        [SerializeField]
+        private Material m_Material;
+
         public virtual Material material
         {
             get { return m_Material; }
-            set
-            {
-                if (m_Material != value)
-                {
-                    m_Material = value;
-                    SetMaterialDirty();
-                }
-            }
-        }
-
-        public virtual Texture mainTexture
-        {
-            get { return material != null ? material.mainTexture : null; }
+            set { m_Material = value; }
         }
 
         public RectTransform rectTransform
@@ -69,24 +51,9 @@ namespace UnityEngine.UI
 
         public virtual void SetAllDirty()
         {
-            SetLayoutDirty();
-            SetVerticesDirty();
-            SetMaterialDirty();
-        }
-
-        public virtual void SetLayoutDirty()
-        {
         }
 
         public virtual void SetVerticesDirty()
-        {
-        }
-
-        public virtual void SetMaterialDirty()
-        {
-        }
-
-        public virtual void SetNativeSize()
         {
         }
 

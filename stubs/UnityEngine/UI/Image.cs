@@ -3,41 +3,22 @@ namespace UnityEngine.UI
 {
     public partial class Image : MaskableGraphic
     {
-        private Sprite m_Sprite;
-
         [SerializeField]
         private float m_FillAmount = 1f;
+
+        [SerializeField]
+        private Sprite m_Sprite;
 
         public Sprite sprite
         {
             get { return m_Sprite; }
-            set
-            {
-                if (m_Sprite != value)
-                {
-                    m_Sprite = value;
-                    SetAllDirty();
-                }
-            }
+            set { m_Sprite = value; }
         }
 
         public float fillAmount
         {
             get { return m_FillAmount; }
             set { m_FillAmount = Mathf.Clamp01(value); }
-        }
-
-        public override Texture mainTexture
-        {
-            get { return sprite != null ? sprite.texture : base.mainTexture; }
-        }
-
-        public override void SetNativeSize()
-        {
-            if (sprite != null && rectTransform != null)
-            {
-                rectTransform.sizeDelta = new Vector2(sprite.rect.width, sprite.rect.height);
-            }
         }
     }
 }

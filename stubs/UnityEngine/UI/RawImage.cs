@@ -3,32 +3,20 @@ namespace UnityEngine.UI
 {
     public partial class RawImage : MaskableGraphic
     {
+        [SerializeField]
         private Texture m_Texture;
 
         public Texture texture
         {
             get { return m_Texture; }
-            set
-            {
-                if (m_Texture != value)
-                {
-                    m_Texture = value;
-                    SetVerticesDirty();
-                    SetMaterialDirty();
-                }
-            }
+            set { m_Texture = value; }
         }
 
-        public override Texture mainTexture
+        public void SetNativeSize()
         {
-            get { return m_Texture != null ? m_Texture : base.mainTexture; }
-        }
-
-        public override void SetNativeSize()
-        {
-            if (m_Texture != null && rectTransform != null)
+            if (texture != null && rectTransform != null)
             {
-                rectTransform.sizeDelta = new Vector2(m_Texture.width, m_Texture.height);
+                rectTransform.sizeDelta = new Vector2(texture.width, texture.height);
             }
         }
     }

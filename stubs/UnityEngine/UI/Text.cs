@@ -9,14 +9,7 @@ namespace UnityEngine.UI
         public virtual string text
         {
             get { return m_Text; }
-            set
-            {
-                if (m_Text != value)
-                {
-                    m_Text = value ?? string.Empty;
-                    SetVerticesDirty();
-                }
-            }
+            set { m_Text = value ?? string.Empty; }
         }
     }
 }
