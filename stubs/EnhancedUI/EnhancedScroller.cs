@@ -1,7 +1,8 @@
 // Stand-in for EnhancedScroller's EnhancedScroller (EnhancedUI.EnhancedScroller): a vertical list
 // that asks its Delegate for the cell count and sizes on ReloadData and for a view of each cell in
 // the visible range (the rect's height plus lookAheadBefore/After around ScrollPosition). Views
-// leaving the range are recycled and handed out again by GetCellView. No drawing.
+// leaving the range are recycled and handed out again by GetCellView for a prefab of the same
+// identifier and type. No drawing.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -139,7 +140,7 @@ namespace EnhancedUI.EnhancedScroller
 
         public EnhancedScrollerCellView GetCellView(EnhancedScrollerCellView cellPrefab)
         {
-            var cellView = recycledCellViews.Find(v => v.cellIdentifier == cellPrefab.cellIdentifier);
+            var cellView = recycledCellViews.Find(v => v.cellIdentifier == cellPrefab.cellIdentifier && v.GetType() == cellPrefab.GetType());
             if (cellView != null)
             {
                 recycledCellViews.Remove(cellView);
