@@ -1,6 +1,8 @@
 // Stand-in for TextMesh Pro's TMP_InputField (TMPro): keeps its text and settings; setting text
 // (cut to characterLimit) raises onValueChanged, activating raises onSelect, deactivating raises
-// onEndEdit and onDeselect. No keyboard input.
+// onEndEdit and onDeselect. No keyboard input. The engine ships this type in the assembly
+// Unity.TextMeshPro, which callers name when they look it up by reflection; that name is answered
+// with the assembly holding this stand-in.
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -56,6 +58,12 @@ namespace TMPro
         [System.Serializable]
         public class SelectionEvent : UnityEvent<string>
         {
+        }
+
+        static TMP_InputField()
+        {
+            System.AppDomain.CurrentDomain.AssemblyResolve += (sender, args) =>
+                new System.Reflection.AssemblyName(args.Name).Name == "Unity.TextMeshPro" ? typeof(TMP_InputField).Assembly : null;
         }
 
         [SerializeField]
