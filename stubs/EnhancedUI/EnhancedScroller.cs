@@ -13,18 +13,9 @@ namespace EnhancedUI.EnhancedScroller
 {
     public partial class EnhancedScroller : MonoBehaviour, IBeginDragHandler, IEndDragHandler
     {
-        public static class TweenType
+        public enum TweenType
         {
-            public const EnhancedUI.EnhancedScroller.TweenType immediate = EnhancedUI.EnhancedScroller.TweenType.immediate;
-        }
-
-        public static class Tween
-        {
-            public static class TweenType
-            {
-                public const EnhancedUI.EnhancedScroller.TweenType immediate = EnhancedUI.EnhancedScroller.TweenType.immediate;
-                public const EnhancedUI.EnhancedScroller.TweenType easeInOutSine = EnhancedUI.EnhancedScroller.TweenType.easeInOutSine;
-            }
+            immediate
         }
 
         public enum LoopJumpDirectionEnum
@@ -176,7 +167,7 @@ namespace EnhancedUI.EnhancedScroller
         }
 
         public void JumpToDataIndex(int dataIndex, float scrollerOffset = 0f, float cellOffset = 0f, bool useSpacing = true,
-            EnhancedUI.EnhancedScroller.TweenType tweenType = EnhancedUI.EnhancedScroller.TweenType.immediate, float tweenTime = 0f,
+            TweenType tweenType = TweenType.immediate, float tweenTime = 0f,
             Action jumpComplete = null, LoopJumpDirectionEnum loopJumpDirection = LoopJumpDirectionEnum.Closest, bool forceCalculateRange = false)
         {
             if (dataIndex >= 0 && dataIndex < cellOffsets.Count)

@@ -1,5 +1,5 @@
 // Stand-in for TextMesh Pro's TMP_InputField (TMPro): keeps its text and settings; setting text
-// (cut to characterLimit) raises onValueChanged, activating raises onSelect, deactivating raises
+// (cut to characterLimit) raises onValueChanged, selecting or activating raises onSelect, deactivating raises
 // onEndEdit and onDeselect. No keyboard input. The engine ships this type in the assembly
 // Unity.TextMeshPro, which callers name when they look it up by reflection; that name is answered
 // with the assembly holding this stand-in.
@@ -134,6 +134,11 @@ namespace TMPro
             {
                 onValueChanged.Invoke(value);
             }
+        }
+
+        public void Select()
+        {
+            ActivateInputField();
         }
 
         public void ActivateInputField()
