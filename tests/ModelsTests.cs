@@ -1,0 +1,216 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using Live2D.Cubism.Core;
+using Live2D.Cubism.Framework.Json;
+using Live2D.Cubism.Framework.Physics;
+using UnityEngine;
+using Xunit;
+
+[Collection("engine")]
+public class ModelsTests
+{
+    private const string TestCatID = "testcat0001";
+
+    private static TestHost BootWithModels()
+    {
+        return TestHost.Boot(data => CopyFolder(Path.Combine(DataFolder(), "Live2DModels"), Path.Combine(data, "Live2DModels")));
+    }
+
+    private static string DataFolder([CallerFilePath] string source = "")
+    {
+        return Path.Combine(Path.GetDirectoryName(source), "Data", "Models");
+    }
+
+    private static void CopyFolder(string from, string to)
+    {
+        foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+        {
+            string target = Path.Combine(to, Path.GetRelativePath(from, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(target));
+            File.Copy(file, target);
+        }
+    }
+
+    private static VTubeStudioModel LoadTestCat(TestHost host)
+    {
+        host.Frames(1);
+        ModelLoadRequestResult result = VTubeStudioModelLoader.Instance().LoadModelByFileNameOrModelIDIfPossibleAtThisMoment(TestCatID, ModelLoadPositionType.LoadInCenterDefault);
+        Assert.Equal(ModelLoadRequestResult.LoadingStarted, result);
+        host.Frames(1);
+        return VTubeStudioModelLoader.GetMainModel();
+    }
+
+    [Fact]
+    public void LoadModel_ByID_BuildsModelFromItsFilesAndSavesItsJson()
+    {
+        using TestHost host = BootWithModels();
+        VTubeStudioModel model = LoadTestCat(host);
+
+        Assert.NotNull(model);
+        Assert.Equal("TestCat", model.ModelJSON.Name);
+        Assert.Equal(new[] { "ParamAngleX", "ParamEyeLOpen", "ParamHairFront", "ParamHairBack" }, model.Live2DModel.Parameters.Select(p => p.Id));
+        CubismParameter angle = model.NamedParams["ParamAngleX"];
+        Assert.Equal((-30f, 30f, 0f), (angle.MinimumValue, angle.MaximumValue, angle.DefaultValue));
+        Assert.Equal(new[] { "ArtMeshFace", "ArtMeshHair" }, model.Live2DModel.Drawables.Select(d => d.Id));
+        Assert.Contains("closed_eyes.exp3.json", model.Expressions.Keys);
+        Assert.Contains("wave.motion3.json", model.Animations.Keys);
+        Assert.True(model.ValidPhysicsFile);
+        Assert.Equal(new[] { "ParamHairFront", "ParamHairBack" }, model.PhysicsOutputParameters.Select(p => p.Id));
+
+        ModelDefinitionJSON saved = ModelDefinitionJSON.FromJson(File.ReadAllText(host.PathOf("Live2DModels", "TestCat", "TestCat.vtube.json")));
+        Assert.Equal(TestCatID, saved.ModelID);
+        Assert.Equal(1, saved.ModelSaveMetadata.TotalSaveCount);
+    }
+
+    [Fact]
+    public void LoadModel_UnknownOrBrokenModel_LeavesNoMainModel()
+    {
+        using TestHost host = BootWithModels();
+        host.Frames(1);
+        VTubeStudioModelLoader loader = VTubeStudioModelLoader.Instance();
+
+        Assert.Equal(ModelLoadRequestResult.LoadingFailedBecauseModelNotFound, loader.LoadModelByFileNameOrModelIDIfPossibleAtThisMoment("nosuchmodel", ModelLoadPositionType.LoadInCenterDefault));
+        Assert.Equal(ModelUnloadRequestResult.UnloadingFailedBecauseNoModelLoaded, loader.UnloadModelIfPossibleAtThisMoment());
+        Assert.True(VTubeStudioModelLoader.CheckModelIDValid(TestCatID));
+        Assert.False(VTubeStudioModelLoader.CheckModelIDValid("../x"));
+
+        File.WriteAllText(host.PathOf("Live2DModels", "NoTex", "NoTex.vtube.json"), "{\"Name\":\"NoTex\",\"ModelID\":\"notex1\",\"FileReferences\":{\"Model\":\"NoTex.model3.json\"}}");
+        Assert.Equal(ModelLoadRequestResult.LoadingStarted, loader.LoadModelByFileNameOrModelIDIfPossibleAtThisMoment("NoTex.vtube.json", ModelLoadPositionType.LoadInCenterDefault));
+        Assert.Null(VTubeStudioModelLoader.GetMainModel());
+    }
+
+    [Fact]
+    public void Live2DModelLoader_MissingTextureFolder_ReportsMissingFilesAndFolder()
+    {
+        using TestHost host = BootWithModels();
+        Live2DModelLoadResult result = Live2DModelLoader.LoadCubismModelFromModel3Json(host.PathOf("Live2DModels", "NoTex", "NoTex.model3.json"), null);
+
+        Assert.Equal(Live2DModelLoadResult.Live2DModelLoadResultState.Failed_RequiredFileNotFound, result.result);
+        Assert.Equal(new[] { "NoTex.2048" }, result.missingFolders);
+        Assert.Equal(new[] { "NoTex.2048/texture_00.png", "NoTex.2048/texture_01.png" }, result.missingFiles);
+    }
+
+    [Fact]
+    public void Start_WithRememberSet_LoadsTheLastModel()
+    {
+        using TestHost host = BootWithModels();
+        ConfigManager.SetBool(ConfigManager.C_REMEMBER_SCENE_SETUP, true);
+        ConfigManager.SetString(ConfigManager.C_LAST_MODEL_PATH, host.PathOf("Live2DModels", "TestCat", "TestCat.vtube.json"));
+        using TestHost again = host.Restart();
+        again.Frames(2);
+
+        Assert.NotNull(VTubeStudioModelLoader.GetMainModel());
+        Assert.Equal(TestCatID, VTubeStudioModelLoader.GetMainModel().ModelJSON.ModelID);
+    }
+
+    [Fact]
+    public void FaceTracking_DrivesMappedParameter_AndFallsBackWhenFaceIsLost()
+    {
+        using TestHost host = BootWithModels();
+        VTubeStudioModel model = LoadTestCat(host);
+        Live2DModelAnimator animator = UnityEngine.Object.FindFirstObjectByType<Live2DModelAnimator>();
+        FaceParameters face = new FaceParameters(new List<FaceTrackingParamInfo.FaceTrackingParam> { FaceTrackingParamInfo.FaceTrackingParam.FaceAngleX });
+        face.TryAddValue(FaceTrackingParamInfo.FaceTrackingParam.FaceAngleX, 15f);
+
+        for (int i = 0; i < 100; i++)
+        {
+            animator.UpdateFaceTrackingData(true, new FaceTrackingData(), face);
+            host.Frames(1);
+        }
+
+        Assert.InRange(model.NamedParams["ParamAngleX"].Value, 14.5f, 15.5f);
+
+        animator.UpdateFaceTrackingData(false, null, null);
+        host.Frames(150);
+        Assert.InRange(model.NamedParams["ParamAngleX"].Value, -0.5f, 0.5f);
+    }
+
+    [Fact]
+    public void Expression_AddOnDefaultOne_GoesToZeroAndBackWhenRemoved()
+    {
+        using TestHost host = BootWithModels();
+        VTubeStudioModel model = LoadTestCat(host);
+        Live2DExpression expression = model.Expressions["closed_eyes.exp3.json"];
+
+        model.ExpressionMixer.AddExpression(expression, false);
+        host.Frames(100);
+        Assert.InRange(model.NamedParams["ParamEyeLOpen"].Value, -0.01f, 0.05f);
+
+        model.ExpressionMixer.RemoveExpression(expression);
+        host.Frames(100);
+        Assert.InRange(model.NamedParams["ParamEyeLOpen"].Value, 0.95f, 1.01f);
+    }
+
+    [Fact]
+    public void Animation_HasItsEventsInOrder_AndDrivesItsCurve()
+    {
+        using TestHost host = BootWithModels();
+        VTubeStudioModel model = LoadTestCat(host);
+        Live2DAnimation wave = model.Animations["wave.motion3.json"];
+
+        Assert.Equal(new[] { (Live2DAnimation.ANIM_START_EVENT, 0f), ("hit", 0.5f), (Live2DAnimation.ANIM_END_EVENT, 1f) }, wave.events.Select(e => (e.EventData, e.EventTime)));
+        Assert.Equal(1f, wave.clip.length, 3);
+
+        model.ModelAnimator.PlayAnimation(model, wave, Live2DAnimationType.OneShotAnimation);
+        float highest = float.MinValue;
+        for (int i = 0; i < 60; i++)
+        {
+            host.Frames(1);
+            highest = Mathf.Max(highest, model.NamedParams["ParamAngleX"].Value);
+        }
+
+        Assert.InRange(highest, 20f, 30f);
+    }
+
+    [Fact]
+    public void Motion3Curves_EvaluateLinearSteppedAndBezierSegments()
+    {
+        AnimationCurve linear = CubismMotion3Json.ToAnimationCurve(new float[] { 0, 0, 0, 1, 10 });
+        Assert.Equal(5f, linear.Evaluate(0.5f), 3);
+
+        AnimationCurve stepped = CubismMotion3Json.ToAnimationCurve(new float[] { 0, 0, 2, 1, 10 });
+        Assert.Equal(0f, stepped.Evaluate(0.5f), 3);
+        Assert.Equal(10f, stepped.Evaluate(1f), 3);
+
+        AnimationCurve bezier = CubismMotion3Json.ToAnimationCurve(new float[] { 0, 0, 1, 0.33f, 0, 0.66f, 10, 1, 10 });
+        Assert.InRange(bezier.Evaluate(0.5f), 4f, 6f);
+    }
+
+    [Fact]
+    public void Recording_SerializesToAMotion3FileThatReadsBack()
+    {
+        CubismParamTimeSeriesStore store = new CubismParamTimeSeriesStore { fps = 30, frames = 31, lengthSeconds = 1f };
+        CubismParamTimeSeries series = new CubismParamTimeSeries { store = store, paramName = "ParamAngleX" };
+        for (int i = 0; i <= 30; i++)
+        {
+            series.timestamps.Add(i / 30f);
+            series.values.Add(i < 15 ? i : 30 - i);
+        }
+
+        List<Vector2> points = series.values.Select((v, i) => new Vector2(i, v)).ToList();
+        series.curve = new burningmime.curves.Spline(burningmime.curves.CurveFit.Fit(points, 0.5f), 128, 1f);
+        store.parameters.Add(series);
+        store.parameterCount = 1;
+
+        Assert.True(Motion3JSONSerializer.TrySerialize(store, out string json));
+        CubismMotion3Json motion = CubismMotion3Json.LoadFrom(json);
+        Assert.Equal(1, motion.Meta.CurveCount);
+        Assert.Equal("ParamAngleX", motion.Curves[0].Id);
+        Assert.InRange(CubismMotion3Json.ToAnimationCurve(motion.Curves[0].Segments).Evaluate(0.5f), 13f, 15f);
+    }
+
+    [Fact]
+    public void PhysicsCustomization_FromModelJson_IsClampedPerGroup()
+    {
+        using TestHost host = BootWithModels();
+        VTubeStudioModel model = LoadTestCat(host);
+        CubismPhysicsSubRig[] subRigs = model.GetComponent<CubismPhysicsController>().Rig.SubRigs;
+
+        Assert.Equal(new[] { "Hair Front", "Hair Back" }, subRigs.Select(s => s.SubRig_Name));
+        Assert.Equal(2f, subRigs.Single(s => s.SubRig_ID == "PhysicsSetting1").Customization_PhysicsStrength);
+        Assert.Equal(1f, subRigs.Single(s => s.SubRig_ID == "PhysicsSetting2").Customization_PhysicsStrength);
+    }
+}
