@@ -100,10 +100,12 @@ public class Live2DExpressionMixer : MonoBehaviour
                     }
                 }
             }
-            // The removal list is filled by both the multiply and the add loops but is applied
-            // only to multiplyParameters. Removal is deferred until after both loops because a
-            // dictionary cannot be changed while it is being enumerated.
-            tempListOfParamsToDelete.ForEach(id => multiplyParameters.Remove(id));
+            // The removal list is filled by both the multiply and the add loops. Removal is deferred
+            // until after both loops because a dictionary cannot be changed while it is being enumerated.
+            tempListOfParamsToDelete.ForEach(id => {
+                if (multiplyParameters.TryGetValue(id, out var mul) && !mul.Active && mul.TargetReached) multiplyParameters.Remove(id);
+                if (addParameters.TryGetValue(id, out var add) && !add.Active && add.TargetReached) addParameters.Remove(id);
+            });
             tempListOfParamsToDelete.Clear();
         }
     }

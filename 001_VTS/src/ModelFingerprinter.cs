@@ -210,8 +210,8 @@ public class ModelFingerprinter : SingletonMonoBehaviour<ModelFingerprinter> {
                         FLOAT_FINGERPRINT_DEFAULT + paramCount + randomSeed + uvForDrawableCount);
                     robustFpConstruct = ByteHelper.ConcatByteArray(robustFpConstruct, uv_bytes); 
                 }
+                curIterCount++;
             }
-            curIterCount++;
         }
         
         // Only UV coordinates, sampling counts and the parameter count feed this hash, so changes

@@ -341,9 +341,13 @@ public class ModelReceiver : MonoBehaviour
                 currFile = filePath;
             }
 
-            // After the loop, the last collected file is never written here; only files followed
-            // by a packet with another path are saved.
             currFileContent.Append(payload.Data);
+        }
+
+        if (!StringHelper.IsNullOrEmpty(currFile))
+        {
+            Debug.Log("[ModelTransfer] Creating file \"" + currFile + "\".");
+            IOHelper.WriteFile(currFile, currFileContent.Length == 0 ? new byte[] {} : Convert.FromBase64String(currFileContent.ToString()));
         }
 
         Debug.Log("[ModelTransfer] Finished saving all model files for model \"" + metaData.ModelName + "\". Done processing model, it can now be loaded.");
