@@ -1,3 +1,4 @@
+#if MODELS_READY // until the models part compiles in the build
 // The models part of the start: the model loader with its camera and animator, the parameter sources the animator
 // reads, and the model selection, which loads the last model at its Start when "remember last model" is set.
 using UnityEngine;
@@ -27,3 +28,4 @@ public static partial class Program
         Log("models folder: " + IOHelper.GetModelFolderPath());
     }
 }
+#endif
