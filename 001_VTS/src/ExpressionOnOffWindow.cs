@@ -205,7 +205,7 @@ public class ExpressionOnOffWindow : SingletonMonoBehaviour<ExpressionOnOffWindo
                 StringHelper.EmphasisTranspA("★") + " " : string.Empty;
 
             string hotkeyInfoString = HotkeyStringHelper.GetHotkeyStringForExpression(
-                expressionKeyValue.Key, vtsModelToUse, appendMathcingModelName: true);
+                expressionKeyValue.Key, vtsModelToUse, true);
 
             string parameterCountString = StringHelper.GetWithAlphaModified(
                 L.GetString("parameters_b_general") + ": " + expressionKeyValue.Value.expressionData.Count.ToString(), 0.76f);
@@ -428,7 +428,7 @@ public class ExpressionOnOffWindow : SingletonMonoBehaviour<ExpressionOnOffWindo
     {
         resetReferences();
         windowActive = false;
-        SelectionWindow.CancelFast();
+        SelectionWindow.CancelFast(0f);
     }
 
     private void resetReferences()

@@ -174,20 +174,20 @@ public class ParameterSetting
     /// <summary>
     /// Folder is not set here and keeps its empty default; Minimized is always reset to false.
     /// </summary>
-    public ParameterSetting(string name, string input, float inputRangeLower, float inputRangeUpper, float outputRangeLower, float outputRangeUpper, bool clampInput, bool clampOutput, bool useBlinking, bool useBreathing, string outputLive2D, int smoothing)
+    public ParameterSetting(string name, string vtsParamID, float inRangeMin, float inRangeMax, float outRangeMin, float outRangeMax, bool defaultWhenTrackingLost, bool lipSyncEnabled, bool isHandGestureParam, bool isNotConfigurable, string outputLive2D, int minUpdateFrequencyInMs)
     {
         Name = name;
-        Input = input;
-        InputRangeLower = inputRangeLower;
-        InputRangeUpper = inputRangeUpper;
-        OutputRangeLower = outputRangeLower;
-        OutputRangeUpper = outputRangeUpper;
-        ClampInput = clampInput;
-        ClampOutput = clampOutput;
-        UseBlinking = useBlinking;
-        UseBreathing = useBreathing;
+        Input = vtsParamID;
+        InputRangeLower = inRangeMin;
+        InputRangeUpper = inRangeMax;
+        OutputRangeLower = outRangeMin;
+        OutputRangeUpper = outRangeMax;
+        ClampInput = defaultWhenTrackingLost;
+        ClampOutput = lipSyncEnabled;
+        UseBlinking = isHandGestureParam;
+        UseBreathing = isNotConfigurable;
         OutputLive2D = outputLive2D;
-        Smoothing = smoothing;
+        Smoothing = minUpdateFrequencyInMs;
         Minimized = false;
     }
 }

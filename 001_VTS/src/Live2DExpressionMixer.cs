@@ -16,7 +16,7 @@ public class Live2DExpressionMixer : MonoBehaviour
     public class ValueAndTarget
     {
         public bool Active;
-        public FadeFloat FadeValue = new FadeFloat(0.5f);
+        public FadeFloat FadeValue = new FadeFloat(0.5f, 0f);
         public float Value = 1f;
         public bool TargetReached;
     }
@@ -167,7 +167,7 @@ public class Live2DExpressionMixer : MonoBehaviour
         foreach (Live2DExpression expression in activeExpressions) {
             foreach (KeyValuePair<CubismParameter, Live2DExpressionParameter> dataPair in expression.expressionData) {
                 Live2DExpressionParameter param = dataPair.Value;
-                if (param.BlendMode == Live2DExpressionParamBlendMode.Default || param.BlendMode == Live2DExpressionParamBlendMode.Overwrite) {
+                if (param.BlendMode == Live2DExpressionParamBlendMode.Add || param.BlendMode == Live2DExpressionParamBlendMode.Overwrite) {
                     //both default and overwrite will use VTS approach
                     CubismParameter id = param.Parameter;
                     float newParamVal = param.TargetValue;
@@ -236,7 +236,7 @@ public class Live2DExpressionMixer : MonoBehaviour
     /// <summary>
     /// Changes to the activeExpressions list
     /// </summary>
-    public void AddExpression(Live2DExpression onExpression, bool canSaveExpression) {
+    public void AddExpression(Live2DExpression onExpression, bool canSaveExpression = true) {
         // The flags are set even if the expression is already active, so adding it again updates
         // saveable.
         onExpression.saveable = canSaveExpression;

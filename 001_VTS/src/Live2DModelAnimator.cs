@@ -320,7 +320,7 @@ public class Live2DModelAnimator : MonoBehaviour
         ProfileNVTX.Start("Live2DModelAnimator_step_SetValuesFromFaceTracking");
         foreach (KeyValuePair<VTubeStudioModel, LastKnownLive2DParamValues> vtsModel in availableVTSModels)
         {
-            if (trackingLostBehaviour == TrackingLostBehaviour.Freeze && !hasTracking)
+            if (trackingLostBehaviour == TrackingLostBehaviour.StayAtPoseUntilFaceFoundAgain && !hasTracking)
             {
                 // In freeze mode the blend jumps straight to 1 instead of easing, so the frozen
                 // values hold at once.
@@ -500,7 +500,7 @@ public class Live2DModelAnimator : MonoBehaviour
                 // the loss.
                 vtsModel.Value.lastKnownParamValue[parameter] = value;
             }
-            if (trackingLostBehaviour == TrackingLostBehaviour.Freeze)
+            if (trackingLostBehaviour == TrackingLostBehaviour.StayAtPoseUntilFaceFoundAgain)
             {
                 parameterDefaultValueOrLastIdleValue = vtsModel.Value.lastKnownParamValue.ContainsKey(parameter) ? vtsModel.Value.lastKnownParamValue[parameter] : parameterDefaultValueOrLastIdleValue;
             }

@@ -149,4 +149,13 @@ public static class MathExtensions
             Mathf.SmoothDampAngle(c.y, t.y, ref velocity.y, smoothTime),
             Mathf.SmoothDampAngle(c.z, t.z, ref velocity.z, smoothTime));
     }
+
+    /// <summary>
+    /// A rotation read from data is usable when no component is NaN and it is not all zeros.
+    /// </summary>
+    public static bool IsValid(this Quaternion q)
+    {
+        bool anyNaN = float.IsNaN(q.x) || float.IsNaN(q.y) || float.IsNaN(q.z) || float.IsNaN(q.w);
+        return !anyNaN && (q.x != 0f || q.y != 0f || q.z != 0f || q.w != 0f);
+    }
 }

@@ -152,7 +152,7 @@ public class ModelFingerprinter : SingletonMonoBehaviour<ModelFingerprinter> {
             || loadedModel.json == null 
             || loadedModel.model == null
             || loadedModel.json.AssetPath == null 
-            || loadedModel.result != VTSLoadResult.Success) {
+            || loadedModel.result != Live2DModelLoadResult.Live2DModelLoadResultState.Success) {
             Debug.LogError(LOG_TAG + " Failed to get Live2D model fingerprint: Model failed to load or model object is null.");
             return finalFingerprint;
         }

@@ -116,7 +116,7 @@ public class ModelReceiver : MonoBehaviour
         }
 
         if (shouldAccept &&
-            message.Type == VTubeStudioNetworkMessage.VTSNetworkMessageType.Data &&
+            message.Type == VTubeStudioNetworkMessage.MessageType.Command &&
             message.Command == VTubeStudioNetworkMessage.VTSNetworkCommand.ModelData)
         {
             // Init new session

@@ -437,7 +437,7 @@ public class VTubeStudioModelSelection : MonoBehaviour
 
 	private void askLoadModelDuringCollab(YesNoResult loadModelYesNoResult)
 	{
-		if (loadModelYesNoResult == YesNoResult.YesResult && this.askedToLoadThisModelDuringCollab != null)
+		if (loadModelYesNoResult == YesNoResult.Yes && this.askedToLoadThisModelDuringCollab != null)
 		{
 			string stringToModelID = this.askedToLoadThisModelDuringCollab;
 			this.askedToLoadThisModelDuringCollab = null;

@@ -70,6 +70,16 @@ namespace burningmime.curves
             return curves.Count == 0 ? 0f : curves[curves.Count - 1].p3.x;
         }
 
+        public float GetCurveMinimumY()
+        {
+            return curves.Count == 0 ? 0f : Mathf.Min(curves.ConvertAll(c => Mathf.Min(c.p0.y, c.p3.y)).ToArray());
+        }
+
+        public float GetCurveMaximumY()
+        {
+            return curves.Count == 0 ? 0f : Mathf.Max(curves.ConvertAll(c => Mathf.Max(c.p0.y, c.p3.y)).ToArray());
+        }
+
         public List<Vector2> GetAllCurveEndpoints()
         {
             List<Vector2> endpoints = curves.ConvertAll(c => c.p0);
