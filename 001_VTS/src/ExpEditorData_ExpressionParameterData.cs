@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using EnhancedUI.EnhancedScroller;
 using Live2D.Cubism.Core;
 
 /// <summary>
