@@ -2,6 +2,11 @@ using System.Collections.Generic;
 
 public static class ArrayHelper
 {
+    public static string ConvertToString(this char[] chars)
+    {
+        return new string(chars);
+    }
+
     /// <summary>
     /// Compares two ID/value lists as dictionaries: same IDs with the same values, in any order.
     /// Two null or empty lists are equal.

@@ -22,7 +22,7 @@ public static class ByteHelper
         return a.AsSpan().SequenceEqual(b);
     }
 
-    public static byte[] ConcatByteArray(byte[] a, byte[] b)
+    public static byte[] ConcatByteArray(this byte[] a, byte[] b)
     {
         a ??= Array.Empty<byte>();
         b ??= Array.Empty<byte>();

@@ -166,8 +166,8 @@ public class MultiplayerPasswordInput : MonoBehaviour
     {
         switch (passwordType)
         {
-            case CollabParticipantType.PT_Client: return hashedPasswordClient;
-            // Any type other than PT_Client gets the host hash.
+            case CollabParticipantType.Client: return hashedPasswordClient;
+            // Any type other than Client gets the host hash.
             default: return hashedPasswordServer;
         }
     }

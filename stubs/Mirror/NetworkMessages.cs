@@ -1,5 +1,6 @@
 // Stand-in for the Mirror library's message packing: a message is its ushort id (a stable hash of the type's
-// full name) followed by the fields as the registered Writer<T> writes them.
+// full name) followed by the fields as the registered Writer<T> writes them. The project's GeneratedNetworkCode
+// registers those writers and readers; it is looked up by name so this file builds without it.
 using System;
 using System.Collections.Generic;
 
@@ -14,7 +15,7 @@ namespace Mirror
             if (!initialized)
             {
                 initialized = true;
-                GeneratedNetworkCode.InitReadWriters();
+                typeof(NetworkMessages).Assembly.GetType("Mirror.GeneratedNetworkCode")?.GetMethod("InitReadWriters")?.Invoke(null, null);
             }
         }
 
