@@ -136,7 +136,7 @@ namespace UnityEngine.Networking
                 {
                     cancellation.CancelAfter(TimeSpan.FromSeconds(timeout));
                 }
-                if (Uri.TryCreate(url, UriKind.Absolute, out Uri uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
+                if (Uri.TryCreate(Redirected(url), UriKind.Absolute, out Uri uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
                 {
                     await RunHttp(uri);
                 }
