@@ -195,7 +195,7 @@ namespace Mirror.Authenticators
 
         private System.Collections.IEnumerator RejectAfterDelay(NetworkConnection conn)
         {
-            yield return new WaitForSecondsRealtime(REJECT_DISCONNECT_DELAY_SECONDS);
+            yield return new WaitForSeconds(REJECT_DISCONNECT_DELAY_SECONDS);
             ServerReject(conn);
         }
 

@@ -25,6 +25,23 @@ namespace Mirror
             NetworkClient.Pump();
         }
 
+        // The statics outlive the manager: its end drops server, client and spawned objects without callbacks.
+        public virtual void OnDestroy()
+        {
+            if (singleton != this)
+            {
+                return;
+            }
+            singleton = null;
+            NetworkServer.OnConnectedEvent = null;
+            NetworkServer.OnDisconnectedEvent = null;
+            NetworkClient.OnConnectedEvent = null;
+            NetworkClient.OnDisconnectedEvent = null;
+            NetworkClient.Shutdown();
+            NetworkServer.Shutdown();
+            NetworkIdentity.spawned.Clear();
+        }
+
         public void StartHost()
         {
             singleton = this;
@@ -160,7 +177,9 @@ namespace Mirror
             {
                 return;
             }
-            NetworkServer.AddPlayerForConnection(conn, Instantiate(playerPrefab));
+            GameObject player = Instantiate(playerPrefab);
+            player.SetActive(true);
+            NetworkServer.AddPlayerForConnection(conn, player);
         }
 
         public virtual void OnClientConnect(NetworkConnection conn)

@@ -1,0 +1,99 @@
+#if COLLAB_READY // until the collab part compiles in the build
+// The collab part of the start: Steam and the Workshop, the store, the update check, the phone tracking server,
+// and the collab session (network manager with its authenticator and player object, session state, windows,
+// message handlers, asset sharing).
+using Mirror;
+using Mirror.Authenticators;
+using Mirror.FizzySteam;
+using UnityEngine;
+
+public static partial class Program
+{
+    static partial void StartCollab()
+    {
+        SteamManager steam = Create<SteamManager>();
+        Create<WorkshopAccessManager>();
+        Create<IAPManager>();
+        Create<UpdateChecker>().checkForUpdate = true;
+
+        VTubeStudioNetworkServer trackingServer = Create<VTubeStudioNetworkServer>();
+        trackingServer.StartServerToggle.OnOn.AddListener(() => trackingServer.NetworkSwitchToggled(true));
+        trackingServer.StartServerToggle.OnOff.AddListener(() => trackingServer.NetworkSwitchToggled(false));
+
+        CollabNotification notification = Create<CollabNotification>();
+        MultiplayerSetupWindow setupWindow = Create<MultiplayerSetupWindow>();
+        Create<MultiplayerGeneralConfigWindow>();
+        Create<MultiplayerJoinInfo>();
+
+        // The participant slots: the template is the host's entry, the other five are cloned onto spawn spots.
+        GameObject stateObject = CollabInactive(nameof(CollabState));
+        CollabState state = stateObject.AddComponent<CollabState>();
+        state.MultiplayerWindow = setupWindow;
+        state.SteamController = steam;
+        state.UIEntryTemplate = new GameObject("User_Template").AddComponent<CollabParticipantUIEntry>();
+        for (int i = 0; i < 6; i++)
+        {
+            state.EntrySpawnSpots.Add(new GameObject("UserSpot_" + i));
+        }
+        stateObject.SetActive(true);
+        Log("started CollabState");
+
+        Create<CollabControlWindow>();
+        Create<VNetChatWindow>();
+        Create<VNetChatCommands>();
+        Create<VNetOrderController>();
+        Create<VNetAssetDatabase>();
+        Create<VNetModelLoader>();
+        Create<VNetItemLoader>();
+        Create<VNetLocalItemState>();
+        Create<VNetItemCrossPinningController>();
+        Create<UploadDownloadByteCounter>();
+        Create<VNetModelUploadDownload>();
+        Create<VNetStatusChecker>();
+        Create<SteamStatusChecker>();
+        Create<SteamFriendSelector>();
+
+        Create<MessageHandler_Chat>();
+        Create<MessageHandler_CollabParticipantUpdate>();
+        Create<MessageHandler_CrossPin>();
+        Create<MessageHandler_FPS>();
+        Create<MessageHandler_ItemLoaded>();
+        Create<MessageHandler_ItemPosition>();
+        Create<MessageHandler_ItemUpdate>();
+        Create<MessageHandler_ModelChanged>();
+        Create<MessageHandler_ModelData>();
+        Create<MessageHandler_ModelSharing>();
+        Create<MessageHandler_Order>();
+        Create<MessageHandler_Ping>();
+        Create<MessageHandler_Recolor>();
+        Create<MessageHandler_SoundEffects>();
+        Create<MessageHandler_UserKicked>().MultiplayerWindow = setupWindow;
+
+        // The network manager with its Steam transport, its authenticator and the player object it spawns per
+        // participant (a prefab in the scene: kept inactive, so only its copies run).
+        GameObject managerObject = CollabInactive(nameof(VTSNetworkManager));
+        VTSNetworkManager manager = managerObject.AddComponent<VTSNetworkManager>();
+        VTSNetAuthenticator authenticator = managerObject.AddComponent<VTSNetAuthenticator>();
+        authenticator.CollabNotif = notification;
+        manager.Authentication = authenticator;
+        manager.authenticator = authenticator;
+        manager.FacepunchSteamTransport = managerObject.AddComponent<FizzyFacepunch>();
+        manager.CollabState = state;
+        manager.CollabNotif = notification;
+        manager.MultiplayerWindow = setupWindow;
+        GameObject playerPrefab = CollabInactive("CollabPlayer");
+        playerPrefab.AddComponent<NetworkIdentity>();
+        playerPrefab.AddComponent<CollabPlayerObject>();
+        manager.playerPrefab = playerPrefab;
+        managerObject.SetActive(true);
+        Log("started VTSNetworkManager");
+    }
+
+    static GameObject CollabInactive(string name)
+    {
+        GameObject gameObject = new GameObject(name);
+        gameObject.SetActive(false);
+        return gameObject;
+    }
+}
+#endif

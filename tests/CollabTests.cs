@@ -1,0 +1,513 @@
+#if COLLAB_READY // until the collab part compiles in the build
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Mirror;
+using Mirror.Authenticators;
+using Mirror.FizzySteam;
+using Steamworks;
+using TelepathyVTS;
+using UnityEngine;
+using Xunit;
+
+[Collection("engine")]
+public class CollabTests
+{
+    const ulong HostID = 76561198000000001;
+    const ulong GuestID = 76561198000000002;
+    const string Password = "collab-pw-1";
+
+    static void FramesUntil(TestHost host, Func<bool> done, int max = 400)
+    {
+        for (int i = 0; i < max && !done(); i++)
+        {
+            host.Frames(1);
+            Thread.Sleep(2);
+        }
+    }
+
+    static List<string> CaptureLog()
+    {
+        List<string> lines = new List<string>();
+        Application.logMessageReceivedThreaded += (text, stack, type) => { lock (lines) { lines.Add(text); } };
+        return lines;
+    }
+
+    // ---- Job 18: phone tracking over TCP (TelepathyVTS framing, JSON) ----
+
+    static byte[] FaceMessage(bool found, float angleX)
+    {
+        VTubeStudioNetworkMessage message = new VTubeStudioNetworkMessage
+        {
+            Ver = 1,
+            Time = TimeHelper.UnixTimestampMilliseconds(),
+            Type = VTubeStudioNetworkMessage.MessageType.FaceTrackingUpdate,
+            found = found,
+            Data = new List<NetworkFaceTrackingParamDTO> { new NetworkFaceTrackingParamDTO(FaceTrackingParamInfo.FaceTrackingParam.FaceAngleX, angleX) }
+        };
+        return Encoding.UTF8.GetBytes(VTubeStudioNetworkMessage.JSONSerialize(message));
+    }
+
+    [Fact]
+    public void PhoneTracking_FaceDataFromPhoneReachesTheTrackingServer()
+    {
+        using TestHost host = TestHost.Boot();
+        host.Frames(2);
+        VTubeStudioNetworkServer server = UnityEngine.Object.FindFirstObjectByType<VTubeStudioNetworkServer>();
+        server.StartServerToggle.TurnOn();
+        Assert.Equal(25565, server.GetActualPort());
+
+        Client phone = new Client();
+        phone.Connect("127.0.0.1", 25565);
+        FramesUntil(host, () => phone.Connected && server.IsRunningAndConnected(), 200);
+        Assert.True(phone.Send(FaceMessage(true, 15f)));
+        FramesUntil(host, () => server.GetFaceFound());
+
+        Assert.True(server.GetFaceFound());
+        Assert.True(server.GetFaceParameters().TryGetFaceTrackingParameterValue(FaceTrackingParamInfo.FaceTrackingParam.FaceAngleX, out float value));
+        Assert.Equal(15f, value);
+
+        phone.Send(FaceMessage(false, 0f));
+        FramesUntil(host, () => !server.GetFaceFound());
+        Assert.False(server.GetFaceFound());
+        phone.Disconnect();
+        server.StartServerToggle.TurnOff();
+    }
+
+    [Fact]
+    public void PhoneTracking_TakenPortMovesTheServerToTheNextPort()
+    {
+        TcpListener blocker = new TcpListener(IPAddress.Loopback, 25565);
+        blocker.Start();
+        try
+        {
+            using TestHost host = TestHost.Boot();
+            host.Frames(2);
+            VTubeStudioNetworkServer server = UnityEngine.Object.FindFirstObjectByType<VTubeStudioNetworkServer>();
+            server.NetworkSwitchToggled(true);
+            FramesUntil(host, () => server.GetActualPort() == 25566, 200);
+
+            Assert.Equal(25566, server.GetActualPort());
+            Assert.Equal(25565, server.GetRequestedPort());
+            server.NetworkSwitchToggled(false);
+        }
+        finally
+        {
+            blocker.Stop();
+        }
+    }
+
+    // ---- Job 27: collab session over the Mirror stand-in ----
+
+    static VTubeStudioSteamUser SteamUser(ulong id, string name) => new VTubeStudioSteamUser { SteamID = id, CurrentName = name, SteamUser = new Friend(id), ValidAndLoaded = true };
+
+    static TestHost HostSession(string password = Password)
+    {
+        TestHost host = TestHost.Boot(data => SteamClient.StandInLogOff());
+        SteamClient.StandInLogOn(HostID, "Host");
+        host.Frames(2);
+        CollabState state = CollabState.Instance();
+        state.UserChanged(0, SteamUser(HostID, "Host"), 0);
+        state.UserChanged(1, SteamUser(GuestID, "Guest"), 0);
+        state.SetOwnUserType(CollabParticipantType.Host);
+        state.SetPassword(new HashedPassword(password, HashedPasswordType.LocalDynamicallySalted));
+        VTSNetworkManager.Instance().StartSession();
+        FramesUntil(host, () => NetworkClient.isConnected && NetworkClient.connection.isAuthenticated, 50);
+        return host;
+    }
+
+    static NextClient Join(TestHost host, string password, ulong steamID = GuestID)
+    {
+        NextClient guest = NextClient.JoinLocalHost(steamID);
+        host.Frames(2);
+        guest.Send(new VTSNetAuthenticator.AuthRequestMessage
+        {
+            AuthKey = new HashedPassword(password, HashedPasswordType.SendOverNetworkStaticSalted).GetHashedPassword(),
+            Version = Encoding.UTF8.GetBytes(VTSNetAuthenticator.NETCODE_VERSION),
+            Nickname = "Guest"
+        });
+        host.Frames(3);
+        return guest;
+    }
+
+    static List<T> Received<T>(NextClient peer) where T : struct, NetworkMessage
+    {
+        List<T> found = new List<T>();
+        foreach (byte[] bytes in peer.Received.ToArray())
+        {
+            if (NetworkMessages.TryUnpack(bytes, out T message))
+            {
+                found.Add(message);
+            }
+        }
+        return found;
+    }
+
+    [Fact]
+    public void Collab_HostAndGuestChatThenTheGuestIsKicked()
+    {
+        using TestHost host = HostSession();
+        NextClient guest = Join(host, Password);
+        VTSNetAuthenticator.AuthResponseMessage answer = Received<VTSNetAuthenticator.AuthResponseMessage>(guest).Single();
+        Assert.Equal(VTSNetAuthenticator.CODE_OK, answer.Code);
+        Assert.Equal(CollabState.Instance().GetSessionID(), answer.SessionKey);
+
+        guest.Send(new ReadyMessage());
+        guest.Send(new AddPlayerMessage());
+        guest.Send(new MessageHandler_Chat.Message_ClientToServer_ChatMessage
+        {
+            Message = new VNetChatMessage { SteamID = GuestID, Message = "hello host", Time = TimeHelper.UnixTimestampMilliseconds() }
+        });
+        FramesUntil(host, () => MessageHandler_Chat.Instance().GetChatMessages().Count > 0, 100);
+
+        Assert.Equal("hello host", MessageHandler_Chat.Instance().GetChatMessages().Single().Message);
+        Assert.Contains(Received<MessageHandler_Chat.Message_ServerToClient_ChatMessage>(guest), m => m.Messages.Any(c => c.Message == "hello host" && c.SteamID == GuestID));
+        Assert.NotNull(VTSNetworkManager.Instance().GetConnectionForSteamID(GuestID));
+
+        CollabState.Instance().UserChanged(1, null, GuestID);
+        host.Frames(3);
+
+        Assert.Contains(Received<MessageHandler_UserKicked.Message_ServerToClient_UserKicked>(guest), m => m.KickedUser == GuestID);
+        Assert.Null(CollabState.Instance().GetParticipantBySteamID(GuestID));
+        guest.Disconnect();
+        FramesUntil(host, () => VTSNetworkManager.Instance().GetConnectionForSteamID(GuestID) == null, 20);
+        Assert.Null(VTSNetworkManager.Instance().GetConnectionForSteamID(GuestID));
+
+        NextClient again = Join(host, Password);
+        Assert.Equal(VTSNetAuthenticator.CODE_NOT_ON_GUEST_LIST, Received<VTSNetAuthenticator.AuthResponseMessage>(again).Single().Code);
+        VTSNetworkManager.Instance().StopSession();
+        host.Frames(2);
+        Assert.False(NetworkServer.active);
+    }
+
+    [Fact]
+    public void Collab_WrongPasswordWrongVersionAndUninvitedUsersAreRefused()
+    {
+        using TestHost host = HostSession();
+        NextClient wrongPassword = Join(host, "not-the-password");
+        NextClient stranger = Join(host, Password, 76561198000000099);
+        NextClient oldVersion = NextClient.JoinLocalHost(GuestID);
+        host.Frames(2);
+        oldVersion.Send(new VTSNetAuthenticator.AuthRequestMessage
+        {
+            AuthKey = new HashedPassword(Password, HashedPasswordType.SendOverNetworkStaticSalted).GetHashedPassword(),
+            Version = Encoding.UTF8.GetBytes("0.1"),
+            Nickname = "Old"
+        });
+        host.Frames(3);
+
+        Assert.Equal(VTSNetAuthenticator.CODE_WRONG_PASSWORD, Received<VTSNetAuthenticator.AuthResponseMessage>(wrongPassword).Single().Code);
+        Assert.Equal(VTSNetAuthenticator.CODE_NOT_ON_GUEST_LIST, Received<VTSNetAuthenticator.AuthResponseMessage>(stranger).Single().Code);
+        Assert.Equal(VTSNetAuthenticator.CODE_WRONG_VERSION, Received<VTSNetAuthenticator.AuthResponseMessage>(oldVersion).Single().Code);
+        Assert.Null(VTSNetworkManager.Instance().GetConnectionForSteamID(GuestID));
+
+        // A refused connection may not send anything else, and it is dropped after the answer.
+        wrongPassword.Send(new ReadyMessage());
+        FramesUntil(host, () => !wrongPassword.Connected, 100);
+        Assert.False(wrongPassword.Connected);
+        Assert.False(stranger.Connected || oldVersion.Connected);
+    }
+
+    [Fact]
+    public void Collab_MessagesRoundTripThroughTheGeneratedCode()
+    {
+        NetworkMessages.EnsureReadWriters();
+        MessageHandler_Ping.Message_ServerToClient_Ping ping = new MessageHandler_Ping.Message_ServerToClient_Ping
+        {
+            PlayerIDs = new List<ulong> { HostID, GuestID },
+            Nicknames = new List<string> { "Host", null },
+            Ping = new List<int> { 0, 42 },
+            UploadDownloadState = new List<byte> { 0, 2 },
+            UploadStateDetails = new List<VNetAssetUploadDownloadProgress> { null, null },
+            DownloadStateDetails = new List<VNetAssetUploadDownloadProgress> { null, new VNetAssetUploadDownloadProgress { DoneKilobytes = 5, TotalKilobytes = 9, IsValid = true } }
+        };
+        Assert.True(NetworkMessages.TryUnpack(NetworkMessages.Pack(ping), out MessageHandler_Ping.Message_ServerToClient_Ping back));
+        Assert.Equal(ping.PlayerIDs, back.PlayerIDs);
+        Assert.Equal(ping.Nicknames, back.Nicknames);
+        Assert.Equal(ping.Ping, back.Ping);
+        Assert.Null(back.UploadStateDetails[1]);
+        Assert.Equal(9, back.DownloadStateDetails[1].TotalKilobytes);
+
+        VNetAssetShareResult asset = new VNetAssetShareResult
+        {
+            AssetType = VNetAssetType.Item_Image, AssetName = "cat", AssetID = "cat.png", Owner = GuestID, SessionID = new byte[32],
+            Files = new List<VNetAssetFile> { new VNetAssetFile { RelativeFilePath = "cat.png", FileID = new byte[] { 1, 2, 3 }, AESEncryptionKey = new byte[32] } }
+        };
+        byte[] packed = NetworkMessages.Pack(new MessageHandler_ItemUpdate.Message_ClientToServer_SharedAsset { SharedAsset = asset });
+        Assert.True(NetworkMessages.TryUnpack(packed, out MessageHandler_ItemUpdate.Message_ClientToServer_SharedAsset sharedBack));
+        Assert.Equal("cat.png", sharedBack.SharedAsset.Files.Single().RelativeFilePath);
+        Assert.Equal(new byte[] { 1, 2, 3 }, sharedBack.SharedAsset.Files.Single().FileID);
+        Assert.Equal(GuestID, sharedBack.SharedAsset.Owner);
+
+        // A truncated message does not read past its end.
+        Assert.ThrowsAny<Exception>(() => NetworkMessages.TryUnpack(packed.Take(packed.Length - 4).ToArray(), out MessageHandler_ItemUpdate.Message_ClientToServer_SharedAsset _));
+    }
+
+    // ---- Job 28: asset sharing through the storage server ----
+
+    sealed class StorageServer : IDisposable
+    {
+        readonly HttpListener listener = new HttpListener();
+        public readonly Dictionary<string, byte[]> Objects = new Dictionary<string, byte[]>();
+        public readonly string BaseURL;
+
+        public StorageServer()
+        {
+            int port = FreePort();
+            BaseURL = $"http://127.0.0.1:{port}/bucket/";
+            listener.Prefixes.Add(BaseURL);
+            listener.Start();
+            new Thread(Serve) { IsBackground = true }.Start();
+        }
+
+        static int FreePort()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        void Serve()
+        {
+            while (listener.IsListening)
+            {
+                HttpListenerContext context;
+                try { context = listener.GetContext(); } catch (HttpListenerException) { return; } catch (ObjectDisposedException) { return; }
+                string key = context.Request.Url.AbsolutePath;
+                lock (Objects)
+                {
+                    if (context.Request.HttpMethod == "PUT")
+                    {
+                        using MemoryStream body = new MemoryStream();
+                        context.Request.InputStream.CopyTo(body);
+                        Objects[key] = body.ToArray();
+                    }
+                    else if (context.Request.HttpMethod == "GET" && Objects.TryGetValue(key, out byte[] content))
+                    {
+                        context.Response.OutputStream.Write(content, 0, content.Length);
+                    }
+                    else if (context.Request.HttpMethod == "DELETE")
+                    {
+                        Objects.Clear();
+                    }
+                    else
+                    {
+                        context.Response.StatusCode = 404;
+                    }
+                }
+                context.Response.Close();
+            }
+        }
+
+        public void Dispose() => listener.Close();
+    }
+
+    // Runs async-void work so that an exception in it is kept instead of ending the process, as the
+    // engine's main-thread context does.
+    sealed class KeepingContext : SynchronizationContext
+    {
+        public readonly List<Exception> Errors = new List<Exception>();
+
+        public override void Post(SendOrPostCallback callback, object state)
+        {
+            ThreadPool.QueueUserWorkItem(_ =>
+            {
+                SetSynchronizationContext(this);
+                try { callback(state); } catch (Exception e) { lock (Errors) { Errors.Add(e); } }
+            });
+        }
+    }
+
+    static VNetAssetShareResult Wait(TestHost host, Func<VNetAssetShareResult> result)
+    {
+        for (int i = 0; i < 500 && result() == null; i++)
+        {
+            host.Frames(1);
+            Thread.Sleep(10);
+        }
+        return result();
+    }
+
+    [Fact]
+    public void AssetSharing_ItemFilesRoundTripThroughStorageAndAWrongPasswordFails()
+    {
+        using StorageServer storage = new StorageServer();
+        using TestHost host = TestHost.Boot();
+        host.Frames(2);
+        R2Auth.BaseURL = storage.BaseURL;
+        CollabState state = CollabState.Instance();
+        state.GenerateNewSessionID();
+        state.SetActive(true);
+        state.SetPasswordForFileEncryption(new HashedPassword(Password, HashedPasswordType.SendOverNetworkStaticSalted));
+        byte[] image = Enumerable.Range(0, 5000).Select(i => (byte)(i % 7)).ToArray();
+        string imagePath = host.PathOf("cat.png");
+        File.WriteAllBytes(imagePath, image);
+
+        KeepingContext context = new KeepingContext();
+        SynchronizationContext previous = SynchronizationContext.Current;
+        SynchronizationContext.SetSynchronizationContext(context);
+        try
+        {
+            VNetAssetShareResult uploaded = null;
+            new VNetShare_AmazonS3().Upload(new VNetAssetShareRequest(imagePath, "cat.png", "cat.png", "Cat", 0, HostID, state.GetSessionID(),
+                VNetAssetType.Item_Image, new VNetCompressor_GZip(System.IO.Compression.CompressionLevel.Optimal), new VNetEncryptor_AES(), r => uploaded = r));
+            Assert.True(Wait(host, () => uploaded).Success);
+            VNetAssetFile stored = uploaded.Files.Single();
+            Assert.True(storage.Objects.Values.Single().AsSpan().IndexOf(image.AsSpan(0, 64)) < 0);
+
+            VNetAssetShareResult Download()
+            {
+                VNetAssetShareResult announced = new VNetAssetShareResult
+                {
+                    AssetType = uploaded.AssetType, AssetName = uploaded.AssetName, AssetID = uploaded.AssetID, Owner = uploaded.Owner, SizeBytes = uploaded.SizeBytes,
+                    Files = new List<VNetAssetFile>
+                    {
+                        new VNetAssetFile
+                        {
+                            RelativeFilePath = stored.RelativeFilePath, FileID = stored.FileID, AESEncryptionKey = stored.AESEncryptionKey,
+                            AESEncryptionIV = stored.AESEncryptionIV, AESEncryptionSessionIV = stored.AESEncryptionSessionIV
+                        }
+                    }
+                };
+                VNetAssetShareResult downloaded = null;
+                new VNetShare_AmazonS3().Download(new VNetAssetDownloadRequest(announced, state.GetSessionID(), announced.AssetType,
+                    new VNetCompressor_GZip(System.IO.Compression.CompressionLevel.Optimal), new VNetEncryptor_AES(), r => downloaded = r));
+                return Wait(host, () => downloaded);
+            }
+
+            VNetAssetShareResult downloaded = Download();
+            Assert.Equal(image, downloaded.Files.Single().FileContentRaw);
+            Assert.Equal(image, VNetAssetLoader.ReadRawFileFromVNetAsset(downloaded, Path.Combine("Items", "cat.png")));
+
+            state.SetPasswordForFileEncryption(new HashedPassword("another password", HashedPasswordType.SendOverNetworkStaticSalted));
+            VNetAssetShareResult withWrongPassword = Download();
+            Assert.Null(withWrongPassword.Files.Single().FileContentRaw);
+        }
+        finally
+        {
+            SynchronizationContext.SetSynchronizationContext(previous);
+            R2Auth.BaseURL = null;
+        }
+    }
+
+    [Fact]
+    public void AssetSharing_OversizedUploadIsRefusedAndTemporarilyBanned()
+    {
+        using TestHost host = TestHost.Boot();
+        host.Frames(2);
+        CollabState state = CollabState.Instance();
+        state.GenerateNewSessionID();
+        string folder = host.PathOf("Many");
+        Directory.CreateDirectory(folder);
+        for (int i = 0; i < 151; i++)
+        {
+            File.WriteAllText(Path.Combine(folder, $"texture_{i:000}.png"), "x" + i);
+        }
+        File.WriteAllText(Path.Combine(folder, "Many.vtube.json"), "{}");
+
+        VNetAssetShareResult result = null;
+        new VNetShare_AmazonS3().Upload(new VNetAssetShareRequest(folder, "many", "Many.vtube.json", "Many", 0, HostID, state.GetSessionID(),
+            VNetAssetType.VTubeStudioModel, new VNetCompressor_GZip(System.IO.Compression.CompressionLevel.Fastest), new VNetEncryptor_AES(), r => result = r));
+        Wait(host, () => result);
+
+        Assert.False(result.Success);
+        Assert.Empty(result.Files);
+        Assert.True(VNetTempBannedAssets.IsBanned(HashHelper.ComputeMD5Hash("many_" + folder + "_" + VNetAssetType.VTubeStudioModel)));
+    }
+
+    // ---- Job 29: Steam and the Workshop without a Steam client ----
+
+    [Fact]
+    public void Steam_NotLoggedOnGivesTheNoSteamResults()
+    {
+        using TestHost host = TestHost.Boot(data => SteamClient.StandInLogOff());
+        host.Frames(2);
+
+        Assert.Equal(SteamAvailability.SteamClientInvalid, SteamManager.GetSteamAvailability());
+        Assert.False(SteamManager.SteamAvailable());
+        Assert.Equal(0UL, (ulong)SteamManager.GetSteamUserID());
+
+        WorkshopAccessManager workshop = UnityEngine.Object.FindFirstObjectByType<WorkshopAccessManager>();
+        List<VTubeStudioSteamWorkshopItem> found = null;
+        workshop.ExecuteQuery(new WorkshopFilterSettings(), () => { }, p => { }, items => found = items).Wait(5000);
+        Assert.NotNull(found);
+        Assert.Empty(found);
+        bool? deleted = null;
+        workshop.DeleteWorkshopItem(new Steamworks.Data.PublishedFileId { Value = 1234 }, () => { }, p => { }, () => deleted = true, () => deleted = false).Wait(5000);
+        Assert.False(deleted);
+
+        // A collab session cannot start without Steam.
+        VTSNetworkManager.Instance().StartSession();
+        host.Frames(2);
+        Assert.False(NetworkServer.active);
+        Assert.False(CollabState.Instance().IsActive());
+    }
+
+    // ---- Job 37: purchases stay locked ----
+
+    [Fact]
+    public void Purchases_StoreAnswersUnpaidAndAForgedLocalFlagDoesNotUnlock()
+    {
+        using TestHost host = TestHost.Boot();
+        host.Frames(2);
+        IAPManager iap = UnityEngine.Object.FindFirstObjectByType<IAPManager>();
+        iap.Initialize();
+        Assert.False(iap.IsSubscribed());
+
+        PlayerPrefs.SetString(HashHelper.ComputeSha256Hash("com.Welnerix.VTubeStudio.vtspro"), "forged");
+        Assert.False(iap.CheckLocalSubscribed());
+        iap.Initialize();
+        Assert.False(iap.IsSubscribed());
+    }
+
+    // ---- Job 38: update check against a local page ----
+
+    [Fact]
+    public void UpdateCheck_NewerVersionOnThePageIsReported()
+    {
+        HttpListener page = new HttpListener();
+        TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        page.Prefixes.Add($"http://127.0.0.1:{port}/");
+        page.Start();
+        new Thread(() =>
+        {
+            try
+            {
+                HttpListenerContext context = page.GetContext();
+                byte[] html = Encoding.UTF8.GetBytes("<a href=\"x\" title=\"VTubeStudio_Windows_9_8_7.zip\">download</a>");
+                context.Response.OutputStream.Write(html, 0, html.Length);
+                context.Response.Close();
+            }
+            catch (HttpListenerException)
+            {
+            }
+        }) { IsBackground = true }.Start();
+        Environment.SetEnvironmentVariable("VTS_URL_REDIRECTS", $"https://downloads.example=http://127.0.0.1:{port}");
+        List<string> log = CaptureLog();
+        try
+        {
+            using TestHost host = TestHost.Boot();
+            FramesUntil(host, () => { lock (log) { return log.Any(l => l.Contains("[UpdateChecker]") && l.Contains("9.8.7")); } }, 800);
+            lock (log)
+            {
+                Assert.Contains(log, l => l.Contains("Update available: v9.8.7"));
+            }
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("VTS_URL_REDIRECTS", null);
+            page.Close();
+        }
+    }
+}
+#endif
