@@ -5,6 +5,7 @@
 using Mirror;
 using Mirror.Authenticators;
 using Mirror.FizzySteam;
+using TMPro;
 using UnityEngine;
 
 public static partial class Program
@@ -17,6 +18,8 @@ public static partial class Program
         Create<UpdateChecker>().checkForUpdate = true;
 
         VTubeStudioNetworkServer trackingServer = Create<VTubeStudioNetworkServer>();
+        // In the scene the port field's object also carries the text it shows.
+        trackingServer.PortInputField.gameObject.AddComponent<TextMeshProUGUI>();
         trackingServer.StartServerToggle.OnOn.AddListener(() => trackingServer.NetworkSwitchToggled(true));
         trackingServer.StartServerToggle.OnOff.AddListener(() => trackingServer.NetworkSwitchToggled(false));
 
