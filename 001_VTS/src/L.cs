@@ -66,6 +66,7 @@ public class L : MonoBehaviour
     private static Dictionary<string, string> englishStrings;
     private static List<AvailableLanguage> availableLanguages;
     private static string currentLanguage;
+    private static string loadedFolder;
 
     private void Awake()
     {
@@ -84,7 +85,8 @@ public class L : MonoBehaviour
         }
 
         string currentFile = null;
-        string folder = Path.Combine(PlatformHelper.IsSmartphone ? Application.persistentDataPath : Application.streamingAssetsPath, LANGUAGE_FOLDER_NAME);
+        string folder = languageFolder();
+        loadedFolder = folder;
         if (Directory.Exists(folder))
         {
             foreach (string file in Directory.GetFiles(folder, FILE_PREFIX + "*.csv", SearchOption.AllDirectories).OrderBy(f => Path.GetFileNameWithoutExtension(f) != FILE_PREFIX + DEFAULT_LANGUAGE))
@@ -137,9 +139,17 @@ public class L : MonoBehaviour
         return result;
     }
 
+    private static string languageFolder()
+    {
+        return Path.Combine(PlatformHelper.IsSmartphone ? Application.persistentDataPath : Application.streamingAssetsPath, LANGUAGE_FOLDER_NAME);
+    }
+
+    /// <summary>
+    /// Loads on first use, and again when the app runs on another data folder.
+    /// </summary>
     private static void EnsureLoaded()
     {
-        if (strings == null)
+        if (strings == null || loadedFolder != languageFolder())
         {
             LoadLanguage();
         }
