@@ -112,7 +112,7 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 
 	private void Awake()
 	{
-		base.InitializeSingleton(this);
+		InitializeSingleton(this);
 	}
 
 	private void Start()

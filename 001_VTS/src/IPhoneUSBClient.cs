@@ -437,7 +437,7 @@ public class IPhoneUSBClient : MonoBehaviour
                         // Only the censored name is shown, and it becomes currentDeviceName, so
                         // the censored form is what gets saved and logged later.
                         float censorProbability = 0.9f; // 90% of characters will be censored.
-                        deviceName = StringHelper.Censor(deviceName, replaceWith: "*", visibleChars: 4, replaceProbability: censorProbability);
+                        deviceName = StringHelper.Censor(deviceName, "*", 4, censorProbability);
 
                         // iOSDeviceIDs and iOSDeviceSelectionItems are filled in step, one entry
                         // per device whose name could be read. The index chosen in the window maps

@@ -1,8 +1,9 @@
 using System.Collections.Generic;
+using System.Linq;
 
 public static class ListHelper
 {
-    public static bool AddIfNotContained<T>(List<T> list, T item)
+    public static bool AddIfNotContained<T>(this List<T> list, T item)
     {
         if (list.Contains(item))
         {
@@ -12,12 +13,12 @@ public static class ListHelper
         return true;
     }
 
-    public static bool AddIfNotContainedAndNotNull<T>(List<T> list, T item)
+    public static bool AddIfNotContainedAndNotNull<T>(this List<T> list, T item)
     {
         return item != null && AddIfNotContained(list, item);
     }
 
-    public static void AddIfNotNull<T>(List<T> list, params T[] items)
+    public static void AddIfNotNull<T>(this List<T> list, params T[] items)
     {
         if (items == null)
         {
@@ -32,7 +33,7 @@ public static class ListHelper
         }
     }
 
-    public static void AddIfNotNullOrEmptyOrWhitespace(List<string> list, string item)
+    public static void AddIfNotNullOrEmptyOrWhitespace(this List<string> list, string item)
     {
         if (!string.IsNullOrWhiteSpace(item))
         {
@@ -40,7 +41,7 @@ public static class ListHelper
         }
     }
 
-    public static void AddRangeIfNotNullOrEmptyOrWhitespace(List<string> list, IEnumerable<string> items)
+    public static void AddRangeIfNotNullOrEmptyOrWhitespace(this List<string> list, IEnumerable<string> items)
     {
         if (items == null)
         {
@@ -55,7 +56,7 @@ public static class ListHelper
     /// <summary>
     /// Removes the item (every occurrence if removeAll) and tells whether it was in the list.
     /// </summary>
-    public static bool RemoveIfContained<T>(List<T> list, T item, bool removeAll = false)
+    public static bool RemoveIfContained<T>(this List<T> list, T item, bool removeAll = false)
     {
         if (list == null)
         {
@@ -98,7 +99,19 @@ public static class ListHelper
         }
     }
 
-    public static T RandomItem<T>(List<T> list)
+    /// <summary>
+    /// Same items, each as often, in any order.
+    /// </summary>
+    public static bool EnumListsContainSameElementsIgnoreOrder<T>(this List<T> a, List<T> b) where T : System.Enum
+    {
+        if (a == null || b == null)
+        {
+            return a == b;
+        }
+        return a.Count == b.Count && a.OrderBy(x => x).SequenceEqual(b.OrderBy(x => x));
+    }
+
+    public static T RandomItem<T>(this List<T> list)
     {
         if (list == null || list.Count == 0)
         {

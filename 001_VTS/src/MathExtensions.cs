@@ -40,6 +40,11 @@ public static class MathExtensions
         return f < min ? min : (f > max ? max : f);
     }
 
+    public static int ClampInt_0_100(this int f)
+    {
+        return ClampBetween(f, 0, 100);
+    }
+
     /// <summary>
     /// Clamps the value in place and tells whether it had to be changed.
     /// </summary>

@@ -1,19 +1,34 @@
 using UnityEngine;
 
+/// <summary>
+/// Edge offsets of UI rects; a transform that is no RectTransform is left as it is.
+/// </summary>
 public static class RectTransformExtensions
 {
-    public static void SetLeft(this RectTransform rt, float left)
+    public static void SetLeft(this Transform t, float left)
     {
+        if (!(t is RectTransform rt))
+        {
+            return;
+        }
         rt.offsetMin = new Vector2(left, rt.offsetMin.y);
     }
 
-    public static void SetRight(this RectTransform rt, float right)
+    public static void SetRight(this Transform t, float right)
     {
+        if (!(t is RectTransform rt))
+        {
+            return;
+        }
         rt.offsetMax = new Vector2(-right, rt.offsetMax.y);
     }
 
-    public static void SetTop(this RectTransform rt, float top)
+    public static void SetTop(this Transform t, float top)
     {
+        if (!(t is RectTransform rt))
+        {
+            return;
+        }
         rt.offsetMax = new Vector2(rt.offsetMax.x, -top);
     }
 

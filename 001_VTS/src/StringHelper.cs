@@ -449,7 +449,7 @@ public static class StringHelper
     public static string CommaListPlusAfter(
         List<string> items,
         int maxItemsToShow,
-        string beforeText,
+        string beforeText = null,
         string returnIfListEmpty = null,
         string commaOverride = null,
         Color? plusColorOverride = null)
@@ -591,7 +591,7 @@ public static class StringHelper
     /// <param name="allowedChars"></param> Strings of up to this many characters are returned uncensored.
     /// <param name="percentCensor"></param> 'X' percent. e.g. 0.667 means, blur last 66.7% of given string.
     /// <returns></returns>
-    public static string Censor(string stringToCensor, string censor, int allowedChars, float percentCensor)
+    public static string Censor(string stringToCensor, string censor = "*", int allowedChars = 0, float percentCensor = 0.75f)
     {
         if (stringToCensor.IsNullOrEmptyOrWhitespace())
             return string.Empty;
@@ -655,7 +655,7 @@ public static class StringHelper
     /// <param name="cutOffAfter"></param> Max blurred leftover of the "effective characters" text.
     /// <param name="cutOffString"></param> Max blurred leftover of the "effective characters" text.
     /// <returns></returns>
-    public static string CensorAfterXChars(this string stringToCensor, string useThisToCensor, int censorAfter, int cutOffAfter, string cutOffString = "...")
+    public static string CensorAfterXChars(this string stringToCensor, string useThisToCensor, int censorAfter, int cutOffAfter = int.MaxValue, string cutOffString = "...")
     {
         if (stringToCensor == null || stringToCensor.IsNullOrEmptyOrWhitespace())
             return string.Empty;
@@ -988,7 +988,7 @@ public static class StringHelper
         return stringList.Any(str => stringToCheck.Contains(str, caseSensitive ? StringComparison.InvariantCulture : StringComparison.InvariantCultureIgnoreCase));
     }
 
-    public static string RepeatString(string stringToRepeat, int repeatXTimes, string separator)
+    public static string RepeatString(string stringToRepeat, int repeatXTimes, string separator = "")
     {
         string ret = string.Empty;
 

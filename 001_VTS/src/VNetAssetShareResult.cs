@@ -22,4 +22,9 @@ public class VNetAssetShareResult
     public int AssetRegion;
     public List<VNetAssetFile> Files = new List<VNetAssetFile>();
     public VNetAssetDownloadState DownloadState;
+
+    public byte[] GetDataFromAssetAtPath(string path)
+    {
+        return VNetAssetLoader.ReadRawFileFromVNetAsset(this, path);
+    }
 }
