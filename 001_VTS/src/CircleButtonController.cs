@@ -46,7 +46,7 @@ public class CircleButtonController : MonoBehaviour
 
 	public void Start()
 	{
-		showInitially = ConfigManager.GetBool(ConfigManager.C_SHOW_CONTROLS_WHEN_LOADING_MODEL, initFallback: true);
+		showInitially = ConfigManager.GetBool(ConfigManager.C_SHOW_CONTROLS_WHEN_LOADING_MODEL, defaultValue: true);
 		if (!showInitially)
 		{
 			HideCircleButtons();

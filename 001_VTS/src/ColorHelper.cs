@@ -2,7 +2,7 @@ using UnityEngine;
 
 public static class ColorHelper
 {
-    public static Color MultiplyAlpha(Color color, float factor)
+    public static Color MultiplyAlpha(this Color color, float factor)
     {
         return new Color(color.r, color.g, color.b, color.a * factor);
     }

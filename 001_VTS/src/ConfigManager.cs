@@ -733,7 +733,7 @@ public class ConfigManager : MonoBehaviour
         migrateIfInPlayerPrefs_OtherwiseDefaultValue_INT(C_IOS_BLINK_FIX_X, 0);
         migrateIfInPlayerPrefs_OtherwiseDefaultValue_INT(C_IOS_BLINK_FIX_Y, 0);
         migrateIfInPlayerPrefs_OtherwiseDefaultValue_INT(C_IOS_BLINK_FIX_Z, 0);
-        migrateIfInPlayerPrefs_OtherwiseDefaultValue_INT(C_LINK_EYE_BLINK_SETTING, (int)(LinkEyeBlinkSetting.STANDARD));
+        migrateIfInPlayerPrefs_OtherwiseDefaultValue_INT(C_LINK_EYE_BLINK_SETTING, (int)(LinkEyeBlinkSetting.Never));
         migrateIfInPlayerPrefs_OtherwiseDefaultValue_INT(C_PARAM_CALC_MODE_SETTING, (int)ParameterCalcMode.MIN_MAX_BLENDSHAPE);
         migrateIfInPlayerPrefs_OtherwiseDefaultValue_BOOL(C_SAVE_PHYSICS_PARAMS_WHEN_RECORDING_LIVE2D, false);
         migrateIfInPlayerPrefs_OtherwiseDefaultValue_BOOL(C_PARAM_USE_V2_IOS_TRACKING, false);
@@ -984,12 +984,12 @@ public class ConfigManager : MonoBehaviour
         // fresh config this is false.
         bool isUsingMicrophoneAlready = ConfigManager.GetBool(ConfigManager.C_MIC_USE, false) && micDeviceName != null && !StringHelper.IsNullOrEmptyOrWhitespace(micDeviceName);
 
-        // Picks the OCCULUS default only on the first decision, when that lipsync is available and
+        // Picks the OcculusVRLipsync default only on the first decision, when that lipsync is available and
         // a microphone was already set up. Example: mic on with a saved device, OVR present and no
-        // lipsync key gives OCCULUS; any one of these missing gives UNITY.
+        // lipsync key gives OcculusVRLipsync; any one of these missing gives ULipSync.
         bool lipsyncSettingForDefault = hasOVRLipsync && hasSetLipsyncPref && isUsingMicrophoneAlready;
         // Stored as the enum name through the ENUM helper, matching what GetEnum and SetEnum use.
-        migrateIfInPlayerPrefs_OtherwiseDefaultValue_ENUM(ConfigManager.C_LIPSYNC_TYPE, (lipsyncSettingForDefault ? LipsyncType.OCCULUS : LipsyncType.UNITY));
+        migrateIfInPlayerPrefs_OtherwiseDefaultValue_ENUM(ConfigManager.C_LIPSYNC_TYPE, (lipsyncSettingForDefault ? LipsyncType.OcculusVRLipsync : LipsyncType.ULipSync));
 
         // U lipsync multiplier settings
         migrateIfInPlayerPrefs_OtherwiseDefaultValue_FLOAT(ConfigManager.C_MIC_FREQ_ULIPSYNC_A, -0.9f);

@@ -57,7 +57,7 @@ public class DoubleTapOverlayController : MonoBehaviour
 			@int++;
 			ConfigManager.SetInt(ConfigManager.C_DOUBLETAP_OVERLAY_SHOWN_COUNT, @int);
 		}
-		if (ConfigManager.GetBool(ConfigManager.C_SHOW_CONTROLS_WHEN_LOADING_MODEL, initFallback: true))
+		if (ConfigManager.GetBool(ConfigManager.C_SHOW_CONTROLS_WHEN_LOADING_MODEL, defaultValue: true))
 		{
 			// shownOnce is set only when the hint plays, so a call with controls hints disabled
 			// still consumes one of the 10 counts.

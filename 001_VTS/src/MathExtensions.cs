@@ -113,7 +113,7 @@ public static class MathExtensions
     /// <summary>
     /// Euler angles in degrees, each between -180 and 180.
     /// </summary>
-    public static Vector3 QuaternionToEuler(Quaternion q)
+    public static Vector3 QuaternionToEuler(this Quaternion q)
     {
         return Make360AngleBetweenPlusMinus180(q.eulerAngles);
     }

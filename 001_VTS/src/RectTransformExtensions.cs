@@ -37,20 +37,31 @@ public static class RectTransformExtensions
     /// </summary>
     public static bool IsVisibleFrom(this RectTransform rt, Camera camera)
     {
+        return cornersOnScreen(rt, camera) > 0;
+    }
+
+    public static bool IsFullyVisibleFrom(this RectTransform rt, Camera camera)
+    {
+        return cornersOnScreen(rt, camera) == 4;
+    }
+
+    private static int cornersOnScreen(RectTransform rt, Camera camera)
+    {
         if (rt == null || camera == null)
         {
-            return false;
+            return 0;
         }
         Rect screen = new Rect(0f, 0f, Screen.width, Screen.height);
         Vector3[] corners = new Vector3[4];
         rt.GetWorldCorners(corners);
+        int onScreen = 0;
         foreach (Vector3 corner in corners)
         {
             if (screen.Contains(camera.WorldToScreenPoint(corner)))
             {
-                return true;
+                onScreen++;
             }
         }
-        return false;
+        return onScreen;
     }
 }
