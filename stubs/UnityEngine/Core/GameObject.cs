@@ -59,17 +59,17 @@ namespace UnityEngine
 
         internal void SetActiveRaw(bool value) => active = value;
 
-        public void SetActive(bool value)
+        public void SetActive(bool state)
         {
-            if (value == active || destroyed)
+            if (state == active || destroyed)
             {
                 return;
             }
             bool was = activeInHierarchy;
-            active = value;
+            active = state;
             if (was != activeInHierarchy)
             {
-                PropagateActive(value);
+                PropagateActive(state);
             }
         }
 
@@ -321,6 +321,19 @@ namespace UnityEngine
 
         public Component[] GetComponentsInParent(Type type, bool includeInactive = false) =>
             SelfAndAncestors(includeInactive).SelectMany(g => g.components).Where(type.IsInstanceOfType).ToArray();
+
+        public void SendMessage(string methodName, object value, SendMessageOptions options)
+        {
+            bool received = false;
+            foreach (Component c in components.ToArray())
+            {
+                received |= Messages.Send(c, methodName, value);
+            }
+            if (!received && options == SendMessageOptions.RequireReceiver)
+            {
+                Debug.LogError("SendMessage " + methodName + " has no receiver!");
+            }
+        }
 
         // --- destruction ---
 
