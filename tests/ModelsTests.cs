@@ -8,6 +8,8 @@ using Live2D.Cubism.Core;
 using Live2D.Cubism.Framework.Json;
 using Live2D.Cubism.Framework.Physics;
 using UnityEngine;
+using WebSocketSharp;
+using WebSocketSharp.Server;
 using Xunit;
 
 [Collection("engine")]
@@ -213,6 +215,61 @@ public class ModelsTests
         Assert.Equal(new[] { "Hair Front", "Hair Back" }, subRigs.Select(s => s.SubRig_Name));
         Assert.Equal(2f, subRigs.Single(s => s.SubRig_ID == "PhysicsSetting1").Customization_PhysicsStrength);
         Assert.Equal(1f, subRigs.Single(s => s.SubRig_ID == "PhysicsSetting2").Customization_PhysicsStrength);
+    }
+
+    private class EditorStandIn : WebSocketBehavior
+    {
+        public static readonly System.Collections.Concurrent.ConcurrentQueue<string> Received = new System.Collections.Concurrent.ConcurrentQueue<string>();
+
+        protected override void OnMessage(MessageEventArgs e)
+        {
+            Received.Enqueue(e.Data);
+            Newtonsoft.Json.Linq.JObject request = Newtonsoft.Json.Linq.JObject.Parse(e.Data);
+            string method = (string)request["Method"];
+            object data = method switch
+            {
+                "RegisterPlugin" => new { Token = "token-1234567890" },
+                "GetCurrentModelUID" => new { ModelUID = "editor-model-0001" },
+                "GetEditMode" => new { EditMode = "Physics" },
+                _ => (object)new { Accepted = true }
+            };
+            Send(Newtonsoft.Json.JsonConvert.SerializeObject(new { Type = "Response", RequestId = (string)request["RequestId"], Method = method, Data = data }));
+        }
+    }
+
+    [Fact]
+    public void EditorLink_AuthenticatesAndSendsParameterValues()
+    {
+        int port = 22100 + Environment.ProcessId % 500;
+        WebSocketServer editor = new WebSocketServer(System.Net.IPAddress.Loopback, port);
+        editor.AddWebSocketService<EditorStandIn>("/");
+        editor.Start();
+        try
+        {
+            using TestHost host = BootWithModels();
+            VTubeStudioModel model = LoadTestCat(host);
+            model.NamedParams["ParamAngleX"].Value = 12f;
+            Live2DEditorAPIController link = UnityEngine.Object.FindFirstObjectByType<Live2DEditorAPIController>();
+            link.TargetPortChanged(port.ToString());
+            link.Toggled_SendParams(true);
+            link.Toggled_APIActive(true);
+
+            for (int i = 0; i < 300 && !EditorStandIn.Received.Any(m => m.Contains("SetParameterValues")); i++)
+            {
+                host.Frames(1);
+                System.Threading.Thread.Sleep(5);
+            }
+
+            Assert.Contains(EditorStandIn.Received, m => m.Contains("\"RegisterPlugin\""));
+            Assert.Equal("token-1234567890", ConfigManager.GetString(ConfigManager.C_LIVE2D_API_TOKEN, ""));
+            string sent = EditorStandIn.Received.First(m => m.Contains("SetParameterValues"));
+            Assert.Contains("editor-model-0001", sent);
+            Assert.Contains("\"ParamAngleX\"", sent);
+        }
+        finally
+        {
+            editor.Stop();
+        }
     }
 }
 #endif
