@@ -9,11 +9,15 @@ public static partial class Program
     {
         Create<SpecialParameters>();
         Create<AnimationWindowLive2DParameterOverride>();
+        Create<ModelHistoryTracker>();
+        ModelBackupManager backups = Create<ModelBackupManager>();
         Live2DModelAnimator animator = Create<Live2DModelAnimator>();
 
         VTubeStudioModelLoader loader = Create<VTubeStudioModelLoader>();
         loader.Live2DCamera = new GameObject("Live2D Camera").AddComponent<Camera>();
         loader.ModelAnimator = animator;
+        loader.modelLoaded.AddListener(backups.ModelLoaded);
+        loader.modelSaved.AddListener(backups.ModelConfigModified);
 
         VTubeStudioModelSelection selection = Create<VTubeStudioModelSelection>();
         selection.vtsModelLoader = loader;
@@ -24,6 +28,9 @@ public static partial class Program
         PhysicsCustomization physicsCustomization = Create<PhysicsCustomization>();
         physicsCustomization.ModelLoader = loader;
         loader.modelLoaded.AddListener(physicsCustomization.ModelLoaded);
+
+        Live2DEditorAPIController editorLink = Create<Live2DEditorAPIController>();
+        editorLink.SmallVTubeStudioLogo = new Texture2D(8, 8);
 
         Log("models folder: " + IOHelper.GetModelFolderPath());
     }

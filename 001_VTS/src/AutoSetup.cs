@@ -14,7 +14,8 @@ public class AutoSetup : MonoBehaviour
 {
 	public enum AutoSetupPlatform 
 	{
-		generic
+		generic,
+		IOS
 	}
 
 	const string LOG_TAG = "[AutoSetup]";

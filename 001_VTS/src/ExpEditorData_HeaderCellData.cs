@@ -16,6 +16,7 @@ public class ExpEditorData_HeaderCellData : ExpEditorData
 
     private const int BASE_HEIGHT_HEADER_CELL = 140;
 
+    public VTubeStudioModel Model;
     public string FolderID;
     public string FolderName;
     public string FolderNameOriginal;

@@ -733,7 +733,7 @@ public class ModelConfigItem : MonoBehaviour
 
         // A name that is not a built-in tracking param is treated as a plugin custom param. If
         // none exists under that name, the empty metadata range is used.
-        if (!isNoParamSelect && param == FaceTrackingParamInfo.FaceTrackingParam.NONE)
+        if (!isNoParamSelect && param == FaceTrackingParamInfo.FaceTrackingParam.UnknownParameter)
         {
             Debug.Log("Setting custom tracking param as input: " + paramSetting.Input);
             customParam = Executor_ParameterCreationRequest.TryGetCustomParam(paramSetting.Input);
@@ -747,8 +747,8 @@ public class ModelConfigItem : MonoBehaviour
 
         // The custom param's own range is used only for an existing custom input. Every other case
         // uses the metadata range.
-        float inputMin = (param != FaceTrackingParamInfo.FaceTrackingParam.NONE || isNoParamSelect || !isCustomParam) ? metaData.min : customParam.MinimumValue;
-        float inputMax = (param != FaceTrackingParamInfo.FaceTrackingParam.NONE || isNoParamSelect || !isCustomParam) ? metaData.max : customParam.MaximumValue;
+        float inputMin = (param != FaceTrackingParamInfo.FaceTrackingParam.UnknownParameter || isNoParamSelect || !isCustomParam) ? metaData.min : customParam.MinimumValue;
+        float inputMax = (param != FaceTrackingParamInfo.FaceTrackingParam.UnknownParameter || isNoParamSelect || !isCustomParam) ? metaData.max : customParam.MaximumValue;
 
         paramMappingController.InputMin.text = isNoParamSelect ? string.Empty : inputMin.ToString();
         paramMappingController.InputMax.text = isNoParamSelect ? string.Empty : inputMax.ToString();

@@ -22,6 +22,7 @@ public class VTubeStudioModelLoader : SingletonMonoBehaviour<VTubeStudioModelLoa
     public UnityEvent<ModelDefinitionJSON> modelLoadStarted;
     public UnityEvent<VTubeStudioModel> modelLoaded;
     public UnityEvent<VTubeStudioModel> modelUnloaded;
+    public UnityEvent<long, ModelDefinitionJSON, string> modelSaved;
     public Camera Live2DCamera;
     public Live2DModelAnimator ModelAnimator;
 
@@ -73,12 +74,16 @@ public class VTubeStudioModelLoader : SingletonMonoBehaviour<VTubeStudioModelLoa
         if (writeModelFile(model))
         {
             Debug.Log($"{LOG_TAG} Saved model \"{model.Name}\" to \"{model.FilePath}\".");
+            modelSaved?.Invoke(DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), model, model.JSONText);
         }
     }
 
     public void SaveModelNoLog(ModelDefinitionJSON model, bool updateUI = false)
     {
-        writeModelFile(model);
+        if (writeModelFile(model))
+        {
+            modelSaved?.Invoke(DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), model, model.JSONText);
+        }
     }
 
     public void SaveItemModel(ModelDefinitionJSON model)
@@ -289,6 +294,7 @@ public class VTubeStudioModelLoader : SingletonMonoBehaviour<VTubeStudioModelLoa
         mainModel = vtsModel;
         vtsModel.ExpressionMixer.LoadPreviouslyActiveExpressions(vtsModel, false);
         SaveModelNoLog(model);
+        ModelHistoryTracker.ModelLoadedTrackNow(vtsModel, false);
         Debug.Log($"{LOG_TAG} Loaded model \"{model.Name}\" with {vtsModel.Live2DModel.Parameters.Length} parameters.");
         modelLoaded?.Invoke(vtsModel);
         return vtsModel;

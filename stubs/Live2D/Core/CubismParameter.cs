@@ -14,6 +14,8 @@ namespace Live2D.Cubism.Core
 
         public float DefaultValue;
 
+        public int Type;
+
         [SerializeField]
         private float value;
 
