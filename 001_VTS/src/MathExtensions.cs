@@ -19,10 +19,15 @@ public static class MathExtensions
     }
 
     /// <summary>
-    /// NaN becomes min.
+    /// NaN becomes min. Bounds given the other way round are swapped (callers pass reversed output ranges, e.g. 1 to -1).
     /// </summary>
     public static float ClampBetween(this float f, float min, float max)
     {
+        if (min > max)
+        {
+            (min, max) = (max, min);
+        }
+
         if (float.IsNaN(f) || f < min)
         {
             return min;
