@@ -32,6 +32,11 @@ public static partial class Program
         Live2DEditorAPIController editorLink = Create<Live2DEditorAPIController>();
         editorLink.SmallVTubeStudioLogo = new Texture2D(8, 8);
 
+        ModelReceiver receiver = Create<ModelReceiver>();
+        receiver.ModelLoader = loader;
+        receiver.ModelSelectionBar = selection;
+        loader.modelLoaded.AddListener(receiver.ModelLoaded);
+
         Log("models folder: " + IOHelper.GetModelFolderPath());
     }
 }

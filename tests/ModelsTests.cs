@@ -271,5 +271,40 @@ public class ModelsTests
             editor.Stop();
         }
     }
+
+    private static VTubeStudioNetworkMessage ModelDataMessage(ModelPayload payload)
+    {
+        return new VTubeStudioNetworkMessage { Type = VTubeStudioNetworkMessage.MessageType.Command, Command = VTubeStudioNetworkMessage.VTSNetworkCommand.ModelData, ModelData = payload };
+    }
+
+    [Fact]
+    public void ModelReceiver_WritesChunkedFilesOnceConfirmed_IncludingTheLastFile()
+    {
+        using TestHost host = BootWithModels();
+        host.Frames(1);
+        ModelReceiver receiver = UnityEngine.Object.FindFirstObjectByType<ModelReceiver>();
+        string a = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("hello world"));
+        ModelPayload header = new ModelPayload { PacketID = 0, SessionUUID = "session1", ModelName = "Sent", ModelBasePath = "Sent", TotalPacketCount = 5 };
+        header.OrderedDirsToCreate.Add("Sent");
+        ModelPayload[] packets =
+        {
+            new ModelPayload(3, 0, "session1", "Sent/b.txt", Convert.ToBase64String(new byte[] { 1, 2, 3 })),
+            header,
+            new ModelPayload(1, 0, "session1", "Sent/a.txt", a.Substring(0, 8)),
+            new ModelPayload(2, 1, "session1", "Sent/a.txt", a.Substring(8)),
+            new ModelPayload { PacketID = 4, SessionUUID = "session1", Final = true }
+        };
+
+        foreach (ModelPayload packet in packets)
+        {
+            receiver.ReceivedModelMessage(ModelDataMessage(packet));
+        }
+
+        Assert.False(Directory.Exists(host.PathOf("Live2DModels", "Sent")));
+        receiver.OnItemSelectionEventOver(ItemSelectionWindow.ItemSelectionEvent + "ReceivedLocalNetworkData", true, 0, "");
+
+        Assert.Equal("hello world", File.ReadAllText(host.PathOf("Live2DModels", "Sent", "a.txt")));
+        Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(host.PathOf("Live2DModels", "Sent", "b.txt")));
+    }
 }
 #endif
