@@ -324,6 +324,11 @@ public class VTubeStudioModelLoader : SingletonMonoBehaviour<VTubeStudioModelLoa
         json.ModelPositionMovement ??= new ModelPositionMovement();
         json.ParameterSettings ??= new List<ParameterSetting>();
         json.PhysicsCustomizationSettings ??= new PhysicsCustomizationSettings();
+        json.PhysicsCustomizationSettings.PhysicsMultipliersPerPhysicsGroup ??= new List<StringFloatTuple>();
+        json.PhysicsCustomizationSettings.WindMultipliersPerPhysicsGroup ??= new List<StringFloatTuple>();
+        json.PhysicsCustomizationSettings.DraggingPhysicsMultipliersPerPhysicsGroup ??= new List<StringFloatTuple>();
+        json.SavedActiveExpressions ??= new List<string>();
+        json.Hotkeys ??= new List<HotkeyEntry>();
         json.ArtMeshDetails ??= new ArtMeshDetails();
 
         CubismModel live2DModel = result.model;
