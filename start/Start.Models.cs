@@ -10,6 +10,7 @@ public static partial class Program
         Create<SpecialParameters>();
         Create<AnimationWindowLive2DParameterOverride>();
         Create<ModelHistoryTracker>();
+        Create<ParameterSoundTriggerSetup>();
         ModelBackupManager backups = Create<ModelBackupManager>();
         Live2DModelAnimator animator = Create<Live2DModelAnimator>();
 

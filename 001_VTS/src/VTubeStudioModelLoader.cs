@@ -328,6 +328,7 @@ public class VTubeStudioModelLoader : SingletonMonoBehaviour<VTubeStudioModelLoa
         json.PhysicsCustomizationSettings.WindMultipliersPerPhysicsGroup ??= new List<StringFloatTuple>();
         json.PhysicsCustomizationSettings.DraggingPhysicsMultipliersPerPhysicsGroup ??= new List<StringFloatTuple>();
         json.SavedActiveExpressions ??= new List<string>();
+        json.ParameterCustomization ??= new ParameterDetails();
         json.Hotkeys ??= new List<HotkeyEntry>();
         json.ArtMeshDetails ??= new ArtMeshDetails();
 
