@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
+using VTS;
 
 /// <summary>
 /// Graph panel that draws the fitted and raw curves of one parameter, drives playback or

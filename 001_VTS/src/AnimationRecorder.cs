@@ -5,6 +5,7 @@ using Live2D.Cubism.Core;
 using Lean.Gui;
 using InfoWindowNamespace;
 using System;
+using VTS;
 
 /// <summary>
 /// Records the loaded model's parameter values once per LateUpdate after a three second countdown,

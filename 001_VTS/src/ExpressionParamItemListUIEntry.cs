@@ -8,6 +8,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Live2D.Cubism.Core;
 using Live2D.Cubism.Framework;
+using VTS;
 
 /// <summary>
 /// One row of the expression editor showing a single model parameter, with its own value, on/off

@@ -6,6 +6,7 @@ using TMPro;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using VTS;
 
 /// <summary>
 /// Recycled scroller cell that displays one ExpEditorData_ExpressionParameterData. All state lives
