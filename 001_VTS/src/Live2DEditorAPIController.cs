@@ -1,4 +1,3 @@
-using AlmostEngine.Screenshot;
 using Live2D.Cubism.Core;
 using System;
 using System.Collections.Generic;
