@@ -7,8 +7,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using TwitchLib.Api.Helix.Models.Users.GetUsers;
-
 namespace TwitchLib.Api.Helix.Models.Users.GetUsers
 {
     public partial class User
@@ -28,6 +26,8 @@ namespace TwitchLib.Api.Helix.Models.Users.GetUsers
 
 namespace TwitchLib.Api
 {
+    using TwitchLib.Api.Helix.Models.Users.GetUsers;
+
     public partial class ApiSettings
     {
         /// The Helix address; the environment variable TWITCH_HELIX_URL overrides the default.
@@ -59,11 +59,11 @@ namespace TwitchLib.Api
         }
     }
 
-    public partial class Helix
+    public partial class HelixApi
     {
         public HelixUsers Users { get; }
 
-        public Helix(ApiSettings settings)
+        public HelixApi(ApiSettings settings)
         {
             Users = new HelixUsers(settings);
         }
@@ -75,11 +75,11 @@ namespace TwitchLib.Unity
     public partial class Api
     {
         public TwitchLib.Api.ApiSettings Settings { get; } = new TwitchLib.Api.ApiSettings();
-        public TwitchLib.Api.Helix Helix { get; }
+        public TwitchLib.Api.HelixApi Helix { get; }
 
         public Api()
         {
-            Helix = new TwitchLib.Api.Helix(Settings);
+            Helix = new TwitchLib.Api.HelixApi(Settings);
         }
 
         /// Waits in a coroutine for the task, then hands its result to the action (a failed call gives nothing).
