@@ -11,6 +11,8 @@ using Debug = UnityEngine.Debug;
 /// </summary>
 public class CollabState : SingletonMonoBehaviour<CollabState>
 {
+    public const string DebugLogPrefix = VNet.DEBUG_PREFIX;
+
     // IDs are 0-indexed: 0 is the host
     private ulong[] steamIDs = new ulong[6];
     /// <summary>

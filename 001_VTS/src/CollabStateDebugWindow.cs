@@ -119,7 +119,7 @@ public class CollabStateDebugWindow : MonoBehaviour
             // ones are shortened, so the full ID never appears on screen.
             string userID = fullSteamID.Length < 8 ? "NULL" : StringHelper.ShowFirstXAndLastY(fullSteamID, 4, 2);
 
-            string positionControlString = participant.GetLoadedModelPositionControlType() == ModelMovementPermission.ControlOwn ? "You control position" : "Owner controls position";
+            string positionControlString = participant.GetLoadedModelPositionControlType() == VNetModelPositionControlType.YouControlPosition ? "You control position" : "Owner controls position";
             positionControlString = connected ? positionControlString : " "; // Hides this when disconnected.
             positionControlString = connected && isMe ? "This is you" : positionControlString;
 

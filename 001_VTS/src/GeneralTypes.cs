@@ -104,7 +104,8 @@ public enum SoundPlaybackStarter
 {
     System,
     Model,
-    Item
+    Item,
+    None
 }
 
 /// <summary>

@@ -34,6 +34,11 @@ public static class HashHelper
         return Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(text ?? string.Empty))).ToLowerInvariant();
     }
 
+    public static string ComputeSha256Hash(byte[] data)
+    {
+        return Convert.ToHexString(SHA256.HashData(data ?? Array.Empty<byte>())).ToLowerInvariant();
+    }
+
     /// <summary>
     /// Hashes on a worker thread; null if the data is null or the algorithm unknown.
     /// </summary>

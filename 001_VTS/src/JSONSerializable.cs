@@ -5,7 +5,7 @@ using UnityEngine;
 /// </summary>
 public class JSONSerializable<T>
 {
-    public static string JSONSerialize(T obj, bool prettyPrint)
+    public static string JSONSerialize(T obj, bool prettyPrint = false)
     {
         return JsonUtility.ToJson(obj, prettyPrint);
     }

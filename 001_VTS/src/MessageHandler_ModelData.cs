@@ -1,5 +1,6 @@
 using InfoWindowNamespace;
 using Mirror;
+using Mirror.FizzySteam;
 using Steamworks;
 using System.Collections;
 using System.Collections.Generic;

@@ -175,7 +175,7 @@ public class MultiplayerGeneralConfigWindow : SingletonMonoBehaviour<Multiplayer
         // an older request then fail TryGetData and are dropped.
         multiplayerConfigRequest = new MultiSelectionWindowRequest();
 
-        multiplayerConfigRequest.AllowedItems = MultiSelectionRequestAllow.All;
+        multiplayerConfigRequest.AllowedItems = MultiSelectionWindowRequest.INFINITE_ITEMS_ACTIVE_ALLOWED;
         multiplayerConfigRequest.ShowHelp = false;
         multiplayerConfigRequest.ShowFreezeModelButton = false;
         multiplayerConfigRequest.ReSortMode = MultiSelectionRequestSortMode.DoNotReSort;

@@ -71,7 +71,7 @@ public class R2Regions : VNetSingletonMonoBehaviour<R2Regions> {
 	public override void NetworkEventCallback(NetworkEventType networkEventType, NetworkEventData networkEventData) {
 		// The region can only be changed outside a session. The button is disabled on joining or
 		// hosting and enabled again on leaving.
-		if (networkEventType == NetworkEventType.YouJoinedAsClient || networkEventType == NetworkEventType.YouStartedAServer) {
+		if (networkEventType == NetworkEventType.YouJoinedAsClient || networkEventType == NetworkEventType.YouHostedAServer) {
 			RegionButton.SetButtonActive(false);
 		} else if (networkEventType == NetworkEventType.YouLeftAsClient || networkEventType == NetworkEventType.YouClosedAServer) {
 			RegionButton.SetButtonActive(true);

@@ -9,6 +9,8 @@ public static class VNet
     public const string VNet_Name = "VNet";
 	public const string VNET_NETCODE_VERSION = "1.7";//increment when changing message formats
 	public const string LOG_TAG = "[" + VNet_Name + "]";
+	public const string LOG_PREFIX = LOG_TAG;
+	public const string DEBUG_PREFIX = "[" + VNet_Name + "][Debug]";
 	public const string LOG_TAG_STATUS = "[" + VNet_Name + "][Status]";
 	public const string VTS_HEX = "767475626573747564696f";
 	public const string MULTIPLAYER_DETAILS = "https://docs.example/wiki/Multiplayer";

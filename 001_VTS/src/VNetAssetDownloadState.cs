@@ -6,5 +6,6 @@ public enum VNetAssetDownloadState
 {
     NotDownloaded,
     Downloading,
-    Downloaded
+    Downloaded,
+    DownloadedExistsInMemory
 }

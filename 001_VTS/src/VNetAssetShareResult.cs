@@ -22,4 +22,5 @@ public class VNetAssetShareResult
     public int AssetRegion;
     public List<VNetAssetFile> Files = new List<VNetAssetFile>();
     public VNetAssetDownloadState DownloadState;
+    [NonSerialized] public bool Fake;
 }

@@ -208,7 +208,7 @@ public class VNetModelController : MonoBehaviour
 					// Uniform X/Y scale comes from the received z; for example, z = 1.5 gives
 					// (1.5, 1.5, 1).
 					Vector3 targetScale = new Vector3(modelData.Position.z, modelData.Position.z, 1f);
-					smoothingData.SetTarget(position: targetPos, rotation: modelData.Rotation, customScale: targetScale);
+					smoothingData.SetTarget(targetPos, modelData.Rotation, targetScale);
 				}
 				else
 				{

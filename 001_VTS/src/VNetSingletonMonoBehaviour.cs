@@ -10,6 +10,8 @@ public abstract class VNetSingletonMonoBehaviour<T> : SingletonMonoBehaviour<T>,
 
     protected static readonly string LOG_TAG = $"{VNET_LOG_HEADER} [{typeof(T).Name}]";
 
+    protected static string LOG_PREFIX => LOG_TAG;
+
     public static ulong SteamID => SteamManager.GetSteamUserID();
 
     protected void InitVNetSingleton(T instance)

@@ -39,7 +39,8 @@ public enum VNetAssetType
     Item_Image,
     Item_GIF,
     Item_AnimFolder,
-    Item_Live2D
+    Item_Live2D,
+    UDDItem
 }
 
 /// <summary>

@@ -363,7 +363,7 @@ public class WorkshopAccessManager : MonoBehaviour
 
 
         //Sort by
-        if (filterSettings.SortMode == WorkshopFilter_SortMode.MostPopular)
+        if (filterSettings.SortMode == WorkshopFilter_SortMode.NumberOfDownloads)
         {
             query = query.RankedByTotalUniqueSubscriptions();
         }

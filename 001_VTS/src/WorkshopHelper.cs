@@ -136,7 +136,7 @@ public static class WorkshopHelper
         }
     }
 
-    private static readonly string SteamWorkshopPageBaseURL = "https://steamcommunity.com/app/" + SteamManager.VTUBE_STUDIO_APP_ID_FULL.ToString() + "/workshop/";
+    private static readonly string SteamWorkshopPageBaseURL = "https://steamcommunity.com/app/" + SteamManager.VTubeStudioAppID.ToString() + "/workshop/";
 
     public static string GetRestrictedAccountURL()
     {

@@ -450,8 +450,8 @@ public class WorkshopUploadDownloadSelection : MonoBehaviour, IMultiSelectionWin
                 modelSelectionRequest.AddNewItemWithIDFromBuilder()
                  .SetRequestType(MultiSelectionRequestUIEntryType.SingleSelectionWithIcon)
                  .SetInfoType(item.Verified
-                                ? MultiSelectionRequestUIInfoType.RightWithVerifiedIcon
-                                : MultiSelectionRequestUIInfoType.Right)
+                                ? MultiSelectionRequestUIInfoType.Verified
+                                : MultiSelectionRequestUIInfoType.None)
                 .SetFirstLine(item.WorkshopItem.Title)
                 .SetSecondLine("by " + item.Credits)
                 .SetThirdLine(item.GetLongDateString())
