@@ -5,7 +5,6 @@ using Steamworks;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using VoxelBusters.CoreLibrary;
 
 // NOT a mirror sync object, marshalled separately.
 // stores information about a user currently participating in a collab session

@@ -5,7 +5,6 @@ using Steamworks;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using VoxelBusters.CoreLibrary;
 
 public class CollabParticipantUIEntry : MonoBehaviour
 {

@@ -11,7 +11,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Globalization;
 using Steamworks;
-using uLipSync;
 using UnityEngine.Rendering.PostProcessing;
 
 

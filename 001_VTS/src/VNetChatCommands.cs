@@ -1,7 +1,6 @@
 using Mirror;
 using System;
 using UnityEngine;
-using VoxelBusters.CoreLibrary; 
 
 
 /// <summary>

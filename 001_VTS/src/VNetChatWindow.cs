@@ -5,7 +5,6 @@ using Lean.Gui;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using VoxelBusters.CoreLibrary;
 
 [Serializable]
 public class VNetChatWindow : VNetSingletonMonoBehaviour<VNetChatWindow>

@@ -1,5 +1,4 @@
 using System;
-using Rewired;
 using Steamworks;
 using Steamworks.Data;
 using UnityEngine;
