@@ -340,6 +340,11 @@ public class VTubeStudioModelLoader : SingletonMonoBehaviour<VTubeStudioModelLoa
             drawable.gameObject.AddComponent<CubismRaycastable>().enabled = false;
         }
 
+        // The model's own components come before VTubeStudioModel, so that its fields of these types find them
+        // instead of new blank objects being made for them.
+        ModelParamStateController paramStateController = go.AddComponent<ModelParamStateController>();
+        Live2DAnimationMixer animationMixer = go.AddComponent<Live2DAnimationMixer>();
+        Live2DExpressionMixer expressionMixer = go.AddComponent<Live2DExpressionMixer>();
         VTubeStudioModel vtsModel = go.AddComponent<VTubeStudioModel>();
         vtsModel.ModelType = type;
         vtsModel.ModelJSON = json;
@@ -434,11 +439,11 @@ public class VTubeStudioModelLoader : SingletonMonoBehaviour<VTubeStudioModelLoa
 
         vtsModel.ParameterNameAndGroupInfo.AddParameters(result.json.DisplayInfo3Json.Parameters, live2DModel.Parameters);
 
-        vtsModel.ParamStateController = go.AddComponent<ModelParamStateController>();
+        vtsModel.ParamStateController = paramStateController;
         vtsModel.ParamStateController.Initialize(vtsModel, live2DModel);
-        vtsModel.AnimationMixer = go.AddComponent<Live2DAnimationMixer>();
+        vtsModel.AnimationMixer = animationMixer;
         vtsModel.AnimationMixer.InitializeForModel(vtsModel);
-        vtsModel.ExpressionMixer = go.AddComponent<Live2DExpressionMixer>();
+        vtsModel.ExpressionMixer = expressionMixer;
         vtsModel.ExpressionMixer.InitializeForModel(vtsModel);
         vtsModel.ParamSoundTriggerManager = go.AddComponent<ModelParameterSoundManager>();
         vtsModel.UserCustomizationHelper = go.AddComponent<UserCustomizationHelper>();
