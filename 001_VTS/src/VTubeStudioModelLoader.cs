@@ -60,11 +60,11 @@ public class VTubeStudioModelLoader : SingletonMonoBehaviour<VTubeStudioModelLoa
     }
 
     /// <summary>
-    /// IDs are made of letters and digits only, at most 64 of them.
+    /// IDs are made of letters, digits, '-' and '_', at most 64 of them.
     /// </summary>
     public static bool CheckModelIDValid(string modelID)
     {
-        return !string.IsNullOrWhiteSpace(modelID) && modelID.Length <= 64 && modelID.All(char.IsLetterOrDigit);
+        return !string.IsNullOrWhiteSpace(modelID) && modelID.Length <= 64 && modelID.All(c => char.IsLetterOrDigit(c) || c == '-' || c == '_');
     }
 
     #region Saving
