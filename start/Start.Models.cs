@@ -22,7 +22,6 @@ public static partial class Program
 
         VTubeStudioModelSelection selection = Create<VTubeStudioModelSelection>();
         selection.vtsModelLoader = loader;
-        selection.initialVTSModelCreator = Object.FindFirstObjectByType<InitialVTSModelCreator>() ?? selection.initialVTSModelCreator;
         selection.modelSelectedEvent.AddListener(loader.LoadModel);
         loader.modelLoaded.AddListener(selection.ModelLoaded);
 
