@@ -66,6 +66,9 @@ public class ModelsTests
         ModelDefinitionJSON saved = ModelDefinitionJSON.FromJson(File.ReadAllText(host.PathOf("Live2DModels", "TestCat", "TestCat.vtube.json")));
         Assert.Equal(TestCatID, saved.ModelID);
         Assert.Equal(1, saved.ModelSaveMetadata.TotalSaveCount);
+
+        host.Frames(500);
+        Assert.Contains("TestCat.vtube.json", File.ReadAllText(host.PathOf("Config", ModelHistoryTracker.HISTORY_FILENAME)));
     }
 
     [Fact]
