@@ -1,21 +1,23 @@
-#if COLLAB_READY // until the collab part compiles in the build
 // The collab part of the start: Steam and the Workshop, the store, the update check, the phone tracking server,
 // and the collab session (network manager with its authenticator and player object, session state, windows,
 // message handlers, asset sharing).
+#if COLLAB_READY // until the collab part compiles in the build
 using Mirror;
 using Mirror.Authenticators;
 using Mirror.FizzySteam;
 using TMPro;
+#endif
 using UnityEngine;
 
 public static partial class Program
 {
     static partial void StartCollab()
     {
+        Create<UpdateChecker>().checkForUpdate = true;
+#if COLLAB_READY
         SteamManager steam = Create<SteamManager>();
         Create<WorkshopAccessManager>();
         Create<IAPManager>();
-        Create<UpdateChecker>().checkForUpdate = true;
 
         VTubeStudioNetworkServer trackingServer = Create<VTubeStudioNetworkServer>();
         // In the scene the port field's object also carries the text it shows.
@@ -90,6 +92,7 @@ public static partial class Program
         manager.playerPrefab = playerPrefab;
         managerObject.SetActive(true);
         Log("started VTSNetworkManager");
+#endif
     }
 
     static GameObject CollabInactive(string name)
@@ -99,4 +102,3 @@ public static partial class Program
         return gameObject;
     }
 }
-#endif

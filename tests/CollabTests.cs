@@ -1,4 +1,3 @@
-#if COLLAB_READY // until the collab part compiles in the build
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -7,21 +6,19 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+#if COLLAB_READY // until the collab part compiles in the build
 using Mirror;
 using Mirror.Authenticators;
 using Mirror.FizzySteam;
 using Steamworks;
 using TelepathyVTS;
+#endif
 using UnityEngine;
 using Xunit;
 
 [Collection("engine")]
 public class CollabTests
 {
-    const ulong HostID = 76561198000000001;
-    const ulong GuestID = 76561198000000002;
-    const string Password = "collab-pw-1";
-
     static void FramesUntil(TestHost host, Func<bool> done, int max = 400)
     {
         for (int i = 0; i < max && !done(); i++)
@@ -37,6 +34,11 @@ public class CollabTests
         Application.logMessageReceivedThreaded += (text, stack, type) => { lock (lines) { lines.Add(text); } };
         return lines;
     }
+
+#if COLLAB_READY
+    const ulong HostID = 76561198000000001;
+    const ulong GuestID = 76561198000000002;
+    const string Password = "collab-pw-1";
 
     // ---- Job 18: phone tracking over TCP (TelepathyVTS framing, JSON) ----
 
@@ -467,24 +469,26 @@ public class CollabTests
         Assert.False(iap.IsSubscribed());
     }
 
+#endif
+
     // ---- Job 38: update check against a local page ----
 
-    [Fact]
-    public void UpdateCheck_NewerVersionOnThePageIsReported()
+    // Serves the page once on 127.0.0.1 for the update checker's address and returns its log line.
+    static string UpdateCheckAgainst(string page)
     {
-        HttpListener page = new HttpListener();
+        HttpListener server = new HttpListener();
         TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
         int port = ((IPEndPoint)probe.LocalEndpoint).Port;
         probe.Stop();
-        page.Prefixes.Add($"http://127.0.0.1:{port}/");
-        page.Start();
+        server.Prefixes.Add($"http://127.0.0.1:{port}/");
+        server.Start();
         new Thread(() =>
         {
             try
             {
-                HttpListenerContext context = page.GetContext();
-                byte[] html = Encoding.UTF8.GetBytes("<a href=\"x\" title=\"VTubeStudio_Windows_9_8_7.zip\">download</a>");
+                HttpListenerContext context = server.GetContext();
+                byte[] html = Encoding.UTF8.GetBytes(page);
                 context.Response.OutputStream.Write(html, 0, html.Length);
                 context.Response.Close();
             }
@@ -493,21 +497,34 @@ public class CollabTests
             }
         }) { IsBackground = true }.Start();
         Environment.SetEnvironmentVariable("VTS_URL_REDIRECTS", $"https://downloads.example=http://127.0.0.1:{port}");
-        List<string> log = CaptureLog();
         try
         {
             using TestHost host = TestHost.Boot();
-            FramesUntil(host, () => { lock (log) { return log.Any(l => l.Contains("[UpdateChecker]") && l.Contains("9.8.7")); } }, 800);
-            lock (log)
-            {
-                Assert.Contains(log, l => l.Contains("Update available: v9.8.7"));
-            }
+            List<string> log = CaptureLog();
+            Func<string> line = () => { lock (log) { return log.LastOrDefault(l => l.StartsWith("[UpdateChecker]") && !l.Contains("You are currently on")); } };
+            FramesUntil(host, () => line() != null, 800);
+            return line();
         }
         finally
         {
             Environment.SetEnvironmentVariable("VTS_URL_REDIRECTS", null);
-            page.Close();
+            server.Close();
         }
     }
+
+    [Fact]
+    public void UpdateCheck_NewerVersionOnThePageIsReported()
+    {
+        Assert.Equal("[UpdateChecker] Update available: v9.8.7 (you are on v1.0.0)",
+            UpdateCheckAgainst("<a href=\"x\" title=\"VTubeStudio_Windows_9_8_7.zip\">download</a>"));
+    }
+
+    [Theory]
+    [InlineData("<a title=\"VTubeStudio_Windows_1_0_0.zip\">", "newest version")]
+    [InlineData("<a title=\"VTUBESTUDIO_WINDOWS_0_9_9.ZIP\">", "newer than the current")]
+    [InlineData("<a title=\"VTubeStudio_Windows_1_10_0.zip\">", "Could not extract")]
+    public void UpdateCheck_SameOlderOrUnreadableVersions(string page, string expected)
+    {
+        Assert.Contains(expected, UpdateCheckAgainst(page));
+    }
 }
-#endif
