@@ -22,6 +22,7 @@ public class VTubeStudioModelLoader : SingletonMonoBehaviour<VTubeStudioModelLoa
     public UnityEvent<ModelDefinitionJSON> modelLoadStarted;
     public UnityEvent<VTubeStudioModel> modelLoaded;
     public UnityEvent<VTubeStudioModel> modelUnloaded;
+    public UnityEvent<long, ModelDefinitionJSON, string> modelSaved;
     public Camera Live2DCamera;
     public Live2DModelAnimator ModelAnimator;
 
@@ -59,11 +60,11 @@ public class VTubeStudioModelLoader : SingletonMonoBehaviour<VTubeStudioModelLoa
     }
 
     /// <summary>
-    /// IDs are made of letters and digits only, at most 64 of them.
+    /// IDs are made of letters, digits, '-' and '_', at most 64 of them.
     /// </summary>
     public static bool CheckModelIDValid(string modelID)
     {
-        return !string.IsNullOrWhiteSpace(modelID) && modelID.Length <= 64 && modelID.All(char.IsLetterOrDigit);
+        return !string.IsNullOrWhiteSpace(modelID) && modelID.Length <= 64 && modelID.All(c => char.IsLetterOrDigit(c) || c == '-' || c == '_');
     }
 
     #region Saving
@@ -73,12 +74,16 @@ public class VTubeStudioModelLoader : SingletonMonoBehaviour<VTubeStudioModelLoa
         if (writeModelFile(model))
         {
             Debug.Log($"{LOG_TAG} Saved model \"{model.Name}\" to \"{model.FilePath}\".");
+            modelSaved?.Invoke(DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), model, model.JSONText);
         }
     }
 
     public void SaveModelNoLog(ModelDefinitionJSON model, bool updateUI = false)
     {
-        writeModelFile(model);
+        if (writeModelFile(model))
+        {
+            modelSaved?.Invoke(DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), model, model.JSONText);
+        }
     }
 
     public void SaveItemModel(ModelDefinitionJSON model)
@@ -289,6 +294,7 @@ public class VTubeStudioModelLoader : SingletonMonoBehaviour<VTubeStudioModelLoa
         mainModel = vtsModel;
         vtsModel.ExpressionMixer.LoadPreviouslyActiveExpressions(vtsModel, false);
         SaveModelNoLog(model);
+        ModelHistoryTracker.ModelLoadedTrackNow(vtsModel, false);
         Debug.Log($"{LOG_TAG} Loaded model \"{model.Name}\" with {vtsModel.Live2DModel.Parameters.Length} parameters.");
         modelLoaded?.Invoke(vtsModel);
         return vtsModel;
@@ -318,6 +324,12 @@ public class VTubeStudioModelLoader : SingletonMonoBehaviour<VTubeStudioModelLoa
         json.ModelPositionMovement ??= new ModelPositionMovement();
         json.ParameterSettings ??= new List<ParameterSetting>();
         json.PhysicsCustomizationSettings ??= new PhysicsCustomizationSettings();
+        json.PhysicsCustomizationSettings.PhysicsMultipliersPerPhysicsGroup ??= new List<StringFloatTuple>();
+        json.PhysicsCustomizationSettings.WindMultipliersPerPhysicsGroup ??= new List<StringFloatTuple>();
+        json.PhysicsCustomizationSettings.DraggingPhysicsMultipliersPerPhysicsGroup ??= new List<StringFloatTuple>();
+        json.SavedActiveExpressions ??= new List<string>();
+        json.ParameterCustomization ??= new ParameterDetails();
+        json.Hotkeys ??= new List<HotkeyEntry>();
         json.ArtMeshDetails ??= new ArtMeshDetails();
 
         CubismModel live2DModel = result.model;
@@ -328,6 +340,11 @@ public class VTubeStudioModelLoader : SingletonMonoBehaviour<VTubeStudioModelLoa
             drawable.gameObject.AddComponent<CubismRaycastable>().enabled = false;
         }
 
+        // The model's own components come before VTubeStudioModel, so that its fields of these types find them
+        // instead of new blank objects being made for them.
+        ModelParamStateController paramStateController = go.AddComponent<ModelParamStateController>();
+        Live2DAnimationMixer animationMixer = go.AddComponent<Live2DAnimationMixer>();
+        Live2DExpressionMixer expressionMixer = go.AddComponent<Live2DExpressionMixer>();
         VTubeStudioModel vtsModel = go.AddComponent<VTubeStudioModel>();
         vtsModel.ModelType = type;
         vtsModel.ModelJSON = json;
@@ -422,11 +439,11 @@ public class VTubeStudioModelLoader : SingletonMonoBehaviour<VTubeStudioModelLoa
 
         vtsModel.ParameterNameAndGroupInfo.AddParameters(result.json.DisplayInfo3Json.Parameters, live2DModel.Parameters);
 
-        vtsModel.ParamStateController = go.AddComponent<ModelParamStateController>();
+        vtsModel.ParamStateController = paramStateController;
         vtsModel.ParamStateController.Initialize(vtsModel, live2DModel);
-        vtsModel.AnimationMixer = go.AddComponent<Live2DAnimationMixer>();
+        vtsModel.AnimationMixer = animationMixer;
         vtsModel.AnimationMixer.InitializeForModel(vtsModel);
-        vtsModel.ExpressionMixer = go.AddComponent<Live2DExpressionMixer>();
+        vtsModel.ExpressionMixer = expressionMixer;
         vtsModel.ExpressionMixer.InitializeForModel(vtsModel);
         vtsModel.ParamSoundTriggerManager = go.AddComponent<ModelParameterSoundManager>();
         vtsModel.UserCustomizationHelper = go.AddComponent<UserCustomizationHelper>();
