@@ -1,5 +1,4 @@
 using System;
-using Live2D.Cubism.Framework.Expression;
 using UnityEngine;
 
 [Serializable]

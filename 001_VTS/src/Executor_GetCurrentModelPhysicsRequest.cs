@@ -1,7 +1,6 @@
 using Live2D.Cubism.Core;
 using Live2D.Cubism.Framework.Physics;
 using UnityEngine;
-using VTS_API_Offsets;
 
 /// <summary>
 /// Request executor for getting the custom physics data of the current model.

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using TMPro;
 using System.Linq;
-using uDD;
 
 /// <summary>
 /// Answers a plugin's request for the list of post-processing effects, their config entries and the

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using uDD;
 
 /// <summary>
 /// Applies a preset, a list of config values and/or randomization, and switches post-processing on

@@ -1,4 +1,3 @@
-using Live2D.Cubism.Framework.Expression;
 using UnityEngine;
 
 /// <summary>

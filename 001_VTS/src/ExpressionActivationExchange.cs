@@ -1,4 +1,3 @@
-using Live2D.Cubism.Framework.Expression;
 using System;
 using UnityEngine;
 

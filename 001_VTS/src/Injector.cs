@@ -4,12 +4,8 @@ using System.Linq;
 using UnityEngine;
 using Live2D.Cubism.Core;
 using Live2D.Cubism.Framework;
-using Live2D.Cubism.Framework.Expression;
 using Live2D.Cubism.Framework.Json;
-using Live2D.Cubism.Framework.Motion;
-using Live2D.Cubism.Framework.LookAt;
 using Live2D.Cubism.Rendering;
-using Live2D.Cubism.Framework.MouthMovement;
 using Live2D.Cubism.Framework.Physics;
 using Live2D.Cubism.Framework.UserData;
 

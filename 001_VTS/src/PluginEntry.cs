@@ -5,8 +5,6 @@ using Live2D.Cubism.Core;
 using Live2D.Cubism.Framework;
 using UnityEngine.EventSystems;
 using UnityEngine.Networking;
-using Live2D.Cubism.Framework.Expression;
-using Live2D.Cubism.Framework.MouthMovement;
 
 
 
