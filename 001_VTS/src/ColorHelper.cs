@@ -7,6 +7,11 @@ public static class ColorHelper
         return new Color(color.r, color.g, color.b, color.a * factor);
     }
 
+    public static Color GetFullAlphaColor(this Color color)
+    {
+        return WithAlpha(color, 1f);
+    }
+
     public static Color WithAlpha(this Color color, float alpha)
     {
         return new Color(color.r, color.g, color.b, alpha);

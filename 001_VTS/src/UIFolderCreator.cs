@@ -93,7 +93,7 @@ public class UIFolderCreator : SingletonMonoBehaviour<UIFolderCreator>, IMultiSe
             {
                 // Each entry carries its Folder object, which the delete check and the delete text
                 // cast back to Folder. Colors are shown at full alpha.
-                DragListEntryData.CreateAndAdd(existingFolder.Name, String.Format(L.GetString("folder_info_hotkey"), existingFolder.FileCount), Colors.Color.GetFullAlphaColor(existingFolder.Color), String.Empty, existingFolder);
+                DragListEntryData.CreateAndAdd(existingFolder.Name, String.Format(L.GetString("folder_info_hotkey"), existingFolder.FileCount), ColorHelper.GetFullAlphaColor(existingFolder.Color), String.Empty, existingFolder);
                 existingFolderCount++;
             }
 
@@ -103,7 +103,7 @@ public class UIFolderCreator : SingletonMonoBehaviour<UIFolderCreator>, IMultiSe
         {
             foreach (Folder existingFolder in vtsModel.ModelJSON.FolderInfo.ConfigItemFolders)
             {
-                DragListEntryData.CreateAndAdd(existingFolder.Name, String.Format(L.GetString("folder_info_config_item"), existingFolder.FileCount), Colors.Color.GetFullAlphaColor(existingFolder.Color), String.Empty, existingFolder);
+                DragListEntryData.CreateAndAdd(existingFolder.Name, String.Format(L.GetString("folder_info_config_item"), existingFolder.FileCount), ColorHelper.GetFullAlphaColor(existingFolder.Color), String.Empty, existingFolder);
                 existingFolderCount++;
             }
 

@@ -57,10 +57,5 @@ namespace Colors
         public static readonly UnityEngine.Color CollabControlVNetUserOffline = new UnityEngine.Color(0.55f, 0.55f, 0.58f, 1f);
         public static readonly UnityEngine.Color CollabStateDebugConnected = new UnityEngine.Color(0.1f, 0.75f, 0.25f, 1f);
         public static readonly UnityEngine.Color CollabStateDebugDisconnected = new UnityEngine.Color(0.85f, 0.2f, 0.2f, 1f);
-
-        public static UnityEngine.Color GetFullAlphaColor(UnityEngine.Color color)
-        {
-            return new UnityEngine.Color(color.r, color.g, color.b, 1f);
-        }
     }
 }
