@@ -629,7 +629,7 @@ public static class IOHelper
     /// <summary>
     /// Returns the full paths of all files in the provided folder that end in any one of the extensions.
     /// </summary>
-    public static List<string> GetFilesWithAnyOfTheseExtensionsInFolder(string folder, List<string> extensionList, bool includeSubDir = false)
+    public static List<string> GetFilesWithAnyOfTheseExtensionsInFolder(string folder, List<string> extensionList, bool searchSubfoldersRecursive = false)
     {
         // Folder paths of 8 characters or fewer are rejected outright, and an empty list is
         // returned rather than null.
@@ -645,7 +645,7 @@ public static class IOHelper
 
         try
         {
-            allFilesInDir = Directory.GetFiles(folder, "*.*", includeSubDir ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly);
+            allFilesInDir = Directory.GetFiles(folder, "*.*", searchSubfoldersRecursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly);
         }
         catch
         {

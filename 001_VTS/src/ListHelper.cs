@@ -54,19 +54,24 @@ public static class ListHelper
     }
 
     /// <summary>
-    /// Removes the item (every occurrence if removeAll) and tells whether it was in the list.
+    /// Removes the item and tells whether it was in the list; with destroyObject, a removed
+    /// component's game object (or a removed engine object) is destroyed too.
     /// </summary>
-    public static bool RemoveIfContained<T>(this List<T> list, T item, bool removeAll = false)
+    public static bool RemoveIfContained<T>(this List<T> list, T item, bool destroyObject = false)
     {
-        if (list == null)
+        if (list == null || !list.Remove(item))
         {
             return false;
         }
-        if (removeAll)
+        if (destroyObject && item is UnityEngine.Component component)
         {
-            return list.RemoveAll(x => EqualityComparer<T>.Default.Equals(x, item)) > 0;
+            UnityEngine.Object.Destroy(component.gameObject);
         }
-        return list.Remove(item);
+        else if (destroyObject && item is UnityEngine.Object engineObject)
+        {
+            UnityEngine.Object.Destroy(engineObject);
+        }
+        return true;
     }
 
     public static void TrimListToMax<T>(ref List<T> list, int max)

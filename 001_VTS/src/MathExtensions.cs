@@ -84,20 +84,20 @@ public static class MathExtensions
     }
 
     /// <summary>
-    /// Maps value from the range [fromMin, fromMax] onto [toMin, toMax], extrapolating outside it.
+    /// Maps value from the range [min, max] onto [giveMin, giveMax], extrapolating outside it.
     /// </summary>
-    public static float Map(this float value, float fromMin, float fromMax, float toMin, float toMax)
+    public static float Map(this float value, float min, float max, float giveMin, float giveMax)
     {
-        if (fromMax == fromMin)
+        if (max == min)
         {
-            return toMin;
+            return giveMin;
         }
-        return toMin + (value - fromMin) * (toMax - toMin) / (fromMax - fromMin);
+        return giveMin + (value - min) * (giveMax - giveMin) / (max - min);
     }
 
-    public static float MapAndClamp(this float value, float fromMin, float fromMax, float toMin, float toMax)
+    public static float MapAndClamp(this float value, float min, float max, float giveMin, float giveMax)
     {
-        return ClampBetween(Map(value, fromMin, fromMax, toMin, toMax), Math.Min(toMin, toMax), Math.Max(toMin, toMax));
+        return ClampBetween(Map(value, min, max, giveMin, giveMax), Math.Min(giveMin, giveMax), Math.Max(giveMin, giveMax));
     }
 
     public static bool IsValidNumber(this float f)
