@@ -246,7 +246,7 @@ public class HotkeyConfigItem : MonoBehaviour
             this.hotkeyItemNameInputField.text = hotkeyEntry.Name;
             this.hotkeyItemName.text = hotkeyEntry.Name;
 
-            this.hsvIndicator.color = Colors.GetFullAlphaColor(hotkeyEntry.OnScreenHotkeyColor);
+            this.hsvIndicator.color = ColorHelper.GetFullAlphaColor(hotkeyEntry.OnScreenHotkeyColor);
 
             // Passing false applies and sanitises the stored values without saving the model again
             // while the card is only being filled.

@@ -1032,7 +1032,7 @@ public class HotkeyManager : MonoBehaviour {
 
 				List<StringStringTuple> colorPreset = resetColors ? (new List<StringStringTuple>()) : hotkeyEntry.ColorScreenMultiplyPreset.ArtMeshMultiplyAndScreenColors;
 
-				model.ColorMultiplyScreenOverrides = Colors.ColorMultiplyScreenOverridesFromDict(colorPreset);
+				model.ColorMultiplyScreenOverrides = ColorHelper.ColorMultiplyScreenOverridesFromDict(colorPreset);
 				int count = model.ColorMultiplyScreenOverrides.Count;
 				string modelName = model.ModelJSON.Name;
 
