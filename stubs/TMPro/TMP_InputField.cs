@@ -2,7 +2,8 @@
 // (cut to characterLimit) raises onValueChanged, selecting or activating raises onSelect, deactivating raises
 // onEndEdit and onDeselect. No keyboard input. The engine ships this type in the assembly
 // Unity.TextMeshPro, which callers name when they look it up by reflection; that name is answered
-// with the assembly holding this stand-in.
+// with the assembly holding this stand-in. Like the engine's prefab, it has a text and a placeholder
+// text child.
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -106,6 +107,19 @@ namespace TMPro
         {
             get { return m_Text; }
             set { SetText(value, true); }
+        }
+
+        private void Awake()
+        {
+            textComponent ??= ChildText("Text");
+            placeholder ??= ChildText("Placeholder");
+        }
+
+        private TextMeshProUGUI ChildText(string name)
+        {
+            var child = new GameObject(name).AddComponent<TextMeshProUGUI>();
+            child.transform.SetParent(transform, false);
+            return child;
         }
 
         public void SetTextWithoutNotify(string input)
