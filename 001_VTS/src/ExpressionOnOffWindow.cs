@@ -609,7 +609,7 @@ public class ExpressionOnOffWindow : SingletonMonoBehaviour<ExpressionOnOffWindo
             if (modelIsSelected)
             {
                 // Add though dedicated function that updates UI.
-                HotkeyTab.AddExistingItem(hotkey, setToEdit: true);
+                HotkeyTab.AddExistingItem(hotkey, true);
                 HotkeyTab.AutoSetupDone();
             }
             else
@@ -632,7 +632,7 @@ public class ExpressionOnOffWindow : SingletonMonoBehaviour<ExpressionOnOffWindo
                     // Remove this hotkey from list.
                     if (hotkey.TwitchTriggers == null || !hotkey.TwitchTriggers.Active)
                     {
-                        vtsModel.ModelJSON.Hotkeys.RemoveIfContained(hotkey, destroyObject: true);
+                        vtsModel.ModelJSON.Hotkeys.RemoveIfContained(hotkey);
                         HotkeyManager.RemoveHotkey(hotkey, vtsModel);
                     }
                 }
