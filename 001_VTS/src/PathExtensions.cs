@@ -2,7 +2,7 @@ using System.IO;
 
 public static class PathExtensions
 {
-    public static string GetRelativePath(string basePath, string path)
+    public static string GetRelativePath(this string basePath, string path)
     {
         return Path.GetRelativePath(basePath, path);
     }
