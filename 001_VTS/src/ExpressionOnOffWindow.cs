@@ -532,9 +532,8 @@ public class ExpressionOnOffWindow : SingletonMonoBehaviour<ExpressionOnOffWindo
             // No changes.
             return;
         }
-        // A timeout with no keys pressed means "remove the shortcut". A timeout with keys pressed
-        // is saved like a normal result.
-        bool removeNoKeys = ((recordResult == RecordHotkeyWindow.HotkeyRecordResult.Timeout) && (pressedKeys.Count == 0));
+        // A finished recording with no keys pressed means "remove the shortcut".
+        bool removeNoKeys = ((recordResult == RecordHotkeyWindow.HotkeyRecordResult.Done) && (pressedKeys.Count == 0));
 
         // Find correct hotkey.
         HotkeyEntry hotkey = null;

@@ -619,7 +619,7 @@ public class ParameterSoundTriggerChecker
                 : -1;
             SoundPlaybackStarter soundPlaybackStarter = vtsModel.IsItem()
                     ? SoundPlaybackStarter.Item
-                    : SoundPlaybackStarter.Avatar;
+                    : SoundPlaybackStarter.Model;
 
             soundPlaybackManager.PlaySoundOnce(
                 parameterCheckerUUID,

@@ -1458,7 +1458,7 @@ public class ParameterSoundTriggerSetup : SingletonMonoBehaviour<ParameterSoundT
         
         // Only an OK close commits; the trigger was already edited in place throughout, so
         // cancelling an existing trigger keeps those live edits in memory and only skips saving.
-        if (closeType == MultiSelectionWindowCloseType.ClosedOk) {
+        if (closeType == MultiSelectionWindowCloseType.ClosedOK) {
 
             // Clean up trigger name:
             currentSoundTrigger.Name = triggerName.Trim();
