@@ -31,6 +31,10 @@ public static partial class Program
 
         Live2DEditorAPIController editorLink = Create<Live2DEditorAPIController>();
         editorLink.SmallVTubeStudioLogo = new Texture2D(8, 8);
+        editorLink.Live2DCubismEditorAPIOnToggle.OnOn.AddListener(() => editorLink.Toggled_APIActive(true));
+        editorLink.Live2DCubismEditorAPIOnToggle.OnOff.AddListener(() => editorLink.Toggled_APIActive(false));
+        editorLink.SendParamToggle.OnOn.AddListener(() => editorLink.Toggled_SendParams(true));
+        editorLink.SendParamToggle.OnOff.AddListener(() => editorLink.Toggled_SendParams(false));
 
         ModelReceiver receiver = Create<ModelReceiver>();
         receiver.ModelLoader = loader;
