@@ -15,6 +15,8 @@ namespace Live2D.Cubism.Core
 
         public bool IsDoubleSided;
 
+        public bool MultiplyBlend;
+
         public CubismDrawable[] Masks = new CubismDrawable[0];
 
         public Vector3[] VertexPositions = new Vector3[0];
