@@ -36,6 +36,8 @@ public static partial class Program
         editorLink.SendParamToggle.OnOn.AddListener(() => editorLink.Toggled_SendParams(true));
         editorLink.SendParamToggle.OnOff.AddListener(() => editorLink.Toggled_SendParams(false));
 
+        ModelSender sender = Create<ModelSender>();
+        loader.modelLoaded.AddListener(sender.ModelLoaded);
         ModelReceiver receiver = Create<ModelReceiver>();
         receiver.ModelLoader = loader;
         receiver.ModelSelectionBar = selection;
