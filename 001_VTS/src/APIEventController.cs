@@ -126,7 +126,7 @@ public class APIEventController : SingletonMonoBehaviour<APIEventController>
         return subscribedEvents;
     }
 
-    public APIEventSubscriptionResult ManageSubscription(APIEvent eventType, APIEventSubscriptionAction action, string sessionID, APIBaseMessage<EventSubscriptionRequest> request, bool log)
+    public APIEventSubscriptionResult ManageSubscription(APIEvent eventType, APIEventSubscriptionAction action, string sessionID, APIBaseMessage<EventSubscriptionRequest> request, bool log = true)
     {
         if (sessionID == default)
         {
@@ -158,7 +158,7 @@ public class APIEventController : SingletonMonoBehaviour<APIEventController>
     /// <summary>
     /// Always reports Removed, even for a null ID or when no subscription existed.
     /// </summary>
-    public APIEventSubscriptionResult RemoveAllSubscriptionsForPluginSession(string sessionID, bool log)
+    public APIEventSubscriptionResult RemoveAllSubscriptionsForPluginSession(string sessionID, bool log = true)
     {
         if (sessionID != default)
         {

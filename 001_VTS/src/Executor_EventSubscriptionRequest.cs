@@ -43,7 +43,7 @@ public class Executor_EventSubscriptionRequest : IAPIRequestExecutor<EventSubscr
         }
 
         // Return action code
-        APIEventSubscriptionAction action = subscribeByDefault ? APIEventSubscriptionAction.Subscribe : APIEventSubscriptionAction.Unsubscribe;
+        APIEventSubscriptionAction action = subscribeByDefault ? APIEventSubscriptionAction.Add : APIEventSubscriptionAction.Remove;
 
         // Manage subscription
         APIEventSubscriptionResult result;

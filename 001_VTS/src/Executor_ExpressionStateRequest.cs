@@ -177,9 +177,7 @@ public class Executor_ExpressionStateRequest : IAPIRequestExecutor<ExpressionSta
 
     protected override string GetExecutorRequestName()
     {
-        // This returns the response type name, unlike the other executors, which return their
-        // request type name.
-        return nameof(ExpressionStateResponse);
+        return nameof(ExpressionStateRequest);
     }
 
     /// <summary>

@@ -58,8 +58,7 @@ public class Executor_ItemListRequest : IAPIRequestExecutor<ItemListRequest>
                     instance.type = this.getTypeString(itemInScene);
                     instance.censored = itemInScene.IsCensored;
                     instance.flipped = itemInScene.IsFlipped;
-                    // The locked field is filled from IsCensored.
-                    instance.locked = itemInScene.IsCensored;
+                    instance.locked = itemInScene.IsLocked;
                     instance.smoothing = itemInScene.Smoothing;
                     instance.framerate = itemInScene.FPS;
                     instance.pinnedToModel = itemInScene.IsPinned;

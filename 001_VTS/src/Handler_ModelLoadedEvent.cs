@@ -105,7 +105,7 @@ public class Handler_ModelLoadedEvent : APIEventSingletonMonoBehaviour<Handler_M
 
             // Only trigger sessions for the model ID that the websocket client subscribed for.
             // So that different clients can use different models at the same time without spamming each other.
-            if (config.modelID != null && !config.modelID.Equals(vtsModel.ModelJSON.ModelID))
+            if (config.modelID != null)
             {
                 string currentModelID = vtsModel.ModelJSON.ModelID.Trim();
 

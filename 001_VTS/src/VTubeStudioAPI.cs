@@ -358,7 +358,7 @@ public class VTubeStudioAPI : MonoBehaviour
 	void StopAPI()
 	{
 		APIDebug("Stopping VTube Studio API.");
-		wssv.Stop();
+		wssv?.Stop();
 		APIDebug("Stopped VTube Studio API.");
 
 		// The request counter is reset when the server stops and when it starts, so the status
