@@ -2,9 +2,14 @@ using UnityEngine;
 
 public static class ColorHelper
 {
-    public static Color MultiplyAlpha(Color color, float factor)
+    public static Color MultiplyAlpha(this Color color, float factor)
     {
         return new Color(color.r, color.g, color.b, color.a * factor);
+    }
+
+    public static Color WithAlpha(this Color color, float alpha)
+    {
+        return new Color(color.r, color.g, color.b, alpha);
     }
 
     public static Color GetRandomColor()

@@ -40,6 +40,11 @@ public static class MathExtensions
         return f < min ? min : (f > max ? max : f);
     }
 
+    public static int ClampInt_0_100(this int f)
+    {
+        return ClampBetween(f, 0, 100);
+    }
+
     /// <summary>
     /// Clamps the value in place and tells whether it had to be changed.
     /// </summary>
@@ -108,7 +113,7 @@ public static class MathExtensions
     /// <summary>
     /// Euler angles in degrees, each between -180 and 180.
     /// </summary>
-    public static Vector3 QuaternionToEuler(Quaternion q)
+    public static Vector3 QuaternionToEuler(this Quaternion q)
     {
         return Make360AngleBetweenPlusMinus180(q.eulerAngles);
     }
@@ -148,5 +153,14 @@ public static class MathExtensions
             Mathf.SmoothDampAngle(c.x, t.x, ref velocity.x, smoothTime),
             Mathf.SmoothDampAngle(c.y, t.y, ref velocity.y, smoothTime),
             Mathf.SmoothDampAngle(c.z, t.z, ref velocity.z, smoothTime));
+    }
+
+    /// <summary>
+    /// A rotation read from data is usable when no component is NaN and it is not all zeros.
+    /// </summary>
+    public static bool IsValid(this Quaternion q)
+    {
+        bool anyNaN = float.IsNaN(q.x) || float.IsNaN(q.y) || float.IsNaN(q.z) || float.IsNaN(q.w);
+        return !anyNaN && (q.x != 0f || q.y != 0f || q.z != 0f || q.w != 0f);
     }
 }

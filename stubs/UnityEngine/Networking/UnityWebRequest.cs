@@ -21,7 +21,7 @@ namespace UnityEngine.Networking
             DataProcessingError
         }
 
-        private static readonly HttpClient httpClient = new HttpClient(new HttpClientHandler { UseCookies = false })
+        private static readonly HttpClient httpClient = new HttpClient(new HttpClientHandler { UseCookies = false, UseProxy = false })
         {
             Timeout = Timeout.InfiniteTimeSpan
         };
@@ -107,7 +107,7 @@ namespace UnityEngine.Networking
             {
                 throw new InvalidOperationException("UnityWebRequest has already been sent; its field cannot be reused");
             }
-            operation = new UnityWebRequestAsyncOperation(this);
+            operation = new UnityWebRequestAsyncOperation();
             Task.Run(Run);
             return operation;
         }
@@ -136,7 +136,7 @@ namespace UnityEngine.Networking
                 {
                     cancellation.CancelAfter(TimeSpan.FromSeconds(timeout));
                 }
-                if (Uri.TryCreate(url, UriKind.Absolute, out Uri uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
+                if (Uri.TryCreate(Redirected(url), UriKind.Absolute, out Uri uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
                 {
                     await RunHttp(uri);
                 }
