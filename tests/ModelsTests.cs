@@ -8,6 +8,8 @@ using Live2D.Cubism.Core;
 using Live2D.Cubism.Framework.Json;
 using Live2D.Cubism.Framework.Physics;
 using UnityEngine;
+using WebSocketSharp;
+using WebSocketSharp.Server;
 using Xunit;
 
 [Collection("engine")]
@@ -64,6 +66,9 @@ public class ModelsTests
         ModelDefinitionJSON saved = ModelDefinitionJSON.FromJson(File.ReadAllText(host.PathOf("Live2DModels", "TestCat", "TestCat.vtube.json")));
         Assert.Equal(TestCatID, saved.ModelID);
         Assert.Equal(1, saved.ModelSaveMetadata.TotalSaveCount);
+
+        host.Frames(500);
+        Assert.Contains("TestCat.vtube.json", File.ReadAllText(host.PathOf("Config", ModelHistoryTracker.HISTORY_FILENAME)));
     }
 
     [Fact]
@@ -213,6 +218,96 @@ public class ModelsTests
         Assert.Equal(new[] { "Hair Front", "Hair Back" }, subRigs.Select(s => s.SubRig_Name));
         Assert.Equal(2f, subRigs.Single(s => s.SubRig_ID == "PhysicsSetting1").Customization_PhysicsStrength);
         Assert.Equal(1f, subRigs.Single(s => s.SubRig_ID == "PhysicsSetting2").Customization_PhysicsStrength);
+    }
+
+    private class EditorStandIn : WebSocketBehavior
+    {
+        public static readonly System.Collections.Concurrent.ConcurrentQueue<string> Received = new System.Collections.Concurrent.ConcurrentQueue<string>();
+
+        protected override void OnMessage(MessageEventArgs e)
+        {
+            Received.Enqueue(e.Data);
+            Newtonsoft.Json.Linq.JObject request = Newtonsoft.Json.Linq.JObject.Parse(e.Data);
+            string method = (string)request["Method"];
+            object data = method switch
+            {
+                "RegisterPlugin" => new { Token = "token-1234567890" },
+                "GetCurrentModelUID" => new { ModelUID = "editor-model-0001" },
+                "GetEditMode" => new { EditMode = "Physics" },
+                _ => (object)new { Accepted = true }
+            };
+            Send(Newtonsoft.Json.JsonConvert.SerializeObject(new { Type = "Response", RequestId = (string)request["RequestId"], Method = method, Data = data }));
+        }
+    }
+
+    [Fact]
+    public void EditorLink_AuthenticatesAndSendsParameterValues()
+    {
+        int port = 22100 + Environment.ProcessId % 500;
+        WebSocketServer editor = new WebSocketServer(System.Net.IPAddress.Loopback, port);
+        editor.AddWebSocketService<EditorStandIn>("/");
+        editor.Start();
+        try
+        {
+            using TestHost host = BootWithModels();
+            VTubeStudioModel model = LoadTestCat(host);
+            model.NamedParams["ParamAngleX"].Value = 12f;
+            Live2DEditorAPIController link = UnityEngine.Object.FindFirstObjectByType<Live2DEditorAPIController>();
+            link.TargetPortChanged(port.ToString());
+            link.Toggled_SendParams(true);
+            link.Toggled_APIActive(true);
+
+            for (int i = 0; i < 300 && !EditorStandIn.Received.Any(m => m.Contains("SetParameterValues")); i++)
+            {
+                host.Frames(1);
+                System.Threading.Thread.Sleep(5);
+            }
+
+            Assert.Contains(EditorStandIn.Received, m => m.Contains("\"RegisterPlugin\""));
+            Assert.Equal("token-1234567890", ConfigManager.GetString(ConfigManager.C_LIVE2D_API_TOKEN, ""));
+            string sent = EditorStandIn.Received.First(m => m.Contains("SetParameterValues"));
+            Assert.Contains("editor-model-0001", sent);
+            Assert.Contains("\"ParamAngleX\"", sent);
+        }
+        finally
+        {
+            editor.Stop();
+        }
+    }
+
+    private static VTubeStudioNetworkMessage ModelDataMessage(ModelPayload payload)
+    {
+        return new VTubeStudioNetworkMessage { Type = VTubeStudioNetworkMessage.MessageType.Command, Command = VTubeStudioNetworkMessage.VTSNetworkCommand.ModelData, ModelData = payload };
+    }
+
+    [Fact]
+    public void ModelReceiver_WritesChunkedFilesOnceConfirmed_IncludingTheLastFile()
+    {
+        using TestHost host = BootWithModels();
+        host.Frames(1);
+        ModelReceiver receiver = UnityEngine.Object.FindFirstObjectByType<ModelReceiver>();
+        string a = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("hello world"));
+        ModelPayload header = new ModelPayload { PacketID = 0, SessionUUID = "session1", ModelName = "Sent", ModelBasePath = "Sent", TotalPacketCount = 5 };
+        header.OrderedDirsToCreate.Add("Sent");
+        ModelPayload[] packets =
+        {
+            new ModelPayload(3, 0, "session1", "Sent/b.txt", Convert.ToBase64String(new byte[] { 1, 2, 3 })),
+            header,
+            new ModelPayload(1, 0, "session1", "Sent/a.txt", a.Substring(0, 8)),
+            new ModelPayload(2, 1, "session1", "Sent/a.txt", a.Substring(8)),
+            new ModelPayload { PacketID = 4, SessionUUID = "session1", Final = true }
+        };
+
+        foreach (ModelPayload packet in packets)
+        {
+            receiver.ReceivedModelMessage(ModelDataMessage(packet));
+        }
+
+        Assert.False(Directory.Exists(host.PathOf("Live2DModels", "Sent")));
+        receiver.OnItemSelectionEventOver(ItemSelectionWindow.ItemSelectionEvent + "ReceivedLocalNetworkData", true, 0, "");
+
+        Assert.Equal("hello world", File.ReadAllText(host.PathOf("Live2DModels", "Sent", "a.txt")));
+        Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(host.PathOf("Live2DModels", "Sent", "b.txt")));
     }
 }
 #endif

@@ -22,6 +22,7 @@ public class VNetAssetShareResult
     public int AssetRegion;
     public List<VNetAssetFile> Files = new List<VNetAssetFile>();
     public VNetAssetDownloadState DownloadState;
+    [NonSerialized] public bool Fake;
 
     public byte[] GetDataFromAssetAtPath(string path)
     {
