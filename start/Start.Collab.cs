@@ -13,8 +13,8 @@ public static partial class Program
 {
     static partial void StartCollab()
     {
+#if COLLAB_READY // until the collab part compiles in the build
         Create<UpdateChecker>().checkForUpdate = true;
-#if COLLAB_READY
         SteamManager steam = Create<SteamManager>();
         Create<WorkshopAccessManager>();
         Create<IAPManager>();

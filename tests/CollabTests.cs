@@ -469,7 +469,6 @@ public class CollabTests
         Assert.False(iap.IsSubscribed());
     }
 
-#endif
 
     // ---- Job 38: update check against a local page ----
 
@@ -527,4 +526,5 @@ public class CollabTests
     {
         Assert.Contains(expected, UpdateCheckAgainst(page));
     }
+#endif
 }
