@@ -15,11 +15,7 @@ public class CollabNotification : MonoBehaviour
 
     public void TriggerNotification(CollabNotificationType type, string userName)
     {
-        string text = L.GetString("coll_notif_" + type.ToString().ToLowerInvariant());
-        if (userName != null)
-        {
-            text = userName + ": " + text;
-        }
+        string text = userName != null ? $"{type}: {userName}" : type.ToString();
         LastNotification = type;
         LastText = text;
         if (NotificationText != null)
