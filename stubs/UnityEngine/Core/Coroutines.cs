@@ -275,8 +275,4 @@ namespace UnityEngine
         }
     }
 
-    public partial class ResourceRequest : AsyncOperation
-    {
-        public Object asset { get; internal set; }
-    }
 }

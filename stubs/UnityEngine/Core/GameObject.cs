@@ -59,17 +59,17 @@ namespace UnityEngine
 
         internal void SetActiveRaw(bool value) => active = value;
 
-        public void SetActive(bool value)
+        public void SetActive(bool state)
         {
-            if (value == active || destroyed)
+            if (state == active || destroyed)
             {
                 return;
             }
             bool was = activeInHierarchy;
-            active = value;
+            active = state;
             if (was != activeInHierarchy)
             {
-                PropagateActive(value);
+                PropagateActive(state);
             }
         }
 
@@ -174,10 +174,15 @@ namespace UnityEngine
                 return null;
             }
             bool isTransform = typeof(Transform).IsAssignableFrom(componentType);
+            List<Component> blanks = isTransform || SceneFill.IsVendor(componentType) ? null : SceneFill.TakeBlanks(componentType);
             Component c = AddComponentRaw(componentType);
             if (!isTransform)
             {
                 SceneFill.Fill(c);
+                if (blanks?.Count > 0)
+                {
+                    SceneFill.Relink(blanks, c);
+                }
                 if (activeInHierarchy)
                 {
                     c.RunAwake();

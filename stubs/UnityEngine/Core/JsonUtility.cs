@@ -104,9 +104,9 @@ namespace UnityEngine
             {
                 return t.GetArrayRank() == 1 && Serializable(t.GetElementType());
             }
-            if (t.IsGenericType)
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
             {
-                return t.GetGenericTypeDefinition() == typeof(List<>) && Serializable(t.GetGenericArguments()[0]);
+                return Serializable(t.GetGenericArguments()[0]);
             }
             if (t.IsValueType && t.Namespace == "UnityEngine")
             {
@@ -118,7 +118,8 @@ namespace UnityEngine
 
         static readonly JsonSerializerSettings settings = new JsonSerializerSettings
         {
-            ContractResolver = new FieldsOnlyResolver(),
+            ContractResolver = new FieldsOnlyResolver { IgnoreSerializableInterface = true },
+            ConstructorHandling = ConstructorHandling.AllowNonPublicDefaultConstructor,
             ObjectCreationHandling = ObjectCreationHandling.Replace,
             MissingMemberHandling = MissingMemberHandling.Ignore,
             ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
