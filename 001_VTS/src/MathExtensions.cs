@@ -45,6 +45,11 @@ public static class MathExtensions
         return f < min ? min : (f > max ? max : f);
     }
 
+    public static int ClampInt_0_100(this int f)
+    {
+        return ClampBetween(f, 0, 100);
+    }
+
     /// <summary>
     /// Clamps the value in place and tells whether it had to be changed.
     /// </summary>
@@ -113,7 +118,7 @@ public static class MathExtensions
     /// <summary>
     /// Euler angles in degrees, each between -180 and 180.
     /// </summary>
-    public static Vector3 QuaternionToEuler(Quaternion q)
+    public static Vector3 QuaternionToEuler(this Quaternion q)
     {
         return Make360AngleBetweenPlusMinus180(q.eulerAngles);
     }

@@ -23,4 +23,9 @@ public class VNetAssetShareResult
     public List<VNetAssetFile> Files = new List<VNetAssetFile>();
     public VNetAssetDownloadState DownloadState;
     [NonSerialized] public bool Fake;
+
+    public byte[] GetDataFromAssetAtPath(string path)
+    {
+        return VNetAssetLoader.ReadRawFileFromVNetAsset(this, path);
+    }
 }
