@@ -532,9 +532,8 @@ public class ExpressionOnOffWindow : SingletonMonoBehaviour<ExpressionOnOffWindo
             // No changes.
             return;
         }
-        // A timeout with no keys pressed means "remove the shortcut". A timeout with keys pressed
-        // is saved like a normal result.
-        bool removeNoKeys = ((recordResult == RecordHotkeyWindow.HotkeyRecordResult.Timeout) && (pressedKeys.Count == 0));
+        // A finished recording with no keys pressed means "remove the shortcut".
+        bool removeNoKeys = ((recordResult == RecordHotkeyWindow.HotkeyRecordResult.Done) && (pressedKeys.Count == 0));
 
         // Find correct hotkey.
         HotkeyEntry hotkey = null;
@@ -609,7 +608,7 @@ public class ExpressionOnOffWindow : SingletonMonoBehaviour<ExpressionOnOffWindo
             if (modelIsSelected)
             {
                 // Add though dedicated function that updates UI.
-                HotkeyTab.AddExistingItem(hotkey, setToEdit: true);
+                HotkeyTab.AddExistingItem(hotkey, true);
                 HotkeyTab.AutoSetupDone();
             }
             else
@@ -632,7 +631,7 @@ public class ExpressionOnOffWindow : SingletonMonoBehaviour<ExpressionOnOffWindo
                     // Remove this hotkey from list.
                     if (hotkey.TwitchTriggers == null || !hotkey.TwitchTriggers.Active)
                     {
-                        vtsModel.ModelJSON.Hotkeys.RemoveIfContained(hotkey, destroyObject: true);
+                        vtsModel.ModelJSON.Hotkeys.RemoveIfContained(hotkey);
                         HotkeyManager.RemoveHotkey(hotkey, vtsModel);
                     }
                 }
