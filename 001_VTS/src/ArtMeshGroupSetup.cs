@@ -7,8 +7,6 @@ using Live2D.Cubism.Core;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using VTS.Extensions;
-using VTS.ThemeColors;
 
 public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 {
@@ -114,7 +112,7 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 
 	private void Awake()
 	{
-		base.InitializeSingleton(this);
+		InitializeSingleton(this);
 	}
 
 	private void Start()

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using TMPro;
 using UnityEngine;
+using VTS;
 
 public class ExpressionOnOffWindow : SingletonMonoBehaviour<ExpressionOnOffWindow>
 {
@@ -205,7 +206,7 @@ public class ExpressionOnOffWindow : SingletonMonoBehaviour<ExpressionOnOffWindo
                 StringHelper.EmphasisTranspA("★") + " " : string.Empty;
 
             string hotkeyInfoString = HotkeyStringHelper.GetHotkeyStringForExpression(
-                expressionKeyValue.Key, vtsModelToUse, appendMathcingModelName: true);
+                expressionKeyValue.Key, vtsModelToUse, true);
 
             string parameterCountString = StringHelper.GetWithAlphaModified(
                 L.GetString("parameters_b_general") + ": " + expressionKeyValue.Value.expressionData.Count.ToString(), 0.76f);
@@ -428,7 +429,7 @@ public class ExpressionOnOffWindow : SingletonMonoBehaviour<ExpressionOnOffWindo
     {
         resetReferences();
         windowActive = false;
-        SelectionWindow.CancelFast();
+        SelectionWindow.CancelFast(0f);
     }
 
     private void resetReferences()
@@ -531,9 +532,8 @@ public class ExpressionOnOffWindow : SingletonMonoBehaviour<ExpressionOnOffWindo
             // No changes.
             return;
         }
-        // A timeout with no keys pressed means "remove the shortcut". A timeout with keys pressed
-        // is saved like a normal result.
-        bool removeNoKeys = ((recordResult == RecordHotkeyWindow.HotkeyRecordResult.Timeout) && (pressedKeys.Count == 0));
+        // A finished recording with no keys pressed means "remove the shortcut".
+        bool removeNoKeys = ((recordResult == RecordHotkeyWindow.HotkeyRecordResult.Done) && (pressedKeys.Count == 0));
 
         // Find correct hotkey.
         HotkeyEntry hotkey = null;
@@ -608,7 +608,7 @@ public class ExpressionOnOffWindow : SingletonMonoBehaviour<ExpressionOnOffWindo
             if (modelIsSelected)
             {
                 // Add though dedicated function that updates UI.
-                HotkeyTab.AddExistingItem(hotkey, setToEdit: true);
+                HotkeyTab.AddExistingItem(hotkey, true);
                 HotkeyTab.AutoSetupDone();
             }
             else
@@ -631,7 +631,7 @@ public class ExpressionOnOffWindow : SingletonMonoBehaviour<ExpressionOnOffWindo
                     // Remove this hotkey from list.
                     if (hotkey.TwitchTriggers == null || !hotkey.TwitchTriggers.Active)
                     {
-                        vtsModel.ModelJSON.Hotkeys.RemoveIfContained(hotkey, destroyObject: true);
+                        vtsModel.ModelJSON.Hotkeys.RemoveIfContained(hotkey);
                         HotkeyManager.RemoveHotkey(hotkey, vtsModel);
                     }
                 }

@@ -19,10 +19,15 @@ public static class MathExtensions
     }
 
     /// <summary>
-    /// NaN becomes min.
+    /// NaN becomes min. Bounds given the other way round are swapped (callers pass reversed output ranges, e.g. 1 to -1).
     /// </summary>
     public static float ClampBetween(this float f, float min, float max)
     {
+        if (min > max)
+        {
+            (min, max) = (max, min);
+        }
+
         if (float.IsNaN(f) || f < min)
         {
             return min;
@@ -38,6 +43,11 @@ public static class MathExtensions
     public static int ClampBetween(this int f, int min, int max)
     {
         return f < min ? min : (f > max ? max : f);
+    }
+
+    public static int ClampInt_0_100(this int f)
+    {
+        return ClampBetween(f, 0, 100);
     }
 
     /// <summary>
@@ -74,20 +84,20 @@ public static class MathExtensions
     }
 
     /// <summary>
-    /// Maps value from the range [fromMin, fromMax] onto [toMin, toMax], extrapolating outside it.
+    /// Maps value from the range [min, max] onto [giveMin, giveMax], extrapolating outside it.
     /// </summary>
-    public static float Map(this float value, float fromMin, float fromMax, float toMin, float toMax)
+    public static float Map(this float value, float min, float max, float giveMin, float giveMax)
     {
-        if (fromMax == fromMin)
+        if (max == min)
         {
-            return toMin;
+            return giveMin;
         }
-        return toMin + (value - fromMin) * (toMax - toMin) / (fromMax - fromMin);
+        return giveMin + (value - min) * (giveMax - giveMin) / (max - min);
     }
 
-    public static float MapAndClamp(this float value, float fromMin, float fromMax, float toMin, float toMax)
+    public static float MapAndClamp(this float value, float min, float max, float giveMin, float giveMax)
     {
-        return ClampBetween(Map(value, fromMin, fromMax, toMin, toMax), Math.Min(toMin, toMax), Math.Max(toMin, toMax));
+        return ClampBetween(Map(value, min, max, giveMin, giveMax), Math.Min(giveMin, giveMax), Math.Max(giveMin, giveMax));
     }
 
     public static bool IsValidNumber(this float f)
@@ -108,7 +118,7 @@ public static class MathExtensions
     /// <summary>
     /// Euler angles in degrees, each between -180 and 180.
     /// </summary>
-    public static Vector3 QuaternionToEuler(Quaternion q)
+    public static Vector3 QuaternionToEuler(this Quaternion q)
     {
         return Make360AngleBetweenPlusMinus180(q.eulerAngles);
     }
@@ -148,5 +158,14 @@ public static class MathExtensions
             Mathf.SmoothDampAngle(c.x, t.x, ref velocity.x, smoothTime),
             Mathf.SmoothDampAngle(c.y, t.y, ref velocity.y, smoothTime),
             Mathf.SmoothDampAngle(c.z, t.z, ref velocity.z, smoothTime));
+    }
+
+    /// <summary>
+    /// A rotation read from data is usable when no component is NaN and it is not all zeros.
+    /// </summary>
+    public static bool IsValid(this Quaternion q)
+    {
+        bool anyNaN = float.IsNaN(q.x) || float.IsNaN(q.y) || float.IsNaN(q.z) || float.IsNaN(q.w);
+        return !anyNaN && (q.x != 0f || q.y != 0f || q.z != 0f || q.w != 0f);
     }
 }
