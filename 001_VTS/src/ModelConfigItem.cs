@@ -602,13 +602,8 @@ public class ModelConfigItem : MonoBehaviour
                                             L.GetString("select_output_param"),
                                             selectableList,
                                             ItemSelectionWindow.ItemSelectionWindowType.TYPE_SELECTION,
-                                            showSearch: true,
-                                            scrollToCurrentlySelected: true,
-                                            sortingFunction: null,
-                                            showDefaultSortOption: false,
-                                            defaultSortOption: null,
-                                            externalCancelAction: null,
-                                            heightPreset: null);
+                                            allowCancel: true,
+                                            allowFilter: true);
     }
 
     public void InputSelectClicked()
@@ -667,13 +662,8 @@ public class ModelConfigItem : MonoBehaviour
                                             L.GetString("select_input_param"),
                                             selectableList,
                                             ItemSelectionWindow.ItemSelectionWindowType.TYPE_SELECTION,
-                                            showSearch: true,
-                                            scrollToCurrentlySelected: true,
-                                            sortingFunction: null,
-                                            showDefaultSortOption: false,
-                                            defaultSortOption: null,
-                                            externalCancelAction: null,
-                                            heightPreset: null);
+                                            allowCancel: true,
+                                            allowFilter: true);
     }
 
     /// <summary>
