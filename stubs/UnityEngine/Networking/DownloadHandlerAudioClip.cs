@@ -1,6 +1,5 @@
 // Stand-in for the engine's DownloadHandlerAudioClip and UnityWebRequestMultimedia (UnityEngine.Networking):
-// PCM WAV files become an AudioClip with their samples; other formats give a clip without samples.
-using System;
+// the received bytes become an AudioClip on first read, decoded by the audio stand-in's file loader.
 using System.IO;
 
 namespace UnityEngine.Networking
@@ -21,7 +20,7 @@ namespace UnityEngine.Networking
             {
                 if (decoded == null && data != null)
                 {
-                    decoded = Decode(clipName, data);
+                    decoded = AudioClip.FromFileBytes(clipName, data);
                 }
                 return decoded;
             }
@@ -30,45 +29,6 @@ namespace UnityEngine.Networking
         public static AudioClip GetContent(UnityWebRequest www)
         {
             return (www.downloadHandler as DownloadHandlerAudioClip)?.audioClip;
-        }
-
-        private static AudioClip Decode(string name, byte[] bytes)
-        {
-            int channels = 1;
-            int frequency = 44100;
-            int bits = 16;
-            int pos = 12;
-            if (bytes.Length >= 12 && bytes[0] == 'R' && bytes[1] == 'I' && bytes[2] == 'F' && bytes[3] == 'F')
-            {
-                while (pos + 8 <= bytes.Length)
-                {
-                    string id = System.Text.Encoding.ASCII.GetString(bytes, pos, 4);
-                    int size = BitConverter.ToInt32(bytes, pos + 4);
-                    int body = pos + 8;
-                    if (id == "fmt " && size >= 16)
-                    {
-                        channels = BitConverter.ToInt16(bytes, body + 2);
-                        frequency = BitConverter.ToInt32(bytes, body + 4);
-                        bits = BitConverter.ToInt16(bytes, body + 14);
-                    }
-                    else if (id == "data" && (bits == 8 || bits == 16))
-                    {
-                        int bytesPerSample = bits / 8;
-                        int count = Math.Min(size, bytes.Length - body) / bytesPerSample;
-                        var samples = new float[count];
-                        for (int i = 0; i < count; i++)
-                        {
-                            int at = body + i * bytesPerSample;
-                            samples[i] = bits == 16 ? BitConverter.ToInt16(bytes, at) / 32768f : (bytes[at] - 128) / 128f;
-                        }
-                        AudioClip clip = AudioClip.Create(name, Math.Max(1, count / Math.Max(1, channels)), Math.Max(1, channels), frequency, false);
-                        clip.SetData(samples, 0);
-                        return clip;
-                    }
-                    pos = body + size + (size & 1);
-                }
-            }
-            return AudioClip.Create(name, 1, channels, frequency, false);
         }
     }
 
