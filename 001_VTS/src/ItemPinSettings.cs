@@ -1,5 +1,4 @@
 using Colors;
-using Features.Notifications;
 using InfoWindowNamespace;
 using Lean.Gui;
 using Live2D.Cubism.Core;

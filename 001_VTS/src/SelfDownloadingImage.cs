@@ -1,4 +1,3 @@
-using IOPath;
 using System;
 using System.ComponentModel;
 using System.Linq;
