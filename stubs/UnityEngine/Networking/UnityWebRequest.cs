@@ -21,7 +21,7 @@ namespace UnityEngine.Networking
             DataProcessingError
         }
 
-        private static readonly HttpClient httpClient = new HttpClient(new HttpClientHandler { UseCookies = false })
+        private static readonly HttpClient httpClient = new HttpClient(new HttpClientHandler { UseCookies = false, UseProxy = false })
         {
             Timeout = Timeout.InfiniteTimeSpan
         };
@@ -107,7 +107,7 @@ namespace UnityEngine.Networking
             {
                 throw new InvalidOperationException("UnityWebRequest has already been sent; its field cannot be reused");
             }
-            operation = new UnityWebRequestAsyncOperation(this);
+            operation = new UnityWebRequestAsyncOperation();
             Task.Run(Run);
             return operation;
         }
