@@ -1,6 +1,9 @@
 // Stand-in for TextMesh Pro's TMP_InputField (TMPro): keeps its text and settings; setting text
-// (cut to characterLimit) raises onValueChanged, activating raises onSelect, deactivating raises
-// onEndEdit and onDeselect. No keyboard input.
+// (cut to characterLimit) raises onValueChanged, selecting or activating raises onSelect, deactivating raises
+// onEndEdit and onDeselect. No keyboard input. The engine ships this type in the assembly
+// Unity.TextMeshPro, which callers name when they look it up by reflection; that name is answered
+// with the assembly holding this stand-in. Like the engine's prefab, it has a text and a placeholder
+// text child.
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -58,6 +61,12 @@ namespace TMPro
         {
         }
 
+        static TMP_InputField()
+        {
+            System.AppDomain.CurrentDomain.AssemblyResolve += (sender, args) =>
+                new System.Reflection.AssemblyName(args.Name).Name == "Unity.TextMeshPro" ? typeof(TMP_InputField).Assembly : null;
+        }
+
         [SerializeField]
         protected string m_Text = "";
 
@@ -100,6 +109,19 @@ namespace TMPro
             set { SetText(value, true); }
         }
 
+        private void Awake()
+        {
+            textComponent ??= ChildText("Text");
+            placeholder ??= ChildText("Placeholder");
+        }
+
+        private TextMeshProUGUI ChildText(string name)
+        {
+            var child = new GameObject(name).AddComponent<TextMeshProUGUI>();
+            child.transform.SetParent(transform, false);
+            return child;
+        }
+
         public void SetTextWithoutNotify(string input)
         {
             SetText(input, false);
@@ -126,6 +148,11 @@ namespace TMPro
             {
                 onValueChanged.Invoke(value);
             }
+        }
+
+        public void Select()
+        {
+            ActivateInputField();
         }
 
         public void ActivateInputField()
