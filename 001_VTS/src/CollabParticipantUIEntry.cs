@@ -1,10 +1,10 @@
+using VTS;
 using System.Collections.Generic;
 using Colors;
 using Steamworks;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using VoxelBusters.CoreLibrary;
 
 public class CollabParticipantUIEntry : MonoBehaviour
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using uDD;
 
 /// <summary>
 /// Applies a preset, a list of config values and/or randomization, and switches post-processing on
@@ -496,7 +495,7 @@ public class Executor_PostProcessingUpdateRequest : IAPIRequestExecutor<PostProc
                         success = true;
                         break;
                     case ConfigItemType.Color:
-                        this.ColorValueToSet = Colors.GetRandom(true, true, false);
+                        this.ColorValueToSet = ColorHelper.GetRandom(true, true, false);
                         success = true;
                         break;
                     case ConfigItemType.Float:

@@ -1,8 +1,9 @@
 using System.Collections.Generic;
+using System.Linq;
 
 public static class ListHelper
 {
-    public static bool AddIfNotContained<T>(List<T> list, T item)
+    public static bool AddIfNotContained<T>(this List<T> list, T item)
     {
         if (list.Contains(item))
         {
@@ -12,12 +13,12 @@ public static class ListHelper
         return true;
     }
 
-    public static bool AddIfNotContainedAndNotNull<T>(List<T> list, T item)
+    public static bool AddIfNotContainedAndNotNull<T>(this List<T> list, T item)
     {
         return item != null && AddIfNotContained(list, item);
     }
 
-    public static void AddIfNotNull<T>(List<T> list, params T[] items)
+    public static void AddIfNotNull<T>(this List<T> list, params T[] items)
     {
         if (items == null)
         {
@@ -32,7 +33,7 @@ public static class ListHelper
         }
     }
 
-    public static void AddIfNotNullOrEmptyOrWhitespace(List<string> list, string item)
+    public static void AddIfNotNullOrEmptyOrWhitespace(this List<string> list, string item)
     {
         if (!string.IsNullOrWhiteSpace(item))
         {
@@ -40,7 +41,7 @@ public static class ListHelper
         }
     }
 
-    public static void AddRangeIfNotNullOrEmptyOrWhitespace(List<string> list, IEnumerable<string> items)
+    public static void AddRangeIfNotNullOrEmptyOrWhitespace(this List<string> list, IEnumerable<string> items)
     {
         if (items == null)
         {
@@ -53,19 +54,24 @@ public static class ListHelper
     }
 
     /// <summary>
-    /// Removes the item (every occurrence if removeAll) and tells whether it was in the list.
+    /// Removes the item and tells whether it was in the list; with destroyObject, a removed
+    /// component's game object (or a removed engine object) is destroyed too.
     /// </summary>
-    public static bool RemoveIfContained<T>(List<T> list, T item, bool removeAll = false)
+    public static bool RemoveIfContained<T>(this List<T> list, T item, bool destroyObject = false)
     {
-        if (list == null)
+        if (list == null || !list.Remove(item))
         {
             return false;
         }
-        if (removeAll)
+        if (destroyObject && item is UnityEngine.Component component)
         {
-            return list.RemoveAll(x => EqualityComparer<T>.Default.Equals(x, item)) > 0;
+            UnityEngine.Object.Destroy(component.gameObject);
         }
-        return list.Remove(item);
+        else if (destroyObject && item is UnityEngine.Object engineObject)
+        {
+            UnityEngine.Object.Destroy(engineObject);
+        }
+        return true;
     }
 
     public static void TrimListToMax<T>(ref List<T> list, int max)
@@ -98,7 +104,19 @@ public static class ListHelper
         }
     }
 
-    public static T RandomItem<T>(List<T> list)
+    /// <summary>
+    /// Same items, each as often, in any order.
+    /// </summary>
+    public static bool EnumListsContainSameElementsIgnoreOrder<T>(this List<T> a, List<T> b) where T : System.Enum
+    {
+        if (a == null || b == null)
+        {
+            return a == b;
+        }
+        return a.Count == b.Count && a.OrderBy(x => x).SequenceEqual(b.OrderBy(x => x));
+    }
+
+    public static T RandomItem<T>(this List<T> list)
     {
         if (list == null || list.Count == 0)
         {
