@@ -1,6 +1,4 @@
 using System;
-using IMASStorage;
-using Mediapipe.Tasks.Vision.HandLandmarker;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;

@@ -1,4 +1,3 @@
-using LukeHutch.Gestures;
 using Lean.Gui;
 using System;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using Lean.Gui;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using UNB;
 using VTS;
 
 /// <summary>

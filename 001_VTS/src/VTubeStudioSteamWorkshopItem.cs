@@ -3,7 +3,6 @@ using Steamworks.Ugc;
 using System.Collections.Generic;
 using Steamworks;
 using TMPro;
-using TwitchLib.PubSub.Models.Responses.Messages.Redemption;
 using UnityEngine;
 using UnityEngine.UI;
 using Convert = System.Convert;

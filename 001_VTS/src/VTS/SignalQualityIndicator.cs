@@ -1,4 +1,3 @@
-using VTS.Common.PhotoScan;
 using UnityEngine;
 using UnityEngine.UI;
 
