@@ -247,7 +247,7 @@ public class AutoSetup : MonoBehaviour
         UnityEngine.Debug.Log("Running lipsync auto setup for model \"" + model.ModelJSON.Name + "\".");
 
         // Inactive items are included so that disabled lipsync mappings are deleted as well.
-        List<CubismParameter> usedLive2DParams = modelConfigWindow.GetAllUsedLive2DParameters(includeInactive: true);
+        List<CubismParameter> usedLive2DParams = modelConfigWindow.GetAllUsedLive2DParameters(true);
 
         List<Live2DParamNames.Live2DParameterID> lipsyncLive2DParams = ParameterSettingFactory.GetAllLipsyncLive2DParameterIDs();
 
@@ -318,7 +318,7 @@ public class AutoSetup : MonoBehaviour
 					lipsyncLive2DParams.Remove(live2DParamID);
 
 
-					ParameterSetting defaultParam = ParameterSettingFactory.CreateDefaultVTSParam(param, autoSetupPlatform, isLipsyncCreation: true);
+					ParameterSetting defaultParam = ParameterSettingFactory.CreateDefaultVTSParam(param, autoSetupPlatform, true);
 
 					// copy and re-create ParameterSetting without ModelConfigItem
 					var vtsParam = new ParameterSetting(

@@ -69,7 +69,7 @@ public class ConfigTab_Camera : ConfigWindowTab
         CameraImageShowSettingsGroup.ActivateRadioButtonChild(cameraImageShowSetting);
         CameraImageShowSettingChanged(cameraImageShowSetting);
 
-        int trackingLostBehaviour = ConfigManager.GetInt(ConfigManager.C_TRACKING_LOST_BEHAVIOUR, (int)TrackingLostBehaviour.KeepAtLastKnownPosition);
+        int trackingLostBehaviour = ConfigManager.GetInt(ConfigManager.C_TRACKING_LOST_BEHAVIOUR, (int)TrackingLostBehaviour.StayAtPoseUntilFaceFoundAgain);
         ModelTrackingLostBehaviourSettingsGroup.ActivateRadioButtonChild(trackingLostBehaviour);
         ModelTrackingLostBehaviour(trackingLostBehaviour);
     }

@@ -106,9 +106,9 @@ public class ConfigTab_General : ConfigWindowTab
 
         setGPUPriority = gpuPriority;
         if (setGPUPriority)
-            Debug.Log($"{LOG_TAG} [{GPUManagementPlugin.GPUManagementPluginTAG}] Setting GPU priority. VTube Studio will now have priority when accessing your GPU.");
+            Debug.Log($"{LOG_TAG} [{GPUManagementPlugin.DEBUG_TAG}] Setting GPU priority. VTube Studio will now have priority when accessing your GPU.");
         else
-            Debug.Log($"{LOG_TAG} [{GPUManagementPlugin.GPUManagementPluginTAG}] Removing GPU priority from VTube Studio.");
+            Debug.Log($"{LOG_TAG} [{GPUManagementPlugin.DEBUG_TAG}] Removing GPU priority from VTube Studio.");
         
         GPUManagementPlugin.SetPriority(setGPUPriority);
         

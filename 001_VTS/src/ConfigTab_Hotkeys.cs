@@ -149,7 +149,7 @@ public class ConfigTab_Hotkeys : ConfigWindowTab
 	{
 		Debug.Log("[Config] Asking if user wants to delete hotkey config item.");
 		deleteAskItem = item;
-		SingletonMonoBehaviour<YesNo>.Instance().Ask(this.DeleteItem_Decided, L.GetString("ask_item_delete_general_s", null), (Sprite)null, (string)null, (string)null, (string)null, (string)null);
+		SingletonMonoBehaviour<YesNo>.Instance().Ask(this.DeleteItem_Decided, L.GetString("ask_item_delete_general_s", null), (string)null, (string)null, (string)null, (string)null);
 	}
 
 
@@ -164,7 +164,7 @@ public class ConfigTab_Hotkeys : ConfigWindowTab
 		// Cleared before acting so a repeated or late answer cannot delete the same item twice.
 		deleteAskItem = null;
 
-		if (deleteChoiceResult == YesNoResult.yes)
+		if (deleteChoiceResult == YesNoResult.Yes)
 		{
 			if (modelExists && itemExists)
 			{

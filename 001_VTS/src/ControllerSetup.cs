@@ -192,7 +192,7 @@ public class ControllerSetup : SingletonMonoBehaviour<ControllerSetup>
 
     private void decidedRunSetup(YesNoResult result)
     {
-        if (result == YesNoResult.YES)
+        if (result == YesNoResult.Yes)
         {
             // Checked again after the dialog because the controller could disconnect or the widget
             // close while the question is open.
@@ -636,7 +636,7 @@ public class ControllerSetup : SingletonMonoBehaviour<ControllerSetup>
     }
     private void decidedRunReset(YesNoResult result)
     {
-        if (result == YesNoResult.YES)
+        if (result == YesNoResult.Yes)
         {
             if (widgetOpen && controllerAnimator != null && controllerSelectionManager.CanRunControllerSetupRightNow())
             {

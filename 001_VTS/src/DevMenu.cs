@@ -134,7 +134,7 @@ public class DevMenu : SingletonMonoBehaviour<DevMenu>, IMultiSelectionWindowRes
                 PostProcessingConstants.FADE_TIME = 0.61f;
                 var restrictedEffectsAreAllowed = GeneralPostProcessingConfig.USE_EXPERIMENTAL_EFFECTS;
                 float strength = RandomHelper.RandomFloatInclusive(0.32f, 0.62f);
-                Executor_PostProcessingUpdateRequest.SetAllRandom(restrictedEffectsAreAllowed, strength, randomizePostProcessingEnabled: true);
+                Executor_PostProcessingUpdateRequest.SetAllRandom(restrictedEffectsAreAllowed, strength, true);
             }
         }
         // The crash needs all of these: the feature enabled, a desktop platform, no earlier crash

@@ -245,7 +245,7 @@ public class HotkeyConfigItem : MonoBehaviour
             this.hotkeyItemNameInputField.text = hotkeyEntry.Name;
             this.hotkeyItemName.text = hotkeyEntry.Name;
 
-            this.hsvIndicator.color = Colors.GetFullAlphaColor(hotkeyEntry.OnScreenHotkeyColor);
+            this.hsvIndicator.color = Colors.Color.GetFullAlphaColor(hotkeyEntry.OnScreenHotkeyColor);
 
             // Passing false applies and sanitises the stored values without saving the model again
             // while the card is only being filled.
@@ -623,7 +623,7 @@ public class HotkeyConfigItem : MonoBehaviour
         for (int i = 0; i < hotkeyButtonSelectors.Count; i++) {
             var curr = hotkeyButtonSelectors[i];
             var isFree = !screenButtonIDsAlreadyTaken.Contains(curr.ButtonID);
-            curr.SetState(isFree ? OnScreenHotkeySelectionButton.OnScreenHotkeySelectionButtonState.Free : OnScreenHotkeySelectionButton.OnScreenHotkeySelectionButtonState.TakenByOther);
+            curr.SetState(isFree ? OnScreenHotkeySelectionButton.OnScreenHotkeySelectionButtonState.Deselected : OnScreenHotkeySelectionButton.OnScreenHotkeySelectionButtonState.NotSelectable);
         }
 
         // ScreenButtonID is 1-based and -1 means no button, so button N is selectors[N - 1]. The
@@ -754,7 +754,7 @@ public class HotkeyConfigItem : MonoBehaviour
         // Only an OK result stores keys; up to three are kept, and unused slots are cleared to
         // empty string and 0 so an old key does not linger. Keys past the third are dropped. The
         // save after this block runs whatever the result.
-        if (result == RecordHotkeyWindow.HotkeyRecordResult.OK) {
+        if (result == RecordHotkeyWindow.HotkeyRecordResult.Done) {
             if (keys.Count >= 1) {
                 var key = keys[0];
                 hotkeyEntry.Triggers.Trigger1 = key.ToString();

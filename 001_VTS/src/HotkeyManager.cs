@@ -810,7 +810,7 @@ public class HotkeyManager : MonoBehaviour {
 
 					string webItemActionLocalized = HotkeyStringHelper.GetLocalizedWebItemHotkeyType(webItemAction);
 
-					if (webItemAction == WebItemActionType.NotSelected) {
+					if (webItemAction == WebItemActionType.None) {
 						Logger.Log(DEBUG_TAG, "No Web Item action was selected.");
 					}
 					else {
@@ -838,7 +838,7 @@ public class HotkeyManager : MonoBehaviour {
 			Logger.Log(DEBUG_TAG, "Requested model change by hotkey to model \"" + hotkey.File + "\".");
 
 			// Missing load settings default to loading at the current position.
-			ModelLoadPositionType modelLoadPositionType = (hotkeyEntry.LoadModelSettings == null || hotkeyEntry.LoadModelSettings.LoadAtCurrentPosition) ? ModelLoadPositionType.LoadAtCurrentPosition : ModelLoadPositionType.LoadAtOriginalPosition;
+			ModelLoadPositionType modelLoadPositionType = (hotkeyEntry.LoadModelSettings == null || hotkeyEntry.LoadModelSettings.LoadAtCurrentPosition) ? ModelLoadPositionType.LoadAtPositionOfCurrentlyLoadedModel : ModelLoadPositionType.LoadAtPreviousPositionForThisModel;
 
 			ModelLoadRequestResult result = vtsModelLoader.LoadModelByFileNameOrModelIDIfPossibleAtThisMoment(hotkey.File, modelLoadPositionType);
 
@@ -1032,7 +1032,7 @@ public class HotkeyManager : MonoBehaviour {
 
 				List<StringStringTuple> colorPreset = resetColors ? (new List<StringStringTuple>()) : hotkeyEntry.ColorScreenMultiplyPreset.ArtMeshMultiplyAndScreenColors;
 
-				model.ColorMultiplyScreenOverrides = Colors.ColorMultiplyScreenOverridesFromDict(colorPreset);
+				model.ColorMultiplyScreenOverrides = Colors.Color.ColorMultiplyScreenOverridesFromDict(colorPreset);
 				int count = model.ColorMultiplyScreenOverrides.Count;
 				string modelName = model.ModelJSON.Name;
 
@@ -1090,7 +1090,7 @@ public class HotkeyManager : MonoBehaviour {
 						toggleableHotkeyTurnedOff(hotkeyEntry, model, isItem);
 					}
 					else {
-						PostProcessingPresetLoadResult result = PostProcessingUICard.Instance().LoadPresetWithName(preset, fromHotkey:false);
+						PostProcessingPresetLoadResult result = PostProcessingUICard.Instance().LoadPresetWithName(preset, false);
 
 						success = (result != PostProcessingPresetLoadResult.FailedToLoadFileSoUnloaded);
 
@@ -1105,7 +1105,7 @@ public class HotkeyManager : MonoBehaviour {
 							Logger.Log(DEBUG_TAG, "Preset was set to OFF, so VFX were disabled. No preset is currently active.");
 						}
 
-						if (result == PostProcessingPresetLoadResult.Success) {
+						if (result == PostProcessingPresetLoadResult.Loaded) {
 							toggleableHotkeyTurnedOn(hotkeyEntry, model, isItem);
 						}
 					}
@@ -1219,7 +1219,7 @@ public class HotkeyManager : MonoBehaviour {
 	public void ToggleTwitchFeatureNow(TwitchFeatureToggleType twitchFeatureToToggle) {
 		string featureLocalized = HotkeyStringHelper.GetLocalizedTwitchToggleType(twitchFeatureToToggle);
 
-		if (twitchFeatureToToggle == TwitchFeatureToggleType.NotSelected) {
+		if (twitchFeatureToToggle == TwitchFeatureToggleType.None) {
 			Logger.Log(DEBUG_TAG, "No feature was selected.");
 			return;
 		}
@@ -1278,7 +1278,7 @@ public class HotkeyManager : MonoBehaviour {
 			VTubeStudioModel itemVTSModel = item.GetVTubeStudioModel();
 
 			if ((itemVTSModel != null) && (itemVTSModel.ModelJSON != null) && (itemVTSModel.ModelJSON.Hotkeys != null)) {
-				if (action == ItemController.ItemAction.Loaded) {
+				if (action == ItemController.ItemAction.Added) {
 					foreach (HotkeyEntry entry in itemVTSModel.ModelJSON.Hotkeys) {
 						// Entries that already carry a built Hotkey keep it, so their cooldown and
 						// timer state is not reset.

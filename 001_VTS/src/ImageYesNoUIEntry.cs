@@ -234,7 +234,7 @@ public class ImageYesNoUIEntry : MonoBehaviour
         result.TimeTaken = lifetime.ClampBetween(0.0001f, float.MaxValue);
         result.HadTimeout = finishedByCountdown;
         // Only OK without a timeout counts as success.
-        result.Result = !selectedAnswer || finishedByCountdown ? YesNoResult.Failure : YesNoResult.Success;
+        result.Result = !selectedAnswer || finishedByCountdown ? YesNoResult.No : YesNoResult.Yes;
         result.OriginalRequest = currentRequest;
     
         currentRequest.ResultCallback.Invoke(result);
@@ -245,7 +245,7 @@ public class ImageYesNoUIEntry : MonoBehaviour
         {
             VTubeStudioAPI.APIDebug(
                 "User decided to" +
-                (result.Result == YesNoResult.Success ? " " : " not ") +
+                (result.Result == YesNoResult.Yes ? " " : " not ") +
                 "load custom data item: \"" + currentRequest.RequestIDForLogging + "\"."
             );
         }

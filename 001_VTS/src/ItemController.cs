@@ -456,7 +456,7 @@ public class ItemController : MonoBehaviour
 		StartItemSelection();
 	}
 
-	public List<ItemMetadata> FindAvailableItems(bool useDragAndDropItemFolder)
+	public List<ItemMetadata> FindAvailableItems(bool useDragAndDropItemFolder = false)
 	{
 		List<ItemMetadata> availableItems = new List<ItemMetadata>();
 

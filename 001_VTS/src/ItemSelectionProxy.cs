@@ -169,7 +169,7 @@ public class ItemSelectionProxy : SingletonMonoBehaviour<ItemSelectionProxy>
     /// Lists either items loaded in the scene or files in the items folder; the callback receives
     /// the index, file name, full metadata and the caller's return object.
     /// </summary>
-    public bool StartSceneItemSelection(Action<bool, int, string, ItemMetadata, object> selectSceneItem, object genericReturnObject, bool onlyPngAndJpg, string textOverride, string helpOverride, bool loadedItemSelection)
+    public bool StartSceneItemSelection(Action<bool, int, string, ItemMetadata, object> selectSceneItem, object genericReturnObject, bool onlyPngAndJpg = false, string textOverride = null, string helpOverride = null, bool loadedItemSelection = false)
     {
         if (selectSceneItemCallback != null)
         {
@@ -394,7 +394,7 @@ public class ItemSelectionProxy : SingletonMonoBehaviour<ItemSelectionProxy>
     /// Returns false if a generic selection is pending or the callback is null; on cancel the
     /// callback gets false, -1 and a default item.
     /// </summary>
-    public bool StartGenericListSelection<T>(Action<bool, int, GenericSelectionItemMetadata<T>> genericSelectionCallback, List<GenericSelectionItemMetadata<T>> listItems, string message, string  help, string helpURL, bool allowMultilineWithOverflow = false)
+    public bool StartGenericListSelection<T>(Action<bool, int, GenericSelectionItemMetadata<T>> genericSelectionCallback, List<GenericSelectionItemMetadata<T>> listItems, string message, string  help = null, string helpURL = null, bool allowMultilineWithOverflow = false)
     {
         if (currentGenericSelectionCallback != null)
         {

@@ -6,7 +6,7 @@ public static class LeanSliderExtensions
     /// <summary>
     /// Maps the handle's x on the bar to 0..maxValue, or to -maxValue..maxValue when symmetrical.
     /// </summary>
-    public static void UpdateValueBySliderPos(RectTransform slider, RectTransform bar, TextMeshProUGUI valueText, ref int value, int maxValue, bool symmetrical)
+    public static void UpdateValueBySliderPos(this RectTransform slider, RectTransform bar, TextMeshProUGUI valueText, ref int value, int maxValue, bool symmetrical = false)
     {
         var pos = slider.anchoredPosition;
         var rect = slider.rect;
@@ -32,7 +32,7 @@ public static class LeanSliderExtensions
             valueText.text = value.ToString();
     }
 
-    public static void SetValueTo(RectTransform slider, RectTransform bar, TextMeshProUGUI valueText, ref int valueReference, int value, int maxValue, bool symmetrical)
+    public static void SetValueTo(this RectTransform slider, RectTransform bar, TextMeshProUGUI valueText, ref int valueReference, int value, int maxValue, bool symmetrical = false)
     {
         int minValue = symmetrical ? -maxValue : 0;
         // A negative maxValue would put min above max, so the bounds are swapped before clamping.

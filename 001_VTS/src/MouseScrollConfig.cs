@@ -126,7 +126,7 @@ public class MouseScrollConfig : SingletonMonoBehaviour<MouseScrollConfig>
         mouseConfigRequest.WindowClosedCallback = windowClosed;
 
         // Global scale
-        MultiSelectionItem toAdd = mouseConfigRequest.AddNewItemWithIDFromBuilder();
+        MultiSelectionItemData toAdd = mouseConfigRequest.AddNewItemWithIDFromBuilder();
         toAdd.SectionDivider_______________________________________________________________________________________("Mouse Scroll Scaling");
         toAdd.SetRequestType(MultiSelectionRequestUIEntryType.SectionTitleSpecial).SetSectionTitleType(MultiSelectionItemSectionDividerType.Default).SetFirstLine(L.GetString("mouse_input_model_scaling"));
         

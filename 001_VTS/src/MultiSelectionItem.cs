@@ -231,7 +231,7 @@ public class MultiSelectionItem : MonoBehaviour
 		}
 
 		// NOTE: If we're on unmasked mode let's destroy masking components since they're not necessary.
-		if (data.SelectionRequestType == MultiSelectionRequestUIEntryType.SingleSelectionWithIcon && data.IconType != MultiSelectionRequestUIIconType.None && data.IconType == MultiSelectionRequestUIIconType.Unmasked)
+		if (data.SelectionRequestType == MultiSelectionRequestUIEntryType.SingleSelectionWithIcon && data.IconType == MultiSelectionRequestUIIconType.Unmasked)
 		{
 			Destroy(IconMask);
 			Destroy(IconMaskImage);

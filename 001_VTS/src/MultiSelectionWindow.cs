@@ -674,7 +674,7 @@ public class MultiSelectionWindow : AutoScaleWindow, IColorSelectionWindowResult
 
         // Re-sorting only reorders siblings in the hierarchy. The section lists built above are
         // not updated, so their titles stop matching their contents.
-        if (currentRequest.ReSortMode != MultiSelectionRequestSortMode.DontSort)
+        if (currentRequest.ReSortMode != MultiSelectionRequestSortMode.DoNotReSort)
         {
             if (sectionTitleList.Count > 0)
             {
@@ -849,7 +849,7 @@ public class MultiSelectionWindow : AutoScaleWindow, IColorSelectionWindowResult
             {
                 // NeverFilter just keeps the default of false. The checks below use their own
                 // else-if chain.
-                if (mode == MultiSelectionItemSectionDividerFilterMode.NeverFilter)
+                if (mode == MultiSelectionItemSectionDividerFilterMode.Never)
                 {
                     filterTitleAway = false;
                 }
@@ -1106,7 +1106,7 @@ public class MultiSelectionWindow : AutoScaleWindow, IColorSelectionWindowResult
             if (type == GenericColorSelectionWindowInteractionType.Window_Done_Success)
             {
                 // Alpha is forced to full unless the request asked for alpha.
-                generalColorSelected(currentWindowColorRequest.IncludeAlpha ? color : color.GetFullAlphaColor());
+                generalColorSelected(currentWindowColorRequest.IncludeAlpha ? color : Colors.Color.GetFullAlphaColor(color));
                 currentWindowColorRequest = null;
             }
             else if (type == GenericColorSelectionWindowInteractionType.Window_Done_Cancel)

@@ -380,7 +380,7 @@ public class MultiSelectionWindowTest : MonoBehaviour, IMultiSelectionWindowResu
 	{
 		// Holding the button starts a scene item picker, with the clicked item passed through as
 		// context. The picker's result lands in OnItemSelectionEventOver.
-		if (buttonInteraction == MultiSelectionItemGenericButtonInteractionType.HoldingTick)
+		if (buttonInteraction == MultiSelectionItemGenericButtonInteractionType.PressedButton)
 		{
 			clickedItem.FirstTextLine.text = "button clicked";
 

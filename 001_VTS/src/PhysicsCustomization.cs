@@ -12,7 +12,7 @@ public struct MinMaxDefault
     public float Max;
     public float Default;
 
-    public MinMaxDefault(int min, int max, int defaultValue)
+    public MinMaxDefault(float min, float max, float defaultValue)
     {
         this.Min = min;
         this.Max = max;

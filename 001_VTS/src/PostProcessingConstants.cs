@@ -15,4 +15,6 @@ public class PostProcessingConstants
 	public const string LOG_TAG = "[VisualEffects]";
 
 	public static float FADE_TIME_MULTIPLIER = 0.6f;
+
+	public static bool DEBUG = false;
 }

@@ -59,7 +59,7 @@ public class ProgressWindow : AutoScaleWindow
 		BaseProgressWindow.TurnOn();
 		CancelInvoke("stopAnimatorDelayed");
 		SpecialAnimation1Animator.enabled = true;
-		SetWindowScalingActive(b: true);
+		SetWindowScalingActive(true);
 	}
 
 	private void disableWindow()
@@ -71,7 +71,7 @@ public class ProgressWindow : AutoScaleWindow
 		// The special animator keeps running for a second so the close transition can finish;
 		// enableWindow cancels this pending stop if the window reopens first.
 		Invoke("stopAnimatorDelayed", 1f);
-		SetWindowScalingActive(b: false);
+		SetWindowScalingActive(false);
 	}
 
 	private void stopAnimatorDelayed()

@@ -381,7 +381,7 @@ public class TransformController : MonoBehaviour
         // Show info only if USE_INFO_PUSHDOWN is true, use info window otherwise
         bool USE_INFO_PUSHDOWN = true;
         string popup = enableTransform ? L.GetString("unlock_model_movement") : L.GetString("lock_model_movement");
-        InfoPushdownType pushdownType = enableTransform ? InfoPushdownType.unlockModelMovement : InfoPushdownType.lockModelMovement;
+        InfoPushdownType pushdownType = enableTransform ? InfoPushdownType.Default : InfoPushdownType.Default;
         if (USE_INFO_PUSHDOWN)
         {
             SingletonMonoBehaviour<InfoPushdown>.Instance().Push(pushdownType, popup, 0, 1.7f, false, "lock_model_pushdown_id", true);

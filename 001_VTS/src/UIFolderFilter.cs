@@ -370,7 +370,7 @@ public class UIFolderFilter : MonoBehaviour
 
     private void autoCreateFolders(YesNoResult selection)
     {
-        if (selection == YesNoResult.YES)
+        if (selection == YesNoResult.Yes)
         {
             Debug.Log(LOG_TAG + " Running hotkey folder auto-setup...");
             List<string> allHotkeyFolders = new List<string>();

@@ -255,7 +255,7 @@ public class UserCustomizationHelper : MonoBehaviour
 	{
 		switch (editingDataType)
 		{
-			case ExpEditorDataType.Param:
+			case ExpEditorDataType.ExpressionParameter:
 				// Returns empty, never null, for an unknown ID, an out-of-range index or a cleared
 				// list.
 				if (paramInfoByID.TryGetValue(editingID, out var paramInfo) && paramInfo.Localizations != null && index >= 0 && index < paramInfo.Localizations.Count)
@@ -293,7 +293,7 @@ public class UserCustomizationHelper : MonoBehaviour
 
 		switch (editingDataType)
 		{
-			case ExpEditorDataType.Param:
+			case ExpEditorDataType.ExpressionParameter:
 				if (!paramInfoByID.TryGetValue(editingID, out var paramInfo))
 					return;
 
@@ -355,7 +355,7 @@ public class UserCustomizationHelper : MonoBehaviour
 	{
 		switch (dataType)
 		{
-			case ExpEditorDataType.Param:
+			case ExpEditorDataType.ExpressionParameter:
 				if (paramInfoByID.TryGetValue(ID, out var paramInfo) && paramInfo.Localizations != null)
 				{
 					return paramInfo.Localizations.Count(x => !string.IsNullOrWhiteSpace(x));

@@ -69,9 +69,25 @@ namespace Rewired
                     maps.Add((controllerId, categoryName, layoutName, new ControllerMap(nextMapId++, categoryName, layoutName)));
                 }
 
+                public void ClearMapsForController(ControllerType controllerType, int controllerId, bool userAssignableOnly)
+                {
+                    maps.RemoveAll(m => m.controllerId == controllerId);
+                }
+
+                public void LoadMap(ControllerType controllerType, int controllerId, string categoryName, string layoutName)
+                {
+                    RemoveMapsOf(controllerId, categoryName, layoutName);
+                    maps.Add((controllerId, categoryName, layoutName, new ControllerMap(nextMapId++, categoryName, layoutName)));
+                }
+
+                private void RemoveMapsOf(int controllerId, string categoryName, string layoutName)
+                {
+                    maps.RemoveAll(m => m.controllerId == controllerId && m.category == categoryName && m.layout == layoutName);
+                }
+
                 public void AddMap(Controller controller, ControllerMap map)
                 {
-                    maps.RemoveAll(m => m.controllerId == controller.id && m.category == map.categoryName && m.layout == map.layoutName);
+                    RemoveMapsOf(controller.id, map.categoryName, map.layoutName);
                     maps.Add((controller.id, map.categoryName, map.layoutName, map));
                 }
             }

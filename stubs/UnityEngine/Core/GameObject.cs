@@ -59,17 +59,17 @@ namespace UnityEngine
 
         internal void SetActiveRaw(bool value) => active = value;
 
-        public void SetActive(bool state)
+        public void SetActive(bool value)
         {
-            if (state == active || destroyed)
+            if (value == active || destroyed)
             {
                 return;
             }
             bool was = activeInHierarchy;
-            active = state;
+            active = value;
             if (was != activeInHierarchy)
             {
-                PropagateActive(state);
+                PropagateActive(value);
             }
         }
 
