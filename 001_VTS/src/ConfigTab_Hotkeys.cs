@@ -65,7 +65,7 @@ public class ConfigTab_Hotkeys : ConfigWindowTab
 
 		if (PlatformHelper.IsDesktop)
 		{
-			FilterSearchBar.SetActive(state: false);
+			FilterSearchBar.SetActive(false);
 		}
 
 		this.configItems = new List<HotkeyConfigItem>();

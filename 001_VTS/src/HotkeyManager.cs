@@ -1032,7 +1032,7 @@ public class HotkeyManager : MonoBehaviour {
 
 				List<StringStringTuple> colorPreset = resetColors ? (new List<StringStringTuple>()) : hotkeyEntry.ColorScreenMultiplyPreset.ArtMeshMultiplyAndScreenColors;
 
-				model.ColorMultiplyScreenOverrides = Colors.Color.ColorMultiplyScreenOverridesFromDict(colorPreset);
+				model.ColorMultiplyScreenOverrides = Colors.ArtMeshColorOverrides.ColorMultiplyScreenOverridesFromDict(colorPreset);
 				int count = model.ColorMultiplyScreenOverrides.Count;
 				string modelName = model.ModelJSON.Name;
 

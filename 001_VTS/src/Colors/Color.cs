@@ -62,25 +62,5 @@ namespace Colors
         {
             return new UnityEngine.Color(color.r, color.g, color.b, 1f);
         }
-
-        /// <summary>
-        /// Art mesh colour overrides from their saved form: art mesh ID with "RRGGBBAA|RRGGBBAA" (multiply, then
-        /// screen); entries that don't parse are skipped.
-        /// </summary>
-        public static System.Collections.Generic.Dictionary<string, System.Tuple<UnityEngine.Color, UnityEngine.Color>> ColorMultiplyScreenOverridesFromDict(System.Collections.Generic.List<StringStringTuple> savedColors)
-        {
-            var overrides = new System.Collections.Generic.Dictionary<string, System.Tuple<UnityEngine.Color, UnityEngine.Color>>();
-            foreach (StringStringTuple entry in savedColors)
-            {
-                string[] parts = entry.Value == null ? new string[0] : entry.Value.Split('|');
-                if (parts.Length == 2
-                    && UnityEngine.ColorUtility.TryParseHtmlString("#" + parts[0], out UnityEngine.Color multiply)
-                    && UnityEngine.ColorUtility.TryParseHtmlString("#" + parts[1], out UnityEngine.Color screen))
-                {
-                    overrides[entry.ID] = new System.Tuple<UnityEngine.Color, UnityEngine.Color>(multiply, screen);
-                }
-            }
-            return overrides;
-        }
     }
 }
