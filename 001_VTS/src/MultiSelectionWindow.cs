@@ -1106,7 +1106,7 @@ public class MultiSelectionWindow : AutoScaleWindow, IColorSelectionWindowResult
             if (type == GenericColorSelectionWindowInteractionType.Window_Done_Success)
             {
                 // Alpha is forced to full unless the request asked for alpha.
-                generalColorSelected(currentWindowColorRequest.IncludeAlpha ? color : Colors.Color.GetFullAlphaColor(color));
+                generalColorSelected(currentWindowColorRequest.IncludeAlpha ? color : color.GetFullAlphaColor());
                 currentWindowColorRequest = null;
             }
             else if (type == GenericColorSelectionWindowInteractionType.Window_Done_Cancel)
