@@ -138,7 +138,6 @@ namespace UnityEngine
             {
                 fixedAccumulator -= Time.fixedDeltaTime;
                 Time.fixedTime += Time.fixedDeltaTime;
-                Time.fixedUnscaledTime += Time.fixedDeltaTime;
                 Time.inFixed = true;
                 foreach (Component c in list)
                 {
@@ -157,6 +156,17 @@ namespace UnityEngine
             }
 
             RunStarts(list);
+            if (Time.frameCount == 1)
+            {
+                foreach (Component c in list)
+                {
+                    if (c.enableCalled && !c.destroyed)
+                    {
+                        Messages.Call(c, "OnApplicationPause", false);
+                        Messages.Call(c, "OnApplicationFocus", true);
+                    }
+                }
+            }
             foreach (Component c in list)
             {
                 if (c.started && c.enableCalled && !c.destroyed)
@@ -264,17 +274,23 @@ namespace UnityEngine
             }
         }
 
-        // Runs frames at about 60 per second until Application.Quit (or maxFrames); returns the frames run.
+        // Runs frames at Application.targetFrameRate (else about 60) per second until Application.Quit (or maxFrames); returns the frames run.
         public static int RunUntilQuit(int maxFrames = -1)
         {
             int ran = 0;
             var pace = Stopwatch.StartNew();
+            double next = 0;
             while (!QuitRequested && (maxFrames < 0 || ran < maxFrames))
             {
                 RunFrame();
                 ran++;
-                double wait = ran / 60.0 - pace.Elapsed.TotalSeconds;
-                if (wait > 0 && StepSeconds < 0f)
+                next += 1.0 / (Application.targetFrameRate > 0 ? Application.targetFrameRate : 60);
+                double wait = next - pace.Elapsed.TotalSeconds;
+                if (wait < -0.25)
+                {
+                    next = pace.Elapsed.TotalSeconds;
+                }
+                else if (wait > 0 && StepSeconds < 0f)
                 {
                     Thread.Sleep(TimeSpan.FromSeconds(wait));
                 }
@@ -303,23 +319,6 @@ namespace UnityEngine
             lock (tracked)
             {
                 return tracked.Where(c => !c.destroyed).ToList();
-            }
-        }
-
-        public static void SendApplicationFocus(bool focus)
-        {
-            Application.RaiseFocus(focus);
-            foreach (Component c in LiveComponents())
-            {
-                Messages.Call(c, "OnApplicationFocus", focus);
-            }
-        }
-
-        public static void SendApplicationPause(bool pause)
-        {
-            foreach (Component c in LiveComponents())
-            {
-                Messages.Call(c, "OnApplicationPause", pause);
             }
         }
 
@@ -362,6 +361,7 @@ namespace UnityEngine
             Application.ClearEvents();
             PlayerPrefs.Unload();
             Resources.Clear();
+            SceneFill.ClearBlanks();
             Time.ResetClock();
             StepSeconds = -1f;
             QuitRequested = false;

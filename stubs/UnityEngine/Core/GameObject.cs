@@ -59,17 +59,17 @@ namespace UnityEngine
 
         internal void SetActiveRaw(bool value) => active = value;
 
-        public void SetActive(bool value)
+        public void SetActive(bool state)
         {
-            if (value == active || destroyed)
+            if (state == active || destroyed)
             {
                 return;
             }
             bool was = activeInHierarchy;
-            active = value;
+            active = state;
             if (was != activeInHierarchy)
             {
-                PropagateActive(value);
+                PropagateActive(state);
             }
         }
 
@@ -159,9 +159,9 @@ namespace UnityEngine
         void ReplaceTransform()
         {
             Transform old = transform;
-            components.Remove(old);
+            RemoveRef(components, old);
             var rt = (RectTransform)CreateComponent(typeof(RectTransform));
-            components.Remove(rt);
+            RemoveRef(components, rt);
             components.Insert(0, rt);
             rt.TakeOver(old);
             old.Unregister();
@@ -174,10 +174,15 @@ namespace UnityEngine
                 return null;
             }
             bool isTransform = typeof(Transform).IsAssignableFrom(componentType);
+            List<Component> blanks = isTransform || SceneFill.IsVendor(componentType) ? null : SceneFill.TakeBlanks(componentType);
             Component c = AddComponentRaw(componentType);
             if (!isTransform)
             {
                 SceneFill.Fill(c);
+                if (blanks?.Count > 0)
+                {
+                    SceneFill.Relink(blanks, c);
+                }
                 if (activeInHierarchy)
                 {
                     c.RunAwake();
@@ -189,7 +194,7 @@ namespace UnityEngine
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
-        internal void RemoveComponent(Component c) => components.Remove(c);
+        internal void RemoveComponent(Component c) => RemoveRef(components, c);
 
         public Component GetComponent(Type type)
         {
@@ -322,6 +327,19 @@ namespace UnityEngine
         public Component[] GetComponentsInParent(Type type, bool includeInactive = false) =>
             SelfAndAncestors(includeInactive).SelectMany(g => g.components).Where(type.IsInstanceOfType).ToArray();
 
+        public void SendMessage(string methodName, object value, SendMessageOptions options)
+        {
+            bool received = false;
+            foreach (Component c in components.ToArray())
+            {
+                received |= Messages.Send(c, methodName, value);
+            }
+            if (!received && options == SendMessageOptions.RequireReceiver)
+            {
+                Debug.LogError("SendMessage " + methodName + " has no receiver!");
+            }
+        }
+
         // --- destruction ---
 
         internal override void DestroyNow()
@@ -330,13 +348,9 @@ namespace UnityEngine
             {
                 return;
             }
-            if (activeInHierarchy)
-            {
-                PropagateActive(false);
-            }
-            transform.SetParentRaw(null);
-            Transform.roots.Remove(transform);
             DestroyTree();
+            transform.SetParentRaw(null);
+            RemoveRef(Transform.roots, transform);
         }
 
         void DestroyTree()
@@ -345,14 +359,14 @@ namespace UnityEngine
             {
                 child.gameObject.DestroyTree();
                 child.gameObject.Unregister();
-                all.Remove(child.gameObject);
+                RemoveRef(all, child.gameObject);
             }
             foreach (Component c in components.ToArray())
             {
                 c.DestroyComponent();
             }
             Unregister();
-            all.Remove(this);
+            RemoveRef(all, this);
         }
 
         // --- static find ---
