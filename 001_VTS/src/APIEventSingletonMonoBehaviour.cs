@@ -9,7 +9,7 @@ using Newtonsoft.Json;
 /// </summary>
 public abstract class APIEventSingletonMonoBehaviour<TSelf, TConfig, TEvent> : SingletonMonoBehaviour<TSelf>, IAPIEventHandler
     where TSelf : APIEventSingletonMonoBehaviour<TSelf, TConfig, TEvent>
-    where TConfig : IAPIEventConfig, new()
+    where TConfig : class, IAPIEventConfig, new()
     where TEvent : IAPIMessage
 {
     protected Dictionary<string, TConfig> subscribedSessions = new Dictionary<string, TConfig>();
@@ -17,6 +17,8 @@ public abstract class APIEventSingletonMonoBehaviour<TSelf, TConfig, TEvent> : S
     private APIEvent eventType;
     private bool eventHasConfig;
     private bool eventInitialized;
+
+    public static bool AtLeastOneSessionSubscribed => Instance() != null && Instance().HasSubscribedSessions();
 
     public abstract bool InitEventHandler();
 

@@ -13,6 +13,9 @@ using Live2D.Cubism.Framework.Physics;
 
 public class PhysicsAPIOverrideEntry
 {
+    public const string BASE_VALUE_ENTRY_ID_STRENGTH_KEY = "BaseValue_Strength";
+    public const string BASE_VALUE_ENTRY_ID_WIND_KEY = "BaseValue_Wind";
+
     /// <summary>
     /// Identifier used to look up the subrig; subrig holds the resolved object.
     /// </summary>

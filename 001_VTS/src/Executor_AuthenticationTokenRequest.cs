@@ -363,7 +363,7 @@ public class Executor_AuthenticationTokenRequest : IAPIRequestExecutor<Authentic
         // Get plugin authentication files
         List<PluginEntry> allPlugins = new List<PluginEntry>();
         EncryptionHelper.SimpleAes aes = new EncryptionHelper.SimpleAes();
-        List<string> allPluginFiles = IOHelper.GetFilesWithExtensionInFolder(IOHelper.GetPluginsFolderPath(), AUTH_FILE_EXTENSION);
+        string[] allPluginFiles = IOHelper.GetFilesWithExtensionInFolder(IOHelper.GetPluginsFolderPath(), AUTH_FILE_EXTENSION);
         foreach (string file in allPluginFiles)
         {
             // Check if filename is valid

@@ -96,7 +96,7 @@ public class Executor_HotkeyTriggerRequest : IAPIRequestExecutor<HotkeyTriggerRe
             APIBaseMessage<HotkeyTriggerResponse> response = VTubeStudioAPI.GetBasicResponse<HotkeyTriggerResponse>(apiScheduledHotkeyEvent.websocketSessionID, apiScheduledHotkeyEvent.requestID, nameof(HotkeyTriggerResponse));
 
             // Success
-            if (executionResult == HotkeyManager.HotkeyEventExecutionResult.Executed)
+            if (executionResult == HotkeyManager.HotkeyEventExecutionResult.OK)
             {
                 response.data = new HotkeyTriggerResponse();
                 response.data.hotkeyID = apiScheduledHotkeyEvent.hotkeyID;

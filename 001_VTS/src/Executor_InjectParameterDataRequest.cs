@@ -115,7 +115,7 @@ public class Executor_InjectParameterDataRequest : IAPIRequestExecutor<InjectPar
 
             APITrackingDataParamRequest newParamRequest = new APITrackingDataParamRequest(
                 paramId, mode, currentPlugin, isCustom,
-                paramValue, paramWeight
+                paramValue, paramWeight, PARAM_TIMEOUT_SECONDS
             );
             newTrackingParams.Add(newParamRequest);
         }
@@ -126,7 +126,7 @@ public class Executor_InjectParameterDataRequest : IAPIRequestExecutor<InjectPar
         APIBaseMessage<InjectParameterDataResponse> apiResponse = VTubeStudioAPI.GetBasicResponse<InjectParameterDataResponse>(
             payload.websocketSessionID,
             payload.requestID,
-            InjectParameterDataResponse.MESSAGE_TYPE
+            InjectParameterDataResponse.NAME
         );
         apiResponse.data = new InjectParameterDataResponse();
         VTubeStudioAPI.sendToSession(apiResponse);
@@ -262,6 +262,6 @@ public class Executor_InjectParameterDataRequest : IAPIRequestExecutor<InjectPar
 
     protected override string GetExecutorRequestName()
     {
-        return InjectParameterDataRequest.MESSAGE_TYPE;
+        return InjectParameterDataRequest.NAME;
     }
 }

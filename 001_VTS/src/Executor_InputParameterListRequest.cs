@@ -16,7 +16,7 @@ public class Executor_InputParameterListRequest : IAPIRequestExecutor<InputParam
     protected override void ExecuteInternal(APIBaseMessage<InputParameterListRequest> payload)
     {
         APIBaseMessage<InputParameterListResponse> apiResponse = VTubeStudioAPI.GetBasicResponse<InputParameterListResponse>(
-            payload.websocketSessionID, payload.requestID, InputParameterListResponse.MESSAGE_TYPE);
+            payload.websocketSessionID, payload.requestID, InputParameterListResponse.NAME);
         apiResponse.data = new InputParameterListResponse();
 
         bool modelLoaded = vtsModel != null;
@@ -135,7 +135,7 @@ public class Executor_InputParameterListRequest : IAPIRequestExecutor<InputParam
 
     protected override string GetExecutorRequestName()
     {
-        return InputParameterListRequest.MESSAGE_TYPE;
+        return InputParameterListRequest.NAME;
     }
 
     public void ModelLoaded(VTubeStudioModel loadedModel)

@@ -107,7 +107,7 @@ public class Executor_ItemAnimationControlRequest : IAPIRequestExecutor<ItemAnim
         }
 
         APIBaseMessage<ItemAnimationControlResponse> apiResponse =
-            VTubeStudioAPI.GetBasicResponse<ItemAnimationControlResponse>(payload.websocketSessionID, payload.requestID, ItemAnimationControlResponse.MESSAGE_TYPE);
+            VTubeStudioAPI.GetBasicResponse<ItemAnimationControlResponse>(payload.websocketSessionID, payload.requestID, ItemAnimationControlResponse.NAME);
         
         apiResponse.data = new ItemAnimationControlResponse();
         // Reports state after all changes above are applied.
@@ -125,6 +125,6 @@ public class Executor_ItemAnimationControlRequest : IAPIRequestExecutor<ItemAnim
 
     protected override string GetExecutorRequestName()
     {
-        return ItemAnimationControlRequest.MESSAGE_TYPE;
+        return ItemAnimationControlRequest.NAME;
     }
 }

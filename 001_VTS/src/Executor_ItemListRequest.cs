@@ -15,12 +15,12 @@ public class Executor_ItemListRequest : IAPIRequestExecutor<ItemListRequest>
     protected override void ExecuteInternal(APIBaseMessage<ItemListRequest> payload)
     {
         APIBaseMessage<ItemListResponse> apiResponse =
-            VTubeStudioAPI.GetBasicResponse<ItemListResponse>(payload.websocketSessionID, payload.requestID, ItemListResponse.MESSAGE_TYPE);
+            VTubeStudioAPI.GetBasicResponse<ItemListResponse>(payload.websocketSessionID, payload.requestID, ItemListResponse.NAME);
 
         apiResponse.data = new ItemListResponse();
 
         // items currently in scene
-        ItemScene currentItemScene = this.itemManager.GetCurrentItemScene(SceneItemPinType.Both);
+        ItemScene currentItemScene = this.itemManager.GetCurrentItemScene(SceneItemPinType.Both, false, false, true);
         apiResponse.data.itemsInSceneCount = currentItemScene.Items.Count;
         apiResponse.data.totalItemsAllowedCount = ItemConfigWindow.GetMaxItemCount();
         apiResponse.data.canLoadItemsRightNow = Lean.Gui.LeanWindow.NoWindowActive() && !this.itemManager.IsSceneFull();
@@ -60,7 +60,7 @@ public class Executor_ItemListRequest : IAPIRequestExecutor<ItemListRequest>
                     instance.flipped = itemInScene.IsFlipped;
                     instance.locked = itemInScene.IsLocked;
                     instance.smoothing = itemInScene.Smoothing;
-                    instance.framerate = itemInScene.FPS;
+                    instance.framerate = (float)itemInScene.FPS;
                     instance.pinnedToModel = itemInScene.IsPinned;
                     instance.pinnedModelID = itemInScene.PinnedModel_InternalID;
                     instance.pinnedArtMeshID = itemInScene.PinnedTo;
@@ -186,6 +186,6 @@ public class Executor_ItemListRequest : IAPIRequestExecutor<ItemListRequest>
 
     protected override string GetExecutorRequestName()
     {
-        return ItemListRequest.MESSAGE_TYPE;
+        return ItemListRequest.NAME;
     }
 }

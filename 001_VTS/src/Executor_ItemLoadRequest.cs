@@ -250,7 +250,7 @@ public class Executor_ItemLoadRequest : IAPIRequestExecutor<ItemLoadRequest>
                 // Callback
                 Action<YesNoImageResult> callback = (obj) =>
                 {
-                    bool allow = (obj.Result == ImageResponseType.Yes);
+                    bool allow = (obj.Result == YesNoResult.Yes);
 
                     if(allow)
                     {

@@ -227,7 +227,7 @@ public class Executor_ItemMoveRequest : IAPIRequestExecutor<ItemMoveRequest>
 			protectionOverList.Clear();
 			foreach (KeyValuePair<string, OngoingItemMovementFade> offScreenProtection in offScreenProtectionList)
 			{
-				if (offScreenProtection.Value.Progress(deltaTime))
+				if (offScreenProtection.Value.Progress(deltaTime, false))
 				{
 					protectionOverList.Add(offScreenProtection.Key);
 				}
@@ -255,7 +255,7 @@ public class Executor_ItemMoveRequest : IAPIRequestExecutor<ItemMoveRequest>
 			list2.Add(value);
 			// The finishing frame is still applied below before the entry is removed, so the item
 			// lands exactly on its target.
-			if (value.Progress(deltaTime, finalProgressUpdate: true))
+			if (value.Progress(deltaTime, true))
 			{
 				list.Add(itemMovement.Key);
 			}

@@ -93,9 +93,9 @@ public class Executor_ItemPinRequest : IAPIRequestExecutor<ItemPinRequest>
 			// Unpinning an item that is not attached still succeeds and reports isPinned false.
 			if (itemWithInstanceIDInCurrentScene.ItemAttachedToModel())
 			{
-				itemWithInstanceIDInCurrentScene.SetItemPinOngoingFromAPI(ongoing: true, flag);
+				itemWithInstanceIDInCurrentScene.SetItemPinOngoingFromAPI(true, flag);
 				itemWithInstanceIDInCurrentScene.UnpinIfPinned();
-				itemWithInstanceIDInCurrentScene.SetItemPinOngoingFromAPI(ongoing: false, flag);
+				itemWithInstanceIDInCurrentScene.SetItemPinOngoingFromAPI(false, flag);
 			}
 			basicResponse.data.isPinned = false;
 			basicResponse.data.itemInstanceID = itemWithInstanceIDInCurrentScene.ItemInfo.ItemInstanceUUID;
@@ -235,13 +235,13 @@ public class Executor_ItemPinRequest : IAPIRequestExecutor<ItemPinRequest>
 		{
 			num8 = pinInfo.angle + mainModel.transform.rotation.eulerAngles.z;
 		}
-		else if (pinAngleType == ItemPinRequest_AngleType.Absolute)
+		else if (pinAngleType == ItemPinRequest_AngleType.RelativeToWorld)
 		{
 			num8 = pinInfo.angle + 0f;
 		}
 		// Default scale of 0.25, used when no size type branch applies.
 		float num9 = 0.25f;
-		if (pinSizeType == ItemPinRequest_SizeType.Absolute)
+		if (pinSizeType == ItemPinRequest_SizeType.RelativeToWorld)
 		{
 			num9 = MathExtensions.ClampBetween(pinInfo.size, 0f, 1f);
 			num9 = MathExtensions.MapAndClamp(Mathf.Pow(num9, 2f), 0f, 1f, ItemTemplate.ScaleLimit.Min, ItemTemplate.ScaleLimit.Max);
@@ -275,11 +275,11 @@ public class Executor_ItemPinRequest : IAPIRequestExecutor<ItemPinRequest>
 		}
 		// Marks the pin as API-driven while the item is unpinned, moved and pinned, then clears
 		// the mark.
-		itemWithInstanceIDInCurrentScene.SetItemPinOngoingFromAPI(ongoing: true, flag);
+		itemWithInstanceIDInCurrentScene.SetItemPinOngoingFromAPI(true, flag);
 		itemWithInstanceIDInCurrentScene.UnpinIfPinned();
 		itemWithInstanceIDInCurrentScene.ForceSetPositionRotationScaleImmediate(vector5, num8, newScale);
 		bool flag5 = itemWithInstanceIDInCurrentScene.TryPinTo(cubismDrawable.Id);
-		itemWithInstanceIDInCurrentScene.SetItemPinOngoingFromAPI(ongoing: false, flag);
+		itemWithInstanceIDInCurrentScene.SetItemPinOngoingFromAPI(false, flag);
 		if (!enabled)
 		{
 			component.enabled = false;

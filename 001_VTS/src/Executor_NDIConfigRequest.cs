@@ -44,7 +44,7 @@ public class Executor_NDIConfigRequest : IAPIRequestExecutor<NDIConfigRequest>
                 if (virtualWebcamManager.CheckNDIResolution(payload.data.customWidthNDI, payload.data.customHeightNDI))
                 {
                     // SET NEW SETTINGS
-                    NDISettings newConfigSettings = new NDISettings(payload.data.ndiActive, payload.data.useNDI5, payload.data.useCustomResolution, payload.data.customWidthNDI, payload.data.customHeightNDI, isManualUpdate: true);
+                    NDISettings newConfigSettings = new NDISettings(payload.data.ndiActive, payload.data.useNDI5, payload.data.useCustomResolution, payload.data.customWidthNDI, payload.data.customHeightNDI, false, false, false);
                     // The response mirrors the settings actually applied, not the requested ones.
                     NDISettings appliedSettings = virtualWebcamManager.RequestNDISettingsFromAPI(newConfigSettings, false);
 

@@ -93,9 +93,9 @@ public class Handler_HotkeyTriggeredEvent : APIEventSingletonMonoBehaviour<Handl
             response.data.hotkeyName = hotkeyEntry.Name;
             response.data.hotkeyAction = hotkeyEntry.Hotkey.Action.ToString();
             // Null or whitespace values go out as empty strings.
-            response.data.hotkeyFile = StringHelper.ReturnStringOrGetEmptyStringIfNullOrWhitespace(hotkeyEntry.File, nullsafe: true);
-            response.data.modelID = StringHelper.ReturnStringOrGetEmptyStringIfNullOrWhitespace(modelID, nullsafe: true);
-            response.data.modelName = StringHelper.ReturnStringOrGetEmptyStringIfNullOrWhitespace(modelName, nullsafe: true);
+            response.data.hotkeyFile = StringHelper.ReturnStringOrGetEmptyStringIfNullOrWhitespace(hotkeyEntry.File, true);
+            response.data.modelID = StringHelper.ReturnStringOrGetEmptyStringIfNullOrWhitespace(modelID, true);
+            response.data.modelName = StringHelper.ReturnStringOrGetEmptyStringIfNullOrWhitespace(modelName, true);
             response.data.hotkeyTriggeredByAPI = fromAPI;
             response.data.isLive2DItem = isLive2DItem;
 

@@ -87,12 +87,12 @@ public class Handler_ItemEvent : APIEventSingletonMonoBehaviour<Handler_ItemEven
         // Spawn and remove events are never sent on smartphones; the other triggers do not check
         // this.
         if (PlatformHelper.IsSmartphone) return;
-        trigger(item, action == ItemController.ItemAction.Spawned ? ItemEventType.Spawned : ItemEventType.Removed);
+        trigger(item, action == ItemController.ItemAction.Added ? ItemEventType.Added : ItemEventType.Removed);
     }
 
     public void ItemPinnedUnpinned(SceneItem item, bool itemIsCurrentlyOnModel)
     {
-        trigger(item, itemIsCurrentlyOnModel ? ItemEventType.Pinned : ItemEventType.Unpinned);
+        trigger(item, itemIsCurrentlyOnModel ? ItemEventType.DroppedPinned : ItemEventType.DroppedUnpinned);
     }
 
     public void ItemLockedUnlocked(SceneItem item, bool itemLocked)

@@ -427,7 +427,7 @@ public class VTubeStudioAPI : MonoBehaviour
 
 		string eventID = delete ? PluginEntrySelectionEventID_Delete : PluginEntrySelectionEventID_Config;
 
-		itemSelectionWindow.ShowForResult(eventID, question, selection);
+		itemSelectionWindow.ShowForResult(eventID, question, selection, ItemSelectionWindow.ItemSelectionWindowType.TYPE_SELECTION);
 	}
 
 	/// <summary>
@@ -458,7 +458,7 @@ public class VTubeStudioAPI : MonoBehaviour
 		}
 
 		string question = L.GetString("show_custom_param_window_text");
-		itemSelectionWindow.ShowForResult(CustomParamSelectionEventID, question, selection);
+		itemSelectionWindow.ShowForResult(CustomParamSelectionEventID, question, selection, ItemSelectionWindow.ItemSelectionWindowType.TYPE_SELECTION);
 	}
 
 	/// <summary>
