@@ -1,11 +1,21 @@
 // The plugin API as the scene holds it: config, executors, event controller with its handlers as children,
-// the permission windows, the broadcast and VTubeStudioAPI with its toggle, port field and session listeners.
+// the permission windows (UI objects with a RectTransform and CanvasGroup), the discovery broadcast and
+// VTubeStudioAPI with its toggle, port field and session listeners. The server binds to 127.0.0.1.
 using System.Reflection;
 using TMPro;
 using UnityEngine;
 
 public static partial class Program
 {
+    static T CreateWindow<T>() where T : Component
+    {
+        GameObject window = new GameObject(typeof(T).Name);
+        window.AddComponent<RectTransform>();
+        window.AddComponent<CanvasGroup>();
+        Log("started " + typeof(T).Name);
+        return window.AddComponent<T>();
+    }
+
     static partial void StartApi()
     {
         APIConfig config = Create<APIConfig>();
@@ -13,12 +23,13 @@ public static partial class Program
 
         GameObject executorObject = new GameObject(nameof(APIExecutors));
         APIExecutors executors = executorObject.AddComponent<APIExecutors>();
-        foreach (FieldInfo field in typeof(APIExecutors).GetFields())
+        FieldInfo[] executorFields = typeof(APIExecutors).GetFields();
+        foreach (FieldInfo field in executorFields)
         {
             field.SetValue(executors, executorObject.AddComponent(field.FieldType));
         }
         executors.ExecutorInstance_AuthenticationTokenRequest.defaultPluginIconImage = new Texture2D(128, 128);
-        Log("started APIExecutors with " + typeof(APIExecutors).GetFields().Length + " executors");
+        Log("started APIExecutors with " + executorFields.Length + " executors");
 
         APIEventController eventController = Create<APIEventController>();
         foreach (System.Type type in typeof(APIEventController).Assembly.GetTypes())
@@ -31,10 +42,8 @@ public static partial class Program
             }
         }
 
-        APIPermissionWindow permissionWindow = Create<APIPermissionWindow>();
-        permissionWindow.gameObject.AddComponent<CanvasGroup>();
-        PluginPermissionWindow pluginWindow = Create<PluginPermissionWindow>();
-        pluginWindow.gameObject.AddComponent<CanvasGroup>();
+        APIPermissionWindow permissionWindow = CreateWindow<APIPermissionWindow>();
+        PluginPermissionWindow pluginWindow = CreateWindow<PluginPermissionWindow>();
         pluginWindow.pluginPermissionChanged.AddListener(executors.ExecutorInstance_AuthenticationTokenRequest.OnAuthenticationEvent);
 
         VTubeStudioAPI api = Create<VTubeStudioAPI>();
