@@ -163,12 +163,29 @@ namespace UnityEngine
             }
             try
             {
-                return JsonConvert.DeserializeObject(json, type, settings);
+                return WithNestedObjects(JsonConvert.DeserializeObject(json, type, settings), 0);
             }
             catch (JsonException e)
             {
                 throw new ArgumentException("JSON parse error: " + e.Message, e);
             }
+        }
+
+        // The engine has no null for a nested [Serializable] class field: one missing from the text is a new object.
+        static object WithNestedObjects(object value, int depth)
+        {
+            if (value == null || depth > 7)
+            {
+                return value;
+            }
+            foreach (FieldInfo f in SceneFill.SerializedFields(value.GetType()))
+            {
+                if (SceneFill.IsSerializableClass(f.FieldType) && f.FieldType != value.GetType())
+                {
+                    f.SetValue(value, WithNestedObjects(f.GetValue(value) ?? Activator.CreateInstance(f.FieldType, true), depth + 1));
+                }
+            }
+            return value;
         }
 
         public static void FromJsonOverwrite(string json, object objectToOverwrite)
