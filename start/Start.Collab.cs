@@ -17,7 +17,16 @@ public static partial class Program
         Create<UpdateChecker>().checkForUpdate = true;
         SteamManager steam = Create<SteamManager>();
         Create<WorkshopAccessManager>();
+        Create<WorkshopUploadDownloadSelection>();
+        Create<WorkshopSearchWindow>();
+        Create<WorkshopPreviewWindow>();
+        Create<NewWorkshopItemWindow>();
+        Create<WorkshopCreditingManager>();
+        Create<WorkshopRandomItemLoader>();
+        Create<VerifiedCreators>();
+        Create<AchievementManager>();
         Create<IAPManager>();
+        Create<ManualPurchaseController>();
 
         VTubeStudioNetworkServer trackingServer = Create<VTubeStudioNetworkServer>();
         // In the scene the port field's object also carries the text it shows.
@@ -25,7 +34,11 @@ public static partial class Program
         trackingServer.StartServerToggle.OnOn.AddListener(() => trackingServer.NetworkSwitchToggled(true));
         trackingServer.StartServerToggle.OnOff.AddListener(() => trackingServer.NetworkSwitchToggled(false));
 
+        Create<NetworkDiscoveryScanner>();
+
         CollabNotification notification = Create<CollabNotification>();
+        Create<NicknameInput>();
+        Create<MultiplayerPasswordInput>();
         MultiplayerSetupWindow setupWindow = Create<MultiplayerSetupWindow>();
         Create<MultiplayerGeneralConfigWindow>();
         Create<MultiplayerJoinInfo>();
@@ -44,6 +57,8 @@ public static partial class Program
         Log("started CollabState");
 
         Create<CollabControlWindow>();
+        Create<CollabControlClientArea>();
+        Create<R2Regions>();
         Create<VNetChatWindow>();
         Create<VNetChatCommands>();
         Create<VNetOrderController>();
