@@ -21,16 +21,4 @@ public static partial class ColorHelper
     {
         return new Color(RandomHelper.RandomFloat01Inclusive(), RandomHelper.RandomFloat01Inclusive(), RandomHelper.RandomFloat01Inclusive(), 1f);
     }
-
-    /// <summary>
-    /// A random colour: saturated and bright keep saturation and value in the upper half, and the
-    /// alpha is random only if asked, else 1.
-    /// </summary>
-    public static Color GetRandom(bool saturated, bool bright, bool randomAlpha)
-    {
-        float hue = RandomHelper.RandomFloat01Inclusive();
-        float saturation = saturated ? RandomHelper.RandomFloatInclusive(0.5f, 1f) : RandomHelper.RandomFloat01Inclusive();
-        float value = bright ? RandomHelper.RandomFloatInclusive(0.5f, 1f) : RandomHelper.RandomFloat01Inclusive();
-        return Color.HSVToRGB(hue, saturation, value).WithAlpha(randomAlpha ? RandomHelper.RandomFloat01Inclusive() : 1f);
-    }
 }
