@@ -35,6 +35,51 @@ public class CollabTests
         return lines;
     }
 
+    // ---- Rules the collab jobs rest on (password check of a joining participant; file compression and encryption) ----
+
+    [Fact]
+    public void CollabPassword_ClientNetworkHashPassesTheHostCheckOnlyForTheSamePassword()
+    {
+        HashedPassword hostCheck = new HashedPassword("secret words", HashedPasswordType.LocalDynamicallySalted);
+        byte[] sentByClient = new HashedPassword("secret words", HashedPasswordType.SendOverNetworkStaticSalted).GetHashedPassword();
+        byte[] wrongPassword = new HashedPassword("secret word", HashedPasswordType.SendOverNetworkStaticSalted).GetHashedPassword();
+
+        Assert.True(hostCheck.CheckPasswordValid(sentByClient, false));
+        Assert.False(hostCheck.CheckPasswordValid(wrongPassword, false));
+        Assert.False(hostCheck.CheckPasswordValid(hostCheck.GetHashedPassword(), false));
+        Assert.False(hostCheck.CheckPasswordValid(new byte[5], false));
+
+        // The stored hash and salt restore a check that still accepts the client's hash.
+        Tuple<string, string> saved = hostCheck.GetHashSaltCombinationStrings();
+        HashedPassword restored = new HashedPassword(ByteHelper.ByteArrayFromHexString(saved.Item1), ByteHelper.ByteArrayFromHexString(saved.Item2));
+        Assert.True(restored.CheckPasswordValid(sentByClient, false));
+    }
+
+    [Fact]
+    public void AssetFiles_CompressedAndEncryptedFilesComeBackOnlyWithTheirKey()
+    {
+        using TestHost host = TestHost.Boot();
+        byte[] original = Encoding.UTF8.GetBytes(string.Concat(Enumerable.Repeat("{\"Version\":3,\"FileReferences\":{}}", 200)));
+        VNetAssetFile file = new VNetAssetFile { FileContentRaw = original, RelativeFilePath = "cat.model3.json" };
+        VNetCompressor_GZip gzip = new VNetCompressor_GZip(System.IO.Compression.CompressionLevel.Optimal);
+        gzip.CompressAsync(file).Wait();
+        Assert.True(file.FileContentCompressed.Length < original.Length / 4);
+
+        byte[] key = CryptoHelper.GetRandomBytesLength32Crypto();
+        AESHelper.AESEncryptedBytes sealedFile = AESHelper.EncryptBytes(file.FileContentCompressed, key, true).Result;
+        Assert.NotEqual(file.FileContentCompressed, sealedFile.EncryptedBytes);
+
+        VNetAssetFile received = new VNetAssetFile { FileContentCompressed = AESHelper.DecryptBytes(sealedFile.EncryptedBytes, key, sealedFile.InitializationVector, true).Result };
+        gzip.DecompressAsync(received).Wait();
+        Assert.Equal(original, received.FileContentRaw);
+
+        Assert.ThrowsAny<System.Security.Cryptography.CryptographicException>(() =>
+            AESHelper.DecryptBytes(sealedFile.EncryptedBytes, CryptoHelper.GetRandomBytesLength32Crypto(), sealedFile.InitializationVector, true).GetAwaiter().GetResult());
+        VNetAssetFile garbage = new VNetAssetFile { FileContentCompressed = new byte[] { 1, 2, 3 } };
+        gzip.DecompressAsync(garbage).Wait();
+        Assert.Null(garbage.FileContentRaw);
+    }
+
 #if COLLAB_READY
     const ulong HostID = 76561198000000001;
     const ulong GuestID = 76561198000000002;
