@@ -495,11 +495,7 @@ public class Executor_PostProcessingUpdateRequest : IAPIRequestExecutor<PostProc
                         success = true;
                         break;
                     case ConfigItemType.Color:
-<<<<<<< HEAD
                         this.ColorValueToSet = ColorHelper.GetRandom(true, true, false);
-=======
-                        this.ColorValueToSet = ColorHelper.GetRandomColor();
->>>>>>> wt-api
                         success = true;
                         break;
                     case ConfigItemType.Float:
