@@ -495,7 +495,7 @@ public class Executor_PostProcessingUpdateRequest : IAPIRequestExecutor<PostProc
                         success = true;
                         break;
                     case ConfigItemType.Color:
-                        this.ColorValueToSet = ColorHelper.GetRandom(true, true, false);
+                        this.ColorValueToSet = ColorHelper.GetRandomColor();
                         success = true;
                         break;
                     case ConfigItemType.Float:
