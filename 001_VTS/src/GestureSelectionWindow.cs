@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Nordatec;
+
 using Lean.Gui;
 using UnityEngine;
 

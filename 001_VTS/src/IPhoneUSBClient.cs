@@ -7,7 +7,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Colors;
-using Config;
+
 using InfoWindowNamespace;
 using iMobileDevice;
 using iMobileDevice.iDevice;

@@ -1,5 +1,5 @@
 using System.Net.Sockets;
-using Mocopi.Receiver;
+
 using UnityEngine;
 
 /// <summary>

@@ -1,4 +1,4 @@
-using FaceTrackingParamInfo;
+using static FaceTrackingParamInfo;
 
 
 [System.Serializable]

@@ -3,7 +3,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using PrimitiveColors;
+
 
 
 public class TobiiGazeIndicator : MonoBehaviour

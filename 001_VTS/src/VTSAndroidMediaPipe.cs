@@ -1,4 +1,4 @@
-using Mediapipe.Unity;
+
 using System;
 using System.Collections.Concurrent;
 using TMPro;

@@ -128,7 +128,7 @@ public class VTSMocopiReceiver : MonoBehaviour
         udpClient = new UdpClient(remoteEndpoint);
         udpClient.BeginReceive(udpDataReceived, remoteEndpoint);
 
-        Debug.Log($"{VTSMocopi.LOG_TAG} Starting mocopi receiver, listening on UDP port {port}.");
+        Debug.Log($"{VTSMocopiController.LOG_TAG} Starting mocopi receiver, listening on UDP port {port}.");
 
         FPS = 0;
         currentFPS = 0;
@@ -189,7 +189,7 @@ public class VTSMocopiReceiver : MonoBehaviour
             else
             {
                 if (MOCOPI_LOG_DETAILS)
-                    Debug.LogError($"{VTSMocopi.LOG_TAG} Discarded invalid mocopi data on main thread.");
+                    Debug.LogError($"{VTSMocopiController.LOG_TAG} Discarded invalid mocopi data on main thread.");
             }
         }
     }
@@ -232,7 +232,7 @@ public class VTSMocopiReceiver : MonoBehaviour
                     if (selectedSenderKey == null)
                     {
                         selectedSenderKey = senderKey;
-                        Debug.Log($"{VTSMocopi.LOG_TAG} Got data from mocopi sender: {selectedSenderKey.Replace("_", ":")}");
+                        Debug.Log($"{VTSMocopiController.LOG_TAG} Got data from mocopi sender: {selectedSenderKey.Replace("_", ":")}");
                     }
                 }
 
@@ -246,7 +246,7 @@ public class VTSMocopiReceiver : MonoBehaviour
             else
             {
                 if (MOCOPI_LOG_DETAILS)
-                    Debug.LogError($"{VTSMocopi.LOG_TAG} Discarded invalid mocopi data on receiver thread.");
+                    Debug.LogError($"{VTSMocopiController.LOG_TAG} Discarded invalid mocopi data on receiver thread.");
             }
         }
 
@@ -290,7 +290,7 @@ public class VTSMocopiReceiver : MonoBehaviour
                     || (selectedSenderKey != null && newSenderKey != null && !selectedSenderKey.Equals(newSenderKey)))
                 {
                     selectedSenderKey = newSenderKey;
-                    Debug.Log($"{VTSMocopi.LOG_TAG} Switched mocopi sender. Receiving data from {selectedSenderKey.Replace("_", ":")}");
+                    Debug.Log($"{VTSMocopiController.LOG_TAG} Switched mocopi sender. Receiving data from {selectedSenderKey.Replace("_", ":")}");
                 }
             }
 

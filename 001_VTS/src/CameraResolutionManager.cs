@@ -1,0 +1,17 @@
+using UnityEngine;
+
+/// <summary>
+/// Knows the screen size the AR camera background is drawn at.
+/// </summary>
+public class CameraResolutionManager : MonoBehaviour
+{
+    public bool ResolutionKnown()
+    {
+        return Screen.width > 0 && Screen.height > 0;
+    }
+
+    public Vector2 GetScreenResolutionARBackgroundRenderer()
+    {
+        return new Vector2(Screen.width, Screen.height);
+    }
+}
