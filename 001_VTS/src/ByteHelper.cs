@@ -74,7 +74,7 @@ public static class ByteHelper
         return kilobytes / 1024f;
     }
 
-    public static long MegabytesToBytes(float megabytes)
+    public static long MegabytesToBytes(this float megabytes)
     {
         return (long)(megabytes * 1024f * 1024f);
     }

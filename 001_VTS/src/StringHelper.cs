@@ -60,6 +60,8 @@ public static class StringHelper
         return !bold ? ret : $"<b>{ret}</b>";
     }
 
+    public static string Arrow(Direction arrowDirection, bool bold, Color color) => GetInColor(Arrow(arrowDirection, bold), color);
+
     /// <summary>
     ///   Returns "s" if count != 1, otherwise returns string.Empty.
     ///   <para />
@@ -132,7 +134,7 @@ public static class StringHelper
         return $"<color=#{colorInHTMLFormat}>{text}</color>";
     }
 
-    public static string GetInColor(int integerToShowInColor, Color colorToSet, bool includeAlpha)
+    public static string GetInColor(int integerToShowInColor, Color colorToSet, bool includeAlpha = false)
         => GetInColor(integerToShowInColor.ToString(), colorToSet, includeAlpha);
 
     public static string GetWithAlphaModified(this string text, float alpha)
