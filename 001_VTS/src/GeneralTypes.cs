@@ -157,7 +157,7 @@ public interface ValueFader
 
 public enum VolumeType
 {
-    VolumePlaybackInVTS,
+    VolumeVTS,
     VolumeSendToOBS
 }
 

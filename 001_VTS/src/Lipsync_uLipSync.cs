@@ -202,7 +202,7 @@ public class Lipsync_uLipSync : LipsyncProvider
 
 	private void decidedResetLipsyncConfig(YesNoResult resetDecision)
 	{
-		if (resetDecision == YesNoResult.YES)
+		if (resetDecision == YesNoResult.Yes)
 		{
 			Debug.Log("[AudioLipsync] User selected that uLipSync config should be reset. Resetting uLipSync config.");
 			string defaultString = DefaultLipsyncProfileText.text;

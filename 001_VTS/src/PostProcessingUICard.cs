@@ -458,7 +458,7 @@ public class PostProcessingUICard : SingletonMonoBehaviour<PostProcessingUICard>
         PPUIActiveState.Active_SelectDeleteYesNo = false;
         PPUIActiveState.PostProcessingUIActiveCheck();
 
-        if (deleteSelectionResult == YesNoResult.Yes_0 && fileToDeleteIfUserClicksYes != null && fileToDeleteIfUserClicksYes.Length > 0)
+        if (deleteSelectionResult == YesNoResult.Yes && fileToDeleteIfUserClicksYes != null && fileToDeleteIfUserClicksYes.Length > 0)
         {
             if (deletePresetWithName(fileToDeleteIfUserClicksYes))
             {
