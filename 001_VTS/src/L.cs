@@ -206,9 +206,17 @@ public class L : MonoBehaviour
         return new List<AvailableLanguage>(availableLanguages);
     }
 
+    /// <summary>
+    /// With no language files there is no list to check against, so any non-empty name counts.
+    /// </summary>
     public static bool IsRealLanguage(string languageNameEnglish)
     {
-        return FullListOfAvailableLanguages().Exists(l => string.Equals(l.languageNameEnglish, languageNameEnglish, StringComparison.OrdinalIgnoreCase));
+        List<AvailableLanguage> languages = FullListOfAvailableLanguages();
+        if (languages.Count == 0)
+        {
+            return !string.IsNullOrWhiteSpace(languageNameEnglish);
+        }
+        return languages.Exists(l => string.Equals(l.languageNameEnglish, languageNameEnglish, StringComparison.OrdinalIgnoreCase));
     }
 
     public static string GetLanguageLocalized(string languageNameEnglish)
