@@ -46,7 +46,8 @@ public class AvailableLanguage
 /// Localisation: strings come from the language files ("VTS Community Localization - [Language].csv",
 /// one key,"text" row each) in the Language folder of the data folder; the language is the config's
 /// main language (ConfigManager.C_MAIN_LANGUAGE), English if none is set. A key with no text in the
-/// language or in English is returned as it is.
+/// language or in English is returned as it is. A file describes its language in the rows
+/// language_name, language_codes, translated_by and translated_percent.
 /// </summary>
 public class L : MonoBehaviour
 {
