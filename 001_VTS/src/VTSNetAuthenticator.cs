@@ -12,7 +12,7 @@ namespace Mirror.Authenticators
     /// </summary>
     public class VTSNetAuthenticator : NetworkAuthenticator
     {
-        public const string NETCODE_VERSION = "1.7";
+        public const string NETCODE_VERSION = VNet.VNET_NETCODE_VERSION;
 
         public const byte CODE_OK = 0;
         public const byte CODE_WRONG_PASSWORD = 1;
