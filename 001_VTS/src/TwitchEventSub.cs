@@ -5,7 +5,7 @@ using System.Linq;
 using System.Text;
 using UnityEngine;
 using UnityEngine.Networking;
-using static TwitchEventSubPayloads;
+using TwitchEventSubPayloads;
 
 public class TwitchEventSub : SingletonMonoBehaviour<TwitchEventSub>
 {

@@ -12,15 +12,6 @@ using TwitchLib.Client.Models;
 using TwitchLib.Communication.Events;
 using Debug = UnityEngine.Debug;
 
-public enum TwitchConnectionState
-{
-	Disconnected,
-	Connecting,      // Attempting initial connection
-	ChatClientConnected,     // Chat client connected, EventSub still connecting
-	BothConnected,   // Both chat and EventSub connected
-	ConnectionFailed // One or both connections failed
-}
-
 public class TwitchInteraction : MonoBehaviour
 {
 	public const int TWITCH_INTERACTION_VERSION = 2;

@@ -1,13 +1,6 @@
 using UnityEngine;
 using UnityEngine.Networking;
 
-public enum TwitchBroadcasterType
-{
-    Partner,
-    Affiliate,
-    Regular
-}
-
 public static class TwitchOAuthCredentials
 {
     // For storing token. Current token setup only has one config.

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using EditorCools;
 using Newtonsoft.Json;
-using Rewired;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Networking;

@@ -1,0 +1,41 @@
+using System;
+namespace TwitchEventSubPayloads
+{
+    /// <summary>
+    /// Same layout as the other event objects: field names mirror the JSON keys, so keep them verbatim.
+    /// </summary>
+    [Serializable]
+    public class ChannelPointRedeemedObject : TwitchEvent, ITwitchEventInfo
+    {
+        public MetadataObject metadata;
+        public PayloadObject payload;
+        [Serializable]
+        public class PayloadObject
+        {
+            public SubscriptionObject subscription;
+            public EventInfoObject @event;
+            [Serializable]
+            public class EventInfoObject
+            {
+                public string id;
+                public string user_id;
+                public string user_login;
+                public string user_name;
+                public string broadcaster_user_id;
+                public string user_input;
+                public string status;
+                public RewardObject reward;
+                public string redeemed_at;
+            }
+        }
+        public TwitchEventSubEventType GetEventType()
+        {
+            return TwitchEventSubEventType.Channel_ChannelPointsCustomRewardRedemption_Add;
+        }
+
+        public string GetEventName()
+        {
+            return "channel.channel_points_custom_reward_redemption.add";
+        }
+    }
+}
