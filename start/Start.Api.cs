@@ -1,12 +1,39 @@
 // The plugin API as the scene holds it: config, executors, event controller with its handlers as children,
 // the permission windows (UI objects with a RectTransform and CanvasGroup), the discovery broadcast and
 // VTubeStudioAPI with its toggle, port field and session listeners. The server binds to 127.0.0.1.
+// The API's references to objects that later parts create are joined once everything exists (first frame), so the
+// scene fill doesn't make a second, blank copy of those managers now.
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Events;
+using Object = UnityEngine.Object;
 
 public static partial class Program
 {
+    sealed class ApiSceneJoin : MonoBehaviour
+    {
+        internal readonly List<(Component owner, FieldInfo field)> pending = new List<(Component, FieldInfo)>();
+        internal APIExecutors executors;
+
+        void Start()
+        {
+            foreach ((Component owner, FieldInfo field) in pending)
+            {
+                field.SetValue(owner, Object.FindFirstObjectByType(field.FieldType) ?? new GameObject(field.Name).AddComponent(field.FieldType));
+            }
+            HotkeyManager hotkeys = FindFirstObjectByType<HotkeyManager>();
+            hotkeys?.hotkeyExecutionResultEvent.AddListener(executors.ExecutorInstance_HotkeyTriggerRequest.HotkeyExecutionFinished);
+            ItemController items = FindFirstObjectByType<ItemController>();
+            items?.ItemChanged.AddListener(executors.ExecutorInstance_ItemLoadRequest.ItemChangeEvent);
+            items?.ItemChanged.AddListener(Handler_ItemEvent.Instance().ItemChangeEvent);
+            Destroy(this);
+        }
+    }
+
     static T CreateWindow<T>() where T : Component
     {
         GameObject window = new GameObject(typeof(T).Name);
@@ -16,8 +43,26 @@ public static partial class Program
         return window.AddComponent<T>();
     }
 
+    static void Listen<TArg>(UnityEvent<TArg> unityEvent, object target, params string[] methodNames)
+    {
+        foreach (string name in methodNames)
+        {
+            MethodInfo method = target.GetType().GetMethod(name, new[] { typeof(TArg) });
+            if (method != null)
+            {
+                unityEvent.AddListener((UnityAction<TArg>)Delegate.CreateDelegate(typeof(UnityAction<TArg>), target, method));
+            }
+        }
+    }
+
+    static bool IsAppObject(MonoBehaviour component) =>
+        component.GetType().Namespace == null || component.GetType().Namespace == "InfoWindowNamespace";
+
     static partial void StartApi()
     {
+        ApiSceneJoin join = new GameObject(nameof(ApiSceneJoin)).AddComponent<ApiSceneJoin>();
+        var existing = new HashSet<Object>(Object.FindObjectsOfType(typeof(MonoBehaviour)));
+
         APIConfig config = Create<APIConfig>();
         config.Hostname = "127.0.0.1";
 
@@ -29,10 +74,11 @@ public static partial class Program
             field.SetValue(executors, executorObject.AddComponent(field.FieldType));
         }
         executors.ExecutorInstance_AuthenticationTokenRequest.defaultPluginIconImage = new Texture2D(128, 128);
+        join.executors = executors;
         Log("started APIExecutors with " + executorFields.Length + " executors");
 
         APIEventController eventController = Create<APIEventController>();
-        foreach (System.Type type in typeof(APIEventController).Assembly.GetTypes())
+        foreach (Type type in typeof(APIEventController).Assembly.GetTypes())
         {
             if (type.Name.StartsWith("Handler_") && typeof(IAPIEventHandler).IsAssignableFrom(type) && !type.IsAbstract)
             {
@@ -56,5 +102,35 @@ public static partial class Program
         api.apiSessionOpenedClosedEvent.AddListener(executors.ExecutorInstance_ItemLoadRequest.APISessionConnectedDisconnected);
 
         Create<APIInfoBroadcast>();
+
+        var apiObjects = new HashSet<GameObject> { config.gameObject, executorObject, eventController.gameObject, permissionWindow.gameObject, pluginWindow.gameObject, api.gameObject };
+        apiObjects.Add(Object.FindFirstObjectByType<APIInfoBroadcast>().gameObject);
+        foreach (Transform handler in eventController.transform)
+        {
+            apiObjects.Add(handler.gameObject);
+        }
+        List<MonoBehaviour> apiComponents = apiObjects.SelectMany(o => o.GetComponents<MonoBehaviour>()).ToList();
+        VTubeStudioModelLoader loader = Object.FindFirstObjectByType<VTubeStudioModelLoader>();
+        foreach (MonoBehaviour component in apiComponents)
+        {
+            Listen(loader.modelLoaded, component, "ModelLoaded", "Trigger_Loaded");
+            Listen(loader.modelLoadStarted, component, "ModelLoadStarted");
+            Listen(loader.modelUnloaded, component, "ModelUnloaded", "Trigger_Unloaded");
+            foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                if (field.GetValue(component) is MonoBehaviour value && IsAppObject(value) && !existing.Contains(value) && !apiObjects.Contains(value.gameObject))
+                {
+                    field.SetValue(component, null);
+                    join.pending.Add((component, field));
+                }
+            }
+        }
+        foreach (MonoBehaviour blank in Object.FindObjectsOfType(typeof(MonoBehaviour)))
+        {
+            if (!existing.Contains(blank) && !apiObjects.Contains(blank.gameObject) && blank != join && IsAppObject(blank))
+            {
+                Object.DestroyImmediate(blank.gameObject);
+            }
+        }
     }
 }
