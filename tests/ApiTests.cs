@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Runtime.CompilerServices;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -16,7 +17,7 @@ using Xunit;
 [Collection("engine")]
 public class ApiTests : IDisposable
 {
-    readonly TestHost host = TestHost.Boot();
+    TestHost host;
     ClientWebSocket socket;
     System.Threading.Tasks.Task<WebSocketReceiveResult> pending;
     readonly byte[] buffer = new byte[1 << 20];
@@ -25,7 +26,26 @@ public class ApiTests : IDisposable
     {
         socket?.Dispose();
         EngineHost.Quit();
-        host.Dispose();
+        host?.Dispose();
+    }
+
+    static string ModelsData([CallerFilePath] string source = "") => Path.Combine(Path.GetDirectoryName(source), "Data", "Models", "Live2DModels");
+
+    void Boot(Action<string> prepare = null)
+    {
+        host = TestHost.Boot(prepare);
+    }
+
+    /// Boots, turns the API on as its toggle would, connects and (unless told not to) authenticates as "Test Plugin".
+    void Start(bool authenticate = true, Action<string> prepare = null)
+    {
+        Boot(prepare);
+        TurnOn();
+        Connect();
+        if (authenticate)
+        {
+            Authenticate();
+        }
     }
 
     void TurnOn()
@@ -119,6 +139,7 @@ public class ApiTests : IDisposable
     [Fact]
     public void Server_AutostartsAndAnswersStateRequest()
     {
+        Boot();
         ConfigManager.SetBool(ConfigManager.C_API_AUTOSTART, true);
         host.Frames(340);
         Connect();
@@ -134,8 +155,7 @@ public class ApiTests : IDisposable
     [Fact]
     public void Server_RejectsBadEnvelopesAndUnauthenticatedRequests()
     {
-        TurnOn();
-        Connect();
+        Start(false);
 
         SendRaw("{ not json");
         AssertError(Receive(), ErrorID.JSONInvalid);
@@ -154,6 +174,7 @@ public class ApiTests : IDisposable
         blocker.Start();
         try
         {
+            Boot();
             TurnOn();
             Assert.Equal(8002, VTubeStudioAPI.GetActualPort());
             Connect(8002);
@@ -168,8 +189,7 @@ public class ApiTests : IDisposable
     [Fact]
     public void Authentication_AllowedTokenAuthenticatesAndIsStored()
     {
-        TurnOn();
-        Connect();
+        Start(false);
 
         string token = RequestToken("Test Plugin");
 
@@ -186,8 +206,7 @@ public class ApiTests : IDisposable
     [Fact]
     public void Authentication_DeniedAndInvalidTokenRequestsGetErrors()
     {
-        TurnOn();
-        Connect();
+        Start(false);
 
         AssertError(Request("AuthenticationTokenRequest", new { pluginName = "ab", pluginDeveloper = "Tester" }), ErrorID.TokenRequestPluginNameInvalid);
         AssertError(Request("AuthenticationTokenRequest", new { pluginName = "Test Plugin", pluginDeveloper = "Tester", pluginIcon = "not base64!" }), ErrorID.TokenRequestPluginIconInvalid);
@@ -205,9 +224,7 @@ public class ApiTests : IDisposable
     [Fact]
     public void Permission_GrantedThroughTheWindowIsReported()
     {
-        TurnOn();
-        Connect();
-        Authenticate();
+        Start();
         AssertError(Request("PermissionRequest", new { requestedPermission = "NoSuchPermission" }), ErrorID.PermissionRequestUnknownPermission);
 
         SendRaw("{\"apiName\":\"VTubeStudioPublicAPI\",\"apiVersion\":\"1.0\",\"messageType\":\"PermissionRequest\",\"data\":{\"requestedPermission\":\"LoadCustomImagesAsItems\"}}");
@@ -226,9 +243,7 @@ public class ApiTests : IDisposable
     [Fact]
     public void Events_TestEventIsPushedEverySecond()
     {
-        TurnOn();
-        Connect();
-        Authenticate();
+        Start();
 
         JObject reply = Request("EventSubscriptionRequest", new { eventName = "TestEvent", subscribe = true, config = new { testMessageForEvent = "hello" } });
         Assert.Equal(1, (int)reply["data"]["subscribedEventCount"]);
@@ -246,9 +261,7 @@ public class ApiTests : IDisposable
     [Fact]
     public void Events_UnknownEventAndUnsubscribeAll()
     {
-        TurnOn();
-        Connect();
-        Authenticate();
+        Start();
 
         AssertError(Request("EventSubscriptionRequest", new { eventName = "NoSuchEvent" }), ErrorID.EventSubscriptionRequestEventTypeUnknown);
         AssertError(Request("EventSubscriptionRequest", new { subscribe = true }), ErrorID.EventSubscriptionRequestEventTypeUnknown);
@@ -263,6 +276,7 @@ public class ApiTests : IDisposable
     public void Discovery_BroadcastCarriesTheApiState()
     {
         using var listener = new UdpClient(new IPEndPoint(IPAddress.Any, 47779));
+        Boot();
         TurnOn();
         var receive = listener.ReceiveAsync();
         Pump(() => receive.IsCompleted, 15000);
@@ -271,5 +285,120 @@ public class ApiTests : IDisposable
         Assert.Equal("VTubeStudioAPIStateBroadcast", (string)message["messageType"]);
         Assert.Equal(8001, (int)message["data"]["port"]);
         Assert.True((bool)message["data"]["active"]);
+    }
+
+    [Fact]
+    public void CustomParameter_CreatedInjectedReadAndDeleted()
+    {
+        Start();
+
+        Assert.Equal("ParameterCreationResponse", (string)Request("ParameterCreationRequest", new { parameterName = "MyParam", explanation = "test", min = 0, max = 1, defaultValue = 0.2 })["messageType"]);
+        Assert.Equal("InjectParameterDataResponse", (string)Request("InjectParameterDataRequest", new { parameterValues = new[] { new { id = "MyParam", value = 0.5 } } })["messageType"]);
+        JObject injected = Request("ParameterValueRequest", new { name = "MyParam" });
+        host.Frames(80);
+        JObject afterTimeout = Request("ParameterValueRequest", new { name = "MyParam" });
+        JObject list = Request("InputParameterListRequest");
+        JObject deleted = Request("ParameterDeletionRequest", new { parameterName = "MyParam" });
+
+        Assert.Equal(0.5f, (float)injected["data"]["value"], 3);
+        Assert.Equal("Test Plugin", (string)injected["data"]["addedBy"]);
+        Assert.Equal(0.2f, (float)afterTimeout["data"]["value"], 3);
+        Assert.Contains(list["data"]["customParameters"], p => (string)p["name"] == "MyParam");
+        Assert.Equal("MyParam", (string)deleted["data"]["parameterName"]);
+        AssertError(Request("ParameterValueRequest", new { name = "MyParam" }), ErrorID.ParameterValueRequestParameterNotFound);
+    }
+
+    [Fact]
+    public void CustomParameter_BadNamesValuesAndModesAreRejected()
+    {
+        Start();
+
+        AssertError(Request("ParameterCreationRequest", new { parameterName = "My Param", min = 0, max = 1, defaultValue = 0 }), ErrorID.CustomParamNameInvalid);
+        AssertError(Request("ParameterCreationRequest", new { parameterName = "abc", min = 0, max = 1, defaultValue = 0 }), ErrorID.CustomParamNameInvalid);
+        AssertError(Request("ParameterCreationRequest", new { parameterName = "BigParam", min = 0, max = 2000000, defaultValue = 0 }), ErrorID.CustomParamValuesInvalid);
+        AssertError(Request("InjectParameterDataRequest", new { parameterValues = new[] { new { id = "NoSuchParam", value = 0.5 } } }), ErrorID.InjectDataParamNameNotFound);
+        AssertError(Request("InjectParameterDataRequest", new { mode = "sideways", parameterValues = new[] { new { id = "FaceAngleX", value = 0.5 } } }), ErrorID.InjectDataModeUnknown);
+        AssertError(Request("ParameterDeletionRequest", new { parameterName = "NoSuchParam" }), ErrorID.CustomParamDeletionNotFound);
+    }
+
+    [Fact]
+    public void Model_LoadedByIdIsReportedListedAndMoved()
+    {
+        Start(true, data => CopyFolder(ModelsData(), Path.Combine(data, "Live2DModels")));
+
+        JObject available = Request("AvailableModelsRequest");
+        Assert.Contains(available["data"]["availableModels"], m => (string)m["modelID"] == "testcat0001");
+        Assert.Equal("testcat0001", (string)Request("ModelLoadRequest", new { modelID = "testcat0001" })["data"]["modelID"]);
+        host.Frames(5);
+        JObject current = Request("CurrentModelRequest");
+        JObject parameters = Request("Live2DParameterListRequest");
+        JObject moved = Request("MoveModelRequest", new { timeInSeconds = 0.2, valuesAreRelativeToModel = false, positionX = 0.5, positionY = 0, rotation = 0, size = 0 });
+
+        Assert.True((bool)current["data"]["modelLoaded"]);
+        Assert.Equal("testcat0001", (string)current["data"]["modelID"]);
+        Assert.Contains(parameters["data"]["parameters"], p => (string)p["name"] == "ParamAngleX");
+        Assert.Equal("MoveModelResponse", (string)moved["messageType"]);
+    }
+
+    [Fact]
+    public void Model_RequestsWithoutALoadedModelGetTheirErrors()
+    {
+        Start();
+
+        Assert.False((bool)Request("CurrentModelRequest")["data"]["modelLoaded"]);
+        AssertError(Request("MoveModelRequest", new { timeInSeconds = 0.2, valuesAreRelativeToModel = false, positionX = 0, positionY = 0, rotation = 0, size = 0 }), ErrorID.MoveModelRequestNoModelLoaded);
+        AssertError(Request("ModelLoadRequest", new { modelID = "bad id!" }), ErrorID.ModelIDInvalid);
+        AssertError(Request("ModelLoadRequest", new { modelID = "nosuchmodel" }), ErrorID.ModelIDNotFound);
+        AssertError(Request("HotkeyTriggerRequest", new { hotkeyID = "wave" }), ErrorID.HotkeyExecutionFailedBecauseNoModelLoaded);
+    }
+
+    [Fact]
+    public void Items_LoadedFromTheItemsFolderAreListedAndUnloaded()
+    {
+        Start(true, data =>
+        {
+            Directory.CreateDirectory(Path.Combine(data, "Items"));
+            File.WriteAllBytes(Path.Combine(data, "Items", "star.png"), new Texture2D(128, 128).EncodeToPNG());
+        });
+
+        JObject before = Request("ItemListRequest", new { includeAvailableItemFiles = true, includeItemInstancesInScene = true });
+        JObject loaded = Request("ItemLoadRequest", new { fileName = "star.png", positionX = 0, positionY = 0, fadeTime = 0 });
+        host.Frames(5);
+        string instanceID = (string)loaded["data"]["instanceID"];
+        JObject during = Request("ItemListRequest", new { includeItemInstancesInScene = true });
+        JObject unloaded = Request("ItemUnloadRequest", new { instanceIDs = new[] { instanceID } });
+
+        Assert.Contains(before["data"]["availableItemFiles"], f => (string)f["fileName"] == "star.png");
+        Assert.Equal(0, (int)before["data"]["itemsInSceneCount"]);
+        Assert.Equal(1, (int)during["data"]["itemsInSceneCount"]);
+        Assert.Equal(instanceID, (string)during["data"]["itemInstancesInScene"][0]["instanceID"]);
+        Assert.Equal(instanceID, (string)unloaded["data"]["unloadedItems"][0]["instanceID"]);
+        AssertError(Request("ItemLoadRequest", new { fileName = "missing.png" }), ErrorID.ItemFileNameNotFound);
+    }
+
+    [Fact]
+    public void SceneOutput_EffectsOverlayAndNdiSettingsAreReported()
+    {
+        Start();
+
+        JObject effects = Request("PostProcessingListRequest", new { fillPostProcessingEffectsArray = true });
+        JObject overlay = Request("SceneColorOverlayInfoRequest");
+        JObject ndi = Request("NDIConfigRequest", new { setNewConfig = false });
+
+        Assert.Equal("PostProcessingListResponse", (string)effects["messageType"]);
+        Assert.NotEmpty(effects["data"]["postProcessingEffects"]);
+        Assert.False((bool)overlay["data"]["active"]);
+        Assert.Equal("NDIConfigResponse", (string)ndi["messageType"]);
+        AssertError(Request("NDIConfigRequest", new { setNewConfig = true, ndiActive = true, useCustomResolution = true, customWidthNDI = 3, customHeightNDI = 3 }), ErrorID.NDIConfigResolutionInvalid);
+    }
+
+    static void CopyFolder(string from, string to)
+    {
+        foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+        {
+            string target = Path.Combine(to, Path.GetRelativePath(from, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(target));
+            File.Copy(file, target);
+        }
     }
 }
