@@ -12,26 +12,25 @@ public abstract class IAPIRequestExecutor<T> : MonoBehaviour where T : IAPIMessa
 
     public void Execute(APIBaseMessage<T> payload)
     {
-        if (!initialized)
+        try
         {
-            API = FindAnyObjectByType<VTubeStudioAPI>();
-            initialized = API != null && InitializeInternal();
+            if (!initialized)
+            {
+                API = FindAnyObjectByType<VTubeStudioAPI>();
+                initialized = API != null && InitializeInternal();
+            }
             if (!initialized)
             {
                 VTubeStudioAPI.APIDebugError("Executor for \"" + GetExecutorRequestName() + "\" could not be initialized.");
                 VTubeStudioAPI.SendError(payload, ErrorID.InternalServerError, "Request \"" + GetExecutorRequestName() + "\" cannot be processed right now.");
                 return;
             }
-        }
-
-        try
-        {
             ExecuteInternal(payload);
         }
         catch (Exception e)
         {
             VTubeStudioAPI.APIDebugError("Error while executing \"" + GetExecutorRequestName() + "\": " + e);
-            API.SendInternalError(payload);
+            VTubeStudioAPI.SendError(payload, ErrorID.InternalServerError, "Internal server error while processing request.");
         }
     }
 
