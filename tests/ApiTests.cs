@@ -55,10 +55,10 @@ public class ApiTests : IDisposable
         host.Frames(2);
     }
 
-    void Connect(int port = 8001)
+    void Connect()
     {
         socket = new ClientWebSocket();
-        var task = socket.ConnectAsync(new Uri("ws://127.0.0.1:" + port), CancellationToken.None);
+        var task = socket.ConnectAsync(new Uri("ws://127.0.0.1:" + VTubeStudioAPI.GetActualPort()), CancellationToken.None);
         Pump(() => task.IsCompleted);
         task.GetAwaiter().GetResult();
     }
@@ -177,7 +177,7 @@ public class ApiTests : IDisposable
             Boot();
             TurnOn();
             Assert.Equal(8002, VTubeStudioAPI.GetActualPort());
-            Connect(8002);
+            Connect();
             Assert.True((bool)Request("APIStateRequest")["data"]["active"]);
         }
         finally
@@ -283,7 +283,7 @@ public class ApiTests : IDisposable
 
         JObject message = JObject.Parse(Encoding.ASCII.GetString(receive.Result.Buffer));
         Assert.Equal("VTubeStudioAPIStateBroadcast", (string)message["messageType"]);
-        Assert.Equal(8001, (int)message["data"]["port"]);
+        Assert.Equal(VTubeStudioAPI.GetActualPort(), (int)message["data"]["port"]);
         Assert.True((bool)message["data"]["active"]);
     }
 
