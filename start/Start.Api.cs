@@ -113,9 +113,12 @@ public static partial class Program
         VTubeStudioModelLoader loader = Object.FindFirstObjectByType<VTubeStudioModelLoader>();
         foreach (MonoBehaviour component in apiComponents)
         {
-            Listen(loader.modelLoaded, component, "ModelLoaded", "Trigger_Loaded");
-            Listen(loader.modelLoadStarted, component, "ModelLoadStarted");
-            Listen(loader.modelUnloaded, component, "ModelUnloaded", "Trigger_Unloaded");
+            if (loader != null)
+            {
+                Listen(loader.modelLoaded, component, "ModelLoaded", "Trigger_Loaded");
+                Listen(loader.modelLoadStarted, component, "ModelLoadStarted");
+                Listen(loader.modelUnloaded, component, "ModelUnloaded", "Trigger_Unloaded");
+            }
             foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
             {
                 if (field.GetValue(component) is MonoBehaviour value && IsAppObject(value) && !existing.Contains(value) && !apiObjects.Contains(value.gameObject))
