@@ -11,6 +11,7 @@ using InfoWindowNamespace;
 public class ItemController : MonoBehaviour
 {
 	public const string ITEM_LOG_TAG = "[ItemSystem]";
+	public const string LOG = ITEM_LOG_TAG;
 
 	private List<SceneItem> itemsInScene;
 	private List<SceneItem> vNetModelItemsInScene;
@@ -456,7 +457,7 @@ public class ItemController : MonoBehaviour
 		StartItemSelection();
 	}
 
-	public List<ItemMetadata> FindAvailableItems(bool useDragAndDropItemFolder)
+	public List<ItemMetadata> FindAvailableItems(bool useDragAndDropItemFolder = false)
 	{
 		List<ItemMetadata> availableItems = new List<ItemMetadata>();
 

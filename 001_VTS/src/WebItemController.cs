@@ -90,6 +90,11 @@ public class WebItemController : SingletonMonoBehaviour<WebItemController>
         return getWebItems().Any(i => i.webItem.PointerIsOverThisItemAndItemIsInteractable());
     }
 
+    public void OnRenderWebItem()
+    {
+        getWebItems().ForEach(i => i.webItem.OnRenderWebItem());
+    }
+
     public void ShowWebItemConfigForItem(WebItem webItem)
     {
         configuredWebItem = webItem;

@@ -192,10 +192,7 @@ public class WebpConvert : SingletonMonoBehaviour<WebpConvert>
 				{
 					decodedDelayMsMax = itemDelay;
 				}
-				
-				// This overwrites the running maximum, so after the loop the value holds the last
-				// frame's delay, not the largest one.
-				decodedDelayMsMax = item.delay;
+
 
 				itemIndex++;
 				byte[] bytesPNG = item.tex.EncodeToPNG();
