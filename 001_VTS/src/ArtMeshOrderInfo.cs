@@ -247,7 +247,7 @@ public class ArtMeshOrderInfo : MonoBehaviour
     /// Returns -1 for a null or unknown Id. A live lookup gives the raw Z step or sortingOrder, not
     /// the list index.
     /// </summary>
-    public int GetArtMeshOrder(string artMeshID, bool fromCache)
+    public int GetArtMeshOrder(string artMeshID, bool fromCache = true)
     {
         if (artMeshID == null)
         {

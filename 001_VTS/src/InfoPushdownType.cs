@@ -26,4 +26,9 @@ public enum InfoPushdownType
     CatWoozy,
     CatSus,
     CatForbidden,
+    Lock,
+    Unlock,
+    Pinned,
+    PinnedRare,
+    Unpinned,
 }

@@ -295,9 +295,9 @@ public class ItemPinSettings
     // Is a VNet spawned item or an item that doesn't work with VNet (such as props and text or blank items)
     if (itemToConfigure.IsAnyVNet())
     {
-      string itemName = itemToConfigure.ItemInfo.ItemName == null ? "V_NULL" : itemToConfigure.ItemInfo.ItemName;
-      itemName = itemName.CensorAfterXChars("*", 6, 64, "...");
-      Debug.Log(LOG_TAG + " Skipped opening item settings for \"" + itemName + "\". Cannot edit settings of VNet models/items.");
+      string vNetItemName = itemToConfigure.ItemInfo.ItemName == null ? "V_NULL" : itemToConfigure.ItemInfo.ItemName;
+      vNetItemName = vNetItemName.CensorAfterXChars("*", 6, 64, "...");
+      Debug.Log(LOG_TAG + " Skipped opening item settings for \"" + vNetItemName + "\". Cannot edit settings of VNet models/items.");
       return;
     }
 

@@ -73,7 +73,7 @@ public class SelfDownloadingImage : MonoBehaviour
     /// <param name="downloadImageURL">The URI to download a texture from.</param>
     /// <param name="delayMilliseconds">The delay in milliseconds to wait before downloading the texture.</param>
     /// <param name="scalingType">Whether to make the texture data scale don't anyhow, or proportionally to the object width/height.</param>
-    public void LoadTextureAsync(string downloadImageURL, int delayMilliseconds, SelfDownloadingImageScaling scalingType = SelfDownloadingImageScaling.KeepUnchanged)
+    public void LoadTextureAsync(string downloadImageURL, int delayMilliseconds = 0, SelfDownloadingImageScaling scalingType = SelfDownloadingImageScaling.KeepUnchanged)
     {
         // Once a texture came from the shared cache or a local file, later calls are ignored.
         if (setFromDatabase || setFromLocalFile) 
