@@ -1,0 +1,167 @@
+#if HOTKEYS_READY // until the hotkeys/UI part compiles in the build
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.CompilerServices;
+using Newtonsoft.Json.Linq;
+using Rewired;
+using UnityEngine;
+using UnityRawInput;
+using Xunit;
+
+[Collection("engine")]
+public class HotkeysUiTests
+{
+    private const string TestCatID = "testcat0001";
+
+    private static string ModelsData([CallerFilePath] string source = "")
+    {
+        return Path.Combine(Path.GetDirectoryName(source), "Data", "Models", "Live2DModels", "TestCat");
+    }
+
+    // The models part's test cat, with one hotkey saved in its model file: key 1 toggles closed_eyes.
+    private static TestHost BootWithHotkeyCat()
+    {
+        return TestHost.Boot(data =>
+        {
+            string folder = Path.Combine(data, "Live2DModels", "TestCat");
+            Directory.CreateDirectory(Path.Combine(folder, "TestCat.1024"));
+            foreach (string file in Directory.GetFiles(ModelsData(), "*", SearchOption.AllDirectories))
+            {
+                File.Copy(file, Path.Combine(folder, Path.GetRelativePath(ModelsData(), file)));
+            }
+            string modelFile = Path.Combine(folder, "TestCat.vtube.json");
+            JObject model = JObject.Parse(File.ReadAllText(modelFile));
+            model["Hotkeys"] = JArray.FromObject(new[]
+            {
+                new { HotkeyID = "hk-eyes", Name = "Eyes", Action = "ToggleExpression", File = "closed_eyes.exp3.json", IsGlobal = true, IsActive = true, Triggers = new { Trigger1 = "N1", Trigger2 = "", Trigger3 = "", ScreenButton = -1 } }
+            });
+            File.WriteAllText(modelFile, model.ToString());
+        });
+    }
+
+    private static List<(HotkeyEntry entry, HotkeyManager.HotkeyEventExecutionResult result)> RecordResults(HotkeyManager hotkeys)
+    {
+        var results = new List<(HotkeyEntry, HotkeyManager.HotkeyEventExecutionResult)>();
+        hotkeys.hotkeyExecutionResultEvent.AddListener((apiEvent, entry, result, fromApi) => results.Add((entry, result)));
+        return results;
+    }
+
+    private static void Key(TestHost host, RawKey key, bool down)
+    {
+        RawKeyInput.SetKeyState(key, down);
+        host.Frames(2);
+    }
+
+    [Fact]
+    public void Job17_KeyBoundToExpressionHotkey_TogglesTheExpression()
+    {
+        using TestHost host = BootWithHotkeyCat();
+        host.Frames(1);
+        Assert.Equal(ModelLoadRequestResult.LoadingStarted, VTubeStudioModelLoader.Instance().LoadModelByFileNameOrModelIDIfPossibleAtThisMoment(TestCatID, ModelLoadPositionType.LoadInCenterDefault));
+        host.Frames(2);
+        HotkeyManager hotkeys = UnityEngine.Object.FindFirstObjectByType<HotkeyManager>();
+        var results = RecordResults(hotkeys);
+
+        Key(host, RawKey.N1, true);
+        Key(host, RawKey.N1, false);
+        host.Frames(50);
+
+        Assert.Contains(results, r => r.entry.HotkeyID == "hk-eyes" && r.result == HotkeyManager.HotkeyEventExecutionResult.OK);
+        Assert.True(VTubeStudioModelLoader.GetMainModel().NamedParams["ParamEyeLOpen"].Value < 0.5f);
+
+        Key(host, RawKey.N1, true);
+        Key(host, RawKey.N1, false);
+        host.Frames(50);
+        Assert.True(VTubeStudioModelLoader.GetMainModel().NamedParams["ParamEyeLOpen"].Value > 0.5f);
+    }
+
+    [Fact]
+    public void Keys_OnlyTheKeyboardRangeIsHeld_AndKeyUpReleasesIt()
+    {
+        using TestHost host = BootWithHotkeyCat();
+        host.Frames(1);
+        VTubeStudioModelLoader.Instance().LoadModelByFileNameOrModelIDIfPossibleAtThisMoment(TestCatID, ModelLoadPositionType.LoadInCenterDefault);
+        host.Frames(2);
+        HotkeyManager hotkeys = UnityEngine.Object.FindFirstObjectByType<HotkeyManager>();
+
+        Key(host, RawKey.N1, true);
+        Assert.Contains(RestrictedRawKey.N1, hotkeys.GetPressedKeys());
+        Key(host, RawKey.N1, false);
+        Assert.DoesNotContain(RestrictedRawKey.N1, hotkeys.GetPressedKeys());
+
+        hotkeys.HandleKeyDown_macOSBackground(RawKey.ControllerCross);
+        Assert.DoesNotContain(RestrictedRawKey.ControllerCross, hotkeys.GetPressedKeys());
+    }
+
+    [Fact]
+    public void HotkeyFromSavedEntry_UnknownKeyOrActionFallsBack()
+    {
+        Hotkey hotkey = HotkeyManager.CreateHotkeyFromHotkeyEntryJSON(new HotkeyEntry
+        {
+            HotkeyID = "x",
+            Action = "NoSuchAction",
+            Triggers = new Triggers { Trigger1 = "NoSuchKey", Trigger2 = "LeftShift", ScreenButton = 3 }
+        });
+
+        Assert.Equal(HotkeyAction.Unset, hotkey.Action);
+        Assert.Equal(RestrictedRawKey.None, hotkey.Trigger1);
+        Assert.Equal(RestrictedRawKey.LeftShift, hotkey.Trigger2);
+        Assert.Equal(3, hotkey.ScreenButtonID);
+    }
+
+    [Fact]
+    public void Job23_ControllerStickAndMousePosition_BecomeTheirParameters()
+    {
+        using TestHost host = TestHost.Boot();
+        Joystick pad = new Joystick(0, "Test Pad", Guid.NewGuid());
+        ReInput.controllers.Connect(pad);
+        host.Frames(150);
+        ControllerSelectionManager.Instance().UserSelectedControllerInDropdown(new ControllerListEntry { ControllerID = ControllerSelectionManager.ALL_CONTROLLER_ID });
+        pad.SetActionValue(ControllerAction.Action_LeftStickX, 0.5f);
+
+        UnityEngine.Object.FindFirstObjectByType<MouseInput>().RegionUpdated(0, 1000, 0, 800);
+        Input.mousePosition = new Vector3(750, Screen.height - 200, 0);
+        host.Frames(5);
+
+        SpecialParameters parameters = UnityEngine.Object.FindFirstObjectByType<SpecialParameters>();
+        Assert.True(parameters.TryGetFaceSpecialParameterValue(FaceTrackingParamInfo.FaceTrackingParam.ControllerStickLeftX, out float stick));
+        Assert.Equal(0.5f, stick, 3);
+        Assert.True(parameters.TryGetFaceSpecialParameterValue(FaceTrackingParamInfo.FaceTrackingParam.MousePositionX, out float x));
+        Assert.True(parameters.TryGetFaceSpecialParameterValue(FaceTrackingParamInfo.FaceTrackingParam.MousePositionY, out float y));
+        Assert.Equal((0.5f, 0.5f), ((float) Math.Round(x, 3), (float) Math.Round(y, 3)));
+    }
+
+    [Fact]
+    public void Mouse_OutsideTheRegionIsClampedToItsEdge()
+    {
+        using TestHost host = TestHost.Boot();
+        UnityEngine.Object.FindFirstObjectByType<MouseInput>().RegionUpdated(100, 300, 0, 100);
+        Input.mousePosition = new Vector3(5000, Screen.height - 50, 0);
+        host.Frames(3);
+
+        UnityEngine.Object.FindFirstObjectByType<SpecialParameters>().TryGetFaceSpecialParameterValue(FaceTrackingParamInfo.FaceTrackingParam.MousePositionX, out float x);
+        Assert.Equal(1f, x, 3);
+    }
+
+    [Fact]
+    public void Job36_SettingsWindowAndYesNoDialog_OpenThroughTheirHandlersAndReturnAChoice()
+    {
+        using TestHost host = TestHost.Boot();
+        host.Frames(2);
+        ConfigWindowController settings = UnityEngine.Object.FindFirstObjectByType<ConfigWindowController>();
+        settings.Show();
+        Assert.True(ConfigWindowController.IsConfigWindowVisible());
+        settings.Hide();
+        Assert.False(ConfigWindowController.IsConfigWindowVisible());
+
+        var answers = new List<YesNoResult>();
+        Assert.True(YesNo.Instance().Ask(answers.Add, "Delete it?"));
+        Assert.False(YesNo.Instance().Ask(answers.Add, "Again?"));
+        ItemSelectionWindow.Instance().CancelPressed();
+        host.Frames(1);
+
+        Assert.Equal(new[] { YesNoResult.No }, answers);
+    }
+}
+#endif
