@@ -11,6 +11,7 @@ using InfoWindowNamespace;
 public class ItemController : MonoBehaviour
 {
 	public const string ITEM_LOG_TAG = "[ItemSystem]";
+	public const string LOG = ITEM_LOG_TAG;
 
 	private List<SceneItem> itemsInScene;
 	private List<SceneItem> vNetModelItemsInScene;
