@@ -255,8 +255,9 @@ public class CollabTests
 
         // A refused connection may not send anything else, and it is dropped after the answer.
         wrongPassword.Send(new ReadyMessage());
-        FramesUntil(host, () => !wrongPassword.Connected, 100);
+        FramesUntil(host, () => !wrongPassword.Connected, 3);
         Assert.False(wrongPassword.Connected);
+        FramesUntil(host, () => !stranger.Connected && !oldVersion.Connected, 100);
         Assert.False(stranger.Connected || oldVersion.Connected);
     }
 
