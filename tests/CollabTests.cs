@@ -28,6 +28,11 @@ public class CollabTests
         }
     }
 
+    // Runs async project code off the test's context and waits for it.
+    static void Await(Func<System.Threading.Tasks.Task> work) => System.Threading.Tasks.Task.Run(work).GetAwaiter().GetResult();
+
+    static T Await<T>(Func<System.Threading.Tasks.Task<T>> work) => System.Threading.Tasks.Task.Run(work).GetAwaiter().GetResult();
+
     static List<string> CaptureLog()
     {
         List<string> lines = new List<string>();
@@ -62,21 +67,21 @@ public class CollabTests
         byte[] original = Encoding.UTF8.GetBytes(string.Concat(Enumerable.Repeat("{\"Version\":3,\"FileReferences\":{}}", 200)));
         VNetAssetFile file = new VNetAssetFile { FileContentRaw = original, RelativeFilePath = "cat.model3.json" };
         VNetCompressor_GZip gzip = new VNetCompressor_GZip(System.IO.Compression.CompressionLevel.Optimal);
-        gzip.CompressAsync(file).Wait();
+        Await(() => gzip.CompressAsync(file));
         Assert.True(file.FileContentCompressed.Length < original.Length / 4);
 
         byte[] key = CryptoHelper.GetRandomBytesLength32Crypto();
-        AESHelper.AESEncryptedBytes sealedFile = AESHelper.EncryptBytes(file.FileContentCompressed, key, true).Result;
+        AESHelper.AESEncryptedBytes sealedFile = Await(() => AESHelper.EncryptBytes(file.FileContentCompressed, key, true));
         Assert.NotEqual(file.FileContentCompressed, sealedFile.EncryptedBytes);
 
-        VNetAssetFile received = new VNetAssetFile { FileContentCompressed = AESHelper.DecryptBytes(sealedFile.EncryptedBytes, key, sealedFile.InitializationVector, true).Result };
-        gzip.DecompressAsync(received).Wait();
+        VNetAssetFile received = new VNetAssetFile { FileContentCompressed = Await(() => AESHelper.DecryptBytes(sealedFile.EncryptedBytes, key, sealedFile.InitializationVector, true)) };
+        Await(() => gzip.DecompressAsync(received));
         Assert.Equal(original, received.FileContentRaw);
 
         Assert.ThrowsAny<System.Security.Cryptography.CryptographicException>(() =>
-            AESHelper.DecryptBytes(sealedFile.EncryptedBytes, CryptoHelper.GetRandomBytesLength32Crypto(), sealedFile.InitializationVector, true).GetAwaiter().GetResult());
+            Await(() => AESHelper.DecryptBytes(sealedFile.EncryptedBytes, CryptoHelper.GetRandomBytesLength32Crypto(), sealedFile.InitializationVector, true)));
         VNetAssetFile garbage = new VNetAssetFile { FileContentCompressed = new byte[] { 1, 2, 3 } };
-        gzip.DecompressAsync(garbage).Wait();
+        Await(() => gzip.DecompressAsync(garbage));
         Assert.Null(garbage.FileContentRaw);
     }
 
@@ -484,11 +489,11 @@ public class CollabTests
 
         WorkshopAccessManager workshop = UnityEngine.Object.FindFirstObjectByType<WorkshopAccessManager>();
         List<VTubeStudioSteamWorkshopItem> found = null;
-        workshop.ExecuteQuery(new WorkshopFilterSettings(), () => { }, p => { }, items => found = items).Wait(5000);
+        Await(() => workshop.ExecuteQuery(new WorkshopFilterSettings(), () => { }, p => { }, items => found = items));
         Assert.NotNull(found);
         Assert.Empty(found);
         bool? deleted = null;
-        workshop.DeleteWorkshopItem(new Steamworks.Data.PublishedFileId { Value = 1234 }, () => { }, p => { }, () => deleted = true, () => deleted = false).Wait(5000);
+        Await(() => workshop.DeleteWorkshopItem(new Steamworks.Data.PublishedFileId { Value = 1234 }, () => { }, p => { }, () => deleted = true, () => deleted = false));
         Assert.False(deleted);
 
         // A collab session cannot start without Steam.
