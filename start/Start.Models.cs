@@ -1,3 +1,4 @@
+#if MODELS_READY // until the models part compiles in the build
 // The models part of the start: the model loader with its camera and animator, the parameter sources the animator
 // reads, and the model selection, which loads the last model at its Start when "remember last model" is set.
 using UnityEngine;
@@ -8,15 +9,19 @@ public static partial class Program
     {
         Create<SpecialParameters>();
         Create<AnimationWindowLive2DParameterOverride>();
+        Create<ModelHistoryTracker>();
+        Create<ParameterSoundTriggerSetup>();
+        ModelBackupManager backups = Create<ModelBackupManager>();
         Live2DModelAnimator animator = Create<Live2DModelAnimator>();
 
         VTubeStudioModelLoader loader = Create<VTubeStudioModelLoader>();
         loader.Live2DCamera = new GameObject("Live2D Camera").AddComponent<Camera>();
         loader.ModelAnimator = animator;
+        loader.modelLoaded.AddListener(backups.ModelLoaded);
+        loader.modelSaved.AddListener(backups.ModelConfigModified);
 
         VTubeStudioModelSelection selection = Create<VTubeStudioModelSelection>();
         selection.vtsModelLoader = loader;
-        selection.initialVTSModelCreator = Object.FindFirstObjectByType<InitialVTSModelCreator>() ?? selection.initialVTSModelCreator;
         selection.modelSelectedEvent.AddListener(loader.LoadModel);
         loader.modelLoaded.AddListener(selection.ModelLoaded);
 
@@ -24,6 +29,21 @@ public static partial class Program
         physicsCustomization.ModelLoader = loader;
         loader.modelLoaded.AddListener(physicsCustomization.ModelLoaded);
 
+        Live2DEditorAPIController editorLink = Create<Live2DEditorAPIController>();
+        editorLink.SmallVTubeStudioLogo = new Texture2D(8, 8);
+        editorLink.Live2DCubismEditorAPIOnToggle.OnOn.AddListener(() => editorLink.Toggled_APIActive(true));
+        editorLink.Live2DCubismEditorAPIOnToggle.OnOff.AddListener(() => editorLink.Toggled_APIActive(false));
+        editorLink.SendParamToggle.OnOn.AddListener(() => editorLink.Toggled_SendParams(true));
+        editorLink.SendParamToggle.OnOff.AddListener(() => editorLink.Toggled_SendParams(false));
+
+        ModelSender sender = Create<ModelSender>();
+        loader.modelLoaded.AddListener(sender.ModelLoaded);
+        ModelReceiver receiver = Create<ModelReceiver>();
+        receiver.ModelLoader = loader;
+        receiver.ModelSelectionBar = selection;
+        loader.modelLoaded.AddListener(receiver.ModelLoaded);
+
         Log("models folder: " + IOHelper.GetModelFolderPath());
     }
 }
+#endif

@@ -70,7 +70,7 @@ public static class IOHelper
     /// <summary>
     /// Checks if a directory exists and creates it if it doesn't already exist. False if something went wrong.
     /// </summary>
-    public static bool CreateFolderIfItDoesntExist(string folderPath)
+    public static bool CreateFolderIfItDoesntExist(this string folderPath)
     {
         if (!Directory.Exists(folderPath))
         {
@@ -283,12 +283,12 @@ public static class IOHelper
         return null;
     }
 
-    public static bool CheckIfFileExists(string fileName)
+    public static bool CheckIfFileExists(this string fileName)
     {
         return File.Exists(fileName);
     }
 
-    public static bool CheckIfDirExists(string directoryName)
+    public static bool CheckIfDirExists(this string directoryName)
     {
         return Directory.Exists(directoryName);
     }
@@ -629,7 +629,7 @@ public static class IOHelper
     /// <summary>
     /// Returns the full paths of all files in the provided folder that end in any one of the extensions.
     /// </summary>
-    public static List<string> GetFilesWithAnyOfTheseExtensionsInFolder(string folder, List<string> extensionList, bool includeSubDir = false)
+    public static List<string> GetFilesWithAnyOfTheseExtensionsInFolder(string folder, List<string> extensionList, bool searchSubfoldersRecursive = false)
     {
         // Folder paths of 8 characters or fewer are rejected outright, and an empty list is
         // returned rather than null.
@@ -645,7 +645,7 @@ public static class IOHelper
 
         try
         {
-            allFilesInDir = Directory.GetFiles(folder, "*.*", includeSubDir ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly);
+            allFilesInDir = Directory.GetFiles(folder, "*.*", searchSubfoldersRecursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly);
         }
         catch
         {
@@ -1110,7 +1110,7 @@ public static class IOHelper
         IOExtensions.CopyFilesRecursively(sourcePath, targetPath, overwriteExisting: true, useSymlinks: false, fileExtensionWhitelist: fileExtensionWhitelist);
     }
 
-    public static void CopyFile(string sourcePath, string targetPath)
+    public static void CopyFile(this string sourcePath, string targetPath)
     {
         IOExtensions.CopyFile(sourcePath, targetPath, overwrite: true);
     }

@@ -1,17 +1,11 @@
 using Live2D.Cubism.Core;
-using Live2D.Cubism.Framework.Expression;
 using Live2D.Cubism.Framework.Json;
-using Live2D.Cubism.Framework.Motion;
 using Mirror;
 using System;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Utils;
-using Valve.VR;
-using static HotkeyActions.MappableActionSet;
-using static SDK.VTubeStudioSDK;
 
 /// <summary>
 /// Settings window for collab sessions. Each row's GenericData holds the ConfigManager key of its
@@ -181,7 +175,7 @@ public class MultiplayerGeneralConfigWindow : SingletonMonoBehaviour<Multiplayer
         // an older request then fail TryGetData and are dropped.
         multiplayerConfigRequest = new MultiSelectionWindowRequest();
 
-        multiplayerConfigRequest.AllowedItems = MultiSelectionRequestAllow.All;
+        multiplayerConfigRequest.AllowedItems = MultiSelectionWindowRequest.INFINITE_ITEMS_ACTIVE_ALLOWED;
         multiplayerConfigRequest.ShowHelp = false;
         multiplayerConfigRequest.ShowFreezeModelButton = false;
         multiplayerConfigRequest.ReSortMode = MultiSelectionRequestSortMode.DoNotReSort;

@@ -1,7 +1,8 @@
 // Stand-in for EnhancedScroller's EnhancedScroller (EnhancedUI.EnhancedScroller): a vertical list
 // that asks its Delegate for the cell count and sizes on ReloadData and for a view of each cell in
 // the visible range (the rect's height plus lookAheadBefore/After around ScrollPosition). Views
-// leaving the range are recycled and handed out again by GetCellView. No drawing.
+// leaving the range are recycled and handed out again by GetCellView for a prefab of the same
+// identifier and type. No drawing.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -12,18 +13,9 @@ namespace EnhancedUI.EnhancedScroller
 {
     public partial class EnhancedScroller : MonoBehaviour, IBeginDragHandler, IEndDragHandler
     {
-        public static class TweenType
+        public enum TweenType
         {
-            public const EnhancedUI.EnhancedScroller.TweenType immediate = EnhancedUI.EnhancedScroller.TweenType.immediate;
-        }
-
-        public static class Tween
-        {
-            public static class TweenType
-            {
-                public const EnhancedUI.EnhancedScroller.TweenType immediate = EnhancedUI.EnhancedScroller.TweenType.immediate;
-                public const EnhancedUI.EnhancedScroller.TweenType easeInOutSine = EnhancedUI.EnhancedScroller.TweenType.easeInOutSine;
-            }
+            immediate
         }
 
         public enum LoopJumpDirectionEnum
@@ -139,7 +131,7 @@ namespace EnhancedUI.EnhancedScroller
 
         public EnhancedScrollerCellView GetCellView(EnhancedScrollerCellView cellPrefab)
         {
-            var cellView = recycledCellViews.Find(v => v.cellIdentifier == cellPrefab.cellIdentifier);
+            var cellView = recycledCellViews.Find(v => v.cellIdentifier == cellPrefab.cellIdentifier && v.GetType() == cellPrefab.GetType());
             if (cellView != null)
             {
                 recycledCellViews.Remove(cellView);
@@ -175,7 +167,7 @@ namespace EnhancedUI.EnhancedScroller
         }
 
         public void JumpToDataIndex(int dataIndex, float scrollerOffset = 0f, float cellOffset = 0f, bool useSpacing = true,
-            EnhancedUI.EnhancedScroller.TweenType tweenType = EnhancedUI.EnhancedScroller.TweenType.immediate, float tweenTime = 0f,
+            TweenType tweenType = TweenType.immediate, float tweenTime = 0f,
             Action jumpComplete = null, LoopJumpDirectionEnum loopJumpDirection = LoopJumpDirectionEnum.Closest, bool forceCalculateRange = false)
         {
             if (dataIndex >= 0 && dataIndex < cellOffsets.Count)
