@@ -63,6 +63,10 @@ public static partial class Program
         ApiSceneJoin join = new GameObject(nameof(ApiSceneJoin)).AddComponent<ApiSceneJoin>();
         var existing = new HashSet<Object>(Object.FindObjectsOfType(typeof(MonoBehaviour)));
 
+        if (Object.FindFirstObjectByType<CustomParamsChangedBroadcast>() == null)
+        {
+            Create<CustomParamsChangedBroadcast>();
+        }
         APIConfig config = Create<APIConfig>();
         config.Hostname = "127.0.0.1";
 
