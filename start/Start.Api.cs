@@ -61,12 +61,12 @@ public static partial class Program
     static partial void StartApi()
     {
         ApiSceneJoin join = new GameObject(nameof(ApiSceneJoin)).AddComponent<ApiSceneJoin>();
-        var existing = new HashSet<Object>(Object.FindObjectsOfType(typeof(MonoBehaviour)));
-
         if (Object.FindFirstObjectByType<CustomParamsChangedBroadcast>() == null)
         {
             Create<CustomParamsChangedBroadcast>();
         }
+        var existing = new HashSet<Object>(Object.FindObjectsOfType(typeof(MonoBehaviour)));
+
         APIConfig config = Create<APIConfig>();
         config.Hostname = "127.0.0.1";
 
