@@ -26,6 +26,11 @@ namespace UnityRawInput
         private static readonly HashSet<RawKey> reportedKeys = new HashSet<RawKey>();
         private static MouseState heldMouse;
 
+        static RawKeyInput()
+        {
+            UnityEngine.EngineHost.Resetting += Reset;
+        }
+
         public static bool Start()
         {
             IsRunning = true;
