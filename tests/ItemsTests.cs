@@ -1,0 +1,57 @@
+using System.IO;
+using Xunit;
+
+[Collection("engine")]
+public class ItemsTests
+{
+    static byte[] Frame(int delayHundredths)
+    {
+        return new byte[] { 0x21, 0xF9, 4, 0, (byte)delayHundredths, 0, 0, 0, 0x2C, 0, 0, 0, 0, 2, 0, 1, 0, 0, 2, 2, 0x44, 0x01, 0 };
+    }
+
+    static void WriteGif(string path, params int[] delays)
+    {
+        using FileStream file = File.Create(path);
+        file.Write(new byte[] { (byte)'G', (byte)'I', (byte)'F', (byte)'8', (byte)'9', (byte)'a', 2, 0, 1, 0, 0x80, 0, 0, 0, 0, 0, 255, 255, 255 });
+        foreach (int delay in delays)
+        {
+            file.Write(Frame(delay));
+        }
+        file.WriteByte(0x3B);
+    }
+
+    [Fact]
+    public void AnimatedGif_FramesFollowTheirDelaysAndTheImageIsCachedByPath()
+    {
+        using TestHost host = TestHost.Boot();
+        string gif = host.PathOf("wave.gif");
+        WriteGif(gif, 10, 30);
+
+        CachedImageNormalOrAnimated image = CachedImageNormalOrAnimated.CreateOrGetCachedFromFilePath(gif);
+
+        Assert.True(image.valid);
+        Assert.True(image.animated);
+        Assert.Equal(2, image.mainSprite.texture.width);
+        Assert.Same(image.mainSprite, image.GetForTime(0.05f));
+        Assert.NotSame(image.mainSprite, image.GetForTime(0.15f));
+        Assert.Same(image.mainSprite, image.GetForTime(0.45f));
+        Assert.Same(image, CachedImageNormalOrAnimated.CreateOrGetCachedFromFilePath(gif));
+        CachedImageNormalOrAnimated.ClearCache();
+    }
+
+    [Fact]
+    public void MissingOrShortDelayImages_MissingIsInvalidAndNotCached_ShortDelayPlaysAtTenFps()
+    {
+        using TestHost host = TestHost.Boot();
+        string missing = host.PathOf("missing.gif");
+        Assert.False(CachedImageNormalOrAnimated.CreateOrGetCachedFromFilePath(missing).valid);
+        Assert.False(CachedImageNormalOrAnimated.HasValidInCache(missing));
+
+        string fast = host.PathOf("fast.gif");
+        WriteGif(fast, 1, 1);
+        CachedImageNormalOrAnimated image = CachedImageNormalOrAnimated.CreateOrGetCachedFromFilePath(fast);
+        Assert.Same(image.mainSprite, image.GetForTime(0.09f));
+        Assert.NotSame(image.mainSprite, image.GetForTime(0.11f));
+        CachedImageNormalOrAnimated.ClearCache();
+    }
+}
