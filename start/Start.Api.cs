@@ -61,6 +61,10 @@ public static partial class Program
     static partial void StartApi()
     {
         ApiSceneJoin join = new GameObject(nameof(ApiSceneJoin)).AddComponent<ApiSceneJoin>();
+        if (Object.FindFirstObjectByType<CustomParamsChangedBroadcast>() == null)
+        {
+            Create<CustomParamsChangedBroadcast>();
+        }
         var existing = new HashSet<Object>(Object.FindObjectsOfType(typeof(MonoBehaviour)));
 
         APIConfig config = Create<APIConfig>();
