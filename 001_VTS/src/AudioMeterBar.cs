@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.AzureSky;
 using UnityEngine.UI;
 
 [RequireComponent(typeof(RawImage))]

@@ -1,14 +1,10 @@
 using System;
 using System.Collections.Generic;
 using AlmostEngine.Screenshot;
-using io.github.ruccho.graphicscapture;
 using Lean.Gui;
 using TMPro;
-using Tobii.XR.Examples;
 using UnityEngine;
 using UnityEngine.UI;
-using VoxelBusters.CoreLibrary.NativePlugins;
-using VoxelBusters.ReplayKit;
 using VoxelBusters.ScreenRecorderKit;
 /// <summary>
 /// Preview window shown after a capture; the shown texture is destroyed on close or retake, so it

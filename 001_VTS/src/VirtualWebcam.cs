@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using InfoWindowNamespace;
+using Klak.Ndi;
 using Lean.Gui;
 using TMPro;
 using UnityEngine;

@@ -1,0 +1,6 @@
+// Stand-in for the ripple image-effect component (RippleEffect); no GPU here.
+using UnityEngine;
+
+public partial class RippleEffect : MonoBehaviour
+{
+}
