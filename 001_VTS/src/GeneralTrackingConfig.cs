@@ -1,3 +1,4 @@
+using VTS;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;

@@ -1,3 +1,4 @@
+using VTS;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,3 +1,4 @@
+using VTS;
 using OpenSee;
 using UnityEngine;
 using TMPro;

@@ -8,7 +8,7 @@ namespace OpenSee
     {
         public bool trackerRunning { get; private set; }
 
-        public bool StartTracker(WebcamTrackingType.TrackerType trackingType, int cameraIndex, int capabilityIndex, int quality, int fps, int width, int height)
+        public bool StartTracker<TTrackerType>(TTrackerType trackingType, int cameraIndex, int capabilityIndex, int quality, int fps, int width, int height)
         {
             Debug.Log("[OpenSeeLauncher] No tracker program is installed; tracking type " + trackingType + " not started.");
             trackerRunning = false;
