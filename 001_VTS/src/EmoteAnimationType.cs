@@ -10,4 +10,5 @@ public enum EmoteAnimationType
     Unknown,
     Normal,
     Animated,
+    Normal_But5thFrameStops,
 }

@@ -81,7 +81,7 @@ public class ExtraEmote
     /// </summary>
     public bool AllowedByUserSettings(FeatureThatUsesTwitchEmotes requestingFeature)
     {
-        if (requestingFeature == FeatureThatUsesTwitchEmotes.EmoteMenu)
+        if (requestingFeature == FeatureThatUsesTwitchEmotes.TwitchEmoteDropper)
         {
             switch (Source)
             {

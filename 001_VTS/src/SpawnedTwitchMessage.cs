@@ -606,7 +606,7 @@ public class SpawnedTwitchMessage : MonoBehaviour
     {
         string username = msg == null ? null : msg.Username;
         string colorStr = msg == null ? null : msg.ColorHex;
-        Color color = TwitchColors.GetColorForMessage(username: username, userColorStr: colorStr);
+        Color color = TwitchColors.GetColorForMessage(username, colorStr);
 
         string colorStrFinal = "#" + ColorUtility.ToHtmlStringRGB(color);
         return colorStrFinal;
@@ -685,7 +685,7 @@ public class SpawnedTwitchMessage : MonoBehaviour
     }
 
     //Returns whether or not it worked
-    public bool DeleteNow(bool instantDelete)
+    public bool DeleteNow(bool instantDelete = false)
     {
         if (this.markedForDeletion)
             return false;

@@ -73,7 +73,7 @@ public class TwitchChannelBadges : SingletonMonoBehaviour<TwitchChannelBadges>
         // when the coroutine ends, so the request and the downloads it starts get that long before
         // another may begin.
         if (userID != null && !StringHelper.IsNullOrEmptyOrWhitespace(userID) &&
-            TwitchOAuthCredentials.OAuthToken != null && !StringHelper.IsNullOrEmptyOrWhitespace(TwitchOAuthCredentials.ClientID) && !StringHelper.IsNullOrEmptyOrWhitespace(TwitchOAuthCredentials.OAuthToken) &&
+            TwitchOAuthCredentials.OAuthToken != null && !StringHelper.IsNullOrEmptyOrWhitespace(TwitchOAuthCredentials.appClientID) && !StringHelper.IsNullOrEmptyOrWhitespace(TwitchOAuthCredentials.OAuthToken) &&
             !badgeRequestActive)
         {
             badgeRequestActive = true;

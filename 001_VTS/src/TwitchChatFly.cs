@@ -363,9 +363,9 @@ public class TwitchChatFly : SingletonMonoBehaviour<TwitchChatFly>, IMultiSelect
           ? L.GetString( "m_status_on" )
           : L.GetString( "m_status_off" );
 
-        var infoType = on ? InfoPushdownType.Question : InfoPushdownType.Large;
+        var infoType = on ? InfoPushdownType.CatWao : InfoPushdownType.CatWoozy;
         InfoPushdown.Instance()
-          .Push( infoType, item + ":  " + onOffString, 3, colorOverride: true );
+          .Push( infoType, item + ":  " + onOffString, 3 );
       }
     }
 
@@ -1585,7 +1585,7 @@ public class TwitchChatFly : SingletonMonoBehaviour<TwitchChatFly>, IMultiSelect
               var infoString = L.GetString( "twitch_hotkey_notification_example" );
               // A sample notification is shown so the streamer sees what the notifications look
               // like.
-              InfoPushdown.Instance().Push( InfoPushdownType.CatWoozy, infoString, 980, colorOverride: true );
+              InfoPushdown.Instance().Push( InfoPushdownType.CatWoozy, infoString, 980 );
             }
           }
 
@@ -2117,11 +2117,11 @@ public class TwitchChatFly : SingletonMonoBehaviour<TwitchChatFly>, IMultiSelect
 
       if ( specialAnimConsideration )
       {
-        // Picks any enum value from Pulsating to Wobbly inclusive, so these special animation
+        // Picks any enum value from TextShake to EmoteShake inclusive, so these special animation
         // types must stay next to each other in the enum.
         var randomSpecialAnim = RandomHelper.RandomIntInclusive( 
-          TwitchMessageAnimationType.Pulsating.IntValueOf(), 
-          TwitchMessageAnimationType.Wobbly.IntValueOf() 
+          TwitchMessageAnimationType.TextShake.IntValueOf(), 
+          TwitchMessageAnimationType.EmoteShake.IntValueOf() 
         );
         outAnimations.Add( (TwitchMessageAnimationType) randomSpecialAnim );
       }

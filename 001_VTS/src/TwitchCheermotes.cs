@@ -87,7 +87,7 @@ public class TwitchCheermotes : SingletonMonoBehaviour<TwitchCheermotes>
     {
         // The user ID and OAuth token are checked for null before the whitespace helper is called.
         // A call made while a request is active is dropped, not queued.
-        if (userID != null && !StringHelper.IsNullOrEmptyOrWhitespace(userID) && TwitchOAuthCredentials.OAuthToken != null && !StringHelper.IsNullOrEmptyOrWhitespace(TwitchKeys.ClientID)
+        if (userID != null && !StringHelper.IsNullOrEmptyOrWhitespace(userID) && TwitchOAuthCredentials.OAuthToken != null && !StringHelper.IsNullOrEmptyOrWhitespace(TwitchOAuthCredentials.appClientID)
             && !StringHelper.IsNullOrEmptyOrWhitespace(TwitchOAuthCredentials.OAuthToken) && !cheermoteRequestActive)
         {
             // The busy flag is cleared by a timer, not when the coroutine finishes. After 6.43 s a

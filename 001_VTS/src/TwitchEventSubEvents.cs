@@ -185,7 +185,7 @@ public class TwitchEventSubEvents
             EventTypes.Add(eventType, eventName);
             EventPayloads.Add(eventType, t);
             Debug.Log(
-                $"{TwitchEventSub.LogPrefix} Added event info for Twitch EventSub event \"{eventType}\" ({eventName})."
+                $"{TwitchEventSub.LOG_TAG} Added event info for Twitch EventSub event \"{eventType}\" ({eventName})."
             );
         }
     }

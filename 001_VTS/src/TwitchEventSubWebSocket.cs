@@ -103,7 +103,7 @@ public class TwitchEventSubWebSocket
         logThread(() =>
         {
             Debug.Log(
-                $"{TwitchEventSub.LogPrefix} Reconnecting at new URL: {reconnectionURL}"
+                $"{TwitchEventSub.LOG_TAG} Reconnecting at new URL: {reconnectionURL}"
             );
         });
         // Cleared first so SetupWebsocketConnectionAtURL does not close the socket just parked in
@@ -118,7 +118,7 @@ public class TwitchEventSubWebSocket
         logThread(() =>
         {
             Debug.Log(
-                $"{TwitchEventSub.LogPrefix} Starting Twitch EventSub WebSocket {(isReconnection ? "re-" : "")}connection."
+                $"{TwitchEventSub.LOG_TAG} Starting Twitch EventSub WebSocket {(isReconnection ? "re-" : "")}connection."
             );
         });
 
@@ -143,7 +143,7 @@ public class TwitchEventSubWebSocket
         if (webSocketSessionID != null && webSocketSessionID.Length > 4)
         {
             Debug.Log(
-                $"{TwitchEventSub.LogPrefix} Stopping WebSocket connection with session ID {TwitchEventSub.HashedSessionShort(webSocketSessionID, true)}."
+                $"{TwitchEventSub.LOG_TAG} Stopping WebSocket connection with session ID {TwitchEventSub.HashedSessionShort(webSocketSessionID, true)}."
             );
         }
 
@@ -151,7 +151,7 @@ public class TwitchEventSubWebSocket
         if (oldSockets > 0)
         {
             Debug.Log(
-                $"{TwitchEventSub.LogPrefix} Additionally, {oldSockets} old connection{StringHelper.Plural(oldSockets)} will be closed."
+                $"{TwitchEventSub.LOG_TAG} Additionally, {oldSockets} old connection{StringHelper.Plural(oldSockets)} will be closed."
             );
         }
 
@@ -182,13 +182,13 @@ public class TwitchEventSubWebSocket
             return;
 
         Debug.LogError(
-            $"{TwitchEventSub.LogPrefix} Twitch EventSub WebSocket error: {e.Message}. Exception: {e.Exception?.Message}"
+            $"{TwitchEventSub.LOG_TAG} Twitch EventSub WebSocket error: {e.Message}. Exception: {e.Exception?.Message}"
         );
     }
 
     private void OnOpen(object sender, EventArgs e)
     {
-        Debug.Log($"{TwitchEventSub.LogPrefix} Twitch EventSub WebSocket connected.");
+        Debug.Log($"{TwitchEventSub.LOG_TAG} Twitch EventSub WebSocket connected.");
     }
 
     private void OnClose(object sender, CloseEventArgs e)
@@ -202,13 +202,13 @@ public class TwitchEventSubWebSocket
         if (e.Code == 1005)
         {
             Debug.Log(
-                $"{TwitchEventSub.LogPrefix} Twitch EventSub WebSocket closed with code {e.Code}. {wasClean}. Reason: Connection closed, regular shutdown."
+                $"{TwitchEventSub.LOG_TAG} Twitch EventSub WebSocket closed with code {e.Code}. {wasClean}. Reason: Connection closed, regular shutdown."
             );
         }
         else
         {
             Debug.Log(
-                $"{TwitchEventSub.LogPrefix} Twitch EventSub WebSocket closed with code {e.Code}. {wasClean}. Reason: {e.Reason}"
+                $"{TwitchEventSub.LOG_TAG} Twitch EventSub WebSocket closed with code {e.Code}. {wasClean}. Reason: {e.Reason}"
             );
         }
     }
@@ -305,7 +305,7 @@ public class TwitchEventSubWebSocket
             logThread(() =>
             {
                 Debug.Log(
-                    $"{TwitchEventSub.LogPrefix} Received welcome message via Twitch EventSub WebSocket. " +
+                    $"{TwitchEventSub.LOG_TAG} Received welcome message via Twitch EventSub WebSocket. " +
                         $"Keepalive is {keepaliveSeconds} seconds. Extracting session ID..."
                 );
 
@@ -317,10 +317,10 @@ public class TwitchEventSubWebSocket
                 }
 
                 Debug.Log(
-                    $"{TwitchEventSub.LogPrefix} WebSocket session ID: {TwitchEventSub.HashedSessionShort(webSocketSessionID, true)}"
+                    $"{TwitchEventSub.LOG_TAG} WebSocket session ID: {TwitchEventSub.HashedSessionShort(webSocketSessionID, true)}"
                 );
                 Debug.Log(
-                    $"{TwitchEventSub.LogPrefix} This session ID will be used to subscribe to new event notifications."
+                    $"{TwitchEventSub.LOG_TAG} This session ID will be used to subscribe to new event notifications."
                 );
             });
 
@@ -349,7 +349,7 @@ public class TwitchEventSubWebSocket
             logThread(() =>
             {
                 Debug.Log(
-                    $"{TwitchEventSub.LogPrefix} Received session reconnect message. Old WebSocket stays open until Twitch closes it. Will now attempt to reconnect to {reconnectURL}"
+                    $"{TwitchEventSub.LOG_TAG} Received session reconnect message. Old WebSocket stays open until Twitch closes it. Will now attempt to reconnect to {reconnectURL}"
                 );
             });
 
@@ -369,7 +369,7 @@ public class TwitchEventSubWebSocket
             logThread(() =>
             {
                 Debug.Log(
-                    $"{TwitchEventSub.LogPrefix} Received revocation message via WebSocket. Ignoring."
+                    $"{TwitchEventSub.LOG_TAG} Received revocation message via WebSocket. Ignoring."
                 );
             });
         }
@@ -428,7 +428,7 @@ public class TwitchEventSubWebSocket
                         : "Payload structure definition not found for this type"
                 );
                 Debug.LogError(
-                    $"{TwitchEventSub.LogPrefix} Received message of type \"{eventType}\" but failed to deserialize. Reason: {errorReason}."
+                    $"{TwitchEventSub.LOG_TAG} Received message of type \"{eventType}\" but failed to deserialize. Reason: {errorReason}."
                 );
             });
             return;

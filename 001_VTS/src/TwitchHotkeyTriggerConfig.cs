@@ -1006,7 +1006,7 @@ public class TwitchHotkeyTriggerConfig : SingletonMonoBehaviour<TwitchHotkeyTrig
         }
         else
         {
-            if (buttonInteraction == MultiSelectionItemGenericButtonInteractionType.PressedMain)
+            if (buttonInteraction == MultiSelectionItemGenericButtonInteractionType.PressedButton)
             {
                 // Redeems can only be listed while the app is fully connected to Twitch. Otherwise
                 // the user is asked whether to go log in.
@@ -1177,7 +1177,7 @@ public class TwitchHotkeyTriggerConfig : SingletonMonoBehaviour<TwitchHotkeyTrig
         }
         else
         {
-            if (buttonInteraction == MultiSelectionItemGenericButtonInteractionType.PressedMain)
+            if (buttonInteraction == MultiSelectionItemGenericButtonInteractionType.PressedButton)
             {
                 // The label passed to the filter window uses only the first 4 characters of the
                 // hotkey ID.
@@ -1379,7 +1379,7 @@ public class TwitchHotkeyTriggerConfig : SingletonMonoBehaviour<TwitchHotkeyTrig
         }
         else
         {
-            if (buttonInteraction == MultiSelectionItemGenericButtonInteractionType.PressedMain)
+            if (buttonInteraction == MultiSelectionItemGenericButtonInteractionType.PressedButton)
             {
                 if (twitchInteraction.GetState() != TwitchConnectionState.BothConnected)
                 {
@@ -1443,7 +1443,7 @@ public class TwitchHotkeyTriggerConfig : SingletonMonoBehaviour<TwitchHotkeyTrig
         if (obj == YesNoResult.Yes)
         {
             multiSelectionWindow.CancelFast(0.5f);
-            SingletonMonoBehaviour<AutoConfigNavigator>.Instance().NavigateTo(AutoConfigNavigator.ConfigTabToSwitchTo.General, TwitchConnectionUI);
+            SingletonMonoBehaviour<AutoConfigNavigator>.Instance().NavigateTo(AutoConfigNavigator.ConfigTabToSwitchTo.General, TwitchConnectionUI, true, AutoConfigNavigator.ShakeCount.Once);
         }
     }
 
@@ -1717,7 +1717,7 @@ public class TwitchHotkeyTriggerConfig : SingletonMonoBehaviour<TwitchHotkeyTrig
         {
             var first = StringHelper.EmphasisNonBold(L.GetString("twitch_ft_hotkeys_sel_1"));
             var stateStr = on ? L.GetString("m_status_on") : L.GetString("m_status_off");
-            var infoType = on ? InfoPushdownType.CatWaoz : InfoPushdownType.CatWoozy;
+            var infoType = on ? InfoPushdownType.CatWao : InfoPushdownType.CatWoozy;
             SingletonMonoBehaviour<InfoPushdown>.Instance().Push(infoType, first + ":  " + stateStr, 3);
         }
         if (globalTwitchTriggerConfigRequest != null && onOffItem_Global != null && onOffItem_Global.UIEntryItem != null && onOffItem_Global.UIEntryItem.OnOffToggle != null)
@@ -1790,7 +1790,7 @@ public class TwitchHotkeyTriggerConfig : SingletonMonoBehaviour<TwitchHotkeyTrig
         }
         if (sceneItem.ItemInfo.AssetType == ItemAssetType.Live2D)
         {
-            if (sceneItemAction == ItemController.ItemAction.Loaded || sceneItemAction == ItemController.ItemAction.Removed)
+            if (sceneItemAction == ItemController.ItemAction.Added || sceneItemAction == ItemController.ItemAction.Removed)
             {
                 modelLoadedOrHotkeyUpdated_RecreateHotkeyList();
             }
@@ -2402,8 +2402,7 @@ public class TwitchHotkeyTriggerConfig : SingletonMonoBehaviour<TwitchHotkeyTrig
             Invoke("modelLoadCancelingPaused", 0.4f);
         }
 
-        // The result is discarded, so execution is not awaited and runs on its own.
-        _ = hotkeyManager.ExecuteHotkey(hotkeyToTrigger, null, hotkeyModelToTriggerHotkeyOn);
+        hotkeyManager.ExecuteHotkey(hotkeyToTrigger, null, hotkeyModelToTriggerHotkeyOn);
 
         bool hasActiveReset = twitchTriggeredHotkey.Triggers.ResetActive;
         bool actuallyReset = hasActiveReset && hotkeyTypeCanBeReset(twitchTriggeredHotkey);
@@ -2684,7 +2683,7 @@ public class TwitchHotkeyTriggerConfig : SingletonMonoBehaviour<TwitchHotkeyTrig
                 // Items are only deactivated if some are still loaded.
                 if (loadedItemsWithItemScene > 0)
                 {
-                    ItemManager.DeactivateAllItemsWithScene(itemSceneName);
+                    ItemManager.DeactivateAllItemsWithScene(itemSceneName, false);
                 }
                 break;
 
@@ -2705,7 +2704,7 @@ public class TwitchHotkeyTriggerConfig : SingletonMonoBehaviour<TwitchHotkeyTrig
                 }
                 else
                 {
-                    SingletonMonoBehaviour<PostProcessingUICard>.Instance().LoadPresetWithName(presetToLoad);
+                    SingletonMonoBehaviour<PostProcessingUICard>.Instance().LoadPresetWithName(presetToLoad, false);
                 }
                 break;
 
@@ -2872,7 +2871,7 @@ public class TwitchHotkeyTriggerConfig : SingletonMonoBehaviour<TwitchHotkeyTrig
         loadModelAfterCooldown.ModelToResetToModelID = vtsModelData.model.ModelJSON.ModelID;
         var modelName = vtsModelData.modelJson.Name == null || StringHelper.IsNullOrEmptyOrWhitespace(vtsModelData.modelJson.Name) ? null : vtsModelData.modelJson.Name.Trim();
         loadModelAfterCooldown.ModelToResetToName = modelName;
-        loadModelAfterCooldown.ModelLoadType = twitchTriggeredHotkey.Hotkey.LoadModelSettings.LoadAtCurrentPosition ? ModelLoadPositionType.SameAsExistingModel : ModelLoadPositionType.UseSavedPosition;
+        loadModelAfterCooldown.ModelLoadType = twitchTriggeredHotkey.Hotkey.LoadModelSettings.LoadAtCurrentPosition ? ModelLoadPositionType.LoadAtPositionOfCurrentlyLoadedModel : ModelLoadPositionType.LoadAtPreviousPositionForThisModel;
 
         float totalSeconds = twitchTriggeredHotkey.Triggers.CooldownSeconds;
         loadModelAfterCooldown.ModelResetTimeElapsed = 0f;

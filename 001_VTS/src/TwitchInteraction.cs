@@ -4,6 +4,7 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using Lean.Gui;
+using InfoWindowNamespace;
 using UnityEngine;
 using TwitchLib.Client;
 using TwitchLib.Client.Events;
@@ -227,7 +228,7 @@ public class TwitchInteraction : MonoBehaviour
 			return;
 		}
 
-		SingletonMonoBehaviour<ExtraEmoteChecker>.Instance().InitializeForTwitchID(TwitchOAuthCredentials.userID, addSubscriberEmotes: true, checkBroadcasterType: true, checkIsSubscriber: true);
+		SingletonMonoBehaviour<ExtraEmoteChecker>.Instance().InitializeForTwitchID(TwitchOAuthCredentials.userID, true, true, true);
 		Debug.Log($"{LOG_TAG} Token is valid and ready to be used. Connecting to Twitch APIs for user \"{TwitchOAuthCredentials.userName}\" with ID {TwitchOAuthCredentials.userID}.");
 		setState(TwitchConnectionState.Connecting);
 

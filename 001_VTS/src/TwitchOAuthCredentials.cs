@@ -11,6 +11,7 @@ public static class TwitchOAuthCredentials
     public const int redirectPort = 9696; // This should match the Twitch console configuration
     public const string redirectURL = "http://localhost:9696/"; // This should match the Twitch console configuration
     public const string validationURL = "https://id.twitch.tv/oauth2/validate";
+    public static string VALIDATE_URL = validationURL;
     public const string responseType = "token";
 
     // We get a client-id and client-secret from the Twitch app developer console when registering this application.

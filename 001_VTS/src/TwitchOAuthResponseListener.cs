@@ -36,8 +36,8 @@ public class TwitchOAuthResponseListener : MonoBehaviour
         TwitchOAuthResponseListener.stateChallengeLocal = TwitchOAuthCredentials.GetStateForRequest();
 
         string verificationURL = "https://id.twitch.tv/oauth2/authorize?response_type=token" +
-                                 "&client_id=" + TwitchOAuthCredentials.GetClientID() +
-                                 "&redirect_uri=" + TwitchOAuthCredentials.GetRedirectURL() +
+                                 "&client_id=" + TwitchOAuthCredentials.appClientID +
+                                 "&redirect_uri=" + TwitchOAuthCredentials.GetRedirectURL(true) +
                                  "&state=" + TwitchOAuthResponseListener.stateChallengeLocal +
                                  "&force_verify=" + TwitchOAuthCredentials.GetForceVerify() +
                                  "&scope=" + TwitchOAuthCredentials.GetScopeURLString();
@@ -69,7 +69,7 @@ public class TwitchOAuthResponseListener : MonoBehaviour
 
     private async Task<TwitchOAuthResponse> runOAuthResponseListenerForRedirectResponseURL(string url)
     {
-        Debug.Log(string.Format("{0} Starting local OAuth redirect webserver on port {1}.", Logs.twitchInteractionLog, TwitchOAuthCredentials.GetRedirectPort()));
+        Debug.Log(string.Format("{0} Starting local OAuth redirect webserver on port {1}.", Logs.twitchInteractionLog, TwitchOAuthCredentials.redirectPort));
 
         // close old listener if there was one that hasn't closed properly last time
         if (this.listener != null && runListener)

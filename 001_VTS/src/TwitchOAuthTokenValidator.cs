@@ -30,7 +30,7 @@ public static class TwitchOAuthTokenValidator
         request.Accept = "application/vnd.twitchtv.v5+json";
 
         request.Headers["Authorization"] = "OAuth " + oauthToken;
-        request.Headers["Client-ID"] = TwitchOAuthCredentials.GetClientID();
+        request.Headers["Client-ID"] = TwitchOAuthCredentials.appClientID;
 
         try
         {

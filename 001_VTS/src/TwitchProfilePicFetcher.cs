@@ -44,7 +44,7 @@ public class TwitchProfilePicFetcher : SingletonMonoBehaviour<TwitchProfilePicFe
         // A new client is built for each fetch, so it always carries the current client ID and
         // token.
         this.twitchAPI = new TwitchLib.Unity.Api();
-        this.twitchAPI.Settings.ClientId = TwitchOAuthCredentials.GetClientID();
+        this.twitchAPI.Settings.ClientId = TwitchOAuthCredentials.appClientID;
         this.twitchAPI.Settings.AccessToken = TwitchOAuthCredentials.OAuthToken;
 
         Debug.Log(Logs.twitchInteractionLog + " Getting user profile pic for user \"" + TwitchOAuthCredentials.userName + "\" (Twitch ID: " + TwitchOAuthCredentials.userID + ")");

@@ -242,7 +242,7 @@ public class TwitchRedeemController : SingletonMonoBehaviour<TwitchRedeemControl
             // channels without having to parse it.
             if (length <= 22 || !result.Contains("is_user_input_required"))
             {
-                Debug.Log($"{TwitchInteraction.LOG_TAG_INTER} User has no redeems: request response length was {length} character{length.Plural()}.");
+                Debug.Log($"{TwitchInteraction.LOG_TAG} User has no redeems: request response length was {length} character{length.Plural()}.");
                 pullingRedeems = false;
                 yield break;
             }
@@ -252,7 +252,7 @@ public class TwitchRedeemController : SingletonMonoBehaviour<TwitchRedeemControl
             catch { twitchInfo = null; }
             if (twitchInfo == null || twitchInfo.Data == null || twitchInfo.Data.Length == 0)
             {
-                Debug.Log($"{TwitchInteraction.LOG_TAG_INTER} User has no redeems: no redeems in deserialized JSON.");
+                Debug.Log($"{TwitchInteraction.LOG_TAG} User has no redeems: no redeems in deserialized JSON.");
                 pullingRedeems = false;
                 yield break;
             }

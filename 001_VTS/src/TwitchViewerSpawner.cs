@@ -56,7 +56,7 @@ public class TwitchViewerSpawner : SingletonMonoBehaviour<TwitchViewerSpawner>
             L.GetString("twitch_ft_emote_dropper_sel_2");
 
 
-        MultiSelectionRequestItemBuilder builder;
+        MultiSelectionItemData builder;
 
 
         // The on/off entry starts from this local flag, so it always opens switched off.
