@@ -433,7 +433,7 @@ public class DiscordReactiveController : SingletonMonoBehaviour<DiscordReactiveC
 		{
 			// Removal runs before creation so freed space or cooldown is settled before new items
 			// spawn.
-			discordReactiveWebItem.RemoveItem(payDebt: true, payCooldown: true, registerUndo: false, congratulateOnFullRemove: false);
+			discordReactiveWebItem.RemoveItem();
 		}
 		foreach (var discordReactiveWebItemMetadata in discordReactiveWebItemsMetadataNeededToBeCreated)
 		{
