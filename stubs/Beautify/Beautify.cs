@@ -6,5 +6,20 @@ namespace BeautifyEffect
 {
     public partial class Beautify : MonoBehaviour
     {
+        public bool bloom;
+        public bool bloomUltra;
+        public int bloomUltraResolution;
+        public float bloomThreshold;
+        public float bloomIntensity;
+        public Color bloomTint;
+        public bool anamorphicFlares;
+        public bool anamorphicFlaresUltra;
+        public int anamorphicFlaresUltraResolution;
+        public float anamorphicFlaresThreshold;
+        public float anamorphicFlaresIntensity;
+        public float anamorphicFlaresAntiflickerMaxOutput;
+        public Color anamorphicFlaresTint;
+        public bool anamorphicFlaresVertical;
+        public int pixelateAmount;
     }
 }

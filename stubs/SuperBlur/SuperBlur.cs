@@ -6,6 +6,9 @@ namespace SuperBlur
 {
     public partial class SuperBlurBase : MonoBehaviour
     {
+        public float mix;
+        public float interpolation;
+        public float brightness;
     }
 
     public partial class SuperBlur : SuperBlurBase
@@ -14,6 +17,21 @@ namespace SuperBlur
 
     public partial class SuperBlurCustom : SuperBlurBase
     {
+        private readonly System.Collections.Generic.Dictionary<string, float> materialFloats = new System.Collections.Generic.Dictionary<string, float>();
+
+        public void InitBlur()
+        {
+        }
+
+        public void SetMaterialFloat(string name, float value)
+        {
+            materialFloats[name] = value;
+        }
+
+        public void BlurThisSourceToDestination(Texture source, RenderTexture destination)
+        {
+            Graphics.Blit(source, destination);
+        }
     }
 
     public partial class SuperBlurSecondary : SuperBlurBase

@@ -3,4 +3,12 @@ using UnityEngine;
 
 public partial class UnityCapture : MonoBehaviour
 {
+    public enum EMirrorMode
+    {
+        Disabled = 0,
+        None = 0,
+        FlipHorizontal = 1
+    }
+
+    public EMirrorMode MirrorMode;
 }

@@ -4,8 +4,20 @@ using UnityEngine;
 
 public partial class postVHSPro : MonoBehaviour
 {
+    public float fisheyeBend, cutoffX, cutoffY, cutoffFadeX, cutoffFadeY;
+    public bool vignetteOn;
+    public float vignetteAmount, vignetteSpeed, bleedAmount;
+    public bool filmgrainOn, signalNoiseOn, lineNoiseOn, tapeNoiseOn;
+    public float filmGrainAmount, noiseQuantizeX, signalNoiseAmount, signalNoisePower;
+    public float lineNoiseSpeed, lineNoiseAmount, tapeNoiseSpeed, tapeNoiseAmount, tapeNoiseTH;
+    public bool twitchHOn, twitchVOn, jitterHOn, signalTweakOn, feedbackOn;
+    public float twitchHFreq, twitchVFreq, jitterHAmount, gammaCorection;
+    public float signalAdjustY, signalAdjustI, signalAdjustQ, signalShiftY, signalShiftI, signalShiftQ;
+    public float feedbackThresh, feedbackAmount, feedbackFade;
+    public Color feedbackColor;
 }
 
 public partial class AlphaFadeMaterialVHSPro : MonoBehaviour
 {
+    public float FadeValue;
 }

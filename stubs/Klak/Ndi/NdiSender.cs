@@ -6,6 +6,9 @@ namespace Klak.Ndi
 {
     public partial class NdiSender : MonoBehaviour
     {
+        public string ndiName;
+
+        public Texture sourceTexture;
     }
 }
 
@@ -13,5 +16,12 @@ namespace Klak.Ndi.Old
 {
     public partial class NdiSender : MonoBehaviour
     {
+        public string ndiName;
+
+        public bool useManualSize;
+
+        public int targetWidth;
+
+        public int targetHeight;
     }
 }
