@@ -264,7 +264,7 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 			.SetColorUpdatedCallback(highlightColorUpdated)
 			.SetFirstLine(L.GetString("artm_grp_highlight_color_a"))
 			.SetSecondLine(L.GetString("artm_grp_highlight_color_b"))
-			.SetColorIncludeAlpha(include: true)
+			.SetColorIncludeAlpha(true)
 			.SetInitialColor(highlightColor)
 			.SetCurrentColor(highlightColor)
 			.SetDefaultColor(DEFAULT_HIGHLIGHT_COLOR);
@@ -273,7 +273,7 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 			.SetColorUpdatedCallback(unhighlightColorUpdated)
 			.SetFirstLine(L.GetString("artm_grp_unhighlight_color_a"))
 			.SetSecondLine(L.GetString("artm_grp_unhighlight_color_b"))
-			.SetColorIncludeAlpha(include: true)
+			.SetColorIncludeAlpha(true)
 			.SetInitialColor(unhighlightColor)
 			.SetCurrentColor(unhighlightColor)
 			.SetDefaultColor(DEFAULT_UNHIGHLIGHT_COLOR);
@@ -286,7 +286,7 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 			.SetInitialText(string.Empty)
 			.SetCurrentText(string.Empty)
 			.SetDefaultText(string.Empty)
-			.SetDoNotResetWhenResetButtonClicked(doNotReset: true)
+			.SetDoNotResetWhenResetButtonClicked(true)
 			.SetTextChangedCallback(textChanged_AddByID)
 			.SetResetButtonCallback(buttonClicked_AddByID);
 		uiItem_RemoveByID = multiSelectionWindowRequest.AddNewItemWithIDFromBuilder().SetRequestType(MultiSelectionRequestUIEntryType.TextRegular).SetInfoType(MultiSelectionRequestUIInfoType.None)
@@ -296,7 +296,7 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 			.SetInitialText(string.Empty)
 			.SetCurrentText(string.Empty)
 			.SetDefaultText(string.Empty)
-			.SetDoNotResetWhenResetButtonClicked(doNotReset: true)
+			.SetDoNotResetWhenResetButtonClicked(true)
 			.SetTextChangedCallback(textChanged_RemoveByID)
 			.SetResetButtonCallback(buttonClicked_RemoveByID);
 		multiSelectionWindowRequest.AddNewItemWithIDFromBuilder().SectionDivider_______________________________________________________________________________________("Add or remove by UserData").SetRequestType(MultiSelectionRequestUIEntryType.SectionTitleSpecial)
@@ -310,7 +310,7 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 			.SetInitialText(string.Empty)
 			.SetCurrentText(string.Empty)
 			.SetDefaultText(string.Empty)
-			.SetDoNotResetWhenResetButtonClicked(doNotReset: true)
+			.SetDoNotResetWhenResetButtonClicked(true)
 			.SetTextChangedCallback(textChanged_AddByUserData)
 			.SetResetButtonCallback(delegate
 			{
@@ -324,7 +324,7 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 			.SetInitialText(string.Empty)
 			.SetCurrentText(string.Empty)
 			.SetDefaultText(string.Empty)
-			.SetDoNotResetWhenResetButtonClicked(doNotReset: true)
+			.SetDoNotResetWhenResetButtonClicked(true)
 			.SetTextChangedCallback(textChanged_RemoveByUserData)
 			.SetResetButtonCallback(delegate
 			{
@@ -333,7 +333,7 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 		multiSelectionWindowRequest.AddNewItemWithIDFromBuilder().SectionDivider_______________________________________________________________________________________("Layer Sorting").SetRequestType(MultiSelectionRequestUIEntryType.SectionTitleSpecial)
 			.SetFirstLine(L.GetString("artm_grp_section_sort"));
 		multiSelectionWindowRequest.AddNewItemWithIDFromBuilder().SetRequestType(MultiSelectionRequestUIEntryType.GenericButton).SetInfoType(MultiSelectionRequestUIInfoType.None)
-			.SetHideResetButtonForGenericButton(hide: true)
+			.SetHideResetButtonForGenericButton(true)
 			.SetGenericButtonText(L.GetString("general_sort_m") + "  " + L.GetString("artm_grp_sort_m_order"))
 			.SetFirstLine(L.GetString("artm_grp_sort_by_order"))
 			.SetSecondLine(string.Empty)
@@ -342,7 +342,7 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 				sortListButtonClicked(ArtMeshSortType.ByArtMeshOrder, clickType);
 			});
 		multiSelectionWindowRequest.AddNewItemWithIDFromBuilder().SetRequestType(MultiSelectionRequestUIEntryType.GenericButton).SetInfoType(MultiSelectionRequestUIInfoType.None)
-			.SetHideResetButtonForGenericButton(hide: true)
+			.SetHideResetButtonForGenericButton(true)
 			.SetGenericButtonText(L.GetString("general_sort_m") + "  " + L.GetString("artm_grp_sort_m_id"))
 			.SetFirstLine(L.GetString("artm_grp_sort_by_id"))
 			.SetSecondLine(string.Empty)
@@ -362,7 +362,7 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 		string titleString = getMeshListTitleString();
 		string bottomStringWhenHidden = null;
 		string requestSpecialInfo = null;
-		artMeshList.OpenListForModel(vtsModel, "ArtMeshGroupSetup_ArtMeshSelectionRequest", showNeverHiddenCellSelector: true, showNeverHiddenCellFunction: false, showRedToggle: false, showShowAllToggle: false, showSelectionToggles: true, -1, showAnyState: false, artMeshListFilterChanged, titleString, bottomStringWhenHidden, requestSpecialInfo, helpClickedInArtMeshList, selected, null, null, null, allStateSelectableWithNeverHidden: false, sliderText, infoBarText, null, null, null, size, simpleTextItems);
+		artMeshList.OpenListForModel(vtsModel, "ArtMeshGroupSetup_ArtMeshSelectionRequest", true, false, false, false, true, -1, false, artMeshListFilterChanged, titleString, bottomStringWhenHidden, requestSpecialInfo, helpClickedInArtMeshList, selected, null, null, null, false, sliderText, infoBarText, null, null, null, size, simpleTextItems);
 		InfoWindowNamespace.InfoWindow.Instance().ShowInfo(L.GetString("artm_grp_click_model_info"), "https://github.com/CalleLin/VTubeStudio/wiki/ArtMesh-Groups", true);
 		filterChangedUpdateUI();
 	}
@@ -514,7 +514,7 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 		}
 		else
 		{
-			ModelJSON modelJSON = vtsModelToGenerateGroupIDFor.ModelJSON;
+			ModelDefinitionJSON modelJSON = vtsModelToGenerateGroupIDFor.ModelJSON;
 			if (modelJSON == null)
 			{
 				groups = null;
@@ -660,13 +660,13 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 		{
 			return;
 		}
-		List<CubismDrawable> list = vtsModel.RaycastAtMousePosition();
+		List<CubismDrawable> list = vtsModel.RaycastAtMousePosition(false);
 		// A click that hits nothing leaves the list filter unchanged.
 		if (list.Count > 0)
 		{
 			// The search bar input is hidden and labelled as a click filter.
 			// artMeshListFilterChanged shows it again when text filtering resumes.
-			artMeshList.GetSearchBar().SetInputHidden(inputHidden: true);
+			artMeshList.GetSearchBar().SetInputHidden(true);
 			artMeshList.GetSearchBar().SetInputHiddenText(L.GetString("artm_grp_from_click"));
 			artMeshList.FilterArtMeshes(list.Select((CubismDrawable artMesh) => artMesh.Id).ToList());
 			filterChangedUpdateUI();
@@ -859,7 +859,7 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 		{
 			list.Sort();
 		}
-		artMeshList.GetSearchBar().SetInputHidden(inputHidden: false);
+		artMeshList.GetSearchBar().SetInputHidden(false);
 		artMeshList.FilterArtMeshes(list);
 		filterChangedUpdateUI();
 	}
@@ -1126,7 +1126,7 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 		}
 		else
 		{
-			ModelJSON modelJSON = vtsModelToGetGroupCountFor.ModelJSON;
+			ModelDefinitionJSON modelJSON = vtsModelToGetGroupCountFor.ModelJSON;
 			if (modelJSON == null)
 			{
 				obj = null;

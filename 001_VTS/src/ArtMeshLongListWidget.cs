@@ -145,7 +145,7 @@ public class ArtMeshLongListWidget : SingletonMonoBehaviour<ArtMeshLongListWidge
         Tuple<string, string> sliderMinMaxTextOverride,
         Vector2? initialPositionOverride,
         List<string> multiSelectActiveItems,
-        bool updateSecondLineWithNonCachedOrder)
+        bool updateSecondLineWithNonCachedOrder = false)
     {
         if (!Application.isPlaying)
         {
@@ -408,6 +408,12 @@ public class ArtMeshLongListWidget : SingletonMonoBehaviour<ArtMeshLongListWidge
     public SearchBarReuse GetSearchBar()
     {
         return mainScript?.GetSearchBar();
+    }
+
+    public void FilterArtMeshes(List<string> artMeshIDsToShow)
+    {
+        allListData_Filtered = allListData.Where(x => artMeshIDsToShow.Contains(x.Key)).Select(x => x.Value).ToList();
+        mainScript?.UpdateActiveData(allListData_Filtered);
     }
 
     public int GetNumberOfShownArtMeshes()

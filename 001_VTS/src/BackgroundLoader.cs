@@ -188,7 +188,7 @@ public class BackgroundLoader : MonoBehaviour
 			description,
 			entries,
 			ItemSelectionWindow.ItemSelectionWindowType.TYPE_SELECTION,
-			stackLast: true,
+			true,
 			true,
 			null,
 			null

@@ -76,7 +76,7 @@ public abstract class BaseConfigItem
       return this;
     }
 
-    public BaseConfigItem SetIsActiveStateConfig(bool isActiveStateConfig){
+    public BaseConfigItem SetIsActiveStateConfig(bool isActiveStateConfig = true){
       this.IsActiveStateConfig = isActiveStateConfig;
       return this;
     }

@@ -20,7 +20,7 @@ public class Effect_Grain : EffectControllerMonoBehaviour, IConfigurableEntity
     {
         // Registers under the "grain" key with the same string for the list entry and the
         // explanation. The item keys added below identify each setting inside this list.
-        Config = (new ConfigItemList(subscribed: true, this, "grain")
+        Config = (new ConfigItemList(true, this, "grain")
             .SetListEntryLine(L.GetString("eff_grain_a"))
             .SetExplanationLine(L.GetString("eff_grain_a")));
 

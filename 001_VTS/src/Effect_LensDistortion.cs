@@ -26,7 +26,7 @@ public class Effect_LensDistortion : EffectControllerMonoBehaviour, IConfigurabl
     public ConfigItemList InitAndGetConfig()
     {
         // The help line is a shared reminder string. List entry and explanation use the same key.
-        Config = (new ConfigItemList(subscribed: true, this, "lens_distortion")
+        Config = (new ConfigItemList(true, this, "lens_distortion")
             .SetHelpLine(L.GetString("reminder_pin_e_wrong"))
             .SetListEntryLine(L.GetString("eff_lens_dist_a")).SetExplanationLine(L.GetString("eff_lens_dist_a")));
 

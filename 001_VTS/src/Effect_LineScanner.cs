@@ -27,7 +27,7 @@ public class Effect_LineScanner : EffectControllerMonoBehaviour, IConfigurableEn
     {
         // Configures the line scanner. Direction, step and color are ints and colors, not faded
         // floats.
-        Config = (new ConfigItemList(subscribed: true, this, "line_scanner")
+        Config = (new ConfigItemList(true, this, "line_scanner")
             .SetListEntryLine(L.GetString("eff_line_scanner_a"))
             .SetExplanationLine(L.GetString("eff_line_scanner_a")));
 

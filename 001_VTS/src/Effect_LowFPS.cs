@@ -34,7 +34,7 @@ public class Effect_LowFPS : EffectControllerMonoBehaviour, IConfigurableEntity
     //--Datastructure control
     public ConfigItemList InitAndGetConfig()
     {
-        Config = (new ConfigItemList(subscribed: true, this, "lowfps")
+        Config = (new ConfigItemList(true, this, "lowfps")
             .SetListEntryLine(L.GetString("eff_lowfps_a"))
             .SetExplanationLine(L.GetString("eff_lowfps_a")));
 

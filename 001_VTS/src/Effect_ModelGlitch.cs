@@ -22,7 +22,7 @@ public class Effect_ModelGlitch : EffectControllerMonoBehaviour, IConfigurableEn
     {
         // Marked restricted, with a separate explanation and help line. The list entry adds an
         // experimental suffix.
-        Config = (new ConfigItemList(subscribed: true, this, MODEL_GLITCH_EFFECTS_ID)
+        Config = (new ConfigItemList(true, this, MODEL_GLITCH_EFFECTS_ID)
             .SetListEntryLine(L.GetString("eff_model_glitch_a")+" - "+ L.GetString("experimental_f_n")) //Actual line in list item menu
             .SetExplanationLine(L.GetString("eff_model_glitch_b")) //Line in the callout under the title.
             .SetHelpLine(L.GetString("eff_model_glitch_c") + "\n\n" + L.GetString("reminder_pin_e_wrong")) //Line in the "?" "Help" which should be used for trickier explanations, like in this effect.

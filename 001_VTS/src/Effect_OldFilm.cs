@@ -21,7 +21,7 @@ public class Effect_OldFilm : EffectControllerMonoBehaviour, IConfigurableEntity
     {
         // Configures the old-film look. All values except strength go to the controller
         // unweighted.
-        Config = (new ConfigItemList(subscribed: true, this, "old_film")
+        Config = (new ConfigItemList(true, this, "old_film")
             .SetListEntryLine(L.GetString("eff_old_film_a"))
             .SetExplanationLine(L.GetString("eff_old_film_a")));
 

@@ -19,7 +19,7 @@ public class Effect_Outline : EffectControllerMonoBehaviour, IConfigurableEntity
     public ConfigItemList InitAndGetConfig()
     {
         // Configures sharpen and edge recolor, which are both scaled by the one strength.
-        Config = (new ConfigItemList(subscribed: true, this, "outline")
+        Config = (new ConfigItemList(true, this, "outline")
             .SetListEntryLine(L.GetString("eff_outline_a"))
             .SetExplanationLine(L.GetString("eff_outline_a")));
 

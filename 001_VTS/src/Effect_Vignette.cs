@@ -30,7 +30,7 @@ public class Effect_Vignette : EffectControllerMonoBehaviour, IConfigurableEntit
 
 	public ConfigItemList InitAndGetConfig()
 	{
-		Config = new ConfigItemList(readyToSave: true, this, "vignette").SetListEntryLine(L.GetString("eff_vignette_a")).SetExplanationLine(L.GetString("eff_vignette_a"));
+		Config = new ConfigItemList(true, this, "vignette").SetListEntryLine(L.GetString("eff_vignette_a")).SetExplanationLine(L.GetString("eff_vignette_a"));
 		// This is the active-state item, so GetActive reports its target rather than the faded
 		// value.
 		Config_Active = Config.AddItem(BaseConfigItem_Float.Create("strength").SetMin(0f).SetMax(1f)
@@ -51,7 +51,7 @@ public class Effect_Vignette : EffectControllerMonoBehaviour, IConfigurableEntit
 		Config_Vignette_Roundness = Config.AddItem(BaseConfigItem_Float.Create("roundness").SetMin(0f).SetMax(1f)
 			.SetDefault(1f)
 			.SetFirstLine(L.GetString("f_roundness")));
-		Config_Vignette_Circle = Config.AddItem(BaseConfigItem_Bool.Create("circular").SetDefault(defaultValue: false).SetFirstLine(L.GetString("f_m_same_sides")));
+		Config_Vignette_Circle = Config.AddItem(BaseConfigItem_Bool.Create("circular").SetDefault(false).SetFirstLine(L.GetString("f_m_same_sides")));
 		return Config;
 	}
 

@@ -38,7 +38,7 @@ public class Effect_WaveDistortion : EffectControllerMonoBehaviour, IConfigurabl
 
 	public ConfigItemList InitAndGetConfig()
 	{
-		Config = new ConfigItemList(readyToSave: true, this, "wave_distortion").SetHelpLine(L.GetString("reminder_pin_e_wrong")).SetListEntryLine(L.GetString("eff_wave_dist_a"))
+		Config = new ConfigItemList(true, this, "wave_distortion").SetHelpLine(L.GetString("reminder_pin_e_wrong")).SetListEntryLine(L.GetString("eff_wave_dist_a"))
 			.SetExplanationLine(L.GetString("eff_wave_dist_a"));
 		Active = Config.AddItem(BaseConfigItem_Float.Create("strength").SetMin(0f).SetMax(1f)
 			.SetDefault(0f)

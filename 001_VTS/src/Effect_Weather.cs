@@ -16,7 +16,7 @@ public class Effect_Weather : EffectControllerMonoBehaviour, IConfigurableEntity
 
 	public ConfigItemList InitAndGetConfig()
 	{
-		Config = new ConfigItemList(readyToSave: true, this, "weather_effects").SetListEntryLine(L.GetString("effect_weather_a")).SetExplanationLine(L.GetString("effect_weather_a"));
+		Config = new ConfigItemList(true, this, "weather_effects").SetListEntryLine(L.GetString("effect_weather_a")).SetExplanationLine(L.GetString("effect_weather_a"));
 		Config_ActiveRain = Config.AddItem(BaseConfigItem_Float.Create("rain_strength").SetMin(0f).SetMax(1f)
 			.SetDefault(0f)
 			.SetFirstLine(L.GetString("effect_weather_strength_rain_a"))
@@ -25,8 +25,8 @@ public class Effect_Weather : EffectControllerMonoBehaviour, IConfigurableEntity
 			.SetDefault(0f)
 			.SetFirstLine(L.GetString("effect_weather_strength_snow_a"))
 			.SetIsActiveStateConfig(isActiveStateConfig: true));
-		Config_RainInFront = Config.AddItem(BaseConfigItem_Bool.Create("rain_in_front").SetDefault(defaultValue: true).SetFirstLine(L.GetString("effect_weather_m_rain") + "  -  " + L.GetString("g_in_front_of_model")));
-		Config_SnowInFront = Config.AddItem(BaseConfigItem_Bool.Create("snow_in_front").SetDefault(defaultValue: true).SetFirstLine(L.GetString("effect_weather_m_snow") + "  -  " + L.GetString("g_in_front_of_model")));
+		Config_RainInFront = Config.AddItem(BaseConfigItem_Bool.Create("rain_in_front").SetDefault(true).SetFirstLine(L.GetString("effect_weather_m_rain") + "  -  " + L.GetString("g_in_front_of_model")));
+		Config_SnowInFront = Config.AddItem(BaseConfigItem_Bool.Create("snow_in_front").SetDefault(true).SetFirstLine(L.GetString("effect_weather_m_snow") + "  -  " + L.GetString("g_in_front_of_model")));
 		return Config;
 	}
 

@@ -269,7 +269,7 @@ public class ItemSelectionProxy : SingletonMonoBehaviour<ItemSelectionProxy>
     /// Returns false if a file selection is pending or the callback, folder or extension list is
     /// missing; a "none" entry is returned as metadata with IsNoneItem set and empty strings.
     /// </summary>
-    public bool StartFileSelectionInFolder(Action<bool, int, VTSFileMetadata, object> selectSceneItem, bool includeSubFolders, string folder, List<string> extensions, string message, string help, object genericReturnObject, List<string> ignoreFilesIfTheirFileNameContainsAnyOfThese, bool includeNoneItem, string filePrefix)
+    public bool StartFileSelectionInFolder(Action<bool, int, VTSFileMetadata, object> selectSceneItem, bool includeSubFolders, string folder, List<string> extensions, string message, string help, object genericReturnObject, List<string> ignoreFilesIfTheirFileNameContainsAnyOfThese = null, bool includeNoneItem = false, string filePrefix = null)
     {
         if (selectFileCallback != null)
         {

@@ -528,7 +528,7 @@ public class ItemSelectionWindow : AutoScaleWindow
     //
     // Shows item with optional searching functionality.
     //
-    internal void ShowForResult(string itemSelectionEventID, string text, List<ItemSelectionWindowEntry> items, ItemSelectionWindowType type, bool allowCancel = true, bool allowFilter = true, string helpString = null, string helpLink = null, bool showItemTypeFilterButtons = false, string yesOverrideStringID = null, string noOverrideStringID = null, ItemSelectionWindow.ItemSelectionGenericToggleInfo genericToggleInfo = null, ItemSelectionListHeightPreset? heightForNormalListWindow = null)
+    internal void ShowForResult(string itemSelectionEventID, string text, List<ItemSelectionWindowEntry> items, ItemSelectionWindowType type = ItemSelectionWindowType.TYPE_SELECTION, bool allowCancel = true, bool allowFilter = true, string helpString = null, string helpLink = null, bool showItemTypeFilterButtons = false, string yesOverrideStringID = null, string noOverrideStringID = null, ItemSelectionWindow.ItemSelectionGenericToggleInfo genericToggleInfo = null, ItemSelectionListHeightPreset? heightForNormalListWindow = null)
     {
         if (itemSelectionEventID == null || !itemSelectionEventID.StartsWith(ItemSelectionEvent))
         {

@@ -1,7 +1,11 @@
 public enum MultiSelectionItemGenericButtonInteractionType
 {
     PressedButton,
-    PressedReset
+    PressedReset,
+    PressedMain = PressedButton,
+    Pressed = PressedButton,
+    PressedDefault = PressedButton,
+    Clicked = PressedButton
 }
 
 /// <summary>
@@ -107,11 +111,13 @@ public enum MultiSelectionRequestUIInfoType
     Eye,
     Verified,
     ColorDot,
-    Keyboard
+    Keyboard,
+    InfoButton = Questionmark
 }
 
 public enum MultiSelectionWindowCloseType
 {
     ClosedOK,
-    ClosedCancel
+    ClosedCancel,
+    ClosedSubmit = ClosedOK
 }

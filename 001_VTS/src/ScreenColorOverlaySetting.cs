@@ -47,7 +47,7 @@ public class ScreenColorOverlaySetting
 			// This writes alpha 1 into the field itself, not a copy, so calling ToString changes
 			// StaticColor.
 			StaticColor.a = 1f;
-			string hex = GenericColorSelectionWindow.ColorToHex(StaticColor);
+			string hex = GenericColorSelectionWindow.ColorToHex(StaticColor, false);
 			return hex + ", " + checked_ones + ", " +
 				BaseValue + "/" + OverlayValue + "/" + Smoothing +
 				", Items " + (IncludeItems ? "on" : "off");

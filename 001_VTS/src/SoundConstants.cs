@@ -116,7 +116,7 @@ public static class SoundConstants {
         string? soundBasePath = GetSoundFileBasePathForModel(vtsModel);
 
         if (soundBasePath != null) {
-            List<string> soundFiles = SoundDatabase.GetAllSoundFileNamesInFolder(vtsModel, recursive: true);
+            List<string> soundFiles = SoundDatabase.GetAllSoundFileNamesInFolder(vtsModel, true);
 
             // Track all sub directories and count how many sound files they have in them
             Dictionary<string, int> dictionarySubDirSoundCounts = new Dictionary<string, int>(System.StringComparer.InvariantCultureIgnoreCase);

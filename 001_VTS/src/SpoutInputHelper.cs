@@ -113,7 +113,7 @@ public class SpoutInputHelper : SingletonMonoBehaviour<SpoutInputHelper>, IMulti
         return PlatformHelper.IsWindows;
     }
 
-    public static List<string> GetAllSpoutSources(bool includeVTubeStudioSpoutSources) {
+    public static List<string> GetAllSpoutSources(bool includeVTubeStudioSpoutSources = false) {
         List<string> sources = new List<string>();
 
         if (!Spout2InputAvailable()) {

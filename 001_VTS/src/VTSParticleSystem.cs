@@ -36,7 +36,9 @@ public class VTSParticleSystem : MonoBehaviour
 	{
 		Default = 0,
 		Custom1 = 1,
-		Custom2 = 2
+		Custom2 = 2,
+		ADDITIVE = Custom1,
+		TRANSPARENT = Custom2
 	}
 
 	void Awake()
