@@ -126,9 +126,8 @@ public class PlayingSound : MonoBehaviour
         }
         else if(pitch < 0f)
         {
-            // The bounds are given in reverse order here; for -0.05 the result is meant to be
-            // about -0.1, for -5 about -3.
-            pitch = MathExtensions.ClampBetween(pitch, -0.1f, -3f);
+            // For -0.05 the result is -0.1, for -5 it is -3.
+            pitch = MathExtensions.ClampBetween(pitch, -3f, -0.1f);
         }
         else if(pitch > 0f)
         {

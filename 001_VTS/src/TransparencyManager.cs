@@ -25,7 +25,7 @@ public class TransparencyManager : MonoBehaviour {
 
     public void BackgroundModeSelected (bool transparencyOn) {
         transparentBackground = transparencyOn; // must save
-        if(transparentBackgroundOverlay != null || PlatformHelper.IsDesktop)
+        if(transparentBackgroundOverlay != null && PlatformHelper.IsDesktop)
             transparentBackgroundOverlay.SetActive(!transparentBackground);
         ConfigManager.SetBool(ConfigManager.C_LAST_COLOR_TRANSPARENT, transparentBackground);
         transparencyIndicatorInColorPicker.SetActive(transparentBackground);
@@ -36,7 +36,7 @@ public class TransparencyManager : MonoBehaviour {
         // Cancelling first makes repeated calls restart the 5-second window instead of stacking
         // restores.
         CancelInvoke("RestoreAfterScreenshotIfWasMadeVisible");
-        if (transparentBackgroundOverlay != null || PlatformHelper.IsDesktop)
+        if (transparentBackgroundOverlay != null && PlatformHelper.IsDesktop)
             transparentBackgroundOverlay.SetActive(true);
         // The Invoke string must match the method name exactly.
         Invoke("RestoreAfterScreenshotIfWasMadeVisible", 5.0f);
@@ -44,7 +44,7 @@ public class TransparencyManager : MonoBehaviour {
 
     public void RestoreAfterScreenshotIfWasMadeVisible() {
         // Uses the current flag, so a mode change during the screenshot window is respected.
-        if(transparentBackgroundOverlay != null || PlatformHelper.IsDesktop)
+        if(transparentBackgroundOverlay != null && PlatformHelper.IsDesktop)
             transparentBackgroundOverlay.SetActive(!transparentBackground);
     }
 }

@@ -1,0 +1,132 @@
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+[Collection("engine")]
+public class EffectsTests
+{
+    static ConfigItemList EffectConfig(string id)
+    {
+        return SingletonMonoBehaviour<PostProcessingController>.Instance().API_GetEffectState().GetConfigItemListByID(id);
+    }
+
+    static BaseConfigItem_Float VignetteStrength()
+    {
+        return (BaseConfigItem_Float)EffectConfig("vignette").ConfigItems.First();
+    }
+
+    [Fact]
+    public void Effects_FadeInAndOut_AndAPresetLoadsBackItsValues()
+    {
+        using TestHost host = TestHost.Boot();
+        host.Frames(200);
+        PostProcessingController controller = SingletonMonoBehaviour<PostProcessingController>.Instance();
+        VignetteStrength().Target = 0.6f;
+
+        controller.SetActive(true);
+        host.Frames(150);
+        Assert.Equal(1f, PostProcessingEffects.GetCurrentStrength());
+        Assert.Equal(0.6f, VignetteStrength().Value, 2);
+
+        string preset = Newtonsoft.Json.JsonConvert.SerializeObject(controller.API_GetEffectState().Serialize(false));
+        File.WriteAllText(host.PathOf("Effects", "Bright.effects.json"), preset);
+        VignetteStrength().Target = 0.1f;
+        PostProcessingUICard card = SingletonMonoBehaviour<PostProcessingUICard>.Instance();
+        Assert.Equal(PostProcessingPresetLoadResult.Loaded, card.LoadPresetWithName("Bright", false));
+        Assert.Equal(0.6f, VignetteStrength().Target, 3);
+        Assert.True(card.IsPresetActive("Bright"));
+
+        controller.SetActive(false);
+        host.Frames(150);
+        Assert.Equal(0f, PostProcessingEffects.GetCurrentStrength());
+    }
+
+    [Fact]
+    public void Presets_StateIsKeptAcrossARestart_APresetSavedWhileOffIsUndone_AMissingOneFails()
+    {
+        using TestHost host = TestHost.Boot();
+        host.Frames(200);
+        VignetteStrength().Target = 0.8f;
+
+        using TestHost again = host.Restart();
+        again.Frames(200);
+        Assert.Equal(0.8f, VignetteStrength().Target, 3);
+
+        string preset = Newtonsoft.Json.JsonConvert.SerializeObject(SingletonMonoBehaviour<PostProcessingController>.Instance().API_GetEffectState().Serialize(true));
+        File.WriteAllText(again.PathOf("Effects", "Dark.effects.json"), preset);
+        PostProcessingUICard card = SingletonMonoBehaviour<PostProcessingUICard>.Instance();
+        Assert.Equal(PostProcessingPresetLoadResult.UnloadedBecausePresetWasOff, card.LoadPresetWithName("Dark", false));
+        Assert.Equal(0f, VignetteStrength().Target);
+        Assert.Equal(PostProcessingPresetLoadResult.FailedToLoadFileSoUnloaded, card.LoadPresetWithName("Missing", false));
+    }
+
+    [Fact]
+    public void Backgrounds_OneIsSelectedByNameAndRememberedForTheNextStart()
+    {
+        System.Action<string> prepare = data =>
+        {
+            Directory.CreateDirectory(Path.Combine(data, "Backgrounds"));
+            File.WriteAllBytes(Path.Combine(data, "Backgrounds", "a.png"), new Texture2D(2, 2).EncodeToPNG());
+            File.WriteAllBytes(Path.Combine(data, "Backgrounds", "b.jpg"), new Texture2D(2, 2).EncodeToPNG());
+        };
+        using TestHost host = TestHost.Boot(prepare);
+        host.Frames(2);
+        BackgroundLoader loader = Object.FindFirstObjectByType<BackgroundLoader>();
+        Assert.Equal(new[] { "a", "b" }, loader.GetAllBackgrounds().Take(2).Select(b => b.BackgroundName));
+
+        Assert.True(loader.TryToLoadBackgroundWithName("B"));
+        Assert.False(loader.TryToLoadBackgroundWithName("c"));
+        Assert.Equal("b", ConfigManager.GetString(ConfigManager.C_LAST_BACKGROUND_NAME));
+
+        using TestHost again = host.Restart();
+        again.Frames(2);
+        Assert.Equal("b", ConfigManager.GetString(ConfigManager.C_LAST_BACKGROUND_NAME));
+    }
+
+    [Fact]
+    public void Vban_CapturedAudioIsSentAsVbanPacketsToTheLocalPort()
+    {
+        using UdpClient listener = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        listener.Client.ReceiveTimeout = 3000;
+        int port = ((IPEndPoint)listener.Client.LocalEndPoint).Port;
+        using TestHost host = TestHost.Boot();
+        VTSAudioCapture capture = Object.FindFirstObjectByType<VTSAudioCapture>();
+        capture.AudioIsOn = true;
+        capture.ChangedAutioSettings_SendToOBS(false, 1f);
+        Object.FindFirstObjectByType<VBANSender>().SetPort(port, false, false);
+        host.Frames(2);
+
+        float[] samples = Enumerable.Range(0, 512).Select(i => Mathf.Sin(i * 0.1f) * 0.5f).ToArray();
+        typeof(VTSAudioCapture).GetMethod("OnAudioFilterRead", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(capture, new object[] { samples, 2 });
+        IPEndPoint from = null;
+        byte[] packet = listener.Receive(ref from);
+
+        Assert.Equal("VBAN", System.Text.Encoding.ASCII.GetString(packet, 0, 4));
+        Assert.True(packet.Length > 28);
+    }
+
+    [Fact]
+    public void Ndi_ValidSettingsAreAppliedAfterTheStartCooldown_BadSizesAreRejected()
+    {
+        using TestHost host = TestHost.Boot();
+        VirtualWebcam webcam = Object.FindFirstObjectByType<VirtualWebcam>();
+        NDISettings early = webcam.RequestNDISettingsFromAPI(new NDISettings(false, false, true, 1280, 720, false, false, false), false);
+        Assert.True(early.CooldownNotOverYet);
+
+        host.Frames(500);
+        NDISettings applied = webcam.RequestNDISettingsFromAPI(new NDISettings(false, false, true, 1280, 720, false, false, false), false);
+        Assert.True(applied.WasSetSuccessfully);
+        Assert.Equal(1280, Object.FindFirstObjectByType<Klak.Ndi.Old.NdiSender>().targetWidth);
+        Assert.Equal(720, ConfigManager.GetInt(ConfigManager.C_NDI_RESOLUTION_SETTER_Y));
+
+        host.Frames(200);
+        Assert.True(webcam.RequestNDISettingsFromAPI(new NDISettings(false, false, true, 1000, 720, false, false, false), false).InvalidResolution);
+        Assert.True(webcam.RequestNDISettingsFromAPI(new NDISettings(false, false, true, 8208, 720, false, false, false), false).InvalidResolution);
+        Assert.True(webcam.RequestNDISettingsFromAPI(new NDISettings(false, false, true, -1, 720, false, false, false), false).InvalidResolution);
+        Assert.True(webcam.RequestNDISettingsFromAPI(new NDISettings(false, false, true, -1, -1, false, false, false), false).WasSetSuccessfully);
+    }
+}
