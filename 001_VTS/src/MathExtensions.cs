@@ -69,6 +69,11 @@ public static class MathExtensions
         return changed;
     }
 
+    public static float Average(this float first, float second)
+    {
+        return (first + second) / 2f;
+    }
+
     public static float Average(params float[] values)
     {
         if (values == null || values.Length == 0)

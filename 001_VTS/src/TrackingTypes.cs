@@ -15,13 +15,14 @@ internal enum RelayState
 
 public enum RestrictedViseme
 {
-    S,
-    A,
-    I,
-    U,
-    E,
-    O,
-    X
+    None,
+    silence,
+    mouthClosed,
+    openLarge,
+    eyesPartiallyClosed,
+    eyesThinPouting,
+    eyesOpenWide,
+    eyesOpenSlightly
 }
 
 public enum TrackerToggleType
