@@ -38,7 +38,7 @@ public class FaceFoundChecker : MonoBehaviour
     // Start is called before the first frame update
     private void Start()
     {
-        InvokeRepeating(nameof(checkTimestamp), 0.7f, CHECK_TIMES_PER_SECOND);
+        InvokeRepeating(nameof(checkTimestamp), 0.7f, 1f / CHECK_TIMES_PER_SECOND);
     }
 
     /// <summary>

@@ -232,8 +232,8 @@ public class HandGestureDetector : MonoBehaviour
         bool rightOnlySelected = rightGestureImpl != null && leftGestureImpl == null;
 
         // Normal combinations apply to anything that's not these special gestures
-        bool differentHandselected = !bothCombinedSelected && !leftOnlySelected && !leftOnlySelected && leftGestureImpl != rightGestureImpl;
-        bool sameHandSelected = !bothCombinedSelected && !leftOnlySelected && !leftOnlySelected && leftGestureImpl == rightGestureImpl;
+        bool differentHandselected = !bothCombinedSelected && !leftOnlySelected && !rightOnlySelected && leftGestureImpl != rightGestureImpl;
+        bool sameHandSelected = !bothCombinedSelected && !leftOnlySelected && !rightOnlySelected && leftGestureImpl == rightGestureImpl;
 
         // Flags
         bool mirroredGestures = gestureSetting.AllowMirroredGesture;

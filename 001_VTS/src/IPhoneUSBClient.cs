@@ -184,7 +184,7 @@ public class IPhoneUSBClient : MonoBehaviour
         {
             // The first 4 bytes of the received packet are a header and are skipped; the text
             // after them is the JSON payload.
-            string faceMsg = Encoding.UTF8.GetString(buffer, 4, (int)receivedDataSize);
+            string faceMsg = Encoding.UTF8.GetString(buffer, 4, (int)receivedDataSize - 4);
             receivedMessage(faceMsg);
         }
     }
