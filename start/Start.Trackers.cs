@@ -1,0 +1,68 @@
+// The trackers part of the start: the webcam tracker receiver (OpenSee stand-in) with the OpenSeeFace, MediaPipe
+// and hand consumers, the MX tracker, mocopi, Tobii, the microphone with its lipsync providers, and the
+// face-found checker, created in the order their scene references need.
+using UnityEngine;
+
+public static partial class Program
+{
+    static partial void StartTrackers()
+    {
+        Create<FaceFoundChecker>();
+        GeneralTrackingConfig trackingConfig = Create<GeneralTrackingConfig>();
+
+        OpenSee.OpenSee webcamTracker = Create<OpenSee.OpenSee>();
+        OpenSee.OpenSeeLauncher webcamLauncher = Create<OpenSee.OpenSeeLauncher>();
+
+        Create<OSFConverter_Automatic>();
+        Create<OSFConverter_Manual>();
+        WT_OpenSeeFace openSeeFace = Create<WT_OpenSeeFace>();
+        openSeeFace.OpenSeeDataManager = webcamTracker;
+        openSeeFace.trackingConfig = trackingConfig;
+
+        MediapipeFaceController mediapipe = Create<MediapipeFaceController>();
+        mediapipe.WebcamTracker = webcamTracker;
+        mediapipe.WebcamLauncher = webcamLauncher;
+        mediapipe.TrackingConfig = trackingConfig;
+        mediapipe.MediapipeFaceConverter = Create<MediapipeToLive2DConverter>();
+
+        Create<MXTrackerDefaultCalibration>();
+        MXTracker mxTracker = Create<MXTracker>();
+        MXStarter mxStarter = Create<MXStarter>();
+        mxTracker.mxTrackerStarter = mxStarter;
+        mxTracker.trackingConfig = trackingConfig;
+        mxStarter.tracker = mxTracker;
+
+        GameObject gestures = new GameObject("HandGestureDetector");
+        gestures.SetActive(false);
+        HandGestureDetector gestureDetector = gestures.AddComponent<HandGestureDetector>();
+        foreach (System.Type gesture in new[] { typeof(Gesture_Tracked), typeof(Gesture_Untracked), typeof(Gesture_Palm), typeof(Gesture_Pointing),
+            typeof(Gesture_Peace), typeof(Gesture_Three), typeof(Gesture_Four), typeof(Gesture_Rock), typeof(Gesture_ThumbsUp), typeof(Gesture_OK),
+            typeof(Gesture_Pinky), typeof(Gesture_MiddleFinger), typeof(Gesture_IsForMe), typeof(Gesture_Triangle) })
+        {
+            GameObject child = new GameObject(gesture.Name);
+            child.transform.SetParent(gestures.transform);
+            child.AddComponent(gesture);
+        }
+        gestures.SetActive(true);
+        Log("started HandGestureDetector with " + gestures.transform.childCount + " gestures");
+
+        HandVisualizer hands = Create<HandVisualizer>();
+        hands.WebcamTracker = webcamTracker;
+        hands.WebcamLauncher = webcamLauncher;
+
+        VTSMocopiParamController mocopiParams = Create<VTSMocopiParamController>();
+        VTSMocopiReceiver mocopiReceiver = Create<VTSMocopiReceiver>();
+        VTSMocopiController mocopi = Create<VTSMocopiController>();
+        mocopi.VTSMocopiDataReceiver = mocopiReceiver;
+        mocopi.ParamController = mocopiParams;
+        mocopiReceiver.MocopiController = mocopi;
+
+        Create<TobiiController>();
+
+        Create<Lipsync_uLipSync>().lipSync = Create<uLipSync.uLipSync>();
+        Create<Lipsync_OcculusVR>().LipsyncContext = Create<OVRLipSyncContext>();
+        VTSMicInput mic = Create<VTSMicInput>();
+        mic.audioSource = mic.gameObject.AddComponent<AudioSource>();
+        Create<VTSAudioCapture>();
+    }
+}
