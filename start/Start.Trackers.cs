@@ -41,7 +41,9 @@ public static partial class Program
         {
             GameObject child = new GameObject(gesture.Name);
             child.transform.SetParent(gestures.transform);
-            child.AddComponent(gesture);
+            Component implementation = child.AddComponent(gesture);
+            typeof(HandGestureImplementation).GetField("gestureID", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .SetValue(implementation, gesture.Name.Substring("Gesture_".Length));
         }
         gestures.SetActive(true);
         Log("started HandGestureDetector with " + gestures.transform.childCount + " gestures");
@@ -59,9 +61,18 @@ public static partial class Program
 
         Create<TobiiController>();
 
-        Create<Lipsync_uLipSync>().lipSync = Create<uLipSync.uLipSync>();
+        Lipsync_uLipSync uLipSyncProvider = Create<Lipsync_uLipSync>();
+        uLipSyncProvider.lipSync = Create<uLipSync.uLipSync>();
+        foreach (LipsyncPhoneme phoneme in System.Enum.GetValues(typeof(LipsyncPhoneme)))
+        {
+            PhonemeCalibration calibration = new GameObject("Phoneme " + phoneme).AddComponent<PhonemeCalibration>();
+            calibration.RepresentedPhoneme = phoneme;
+            uLipSyncProvider.PhonemeCalibrationList.Add(calibration);
+        }
         Create<Lipsync_OcculusVR>().LipsyncContext = Create<OVRLipSyncContext>();
+        MicrophoneConfigItem micConfig = Create<MicrophoneConfigItem>();
         VTSMicInput mic = Create<VTSMicInput>();
+        mic.MicConfigItem = micConfig;
         mic.audioSource = mic.gameObject.AddComponent<AudioSource>();
         Create<VTSAudioCapture>();
     }
