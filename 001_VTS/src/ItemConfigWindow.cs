@@ -168,7 +168,7 @@ public class ItemConfigWindow : AutoScaleWindow
 
       // Snaps the slider handle and label to the free slot just found, then copies the slot to the
       // item so spawning uses the same value.
-      sliderItemOrder.SetValueTo2(barItemOrder, textItemOrder, ref orderValue, orderValue, MAX_ORDER, true);
+      LeanSliderExtensions.SetValueTo2(sliderItemOrder, barItemOrder, textItemOrder, ref orderValue, orderValue, MAX_ORDER, true);
       currentItem.Order = orderValue;
    }
 

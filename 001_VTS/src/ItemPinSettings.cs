@@ -744,7 +744,7 @@ public class ItemPinSettings
     Debug.Log(LOG_TAG + " Closing Item settings window.");
 
     // event on window closed normally
-    if (closeType == MultiSelectionWindowCloseType.Close
+    if (closeType == MultiSelectionWindowCloseType.ClosedOK
       && currentMainModel != null && currentlyConfiguringItem != null)
     {
       SingletonMonoBehaviour<ItemDefaultsController>.Instance()
@@ -978,12 +978,12 @@ public class ItemPinSettings
                  modelToDisplayInSelectionMenu,
                  REQUEST_ID_FRONT,
                  true,
-                  noneAllowed: false,
-                  resetAllowed: false,
-                  allowMultipleSelection: false,
-                  wereUsedToFirstLayer: false,
+                  false,
+                  false,
+                  false,
+                  false,
                  currentlySelectedLayer,
-                  scrollTopOverTime: true,
+                  true,
                  null,
                   L.GetString("wip_insert_general_front") + viz,
                   HELP_FRONT_STRING + "\n\n" + L.GetString("wip_artmesh_orders_change"),
@@ -1034,12 +1034,12 @@ public class ItemPinSettings
                   modelToDisplayInSelectionMenu,
                   REQUEST_ID_BACK,
                   true,
-                  noneAllowed: false,
-                  resetAllowed: false,
-                  allowMultipleSelection: false,
-                  wereUsedToFirstLayer: false,
+                  false,
+                  false,
+                  false,
+                  false,
                   currentlySelectedLayer,
-                  scrollTopOverTime: true,
+                  true,
                  null,
                   L.GetString("wip_insert_general_back") + viz,
                   HELP_BACK_STRING + "\n\n" + L.GetString("wip_artmesh_orders_change"),
@@ -1106,12 +1106,12 @@ public class ItemPinSettings
                      modelToDisplayInSelectionMenu,
                      REQUEST_ID_SPLIT,
                       true,
-                      noneAllowed: false,
-                      resetAllowed: false,
-                      allowMultipleSelection: true,
-                      wereUsedToFirstLayer: false,
+                      false,
+                      false,
+                      true,
+                      false,
                       currentlySelectedLayer,
-                      scrollTopOverTime: true,
+                      true,
                      null,
                       L.GetString("wip_split_item_front_back"),
                       HELP_SPLIT_STRING + "\n\n" + L.GetString("wip_artmesh_orders_change"),
@@ -1148,12 +1148,12 @@ public class ItemPinSettings
                      currentMainModel,
                      REQUEST_ID_ONLY_PIN_TO_SPECIFIC_LAYER,
                       true,
-                      noneAllowed: false,
-                      resetAllowed: false,
-                      allowMultipleSelection: false,
-                      wereUsedToFirstLayer: wereUsedToFirstLayer,
+                      false,
+                      false,
+                      false,
+                      wereUsedToFirstLayer,
                       currentlySelectedLayer,
-                      scrollTopOverTime: true,
+                      true,
                      null,
                       L.GetString("wip_pinning_specific_layer_sel"),
                       L.GetString("wip_artmesh_orders_change"),
@@ -1470,8 +1470,8 @@ public class ItemPinSettings
 
         // Assign colors, alpha and activeness
         identif.SetColor(inactive ? Colors.Color.ArtMeshInactive : Colors.Color.ArtMeshActive, 
-          inact: inactive, 
-          special: isPicked, al: 1.0f);
+          inactive, 
+          isPicked, 1.0f);
       }
     }
 

@@ -156,7 +156,7 @@ public class ItemSelectionProxy : SingletonMonoBehaviour<ItemSelectionProxy>
             finalMessage,
             selectableLanguageEntries,
             ItemSelectionWindow.ItemSelectionWindowType.TYPE_SELECTION,
-            destroyWindowAfterSelection: true,
+            true,
             true,
             finalHelp,
             finalHelpURL
@@ -254,12 +254,12 @@ public class ItemSelectionProxy : SingletonMonoBehaviour<ItemSelectionProxy>
             finalMessage,
             itemNames,
             ItemSelectionWindow.ItemSelectionWindowType.TYPE_SELECTION,
-            destroyWindowAfterSelection: true,
+            true,
             true,
             finalHelp,
             finalHelpURL,
-            itemListTagsVisible: true,
-            listHeightPreset: ItemSelectionWindow.ItemSelectionListHeightPreset.Mid_2000
+            showItemTypeFilterButtons: true,
+            heightForNormalListWindow: ItemSelectionWindow.ItemSelectionListHeightPreset.Mid_2000
         );
 
         return true;
@@ -371,7 +371,7 @@ public class ItemSelectionProxy : SingletonMonoBehaviour<ItemSelectionProxy>
             message,
             allEntries,
             ItemSelectionWindow.ItemSelectionWindowType.TYPE_SELECTION,
-            destroyWindowAfterSelection: true,
+            true,
             true,
             help,
             finalHelpURL
@@ -456,7 +456,7 @@ public class ItemSelectionProxy : SingletonMonoBehaviour<ItemSelectionProxy>
             message,
             allEntries,
             ItemSelectionWindow.ItemSelectionWindowType.TYPE_SELECTION,
-            destroyWindowAfterSelection: true,
+            true,
             true,
             help,
             helpURL

@@ -234,7 +234,7 @@ public class ItemSelectionWindow : AutoScaleWindow
 
                 // The badge is only shown for entries that are not always available; an unlisted
                 // value shows a badge with empty text.
-                bool hasIndicator = (listItem.availableOn != TrackingParameterAvailability.AlwaysAvailable);
+                bool hasIndicator = (listItem.availableOn != TrackingParameterAvailability.All);
                 component5.gameObject.SetActive(hasIndicator);
                 if (hasIndicator)
                 {

@@ -646,8 +646,8 @@ public class WebItem : MonoBehaviour {
 			return;
 		}
 		string currentURL = MainItem.ItemInfo.WebItemURL;
-		QuickInput.Instance().AskForText( "WebItemURLRequest", urlInputDone_TextInputResult, isMultiline: true, isPassword: false, characterLimit: -1,
-			startText: currentURL, headerText: L.GetString( "webitem_input_url" ), placeholderText: L.GetString( "webitem_input_url" ) );
+		QuickInput.Instance().AskForText( "WebItemURLRequest", urlInputDone_TextInputResult, characterLimit: -1,
+			prefillText: currentURL, topText: L.GetString( "webitem_input_url" ), showWhenEmpty: L.GetString( "webitem_input_url" ) );
 	}
 
 	public void Clicked_Reload() {
