@@ -495,10 +495,8 @@ public class ItemSceneWindow : AutoScaleWindow
         // error does not push a value down, for example so 0.29 shows as 29 and not 28.
         string smoothingText = ((int)((item.Smoothing + 0.001f) * 100.0f)).ToString();
 
-        // flippedText is filled from IsCensored and censoredText from IsFlipped. The two are then
-        // passed into the format string in the order censoredText, flippedText.
-        string flippedText = L.GetString(!item.IsCensored ? "general_no" : "general_yes");
-        string censoredText = L.GetString(!item.IsFlipped ? "general_no" : "general_yes");
+        string flippedText = L.GetString(!item.IsFlipped ? "general_no" : "general_yes");
+        string censoredText = L.GetString(!item.IsCensored ? "general_no" : "general_yes");
 
         string infoStr = string.Empty;
         infoStr += string.Format(L.GetString("show_info_item_in_scene_1"), nameText, orderText, pinText, xText, yText, sizeText, rotText);

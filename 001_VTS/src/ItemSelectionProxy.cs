@@ -59,9 +59,7 @@ public class ItemSelectionProxy : SingletonMonoBehaviour<ItemSelectionProxy>
     /// </summary>
     public bool StartLanguageSelection(Action<bool, AvailableLanguage> selectLanguage, List<string> filterOutLanguagesContainingAnyOfTheseStrings, bool filterOutJokeLanguages, bool includeNoneItem, string message = null, string help = null, string helpURL = null)
     {
-        // This checks the file callback, not the language callback, so only a pending file
-        // selection blocks it.
-        if (selectFileCallback != null)
+        if (selectedLanguageCallback != null)
         {
             Debug.LogError(LOG_TAG + " Cannot start language selection because item selection window is already open.");
             return false;
@@ -412,9 +410,7 @@ public class ItemSelectionProxy : SingletonMonoBehaviour<ItemSelectionProxy>
         genericSelectionItems_StoredType = typeof(GenericSelectionItemMetadata<T>);
         currentGenericSelectionCallback = genericSelectionCallback;
         List<ItemSelectionWindowEntry> allEntries = new List<ItemSelectionWindowEntry>();
-        // allGenericSelectionItemMetadata is not cleared here; it relies on the previous generic
-        // selection having cleared it when it ended.
-        allFileMetadata.Clear();
+        allGenericSelectionItemMetadata.Clear();
 
         foreach (GenericSelectionItemMetadata<T> item in listItems)
         {
