@@ -137,7 +137,7 @@ public class WebItemController : SingletonMonoBehaviour<WebItemController>
                 ItemController.Instance().ItemConfig.ConfigureItem(ItemMetadata.FromURL(GetInitialURL()), true, false);
                 break;
             case WebItemActionType.DeleteAll:
-                webItems.ForEach(i => ItemController.Instance().RemoveItem(i));
+                webItems.ForEach(i => i.RemoveItem(false, true));
                 break;
             case WebItemActionType.LockUnlockAll:
                 bool lockAll = webItems.Any(i => !i.ItemInfo.IsLocked);
