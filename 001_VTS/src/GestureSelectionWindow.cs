@@ -1,6 +1,7 @@
+using VTS;
 using System.Collections.Generic;
 using System.Linq;
-using Nordatec;
+
 using Lean.Gui;
 using UnityEngine;
 
