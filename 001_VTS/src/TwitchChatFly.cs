@@ -2120,8 +2120,8 @@ public class TwitchChatFly : SingletonMonoBehaviour<TwitchChatFly>, IMultiSelect
         // Picks any enum value from TextShake to EmoteShake inclusive, so these special animation
         // types must stay next to each other in the enum.
         var randomSpecialAnim = RandomHelper.RandomIntInclusive( 
-          TwitchMessageAnimationType.TextShake.IntValueOf(), 
-          TwitchMessageAnimationType.EmoteShake.IntValueOf() 
+          (int)TwitchMessageAnimationType.TextShake, 
+          (int)TwitchMessageAnimationType.EmoteShake 
         );
         outAnimations.Add( (TwitchMessageAnimationType) randomSpecialAnim );
       }

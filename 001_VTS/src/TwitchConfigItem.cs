@@ -282,7 +282,7 @@ public class TwitchConfigItem : MonoBehaviour
 
         string bigText = L.GetString("twitch_integration_select_feature");
 
-        ItemSelectionWindow.Instance().ShowForResult(twitchFeatureConfigSelectedEventID, bigText, items);
+        ItemSelectionWindow.Instance().ShowForResult(twitchFeatureConfigSelectedEventID, bigText, items, ItemSelectionWindow.ItemSelectionWindowType.TYPE_SELECTION);
     }
 
     public void OnItemSelectionEventOver(string eventID, bool success, int selectedID, string selectedString)
