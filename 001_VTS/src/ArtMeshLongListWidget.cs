@@ -141,10 +141,10 @@ public class ArtMeshLongListWidget : SingletonMonoBehaviour<ArtMeshLongListWidge
         Func<LongListSimpleTextCell_Data, string> textToShowOnSlider,
         Func<LongListSimpleTextCell_Data, string> textToShowOnInfoBar,
         List<SpecialWithinModelLayerType> specialLayersToAdd,
-        SpecialWithinModelLayerType? specialSelected,
-        Tuple<string, string> sliderMinMaxTextOverride,
-        Vector2? initialPositionOverride,
-        List<string> multiSelectActiveItems,
+        SpecialWithinModelLayerType? specialSelected = null,
+        Tuple<string, string> sliderMinMaxTextOverride = null,
+        Vector2? initialPositionOverride = null,
+        List<string> multiSelectActiveItems = null,
         bool updateSecondLineWithNonCachedOrder = false)
     {
         if (!Application.isPlaying)
