@@ -184,11 +184,6 @@ public class ConfigItemList
         // The cast throws if T does not match the item's actual type.
         return (T)configItem;
     }
-
-    public dynamic AddItem(BaseConfigItem configItem)
-    {
-        return AddItem<BaseConfigItem>(configItem);
-    }
     /// <summary>
     /// Produces RRGGBBAA hex without "#"; ApplyLoadedConfig adds the "#" back before parsing.
     /// </summary>
