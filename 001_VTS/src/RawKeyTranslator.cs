@@ -11,19 +11,19 @@ public static class RawKeyTranslator
     {
         if (keyCode >= KeyCode.A && keyCode <= KeyCode.Z)
         {
-            return (RawKey) (RawKey.A + (keyCode - KeyCode.A));
+            return (RawKey) ((int) RawKey.A + (keyCode - KeyCode.A));
         }
         if (keyCode >= KeyCode.Alpha0 && keyCode <= KeyCode.Alpha9)
         {
-            return (RawKey) (RawKey.N0 + (keyCode - KeyCode.Alpha0));
+            return (RawKey) ((int) RawKey.N0 + (keyCode - KeyCode.Alpha0));
         }
         if (keyCode >= KeyCode.Keypad0 && keyCode <= KeyCode.Keypad9)
         {
-            return (RawKey) (RawKey.Numpad0 + (keyCode - KeyCode.Keypad0));
+            return (RawKey) ((int) RawKey.Numpad0 + (keyCode - KeyCode.Keypad0));
         }
         if (keyCode >= KeyCode.F1 && keyCode <= KeyCode.F15)
         {
-            return (RawKey) (RawKey.F1 + (keyCode - KeyCode.F1));
+            return (RawKey) ((int) RawKey.F1 + (keyCode - KeyCode.F1));
         }
         switch (keyCode)
         {
