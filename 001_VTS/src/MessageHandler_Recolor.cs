@@ -410,7 +410,7 @@ public class MessageHandler_Recolor : VNetSingletonMonoBehaviour<MessageHandler_
 
     private static string GetKeyFromByteArray(byte[] key)
     {
-        return key == null ? null : key.HexStringFromByteArray();
+        return key == null ? null : ByteHelper.HexStringFromByteArray(key);
     }
 
 
