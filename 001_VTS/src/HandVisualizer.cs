@@ -294,8 +294,8 @@ public class HandVisualizer : MonoBehaviour
 
         // handsFound already requires both hands to be Active, so the OR with it changes nothing
         // here.
-        specialParams.TryAddValue((FaceTrackingParamInfo.FaceTrackingParam)HandParameters.HandLeftFound, (LeftHandState == HandTrackingState.Active || handsFound) ? (float)1 : (float)0);
-        specialParams.TryAddValue((FaceTrackingParamInfo.FaceTrackingParam)HandParameters.HandRightFound, (RightHandState == HandTrackingState.Active || handsFound) ? (float)1 : (float)0);
+        specialParams.TryAddValue((FaceTrackingParamInfo.FaceTrackingParam)FaceTrackingParamInfo.FaceTrackingParam.HandLeftFound, (LeftHandState == HandTrackingState.Active || handsFound) ? (float)1 : (float)0);
+        specialParams.TryAddValue((FaceTrackingParamInfo.FaceTrackingParam)FaceTrackingParamInfo.FaceTrackingParam.HandRightFound, (RightHandState == HandTrackingState.Active || handsFound) ? (float)1 : (float)0);
         specialParams.TryAddValue(FaceTrackingParamInfo.FaceTrackingParam.BothHandsFound, handsFound ? (float)1 : (float)0);
 
         specialParams.TryAddValue(FaceTrackingParamInfo.FaceTrackingParam.HandDistance, handTrackingData.HandDistance);
