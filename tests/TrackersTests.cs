@@ -101,7 +101,7 @@ public class TrackersTests
         HandTrackingData indexHalfUp = new HandTrackingData { LeftTracked = true, Left_Finger_2_Index = 0.7f, Left_Finger_3_Middle = 0.1f, Left_Finger_4_Ring = 0.1f, Left_Finger_5_Pinky = 0.1f };
         HandGestureImplementation gesture = HandGestureDetector.GetGestureByID("Pointing");
 
-        for (int i = 0; i < 30; i++)
+        for (int i = 0; i < 200; i++) // the gestures start checking 3 s after their start
         {
             detector.Detect(pointing);
             host.Frames(1);
@@ -110,7 +110,7 @@ public class TrackersTests
         Assert.False(gesture.GetRightActive());
         Assert.False(HandGestureDetector.GetGestureByID("Peace").GetLeftActive());
 
-        for (int i = 0; i < 30; i++)
+        for (int i = 0; i < 100; i++)
         {
             detector.Detect(indexHalfUp);
             host.Frames(1);
