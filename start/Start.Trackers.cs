@@ -63,6 +63,16 @@ public static partial class Program
 
         Lipsync_uLipSync uLipSyncProvider = Create<Lipsync_uLipSync>();
         uLipSyncProvider.lipSync = Create<uLipSync.uLipSync>();
+        uLipSync.Profile defaultProfile = ScriptableObject.CreateInstance<uLipSync.Profile>();
+        foreach (LipsyncPhoneme phoneme in System.Enum.GetValues(typeof(LipsyncPhoneme)))
+        {
+            uLipSync.MfccData phonemeData = new uLipSync.MfccData(phoneme.ToString());
+            phonemeData.AddCalibrationData(new float[12]);
+            defaultProfile.mfccs.Add(phonemeData);
+        }
+        uLipSyncProvider.DefaultLipsyncProfileText = new TextAsset(JsonUtility.ToJson(defaultProfile));
+        uLipSyncProvider.lipSync.profile = ScriptableObject.CreateInstance<uLipSync.Profile>();
+        uLipSyncProvider.lipSync.profile.ImportFromJSON(uLipSyncProvider.DefaultLipsyncProfileText.text);
         foreach (LipsyncPhoneme phoneme in System.Enum.GetValues(typeof(LipsyncPhoneme)))
         {
             PhonemeCalibration calibration = new GameObject("Phoneme " + phoneme).AddComponent<PhonemeCalibration>();
