@@ -142,7 +142,7 @@ public class TrackersTests
         packet.AddRange(bones);
         using (UdpClient sender = new UdpClient())
         {
-            for (int i = 0; i < 20; i++)
+            for (int i = 0; i < 120; i++) // connected once a second's frame count is above zero
             {
                 sender.Send(packet.ToArray(), packet.Count, "127.0.0.1", 12351);
                 System.Threading.Thread.Sleep(5);
