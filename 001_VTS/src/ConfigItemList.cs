@@ -137,6 +137,8 @@ public class ConfigItemList
     /// </summary>
     /// <typeparam name="T"></typeparam>
     /// <param name="configItem"></param>
+    public dynamic AddItem(BaseConfigItem configItem) => AddItem<BaseConfigItem>(configItem);
+
     public T AddItem<T>(BaseConfigItem configItem) where T : BaseConfigItem
     {
         // These checks only log; execution continues, so a null item throws below and a duplicate
@@ -181,11 +183,6 @@ public class ConfigItemList
 
         // The cast throws if T does not match the item's actual type.
         return (T)configItem;
-    }
-
-    public dynamic AddItem(BaseConfigItem configItem)
-    {
-        return AddItem<BaseConfigItem>(configItem);
     }
     /// <summary>
     /// Produces RRGGBBAA hex without "#"; ApplyLoadedConfig adds the "#" back before parsing.
