@@ -25,7 +25,15 @@ public static partial class Program
         Log("started PostProcessingEffects with " + effectHolder.GetComponents<EffectControllerMonoBehaviour>().Length + " effects");
         Create<PostProcessingUICard>();
 
-        Create<BackgroundLoader>().BackgroundPrefab = new GameObject("Background Prefab");
+        GameObject backgroundPrefab = new GameObject("Background Prefab");
+        backgroundPrefab.AddComponent<RectTransform>();
+        backgroundPrefab.AddComponent<CanvasGroup>();
+        GameObject backgroundImage = new GameObject("Image");
+        backgroundImage.AddComponent<RectTransform>();
+        backgroundImage.AddComponent<UnityEngine.UI.RawImage>();
+        backgroundImage.transform.SetParent(backgroundPrefab.transform);
+        System.IO.Directory.CreateDirectory(IOHelper.GetBackgroundFolderPath());
+        Create<BackgroundLoader>().BackgroundPrefab = backgroundPrefab;
         Create<ScreenColorOverlay>();
 
         Create<VolumeController>();
@@ -48,7 +56,11 @@ public static partial class Program
         screenshots.m_Config.m_Cameras.Add(new ScreenshotCamera { m_Camera = new GameObject("Background Camera").AddComponent<Camera>() });
         screenshots.m_Config.m_Resolutions.Add(new ScreenshotResolution());
         screenshots.m_Config.m_DestinationFolder = System.IO.Path.Combine(Application.persistentDataPath, "Screenshots");
-        Create<ScreenshotConfigWindow>().ScreenshotController = screenshots;
+        GameObject screenshotWindow = new GameObject(nameof(ScreenshotConfigWindow));
+        screenshotWindow.AddComponent<RectTransform>();
+        screenshotWindow.AddComponent<CanvasGroup>();
+        screenshotWindow.AddComponent<ScreenshotConfigWindow>().ScreenshotController = screenshots;
+        Log("started ScreenshotConfigWindow");
         Log("effects: folder " + IOHelper.GetPostProcessingFolderPath() + ", backgrounds " + IOHelper.GetBackgroundFolderPath());
     }
 }
