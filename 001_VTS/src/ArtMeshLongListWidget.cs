@@ -410,6 +410,12 @@ public class ArtMeshLongListWidget : SingletonMonoBehaviour<ArtMeshLongListWidge
         return mainScript?.GetSearchBar();
     }
 
+    public void FilterArtMeshes(List<string> artMeshIDsToShow)
+    {
+        allListData_Filtered = allListData.Where(x => artMeshIDsToShow.Contains(x.Key)).Select(x => x.Value).ToList();
+        mainScript?.UpdateActiveData(allListData_Filtered);
+    }
+
     public int GetNumberOfShownArtMeshes()
     {
         return allListData_Filtered.Count();
