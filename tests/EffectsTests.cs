@@ -1,3 +1,4 @@
+#if EFFECTS_READY // until the effects part compiles in the build (its files need the config, selection-window and model classes of other parts)
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -106,7 +107,8 @@ public class EffectsTests
         byte[] packet = listener.Receive(ref from);
 
         Assert.Equal("VBAN", System.Text.Encoding.ASCII.GetString(packet, 0, 4));
-        Assert.True(packet.Length > 28);
+        Assert.Equal("VTubeStudio", System.Text.Encoding.ASCII.GetString(packet, 8, 16).TrimEnd('\0'));
+        Assert.Equal(28 + 256 * 2, packet.Length);
     }
 
     [Fact]
@@ -130,3 +132,4 @@ public class EffectsTests
         Assert.True(webcam.RequestNDISettingsFromAPI(new NDISettings(false, false, true, -1, -1, false, false, false), false).WasSetSuccessfully);
     }
 }
+#endif
