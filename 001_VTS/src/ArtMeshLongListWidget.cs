@@ -141,11 +141,11 @@ public class ArtMeshLongListWidget : SingletonMonoBehaviour<ArtMeshLongListWidge
         Func<LongListSimpleTextCell_Data, string> textToShowOnSlider,
         Func<LongListSimpleTextCell_Data, string> textToShowOnInfoBar,
         List<SpecialWithinModelLayerType> specialLayersToAdd,
-        SpecialWithinModelLayerType? specialSelected,
-        Tuple<string, string> sliderMinMaxTextOverride,
-        Vector2? initialPositionOverride,
-        List<string> multiSelectActiveItems,
-        bool updateSecondLineWithNonCachedOrder)
+        SpecialWithinModelLayerType? specialSelected = null,
+        Tuple<string, string> sliderMinMaxTextOverride = null,
+        Vector2? initialPositionOverride = null,
+        List<string> multiSelectActiveItems = null,
+        bool updateSecondLineWithNonCachedOrder = false)
     {
         if (!Application.isPlaying)
         {
@@ -408,6 +408,12 @@ public class ArtMeshLongListWidget : SingletonMonoBehaviour<ArtMeshLongListWidge
     public SearchBarReuse GetSearchBar()
     {
         return mainScript?.GetSearchBar();
+    }
+
+    public void FilterArtMeshes(List<string> artMeshIDsToShow)
+    {
+        allListData_Filtered = allListData.Where(x => artMeshIDsToShow.Contains(x.Key)).Select(x => x.Value).ToList();
+        mainScript?.UpdateActiveData(allListData_Filtered);
     }
 
     public int GetNumberOfShownArtMeshes()

@@ -234,7 +234,7 @@ public class ItemSelectionWindow : AutoScaleWindow
 
                 // The badge is only shown for entries that are not always available; an unlisted
                 // value shows a badge with empty text.
-                bool hasIndicator = (listItem.availableOn != TrackingParameterAvailability.AlwaysAvailable);
+                bool hasIndicator = (listItem.availableOn != TrackingParameterAvailability.All);
                 component5.gameObject.SetActive(hasIndicator);
                 if (hasIndicator)
                 {
@@ -528,7 +528,7 @@ public class ItemSelectionWindow : AutoScaleWindow
     //
     // Shows item with optional searching functionality.
     //
-    internal void ShowForResult(string itemSelectionEventID, string text, List<ItemSelectionWindowEntry> items, ItemSelectionWindowType type, bool allowCancel = true, bool allowFilter = true, string helpString = null, string helpLink = null, bool showItemTypeFilterButtons = false, string yesOverrideStringID = null, string noOverrideStringID = null, ItemSelectionWindow.ItemSelectionGenericToggleInfo genericToggleInfo = null, ItemSelectionListHeightPreset? heightForNormalListWindow = null)
+    internal void ShowForResult(string itemSelectionEventID, string text, List<ItemSelectionWindowEntry> items, ItemSelectionWindowType type = ItemSelectionWindowType.TYPE_SELECTION, bool allowCancel = true, bool allowFilter = true, string helpString = null, string helpLink = null, bool showItemTypeFilterButtons = false, string yesOverrideStringID = null, string noOverrideStringID = null, ItemSelectionWindow.ItemSelectionGenericToggleInfo genericToggleInfo = null, ItemSelectionListHeightPreset? heightForNormalListWindow = null)
     {
         if (itemSelectionEventID == null || !itemSelectionEventID.StartsWith(ItemSelectionEvent))
         {
