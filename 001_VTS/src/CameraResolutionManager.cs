@@ -10,8 +10,8 @@ public class CameraResolutionManager : MonoBehaviour
         return Screen.width > 0 && Screen.height > 0;
     }
 
-    public Vector2 GetScreenResolutionARBackgroundRenderer()
+    public Vector2Int GetScreenResolutionARBackgroundRenderer()
     {
-        return new Vector2(Screen.width, Screen.height);
+        return new Vector2Int(Screen.width, Screen.height);
     }
 }

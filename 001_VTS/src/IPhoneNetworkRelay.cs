@@ -185,7 +185,7 @@ public class IPhoneNetworkRelay : MonoBehaviour
     private void connectorLoop()
     {
 
-        if (state == RelayState.Uninitialized || state == RelayState.EndInstance)
+        if (state == RelayState.Disconnected || state == RelayState.EndInstance)
         {
             cancelActiveConnectionsNow();
         }

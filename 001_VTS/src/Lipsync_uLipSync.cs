@@ -544,7 +544,7 @@ public class Lipsync_uLipSync : LipsyncProvider
 
 	private void calculateParams()
 	{
-		float newTargetVolume = LipsyncHelper.GetNormalizedVolume(lipSync.result.rawVolume, calculationFactor: 1f, volumeOffset: 0.01f);
+		float newTargetVolume = LipsyncHelper.GetNormalizedVolume(lipSync.result.rawVolume, volumeMultiplier: 1f, volumeCutoff: 0.01f);
 		// Volume below 72% of the configured offset counts as silence. For example, an offset of
 		// 0.1 zeroes anything under 0.072.
 		float minimumScaledVolume = MicrophoneConfigItem.VolumeOffset * 0.72f;

@@ -5,6 +5,7 @@ using System.IO;
 using System.Text;
 
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 using OpenSee;
 

@@ -979,7 +979,7 @@ public class MXTracker : SingletonMonoBehaviour<MXTracker>
         MXParamFinetuning.MXTrackerWebcamCalibrationDataType calibType, 
         int offset, 
         float value,
-        bool save)
+        bool save = false)
     {
         if(calibType == MXParamFinetuning.MXTrackerWebcamCalibrationDataType.Offset)
         {

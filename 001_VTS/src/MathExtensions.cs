@@ -100,6 +100,16 @@ public static class MathExtensions
         return giveMin + (value - min) * (giveMax - giveMin) / (max - min);
     }
 
+    public static float Scale(this float value, float min, float max, float giveMin, float giveMax)
+    {
+        return Map(value, min, max, giveMin, giveMax);
+    }
+
+    public static int FloorToInt(this float f)
+    {
+        return Mathf.FloorToInt(f);
+    }
+
     public static float MapAndClamp(this float value, float min, float max, float giveMin, float giveMax)
     {
         return ClampBetween(Map(value, min, max, giveMin, giveMax), Math.Min(giveMin, giveMax), Math.Max(giveMin, giveMax));

@@ -534,7 +534,7 @@ public class MicrophoneConfigItem : MonoBehaviour
       if (!active) { return; }
 
       
-      if(currentLipsyncType == LipsyncType.OcculusVR)
+      if(currentLipsyncType == LipsyncType.OcculusVRLipsync)
       {
          LipSyncManager_OcculusVR.ProcessAudioSamples(data, channels);
       }

@@ -180,7 +180,7 @@ public class PhonemeCalibration : MonoBehaviour
         calibClickCooldown = false;
     }
 
-    public void UpdateDetectedPhonemeStrength(LipSyncInfo currentLipsyncInfo, bool doUpdateUI)
+    public void UpdateDetectedPhonemeStrength(LipSyncInfo currentLipsyncInfo, bool writeToUi)
     {
         if (currentLipsyncInfo.phonemeRatios == null || currentLipsyncInfo.phonemeRatios.Count < 1)
         {
@@ -196,7 +196,7 @@ public class PhonemeCalibration : MonoBehaviour
 
         phonemeValue = Mathf.SmoothDamp(phonemeValue, detectedValue, ref phonemeValueVelocity, duration);
 
-        if (doUpdateUI)
+        if (writeToUi)
         {
             // Shows finalPhonemeValue, which only GetCurrentDetectionValue updates, so the display
             // follows that call.
@@ -207,9 +207,9 @@ public class PhonemeCalibration : MonoBehaviour
         }
     }
 
-    public float GetCurrentDetectionValue(bool doVolumeScaling, float currentVolume)
+    public float GetCurrentDetectionValue(bool allowBelowZero, float currentVolume)
     {
-        if(!doVolumeScaling)
+        if(!allowBelowZero)
         {
             return phonemeValue.Clamp01();
         }

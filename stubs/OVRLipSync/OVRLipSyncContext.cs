@@ -17,6 +17,12 @@ public partial class OVRLipSyncContext : MonoBehaviour
         frame.Visemes[(int)OVRLipSync.Viseme.sil] = 1f;
     }
 
+    public void ResetContext()
+    {
+        System.Array.Clear(frame.Visemes, 0, frame.Visemes.Length);
+        OVRLipSync.volume = 0f;
+    }
+
     public OVRLipSync.Frame GetCurrentPhonemeFrame()
     {
         return frame;

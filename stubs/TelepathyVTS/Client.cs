@@ -14,14 +14,14 @@ namespace TelepathyVTS
 
         public bool Connected => tcp != null && tcp.Client != null && tcp.Connected && !connecting;
 
-        public void Connect(string ip, int port)
+        public void Connect(string ip, int port, bool noDelay = true)
         {
             if (Connecting || Connected)
             {
                 return;
             }
             connecting = true;
-            TcpClient connection = new TcpClient { NoDelay = true };
+            TcpClient connection = new TcpClient { NoDelay = noDelay };
             tcp = connection;
             new Thread(() =>
             {

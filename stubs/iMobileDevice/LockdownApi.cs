@@ -48,6 +48,11 @@ namespace iMobileDevice.Lockdown
         UnknownError = -256
     }
 
+    public static partial class LockdownErrorExtensions
+    {
+        public static bool IsError(this LockdownError value) => value != LockdownError.Success;
+    }
+
     public partial interface ILockdownApi
     {
         LockdownError lockdownd_client_new_with_handshake(iDeviceHandle device, out LockdownClientHandle client, string label);

@@ -17,6 +17,14 @@ namespace iMobileDevice.iDevice
     public static partial class iDeviceErrorExtensions
     {
         public static bool IsError(this iDeviceError value) => value != iDeviceError.Success;
+
+        public static void ThrowOnError(this iDeviceError value)
+        {
+            if (value.IsError())
+            {
+                throw new System.InvalidOperationException("iDevice call failed: " + value);
+            }
+        }
     }
 
     public partial interface IiDeviceApi
