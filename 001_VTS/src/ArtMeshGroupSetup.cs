@@ -418,7 +418,7 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 		addRemoveArtMeshVisualizers(vtsModel, add: false, itemWasJustDeleted);
 		artMeshList.ResetSavedPosition();
 		artMeshListIsOpen = false;
-		if (closeType == MultiSelectionWindowCloseType.ClosedSubmit)
+		if (closeType == MultiSelectionWindowCloseType.ClosedOK)
 		{
 			if (!isEditingExistingGroup)
 			{

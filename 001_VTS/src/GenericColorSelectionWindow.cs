@@ -175,7 +175,7 @@ public class GenericColorSelectionWindow : MonoBehaviour
 		BaseWindow.TurnOff();
 	}
 
-	public static string ColorToHex(Color32 color, bool includeAlpha)
+	public static string ColorToHex(Color32 color, bool includeAlpha = false)
 	{
 		if (includeAlpha)
 		{

@@ -352,7 +352,7 @@ public class MXParamFinetuning : SingletonMonoBehaviour<MXParamFinetuning>
 		// applied to the tracker live. Only saving to disk depends on OK.
 		sendChangesToTrackerNow();
 
-		if (closeType == MultiSelectionWindowCloseType.OK)
+		if (closeType == MultiSelectionWindowCloseType.ClosedOK)
 		{
 			saveConfig();
 		}

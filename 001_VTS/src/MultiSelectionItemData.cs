@@ -259,9 +259,9 @@ public class MultiSelectionItemData
         return this;
     }
 
-    public MultiSelectionItemData SetColorIncludeAlpha(bool _ColorIncludeAlpha)
+    public MultiSelectionItemData SetColorIncludeAlpha(bool include)
     {
-        ColorIncludeAlpha = _ColorIncludeAlpha;
+        ColorIncludeAlpha = include;
         return this;
     }
 
@@ -319,9 +319,9 @@ public class MultiSelectionItemData
         return this;
     }
 
-    public MultiSelectionItemData SetHideResetButtonForGenericButton(bool _HideResetButtonForGenericButton)
+    public MultiSelectionItemData SetHideResetButtonForGenericButton(bool hide)
     {
-        HideResetButtonForGenericButton = _HideResetButtonForGenericButton;
+        HideResetButtonForGenericButton = hide;
         return this;
     }
 
@@ -408,9 +408,9 @@ public class MultiSelectionItemData
         return this;
     }
 
-    public MultiSelectionItemData SetDoNotResetWhenResetButtonClicked(bool _DoNotResetWhenResetButtonClicked)
+    public MultiSelectionItemData SetDoNotResetWhenResetButtonClicked(bool doNotReset)
     {
-        DoNotResetWhenResetButtonClicked = _DoNotResetWhenResetButtonClicked;
+        DoNotResetWhenResetButtonClicked = doNotReset;
         return this;
     }
 

@@ -1,7 +1,11 @@
 public enum MultiSelectionItemGenericButtonInteractionType
 {
     PressedButton,
-    PressedReset
+    PressedReset,
+    Clicked = PressedButton,
+    Pressed = PressedButton,
+    PressedMain = PressedButton,
+    PressedDefault = PressedReset
 }
 
 /// <summary>

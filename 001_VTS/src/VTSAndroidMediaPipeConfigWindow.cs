@@ -176,7 +176,7 @@ public class VTSAndroidMediaPipeConfigWindow : SingletonMonoBehaviour<VTSAndroid
         this.mediapipeConfigRequest = null;
         // Only the OK button applies changes. The cancel button is hidden, so any other close type
         // skips the apply.
-        if (closeType == MultiSelectionWindowCloseType.WindowOKButtonClicked)
+        if (closeType == MultiSelectionWindowCloseType.ClosedOK)
         {
             this.configChangedApplyNow(true);
         }

@@ -90,15 +90,15 @@ namespace VTS
         /// <summary>
         /// Use this to set if the entry field is hidden
         /// </summary>
-        /// <param name="hidden">Flag for hidden or not</param>
-        public void SetInputHidden(bool hidden)
+        /// <param name="inputHidden">Flag for hidden or not</param>
+        public void SetInputHidden(bool inputHidden)
         {
-            entryFieldHidden = hidden;
+            entryFieldHidden = inputHidden;
 
             // The null-conditional guards against unassigned references here. The hidden flag is
             // stored but not otherwise read.
-            TextFieldMainObject?.SetActive(!hidden);
-            SearchBarHiddenText?.gameObject.SetActive(hidden);
+            TextFieldMainObject?.SetActive(!inputHidden);
+            SearchBarHiddenText?.gameObject.SetActive(inputHidden);
         }
         
         /// <summary>
