@@ -2,10 +2,10 @@ public enum MultiSelectionItemGenericButtonInteractionType
 {
     PressedButton,
     PressedReset,
-    PressedMain = PressedButton,
+    Clicked = PressedButton,
     Pressed = PressedButton,
-    PressedDefault = PressedButton,
-    Clicked = PressedButton
+    PressedMain = PressedButton,
+    PressedDefault = PressedReset
 }
 
 /// <summary>
@@ -111,13 +111,11 @@ public enum MultiSelectionRequestUIInfoType
     Eye,
     Verified,
     ColorDot,
-    Keyboard,
-    InfoButton = Questionmark
+    Keyboard
 }
 
 public enum MultiSelectionWindowCloseType
 {
     ClosedOK,
-    ClosedCancel,
-    ClosedSubmit = ClosedOK
+    ClosedCancel
 }
