@@ -8,7 +8,7 @@ public static partial class Program
     static partial void StartTwitch()
     {
         OAuthDonePage page = Create<OAuthDonePage>();
-        page.AuthReturnPage = new TextAsset(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Assets", "OAuthDonePage.html")));
+        page.AuthReturnPage = new TextAsset(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "001_VTS", "Assets", "OAuthDonePage.html")));
         Create<TwitchColors>();
         Create<TwitchEmoteDatabase>();
         Create<ExtraEmoteChecker>();
