@@ -131,19 +131,19 @@ public class WorkshopUploadDownloadSelection : MonoBehaviour, IMultiSelectionWin
     {
         string prompt = L.GetString("select_what_to_do_steam_workshop_m");
         List<ItemSelectionWindowEntry> options = null;
-        options = ItemSelectionWindow.AddToOptionList(options, "steam_workshop_s_download_model", textureBase64_downloadModel);
-        options = ItemSelectionWindow.AddToOptionList(options, "steam_workshop_s_download_item", textureBase64_downloadItem);
+        options = ItemSelectionWindow.AddToOptionList(options, "steam_workshop_s_download_model", textureBase64_downloadModel, true);
+        options = ItemSelectionWindow.AddToOptionList(options, "steam_workshop_s_download_item", textureBase64_downloadItem, true);
 
-        options = ItemSelectionWindow.AddToOptionList(options, "steam_workshop_s_share_model", textureBase64_shareModel);
-        options = ItemSelectionWindow.AddToOptionList(options, "steam_workshop_s_share_item", textureBase64_shareItem);
+        options = ItemSelectionWindow.AddToOptionList(options, "steam_workshop_s_share_model", textureBase64_shareModel, true);
+        options = ItemSelectionWindow.AddToOptionList(options, "steam_workshop_s_share_item", textureBase64_shareItem, true);
 
-        options = ItemSelectionWindow.AddToOptionList(options, "steam_workshop_s_update_model", textureBase64_updateModel);
-        options = ItemSelectionWindow.AddToOptionList(options, "steam_workshop_s_update_item", textureBase64_updateItem);
+        options = ItemSelectionWindow.AddToOptionList(options, "steam_workshop_s_update_model", textureBase64_updateModel, true);
+        options = ItemSelectionWindow.AddToOptionList(options, "steam_workshop_s_update_item", textureBase64_updateItem, true);
 
-        options = ItemSelectionWindow.AddToOptionList(options, "steam_workshop_s_delete_model", textureBase64_deleteModel);
-        options = ItemSelectionWindow.AddToOptionList(options, "steam_workshop_s_delete_item", textureBase64_deleteItem);
+        options = ItemSelectionWindow.AddToOptionList(options, "steam_workshop_s_delete_model", textureBase64_deleteModel, true);
+        options = ItemSelectionWindow.AddToOptionList(options, "steam_workshop_s_delete_item", textureBase64_deleteItem, true);
 
-        options = ItemSelectionWindow.AddToOptionList(options, "open_crediting_file");
+        options = ItemSelectionWindow.AddToOptionList(options, "open_crediting_file", null, true);
 
         SelectionWindow.ShowForResult(selectSteamWorkshopActionEventID, prompt, options,
             ItemSelectionWindow.ItemSelectionWindowType.TYPE_SELECTION);
