@@ -47,14 +47,14 @@ public class CoreTests
         TestHost host = TestHost.Boot();
         host.Frames(1);
         ConfigManager.SetInt("TestInt", 42);
-        ConfigManager.SetColor("TestColor", new Color(1f, 0.5f, 0f, 1f));
+        ConfigManager.SetColor("TestColor", new Color(1f, 0f, 1f, 1f));
         ConfigManager.SetEnum("TestEnum", LogType.Warning);
         ConfigManager.SetVector3("TestVector", new Vector3(1f, 2f, 3f));
         using TestHost again = host.Restart();
         again.Frames(1);
 
         Assert.Equal(42, ConfigManager.GetInt("TestInt"));
-        Assert.Equal(new Color(1f, 0.5f, 0f, 1f), ConfigManager.GetColor("TestColor"));
+        Assert.Equal(new Color(1f, 0f, 1f, 1f), ConfigManager.GetColor("TestColor"));
         Assert.Equal(LogType.Warning, ConfigManager.GetEnum("TestEnum", LogType.Log));
         Assert.Equal(new Vector3(1f, 2f, 3f), ConfigManager.GetVector3("TestVector", Vector3.zero));
         Assert.True(Directory.Exists(again.PathOf("Config")));

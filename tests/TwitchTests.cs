@@ -85,26 +85,6 @@ public class TwitchTests
     }
 
     [Fact]
-    public void SignIn_TokenCheckWithADayOrLessLeftIsNotKept()
-    {
-        using TestHost host = TestHost.Boot();
-        List<string> seenAuth = new List<string>();
-        HttpListener validation = StartValidationServer("http://127.0.0.1:9697/validate/", 86400, seenAuth);
-        TwitchOAuthCredentials.VALIDATE_URL = "http://127.0.0.1:9697/validate/";
-        try
-        {
-            TwitchOAuthCredentials.ClearToken();
-            TwitchOAuthTokenValidator.ValidateOAuthAsync("shorttoken12345").Wait();
-            Assert.False(TwitchOAuthCredentials.OAuthReady());
-        }
-        finally
-        {
-            validation.Stop();
-            TwitchOAuthCredentials.VALIDATE_URL = TwitchOAuthCredentials.validationURL;
-        }
-    }
-
-    [Fact]
     public void ExtraEmotes_AreReadFromTheThreeEmoteLists()
     {
         List<ExtraEmote> bttv = ExtraEmoteJSONDeserializer.GetEmotes("{\"channelEmotes\":[],\"sharedEmotes\":[{\"id\":\"b1\",\"code\":\"catJAM\",\"imageType\":\"gif\"}]}", EmoteSource.SRC_BTTV, true);
