@@ -137,6 +137,8 @@ public class ConfigItemList
     /// </summary>
     /// <typeparam name="T"></typeparam>
     /// <param name="configItem"></param>
+    public dynamic AddItem(BaseConfigItem configItem) => AddItem<BaseConfigItem>(configItem);
+
     public T AddItem<T>(BaseConfigItem configItem) where T : BaseConfigItem
     {
         // These checks only log; execution continues, so a null item throws below and a duplicate

@@ -851,7 +851,7 @@ public class ItemSelectionWindow : AutoScaleWindow
     //
     // Adds an option with a localized title to the list passed, creating the list if needed.
     //
-    public static List<ItemSelectionWindowEntry> AddToOptionList(List<ItemSelectionWindowEntry> optionList, string localizationID, string textureBase64, bool selectable, Color? overrideColor = null)
+    public static List<ItemSelectionWindowEntry> AddToOptionList(List<ItemSelectionWindowEntry> optionList, string localizationID, string textureBase64 = null, bool selectable = true, Color? overrideColor = null)
     {
         if (optionList == null)
         {

@@ -344,7 +344,7 @@ public class MessageHandler_ItemLoaded : VNetSingletonMonoBehaviour<MessageHandl
             return; //For now.
         }
 
-        if (action == ItemController.ItemAction.Loaded) {
+        if (action == ItemController.ItemAction.Added) {
             item.ItemInfo.SetVNetID();
             if (sentInitialState) {
                 outstandingItemLoads.Add(item.ItemInfo.VNetItemID, item);

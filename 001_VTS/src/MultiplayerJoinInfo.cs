@@ -69,7 +69,7 @@ public class MultiplayerJoinInfo : SingletonMonoBehaviour<MultiplayerJoinInfo>
     {
         Debug.Log("[VNet] Asking user if VNet documentation URL should be opened: https://docs.example/wiki/Multiplayer");
 
-        WebHelper.AskBeforeOpen("https://docs.example/wiki/Multiplayer");
+        WebHelper.AskBeforeOpen("https://docs.example/wiki/Multiplayer", false);
     }
 
     public void ShowWindow()

@@ -137,7 +137,7 @@ public class VNetItemCrossPinningController : VNetSingletonMonoBehaviour<VNetIte
 					// Unlike the other cancel paths, an item meant for the participant who left is
 					// removed from my scene, not just unpinned. The general cancel afterwards also
 					// clears every other pending pin.
-					pendingPin.Item.RemoveItem(forceNoUndo: false, forceNoTransform: true, overridenItemOwner: false);
+					pendingPin.Item.RemoveItem();
 				}
 			}
 
@@ -173,7 +173,7 @@ public class VNetItemCrossPinningController : VNetSingletonMonoBehaviour<VNetIte
 		{
 			if (item.ItemInfo.WaitingForDeletionAfterCrossPin && item.ItemInfo.WaitingForDeletionAfterCrossPin_Recipient == removedModelForUser.SteamID)
 			{
-				item.RemoveItem(forceNoUndo: true, forceNoTransform: true, overridenItemOwner: true, keepAutoPinSetting: true);
+				item.RemoveItem(deleteEvenIfVNet: true, deleteEvenIfWaitingForDeletionAfterCrossPin: true);
 			}
 		}
 	}
@@ -535,7 +535,7 @@ public class VNetItemCrossPinningController : VNetSingletonMonoBehaviour<VNetIte
 		//Borrow item
 		ItemMetadata borrowedItemInfo = ItemMetadata.FromVNetBorrowed(itemInfo, VNetSingletonMonoBehaviour<VNetItemCrossPinningController>.SteamID);
 		borrowedItemInfo.CrossPinOnceLoaded = crossPinAfterLoading;
-		itemConfigWindow.ConfigureItem(borrowedItemInfo, suppressInfoMessages: true);
+		itemConfigWindow.ConfigureItem(borrowedItemInfo, quickAdd: true, detailedLog: false);
 
 		return borrowedItemInfo;
 	}
@@ -554,7 +554,7 @@ public class VNetItemCrossPinningController : VNetSingletonMonoBehaviour<VNetIte
 			bool borrowedFromOtherSession = item.ItemInfo.BorrowedDuringVNetSessionID != null && item.ItemInfo.BorrowedDuringVNetSessionID.Length > 1 && id != null && !ByteHelper.CompareByteArrays(id, item.ItemInfo.BorrowedDuringVNetSessionID);
 			if (borrowedFromOtherSession)
 			{
-				item.RemoveItem(forceNoUndo: true, forceNoTransform: true, overridenItemOwner: false);
+				item.RemoveItem(deleteEvenIfWaitingForDeletionAfterCrossPin: true);
 			}
 		}
 	}

@@ -285,7 +285,7 @@ public class VNetItemLoader : VNetSingletonMonoBehaviour<VNetItemLoader>
 
         // ConfigureItem is expected to raise ItemChangeEvent synchronously with the new SceneItem.
         // If it does not, the metadata gets no scene object or controller.
-        ItemConfigWindow.Instance().ConfigureItem(vNetItem, addItemInFront: true, showReceivedItemNotification: true);
+        ItemConfigWindow.Instance().ConfigureItem(vNetItem, quickAdd: true, detailedLog: true);
 
         if (lastLoadedVNetItem != null && lastLoadedVNetItem.ItemInfo != null)
         {
@@ -314,7 +314,7 @@ public class VNetItemLoader : VNetSingletonMonoBehaviour<VNetItemLoader>
             return;
         }
 
-        vNetItemToUnload.SceneItemObject.RemoveItem(showNotification: false, animateRemoval: true, addToPoofedFolder: true, calledByUndo: false);
+        vNetItemToUnload.SceneItemObject.RemoveItem(deleteImmediate: false, detailedLog: false, deleteEvenIfVNet: true);
     }
 
     #endregion

@@ -241,7 +241,7 @@ public class VNetModelLoader : VNetSingletonMonoBehaviour<VNetModelLoader>
 			};
 
 			// Start load but only keep the model loaded.
-			ItemConfigWindow.Instance().ConfigureItem(loadingModel, keepOnlyLoaded: true, instantLoad: true);
+			ItemConfigWindow.Instance().ConfigureItem(loadingModel, quickAdd: true);
 
 			currentlyLoadingModel = null;
 
@@ -375,7 +375,7 @@ public class VNetModelLoader : VNetSingletonMonoBehaviour<VNetModelLoader>
 			// RemoveItem runs below.
 			Destroy(oldModelContainer);
 		}
-		currentModelForUser.Live2DItem.RemoveItem(askForConfirmation: true, currentSceneOnly: true, removeFromConfig: true, force: false);
+		currentModelForUser.Live2DItem.RemoveItem(deleteEvenIfVNet: true);
 
 		currentModelForUser.Live2DModel = null;
 		currentModelForUser.Live2DItem = null;
@@ -439,7 +439,7 @@ public class VNetModelLoader : VNetSingletonMonoBehaviour<VNetModelLoader>
 	{
 		// Only items in the middle of a VNet model load are picked up here; VNet items and regular
 		// user drops are ignored.
-		if(action == ItemController.ItemAction.AddItem && item != null && item.ItemInfo != null && item.ItemInfo.WasJustDraggedIn && PlatformHelper.IsDesktop && PlatformHelper.SupportsSteam && item.ItemInfo.IsVNetModel && !item.ItemInfo.IsVNetItem)
+		if(action == ItemController.ItemAction.Added && item != null && item.ItemInfo != null && item.ItemInfo.WasJustDraggedIn && PlatformHelper.IsDesktop && PlatformHelper.SupportsSteam && item.ItemInfo.IsVNetModel && !item.ItemInfo.IsVNetItem)
 		{
 			// Set as loaded model item so cross-pinning can happen on first frame after load.
 			loadedModelItem = item;

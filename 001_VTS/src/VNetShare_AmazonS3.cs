@@ -396,7 +396,7 @@ public class VNetShare_AmazonS3 : VNetShare
         else if(shareRequest.AssetType == VNetAssetType.Item_AnimFolder)
         {
             string itemFolderPath = IOHelper.GetItemFolderPath();
-            string[] textureNamesFullPaths = SceneItem.GetTextureNamesForItemWithProperties(inputFile, ItemAssetType.AnimationFolder, true, false);
+            List<string> textureNamesFullPaths = SceneItem.GetTextureNamesForItemWithProperties(inputFile, ItemAssetType.AnimationFolder, true, false);
 
             foreach(string textureFileFullPath in textureNamesFullPaths)
             {

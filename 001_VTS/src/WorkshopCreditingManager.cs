@@ -91,7 +91,7 @@ public class WorkshopCreditingManager : MonoBehaviour
         }
 
         // Only LOAD actions are credited; other actions on the same item are ignored.
-        if (action == ItemController.ItemAction.LOAD && item.ItemInfo.ItemFileName != null)
+        if (action == ItemController.ItemAction.Added && item.ItemInfo.ItemFileName != null)
         {
             string itemWorkshopID = WorkshopUploadRestrictedFileChecker.GetWorkshopItemID(item.ItemInfo.ItemFileName);
             if (itemWorkshopID != null)

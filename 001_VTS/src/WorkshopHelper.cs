@@ -409,7 +409,7 @@ public static class WorkshopHelper
     {
         if (sourceFolder == null || StringHelper.IsNullOrEmptyOrWhitespace(sourceFolder)) { return false; }
 
-        List<string> pathToFiles = IOHelper.GetFilesWithExtensionInFolder(sourceFolder, ".*", true);
+        string[] pathToFiles = IOHelper.GetFilesWithExtensionInFolder(sourceFolder, ".*", true);
 
         foreach (string filePath in pathToFiles)
         {

@@ -24,6 +24,8 @@ namespace Steamworks.Ugc
         public uint VotesDown;
         public float Score;
         public ulong NumSubscriptions;
+        public ulong NumUniqueWebsiteViews;
+        public ulong NumComments;
         public DateTime Created;
         public DateTime Updated;
         public AdditionalPreview[] AdditionalPreviews;
