@@ -241,7 +241,7 @@ public class VNetModelLoader : VNetSingletonMonoBehaviour<VNetModelLoader>
 			};
 
 			// Start load but only keep the model loaded.
-			ItemConfigWindow.Instance().ConfigureItem(loadingModel, true);
+			ItemConfigWindow.Instance().ConfigureItem(loadingModel, quickAdd: true);
 
 			currentlyLoadingModel = null;
 
@@ -375,7 +375,7 @@ public class VNetModelLoader : VNetSingletonMonoBehaviour<VNetModelLoader>
 			// RemoveItem runs below.
 			Destroy(oldModelContainer);
 		}
-		currentModelForUser.Live2DItem.RemoveItem(false, true, true);
+		currentModelForUser.Live2DItem.RemoveItem(deleteEvenIfVNet: true);
 
 		currentModelForUser.Live2DModel = null;
 		currentModelForUser.Live2DItem = null;
