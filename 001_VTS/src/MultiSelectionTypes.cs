@@ -5,7 +5,7 @@ public enum MultiSelectionItemGenericButtonInteractionType
     Clicked = PressedButton,
     Pressed = PressedButton,
     PressedMain = PressedButton,
-    PressedDefault = PressedReset
+    PressedDefault = PressedButton
 }
 
 /// <summary>
@@ -111,7 +111,8 @@ public enum MultiSelectionRequestUIInfoType
     Eye,
     Verified,
     ColorDot,
-    Keyboard
+    Keyboard,
+    InfoButton = Questionmark
 }
 
 public enum MultiSelectionWindowCloseType
