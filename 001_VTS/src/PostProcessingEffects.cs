@@ -228,7 +228,7 @@ public class PostProcessingEffects : SingletonMonoBehaviour<PostProcessingEffect
     foreach (var item in currentlyConfiguringEffect.ConfigItems)
     {
       bool curHasHelp = item.Help != null && !StringHelper.IsNullOrEmptyOrWhitespace(item.Help);
-      MultiSelectionRequestUIInfoType infoType = (curHasHelp ? MultiSelectionRequestUIInfoType.Questionmark : MultiSelectionRequestUIInfoType.None);
+      MultiSelectionRequestUIInfoType infoType = (curHasHelp ? MultiSelectionRequestUIInfoType.InfoButton : MultiSelectionRequestUIInfoType.None);
       string currentItemHelpString = (curHasHelp ? item.Help : null);
 
       if (item.DataType == ConfigItemType.Float)
