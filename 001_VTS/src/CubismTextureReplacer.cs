@@ -36,10 +36,11 @@ public class CubismTextureReplacer : MonoBehaviour
             }
         }
 
-        Debug.Log($"{LOG_TAG} Reloaded {textures.Length} texture(s) of model \"{vtsModel.ModelJSON?.Name}\".");
+        string message = $"Reloaded {textures.Length} texture(s) of model \"{vtsModel.ModelJSON?.Name}\".";
+        Debug.Log($"{LOG_TAG} {message}");
         if (showPopupOnSuccess)
         {
-            InfoWindowNamespace.InfoWindow.Instance().ShowInfo(string.Format(L.GetString("textures_reloaded"), textures.Length));
+            InfoWindowNamespace.InfoWindow.Instance().ShowInfo(message);
         }
     }
 }
