@@ -2,10 +2,10 @@ public enum MultiSelectionItemGenericButtonInteractionType
 {
     PressedButton,
     PressedReset,
-    PressedMain = PressedButton,
+    Clicked = PressedButton,
     Pressed = PressedButton,
-    PressedDefault = PressedButton,
-    Clicked = PressedButton
+    PressedMain = PressedButton,
+    PressedDefault = PressedButton
 }
 
 /// <summary>
@@ -118,6 +118,5 @@ public enum MultiSelectionRequestUIInfoType
 public enum MultiSelectionWindowCloseType
 {
     ClosedOK,
-    ClosedCancel,
-    ClosedSubmit = ClosedOK
+    ClosedCancel
 }
