@@ -173,7 +173,7 @@ public class VNetItemCrossPinningController : VNetSingletonMonoBehaviour<VNetIte
 		{
 			if (item.ItemInfo.WaitingForDeletionAfterCrossPin && item.ItemInfo.WaitingForDeletionAfterCrossPin_Recipient == removedModelForUser.SteamID)
 			{
-				item.RemoveItem(deleteEvenIfVNet: true, deleteEvenIfWaitingForDeletionAfterCrossPin: true);
+				item.RemoveItem();
 			}
 		}
 	}
@@ -535,7 +535,7 @@ public class VNetItemCrossPinningController : VNetSingletonMonoBehaviour<VNetIte
 		//Borrow item
 		ItemMetadata borrowedItemInfo = ItemMetadata.FromVNetBorrowed(itemInfo, VNetSingletonMonoBehaviour<VNetItemCrossPinningController>.SteamID);
 		borrowedItemInfo.CrossPinOnceLoaded = crossPinAfterLoading;
-		itemConfigWindow.ConfigureItem(borrowedItemInfo, quickAdd: true, detailedLog: false);
+		itemConfigWindow.ConfigureItem(borrowedItemInfo);
 
 		return borrowedItemInfo;
 	}
@@ -554,7 +554,7 @@ public class VNetItemCrossPinningController : VNetSingletonMonoBehaviour<VNetIte
 			bool borrowedFromOtherSession = item.ItemInfo.BorrowedDuringVNetSessionID != null && item.ItemInfo.BorrowedDuringVNetSessionID.Length > 1 && id != null && !ByteHelper.CompareByteArrays(id, item.ItemInfo.BorrowedDuringVNetSessionID);
 			if (borrowedFromOtherSession)
 			{
-				item.RemoveItem(deleteEvenIfWaitingForDeletionAfterCrossPin: true);
+				item.RemoveItem();
 			}
 		}
 	}
