@@ -7,6 +7,10 @@ public static partial class Program
 {
     static partial void StartTrackers()
     {
+        if (Object.FindFirstObjectByType<ARCoreToLive2DConverterController>() == null)
+        {
+            Create<ARCoreToLive2DConverterController>();
+        }
         Create<FaceFoundChecker>();
         GeneralTrackingConfig trackingConfig = Create<GeneralTrackingConfig>();
 
