@@ -55,8 +55,7 @@ public static partial class Program
 #if HOTKEYS_READY
     static T HotkeysUiOnce<T>() where T : Component
     {
-        T existing = Object.FindFirstObjectByType<T>();
-        return existing != null ? existing : Create<T>();
+        return Create<T>();
     }
 
     static void HotkeysUiTab<T>(int windowId) where T : ConfigWindowTab

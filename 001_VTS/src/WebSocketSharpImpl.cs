@@ -32,7 +32,7 @@ namespace VTS.Core
             socket.OnMessage += (sender, e) => pending.Enqueue(() => onMessage(e.Data));
             socket.OnClose += (sender, e) => pending.Enqueue(onDisconnect);
             socket.OnError += (sender, e) => pending.Enqueue(() => onError(e.Exception ?? new Exception(e.Message)));
-            socket.ConnectAsync();
+            System.Threading.Tasks.Task.Run(() => socket.Connect());
         }
 
         public void Send(string message)
