@@ -17,6 +17,8 @@ public static partial class Program
         HotkeysUiOnce<LoadingWindow>();
         HotkeysUiOnce<ProgressWindow>();
         ItemSelectionWindow selectionWindow = HotkeysUiOnce<ItemSelectionWindow>();
+        selectionWindow.selectionButton.gameObject.AddComponent<TMPro.TextMeshProUGUI>();
+        selectionWindow.cancelButton.gameObject.AddComponent<TMPro.TextMeshProUGUI>();
         YesNo yesNo = HotkeysUiOnce<YesNo>();
         selectionWindow.itemSelected.AddListener(yesNo.OnItemSelectionEventOver);
         HotkeysUiOnce<ImageYesNo>();
@@ -62,6 +64,7 @@ public static partial class Program
     {
         GameObject tab = new GameObject(typeof(T).Name);
         tab.AddComponent<CanvasGroup>();
+        tab.AddComponent<UnityEngine.UI.GraphicRaycaster>();
         tab.AddComponent<T>().WindowID = windowId;
         Log("started " + typeof(T).Name);
     }

@@ -39,7 +39,7 @@ namespace VTS.Core
         {
             if (IsConnected)
             {
-                socket.SendAsync(message, null);
+                socket.Send(message);
             }
             else
             {
@@ -61,7 +61,7 @@ namespace VTS.Core
             socket = null;
             if (closing != null && closing.ReadyState != WebSocketState.Closed)
             {
-                closing.CloseAsync();
+                System.Threading.Tasks.Task.Run(() => closing.Close());
             }
         }
     }
