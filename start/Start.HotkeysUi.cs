@@ -19,6 +19,9 @@ public static partial class Program
         ItemSelectionWindow selectionWindow = HotkeysUiOnce<ItemSelectionWindow>();
         selectionWindow.selectionButton.gameObject.AddComponent<TMPro.TextMeshProUGUI>();
         selectionWindow.cancelButton.gameObject.AddComponent<TMPro.TextMeshProUGUI>();
+        Transform listViewport = new GameObject("Viewport").transform;
+        listViewport.SetParent(new GameObject("Scroll View").transform);
+        selectionWindow.ItemListItemContainer.transform.SetParent(listViewport);
         YesNo yesNo = HotkeysUiOnce<YesNo>();
         selectionWindow.itemSelected.AddListener(yesNo.OnItemSelectionEventOver);
         HotkeysUiOnce<ImageYesNo>();
@@ -31,6 +34,7 @@ public static partial class Program
         HotkeysUiTab<ConfigTab_Camera>(1);
         HotkeysUiTab<ConfigTab_VTSModel>(2);
         HotkeysUiTab<ConfigTab_Hotkeys>(3);
+        HotkeysUiOnce<DoubleTapOverlayController>();
         HotkeysUiOnce<ConfigWindowController>();
 
         InputManager inputManager = new GameObject("Rewired Input Manager").AddComponent<InputManager>();
