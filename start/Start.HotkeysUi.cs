@@ -22,6 +22,7 @@ public static partial class Program
         Transform listViewport = new GameObject("Viewport").transform;
         listViewport.SetParent(new GameObject("Scroll View").transform);
         selectionWindow.ItemListItemContainer.transform.SetParent(listViewport);
+        new GameObject("All").AddComponent<Lean.Gui.LeanToggle>().transform.SetParent(selectionWindow.ItemTypeRadioButtonGroup.transform);
         YesNo yesNo = HotkeysUiOnce<YesNo>();
         selectionWindow.itemSelected.AddListener(yesNo.OnItemSelectionEventOver);
         HotkeysUiOnce<ImageYesNo>();

@@ -118,6 +118,7 @@ public class ModelsTests
         using TestHost host = BootWithModels();
         VTubeStudioModel model = LoadTestCat(host);
         Live2DModelAnimator animator = UnityEngine.Object.FindFirstObjectByType<Live2DModelAnimator>();
+        UnityEngine.Object.FindFirstObjectByType<ConfigTab_Camera>().ModelTrackingLostBehaviour((int)TrackingLostBehaviour.GoBackToDefaultPose);
         FaceParameters face = new FaceParameters(new List<FaceTrackingParamInfo.FaceTrackingParam> { FaceTrackingParamInfo.FaceTrackingParam.FaceAngleX, FaceTrackingParamInfo.FaceTrackingParam.FacePositionX, FaceTrackingParamInfo.FaceTrackingParam.FacePositionY, FaceTrackingParamInfo.FaceTrackingParam.FacePositionZ });
         face.TryAddValue(FaceTrackingParamInfo.FaceTrackingParam.FaceAngleX, 15f);
 
