@@ -17,6 +17,12 @@ public static partial class Program
         HotkeysUiOnce<LoadingWindow>();
         HotkeysUiOnce<ProgressWindow>();
         ItemSelectionWindow selectionWindow = HotkeysUiOnce<ItemSelectionWindow>();
+        selectionWindow.selectionButton.gameObject.AddComponent<TMPro.TextMeshProUGUI>();
+        selectionWindow.cancelButton.gameObject.AddComponent<TMPro.TextMeshProUGUI>();
+        Transform listViewport = new GameObject("Viewport").transform;
+        listViewport.SetParent(new GameObject("Scroll View").transform);
+        selectionWindow.ItemListItemContainer.transform.SetParent(listViewport);
+        new GameObject("All").AddComponent<Lean.Gui.LeanToggle>().transform.SetParent(selectionWindow.ItemTypeRadioButtonGroup.transform);
         YesNo yesNo = HotkeysUiOnce<YesNo>();
         selectionWindow.itemSelected.AddListener(yesNo.OnItemSelectionEventOver);
         HotkeysUiOnce<ImageYesNo>();
@@ -29,6 +35,7 @@ public static partial class Program
         HotkeysUiTab<ConfigTab_Camera>(1);
         HotkeysUiTab<ConfigTab_VTSModel>(2);
         HotkeysUiTab<ConfigTab_Hotkeys>(3);
+        HotkeysUiOnce<DoubleTapOverlayController>();
         HotkeysUiOnce<ConfigWindowController>();
 
         InputManager inputManager = new GameObject("Rewired Input Manager").AddComponent<InputManager>();
@@ -55,14 +62,14 @@ public static partial class Program
 #if HOTKEYS_READY
     static T HotkeysUiOnce<T>() where T : Component
     {
-        T existing = Object.FindFirstObjectByType<T>();
-        return existing != null ? existing : Create<T>();
+        return Create<T>();
     }
 
     static void HotkeysUiTab<T>(int windowId) where T : ConfigWindowTab
     {
         GameObject tab = new GameObject(typeof(T).Name);
         tab.AddComponent<CanvasGroup>();
+        tab.AddComponent<UnityEngine.UI.GraphicRaycaster>();
         tab.AddComponent<T>().WindowID = windowId;
         Log("started " + typeof(T).Name);
     }

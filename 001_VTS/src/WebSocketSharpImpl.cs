@@ -32,14 +32,14 @@ namespace VTS.Core
             socket.OnMessage += (sender, e) => pending.Enqueue(() => onMessage(e.Data));
             socket.OnClose += (sender, e) => pending.Enqueue(onDisconnect);
             socket.OnError += (sender, e) => pending.Enqueue(() => onError(e.Exception ?? new Exception(e.Message)));
-            socket.ConnectAsync();
+            System.Threading.Tasks.Task.Run(() => socket.Connect());
         }
 
         public void Send(string message)
         {
             if (IsConnected)
             {
-                socket.SendAsync(message, null);
+                socket.Send(message);
             }
             else
             {
@@ -61,7 +61,7 @@ namespace VTS.Core
             socket = null;
             if (closing != null && closing.ReadyState != WebSocketState.Closed)
             {
-                closing.CloseAsync();
+                System.Threading.Tasks.Task.Run(() => closing.Close());
             }
         }
     }
