@@ -11,6 +11,8 @@ public static partial class Program
         Create<ConfigManager>();
         Create<FileBasedPrefsQuitListener>();
         Create<LogFinalizer>();
+        // The drag-and-drop hook of the second part; it only hooks into a browser build (WebGL).
+        Melrirex.Utility.UniDragAndDrop.Initialize();
         // The bundled manifests: this build ships no starter files and lists no leftovers to remove.
         GameObject copyObject = new GameObject(nameof(InitialFileCopy));
         copyObject.SetActive(false);
