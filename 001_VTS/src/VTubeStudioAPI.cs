@@ -1295,7 +1295,7 @@ public class VTubeStudioAPI : MonoBehaviour
             {
                 // The async callback runs on a websocket-sharp thread, so only logging happens
                 // there.
-                currentSocket.SendAsync(responseToSend, (bool success) =>
+                Action<bool> completed = (bool success) =>
                 {
                     if (!success)
                     {
@@ -1306,7 +1306,8 @@ public class VTubeStudioAPI : MonoBehaviour
                         if (logDebugResponse)
                             APIDebug("Sent response to " + sessionID + ": " + responseToSend);
                     }
-                });
+                };
+                Task.Run(() => { currentSocket.Send(responseToSend); completed(currentSocket.ReadyState == WebSocketState.Open); });
             }
             else
             {
