@@ -65,6 +65,10 @@ public static partial class Program
         {
             Create<CustomParamsChangedBroadcast>();
         }
+        if (Object.FindFirstObjectByType<CustomDataItemWhitelistManager>() == null)
+        {
+            Create<CustomDataItemWhitelistManager>();
+        }
         var existing = new HashSet<Object>(Object.FindObjectsOfType(typeof(MonoBehaviour)));
 
         APIConfig config = Create<APIConfig>();
