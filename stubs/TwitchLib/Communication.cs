@@ -69,7 +69,7 @@ namespace TwitchLib.Communication.Clients
             };
             socket.OnError += (s, e) => Failed?.Invoke(e.Message);
             socket.OnClose += (s, e) => Closed?.Invoke();
-            socket.ConnectAsync();
+            System.Threading.Tasks.Task.Run(() => socket.Connect());
         }
 
         public void Send(string line)
@@ -82,7 +82,8 @@ namespace TwitchLib.Communication.Clients
 
         public void Close()
         {
-            socket?.CloseAsync();
+            WebSocket closing = socket;
+            System.Threading.Tasks.Task.Run(() => closing?.Close());
         }
     }
 }
