@@ -134,7 +134,7 @@ public class TwitchEventSubWebSocket
         }
 
         // Requires SetupWebsocketConnectionAtURL to have run; ws is null otherwise.
-        ws.ConnectAsync();
+        System.Threading.Tasks.Task.Run(ws.Connect);
     }
 
     public void StopWebSocketConnection()
