@@ -14,7 +14,7 @@ public static partial class Program
         Create<FaceFoundChecker>();
         GeneralTrackingConfig trackingConfig = Create<GeneralTrackingConfig>();
 
-        OpenSee.OpenSee webcamTracker = Create<OpenSee.OpenSee>();
+        OpenSee.OpenSee webcamTracker = Object.FindFirstObjectByType<OpenSee.OpenSee>() ?? Create<OpenSee.OpenSee>(); // one receiver, the one the scene's references share
         OpenSee.OpenSeeLauncher webcamLauncher = Create<OpenSee.OpenSeeLauncher>();
 
         Create<OSFConverter_Automatic>();
