@@ -59,7 +59,10 @@ public static partial class Program
         Create<CollabControlWindow>();
         Create<CollabControlClientArea>();
         Create<R2Regions>();
-        Create<VNetChatWindow>();
+        // In the scene the send button carries its Button and the CanvasGroup that greys it out.
+        VNetChatWindow chatWindow = Create<VNetChatWindow>();
+        chatWindow.SendButton.AddComponent<UnityEngine.UI.Button>();
+        chatWindow.SendButton.AddComponent<CanvasGroup>();
         Create<VNetChatCommands>();
         Create<VNetOrderController>();
         Create<VNetAssetDatabase>();
