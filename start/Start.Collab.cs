@@ -69,6 +69,7 @@ public static partial class Program
         Create<VNetModelLoader>();
         Create<VNetItemLoader>();
         Create<VNetLocalItemState>();
+        Create<QuickSelection>();
         Create<VNetItemCrossPinningController>();
         Create<UploadDownloadByteCounter>();
         Create<VNetModelUploadDownload>();
