@@ -52,7 +52,6 @@ public class TwitchEventSub : SingletonMonoBehaviour<TwitchEventSub>
     {
         attemptConnection = false;
         connectionState = TwitchEventSubConnectionState.Disconnected;
-        shouldUseLocalServerInEditor = false;
         InitializeSingleton(this);
 
         if (PlatformHelper.SupportsTwitch)
