@@ -60,7 +60,7 @@ public class EffectsTests
         Assert.Equal(PostProcessingPresetLoadResult.FailedToLoadFileSoUnloaded, card.LoadPresetWithName("Missing", false));
     }
 
-    [Fact(Skip = "SimpleImageBackground.Awake deactivates its object, then looks up its RawImage child; the engine stand-in's GetComponentInChildren finds nothing under an inactive object")]
+    [Fact]
     public void Backgrounds_OneIsSelectedByNameAndRememberedForTheNextStart()
     {
         System.Action<string> prepare = data =>

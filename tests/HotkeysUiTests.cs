@@ -144,7 +144,7 @@ public class HotkeysUiTests
         Assert.Equal(1f, x, 3);
     }
 
-    [Fact(Skip = "Open: the yes/no dialog stops at ItemSelectionWindow radio buttons under an inactive group")]
+    [Fact]
     public void Job36_SettingsWindowAndYesNoDialog_OpenThroughTheirHandlersAndReturnAChoice()
     {
         using TestHost host = TestHost.Boot();

@@ -281,7 +281,7 @@ public class ModelsTests
         return new VTubeStudioNetworkMessage { Type = VTubeStudioNetworkMessage.MessageType.Command, Command = VTubeStudioNetworkMessage.VTSNetworkCommand.ModelData, ModelData = payload };
     }
 
-    [Fact(Skip = "Open: the confirmation dialog stops at ItemSelectionWindow radio buttons under an inactive group")]
+    [Fact]
     public void ModelReceiver_WritesChunkedFilesOnceConfirmed_IncludingTheLastFile()
     {
         using TestHost host = BootWithModels();

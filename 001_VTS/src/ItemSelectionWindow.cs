@@ -659,11 +659,11 @@ public class ItemSelectionWindow : AutoScaleWindow
         // The type filter always resets to ALL (child 0), even when its buttons are hidden.
         this.currentFilterType = SceneItemItemFilterType.ALL;
         this.ItemTypeRadioButtonGroup.SetActive(true);
+        RadioButtonGroupExtensions.ActivateRadioButtonChild(ItemTypeRadioButtonGroup, 0);
         if (!showItemTypeFilterButtons)
         {
             this.ItemTypeRadioButtonGroup.SetActive(false);
         }
-        RadioButtonGroupExtensions.ActivateRadioButtonChild(ItemTypeRadioButtonGroup, 0);
 
         this.cancelButton.gameObject.SetActive(allowCancel);
         this.HelpShowButton.SetHelp(helpString, helpLink);
