@@ -340,7 +340,7 @@ public class ApiTests : IDisposable
         Assert.Equal("MoveModelResponse", (string)moved["messageType"]);
     }
 
-    [Fact(Skip = "Open: HotkeyTriggerRequest without a model gets no reply yet")]
+    [Fact]
     public void Model_RequestsWithoutALoadedModelGetTheirErrors()
     {
         Start();
@@ -376,7 +376,7 @@ public class ApiTests : IDisposable
         AssertError(Request("ItemLoadRequest", new { fileName = "missing.png" }), ErrorID.ItemFileNameNotFound);
     }
 
-    [Fact(Skip = "Open: NDI checks answer 90 where 91 is expected")]
+    [Fact]
     public void SceneOutput_EffectsOverlayAndNdiSettingsAreReported()
     {
         Start();
@@ -389,7 +389,10 @@ public class ApiTests : IDisposable
         Assert.NotEmpty(effects["data"]["postProcessingEffects"]);
         Assert.False((bool)overlay["data"]["active"]);
         Assert.Equal("NDIConfigResponse", (string)ndi["messageType"]);
-        AssertError(Request("NDIConfigRequest", new { setNewConfig = true, ndiActive = true, useCustomResolution = true, customWidthNDI = 3, customHeightNDI = 3 }), ErrorID.NDIConfigResolutionInvalid);
+        var badResolution = new { setNewConfig = true, ndiActive = true, useCustomResolution = true, customWidthNDI = 3, customHeightNDI = 3 };
+        AssertError(Request("NDIConfigRequest", badResolution), ErrorID.NDIConfigCooldownNotOver);
+        host.Frames(480);
+        AssertError(Request("NDIConfigRequest", badResolution), ErrorID.NDIConfigResolutionInvalid);
     }
 
     static void CopyFolder(string from, string to)

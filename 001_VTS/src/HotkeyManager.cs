@@ -1888,7 +1888,7 @@ public class HotkeyManager : MonoBehaviour {
 	}
 
 	private HotkeyEntry getHotkeyByIDOrName(string hotkeyID, VTubeStudioModel itemModel = null) {
-		if ((hotkeyID == null) || StringHelper.IsNullOrEmptyOrWhitespace(hotkeyID)) {
+		if ((hotkeyID == null) || StringHelper.IsNullOrEmptyOrWhitespace(hotkeyID) || ((itemModel == null) && (mainModel == null))) {
 			return null;
 		}
 
