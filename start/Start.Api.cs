@@ -69,6 +69,10 @@ public static partial class Program
         {
             Create<CustomDataItemWhitelistManager>();
         }
+        if (Object.FindFirstObjectByType<CurveHelper>() == null)
+        {
+            Create<CurveHelper>();
+        }
         var existing = new HashSet<Object>(Object.FindObjectsOfType(typeof(MonoBehaviour)));
 
         APIConfig config = Create<APIConfig>();

@@ -7,6 +7,7 @@ public static partial class Program
 {
     static partial void StartItems()
     {
+        Create<TextureCache>();
         ItemRecycleBin recycleBin = Create<ItemRecycleBin>();
         ItemThumbnailCreator thumbnails = Create<ItemThumbnailCreator>();
         ItemDefaultsController defaults = Create<ItemDefaultsController>();
@@ -26,15 +27,24 @@ public static partial class Program
         items.ItemConfig = configWindow;
         GameObject template = new GameObject("Item Template");
         template.transform.SetParent(new GameObject("Items").transform);
-        template.AddComponent<SpriteRenderer>();
-        template.AddComponent<BoxCollider2D>();
-        SceneItem sceneItem = template.AddComponent<SceneItem>();
+        GameObject item = new GameObject("Item"); // SceneItem sits two levels below the item's base (its flip holder between)
+        item.transform.SetParent(new GameObject("Item Flip").transform);
+        item.transform.parent.SetParent(template.transform);
+        item.AddComponent<SpriteRenderer>();
+        item.AddComponent<BoxCollider2D>();
+        item.AddComponent<Animator>();
+        SceneItem sceneItem = item.AddComponent<SceneItem>();
         sceneItem.Controller = items;
         sceneItem.RecycleBin = recycleBin;
-        sceneItem.webItem = template.AddComponent<WebItem>();
+        sceneItem.Live2DModelHolder = new GameObject("Live2D Model Holder");
+        sceneItem.Live2DModelHolder.transform.SetParent(item.transform.parent);
+        sceneItem.Live2DModelHolder.AddComponent<Animator>();
+        sceneItem.webItem = new GameObject("Web Item").AddComponent<WebItem>(); // its own object: a non-web item destroys it
+        sceneItem.webItem.transform.SetParent(item.transform);
         sceneItem.webItem.MainItem = sceneItem;
         sceneItem.webItem.WebItemManager = webItems;
         sceneItem.webItem.WebItemButtons = new GameObject("Web Item Buttons").AddComponent<WebItemButtonContainer>();
+        sceneItem.webItem.WebItemButtons.transform.SetParent(template.transform);
         template.SetActive(false);
         configWindow.ItemPrototype = template;
 

@@ -352,7 +352,7 @@ public class ApiTests : IDisposable
         AssertError(Request("HotkeyTriggerRequest", new { hotkeyID = "wave" }), ErrorID.HotkeyExecutionFailedBecauseNoModelLoaded);
     }
 
-    [Fact(Skip = "Open: the item is not loaded through the API yet")]
+    [Fact]
     public void Items_LoadedFromTheItemsFolderAreListedAndUnloaded()
     {
         Start(true, data =>
@@ -366,12 +366,14 @@ public class ApiTests : IDisposable
         host.Frames(5);
         string instanceID = (string)loaded["data"]["instanceID"];
         JObject during = Request("ItemListRequest", new { includeItemInstancesInScene = true });
+        JObject moved = Request("ItemMoveRequest", new { itemsToMove = new[] { new { itemInstanceID = instanceID, timeInSeconds = 0, positionX = 0.5, order = 1 } } });
         JObject unloaded = Request("ItemUnloadRequest", new { instanceIDs = new[] { instanceID } });
 
         Assert.Contains(before["data"]["availableItemFiles"], f => (string)f["fileName"] == "star.png");
         Assert.Equal(0, (int)before["data"]["itemsInSceneCount"]);
         Assert.Equal(1, (int)during["data"]["itemsInSceneCount"]);
         Assert.Equal(instanceID, (string)during["data"]["itemInstancesInScene"][0]["instanceID"]);
+        Assert.True((bool)moved["data"]["movedItems"][0]["success"]);
         Assert.Equal(instanceID, (string)unloaded["data"]["unloadedItems"][0]["instanceID"]);
         AssertError(Request("ItemLoadRequest", new { fileName = "missing.png" }), ErrorID.ItemFileNameNotFound);
     }
