@@ -349,7 +349,10 @@ public class ApiTests : IDisposable
         AssertError(Request("MoveModelRequest", new { timeInSeconds = 0.2, valuesAreRelativeToModel = false, positionX = 0, positionY = 0, rotation = 0, size = 0 }), ErrorID.MoveModelRequestNoModelLoaded);
         AssertError(Request("ModelLoadRequest", new { modelID = "bad id!" }), ErrorID.ModelIDInvalid);
         AssertError(Request("ModelLoadRequest", new { modelID = "nosuchmodel" }), ErrorID.ModelIDNotFound);
-        AssertError(Request("HotkeyTriggerRequest", new { hotkeyID = "wave" }), ErrorID.HotkeyExecutionFailedBecauseNoModelLoaded);
+        // The hotkey manager answers "no model" and then goes on to "hotkey not found"; the two async sends can arrive swapped.
+        int[] hotkeyErrors = new[] { Request("HotkeyTriggerRequest", new { hotkeyID = "wave" }), Receive() }.Select(r => (int)r["data"]["errorID"]).ToArray();
+        Assert.Contains((int)ErrorID.HotkeyExecutionFailedBecauseNoModelLoaded, hotkeyErrors);
+        Assert.Contains((int)ErrorID.HotkeyIDNotFoundInModel, hotkeyErrors);
     }
 
     [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -15,12 +16,22 @@ public class TestHost : IDisposable
     public TestHost(Action<string> prepare = null, string data = null)
     {
         EngineHost.Reset();
+        ResetOpenWindowCount();
         ownsData = data == null;
         Data = data ?? Path.Combine(Path.GetTempPath(), "vts-test-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Data);
         prepare?.Invoke(Data);
         EngineHost.StepSeconds = 0.02f;
         Program.Boot(Data);
+    }
+
+    /// Each boot is a new run of the program: a window a former test left open no longer counts as open.
+    static void ResetOpenWindowCount()
+    {
+        const BindingFlags statics = BindingFlags.NonPublic | BindingFlags.Static;
+        typeof(Lean.Gui.LeanWindow).GetField("openWindows", statics).SetValue(null, 0);
+        typeof(Lean.Gui.LeanWindow).GetField("openNonBlockingWindows", statics).SetValue(null, 0);
+        ((System.Collections.IList)typeof(Lean.Gui.LeanWindow).GetField("openWindowList", statics).GetValue(null)).Clear();
     }
 
     public static TestHost Boot(Action<string> prepare = null) => new TestHost(prepare);
