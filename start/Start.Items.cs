@@ -7,6 +7,7 @@ public static partial class Program
 {
     static partial void StartItems()
     {
+        Create<TextureCache>();
         ItemRecycleBin recycleBin = Create<ItemRecycleBin>();
         ItemThumbnailCreator thumbnails = Create<ItemThumbnailCreator>();
         ItemDefaultsController defaults = Create<ItemDefaultsController>();
@@ -24,14 +25,35 @@ public static partial class Program
 
         ItemConfigWindow configWindow = Create<ItemConfigWindow>();
         items.ItemConfig = configWindow;
+        // The item's base (moved, flipped as a whole) holds a transform that holds the SceneItem and the Live2D holders.
+        Transform itemsHolder = new GameObject("Items").transform;
         GameObject template = new GameObject("Item Template");
-        template.transform.SetParent(new GameObject("Items").transform);
-        template.AddComponent<SpriteRenderer>();
-        template.AddComponent<BoxCollider2D>();
-        SceneItem sceneItem = template.AddComponent<SceneItem>();
+        template.transform.SetParent(itemsHolder);
+        GameObject middle = new GameObject("Item Transform");
+        middle.transform.SetParent(template.transform);
+        GameObject itemObject = new GameObject("Item");
+        itemObject.transform.SetParent(middle.transform);
+        itemObject.AddComponent<Animator>();
+        itemObject.AddComponent<SpriteRenderer>();
+        ItemMovementTracker movement = itemObject.AddComponent<ItemMovementTracker>();
+        movement.ItemBaseTransform = template.transform;
+        movement.ItemSpriteTransform_OnlyAnimatesWhenFadeInOut = itemObject.transform;
+        GameObject flipHolder = new GameObject("Live2D Flip Holder");
+        flipHolder.transform.SetParent(middle.transform);
+        GameObject modelHolder = new GameObject("Live2D Model Holder");
+        modelHolder.transform.SetParent(flipHolder.transform);
+        modelHolder.AddComponent<Animator>();
+        GameObject webObject = new GameObject("Web Item");
+        webObject.transform.SetParent(itemObject.transform);
+        SceneItem sceneItem = itemObject.AddComponent<SceneItem>();
         sceneItem.Controller = items;
         sceneItem.RecycleBin = recycleBin;
-        sceneItem.webItem = template.AddComponent<WebItem>();
+        sceneItem.ItemContainer = itemsHolder;
+        sceneItem.MovementTracker = movement;
+        sceneItem.Live2DModelFlipHolder = flipHolder;
+        sceneItem.Live2DModelHolder = modelHolder;
+        sceneItem.GestureTransformer = template.AddComponent<TouchScript.Behaviors.Transformer>();
+        sceneItem.webItem = webObject.AddComponent<WebItem>();
         sceneItem.webItem.MainItem = sceneItem;
         sceneItem.webItem.WebItemManager = webItems;
         sceneItem.webItem.WebItemButtons = new GameObject("Web Item Buttons").AddComponent<WebItemButtonContainer>();

@@ -1,4 +1,9 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using UnityEngine;
 using Xunit;
 
 [Collection("engine")]
@@ -53,5 +58,60 @@ public class ItemsTests
         Assert.Same(image.mainSprite, image.GetForTime(0.09f));
         Assert.NotSame(image.mainSprite, image.GetForTime(0.11f));
         CachedImageNormalOrAnimated.ClearCache();
+    }
+
+    static string TestCat([CallerFilePath] string source = "") => Path.Combine(Path.GetDirectoryName(source), "Data", "Models", "Live2DModels", "TestCat");
+
+    static void CopyFolder(string from, string to)
+    {
+        Directory.CreateDirectory(to);
+        foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+        {
+            string target = Path.Combine(to, Path.GetRelativePath(from, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(target));
+            File.Copy(file, target);
+        }
+    }
+
+    [Fact]
+    public void ItemsFolder_BuildsTheCatalogue_AndAnAddedItemSurvivesAnItemSceneSavedAndLoaded()
+    {
+        using TestHost host = TestHost.Boot(data =>
+        {
+            string items = Path.Combine(data, "Items");
+            Directory.CreateDirectory(Path.Combine(items, "frames"));
+            File.WriteAllBytes(Path.Combine(items, "star.png"), new Texture2D(4, 4).EncodeToPNG());
+            WriteGif(Path.Combine(items, "wave.gif"), 10, 10);
+            File.WriteAllBytes(Path.Combine(items, "frames", "f1.png"), new Texture2D(2, 2).EncodeToPNG());
+            File.WriteAllBytes(Path.Combine(items, "frames", "f2.png"), new Texture2D(2, 2).EncodeToPNG());
+            CopyFolder(TestCat(), Path.Combine(items, "cat"));
+        });
+        host.Frames(5);
+        Assert.NotNull(ItemConfigWindow.Instance());
+        ItemController items = ItemController.Instance();
+
+        List<ItemMetadata> catalogue = items.FindAvailableItems();
+
+        Assert.Equal(new[] { "cat", "frames", "star", "wave" }, catalogue.Select(i => i.ItemName));
+        Assert.Equal(new[] { ItemAssetType.Live2D, ItemAssetType.AnimationFolder, ItemAssetType.Image, ItemAssetType.AnimationGIF }, catalogue.Select(i => i.AssetType));
+
+        items.TryToQuickAddItemAtPath(host.PathOf("Items", "star.png"));
+        host.Frames(10);
+        Assert.Equal(1, items.ItemCountInScene());
+
+        ItemSceneWindow scenes = UnityEngine.Object.FindObjectOfType<ItemSceneWindow>();
+        scenes.LoadSceneInWindow();
+        scenes.TextInputSceneName.text = "Stream";
+        scenes.SaveClicked();
+        string sceneFile = host.PathOf("ItemScenes", "Stream.itemscene.json");
+        Assert.True(File.Exists(sceneFile));
+
+        items.RemoveAllItemsFromScene();
+        host.Frames(10);
+        Assert.Equal(0, items.ItemCountInScene());
+        items.TryToReadItemFileAndLoad(sceneFile, true, true, true, true);
+        host.Frames(10);
+        Assert.Equal("star.png", items.GetFirstItemInList().ItemInfo.ItemFileName);
+        Assert.Equal("Stream", items.GetFirstItemInList().ItemInfo.Scene);
     }
 }

@@ -277,15 +277,31 @@ namespace UnityEngine
             }
         }
 
+        // The engine always searches the object it is called on, and its children by their own active state below it.
+        IEnumerable<GameObject> SelfAndActiveBelow(bool includeInactive)
+        {
+            yield return this;
+            foreach (Transform child in transform.children.ToArray())
+            {
+                if (includeInactive || child.gameObject.activeSelf)
+                {
+                    foreach (GameObject g in child.gameObject.SelfAndActiveBelow(includeInactive))
+                    {
+                        yield return g;
+                    }
+                }
+            }
+        }
+
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
 
         public T GetComponentInChildren<T>(bool includeInactive) =>
-            SelfAndDescendants(includeInactive).SelectMany(g => g.components).OfType<T>().FirstOrDefault();
+            SelfAndActiveBelow(includeInactive).SelectMany(g => g.components).OfType<T>().FirstOrDefault();
 
         public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
 
         public Component GetComponentInChildren(Type type, bool includeInactive) =>
-            SelfAndDescendants(includeInactive).SelectMany(g => g.components).FirstOrDefault(type.IsInstanceOfType);
+            SelfAndActiveBelow(includeInactive).SelectMany(g => g.components).FirstOrDefault(type.IsInstanceOfType);
 
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
 
