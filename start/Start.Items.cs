@@ -13,7 +13,8 @@ public static partial class Program
         ItemDefaultsController defaults = Create<ItemDefaultsController>();
         GeneralItemSettings generalSettings = Create<GeneralItemSettings>();
         ItemPinSettings pinSettings = Create<ItemPinSettings>();
-        ItemSceneWindow sceneWindow = Create<ItemSceneWindow>();
+        ItemSceneWindow sceneWindow = CreateWindow<ItemSceneWindow>();
+        sceneWindow.NewItemSceneTexture = new Texture2D(8, 8);
         Live2DItemManager live2DItems = Create<Live2DItemManager>();
         WebItemController webItems = Create<WebItemController>();
 
@@ -22,9 +23,12 @@ public static partial class Program
         items.Live2DItems = live2DItems;
         items.WebItems = webItems;
         items.ItemThumbnails = thumbnails;
+        items.RemoveAllItemsFromSceneTexture = items.Texture_loadModelAsLive2DItem = items.Texture_generalItemSettings =
+            items.Texture_configLoadedItems = items.Texture_newWebItem = new Texture2D(8, 8);
 
-        ItemConfigWindow configWindow = Create<ItemConfigWindow>();
+        ItemConfigWindow configWindow = CreateWindow<ItemConfigWindow>();
         items.ItemConfig = configWindow;
+        items.ItemChanged.AddListener(configWindow.ItemAdded);
         // The item's base (moved, flipped as a whole) holds a transform that holds the SceneItem and the Live2D holders.
         Transform itemsHolder = new GameObject("Items").transform;
         GameObject template = new GameObject("Item Template");

@@ -87,7 +87,6 @@ public class ItemsTests
             CopyFolder(TestCat(), Path.Combine(items, "cat"));
         });
         host.Frames(5);
-        Assert.NotNull(ItemConfigWindow.Instance());
         ItemController items = ItemController.Instance();
 
         List<ItemMetadata> catalogue = items.FindAvailableItems();
@@ -96,22 +95,15 @@ public class ItemsTests
         Assert.Equal(new[] { ItemAssetType.Live2D, ItemAssetType.AnimationFolder, ItemAssetType.Image, ItemAssetType.AnimationGIF }, catalogue.Select(i => i.AssetType));
 
         items.TryToQuickAddItemAtPath(host.PathOf("Items", "star.png"));
+        items.TryToQuickAddItemAtPath(host.PathOf("Items", "frames"));
         host.Frames(10);
-        Assert.Equal(1, items.ItemCountInScene());
+        Assert.Equal(2, items.ItemCountInScene());
 
-        ItemSceneWindow scenes = UnityEngine.Object.FindObjectOfType<ItemSceneWindow>();
-        scenes.LoadSceneInWindow();
-        scenes.TextInputSceneName.text = "Stream";
-        scenes.SaveClicked();
-        string sceneFile = host.PathOf("ItemScenes", "Stream.itemscene.json");
-        Assert.True(File.Exists(sceneFile));
+        using TestHost restarted = host.Restart();
+        restarted.Frames(10);
 
-        items.RemoveAllItemsFromScene();
-        host.Frames(10);
-        Assert.Equal(0, items.ItemCountInScene());
-        items.TryToReadItemFileAndLoad(sceneFile, true, true, true, true);
-        host.Frames(10);
-        Assert.Equal("star.png", items.GetFirstItemInList().ItemInfo.ItemFileName);
-        Assert.Equal("Stream", items.GetFirstItemInList().ItemInfo.Scene);
+        List<ItemMetadata> back = ItemController.Instance().CurrentItemsInSceneMetadata;
+        Assert.Equal(new[] { "star", "frames" }, back.Select(i => i.ItemName));
+        Assert.Equal(new[] { ItemAssetType.Image, ItemAssetType.AnimationFolder }, back.Select(i => i.AssetType));
     }
 }

@@ -193,6 +193,8 @@ namespace UnityEngine
             blanks.RemoveAll(b => b.destroyed || b.GetType() == t);
             foreach (Component b in taken)
             {
+                // A blank was never in the scene: it leaves without OnDisable/OnDestroy (which could save its empty state).
+                b.awoken = b.enableCalled = false;
                 b.gameObject.DestroyNow();
             }
             return taken;
