@@ -8,6 +8,7 @@ public static partial class Program
     static partial void StartItems()
     {
         Create<TextureCache>();
+        Create<AsyncHelper>();
         ItemRecycleBin recycleBin = Create<ItemRecycleBin>();
         ItemThumbnailCreator thumbnails = Create<ItemThumbnailCreator>();
         ItemDefaultsController defaults = Create<ItemDefaultsController>();
@@ -66,6 +67,7 @@ public static partial class Program
 
         DiscordReactiveController discord = Create<DiscordReactiveController>();
         discord.WebItemManager = webItems;
+        discord.UserImage.gameObject.AddComponent<SelfDownloadingImage>();
         Log("items: folder " + Application.streamingAssetsPath + "/Items");
     }
 }

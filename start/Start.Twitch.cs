@@ -27,6 +27,5 @@ public static partial class Program
         Create<TwitchOAuthResponseListener>();
         Create<TwitchInteraction>();
         Create<DiscordManager>();
-        Create<DiscordReactiveController>();
     }
 }

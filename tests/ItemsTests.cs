@@ -106,4 +106,29 @@ public class ItemsTests
         Assert.Equal(new[] { "star", "frames" }, back.Select(i => i.ItemName));
         Assert.Equal(new[] { ItemAssetType.Image, ItemAssetType.AnimationFolder }, back.Select(i => i.AssetType));
     }
+
+    static string Members(params string[] ids) =>
+        "{\"type\":\"update\",\"state\":{\"isConnected\":true,\"isPremium\":true,\"user\":{\"id\":\"a\",\"name\":\"Ann\",\"avatar\":\"\"},\"members\":["
+        + string.Join(",", ids.Select(id => "{\"id\":\"" + id + "\",\"name\":\"" + id + "\",\"url\":\"https://" + DiscordReactiveController.DISCORD_REACTIVE_URL_SIMPLE + "/" + id + "\"}")) + "]}}";
+
+    [Fact]
+    public void DiscordReactivePageMessages_AddAWebItemPerVoiceMemberAndRemoveTheOnesWhoLeft()
+    {
+        using TestHost host = TestHost.Boot();
+        host.Frames(5);
+        DiscordReactiveController discord = DiscordReactiveController.Instance();
+        discord.Toggled_LogIn(true);
+        host.Frames(5);
+        Vuplex.WebView.StandaloneWebView page = (Vuplex.WebView.StandaloneWebView)discord.GetComponentInChildren<Vuplex.WebView.WebViewPrefab>().WebView;
+
+        page.EmitMessage(Members("a", "b"));
+        host.Frames(80);
+        List<SceneItem> shown = WebItemController.Instance().GetDiscordReactiveWebItems();
+        Assert.Equal(new[] { "a", "b" }, shown.Select(i => i.ItemInfo.DiscordReactiveUserID).OrderBy(id => id));
+        Assert.Equal("https://" + DiscordReactiveController.DISCORD_REACTIVE_URL_SIMPLE + "/b", shown.Single(i => i.ItemInfo.DiscordReactiveUserID == "b").ItemInfo.WebItemURL);
+
+        page.EmitMessage(Members("a"));
+        host.Frames(80);
+        Assert.Equal(new[] { "a" }, WebItemController.Instance().GetDiscordReactiveWebItems().Select(i => i.ItemInfo.DiscordReactiveUserID));
+    }
 }
