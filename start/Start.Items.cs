@@ -10,7 +10,9 @@ public static partial class Program
         Create<TextureCache>();
         Create<AsyncHelper>();
         ItemRecycleBin recycleBin = Create<ItemRecycleBin>();
+        Create<WebpConvert>();
         ItemThumbnailCreator thumbnails = Create<ItemThumbnailCreator>();
+        thumbnails.SquareFitShaderMaterial = new Material(Shader.Find("Square Fit"));
         ItemDefaultsController defaults = Create<ItemDefaultsController>();
         GeneralItemSettings generalSettings = Create<GeneralItemSettings>();
         ItemPinSettings pinSettings = Create<ItemPinSettings>();
@@ -30,6 +32,8 @@ public static partial class Program
         ItemConfigWindow configWindow = CreateWindow<ItemConfigWindow>();
         items.ItemConfig = configWindow;
         items.ItemChanged.AddListener(configWindow.ItemAdded);
+        items.ItemChanged.AddListener(defaults.SceneItemChanged);
+        items.ItemChanged.AddListener(recycleBin.ItemAdded);
         // The item's base (moved, flipped as a whole) holds a transform that holds the SceneItem and the Live2D holders.
         Transform itemsHolder = new GameObject("Items").transform;
         GameObject template = new GameObject("Item Template");

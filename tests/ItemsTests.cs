@@ -131,4 +131,49 @@ public class ItemsTests
         host.Frames(80);
         Assert.Equal(new[] { "a" }, WebItemController.Instance().GetDiscordReactiveWebItems().Select(i => i.ItemInfo.DiscordReactiveUserID));
     }
+
+    [Fact]
+    public void Thumbnails_AreNamedByItemFileAndSize_AndAChangedFileReplacesItsThumbnail()
+    {
+        using TestHost host = TestHost.Boot(data =>
+        {
+            Directory.CreateDirectory(Path.Combine(data, "Items"));
+            File.WriteAllBytes(Path.Combine(data, "Items", "star.png"), new Texture2D(4, 4).EncodeToPNG());
+        });
+        host.Frames(200);
+        ItemThumbnailCreator thumbnails = UnityEngine.Object.FindObjectOfType<ItemThumbnailCreator>();
+        string[] Thumbnails() => Directory.GetFiles(IOHelper.GetItemThumbnailFolderPath()).Select(Path.GetFileName).ToArray();
+        long size = new FileInfo(host.PathOf("Items", "star.png")).Length;
+        Assert.Equal(new[] { "star.png___" + size + ".png" }, Thumbnails());
+        Assert.NotNull(thumbnails.GetItemThumbnailCached("star.png"));
+
+        File.WriteAllBytes(host.PathOf("Items", "star.png"), new Texture2D(64, 32).EncodeToPNG());
+        thumbnails.RunThumbnailScanIfNotOngoing();
+        host.Frames(200);
+        Assert.Equal(new[] { "star.png___" + new FileInfo(host.PathOf("Items", "star.png")).Length + ".png" }, Thumbnails());
+    }
+
+    [Fact]
+    public void ItemDefaults_AConfiguredItemFileGivesItsPinSettingsToItsNextCopy()
+    {
+        using TestHost host = TestHost.Boot(data =>
+        {
+            Directory.CreateDirectory(Path.Combine(data, "Items"));
+            File.WriteAllBytes(Path.Combine(data, "Items", "star.png"), new Texture2D(4, 4).EncodeToPNG());
+        });
+        host.Frames(5);
+        ItemController items = ItemController.Instance();
+        items.TryToQuickAddItemAtPath(host.PathOf("Items", "star.png"));
+        SceneItem star = items.GetFirstItemInList();
+        star.ItemInfo.WithinModelPin_On = true;
+        star.ItemInfo.WithinModelPin_ArtMeshID = "Mouth";
+        ItemDefaultsController.Instance().ItemConfigurationDone(star);
+        items.RemoveAllItemsFromScene();
+        host.Frames(150);
+
+        items.TryToQuickAddItemAtPath(host.PathOf("Items", "star.png"));
+
+        Assert.True(items.GetFirstItemInList().ItemInfo.WithinModelPin_On);
+        Assert.Equal("Mouth", items.GetFirstItemInList().ItemInfo.WithinModelPin_ArtMeshID);
+    }
 }
