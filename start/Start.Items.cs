@@ -19,6 +19,7 @@ public static partial class Program
         ItemSceneWindow sceneWindow = CreateWindow<ItemSceneWindow>();
         sceneWindow.NewItemSceneTexture = new Texture2D(8, 8);
         Live2DItemManager live2DItems = Create<Live2DItemManager>();
+        new GameObject("SceneObjects"); // where Live2D items put their models
         WebItemController webItems = Create<WebItemController>();
 
         ItemController items = Create<ItemController>();

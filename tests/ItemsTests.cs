@@ -96,15 +96,18 @@ public class ItemsTests
 
         items.TryToQuickAddItemAtPath(host.PathOf("Items", "star.png"));
         items.TryToQuickAddItemAtPath(host.PathOf("Items", "frames"));
+        items.TryToQuickAddItemAtPath(host.PathOf("Items", "cat"));
         host.Frames(10);
-        Assert.Equal(2, items.ItemCountInScene());
+        Assert.Equal(3, items.ItemCountInScene());
+        Assert.Equal("TestCat", items.GetAllItemsInScene()[2].GetVTubeStudioModel().Live2DModel.name);
 
         using TestHost restarted = host.Restart();
         restarted.Frames(10);
 
         List<ItemMetadata> back = ItemController.Instance().CurrentItemsInSceneMetadata;
-        Assert.Equal(new[] { "star", "frames" }, back.Select(i => i.ItemName));
-        Assert.Equal(new[] { ItemAssetType.Image, ItemAssetType.AnimationFolder }, back.Select(i => i.AssetType));
+        Assert.Equal(new[] { "star", "frames", "cat" }, back.Select(i => i.ItemName));
+        Assert.Equal(new[] { ItemAssetType.Image, ItemAssetType.AnimationFolder, ItemAssetType.Live2D }, back.Select(i => i.AssetType));
+        Assert.Equal("TestCat", ItemController.Instance().GetAllItemsInScene()[2].GetVTubeStudioModel().Live2DModel.name);
     }
 
     static string Members(params string[] ids) =>
