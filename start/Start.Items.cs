@@ -66,7 +66,9 @@ public static partial class Program
         sceneItem.webItem = webObject.AddComponent<WebItem>();
         sceneItem.webItem.MainItem = sceneItem;
         sceneItem.webItem.WebItemManager = webItems;
-        sceneItem.webItem.WebItemButtons = new GameObject("Web Item Buttons").AddComponent<WebItemButtonContainer>();
+        GameObject buttons = new GameObject("Web Item Buttons");
+        buttons.transform.SetParent(webObject.transform);
+        sceneItem.webItem.WebItemButtons = buttons.AddComponent<WebItemButtonContainer>();
         template.SetActive(false);
         configWindow.ItemPrototype = template;
 

@@ -74,7 +74,7 @@ public class ItemsTests
     }
 
     [Fact]
-    public void ItemsFolder_BuildsTheCatalogue_AndAnAddedItemSurvivesAnItemSceneSavedAndLoaded()
+    public void ItemsFolder_BuildsTheCatalogue_AndItemsAddedToTheSceneAreSavedAndLoadedBackOnRestart()
     {
         using TestHost host = TestHost.Boot(data =>
         {
