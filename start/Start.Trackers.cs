@@ -57,6 +57,7 @@ public static partial class Program
         hands.WebcamLauncher = webcamLauncher;
 
         VTSMocopiParamController mocopiParams = Create<VTSMocopiParamController>();
+        mocopiParams.MOCOPI_SMOOTHING = 0.1f; // the scene's smoothing (its range starts at 0.01; 0 would freeze every value at its first one)
         VTSMocopiReceiver mocopiReceiver = Create<VTSMocopiReceiver>();
         VTSMocopiController mocopi = Create<VTSMocopiController>();
         mocopi.VTSMocopiDataReceiver = mocopiReceiver;

@@ -118,7 +118,7 @@ public class TrackersTests
         Assert.False(gesture.GetLeftActive());
     }
 
-    [Fact(Skip = "Open: body height does not follow the mocopi packet yet")]
+    [Fact]
     public void Job21_MocopiPacketGivesBodyParameters()
     {
         using TestHost host = TestHost.Boot();
@@ -167,7 +167,7 @@ public class TrackersTests
         Assert.False(TobiiEyeTrackerData.FaceFound);
     }
 
-    [Fact(Skip = "Open: voice volume stays 0 on the merged start (lipsync provider set-up open)")]
+    [Fact]
     public void Job22_MicrophoneSamplesGiveVoiceVolume()
     {
         using TestHost host = TestHost.Boot();
@@ -178,7 +178,7 @@ public class TrackersTests
         float[] samples = new float[1024];
         for (int i = 0; i < samples.Length; i++) samples[i] = 0.5f * Mathf.Sin(i * 0.2f);
 
-        for (int i = 0; i < 20; i++)
+        for (int i = 0; i < 200; i++) // the microphone's saved gain applies 3 s after its start
         {
             lipsync.ProcessAudioSamples(samples, 1);
             host.Frames(1);

@@ -20,6 +20,12 @@ namespace uLipSync
             }
         }
 
+        // As the package does, the MFCC buffer the callers read is allocated while the component is enabled.
+        private void OnEnable()
+        {
+            mfcc = new NativeArray<float>(profile != null ? profile.mfccNum : 12, Allocator.Persistent);
+        }
+
         public void OnDataReceived(float[] input, int channels)
         {
             float sum = 0f;
