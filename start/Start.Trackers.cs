@@ -52,9 +52,29 @@ public static partial class Program
         gestures.SetActive(true);
         Log("started HandGestureDetector with " + gestures.transform.childCount + " gestures");
 
+        HandMesh PalmMesh(string side) // the scene's palm mesh: front renderer on itself, back renderer on its first child
+        {
+            GameObject palm = new GameObject("HandMesh" + side);
+            palm.AddComponent<MeshFilter>();
+            palm.AddComponent<MeshRenderer>();
+            GameObject back = new GameObject("HandMeshBack" + side);
+            back.transform.SetParent(palm.transform);
+            back.AddComponent<MeshFilter>();
+            back.AddComponent<MeshRenderer>();
+            return palm.AddComponent<HandMesh>();
+        }
+        HandMesh palmLeft = PalmMesh("Left");
+        HandMesh palmRight = PalmMesh("Right");
+        HandStateVisualizer stateLeft = new GameObject("LeftHandVisualizer").AddComponent<HandStateVisualizer>();
+        HandStateVisualizer stateRight = new GameObject("RightHandVisualizer").AddComponent<HandStateVisualizer>();
         HandVisualizer hands = Create<HandVisualizer>();
         hands.WebcamTracker = webcamTracker;
         hands.WebcamLauncher = webcamLauncher;
+        hands.HandMeshLeft = palmLeft;
+        hands.HandMeshRight = palmRight;
+        hands.LeftHandVisualizer = stateLeft;
+        hands.RightHandVisualizer = stateRight;
+        hands.RenderCam.targetTexture = new RenderTexture(1280, 720, 24); // the hand camera renders into the webcam view's texture
 
         VTSMocopiParamController mocopiParams = Create<VTSMocopiParamController>();
         mocopiParams.MOCOPI_SMOOTHING = 0.1f; // the scene's smoothing (its range starts at 0.01; 0 would freeze every value at its first one)

@@ -92,27 +92,57 @@ public class TrackersTests
         Assert.False(lastFound);
     }
 
-    [Fact(Skip = "Open: gesture not reached on the merged start yet")]
+    /// A hand packet with the left hand only: wrist at 0, the index bent by indexBend degrees at its base, the other
+    /// fingers curled in (90° at each joint).
+    private static byte[] LeftHandPacket(double time, float indexBend)
+    {
+        List<byte> b = new List<byte>();
+        void f(float v) => b.AddRange(BitConverter.GetBytes(v));
+        void i32(int v) => b.AddRange(BitConverter.GetBytes(v));
+        b.AddRange(BitConverter.GetBytes(time));
+        i32(1); i32(0);
+        i32(0); i32(0); f(1);
+        i32(0); f(0); f(0); f(0);
+        for (int finger = 0; finger < 5; finger++)
+        {
+            Vector3 point = new Vector3(finger * 2 - 4, 6, 0);
+            Vector3 direction = point.normalized;
+            Vector3 axis = Vector3.Cross(direction, Vector3.forward);
+            float[] bends = finger == 1 ? new[] { indexBend, 0f, 0f } : new[] { 90f, 90f, 90f };
+            for (int joint = 0; joint < 4; joint++)
+            {
+                i32(1 + finger * 4 + joint); f(point.x); f(point.y); f(point.z);
+                if (joint < 3)
+                {
+                    direction = Quaternion.AngleAxis(bends[joint], axis) * direction;
+                    point += direction * 2;
+                }
+            }
+        }
+        return b.ToArray();
+    }
+
+    [Fact]
     public void Job20_IndexUpOthersDownIsPointing()
     {
         using TestHost host = TestHost.Boot();
-        HandGestureDetector detector = Live<HandGestureDetector>();
-        HandTrackingData pointing = new HandTrackingData { LeftTracked = true, Left_Finger_2_Index = 0.9f, Left_Finger_3_Middle = 0.1f, Left_Finger_4_Ring = 0.1f, Left_Finger_5_Pinky = 0.1f };
-        HandTrackingData indexHalfUp = new HandTrackingData { LeftTracked = true, Left_Finger_2_Index = 0.7f, Left_Finger_3_Middle = 0.1f, Left_Finger_4_Ring = 0.1f, Left_Finger_5_Pinky = 0.1f };
+        OpenSee.OpenSee receiver = Live<OpenSee.OpenSee>();
         HandGestureImplementation gesture = HandGestureDetector.GetGestureByID("Pointing");
+        SpecialParameters parameters = Live<SpecialParameters>();
 
-        for (int i = 0; i < 200; i++) // the gestures start checking 3 s after their start
+        for (int i = 1; i <= 200; i++) // the gestures start checking 3 s after their start
         {
-            detector.Detect(pointing);
+            receiver.ReceivePacket(LeftHandPacket(i * 0.02, 0f));
             host.Frames(1);
         }
         Assert.True(gesture.GetLeftActive());
         Assert.False(gesture.GetRightActive());
         Assert.False(HandGestureDetector.GetGestureByID("Peace").GetLeftActive());
+        Assert.True(parameters.TryGetFaceSpecialParameterValue(Param.HandLeftFinger_2_Index, out float index) && index > 0.78f, "index " + index);
 
-        for (int i = 0; i < 100; i++)
+        for (int i = 201; i <= 300; i++) // index bent 60° at its base: about 0.74, below the 0.78 needed
         {
-            detector.Detect(indexHalfUp);
+            receiver.ReceivePacket(LeftHandPacket(i * 0.02, 60f));
             host.Frames(1);
         }
         Assert.False(gesture.GetLeftActive());
