@@ -12,7 +12,19 @@ public static partial class Program
             Create<ARCoreToLive2DConverterController>();
         }
         Create<FaceFoundChecker>();
-        GeneralTrackingConfig trackingConfig = Create<GeneralTrackingConfig>();
+        GameObject trackingConfigObject = new GameObject("GeneralTrackingConfig");
+        trackingConfigObject.SetActive(false); // its Awake selects a radio button child: the scene's groups hold one toggle an option
+        GeneralTrackingConfig trackingConfig = trackingConfigObject.AddComponent<GeneralTrackingConfig>();
+        foreach ((GameObject group, System.Type options) in new[] { (trackingConfig.ParamCalcModeRadioButtonGroup, typeof(ParameterCalculationMode)),
+            (trackingConfig.EyeBlinkLinkingRadioButtonGroup, typeof(LinkEyeBlinkSetting)) })
+        {
+            foreach (string option in System.Enum.GetNames(options))
+            {
+                new GameObject(option).AddComponent<Lean.Gui.LeanToggle>().transform.SetParent(group.transform);
+            }
+        }
+        trackingConfigObject.SetActive(true);
+        Log("started GeneralTrackingConfig");
 
         OpenSee.OpenSee webcamTracker = Object.FindFirstObjectByType<OpenSee.OpenSee>() ?? Create<OpenSee.OpenSee>(); // one receiver, the one the scene's references share
         OpenSee.OpenSeeLauncher webcamLauncher = Create<OpenSee.OpenSeeLauncher>();
@@ -104,7 +116,15 @@ public static partial class Program
             calibration.RepresentedPhoneme = phoneme;
             uLipSyncProvider.PhonemeCalibrationList.Add(calibration);
         }
-        Create<Lipsync_OcculusVR>().LipsyncContext = Create<OVRLipSyncContext>();
+        Lipsync_OcculusVR occulusProvider = Create<Lipsync_OcculusVR>();
+        occulusProvider.LipsyncContext = Create<OVRLipSyncContext>();
+        occulusProvider.visemeOutlines = new UnityEngine.UI.Image[6]; // the scene's six viseme frames, whose first three give the palette
+        occulusProvider.visemeStateTextFields = new TMPro.TextMeshProUGUI[6];
+        for (int i = 0; i < 6; i++)
+        {
+            occulusProvider.visemeOutlines[i] = new GameObject("Viseme " + i).AddComponent<UnityEngine.UI.Image>();
+            occulusProvider.visemeStateTextFields[i] = occulusProvider.visemeOutlines[i].gameObject.AddComponent<TMPro.TextMeshProUGUI>();
+        }
         MicrophoneConfigItem micConfig = Create<MicrophoneConfigItem>();
         VTSMicInput mic = Create<VTSMicInput>();
         mic.MicConfigItem = micConfig;
