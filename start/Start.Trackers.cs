@@ -117,7 +117,6 @@ public static partial class Program
             uLipSyncProvider.PhonemeCalibrationList.Add(calibration);
         }
         Lipsync_OcculusVR occulusProvider = Create<Lipsync_OcculusVR>();
-        occulusProvider.LipsyncContext = Create<OVRLipSyncContext>();
         occulusProvider.visemeOutlines = new UnityEngine.UI.Image[6]; // the scene's six viseme frames, whose first three give the palette
         occulusProvider.visemeStateTextFields = new TMPro.TextMeshProUGUI[6];
         for (int i = 0; i < 6; i++)
@@ -126,9 +125,12 @@ public static partial class Program
             occulusProvider.visemeStateTextFields[i] = occulusProvider.visemeOutlines[i].gameObject.AddComponent<TMPro.TextMeshProUGUI>();
         }
         MicrophoneConfigItem micConfig = Create<MicrophoneConfigItem>();
+        micConfig.micOnOffToggle.OnOn.AddListener(micConfig.Activate); // the scene's microphone on/off toggle
+        micConfig.micOnOffToggle.OnOff.AddListener(micConfig.Deactivate);
         VTSMicInput mic = Create<VTSMicInput>();
         mic.MicConfigItem = micConfig;
         mic.audioSource = mic.gameObject.AddComponent<AudioSource>();
+        occulusProvider.LipsyncContext = mic.gameObject.AddComponent<OVRLipSyncContext>(); // on the microphone's object, where VTSMicInput resets it
         Create<VTSAudioCapture>();
     }
 }

@@ -201,21 +201,25 @@ public class TrackersTests
     public void Job22_MicrophoneSamplesGiveVoiceVolume()
     {
         using TestHost host = TestHost.Boot();
-        host.Frames(1);
-        Lipsync_uLipSync lipsync = Live<Lipsync_uLipSync>();
-        LipsyncProvider.MicActive = true;
-        lipsync.SetActive(true);
+        Microphone.Connect("Test Mic");
+        ConfigManager.SetString(ConfigManager.C_MIC_LAST_MICROPHONE_NAME, "Test Mic");
+        ConfigManager.SetBool(ConfigManager.C_MIC_USE, true);
+        VTSMicInput mic = Live<VTSMicInput>();
         float[] samples = new float[1024];
-        for (int i = 0; i < samples.Length; i++) samples[i] = 0.5f * Mathf.Sin(i * 0.2f);
+        host.Frames(200); // the saved microphone is turned on 3.7 s after the start, its saved gain at 3 s
+        Assert.True(LipsyncProvider.MicActive);
+        Assert.True(Microphone.IsRecording("Test Mic"));
 
-        for (int i = 0; i < 200; i++) // the microphone's saved gain applies 3 s after its start
+        for (int i = 0; i < 20; i++) // the engine's audio thread hands each block of the playing source to its filters
         {
-            lipsync.ProcessAudioSamples(samples, 1);
+            for (int s = 0; s < samples.Length; s++) samples[s] = 0.5f * Mathf.Sin(s * 0.2f);
+            typeof(VTSMicInput).GetMethod("OnAudioFilterRead", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(mic, new object[] { samples, 1 });
             host.Frames(1);
         }
 
         Assert.True(Live<SpecialParameters>().TryGetFaceSpecialParameterValue(Param.VoiceVolume, out float volume));
         Assert.True(volume > 0f);
+        Assert.Equal(0f, samples[1]); // the microphone isn't played back
     }
 }
 #endif

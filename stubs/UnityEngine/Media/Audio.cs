@@ -1,6 +1,6 @@
 // Stand-in for the engine's audio module (UnityEngine): AudioClip keeps real sample arrays, AudioSource keeps its
 // settings and tracks play position on the engine clock (no sound is output), AudioSettings keeps its configuration,
-// Microphone reports no devices.
+// Microphone reports no devices unless a test connects one, which then records.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -470,6 +470,19 @@ namespace UnityEngine
     public sealed partial class Microphone
     {
         private static readonly List<string> present = new List<string>();
+        // Recording devices: the clip's frequency and sample count and the engine time recording started.
+        private static readonly Dictionary<string, (int frequency, int samples, double since)> recording = new Dictionary<string, (int, int, double)>();
+
+        static Microphone()
+        {
+            EngineHost.Resetting += () => { present.Clear(); recording.Clear(); };
+        }
+
+        /// Stand-in only: a device the test plugs in (there is none otherwise).
+        public static void Connect(string deviceName)
+        {
+            present.Add(deviceName);
+        }
 
         public static string[] devices { get { return present.ToArray(); } }
 
@@ -480,21 +493,30 @@ namespace UnityEngine
                 Debug.LogError("Starting Microphone failed. No microphone device found: \"" + deviceName + "\"");
                 return null;
             }
-            return AudioClip.Create(deviceName, Math.Max(1, lengthSec * frequency), 1, frequency, false);
+            AudioClip clip = AudioClip.Create("Microphone", Math.Max(1, lengthSec * frequency), 1, frequency, false);
+            recording[deviceName ?? ""] = (frequency, clip.samples, Time.timeAsDouble);
+            return clip;
         }
 
         public static void End(string deviceName)
         {
+            recording.Remove(deviceName ?? "");
         }
 
         public static bool IsRecording(string deviceName)
         {
-            return false;
+            return recording.ContainsKey(deviceName ?? "");
         }
 
+        /// The write head in samples: the first sample is written at once, then it follows the engine clock as
+        /// AudioSource's play position does.
         public static int GetPosition(string deviceName)
         {
-            return 0;
+            if (!recording.TryGetValue(deviceName ?? "", out var r))
+            {
+                return 0;
+            }
+            return (int)((1 + (long)((Time.timeAsDouble - r.since) * r.frequency)) % r.samples);
         }
 
         public static void GetDeviceCaps(string deviceName, out int minFreq, out int maxFreq)
