@@ -1,7 +1,10 @@
 // The start's Twitch and Discord objects, as the scene holds them.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
+using UnityEngine.Events;
+using TwitchEventSubPayloads;
 
 public static partial class Program
 {
@@ -12,8 +15,9 @@ public static partial class Program
         Create<TwitchColors>();
         Create<TwitchEmoteDatabase>();
         Create<ExtraEmoteChecker>();
-        Create<TwitchEventSub>();
-        Create<TwitchHotkeyTriggerConfig>();
+        TwitchEventSub eventSub = Create<TwitchEventSub>();
+        TwitchHotkeyTriggerConfig triggers = Create<TwitchHotkeyTriggerConfig>();
+        JoinTwitchTriggers(eventSub, triggers);
         Create<TwitchChannelBadges>();
         Create<TwitchCheermotes>();
         Create<TwitchRedeemController>();
@@ -28,5 +32,53 @@ public static partial class Program
         Create<TwitchInteraction>();
         Create<DiscordManager>();
         Create<DiscordReactiveController>();
+    }
+
+    // The scene's EventSub subscriptions, its event listeners (the hotkey triggers) and the model loader's events.
+    static void JoinTwitchTriggers(TwitchEventSub eventSub, TwitchHotkeyTriggerConfig triggers)
+    {
+        eventSub.SubscriptionsList = new List<TwitchEventSub.TwitchEventSubSubscription>
+        {
+            Subscription(TwitchEventSubEventType.Channel_Follow, TwitchEventSubEventVersion.v2),
+            Subscription(TwitchEventSubEventType.Channel_Subscribe, TwitchEventSubEventVersion.v1),
+            Subscription(TwitchEventSubEventType.Channel_Subscription_Gift, TwitchEventSubEventVersion.v1),
+            Subscription(TwitchEventSubEventType.Channel_Cheer, TwitchEventSubEventVersion.v1),
+            Subscription(TwitchEventSubEventType.Channel_Raid, TwitchEventSubEventVersion.v1),
+            Subscription(TwitchEventSubEventType.Channel_ChannelPointsCustomRewardRedemption_Add, TwitchEventSubEventVersion.v1),
+            Subscription(TwitchEventSubEventType.Channel_CustomPowerUpRedemption_Add, TwitchEventSubEventVersion.v1),
+            Subscription(TwitchEventSubEventType.Channel_Shoutout_Create, TwitchEventSubEventVersion.v1),
+            Subscription(TwitchEventSubEventType.Channel_AdBreak_Begin, TwitchEventSubEventVersion.v1),
+        };
+        TwitchEventSubEvents receivers = eventSub.MessageEventReceivers;
+        receivers.ChannelFollow = Listeners<ChannelFollowObject>(triggers.TwitchEventReceived_NewFollower);
+        receivers.ChannelSubscribe = Listeners<ChannelSubscribeObject>(triggers.TwitchEventReceived_UserSubscribed);
+        receivers.ChannelSubscriptionGift = Listeners<ChannelSubscriptionGiftObject>(triggers.TwitchEventReceived_GiftSubs);
+        receivers.ChannelCheer = Listeners<ChannelCheerObject>(triggers.TwitchEventReceived_Cheer);
+        receivers.ChannelRaid = Listeners<ChannelRaidObject>(triggers.TwitchEventReceived_GotRaid);
+        receivers.ChannelPointRedeemed = Listeners<ChannelPointRedeemedObject>(triggers.TwitchEventReceived_ChannelRedeem);
+        receivers.ChannelPowerUpRedeemed = Listeners<CustomPowerUpRedeemedObject>(triggers.TwitchEventReceived_ChannelPowerUp);
+        receivers.ChannelShoutoutCreate = Listeners<ChannelShoutoutCreateObject>(triggers.TwitchEventReceived_ShoutoutGiven);
+        receivers.ChannelAdBreakBegin = Listeners<ChannelAdBreakBeginObject>(triggers.TwitchEventReceived_AdBreakStarted);
+        receivers.ChannelChatMessage = Listeners<ChannelChatMessageObject>(triggers.TwitchEventReceived_ChatMessage);
+
+        VTubeStudioModelLoader loader = UnityEngine.Object.FindFirstObjectByType<VTubeStudioModelLoader>();
+        if (loader != null)
+        {
+            loader.modelLoadStarted.AddListener(triggers.ModelLoadStarted);
+            loader.modelLoaded.AddListener(triggers.ModelLoaded);
+            loader.modelUnloaded.AddListener(triggers.ModelUnloaded);
+        }
+    }
+
+    static TwitchEventSub.TwitchEventSubSubscription Subscription(TwitchEventSubEventType type, TwitchEventSubEventVersion version)
+    {
+        return new TwitchEventSub.TwitchEventSubSubscription { EventType = type, EventVersion = version };
+    }
+
+    static UnityEvent<T> Listeners<T>(UnityAction<T> listener)
+    {
+        UnityEvent<T> unityEvent = new UnityEvent<T>();
+        unityEvent.AddListener(listener);
+        return unityEvent;
     }
 }

@@ -1,14 +1,21 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 using TwitchLib.Client.Models;
 using UnityEngine;
+using WebSocketSharp;
+using WebSocketSharp.Server;
 using Xunit;
 
 [Collection("engine")]
@@ -81,6 +88,118 @@ public class TwitchTests
         {
             validation.Stop();
             TwitchOAuthCredentials.VALIDATE_URL = TwitchOAuthCredentials.validationURL;
+        }
+    }
+
+    /// The chat server's side of Twitch's IRC dialect: login, then joining the channel.
+    private class ChatServer : WebSocketBehavior
+    {
+        protected override void OnMessage(MessageEventArgs e)
+        {
+            if (e.Data.StartsWith("NICK ")) Send(":tmi.twitch.tv 001 streamer :Welcome\r\n:tmi.twitch.tv 376 streamer :>");
+            if (e.Data.StartsWith("JOIN ")) Send(":streamer!streamer@streamer.tmi.twitch.tv JOIN #streamer");
+        }
+    }
+
+    /// The EventSub socket: a welcome with the session shortly after connect. (websocket-sharp on .NET loses a message
+    /// that arrives while the client's OnOpen still runs: it hands it on with Delegate.BeginInvoke, which .NET lacks.)
+    private class EventSubSocket : WebSocketBehavior
+    {
+        protected override void OnOpen()
+        {
+            Task.Delay(300).ContinueWith(t => Send("{\"metadata\":{\"message_id\":\"w1\",\"message_type\":\"session_welcome\"},\"payload\":{\"session\":{\"id\":\"session-1\",\"keepalive_timeout_seconds\":\"10\"}}}"));
+        }
+    }
+
+    private static string ModelsData([CallerFilePath] string source = "")
+    {
+        return Path.Combine(Path.GetDirectoryName(source), "Data", "Models", "Live2DModels", "TestCat");
+    }
+
+    // The test cat with two Twitch-triggered hotkeys: "!wave" in chat, and a raid.
+    private static void TwitchCat(string data)
+    {
+        string folder = Path.Combine(data, "Live2DModels", "TestCat");
+        foreach (string file in Directory.GetFiles(ModelsData(), "*", SearchOption.AllDirectories))
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(folder, Path.GetRelativePath(ModelsData(), file))));
+            File.Copy(file, Path.Combine(folder, Path.GetRelativePath(ModelsData(), file)));
+        }
+        string modelFile = Path.Combine(folder, "TestCat.vtube.json");
+        JObject model = JObject.Parse(File.ReadAllText(modelFile));
+        model["Hotkeys"] = JArray.FromObject(new object[]
+        {
+            new { HotkeyID = "hk-wave", Name = "Wave", Action = "ToggleExpression", File = "closed_eyes.exp3.json", IsActive = true, TwitchTriggers = new { Active = true, Active_TextCommandTrigger = true, Trigger_TextCommandTrigger = "!Wave" } },
+            new { HotkeyID = "hk-raid", Name = "Raid", Action = "ToggleExpression", File = "closed_eyes.exp3.json", IsActive = true, TwitchTriggers = new { Active = true, Active_RaidTrigger = true } }
+        });
+        File.WriteAllText(modelFile, model.ToString());
+    }
+
+    /// TwitchEventSub.Awake registers the payload types once per process; a test process boots the program many times.
+    private static void ForgetEventSubTypes()
+    {
+        foreach (string name in new[] { "EventTypes", "EventPayloads" })
+        {
+            object map = typeof(TwitchEventSubEvents).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            (map as IDictionary)?.Clear();
+            foreach (FieldInfo f in map.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance)) (f.GetValue(map) as IDictionary)?.Clear();
+        }
+    }
+
+    [Fact]
+    public void Job26_ChatCommandAndEventSubRaid_TriggerTheirModelHotkeys()
+    {
+        ForgetEventSubTypes();
+        using TestHost host = TestHost.Boot(TwitchCat);
+        Application.isEditor = true;
+        UnityEngine.Object.FindFirstObjectByType<TwitchEventSub>().shouldUseLocalServerInEditor = true;
+        List<string> posted = new List<string>();
+        HttpListener validation = StartValidationServer("http://127.0.0.1:9698/validate/", 90000, new List<string>());
+        TwitchOAuthCredentials.VALIDATE_URL = "http://127.0.0.1:9698/validate/";
+        WebSocketServer chat = new WebSocketServer("ws://127.0.0.1:9699");
+        chat.AddWebSocketService<ChatServer>("/");
+        chat.Start();
+        string chatAddress = TwitchLib.Communication.Clients.WebSocketClient.Address;
+        TwitchLib.Communication.Clients.WebSocketClient.Address = "ws://127.0.0.1:9699";
+        HttpServer eventSub = new HttpServer(IPAddress.Loopback, 8080);
+        eventSub.AddWebSocketService<EventSubSocket>("/ws");
+        eventSub.OnPost += (sender, e) =>
+        {
+            lock (posted) posted.Add(e.Request.Headers["Authorization"] + " " + new StreamReader(e.Request.InputStream).ReadToEnd());
+            e.Response.StatusCode = 202;
+            e.Response.Close();
+        };
+        eventSub.Start();
+        try
+        {
+            host.Frames(1);
+            VTubeStudioModelLoader.Instance().LoadModelByFileNameOrModelIDIfPossibleAtThisMoment("testcat0001", ModelLoadPositionType.LoadInCenterDefault);
+            host.Frames(2);
+            var results = new List<string>();
+            UnityEngine.Object.FindFirstObjectByType<HotkeyManager>().hotkeyExecutionResultEvent.AddListener((apiEvent, entry, result, fromApi) => results.Add(entry.HotkeyID + " " + result));
+            PlayerPrefs.SetString(TwitchOAuthCredentials.CONFIG_TWITCH_VTS_OAUTH_PLAYER_PREFS_KEY, "goodtoken123456");
+            TwitchInteraction twitch = TwitchInteraction.Instance();
+            twitch.LogInOut(true);
+            for (int i = 0; i < 1500 && twitch.GetState() != TwitchConnectionState.BothConnected; i++) { host.Frames(1); Thread.Sleep(5); }
+            Assert.Equal(TwitchConnectionState.BothConnected, twitch.GetState());
+            lock (posted) Assert.Contains(posted, p => p.StartsWith("Bearer goodtoken123456 ") && p.Contains("\"type\":\"channel.raid\"") && p.Contains("\"session_id\":\"session-1\"") && p.Contains("\"to_broadcaster_user_id\":\"1234\""));
+
+            chat.WebSocketServices["/"].Sessions.Broadcast("@user-id=77;display-name=Fan :fan!fan@fan.tmi.twitch.tv PRIVMSG #streamer :!wave ");
+            string raid = "{\"metadata\":{\"message_id\":\"r1\",\"message_type\":\"notification\",\"subscription_type\":\"channel.raid\",\"subscription_version\":\"1\"},\"payload\":{\"event\":{\"from_broadcaster_user_id\":\"55\",\"from_broadcaster_user_name\":\"Raider\",\"viewers\":9}}}";
+            eventSub.WebSocketServices["/ws"].Sessions.Broadcast(raid);
+            eventSub.WebSocketServices["/ws"].Sessions.Broadcast(raid);
+            for (int i = 0; i < 100; i++) { host.Frames(1); Thread.Sleep(5); }
+
+            Assert.Equal(new[] { "hk-raid OK", "hk-wave OK" }, results.OrderBy(r => r));
+        }
+        finally
+        {
+            TwitchInteraction.Instance()?.LogInOut(false);
+            chat.Stop();
+            eventSub.Stop();
+            validation.Stop();
+            TwitchOAuthCredentials.VALIDATE_URL = TwitchOAuthCredentials.validationURL;
+            TwitchLib.Communication.Clients.WebSocketClient.Address = chatAddress;
         }
     }
 

@@ -82,8 +82,9 @@ public class TwitchEventSubWebSocket
         }
 
         ws = new WebSocket(webSocketURL);
-        // Limits the connection to TLS 1.2.
-        ws.SslConfiguration.EnabledSslProtocols = System.Security.Authentication.SslProtocols.Tls12;
+        // Limits the connection to TLS 1.2; a ws:// address (the local server) has no TLS settings.
+        if (ws.IsSecure)
+            ws.SslConfiguration.EnabledSslProtocols = System.Security.Authentication.SslProtocols.Tls12;
 
         ws.OnMessage += OnMessage;
         ws.OnOpen += OnOpen;

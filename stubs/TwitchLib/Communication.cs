@@ -59,7 +59,6 @@ namespace TwitchLib.Communication.Clients
         public void Open()
         {
             socket = new WebSocket(Address);
-            socket.OnOpen += (s, e) => Opened?.Invoke();
             socket.OnMessage += (s, e) =>
             {
                 foreach (string line in e.Data.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries))
@@ -69,7 +68,17 @@ namespace TwitchLib.Communication.Clients
             };
             socket.OnError += (s, e) => Failed?.Invoke(e.Message);
             socket.OnClose += (s, e) => Closed?.Invoke();
-            System.Threading.Tasks.Task.Run(() => socket.Connect());
+            // Opened is raised once Connect has returned, not from OnOpen: websocket-sharp on .NET loses a reply that
+            // arrives while its OnOpen handlers still run.
+            WebSocket opening = socket;
+            System.Threading.Tasks.Task.Run(() =>
+            {
+                opening.Connect();
+                if (opening.ReadyState == WebSocketState.Open)
+                {
+                    Opened?.Invoke();
+                }
+            });
         }
 
         public void Send(string line)

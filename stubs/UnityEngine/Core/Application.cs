@@ -46,7 +46,8 @@ namespace UnityEngine
         public static string streamingAssetsPath { get; internal set; } = ".";
         public static string persistentDataPath { get; internal set; } = "Persistent";
         public static string temporaryCachePath { get; internal set; } = "Temp";
-        public static bool isEditor => false;
+        /// False as in a player; tests set it to take the code's editor-only paths (local servers).
+        public static bool isEditor { get; set; }
         public static bool isPlaying => true;
         public static bool isFocused => true;
         public static string version => "1.0.0";

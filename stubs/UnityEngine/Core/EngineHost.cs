@@ -365,6 +365,7 @@ namespace UnityEngine
             Time.ResetClock();
             StepSeconds = -1f;
             QuitRequested = false;
+            Application.isEditor = false;
             Resetting?.Invoke();
         }
     }
