@@ -24,6 +24,12 @@ public class TwitchTests
     /// A small stand-in for the token check endpoint on 127.0.0.1.
     private static HttpListener StartValidationServer(string prefix, long expiresIn, List<string> seenAuth)
     {
+        return StartJsonServer(prefix, "{\"client_id\":\"x\",\"login\":\"streamer\",\"user_id\":\"1234\",\"scopes\":[],\"expires_in\":" + expiresIn + "}", seenAuth);
+    }
+
+    /// A small HTTP server on 127.0.0.1 answering every request with one JSON body.
+    private static HttpListener StartJsonServer(string prefix, string json, List<string> seenAuth)
+    {
         HttpListener server = new HttpListener();
         server.Prefixes.Add(prefix);
         server.Start();
@@ -34,7 +40,7 @@ public class TwitchTests
                 HttpListenerContext ctx;
                 try { ctx = await server.GetContextAsync(); } catch { return; }
                 lock (seenAuth) seenAuth.Add(ctx.Request.Headers["Authorization"]);
-                byte[] body = Encoding.UTF8.GetBytes("{\"client_id\":\"x\",\"login\":\"streamer\",\"user_id\":\"1234\",\"scopes\":[],\"expires_in\":" + expiresIn + "}");
+                byte[] body = Encoding.UTF8.GetBytes(json);
                 ctx.Response.ContentType = "application/json";
                 await ctx.Response.OutputStream.WriteAsync(body);
                 ctx.Response.Close();
@@ -79,6 +85,7 @@ public class TwitchTests
             client.GetAsync("http://localhost:9696/auth?oauth=access_token=goodtoken123456&state=" + state).Result.Dispose();
 
             Assert.NotNull(WaitForLogged(log, new Regex(@"Validated token .* for user ""(streamer)""")));
+            Assert.NotNull(WaitForLogged(log, new Regex(@"Getting user (profile) pic"))); // logged once the token is stored
             Assert.Equal("goodtoken123456", TwitchOAuthCredentials.OAuthToken);
             Assert.Equal("1234", TwitchOAuthCredentials.userID);
             Assert.True(TwitchOAuthCredentials.OAuthReady());
@@ -200,6 +207,35 @@ public class TwitchTests
             validation.Stop();
             TwitchOAuthCredentials.VALIDATE_URL = TwitchOAuthCredentials.validationURL;
             TwitchLib.Communication.Clients.WebSocketClient.Address = chatAddress;
+        }
+    }
+
+    [Fact]
+    public void Cheer_ResolvesTheHighestTierItReaches_OnlyForWholeCaseExactWordsOfValidCheermotes()
+    {
+        using TestHost host = TestHost.Boot();
+        List<string> log = new List<string>();
+        Application.logMessageReceivedThreaded += (text, stack, type) => { lock (log) log.Add(text); };
+        static string Tier(int bits) => "{\"min_bits\":" + bits + ",\"id\":\"" + bits + "\",\"can_cheer\":true,\"images\":{\"dark\":{\"animated\":{\"4\":\"http://x/" + bits + ".gif\"},\"static\":{\"4\":\"http://x/" + bits + ".png\"}},\"light\":{\"animated\":{},\"static\":{}}}}";
+        string list = "{\"data\":[{\"prefix\":\"Cheer\",\"type\":\"global_first_party\",\"tiers\":[" + Tier(1) + "," + Tier(100) + "]},"
+            + "{\"prefix\":\"Solo\",\"type\":\"global_first_party\",\"tiers\":[" + Tier(1) + "]}]}";
+        HttpListener helix = StartJsonServer("http://127.0.0.1:9700/", list, new List<string>());
+        Environment.SetEnvironmentVariable("VTS_URL_REDIRECTS", "https://api.twitch.tv=http://127.0.0.1:9700");
+        TwitchOAuthCredentials.OAuthToken = "goodtoken123456";
+        try
+        {
+            TwitchCheermotes cheermotes = TwitchCheermotes.Instance();
+            cheermotes.DownloadCheermotesFor("1234");
+            Assert.Equal("1", WaitForLogged(log, new Regex(@"Found (\d+) cheermotes? for Twitch user ID 1234")));
+
+            List<TwitchCheermotes.TwitchCheermoteInMessage> found = cheermotes.GetAllCheermoteURLs("Cheer150 nice Cheer1 Solo5 cheer100 Cheer100!");
+            Assert.Equal(new[] { "Cheer150 http://x/100.gif", "Cheer1 http://x/1.gif" }, found.Select(c => c.CheermoteInMessage + " " + c.CheermoteURL));
+            Assert.All(found, c => Assert.Equal(151, c.TotalBitsFoundInMessage));
+        }
+        finally
+        {
+            helix.Stop();
+            Environment.SetEnvironmentVariable("VTS_URL_REDIRECTS", null);
         }
     }
 
