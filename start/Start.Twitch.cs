@@ -45,7 +45,6 @@ public static partial class Program
             Subscription(TwitchEventSubEventType.Channel_Cheer, TwitchEventSubEventVersion.v1),
             Subscription(TwitchEventSubEventType.Channel_Raid, TwitchEventSubEventVersion.v1),
             Subscription(TwitchEventSubEventType.Channel_ChannelPointsCustomRewardRedemption_Add, TwitchEventSubEventVersion.v1),
-            Subscription(TwitchEventSubEventType.Channel_CustomPowerUpRedemption_Add, TwitchEventSubEventVersion.v1),
             Subscription(TwitchEventSubEventType.Channel_Shoutout_Create, TwitchEventSubEventVersion.v1),
             Subscription(TwitchEventSubEventType.Channel_AdBreak_Begin, TwitchEventSubEventVersion.v1),
         };
