@@ -4,6 +4,9 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Runtime.CompilerServices;
+using Live2D.Cubism.Core;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -125,6 +128,44 @@ public class EffectsTests
         Assert.True(webcam.RequestNDISettingsFromAPI(new NDISettings(false, false, true, 8208, 720, false, false, false), false).InvalidResolution);
         Assert.True(webcam.RequestNDISettingsFromAPI(new NDISettings(false, false, true, -1, 720, false, false, false), false).InvalidResolution);
         Assert.True(webcam.RequestNDISettingsFromAPI(new NDISettings(false, false, true, -1, -1, false, false, false), false).WasSetSuccessfully);
+    }
+    static string TestCat([CallerFilePath] string source = "") => Path.Combine(Path.GetDirectoryName(source), "Data", "Models", "Live2DModels", "TestCat");
+
+    [Fact]
+    public void ParameterSound_CrossingItsThresholdRequestsItsSound()
+    {
+        using TestHost host = TestHost.Boot(data =>
+        {
+            string folder = Path.Combine(data, "Live2DModels", "TestCat");
+            Directory.CreateDirectory(Path.Combine(folder, "TestCat.1024"));
+            foreach (string file in Directory.GetFiles(TestCat(), "*", SearchOption.AllDirectories))
+            {
+                File.Copy(file, Path.Combine(folder, Path.GetRelativePath(TestCat(), file)));
+            }
+            File.WriteAllBytes(Path.Combine(folder, "Pop.wav"), new byte[] { 82, 73, 70, 70, 44, 1, 0, 0, 87, 65, 86, 69, 102, 109, 116, 32, 16, 0, 0, 0, 1, 0, 1, 0, 68, 172, 0, 0, 136, 88, 1, 0, 2, 0, 16, 0, 100, 97, 116, 97 }
+                .Concat(System.BitConverter.GetBytes(88200)).Concat(new byte[88200]).ToArray());
+            JObject model = JObject.Parse(File.ReadAllText(Path.Combine(folder, "TestCat.vtube.json")));
+            model["ParameterCustomization"] = JObject.FromObject(new { SoundTriggers = new[] { new ParameterSoundTrigger { ID = "pop", ParameterName = "ParamEyeLOpen", ValuePassLeftToRightTriggerOn = true, ValuePassLeftToRightTrigger = 0.5f, Sounds = { new SoundFile { FileName = "Pop.wav" } } } } });
+            File.WriteAllText(Path.Combine(folder, "TestCat.vtube.json"), model.ToString());
+        });
+        host.Frames(300);
+        VTubeStudioModelLoader.Instance().LoadModelByFileNameOrModelIDIfPossibleAtThisMoment("testcat0001", ModelLoadPositionType.LoadInCenterDefault);
+        host.Frames(1);
+        CubismParameter eye = VTubeStudioModelLoader.GetMainModel().NamedParams["ParamEyeLOpen"];
+        eye.Value = 0f;
+        host.Frames(1);
+        Assert.Empty(Object.FindObjectsByType<PlayingSound>(FindObjectsSortMode.None));
+
+        eye.Value = 1f;
+        for (int i = 0; i < 40 && Object.FindFirstObjectByType<PlayingSound>() == null; i++) // the file loads off the main thread
+        {
+            host.Frames(1);
+            System.Threading.Thread.Sleep(5);
+        }
+        AudioSource played = Object.FindFirstObjectByType<PlayingSound>().GetComponent<AudioSource>();
+        Assert.Equal("Pop", played.clip.name);
+        Assert.Equal(0.8f * 0.9f, played.volume, 3);
+        Assert.Equal(1, SingletonMonoBehaviour<SoundPlaybackManager>.Instance().CurrentlyPlayingSoundCount);
     }
 }
 #endif

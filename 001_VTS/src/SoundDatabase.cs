@@ -349,7 +349,8 @@ public class SoundDatabase : SingletonMonoBehaviour<SoundDatabase>
             : IOHelper.NormalizeAndLowercasePath(databaseKey_fullFilePath);
 
         // From here on the key is the lowercased, normalized path, or the raw V-Net key. Both the
-        // cache lookup and the new entry use this same string.
+        // cache lookup and the new entry use this same string; the file itself is opened by its given path.
+        string filePathOnDisk = databaseKey_fullFilePath;
         databaseKey_fullFilePath = databaseKey_fullFilePath_normalized;
 
         // Check cache using normalized path. This completely skips any further loading steps.
@@ -396,7 +397,7 @@ public class SoundDatabase : SingletonMonoBehaviour<SoundDatabase>
             : parentFolderName.TrimAndLower();
 
 
-        if (!IOHelper.CheckIfFileExists(databaseKey_fullFilePath))
+        if (!IOHelper.CheckIfFileExists(filePathOnDisk))
         {
             Debug.LogError(
                 $"{LOG_TAG} Failed to load sound file: file not found or outside of designated folder: {databaseKey_fullFilePath}");
@@ -416,7 +417,7 @@ public class SoundDatabase : SingletonMonoBehaviour<SoundDatabase>
 
         {
             using UnityEngine.Networking.UnityWebRequest uw = UnityEngine.Networking.UnityWebRequestMultimedia
-                .GetAudioClip("file://" + databaseKey_fullFilePath, AudioType.UNKNOWN);
+                .GetAudioClip("file://" + filePathOnDisk, AudioType.UNKNOWN);
 
             await uw.SendWebRequest();
             

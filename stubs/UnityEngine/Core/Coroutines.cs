@@ -271,7 +271,10 @@ namespace UnityEngine
                 handlers = onCompleted;
                 onCompleted = null;
             }
-            handlers?.Invoke(this);
+            if (handlers != null)
+            {
+                EngineHost.OnMainThread(() => handlers(this));
+            }
         }
     }
 

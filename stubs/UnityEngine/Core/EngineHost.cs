@@ -24,6 +24,7 @@ namespace UnityEngine
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal static readonly List<Invocation> invokes = new List<Invocation>();
         static readonly List<(Object obj, float at)> pendingDestroy = new List<(Object, float)>();
+        static readonly System.Collections.Concurrent.ConcurrentQueue<Action> mainThreadWork = new System.Collections.Concurrent.ConcurrentQueue<Action>();
         static double lastFrameClock;
         static float fixedAccumulator;
 
@@ -100,6 +101,12 @@ namespace UnityEngine
             }
         }
 
+        // The engine raises completion events (AsyncOperation.completed) on the main thread in its player loop.
+        internal static void OnMainThread(Action a)
+        {
+            if (Thread.CurrentThread == MainThread) a(); else mainThreadWork.Enqueue(a);
+        }
+
         static void Safe(Action a, Object context)
         {
             try
@@ -156,6 +163,10 @@ namespace UnityEngine
             }
 
             RunStarts(list);
+            while (mainThreadWork.TryDequeue(out Action work))
+            {
+                Safe(work, null);
+            }
             if (Time.frameCount == 1)
             {
                 foreach (Component c in list)
@@ -356,6 +367,7 @@ namespace UnityEngine
             }
             coroutines.Clear();
             invokes.Clear();
+            mainThreadWork.Clear();
             GameObject.all.Clear();
             Transform.roots.Clear();
             Application.ClearEvents();
