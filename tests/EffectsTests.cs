@@ -142,6 +142,7 @@ public class EffectsTests
             {
                 File.Copy(file, Path.Combine(folder, Path.GetRelativePath(TestCat(), file)));
             }
+            // one second of silence, 16-bit mono 44.1 kHz
             File.WriteAllBytes(Path.Combine(folder, "Pop.wav"), new byte[] { 82, 73, 70, 70, 44, 1, 0, 0, 87, 65, 86, 69, 102, 109, 116, 32, 16, 0, 0, 0, 1, 0, 1, 0, 68, 172, 0, 0, 136, 88, 1, 0, 2, 0, 16, 0, 100, 97, 116, 97 }
                 .Concat(System.BitConverter.GetBytes(88200)).Concat(new byte[88200]).ToArray());
             JObject model = JObject.Parse(File.ReadAllText(Path.Combine(folder, "TestCat.vtube.json")));
