@@ -92,33 +92,63 @@ public class TrackersTests
         Assert.False(lastFound);
     }
 
-    [Fact(Skip = "Open: gesture not reached on the merged start yet")]
+    /// A hand packet with the left hand only: wrist at 0, the index bent by indexBend degrees at its base, the other
+    /// fingers curled in (90° at each joint).
+    private static byte[] LeftHandPacket(double time, float indexBend)
+    {
+        List<byte> b = new List<byte>();
+        void f(float v) => b.AddRange(BitConverter.GetBytes(v));
+        void i32(int v) => b.AddRange(BitConverter.GetBytes(v));
+        b.AddRange(BitConverter.GetBytes(time));
+        i32(1); i32(0);
+        i32(0); i32(0); f(1);
+        i32(0); f(0); f(0); f(0);
+        for (int finger = 0; finger < 5; finger++)
+        {
+            Vector3 point = new Vector3(finger * 2 - 4, 6, 0);
+            Vector3 direction = point.normalized;
+            Vector3 axis = Vector3.Cross(direction, Vector3.forward);
+            float[] bends = finger == 1 ? new[] { indexBend, 0f, 0f } : new[] { 90f, 90f, 90f };
+            for (int joint = 0; joint < 4; joint++)
+            {
+                i32(1 + finger * 4 + joint); f(point.x); f(point.y); f(point.z);
+                if (joint < 3)
+                {
+                    direction = Quaternion.AngleAxis(bends[joint], axis) * direction;
+                    point += direction * 2;
+                }
+            }
+        }
+        return b.ToArray();
+    }
+
+    [Fact]
     public void Job20_IndexUpOthersDownIsPointing()
     {
         using TestHost host = TestHost.Boot();
-        HandGestureDetector detector = Live<HandGestureDetector>();
-        HandTrackingData pointing = new HandTrackingData { LeftTracked = true, Left_Finger_2_Index = 0.9f, Left_Finger_3_Middle = 0.1f, Left_Finger_4_Ring = 0.1f, Left_Finger_5_Pinky = 0.1f };
-        HandTrackingData indexHalfUp = new HandTrackingData { LeftTracked = true, Left_Finger_2_Index = 0.7f, Left_Finger_3_Middle = 0.1f, Left_Finger_4_Ring = 0.1f, Left_Finger_5_Pinky = 0.1f };
+        OpenSee.OpenSee receiver = Live<OpenSee.OpenSee>();
         HandGestureImplementation gesture = HandGestureDetector.GetGestureByID("Pointing");
+        SpecialParameters parameters = Live<SpecialParameters>();
 
-        for (int i = 0; i < 200; i++) // the gestures start checking 3 s after their start
+        for (int i = 1; i <= 200; i++) // the gestures start checking 3 s after their start
         {
-            detector.Detect(pointing);
+            receiver.ReceivePacket(LeftHandPacket(i * 0.02, 0f));
             host.Frames(1);
         }
         Assert.True(gesture.GetLeftActive());
         Assert.False(gesture.GetRightActive());
         Assert.False(HandGestureDetector.GetGestureByID("Peace").GetLeftActive());
+        Assert.True(parameters.TryGetFaceSpecialParameterValue(Param.HandLeftFinger_2_Index, out float index) && index > 0.78f, "index " + index);
 
-        for (int i = 0; i < 100; i++)
+        for (int i = 201; i <= 300; i++) // index bent 60° at its base: about 0.74, below the 0.78 needed
         {
-            detector.Detect(indexHalfUp);
+            receiver.ReceivePacket(LeftHandPacket(i * 0.02, 60f));
             host.Frames(1);
         }
         Assert.False(gesture.GetLeftActive());
     }
 
-    [Fact(Skip = "Open: body height does not follow the mocopi packet yet")]
+    [Fact]
     public void Job21_MocopiPacketGivesBodyParameters()
     {
         using TestHost host = TestHost.Boot();
@@ -167,25 +197,29 @@ public class TrackersTests
         Assert.False(TobiiEyeTrackerData.FaceFound);
     }
 
-    [Fact(Skip = "Open: voice volume stays 0 on the merged start (lipsync provider set-up open)")]
+    [Fact]
     public void Job22_MicrophoneSamplesGiveVoiceVolume()
     {
         using TestHost host = TestHost.Boot();
-        host.Frames(1);
-        Lipsync_uLipSync lipsync = Live<Lipsync_uLipSync>();
-        LipsyncProvider.MicActive = true;
-        lipsync.SetActive(true);
+        Microphone.Connect("Test Mic");
+        ConfigManager.SetString(ConfigManager.C_MIC_LAST_MICROPHONE_NAME, "Test Mic");
+        ConfigManager.SetBool(ConfigManager.C_MIC_USE, true);
+        VTSMicInput mic = Live<VTSMicInput>();
         float[] samples = new float[1024];
-        for (int i = 0; i < samples.Length; i++) samples[i] = 0.5f * Mathf.Sin(i * 0.2f);
+        host.Frames(200); // the saved microphone is turned on 3.7 s after the start, its saved gain at 3 s
+        Assert.True(LipsyncProvider.MicActive);
+        Assert.True(Microphone.IsRecording("Test Mic"));
 
-        for (int i = 0; i < 20; i++)
+        for (int i = 0; i < 20; i++) // the engine's audio thread hands each block of the playing source to its filters
         {
-            lipsync.ProcessAudioSamples(samples, 1);
+            for (int s = 0; s < samples.Length; s++) samples[s] = 0.5f * Mathf.Sin(s * 0.2f);
+            typeof(VTSMicInput).GetMethod("OnAudioFilterRead", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(mic, new object[] { samples, 1 });
             host.Frames(1);
         }
 
         Assert.True(Live<SpecialParameters>().TryGetFaceSpecialParameterValue(Param.VoiceVolume, out float volume));
         Assert.True(volume > 0f);
+        Assert.Equal(0f, samples[1]); // the microphone isn't played back
     }
 }
 #endif
