@@ -20,8 +20,8 @@ public class SimpleImageBackground : Background
 	public override void Awake()
 	{
 		base.Awake();
-		this.backgroundUIImage = this.GetComponentInChildren<RawImage>();
 		this.gameObject.SetActive(false);
+		this.backgroundUIImage = this.GetComponentInChildren<RawImage>();
 
 		this.bgImageRectTransform = (RectTransform) this.backgroundUIImage.transform;
 		// Size from the prefab, kept as the reference box; every later resize derives from it
