@@ -56,7 +56,9 @@ public static partial class Program
         stateObject.SetActive(true);
         Log("started CollabState");
 
-        Create<CollabControlWindow>();
+        CollabControlWindow controlWindow = Create<CollabControlWindow>();
+        // In the scene the row's "this is you" block carries the text it shows.
+        controlWindow.ClientTemplate.YouBlockArea.AddComponent<TextMeshProUGUI>();
         Create<CollabControlClientArea>();
         Create<R2Regions>();
         // In the scene the send button carries its Button and the CanvasGroup that greys it out.

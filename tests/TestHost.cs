@@ -12,6 +12,10 @@ public class TestHost : IDisposable
     public string Data { get; }
     private readonly bool ownsData;
 
+    // The collab event receivers are a static list the program only adds to; a new process starts it empty.
+    static TestHost() => EngineHost.Resetting += ((System.Collections.IList)typeof(VTSNetworkManager)
+        .GetField("networkEventReceivers", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear;
+
     public TestHost(Action<string> prepare = null, string data = null)
     {
         EngineHost.Reset();
