@@ -200,7 +200,7 @@ public class CollabTests
         return found;
     }
 
-    [Fact(Skip = "Open: the guest gets no auth response when booted after other tests")]
+    [Fact]
     public void Collab_HostAndGuestChatThenTheGuestIsKicked()
     {
         using TestHost host = HostSession();
@@ -477,7 +477,7 @@ public class CollabTests
 
     // ---- Job 29: Steam and the Workshop without a Steam client ----
 
-    [Fact(Skip = "Open: network event receivers of earlier boots stay registered (passes alone)")]
+    [Fact]
     public void Steam_NotLoggedOnGivesTheNoSteamResults()
     {
         using TestHost host = TestHost.Boot(data => SteamClient.StandInLogOff());

@@ -12,9 +12,14 @@ public class TestHost : IDisposable
     public string Data { get; }
     private readonly bool ownsData;
 
-    // The collab event receivers are a static list the program only adds to; a new process starts it empty.
-    static TestHost() => EngineHost.Resetting += ((System.Collections.IList)typeof(VTSNetworkManager)
-        .GetField("networkEventReceivers", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear;
+    // Collab statics the program keeps for its whole run (event receivers it only adds to, the cached own Steam ID);
+    // a new process starts them empty.
+    static TestHost() => EngineHost.Resetting += () =>
+    {
+        const System.Reflection.BindingFlags Static = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+        ((System.Collections.IList)typeof(VTSNetworkManager).GetField("networkEventReceivers", Static).GetValue(null)).Clear();
+        typeof(CollabState).GetField("ownSteamID", Static).SetValue(null, 0UL);
+    };
 
     public TestHost(Action<string> prepare = null, string data = null)
     {

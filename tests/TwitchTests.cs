@@ -51,6 +51,18 @@ public class TwitchTests
         return null;
     }
 
+    // The listener answers on the engine's main thread, so frames run while the request waits.
+    private static void GetWhileRunning(HttpClient client, string url)
+    {
+        Task<HttpResponseMessage> request = client.GetAsync(url);
+        for (int i = 0; i < 500 && !request.IsCompleted; i++)
+        {
+            EngineHost.RunFrame();
+            Thread.Sleep(10);
+        }
+        request.Result.Dispose();
+    }
+
     [Fact]
     public void SignIn_ListenerTakesTheTokenAndKeepsItOnceTheCheckPasses()
     {
@@ -68,8 +80,8 @@ public class TwitchTests
             Assert.NotNull(WaitForLogged(log, new Regex(@"(Local webserver started)")));
 
             using HttpClient client = new HttpClient();
-            client.GetAsync("http://localhost:9696/auth?oauth=access_token=wrongstatetoken1&state=nope").Result.Dispose();
-            client.GetAsync("http://localhost:9696/auth?oauth=access_token=goodtoken123456&state=" + state).Result.Dispose();
+            GetWhileRunning(client, "http://localhost:9696/auth?oauth=access_token=wrongstatetoken1&state=nope");
+            GetWhileRunning(client, "http://localhost:9696/auth?oauth=access_token=goodtoken123456&state=" + state);
 
             Assert.NotNull(WaitForLogged(log, new Regex(@"Validated token .* for user ""(streamer)""")));
             Assert.Equal("goodtoken123456", TwitchOAuthCredentials.OAuthToken);

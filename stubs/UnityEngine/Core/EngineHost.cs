@@ -25,6 +25,7 @@ namespace UnityEngine
         internal static readonly List<Invocation> invokes = new List<Invocation>();
         static readonly List<(Object obj, float at)> pendingDestroy = new List<(Object, float)>();
         static double lastFrameClock;
+        static UnitySynchronizationContext mainContext;
         static float fixedAccumulator;
 
         public static string DataFolder { get; private set; }
@@ -46,6 +47,8 @@ namespace UnityEngine
             Directory.CreateDirectory(Application.persistentDataPath);
             Directory.CreateDirectory(Application.temporaryCachePath);
             MainThread = Thread.CurrentThread;
+            mainContext = new UnitySynchronizationContext(MainThread);
+            SynchronizationContext.SetSynchronizationContext(mainContext);
             PlayerPrefs.Unload();
             Time.ResetClock();
             lastFrameClock = 0;
@@ -176,6 +179,7 @@ namespace UnityEngine
                 }
             }
             RunCoroutines(Coroutine.Phase.Update);
+            mainContext?.ExecuteTasks();
             RunInvokes();
             foreach (Component c in list)
             {
@@ -356,6 +360,7 @@ namespace UnityEngine
             }
             coroutines.Clear();
             invokes.Clear();
+            mainContext = null;
             GameObject.all.Clear();
             Transform.roots.Clear();
             Application.ClearEvents();
