@@ -26,6 +26,7 @@ namespace UnityEngine
         static readonly List<(Object obj, float at)> pendingDestroy = new List<(Object, float)>();
         static readonly System.Collections.Concurrent.ConcurrentQueue<Action> mainThreadWork = new System.Collections.Concurrent.ConcurrentQueue<Action>();
         static double lastFrameClock;
+        static UnitySynchronizationContext mainContext;
         static float fixedAccumulator;
 
         public static string DataFolder { get; private set; }
@@ -47,6 +48,8 @@ namespace UnityEngine
             Directory.CreateDirectory(Application.persistentDataPath);
             Directory.CreateDirectory(Application.temporaryCachePath);
             MainThread = Thread.CurrentThread;
+            mainContext = new UnitySynchronizationContext(MainThread);
+            SynchronizationContext.SetSynchronizationContext(mainContext);
             PlayerPrefs.Unload();
             Time.ResetClock();
             lastFrameClock = 0;
@@ -187,6 +190,7 @@ namespace UnityEngine
                 }
             }
             RunCoroutines(Coroutine.Phase.Update);
+            mainContext?.ExecuteTasks();
             RunInvokes();
             foreach (Component c in list)
             {
@@ -367,6 +371,7 @@ namespace UnityEngine
             }
             coroutines.Clear();
             invokes.Clear();
+            mainContext = null;
             mainThreadWork.Clear();
             GameObject.all.Clear();
             Transform.roots.Clear();
