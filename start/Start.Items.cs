@@ -8,13 +8,18 @@ public static partial class Program
     static partial void StartItems()
     {
         Create<TextureCache>();
+        Create<AsyncHelper>();
         ItemRecycleBin recycleBin = Create<ItemRecycleBin>();
+        Create<WebpConvert>();
         ItemThumbnailCreator thumbnails = Create<ItemThumbnailCreator>();
+        thumbnails.SquareFitShaderMaterial = new Material(Shader.Find("Square Fit"));
         ItemDefaultsController defaults = Create<ItemDefaultsController>();
         GeneralItemSettings generalSettings = Create<GeneralItemSettings>();
         ItemPinSettings pinSettings = Create<ItemPinSettings>();
-        ItemSceneWindow sceneWindow = Create<ItemSceneWindow>();
+        ItemSceneWindow sceneWindow = CreateWindow<ItemSceneWindow>();
+        sceneWindow.NewItemSceneTexture = new Texture2D(8, 8);
         Live2DItemManager live2DItems = Create<Live2DItemManager>();
+        new GameObject("SceneObjects"); // where Live2D items put their models
         WebItemController webItems = Create<WebItemController>();
 
         ItemController items = Create<ItemController>();
@@ -22,34 +27,54 @@ public static partial class Program
         items.Live2DItems = live2DItems;
         items.WebItems = webItems;
         items.ItemThumbnails = thumbnails;
+        items.RemoveAllItemsFromSceneTexture = items.Texture_loadModelAsLive2DItem = items.Texture_generalItemSettings =
+            items.Texture_configLoadedItems = items.Texture_newWebItem = new Texture2D(8, 8);
 
-        ItemConfigWindow configWindow = Create<ItemConfigWindow>();
+        ItemConfigWindow configWindow = CreateWindow<ItemConfigWindow>();
         items.ItemConfig = configWindow;
+        items.ItemChanged.AddListener(configWindow.ItemAdded);
+        items.ItemChanged.AddListener(defaults.SceneItemChanged);
+        items.ItemChanged.AddListener(recycleBin.ItemAdded);
+        // The item's base (moved, flipped as a whole) holds a transform that holds the SceneItem and the Live2D holders.
+        Transform itemsHolder = new GameObject("Items").transform;
         GameObject template = new GameObject("Item Template");
-        template.transform.SetParent(new GameObject("Items").transform);
-        GameObject item = new GameObject("Item"); // SceneItem sits two levels below the item's base (its flip holder between)
-        item.transform.SetParent(new GameObject("Item Flip").transform);
-        item.transform.parent.SetParent(template.transform);
-        item.AddComponent<SpriteRenderer>();
-        item.AddComponent<BoxCollider2D>();
-        item.AddComponent<Animator>();
-        SceneItem sceneItem = item.AddComponent<SceneItem>();
+        template.transform.SetParent(itemsHolder);
+        GameObject middle = new GameObject("Item Transform");
+        middle.transform.SetParent(template.transform);
+        GameObject itemObject = new GameObject("Item");
+        itemObject.transform.SetParent(middle.transform);
+        itemObject.AddComponent<Animator>();
+        itemObject.AddComponent<SpriteRenderer>();
+        ItemMovementTracker movement = itemObject.AddComponent<ItemMovementTracker>();
+        movement.ItemBaseTransform = template.transform;
+        movement.ItemSpriteTransform_OnlyAnimatesWhenFadeInOut = itemObject.transform;
+        GameObject flipHolder = new GameObject("Live2D Flip Holder");
+        flipHolder.transform.SetParent(middle.transform);
+        GameObject modelHolder = new GameObject("Live2D Model Holder");
+        modelHolder.transform.SetParent(flipHolder.transform);
+        modelHolder.AddComponent<Animator>();
+        GameObject webObject = new GameObject("Web Item");
+        webObject.transform.SetParent(itemObject.transform);
+        SceneItem sceneItem = itemObject.AddComponent<SceneItem>();
         sceneItem.Controller = items;
         sceneItem.RecycleBin = recycleBin;
-        sceneItem.Live2DModelHolder = new GameObject("Live2D Model Holder");
-        sceneItem.Live2DModelHolder.transform.SetParent(item.transform.parent);
-        sceneItem.Live2DModelHolder.AddComponent<Animator>();
-        sceneItem.webItem = new GameObject("Web Item").AddComponent<WebItem>(); // its own object: a non-web item destroys it
-        sceneItem.webItem.transform.SetParent(item.transform);
+        sceneItem.ItemContainer = itemsHolder;
+        sceneItem.MovementTracker = movement;
+        sceneItem.Live2DModelFlipHolder = flipHolder;
+        sceneItem.Live2DModelHolder = modelHolder;
+        sceneItem.GestureTransformer = template.AddComponent<TouchScript.Behaviors.Transformer>();
+        sceneItem.webItem = webObject.AddComponent<WebItem>();
         sceneItem.webItem.MainItem = sceneItem;
         sceneItem.webItem.WebItemManager = webItems;
-        sceneItem.webItem.WebItemButtons = new GameObject("Web Item Buttons").AddComponent<WebItemButtonContainer>();
-        sceneItem.webItem.WebItemButtons.transform.SetParent(template.transform);
+        GameObject buttons = new GameObject("Web Item Buttons");
+        buttons.transform.SetParent(webObject.transform);
+        sceneItem.webItem.WebItemButtons = buttons.AddComponent<WebItemButtonContainer>();
         template.SetActive(false);
         configWindow.ItemPrototype = template;
 
         DiscordReactiveController discord = Create<DiscordReactiveController>();
         discord.WebItemManager = webItems;
+        discord.UserImage.gameObject.AddComponent<SelfDownloadingImage>();
         Log("items: folder " + Application.streamingAssetsPath + "/Items");
     }
 }

@@ -12,7 +12,19 @@ public static partial class Program
             Create<ARCoreToLive2DConverterController>();
         }
         Create<FaceFoundChecker>();
-        GeneralTrackingConfig trackingConfig = Create<GeneralTrackingConfig>();
+        GameObject trackingConfigObject = new GameObject("GeneralTrackingConfig");
+        trackingConfigObject.SetActive(false); // its Awake selects a radio button child: the scene's groups hold one toggle an option
+        GeneralTrackingConfig trackingConfig = trackingConfigObject.AddComponent<GeneralTrackingConfig>();
+        foreach ((GameObject group, System.Type options) in new[] { (trackingConfig.ParamCalcModeRadioButtonGroup, typeof(ParameterCalculationMode)),
+            (trackingConfig.EyeBlinkLinkingRadioButtonGroup, typeof(LinkEyeBlinkSetting)) })
+        {
+            foreach (string option in System.Enum.GetNames(options))
+            {
+                new GameObject(option).AddComponent<Lean.Gui.LeanToggle>().transform.SetParent(group.transform);
+            }
+        }
+        trackingConfigObject.SetActive(true);
+        Log("started GeneralTrackingConfig");
 
         OpenSee.OpenSee webcamTracker = Object.FindFirstObjectByType<OpenSee.OpenSee>() ?? Create<OpenSee.OpenSee>(); // one receiver, the one the scene's references share
         OpenSee.OpenSeeLauncher webcamLauncher = Create<OpenSee.OpenSeeLauncher>();
@@ -52,11 +64,32 @@ public static partial class Program
         gestures.SetActive(true);
         Log("started HandGestureDetector with " + gestures.transform.childCount + " gestures");
 
+        HandMesh PalmMesh(string side) // the scene's palm mesh: front renderer on itself, back renderer on its first child
+        {
+            GameObject palm = new GameObject("HandMesh" + side);
+            palm.AddComponent<MeshFilter>();
+            palm.AddComponent<MeshRenderer>();
+            GameObject back = new GameObject("HandMeshBack" + side);
+            back.transform.SetParent(palm.transform);
+            back.AddComponent<MeshFilter>();
+            back.AddComponent<MeshRenderer>();
+            return palm.AddComponent<HandMesh>();
+        }
+        HandMesh palmLeft = PalmMesh("Left");
+        HandMesh palmRight = PalmMesh("Right");
+        HandStateVisualizer stateLeft = new GameObject("LeftHandVisualizer").AddComponent<HandStateVisualizer>();
+        HandStateVisualizer stateRight = new GameObject("RightHandVisualizer").AddComponent<HandStateVisualizer>();
         HandVisualizer hands = Create<HandVisualizer>();
         hands.WebcamTracker = webcamTracker;
         hands.WebcamLauncher = webcamLauncher;
+        hands.HandMeshLeft = palmLeft;
+        hands.HandMeshRight = palmRight;
+        hands.LeftHandVisualizer = stateLeft;
+        hands.RightHandVisualizer = stateRight;
+        hands.RenderCam.targetTexture = new RenderTexture(1280, 720, 24); // the hand camera renders into the webcam view's texture
 
         VTSMocopiParamController mocopiParams = Create<VTSMocopiParamController>();
+        mocopiParams.MOCOPI_SMOOTHING = 0.1f; // the scene's smoothing (its range starts at 0.01; 0 would freeze every value at its first one)
         VTSMocopiReceiver mocopiReceiver = Create<VTSMocopiReceiver>();
         VTSMocopiController mocopi = Create<VTSMocopiController>();
         mocopi.VTSMocopiDataReceiver = mocopiReceiver;
@@ -83,11 +116,21 @@ public static partial class Program
             calibration.RepresentedPhoneme = phoneme;
             uLipSyncProvider.PhonemeCalibrationList.Add(calibration);
         }
-        Create<Lipsync_OcculusVR>().LipsyncContext = Create<OVRLipSyncContext>();
+        Lipsync_OcculusVR occulusProvider = Create<Lipsync_OcculusVR>();
+        occulusProvider.visemeOutlines = new UnityEngine.UI.Image[6]; // the scene's six viseme frames, whose first three give the palette
+        occulusProvider.visemeStateTextFields = new TMPro.TextMeshProUGUI[6];
+        for (int i = 0; i < 6; i++)
+        {
+            occulusProvider.visemeOutlines[i] = new GameObject("Viseme " + i).AddComponent<UnityEngine.UI.Image>();
+            occulusProvider.visemeStateTextFields[i] = occulusProvider.visemeOutlines[i].gameObject.AddComponent<TMPro.TextMeshProUGUI>();
+        }
         MicrophoneConfigItem micConfig = Create<MicrophoneConfigItem>();
+        micConfig.micOnOffToggle.OnOn.AddListener(micConfig.Activate); // the scene's microphone on/off toggle
+        micConfig.micOnOffToggle.OnOff.AddListener(micConfig.Deactivate);
         VTSMicInput mic = Create<VTSMicInput>();
         mic.MicConfigItem = micConfig;
         mic.audioSource = mic.gameObject.AddComponent<AudioSource>();
+        occulusProvider.LipsyncContext = mic.gameObject.AddComponent<OVRLipSyncContext>(); // on the microphone's object, where VTSMicInput resets it
         Create<VTSAudioCapture>();
     }
 }

@@ -369,7 +369,7 @@ public class ApiTests : IDisposable
         host.Frames(5);
         string instanceID = (string)loaded["data"]["instanceID"];
         JObject during = Request("ItemListRequest", new { includeItemInstancesInScene = true });
-        JObject moved = Request("ItemMoveRequest", new { itemsToMove = new[] { new { itemInstanceID = instanceID, timeInSeconds = 0, positionX = 0.5, order = 1 } } });
+        JObject moved = Request("ItemMoveRequest", new { itemsToMove = new[] { new { itemInstanceID = instanceID, timeInSeconds = 0, positionX = 0.5 } } });
         JObject unloaded = Request("ItemUnloadRequest", new { instanceIDs = new[] { instanceID } });
 
         Assert.Contains(before["data"]["availableItemFiles"], f => (string)f["fileName"] == "star.png");

@@ -1,4 +1,9 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using UnityEngine;
 using Xunit;
 
 [Collection("engine")]
@@ -53,5 +58,125 @@ public class ItemsTests
         Assert.Same(image.mainSprite, image.GetForTime(0.09f));
         Assert.NotSame(image.mainSprite, image.GetForTime(0.11f));
         CachedImageNormalOrAnimated.ClearCache();
+    }
+
+    static string TestCat([CallerFilePath] string source = "") => Path.Combine(Path.GetDirectoryName(source), "Data", "Models", "Live2DModels", "TestCat");
+
+    static void CopyFolder(string from, string to)
+    {
+        Directory.CreateDirectory(to);
+        foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+        {
+            string target = Path.Combine(to, Path.GetRelativePath(from, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(target));
+            File.Copy(file, target);
+        }
+    }
+
+    [Fact]
+    public void ItemsFolder_BuildsTheCatalogue_AndItemsAddedToTheSceneAreSavedAndLoadedBackOnRestart()
+    {
+        using TestHost host = TestHost.Boot(data =>
+        {
+            string items = Path.Combine(data, "Items");
+            Directory.CreateDirectory(Path.Combine(items, "frames"));
+            File.WriteAllBytes(Path.Combine(items, "star.png"), new Texture2D(4, 4).EncodeToPNG());
+            WriteGif(Path.Combine(items, "wave.gif"), 10, 10);
+            File.WriteAllBytes(Path.Combine(items, "frames", "f1.png"), new Texture2D(2, 2).EncodeToPNG());
+            File.WriteAllBytes(Path.Combine(items, "frames", "f2.png"), new Texture2D(2, 2).EncodeToPNG());
+            CopyFolder(TestCat(), Path.Combine(items, "cat"));
+        });
+        host.Frames(5);
+        ItemController items = ItemController.Instance();
+
+        List<ItemMetadata> catalogue = items.FindAvailableItems();
+
+        Assert.Equal(new[] { "cat", "frames", "star", "wave" }, catalogue.Select(i => i.ItemName));
+        Assert.Equal(new[] { ItemAssetType.Live2D, ItemAssetType.AnimationFolder, ItemAssetType.Image, ItemAssetType.AnimationGIF }, catalogue.Select(i => i.AssetType));
+
+        items.TryToQuickAddItemAtPath(host.PathOf("Items", "star.png"));
+        items.TryToQuickAddItemAtPath(host.PathOf("Items", "frames"));
+        items.TryToQuickAddItemAtPath(host.PathOf("Items", "cat"));
+        host.Frames(10);
+        Assert.Equal(3, items.ItemCountInScene());
+        Assert.Equal("TestCat", items.GetAllItemsInScene()[2].GetVTubeStudioModel().Live2DModel.name);
+
+        using TestHost restarted = host.Restart();
+        restarted.Frames(10);
+
+        List<ItemMetadata> back = ItemController.Instance().CurrentItemsInSceneMetadata;
+        Assert.Equal(new[] { "star", "frames", "cat" }, back.Select(i => i.ItemName));
+        Assert.Equal(new[] { ItemAssetType.Image, ItemAssetType.AnimationFolder, ItemAssetType.Live2D }, back.Select(i => i.AssetType));
+        Assert.Equal("TestCat", ItemController.Instance().GetAllItemsInScene()[2].GetVTubeStudioModel().Live2DModel.name);
+    }
+
+    static string Members(params string[] ids) =>
+        "{\"type\":\"update\",\"state\":{\"isConnected\":true,\"isPremium\":true,\"user\":{\"id\":\"a\",\"name\":\"Ann\",\"avatar\":\"\"},\"members\":["
+        + string.Join(",", ids.Select(id => "{\"id\":\"" + id + "\",\"name\":\"" + id + "\",\"url\":\"https://" + DiscordReactiveController.DISCORD_REACTIVE_URL_SIMPLE + "/" + id + "\"}")) + "]}}";
+
+    [Fact]
+    public void DiscordReactivePageMessages_AddAWebItemPerVoiceMemberAndRemoveTheOnesWhoLeft()
+    {
+        using TestHost host = TestHost.Boot();
+        host.Frames(5);
+        DiscordReactiveController discord = DiscordReactiveController.Instance();
+        discord.Toggled_LogIn(true);
+        host.Frames(5);
+        Vuplex.WebView.StandaloneWebView page = (Vuplex.WebView.StandaloneWebView)discord.GetComponentInChildren<Vuplex.WebView.WebViewPrefab>().WebView;
+
+        page.EmitMessage(Members("a", "b"));
+        host.Frames(80);
+        List<SceneItem> shown = WebItemController.Instance().GetDiscordReactiveWebItems();
+        Assert.Equal(new[] { "a", "b" }, shown.Select(i => i.ItemInfo.DiscordReactiveUserID).OrderBy(id => id));
+        Assert.Equal("https://" + DiscordReactiveController.DISCORD_REACTIVE_URL_SIMPLE + "/b", shown.Single(i => i.ItemInfo.DiscordReactiveUserID == "b").ItemInfo.WebItemURL);
+
+        page.EmitMessage(Members("a"));
+        host.Frames(80);
+        Assert.Equal(new[] { "a" }, WebItemController.Instance().GetDiscordReactiveWebItems().Select(i => i.ItemInfo.DiscordReactiveUserID));
+    }
+
+    [Fact]
+    public void Thumbnails_AreNamedByItemFileAndSize_AndAChangedFileReplacesItsThumbnail()
+    {
+        using TestHost host = TestHost.Boot(data =>
+        {
+            Directory.CreateDirectory(Path.Combine(data, "Items"));
+            File.WriteAllBytes(Path.Combine(data, "Items", "star.png"), new Texture2D(4, 4).EncodeToPNG());
+        });
+        host.Frames(200);
+        ItemThumbnailCreator thumbnails = UnityEngine.Object.FindObjectOfType<ItemThumbnailCreator>();
+        string[] Thumbnails() => Directory.GetFiles(IOHelper.GetItemThumbnailFolderPath()).Select(Path.GetFileName).ToArray();
+        long size = new FileInfo(host.PathOf("Items", "star.png")).Length;
+        Assert.Equal(new[] { "star.png___" + size + ".png" }, Thumbnails());
+        Assert.NotNull(thumbnails.GetItemThumbnailCached("star.png"));
+
+        File.WriteAllBytes(host.PathOf("Items", "star.png"), new Texture2D(64, 32).EncodeToPNG());
+        thumbnails.RunThumbnailScanIfNotOngoing();
+        host.Frames(200);
+        Assert.Equal(new[] { "star.png___" + new FileInfo(host.PathOf("Items", "star.png")).Length + ".png" }, Thumbnails());
+    }
+
+    [Fact]
+    public void ItemDefaults_AConfiguredItemFileGivesItsPinSettingsToItsNextCopy()
+    {
+        using TestHost host = TestHost.Boot(data =>
+        {
+            Directory.CreateDirectory(Path.Combine(data, "Items"));
+            File.WriteAllBytes(Path.Combine(data, "Items", "star.png"), new Texture2D(4, 4).EncodeToPNG());
+        });
+        host.Frames(5);
+        ItemController items = ItemController.Instance();
+        items.TryToQuickAddItemAtPath(host.PathOf("Items", "star.png"));
+        SceneItem star = items.GetFirstItemInList();
+        star.ItemInfo.WithinModelPin_On = true;
+        star.ItemInfo.WithinModelPin_ArtMeshID = "Mouth";
+        ItemDefaultsController.Instance().ItemConfigurationDone(star);
+        items.RemoveAllItemsFromScene();
+        host.Frames(150);
+
+        items.TryToQuickAddItemAtPath(host.PathOf("Items", "star.png"));
+
+        Assert.True(items.GetFirstItemInList().ItemInfo.WithinModelPin_On);
+        Assert.Equal("Mouth", items.GetFirstItemInList().ItemInfo.WithinModelPin_ArtMeshID);
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -13,25 +12,27 @@ public class TestHost : IDisposable
     public string Data { get; }
     private readonly bool ownsData;
 
+    // Collab statics the program keeps for its whole run (event receivers it only adds to, the cached own Steam ID)
+    // and the open-window counts (a window a former test left open); a new process starts them empty.
+    static TestHost() => EngineHost.Resetting += () =>
+    {
+        const System.Reflection.BindingFlags Static = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+        ((System.Collections.IList)typeof(VTSNetworkManager).GetField("networkEventReceivers", Static).GetValue(null)).Clear();
+        typeof(CollabState).GetField("ownSteamID", Static).SetValue(null, 0UL);
+        typeof(Lean.Gui.LeanWindow).GetField("openWindows", Static).SetValue(null, 0);
+        typeof(Lean.Gui.LeanWindow).GetField("openNonBlockingWindows", Static).SetValue(null, 0);
+        ((System.Collections.IList)typeof(Lean.Gui.LeanWindow).GetField("openWindowList", Static).GetValue(null)).Clear();
+    };
+
     public TestHost(Action<string> prepare = null, string data = null)
     {
         EngineHost.Reset();
-        ResetOpenWindowCount();
         ownsData = data == null;
         Data = data ?? Path.Combine(Path.GetTempPath(), "vts-test-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Data);
         prepare?.Invoke(Data);
         EngineHost.StepSeconds = 0.02f;
         Program.Boot(Data);
-    }
-
-    /// Each boot is a new run of the program: a window a former test left open no longer counts as open.
-    static void ResetOpenWindowCount()
-    {
-        const BindingFlags statics = BindingFlags.NonPublic | BindingFlags.Static;
-        typeof(Lean.Gui.LeanWindow).GetField("openWindows", statics).SetValue(null, 0);
-        typeof(Lean.Gui.LeanWindow).GetField("openNonBlockingWindows", statics).SetValue(null, 0);
-        ((System.Collections.IList)typeof(Lean.Gui.LeanWindow).GetField("openWindowList", statics).GetValue(null)).Clear();
     }
 
     public static TestHost Boot(Action<string> prepare = null) => new TestHost(prepare);

@@ -24,7 +24,9 @@ namespace UnityEngine
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal static readonly List<Invocation> invokes = new List<Invocation>();
         static readonly List<(Object obj, float at)> pendingDestroy = new List<(Object, float)>();
+        static readonly System.Collections.Concurrent.ConcurrentQueue<Action> mainThreadWork = new System.Collections.Concurrent.ConcurrentQueue<Action>();
         static double lastFrameClock;
+        static UnitySynchronizationContext mainContext;
         static float fixedAccumulator;
 
         public static string DataFolder { get; private set; }
@@ -46,6 +48,8 @@ namespace UnityEngine
             Directory.CreateDirectory(Application.persistentDataPath);
             Directory.CreateDirectory(Application.temporaryCachePath);
             MainThread = Thread.CurrentThread;
+            mainContext = new UnitySynchronizationContext(MainThread);
+            SynchronizationContext.SetSynchronizationContext(mainContext);
             PlayerPrefs.Unload();
             Time.ResetClock();
             lastFrameClock = 0;
@@ -98,6 +102,12 @@ namespace UnityEngine
             {
                 pendingDestroy.Add((obj, Time.time + Math.Max(0f, delay)));
             }
+        }
+
+        // The engine raises completion events (AsyncOperation.completed) on the main thread in its player loop.
+        internal static void OnMainThread(Action a)
+        {
+            if (Thread.CurrentThread == MainThread) a(); else mainThreadWork.Enqueue(a);
         }
 
         static void Safe(Action a, Object context)
@@ -156,6 +166,10 @@ namespace UnityEngine
             }
 
             RunStarts(list);
+            while (mainThreadWork.TryDequeue(out Action work))
+            {
+                Safe(work, null);
+            }
             if (Time.frameCount == 1)
             {
                 foreach (Component c in list)
@@ -176,6 +190,7 @@ namespace UnityEngine
                 }
             }
             RunCoroutines(Coroutine.Phase.Update);
+            mainContext?.ExecuteTasks();
             RunInvokes();
             foreach (Component c in list)
             {
@@ -356,6 +371,8 @@ namespace UnityEngine
             }
             coroutines.Clear();
             invokes.Clear();
+            mainContext = null;
+            mainThreadWork.Clear();
             GameObject.all.Clear();
             Transform.roots.Clear();
             Application.ClearEvents();
@@ -365,6 +382,7 @@ namespace UnityEngine
             Time.ResetClock();
             StepSeconds = -1f;
             QuitRequested = false;
+            Application.isEditor = false;
             Resetting?.Invoke();
         }
     }
