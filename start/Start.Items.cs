@@ -60,6 +60,9 @@ public static partial class Program
         sceneItem.RecycleBin = recycleBin;
         sceneItem.ItemContainer = itemsHolder;
         sceneItem.MovementTracker = movement;
+        // The model's move/scale/rotate object, under the scene's name that pinned items look it up by.
+        sceneItem.ModelTransformController = Object.FindFirstObjectByType<TransformController>();
+        sceneItem.ModelTransformController.name = "ModelScaleTranslateRotate";
         sceneItem.Live2DModelFlipHolder = flipHolder;
         sceneItem.Live2DModelHolder = modelHolder;
         sceneItem.GestureTransformer = template.AddComponent<TouchScript.Behaviors.Transformer>();

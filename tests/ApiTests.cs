@@ -382,6 +382,35 @@ public class ApiTests : IDisposable
     }
 
     [Fact]
+    public void Items_PinnedToTheLoadedModelThroughTheApiAndUnpinned()
+    {
+        Start(true, data =>
+        {
+            CopyFolder(ModelsData(), Path.Combine(data, "Live2DModels"));
+            Directory.CreateDirectory(Path.Combine(data, "Items"));
+            File.WriteAllBytes(Path.Combine(data, "Items", "star.png"), new Texture2D(128, 128).EncodeToPNG());
+        });
+        Request("ModelLoadRequest", new { modelID = "testcat0001" });
+        host.Frames(5);
+        string id = (string)Request("ItemLoadRequest", new { fileName = "star.png", fadeTime = 0 })["data"]["instanceID"];
+        host.Frames(5);
+        JObject Pin(bool pin) => Request("ItemPinRequest", new
+        {
+            pin, itemInstanceID = id, angleRelativeTo = "RelativeToModel", sizeRelativeTo = "RelativeToWorld", vertexPinType = "Center",
+            pinInfo = new { modelID = "testcat0001", artMeshID = "ArtMeshFace", angle = 0, size = 0.3 }
+        });
+        JToken Listed() => Request("ItemListRequest", new { includeItemInstancesInScene = true })["data"]["itemInstancesInScene"][0];
+
+        Assert.True((bool)Pin(true)["data"]["isPinned"]);
+        JToken pinned = Listed();
+        Assert.True((bool)pinned["pinnedToModel"]);
+        Assert.Equal("testcat0001", (string)pinned["pinnedModelID"]);
+        Assert.Equal("ArtMeshFace", (string)pinned["pinnedArtMeshID"]);
+        Assert.False((bool)Pin(false)["data"]["isPinned"]);
+        Assert.False((bool)Listed()["pinnedToModel"]);
+    }
+
+    [Fact]
     public void SceneOutput_EffectsOverlayAndNdiSettingsAreReported()
     {
         Start();
