@@ -28,7 +28,7 @@ public static partial class Program
         HotkeysUiOnce<ImageYesNo>();
         HotkeysUiOnce<TextInputRequest>();
         HotkeysUiOnce<QuickInput>();
-        HotkeysUiOnce<MultiSelectionWindow>();
+        CreateWindow<MultiSelectionWindow>();
         HotkeysUiOnce<GenericColorSelectionWindow>();
 
         HotkeysUiTab<ConfigTab_General>(0);

@@ -1,7 +1,9 @@
 // The trackers part of the start: the webcam tracker receiver (OpenSee stand-in) with the OpenSeeFace, MediaPipe
 // and hand consumers, the MX tracker, mocopi, Tobii, the microphone with its lipsync providers, and the
 // face-found checker, created in the order their scene references need.
+using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 
 public static partial class Program
 {
@@ -79,6 +81,10 @@ public static partial class Program
         HandMesh palmRight = PalmMesh("Right");
         HandStateVisualizer stateLeft = new GameObject("LeftHandVisualizer").AddComponent<HandStateVisualizer>();
         HandStateVisualizer stateRight = new GameObject("RightHandVisualizer").AddComponent<HandStateVisualizer>();
+        foreach (HandStateVisualizer state in new[] { stateLeft, stateRight })
+        {
+            state.FingerImages = Enumerable.Range(0, 5).Select(i => new GameObject("Finger" + i).AddComponent<Image>()).ToArray();
+        }
         HandVisualizer hands = Create<HandVisualizer>();
         hands.WebcamTracker = webcamTracker;
         hands.WebcamLauncher = webcamLauncher;

@@ -24,7 +24,7 @@ public static partial class Program
         Create<TwitchPowerupController>();
         Create<TwitchProfilePicFetcher>();
         Create<TwitchDropper>();
-        Create<TwitchChatFly>();
+        Create<TwitchChatFly>().TwitchChatOverlayRenderer.Mat = new Material(Shader.Find("Chat Overlay Blit"));
         Create<TwitchUserTypeFilterConfig>();
         Create<TwitchViewerSpawner>();
         Create<TwitchConfigItem>();

@@ -183,8 +183,8 @@ public class IPhoneUSBClient : MonoBehaviour
         lock (bufferLock)
         {
             // The first 4 bytes of the received packet are a header and are skipped; the text
-            // after them is the JSON payload.
-            string faceMsg = Encoding.UTF8.GetString(buffer, 4, (int)receivedDataSize - 4);
+            // after them is the JSON payload (none before the first packet).
+            string faceMsg = Encoding.UTF8.GetString(buffer, 4, Math.Max((int)receivedDataSize - 4, 0));
             receivedMessage(faceMsg);
         }
     }
