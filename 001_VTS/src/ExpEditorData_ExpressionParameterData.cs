@@ -35,9 +35,6 @@ public class ExpEditorData_ExpressionParameterData : ExpEditorData
     public ExpEditorData_HeaderCellData Section;
     public ExpEditorData_SpacerCellData SpacerAfterItem;
 
-    private int loc_TotalLangs;
-    private int loc_LangsSetUp;
-
     public float CollapsedSize
     {
         get { return COLLAPSED_HEIGHT; }
@@ -176,31 +173,5 @@ public class ExpEditorData_ExpressionParameterData : ExpEditorData
         }
 
         Model.SetLive2DParam(Live2DParameter, value.ClampBetween(Live2DParameter.MinimumValue, Live2DParameter.MaximumValue));
-    }
-
-    public void SetLocalizationButtonDetails(int langsSetUp, int totalLangsConfigured)
-    {
-        loc_TotalLangs = totalLangsConfigured;
-        loc_LangsSetUp = langsSetUp;
-    }
-
-    public UIStatus GetLocalizationStatusIndicatorState()
-    {
-        if (loc_TotalLangs == 0)
-        {
-            return UIStatus.Off;
-        }
-
-        if (loc_TotalLangs == loc_LangsSetUp)
-        {
-            return UIStatus.Success;
-        }
-
-        return loc_LangsSetUp == 0 ? UIStatus.Failed : UIStatus.Pending;
-    }
-
-    public bool GetLocalizationStatusIndicatorVisible()
-    {
-        return loc_TotalLangs > 0;
     }
 }

@@ -29,10 +29,6 @@ public class ExpEditorData_HeaderCellData : ExpEditorData
     public bool IsForcedHiddenByUserConfig;
     public float ExtraHeight;
 
-    // Ratio of which localizations are configured for the params in this section
-    private int loc_TotalLangs;
-    private int loc_LangsSetUp;
-
     public override float GetViewHeight()
     {
         // ExtraHeight is clamped to 0..200, so the header is 140 to 340 units tall; for example,
@@ -144,40 +140,5 @@ public class ExpEditorData_HeaderCellData : ExpEditorData
 
         // if we're here, all the items are either PhysicsSettings or are hidden
         return true;
-    }
-
-    /// <param name="totalLangsConfigured">includes defaults</param>
-    public void SetLocalizationButtonDetails(int langsSetUp, int totalLangsConfigured)
-    {
-        loc_TotalLangs = totalLangsConfigured;
-        loc_LangsSetUp = langsSetUp;
-    }
-
-    public UIStatus GetLocalizationStatusIndicatorState()
-    {
-        // With no languages configured the status is Off, which also covers langsSetUp being
-        // nonzero.
-        if (loc_TotalLangs == 0)
-        {
-            return UIStatus.Off;
-        }
-
-        if (loc_TotalLangs == loc_LangsSetUp)
-        {
-            return UIStatus.Success;
-        }
-
-        // Only reached when some but not all languages are set up, or when none are set up.
-        if (loc_LangsSetUp == 0)
-        {
-            return UIStatus.Failed;
-        }
-
-        return UIStatus.Pending;
-    }
-
-    public bool GetLocalizationStatusIndicatorVisible()
-    {
-        return loc_TotalLangs > 0;
     }
 }
