@@ -24,7 +24,6 @@ namespace UnityEngine
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal static readonly List<Invocation> invokes = new List<Invocation>();
         static readonly List<(Object obj, float at)> pendingDestroy = new List<(Object, float)>();
-        static readonly System.Collections.Concurrent.ConcurrentQueue<Action> mainThreadWork = new System.Collections.Concurrent.ConcurrentQueue<Action>();
         static double lastFrameClock;
         static UnitySynchronizationContext mainContext;
         static float fixedAccumulator;
@@ -107,7 +106,7 @@ namespace UnityEngine
         // The engine raises completion events (AsyncOperation.completed) on the main thread in its player loop.
         internal static void OnMainThread(Action a)
         {
-            if (Thread.CurrentThread == MainThread) a(); else mainThreadWork.Enqueue(a);
+            if (Thread.CurrentThread == MainThread) a(); else mainContext?.Post(_ => a(), null);
         }
 
         static void Safe(Action a, Object context)
@@ -166,10 +165,6 @@ namespace UnityEngine
             }
 
             RunStarts(list);
-            while (mainThreadWork.TryDequeue(out Action work))
-            {
-                Safe(work, null);
-            }
             if (Time.frameCount == 1)
             {
                 foreach (Component c in list)
@@ -372,7 +367,6 @@ namespace UnityEngine
             coroutines.Clear();
             invokes.Clear();
             mainContext = null;
-            mainThreadWork.Clear();
             GameObject.all.Clear();
             Transform.roots.Clear();
             Application.ClearEvents();
