@@ -135,14 +135,16 @@ public class ItemsTests
         Assert.Equal(new[] { "a" }, WebItemController.Instance().GetDiscordReactiveWebItems().Select(i => i.ItemInfo.DiscordReactiveUserID));
     }
 
+    static void WriteStarItem(string data)
+    {
+        Directory.CreateDirectory(Path.Combine(data, "Items"));
+        File.WriteAllBytes(Path.Combine(data, "Items", "star.png"), new Texture2D(4, 4).EncodeToPNG());
+    }
+
     [Fact]
     public void Thumbnails_AreNamedByItemFileAndSize_AndAChangedFileReplacesItsThumbnail()
     {
-        using TestHost host = TestHost.Boot(data =>
-        {
-            Directory.CreateDirectory(Path.Combine(data, "Items"));
-            File.WriteAllBytes(Path.Combine(data, "Items", "star.png"), new Texture2D(4, 4).EncodeToPNG());
-        });
+        using TestHost host = TestHost.Boot(WriteStarItem);
         host.Frames(200);
         ItemThumbnailCreator thumbnails = UnityEngine.Object.FindObjectOfType<ItemThumbnailCreator>();
         string[] Thumbnails() => Directory.GetFiles(IOHelper.GetItemThumbnailFolderPath()).Select(Path.GetFileName).ToArray();
@@ -159,11 +161,7 @@ public class ItemsTests
     [Fact]
     public void ItemDefaults_AConfiguredItemFileGivesItsPinSettingsToItsNextCopy()
     {
-        using TestHost host = TestHost.Boot(data =>
-        {
-            Directory.CreateDirectory(Path.Combine(data, "Items"));
-            File.WriteAllBytes(Path.Combine(data, "Items", "star.png"), new Texture2D(4, 4).EncodeToPNG());
-        });
+        using TestHost host = TestHost.Boot(WriteStarItem);
         host.Frames(5);
         ItemController items = ItemController.Instance();
         items.TryToQuickAddItemAtPath(host.PathOf("Items", "star.png"));
