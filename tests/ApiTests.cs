@@ -61,6 +61,7 @@ public class ApiTests : IDisposable
         var task = socket.ConnectAsync(new Uri("ws://127.0.0.1:" + VTubeStudioAPI.GetActualPort()), CancellationToken.None);
         Pump(() => task.IsCompleted);
         task.GetAwaiter().GetResult();
+        Thread.Sleep(50); // the package's server drops a connection whose first message arrives while its open handler runs (README)
     }
 
     void Pump(Func<bool> done, int timeoutMs = 10000)

@@ -110,14 +110,57 @@ public class TwitchTests
         }
     }
 
-    /// The chat server's side of Twitch's IRC dialect: login, then joining the channel.
-    private class ChatServer : WebSocketBehavior
+    /// The chat server's side of Twitch's IRC dialect: login, then joining the channel. It is System.Net's websocket
+    /// listener: the package's server drops a connection whose first message arrives while its open handler runs (README).
+    private sealed class ChatServer : IDisposable
     {
-        protected override void OnMessage(MessageEventArgs e)
+        private readonly HttpListener listener = new HttpListener();
+        private readonly List<System.Net.WebSockets.WebSocket> sockets = new List<System.Net.WebSockets.WebSocket>();
+
+        public ChatServer(string prefix)
         {
-            if (e.Data.StartsWith("NICK ")) Send(":tmi.twitch.tv 001 streamer :Welcome\r\n:tmi.twitch.tv 376 streamer :>");
-            if (e.Data.StartsWith("JOIN ")) Send(":streamer!streamer@streamer.tmi.twitch.tv JOIN #streamer");
+            listener.Prefixes.Add(prefix);
+            listener.Start();
+            Task.Run(async () =>
+            {
+                while (listener.IsListening)
+                {
+                    HttpListenerContext ctx;
+                    try { ctx = await listener.GetContextAsync(); } catch { return; }
+                    _ = Serve((await ctx.AcceptWebSocketAsync(null)).WebSocket);
+                }
+            });
         }
+
+        private async Task Serve(System.Net.WebSockets.WebSocket socket)
+        {
+            lock (sockets) sockets.Add(socket);
+            byte[] buffer = new byte[4096];
+            try
+            {
+                while (true)
+                {
+                    System.Net.WebSockets.WebSocketReceiveResult result = await socket.ReceiveAsync(buffer, CancellationToken.None);
+                    if (result.MessageType == System.Net.WebSockets.WebSocketMessageType.Close) return;
+                    string line = Encoding.UTF8.GetString(buffer, 0, result.Count);
+                    if (line.StartsWith("NICK ")) Send(socket, ":tmi.twitch.tv 001 streamer :Welcome\r\n:tmi.twitch.tv 376 streamer :>");
+                    if (line.StartsWith("JOIN ")) Send(socket, ":streamer!streamer@streamer.tmi.twitch.tv JOIN #streamer");
+                }
+            }
+            catch (System.Net.WebSockets.WebSocketException) { }
+        }
+
+        private static void Send(System.Net.WebSockets.WebSocket socket, string text)
+        {
+            socket.SendAsync(Encoding.UTF8.GetBytes(text), System.Net.WebSockets.WebSocketMessageType.Text, true, CancellationToken.None).Wait();
+        }
+
+        public void Broadcast(string text)
+        {
+            lock (sockets) foreach (System.Net.WebSockets.WebSocket socket in sockets) Send(socket, text);
+        }
+
+        public void Dispose() => listener.Close();
     }
 
     /// The EventSub socket: a welcome with the session shortly after connect. (websocket-sharp on .NET loses a message
@@ -175,9 +218,7 @@ public class TwitchTests
         List<string> posted = new List<string>();
         HttpListener validation = StartValidationServer("http://127.0.0.1:9698/validate/", 90000, new List<string>());
         TwitchOAuthCredentials.VALIDATE_URL = "http://127.0.0.1:9698/validate/";
-        WebSocketServer chat = new WebSocketServer("ws://127.0.0.1:9699");
-        chat.AddWebSocketService<ChatServer>("/");
-        chat.Start();
+        ChatServer chat = new ChatServer("http://127.0.0.1:9699/");
         string chatAddress = TwitchLib.Communication.Clients.WebSocketClient.Address;
         TwitchLib.Communication.Clients.WebSocketClient.Address = "ws://127.0.0.1:9699";
         HttpServer eventSub = new HttpServer(IPAddress.Loopback, 8080);
@@ -203,18 +244,19 @@ public class TwitchTests
             Assert.Equal(TwitchConnectionState.BothConnected, twitch.GetState());
             lock (posted) Assert.Contains(posted, p => p.StartsWith("Bearer goodtoken123456 ") && p.Contains("\"type\":\"channel.raid\"") && p.Contains("\"session_id\":\"session-1\"") && p.Contains("\"to_broadcaster_user_id\":\"1234\""));
 
-            chat.WebSocketServices["/"].Sessions.Broadcast("@user-id=77;display-name=Fan :fan!fan@fan.tmi.twitch.tv PRIVMSG #streamer :!wave ");
+            chat.Broadcast("@user-id=77;display-name=Fan :fan!fan@fan.tmi.twitch.tv PRIVMSG #streamer :!wave ");
             string raid = "{\"metadata\":{\"message_id\":\"r1\",\"message_type\":\"notification\",\"subscription_type\":\"channel.raid\",\"subscription_version\":\"1\"},\"payload\":{\"event\":{\"from_broadcaster_user_id\":\"55\",\"from_broadcaster_user_name\":\"Raider\",\"viewers\":9}}}";
             eventSub.WebSocketServices["/ws"].Sessions.Broadcast(raid);
             eventSub.WebSocketServices["/ws"].Sessions.Broadcast(raid);
-            for (int i = 0; i < 100; i++) { host.Frames(1); Thread.Sleep(5); }
+            for (int i = 0; i < 1000 && results.Count < 2; i++) { host.Frames(1); Thread.Sleep(5); }
+            for (int i = 0; i < 50; i++) { host.Frames(1); Thread.Sleep(5); } // time for the repeated raid to arrive
 
             Assert.Equal(new[] { "hk-raid OK", "hk-wave OK" }, results.OrderBy(r => r));
         }
         finally
         {
             TwitchInteraction.Instance()?.LogInOut(false);
-            chat.Stop();
+            chat.Dispose();
             eventSub.Stop();
             validation.Stop();
             TwitchOAuthCredentials.VALIDATE_URL = TwitchOAuthCredentials.validationURL;
