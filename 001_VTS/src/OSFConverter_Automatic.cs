@@ -26,14 +26,7 @@ public class OSFConverter_Automatic : OpenSeeFaceToLive2DConverter
         mouthSmile = MathExtensions.Map(MathExtensions.Map(mouthSmile, 0f, 1f, -1f, 1f) * MathExtensions.Map(trackingConfig.MouthSmileSensitivityValue, 0f, 1f, 0.6f, 1.4f), -1f, 1f, 0f, 1f);
         faceParameters.TryAddValue(FaceTrackingParamInfo.FaceTrackingParam.MouthSmile, mouthSmile);
 
-        var translationScale = new Vector3(-5.5f, 5.5f, 3.3f);
-        faceParameters.TryAddValue(FaceTrackingParamInfo.FaceTrackingParam.FacePositionX, (faceData.translation.x + calibrationData.translationOffset.x) * translationScale.x);
-        faceParameters.TryAddValue(FaceTrackingParamInfo.FaceTrackingParam.FacePositionY, (faceData.translation.y + calibrationData.translationOffset.y) * translationScale.y);
-        faceParameters.TryAddValue(FaceTrackingParamInfo.FaceTrackingParam.FacePositionZ, (faceData.translation.z + calibrationData.translationOffset.z) * translationScale.z);
-
-        faceParameters.TryAddValue(FaceTrackingParamInfo.FaceTrackingParam.FaceAngleX, faceData.angleEulerScaled.x);
-        faceParameters.TryAddValue(FaceTrackingParamInfo.FaceTrackingParam.FaceAngleY, faceData.angleEulerScaled.y);
-        faceParameters.TryAddValue(FaceTrackingParamInfo.FaceTrackingParam.FaceAngleZ, faceData.angleEulerScaled.z);
+        AddHeadPose(faceData, calibrationData, faceParameters);
 
         // The right brow comes from the left tracked value and the reverse, mirroring sides; maps
         // [-1, 1] to [0, 1.2].

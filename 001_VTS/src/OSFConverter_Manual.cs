@@ -9,13 +9,7 @@ public class OSFConverter_Manual : OpenSeeFaceToLive2DConverter
     internal override void GetFaceParamsFromOSFData(TimeInterpolate faceData, WebcamCalibrationData calibrationData, FaceParameters faceParameters,
         GeneralTrackingConfig trackingConfig, HeadRotationState headRotationState)
     {
-        var translationScale = new Vector3(-5.5f, 5.5f, 3.3f);
-        faceParameters.TryAddValue(FaceTrackingParamInfo.FaceTrackingParam.FacePositionX, (faceData.translation.x + calibrationData.translationOffset.x) * translationScale.x);
-        faceParameters.TryAddValue(FaceTrackingParamInfo.FaceTrackingParam.FacePositionY, (faceData.translation.y + calibrationData.translationOffset.y) * translationScale.y);
-        faceParameters.TryAddValue(FaceTrackingParamInfo.FaceTrackingParam.FacePositionZ, (faceData.translation.z + calibrationData.translationOffset.z) * translationScale.z);
-        faceParameters.TryAddValue(FaceTrackingParamInfo.FaceTrackingParam.FaceAngleX, faceData.angleEulerScaled.x);
-        faceParameters.TryAddValue(FaceTrackingParamInfo.FaceTrackingParam.FaceAngleY, faceData.angleEulerScaled.y);
-        faceParameters.TryAddValue(FaceTrackingParamInfo.FaceTrackingParam.FaceAngleZ, faceData.angleEulerScaled.z);
+        AddHeadPose(faceData, calibrationData, faceParameters);
 
         float mouthOpen = Mathf.Clamp(faceData.mouthOpen, 0f, 5f) * (trackingConfig.MouthOpenSensitivityValue + 0.5f);
         faceParameters.TryAddValue(FaceTrackingParamInfo.FaceTrackingParam.MouthOpen, mouthOpen);
