@@ -1,6 +1,7 @@
 #if ITEMS_READY // until the items part compiles in the build (it needs the model, selection-window and collab classes)
 // The items part of the start: the item system's managers as the scene holds them, and the item template the
-// configuration window copies for each new item (a SceneItem with its web item, buttons and renderer).
+// configuration window copies for each new item (a SceneItem with its web item, buttons and renderer). The model
+// loader's events keep the items pinned to each model.
 using UnityEngine;
 
 public static partial class Program
@@ -35,6 +36,9 @@ public static partial class Program
         items.ItemChanged.AddListener(configWindow.ItemAdded);
         items.ItemChanged.AddListener(defaults.SceneItemChanged);
         items.ItemChanged.AddListener(recycleBin.ItemAdded);
+        VTubeStudioModelLoader loader = Object.FindFirstObjectByType<VTubeStudioModelLoader>();
+        loader.modelLoadStarted.AddListener(items.ModelLoadStarted);
+        loader.modelLoaded.AddListener(items.ModelLoaded);
         // The item's base (moved, flipped as a whole) holds a transform that holds the SceneItem and the Live2D holders.
         Transform itemsHolder = new GameObject("Items").transform;
         GameObject template = new GameObject("Item Template");

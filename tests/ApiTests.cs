@@ -383,7 +383,7 @@ public class ApiTests : IDisposable
     }
 
     [Fact]
-    public void Items_PinnedToTheLoadedModelThroughTheApiAndUnpinned()
+    public void Items_PinnedToTheLoadedModelThroughTheApi_ComeBackWhenItLoadsAgain_AndUnpinned()
     {
         Start(true, data =>
         {
@@ -407,6 +407,11 @@ public class ApiTests : IDisposable
         Assert.True((bool)pinned["pinnedToModel"]);
         Assert.Equal("testcat0001", (string)pinned["pinnedModelID"]);
         Assert.Equal("ArtMeshFace", (string)pinned["pinnedArtMeshID"]);
+        host.Frames(110); // past the model load cooldown; loading the model again keeps its pinned item and brings it back
+        Request("ModelLoadRequest", new { modelID = "testcat0001" });
+        host.Frames(20);
+        Assert.True(File.Exists(host.PathOf("Live2DModels", "TestCat", "items_pinned_to_model.json")));
+        Assert.True((bool)Listed()["pinnedToModel"]);
         Assert.False((bool)Pin(false)["data"]["isPinned"]);
         Assert.False((bool)Listed()["pinnedToModel"]);
     }
