@@ -1,7 +1,7 @@
 #if ITEMS_READY // until the items part compiles in the build (it needs the model, selection-window and collab classes)
 // The items part of the start: the item system's managers as the scene holds them, and the item template the
 // configuration window copies for each new item (a SceneItem with its web item, buttons and renderer). The model
-// loader's events keep the items pinned to each model.
+// loader's events keep the items pinned to each model; Discord reactive's on/off toggle is joined to its log-in.
 using UnityEngine;
 
 public static partial class Program
@@ -81,6 +81,8 @@ public static partial class Program
 
         DiscordReactiveController discord = Create<DiscordReactiveController>();
         discord.WebItemManager = webItems;
+        discord.ReactiveOnToggle.OnOn.AddListener(() => discord.Toggled_LogIn(true));
+        discord.ReactiveOnToggle.OnOff.AddListener(() => discord.Toggled_LogIn(false));
         discord.UserImage.gameObject.AddComponent<SelfDownloadingImage>();
         Log("items: folder " + Application.streamingAssetsPath + "/Items");
     }

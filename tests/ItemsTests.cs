@@ -120,7 +120,7 @@ public class ItemsTests
         using TestHost host = TestHost.Boot();
         host.Frames(5);
         DiscordReactiveController discord = DiscordReactiveController.Instance();
-        discord.Toggled_LogIn(true);
+        discord.ReactiveOnToggle.TurnOn();
         host.Frames(5);
         Vuplex.WebView.StandaloneWebView page = (Vuplex.WebView.StandaloneWebView)discord.GetComponentInChildren<Vuplex.WebView.WebViewPrefab>().WebView;
 
