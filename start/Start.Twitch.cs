@@ -1,7 +1,9 @@
-// The start's Twitch and Discord objects, as the scene holds them.
+// The start's Twitch and Discord objects, as the scene holds them: the Twitch panel's on/off toggle and sign-in
+// button are joined to its handlers, so a kept token with Twitch left on logs in at start.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Lean.Gui;
 using UnityEngine;
 using UnityEngine.Events;
 using TwitchEventSubPayloads;
@@ -16,7 +18,14 @@ public static partial class Program
         Create<TwitchEmoteDatabase>();
         Create<ExtraEmoteChecker>();
         TwitchEventSub eventSub = Create<TwitchEventSub>();
+        // The scene's one TwitchInteraction: the hotkey triggers hold it, and it wakes once they exist (its Awake
+        // reports its state to them).
+        GameObject interactionObject = new GameObject(nameof(TwitchInteraction));
+        interactionObject.SetActive(false);
+        interactionObject.AddComponent<TwitchInteraction>();
         TwitchHotkeyTriggerConfig triggers = Create<TwitchHotkeyTriggerConfig>();
+        interactionObject.SetActive(true);
+        Log("started TwitchInteraction");
         JoinTwitchTriggers(eventSub, triggers);
         Create<TwitchChannelBadges>();
         Create<TwitchCheermotes>();
@@ -27,9 +36,13 @@ public static partial class Program
         Create<TwitchChatFly>().TwitchChatOverlayRenderer.Mat = new Material(Shader.Find("Chat Overlay Blit"));
         Create<TwitchUserTypeFilterConfig>();
         Create<TwitchViewerSpawner>();
-        Create<TwitchConfigItem>();
+        TwitchConfigItem config = Create<TwitchConfigItem>();
+        config.TwitchLoginOnOffToggle.OnOn.AddListener(() => config.ToggledOnOff(true));
+        config.TwitchLoginOnOffToggle.OnOff.AddListener(() => config.ToggledOnOff(false));
+        LeanButton signIn = new GameObject("Twitch Sign-In Button").AddComponent<LeanButton>();
+        signIn.transform.SetParent(config.transform);
+        signIn.OnClick.AddListener(config.RequestToken);
         Create<TwitchOAuthResponseListener>();
-        Create<TwitchInteraction>();
         Create<DiscordManager>();
     }
 

@@ -87,7 +87,7 @@ public class TwitchTests
         TwitchOAuthCredentials.VALIDATE_URL = "http://127.0.0.1:9697/validate/";
         try
         {
-            UnityEngine.Object.FindFirstObjectByType<TwitchOAuthResponseListener>().StartOAuthTokenRequest();
+            TwitchConfigItem.Instance().GetComponentInChildren<Lean.Gui.LeanButton>().OnClick.Invoke(); // the sign-in button
             string state = WaitForLogged(log, new Regex(@"Calling verification URL: .*&state=([^&]+)"));
             Assert.NotNull(state);
             Assert.NotNull(WaitForLogged(log, new Regex(@"(Local webserver started)")));
@@ -230,6 +230,9 @@ public class TwitchTests
             e.Response.Close();
         };
         eventSub.Start();
+        // Twitch left on with a kept token: the start-up check turns the panel's toggle on at 0.38 s.
+        ConfigManager.SetBool(ConfigManager.C_TWITCH_INTERACTION_ON, true);
+        PlayerPrefs.SetString(TwitchOAuthCredentials.CONFIG_TWITCH_VTS_OAUTH_PLAYER_PREFS_KEY, "goodtoken123456");
         try
         {
             host.Frames(1);
@@ -237,9 +240,7 @@ public class TwitchTests
             host.Frames(2);
             var results = new List<string>();
             UnityEngine.Object.FindFirstObjectByType<HotkeyManager>().hotkeyExecutionResultEvent.AddListener((apiEvent, entry, result, fromApi) => results.Add(entry.HotkeyID + " " + result));
-            PlayerPrefs.SetString(TwitchOAuthCredentials.CONFIG_TWITCH_VTS_OAUTH_PLAYER_PREFS_KEY, "goodtoken123456");
             TwitchInteraction twitch = TwitchInteraction.Instance();
-            twitch.LogInOut(true);
             for (int i = 0; i < 1500 && twitch.GetState() != TwitchConnectionState.BothConnected; i++) { host.Frames(1); Thread.Sleep(5); }
             Assert.Equal(TwitchConnectionState.BothConnected, twitch.GetState());
             lock (posted) Assert.Contains(posted, p => p.StartsWith("Bearer goodtoken123456 ") && p.Contains("\"type\":\"channel.raid\"") && p.Contains("\"session_id\":\"session-1\"") && p.Contains("\"to_broadcaster_user_id\":\"1234\""));
