@@ -1,12 +1,15 @@
-// The plugin API as the scene holds it: config, executors, event controller with its handlers as children,
-// the permission windows (UI objects with a RectTransform and CanvasGroup), the discovery broadcast and
-// VTubeStudioAPI with its toggle, port field and session listeners. The server binds to 127.0.0.1.
+// The plugin API as the scene holds it: config, executors (the model ones with the Live2D camera), event controller
+// with its handlers as children, the permission windows (UI objects with a RectTransform and CanvasGroup) with
+// their buttons, the colour controller, hull checker and outline painter the ArtMesh/tint executors and outline
+// event read, the discovery broadcast and VTubeStudioAPI with its toggle, port field and session listeners.
+// The server binds to 127.0.0.1.
 // The API's references to objects that later parts create are joined once everything exists (first frame), so the
 // scene fill doesn't make a second, blank copy of those managers now.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Lean.Gui;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
@@ -86,6 +89,9 @@ public static partial class Program
             field.SetValue(executors, executorObject.AddComponent(field.FieldType));
         }
         executors.ExecutorInstance_AuthenticationTokenRequest.defaultPluginIconImage = new Texture2D(128, 128);
+        VTubeStudioModelLoader loader = Object.FindFirstObjectByType<VTubeStudioModelLoader>();
+        executors.ExecutorInstance_MoveModelRequest.cam = loader?.Live2DCamera;
+        executors.ExecutorInstance_CurrentModelRequest.cam = loader?.Live2DCamera;
         join.executors = executors;
         Log("started APIExecutors with " + executorFields.Length + " executors");
 
@@ -101,7 +107,15 @@ public static partial class Program
         }
 
         APIPermissionWindow permissionWindow = CreateWindow<APIPermissionWindow>();
+        foreach ((string name, UnityAction pressed) in new (string, UnityAction)[] { ("Button OK", permissionWindow.ClickedButtonOK), ("Button Cancel", permissionWindow.ClickedButtonCancel), ("Button OK Generic", permissionWindow.ClickedButtonOK_Generic) })
+        {
+            LeanButton button = new GameObject(name).AddComponent<LeanButton>();
+            button.transform.SetParent(permissionWindow.transform);
+            button.OnClick.AddListener(pressed);
+        }
         PluginPermissionWindow pluginWindow = CreateWindow<PluginPermissionWindow>();
+        pluginWindow.allowButton.OnClick.AddListener(pluginWindow.AllowPressed);
+        pluginWindow.denyButton.OnClick.AddListener(pluginWindow.DenyPressed);
         pluginWindow.pluginPermissionChanged.AddListener(executors.ExecutorInstance_AuthenticationTokenRequest.OnAuthenticationEvent);
 
         VTubeStudioAPI api = Create<VTubeStudioAPI>();
@@ -115,14 +129,20 @@ public static partial class Program
 
         Create<APIInfoBroadcast>();
 
-        var apiObjects = new HashSet<GameObject> { config.gameObject, executorObject, eventController.gameObject, permissionWindow.gameObject, pluginWindow.gameObject, api.gameObject };
+        Live2DModelColorController colorController = Create<Live2DModelColorController>();
+        ModelMeshHullChecker hullChecker = Create<ModelMeshHullChecker>();
+        hullChecker.modelRenderCamera = loader?.Live2DCamera;
+        loader?.modelUnloaded.AddListener(_ => hullChecker.ModelUnloaded());
+        ModelOutlinePainter outlinePainter = Create<ModelOutlinePainter>();
+
+        var apiObjects = new HashSet<GameObject> { config.gameObject, executorObject, eventController.gameObject, permissionWindow.gameObject, pluginWindow.gameObject, api.gameObject,
+            colorController.gameObject, hullChecker.gameObject, outlinePainter.gameObject };
         apiObjects.Add(Object.FindFirstObjectByType<APIInfoBroadcast>().gameObject);
         foreach (Transform handler in eventController.transform)
         {
             apiObjects.Add(handler.gameObject);
         }
         List<MonoBehaviour> apiComponents = apiObjects.SelectMany(o => o.GetComponents<MonoBehaviour>()).ToList();
-        VTubeStudioModelLoader loader = Object.FindFirstObjectByType<VTubeStudioModelLoader>();
         foreach (MonoBehaviour component in apiComponents)
         {
             if (loader != null)

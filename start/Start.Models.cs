@@ -16,6 +16,8 @@ public static partial class Program
 
         VTubeStudioModelLoader loader = Create<VTubeStudioModelLoader>();
         loader.Live2DCamera = new GameObject("Live2D Camera").AddComponent<Camera>();
+        loader.Live2DCamera.orthographic = true;
+        loader.Live2DCamera.transform.position = new Vector3(0, 0, -10);
         loader.ModelAnimator = animator;
         loader.modelLoaded.AddListener(backups.ModelLoaded);
         loader.modelSaved.AddListener(backups.ModelConfigModified);

@@ -126,7 +126,7 @@ public class ApiTests : IDisposable
             ["data"] = new JObject { ["pluginName"] = plugin, ["pluginDeveloper"] = "Tester" }
         }.ToString());
         Pump(() => PluginWindow.window.On);
-        PluginWindow.AllowPressed();
+        PluginWindow.allowButton.OnPointerClick(null);
         return (string)Receive()["data"]["authenticationToken"];
     }
 
@@ -216,7 +216,7 @@ public class ApiTests : IDisposable
         SendRaw("{\"apiName\":\"VTubeStudioPublicAPI\",\"apiVersion\":\"1.0\",\"messageType\":\"AuthenticationTokenRequest\",\"data\":{\"pluginName\":\"Test Plugin\",\"pluginDeveloper\":\"Tester\"}}");
         Pump(() => PluginWindow.window.On);
         AssertError(Request("AuthenticationTokenRequest", new { pluginName = "Other Plugin", pluginDeveloper = "Tester" }), ErrorID.TokenRequestCurrentlyOngoing);
-        PluginWindow.DenyPressed();
+        PluginWindow.denyButton.OnPointerClick(null);
 
         AssertError(Receive(), ErrorID.TokenRequestDenied);
         Assert.Empty(Directory.GetFiles(host.PathOf("Config", "Plugins"), "*.vtsauth"));
@@ -231,7 +231,7 @@ public class ApiTests : IDisposable
         SendRaw("{\"apiName\":\"VTubeStudioPublicAPI\",\"apiVersion\":\"1.0\",\"messageType\":\"PermissionRequest\",\"data\":{\"requestedPermission\":\"LoadCustomImagesAsItems\"}}");
         APIPermissionWindow window = APIPermissionWindow.Instance();
         Pump(() => !window.IsReady());
-        window.ClickedButtonOK();
+        window.transform.Find("Button OK").GetComponent<Lean.Gui.LeanButton>().OnPointerClick(null);
         JObject reply = Receive();
 
         Assert.Equal("PermissionResponse", (string)reply["messageType"]);
@@ -331,14 +331,38 @@ public class ApiTests : IDisposable
         Assert.Contains(available["data"]["availableModels"], m => (string)m["modelID"] == "testcat0001");
         Assert.Equal("testcat0001", (string)Request("ModelLoadRequest", new { modelID = "testcat0001" })["data"]["modelID"]);
         host.Frames(5);
-        JObject current = Request("CurrentModelRequest");
         JObject parameters = Request("Live2DParameterListRequest");
-        JObject moved = Request("MoveModelRequest", new { timeInSeconds = 0.2, valuesAreRelativeToModel = false, positionX = 0.5, positionY = 0, rotation = 0, size = 0 });
+        JObject moved = Request("MoveModelRequest", new { timeInSeconds = 0, valuesAreRelativeToModel = false, positionX = 0.3, positionY = -0.2, rotation = 0, size = 0 });
+        host.Frames(2);
+        JObject current = Request("CurrentModelRequest");
 
         Assert.True((bool)current["data"]["modelLoaded"]);
         Assert.Equal("testcat0001", (string)current["data"]["modelID"]);
         Assert.Contains(parameters["data"]["parameters"], p => (string)p["name"] == "ParamAngleX");
         Assert.Equal("MoveModelResponse", (string)moved["messageType"]);
+        Assert.Equal(0.3f, (float)current["data"]["modelPosition"]["positionX"], 3);
+        Assert.Equal(-0.2f, (float)current["data"]["modelPosition"]["positionY"], 3);
+    }
+
+    [Fact]
+    public void Model_ArtMeshesAreListedTintedByNameAndOutlined()
+    {
+        Start(true, data => CopyFolder(ModelsData(), Path.Combine(data, "Live2DModels")));
+        Request("ModelLoadRequest", new { modelID = "testcat0001" });
+        host.Frames(5);
+
+        JObject list = Request("ArtMeshListRequest");
+        JObject tint = Request("ColorTintRequest", new { colorTint = new { colorR = 255, colorG = 0, colorB = 0, colorA = 255 }, artMeshMatcher = new { nameExact = new[] { "ArtMeshFace" } } });
+        host.Frames(2);
+        JObject unknown = Request("ArtMeshSelectionRequest", new { activeArtMeshes = new[] { "NoSuchMesh" } });
+        Request("EventSubscriptionRequest", new { eventName = "ModelOutlineEvent", subscribe = true, config = new { draw = false } });
+        JObject outline = Receive();
+
+        Assert.Equal(new[] { "ArtMeshFace", "ArtMeshHair" }, list["data"]["artMeshNames"].Select(n => (string)n).OrderBy(n => n));
+        Assert.Equal(1, (int)tint["data"]["matchedArtMeshes"]);
+        Assert.Equal(Color.red, GameObject.Find("ArtMeshFace").GetComponent<Live2D.Cubism.Rendering.CubismRenderer>().Color);
+        AssertError(unknown, ErrorID.ArtMeshSelectionRequestModelDoesNotHaveArtMesh);
+        Assert.Equal("testcat0001", (string)outline["data"]["modelID"]);
     }
 
     [Fact]
