@@ -1,14 +1,45 @@
-// The effects part of the start: visual effects with their holder and providers, backgrounds, the colour overlay,
-// sounds and the audio sender, the video outputs and the screenshot window, as the scene holds them.
+// The effects part of the start: the effects card, visual effects with their holder, particle systems and providers,
+// backgrounds, the colour overlay, sounds and the audio sender, the video outputs with their NDI toggles, and the
+// screenshot windows with the preview's Save button, as the scene holds them.
+// The card comes first, so at quit it saves the effect state while the effects still exist. The API's effect
+// update executor starts once the effects have started (its Start builds its table from them).
 using System;
 using System.Linq;
+using System.Reflection;
 using AlmostEngine.Screenshot;
+using Lean.Gui;
 using UnityEngine;
 
 public static partial class Program
 {
+    sealed class EffectsSceneJoin : MonoBehaviour
+    {
+        internal Behaviour executor;
+
+        void Start()
+        {
+            executor.enabled = true;
+            Destroy(this);
+        }
+    }
+
+    // A particle system of an effect: its own object with the engine's particle system and renderer (with a material).
+    static VTSParticleSystem CreateParticles(string name)
+    {
+        GameObject particles = new GameObject(name);
+        particles.SetActive(false);
+        particles.AddComponent<ParticleSystem>();
+        particles.AddComponent<ParticleSystemRenderer>().material = new Material(Shader.Find("Particles/Standard Unlit"));
+        VTSParticleSystem system = particles.AddComponent<VTSParticleSystem>();
+        system.CustomParticleMaterial1 = new Material(Shader.Find("Particles/Additive"));
+        system.CustomParticleMaterial2 = new Material(Shader.Find("Particles/Alpha Blended"));
+        particles.SetActive(true);
+        return system;
+    }
+
     static partial void StartEffects()
     {
+        Create<PostProcessingUICard>();
         Create<PostProcessingController>();
         Create<EffectProviderController>();
         GameObject effectHolder = new GameObject("Effects");
@@ -16,14 +47,20 @@ public static partial class Program
             .Where(t => t.IsSubclassOf(typeof(EffectControllerMonoBehaviour)) && typeof(IConfigurableEntity).IsAssignableFrom(t))
             .OrderBy(t => t.Name))
         {
-            effectHolder.AddComponent(effect);
+            Component component = effectHolder.AddComponent(effect);
+            foreach (FieldInfo field in effect.GetFields().Where(f => f.FieldType == typeof(VTSParticleSystem)))
+            {
+                field.SetValue(component, CreateParticles(field.Name));
+            }
         }
         GameObject effectsObject = new GameObject(nameof(PostProcessingEffects));
         effectsObject.SetActive(false);
         effectsObject.AddComponent<PostProcessingEffects>().EffectHolder = effectHolder;
         effectsObject.SetActive(true);
         Log("started PostProcessingEffects with " + effectHolder.GetComponents<EffectControllerMonoBehaviour>().Length + " effects");
-        Create<PostProcessingUICard>();
+        Behaviour updateExecutor = UnityEngine.Object.FindFirstObjectByType<Executor_PostProcessingUpdateRequest>();
+        updateExecutor.enabled = false;
+        new GameObject(nameof(EffectsSceneJoin)).AddComponent<EffectsSceneJoin>().executor = updateExecutor;
 
         GameObject backgroundPrefab = new GameObject("Background Prefab");
         backgroundPrefab.AddComponent<RectTransform>();
@@ -47,7 +84,14 @@ public static partial class Program
         ndiObject.AddComponent<Klak.Ndi.Old.NdiSender>();
         GameObject webcamObject = new GameObject(nameof(VirtualWebcam));
         webcamObject.SetActive(false);
-        webcamObject.AddComponent<VirtualWebcam>().UseVirtualWebcam = true;
+        VirtualWebcam webcam = webcamObject.AddComponent<VirtualWebcam>();
+        webcam.UseVirtualWebcam = true;
+        webcam.NDIToggle.OnOn.AddListener(() => webcam.ToggleActivateNDI(true));
+        webcam.NDIToggle.OnOff.AddListener(() => webcam.ToggleActivateNDI(false));
+        webcam.NDI5Toggle.OnOn.AddListener(() => webcam.ToggleUseNDI5(true));
+        webcam.NDI5Toggle.OnOff.AddListener(() => webcam.ToggleUseNDI5(false));
+        webcam.NDIResolutionToggle.OnOn.AddListener(() => webcam.UseManualNDIRes(true));
+        webcam.NDIResolutionToggle.OnOff.AddListener(() => webcam.UseManualNDIRes(false));
         webcamObject.SetActive(true);
         Log("started VirtualWebcam");
 
@@ -56,6 +100,11 @@ public static partial class Program
         screenshots.m_Config.m_Cameras.Add(new ScreenshotCamera { m_Camera = new GameObject("Background Camera").AddComponent<Camera>() });
         screenshots.m_Config.m_Resolutions.Add(new ScreenshotResolution());
         screenshots.m_Config.m_DestinationFolder = System.IO.Path.Combine(Application.persistentDataPath, "Screenshots");
+        ScreenshotPreviewWindow preview = CreateWindow<ScreenshotPreviewWindow>();
+        preview.ScreenshotController = screenshots;
+        GameObject saveButton = new GameObject("Save Button");
+        saveButton.transform.SetParent(preview.transform);
+        saveButton.AddComponent<LeanButton>().OnClick.AddListener(preview.OnSaveCallback);
         GameObject screenshotWindow = new GameObject(nameof(ScreenshotConfigWindow));
         screenshotWindow.AddComponent<RectTransform>();
         screenshotWindow.AddComponent<CanvasGroup>();
