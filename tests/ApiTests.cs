@@ -428,6 +428,17 @@ public class ApiTests : IDisposable
         AssertError(Request("NDIConfigRequest", badResolution), ErrorID.NDIConfigCooldownNotOver);
         host.Frames(480);
         AssertError(Request("NDIConfigRequest", badResolution), ErrorID.NDIConfigResolutionInvalid);
+        Request("NDIConfigRequest", new { setNewConfig = true, ndiActive = true, useCustomResolution = true, customWidthNDI = 1280, customHeightNDI = 720 });
+        JToken ndiNow = Request("NDIConfigRequest", new { setNewConfig = false })["data"];
+        Assert.True((bool)ndiNow["ndiActive"] && (bool)ndiNow["useCustomResolution"]);
+
+        var vignette = new { postProcessingOn = true, setPostProcessingValues = true, postProcessingValues = new[] { new { configID = "Vignette_Strength", configValue = "0.6" } } };
+        Assert.True((bool)Request("PostProcessingUpdateRequest", vignette)["data"]["postProcessingActive"]);
+        JToken entries = Request("PostProcessingListRequest", new { fillPostProcessingEffectsArray = true, effectIDFilter = new[] { "vignette" } })["data"]["postProcessingEffects"][0]["configEntries"];
+        Assert.Equal(0.6f, (float)entries.First(e => (string)e["internalID"] == "vignette-strength")["floatValue"], 3);
+        var unknown = new { setPostProcessingValues = true, postProcessingValues = new[] { new { configID = "Vignette_Nothing", configValue = "1" } } };
+        AssertError(Request("PostProcessingUpdateRequest", unknown), ErrorID.PostProcessingUpdateRequestValueListInvalid);
+        AssertError(Request("PostProcessingUpdateRequest", new { setPostProcessingPreset = true, presetToSet = "Missing" }), ErrorID.PostProcessingUpdateRequestPresetFileLoadFailed);
     }
 
     static void CopyFolder(string from, string to)

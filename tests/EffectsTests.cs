@@ -5,9 +5,11 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using Lean.Gui;
 using Live2D.Cubism.Core;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
+using UnityRawInput;
 using Xunit;
 
 [Collection("engine")]
@@ -23,44 +25,86 @@ public class EffectsTests
         return (BaseConfigItem_Float)EffectConfig("vignette").ConfigItems.First();
     }
 
-    [Fact]
-    public void Effects_FadeInAndOut_AndAPresetLoadsBackItsValues()
+    // The models part's test cat, with its model file changed by `edit`.
+    static string CopyTestCat(string data, System.Action<JObject> edit)
     {
-        using TestHost host = TestHost.Boot();
+        string folder = Path.Combine(data, "Live2DModels", "TestCat");
+        Directory.CreateDirectory(Path.Combine(folder, "TestCat.1024"));
+        foreach (string file in Directory.GetFiles(TestCat(), "*", SearchOption.AllDirectories))
+        {
+            File.Copy(file, Path.Combine(folder, Path.GetRelativePath(TestCat(), file)));
+        }
+        JObject model = JObject.Parse(File.ReadAllText(Path.Combine(folder, "TestCat.vtube.json")));
+        edit(model);
+        File.WriteAllText(Path.Combine(folder, "TestCat.vtube.json"), model.ToString());
+        return folder;
+    }
+
+    static object KeyHotkey(string id, string action, string file, string key) =>
+        new { HotkeyID = id, Name = id, Action = action, File = file, IsGlobal = true, IsActive = true, Triggers = new { Trigger1 = key, Trigger2 = "", Trigger3 = "", ScreenButton = -1 } };
+
+    static string Preset(string strength, string vignette) => Newtonsoft.Json.JsonConvert.SerializeObject(new
+    {
+        ConfigLists = new[] { new { ID = "post_processing", Configs = new JObject { ["post_processing-strength"] = strength } }, new { ID = "vignette", Configs = new JObject { ["vignette-strength"] = vignette } } }
+    });
+
+    // The test cat with keys 1 and 2 loading the effect presets "Bright" (saved on) and "Dark" (saved off), and key 3
+    // taking a screenshot; loaded once the effects card has set up its start state.
+    static TestHost BootWithEffectHotkeys()
+    {
+        TestHost host = TestHost.Boot(data =>
+        {
+            CopyTestCat(data, model => model["Hotkeys"] = JArray.FromObject(new[]
+            {
+                KeyHotkey("bright", "LoadEffectPreset", "Bright", "N1"), KeyHotkey("dark", "LoadEffectPreset", "Dark", "N2"), KeyHotkey("shot", "TakeScreenshot", "", "N3")
+            }));
+            Directory.CreateDirectory(Path.Combine(data, "Effects"));
+            File.WriteAllText(Path.Combine(data, "Effects", "Bright.effects.json"), Preset("1", "0.6"));
+            File.WriteAllText(Path.Combine(data, "Effects", "Dark.effects.json"), Preset("0", "0.8"));
+        });
         host.Frames(200);
-        PostProcessingController controller = SingletonMonoBehaviour<PostProcessingController>.Instance();
-        VignetteStrength().Target = 0.6f;
+        VTubeStudioModelLoader.Instance().LoadModelByFileNameOrModelIDIfPossibleAtThisMoment("testcat0001", ModelLoadPositionType.LoadInCenterDefault);
+        host.Frames(2);
+        return host;
+    }
 
-        controller.SetActive(true);
-        host.Frames(150);
-        Assert.Equal(1f, PostProcessingEffects.GetCurrentStrength());
-
-        string preset = Newtonsoft.Json.JsonConvert.SerializeObject(controller.API_GetEffectState().Serialize(false));
-        File.WriteAllText(host.PathOf("Effects", "Bright.effects.json"), preset);
-        VignetteStrength().Target = 0.1f;
-        PostProcessingUICard card = SingletonMonoBehaviour<PostProcessingUICard>.Instance();
-        Assert.Equal(PostProcessingPresetLoadResult.Loaded, card.LoadPresetWithName("Bright", false));
-        Assert.Equal(0.6f, VignetteStrength().Target, 3);
-        Assert.True(card.IsPresetActive("Bright"));
-
-        controller.SetActive(false);
-        host.Frames(150);
-        Assert.Equal(0f, PostProcessingEffects.GetCurrentStrength());
+    static void Press(TestHost host, RawKey key, int framesAfter)
+    {
+        RawKeyInput.SetKeyState(key, true);
+        host.Frames(2);
+        RawKeyInput.SetKeyState(key, false);
+        host.Frames(framesAfter);
     }
 
     [Fact]
-    public void Presets_APresetSavedWhileOffIsUndone_AMissingOneFails()
+    public void Effects_APresetHotkeyFadesItIn_APresetSavedOffIsUndone_AndTheLastStateIsLoadedAfterARestart()
     {
-        using TestHost again = TestHost.Boot();
-        again.Frames(200);
-        VignetteStrength().Target = 0.8f;
+        using TestHost host = BootWithEffectHotkeys();
+        Press(host, RawKey.N1, 150);
+        Assert.Equal(1f, PostProcessingEffects.GetCurrentStrength());
+        Assert.Equal(0.6f, VignetteStrength().Target, 3);
 
-        string preset = Newtonsoft.Json.JsonConvert.SerializeObject(SingletonMonoBehaviour<PostProcessingController>.Instance().API_GetEffectState().Serialize(true));
-        File.WriteAllText(again.PathOf("Effects", "Dark.effects.json"), preset);
-        PostProcessingUICard card = SingletonMonoBehaviour<PostProcessingUICard>.Instance();
-        Assert.Equal(PostProcessingPresetLoadResult.UnloadedBecausePresetWasOff, card.LoadPresetWithName("Dark", false));
+        Press(host, RawKey.N2, 150);
+        Assert.Equal(0f, PostProcessingEffects.GetCurrentStrength());
         Assert.Equal(0f, VignetteStrength().Target);
-        Assert.Equal(PostProcessingPresetLoadResult.FailedToLoadFileSoUnloaded, card.LoadPresetWithName("Missing", false));
+
+        Press(host, RawKey.N1, 150);
+        using TestHost again = host.Restart();
+        again.Frames(200);
+        Assert.Equal(0.6f, VignetteStrength().Target, 3);
+    }
+
+    [Fact]
+    public void Screenshot_TakenByHotkey_IsSavedAsPngByThePreviewWindowsSaveButton()
+    {
+        using TestHost host = BootWithEffectHotkeys();
+        Press(host, RawKey.N3, 200);
+        Assert.True(ScreenshotPreviewWindow.IsOpen());
+
+        Object.FindFirstObjectByType<ScreenshotPreviewWindow>().transform.Find("Save Button").GetComponent<LeanButton>().OnClick.Invoke();
+        Texture2D saved = new Texture2D(2, 2);
+        Assert.True(saved.LoadImage(File.ReadAllBytes(Assert.Single(Directory.GetFiles(host.PathOf("Persistent", "Screenshots"), "*.png")))));
+        Assert.Equal((1920, 1080), (saved.width, saved.height));
     }
 
     [Fact]
@@ -136,18 +180,10 @@ public class EffectsTests
     {
         using TestHost host = TestHost.Boot(data =>
         {
-            string folder = Path.Combine(data, "Live2DModels", "TestCat");
-            Directory.CreateDirectory(Path.Combine(folder, "TestCat.1024"));
-            foreach (string file in Directory.GetFiles(TestCat(), "*", SearchOption.AllDirectories))
-            {
-                File.Copy(file, Path.Combine(folder, Path.GetRelativePath(TestCat(), file)));
-            }
+            string folder = CopyTestCat(data, model => model["ParameterCustomization"] = JObject.FromObject(new { SoundTriggers = new[] { new ParameterSoundTrigger { ID = "pop", ParameterName = "ParamEyeLOpen", ValuePassLeftToRightTriggerOn = true, ValuePassLeftToRightTrigger = 0.5f, Sounds = { new SoundFile { FileName = "Pop.wav" } } } } }));
             // one second of silence, 16-bit mono 44.1 kHz
             File.WriteAllBytes(Path.Combine(folder, "Pop.wav"), new byte[] { 82, 73, 70, 70, 44, 1, 0, 0, 87, 65, 86, 69, 102, 109, 116, 32, 16, 0, 0, 0, 1, 0, 1, 0, 68, 172, 0, 0, 136, 88, 1, 0, 2, 0, 16, 0, 100, 97, 116, 97 }
                 .Concat(System.BitConverter.GetBytes(88200)).Concat(new byte[88200]).ToArray());
-            JObject model = JObject.Parse(File.ReadAllText(Path.Combine(folder, "TestCat.vtube.json")));
-            model["ParameterCustomization"] = JObject.FromObject(new { SoundTriggers = new[] { new ParameterSoundTrigger { ID = "pop", ParameterName = "ParamEyeLOpen", ValuePassLeftToRightTriggerOn = true, ValuePassLeftToRightTrigger = 0.5f, Sounds = { new SoundFile { FileName = "Pop.wav" } } } } });
-            File.WriteAllText(Path.Combine(folder, "TestCat.vtube.json"), model.ToString());
         });
         host.Frames(300);
         VTubeStudioModelLoader.Instance().LoadModelByFileNameOrModelIDIfPossibleAtThisMoment("testcat0001", ModelLoadPositionType.LoadInCenterDefault);

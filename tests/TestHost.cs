@@ -19,6 +19,7 @@ public class TestHost : IDisposable
         const System.Reflection.BindingFlags Static = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
         ((System.Collections.IList)typeof(VTSNetworkManager).GetField("networkEventReceivers", Static).GetValue(null)).Clear();
         typeof(CollabState).GetField("ownSteamID", Static).SetValue(null, 0UL);
+        typeof(Executor_PostProcessingUpdateRequest).GetField("allConfigItems", Static).SetValue(null, null); // the effect update table, built once from a run's effects
         typeof(Lean.Gui.LeanWindow).GetField("openWindows", Static).SetValue(null, 0);
         typeof(Lean.Gui.LeanWindow).GetField("openNonBlockingWindows", Static).SetValue(null, 0);
         ((System.Collections.IList)typeof(Lean.Gui.LeanWindow).GetField("openWindowList", Static).GetValue(null)).Clear();
