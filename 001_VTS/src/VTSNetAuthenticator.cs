@@ -7,8 +7,9 @@ namespace Mirror.Authenticators
     /// <summary>
     /// Lets a participant into a collab session: the client sends its password hash, the netcode version
     /// and its nickname; the host answers with a code and, when accepted, the session and folder keys,
-    /// the data FPS, the session's age and the invited users. Only invited, not kicked Steam users with
-    /// the right password and version get in; a refused connection is dropped shortly after the answer.
+    /// the data FPS, the session's age, the invited users and the items this user already shared in the
+    /// session. Only invited, not kicked Steam users with the right password and version get in; a refused
+    /// connection is dropped shortly after the answer.
     /// </summary>
     public class VTSNetAuthenticator : NetworkAuthenticator
     {
@@ -123,6 +124,7 @@ namespace Mirror.Authenticators
                 response.DataFPS = MessageHandler_FPS.GetFPS();
                 response.SessionUptime = (uint)collabState.GetSessionOpenSeconds();
                 response.InvitedUsers = GetInvitedUsers();
+                response.YourSharedItems = MessageHandler_ItemUpdate.GetItemsSharedWithinThisSessionBy(steamID);
             }
             Debug.Log($"{VNetID.LOG_ID} Authentication of Steam ID {steamID}{(isLocalHost ? " (you)" : "")}: code {code}.");
             conn.Send(response);
@@ -211,6 +213,7 @@ namespace Mirror.Authenticators
                     MessageHandler_FPS.Instance().SetFPSFromHost(msg.DataFPS);
                 }
                 CollabControlWindow.Instance()?.SetUsers(msg.InvitedUsers);
+                VNetLocalItemState.Instance().SetPreviouslySharedItems(msg.SessionKey, msg.YourSharedItems);
                 ClientAccept();
                 return;
             }
