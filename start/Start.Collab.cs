@@ -2,6 +2,7 @@
 // and the collab session (network manager with its authenticator and player object, session state, windows,
 // message handlers, asset sharing).
 #if COLLAB_READY // until the collab part compiles in the build
+using Lean.Gui;
 using Mirror;
 using Mirror.Authenticators;
 using Mirror.FizzySteam;
@@ -33,6 +34,16 @@ public static partial class Program
         trackingServer.PortInputField.gameObject.AddComponent<TextMeshProUGUI>();
         trackingServer.StartServerToggle.OnOn.AddListener(() => trackingServer.NetworkSwitchToggled(true));
         trackingServer.StartServerToggle.OnOff.AddListener(() => trackingServer.NetworkSwitchToggled(false));
+
+        // Sending the loaded model to the phone over this server: the sender's send button, the one window that its
+        // progress window shows and its send loop reads, and the answers of the selection window that the sender and
+        // the receiver ask.
+        ModelSender sender = Object.FindFirstObjectByType<ModelSender>();
+        sender.sendButton.AddComponent<LeanButton>().OnClick.AddListener(sender.RequestSendCurrentlyLoadedModel);
+        sender.ModelSendLeanWindow = sender.progressWindow.ModelSendLeanWindow;
+        sender.selectionWindow.itemSelected.AddListener(sender.OnItemSelectionEventOver);
+        ModelReceiver receiver = Object.FindFirstObjectByType<ModelReceiver>();
+        receiver.SelectionWindow.itemSelected.AddListener(receiver.OnItemSelectionEventOver);
 
         Create<NetworkDiscoveryScanner>();
 

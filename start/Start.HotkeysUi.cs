@@ -18,6 +18,7 @@ public static partial class Program
         HotkeysUiOnce<ProgressWindow>();
         ItemSelectionWindow selectionWindow = HotkeysUiOnce<ItemSelectionWindow>();
         selectionWindow.selectionButton.gameObject.AddComponent<TMPro.TextMeshProUGUI>();
+        selectionWindow.selectionButton.OnClick.AddListener(selectionWindow.SelectPressed);
         selectionWindow.cancelButton.gameObject.AddComponent<TMPro.TextMeshProUGUI>();
         Transform listViewport = new GameObject("Viewport").transform;
         listViewport.SetParent(new GameObject("Scroll View").transform);

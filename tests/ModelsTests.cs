@@ -276,39 +276,68 @@ public class ModelsTests
         }
     }
 
-    private static VTubeStudioNetworkMessage ModelDataMessage(ModelPayload payload)
-    {
-        return new VTubeStudioNetworkMessage { Type = VTubeStudioNetworkMessage.MessageType.Command, Command = VTubeStudioNetworkMessage.VTSNetworkCommand.ModelData, ModelData = payload };
-    }
-
+    // Job 34. The test plays the phone app: connected to the tracking server it sends face data (so the sender sees a
+    // phone on WiFi), then hands the packets it gets to the receiver of the phone's own start, as the app's network
+    // client does (on desktop that client removes itself).
     [Fact]
-    public void ModelReceiver_WritesChunkedFilesOnceConfirmed_IncludingTheLastFile()
+    public void ModelSender_SendsTheLoadedModelToThePhone_WhoseReceiverWritesItsFilesOnceConfirmed()
     {
-        using TestHost host = BootWithModels();
-        host.Frames(1);
-        ModelReceiver receiver = UnityEngine.Object.FindFirstObjectByType<ModelReceiver>();
-        string a = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("hello world"));
-        ModelPayload header = new ModelPayload { PacketID = 0, SessionUUID = "session1", ModelName = "Sent", ModelBasePath = "Sent", TotalPacketCount = 5 };
-        header.OrderedDirsToCreate.Add("Sent");
-        ModelPayload[] packets =
+        List<VTubeStudioNetworkMessage> packets = new List<VTubeStudioNetworkMessage>();
+        Dictionary<string, byte[]> Files(string folder) =>
+            Directory.GetFiles(folder, "*", SearchOption.AllDirectories).ToDictionary(f => Path.GetRelativePath(folder, f), File.ReadAllBytes);
+        Dictionary<string, byte[]> sent;
+        using (TestHost desktop = BootWithModels())
         {
-            new ModelPayload(3, 0, "session1", "Sent/b.txt", Convert.ToBase64String(new byte[] { 1, 2, 3 })),
-            header,
-            new ModelPayload(1, 0, "session1", "Sent/a.txt", a.Substring(0, 8)),
-            new ModelPayload(2, 1, "session1", "Sent/a.txt", a.Substring(8)),
-            new ModelPayload { PacketID = 4, SessionUUID = "session1", Final = true }
-        };
-
-        foreach (ModelPayload packet in packets)
-        {
-            receiver.ReceivedModelMessage(ModelDataMessage(packet));
+            // A texture big enough to go in several packets.
+            File.WriteAllBytes(desktop.PathOf("Live2DModels", "TestCat", "TestCat.1024", "texture_01.png"), new byte[25000].Select((_, i) => (byte)i).ToArray());
+            LoadTestCat(desktop);
+            VTubeStudioNetworkServer server = UnityEngine.Object.FindFirstObjectByType<VTubeStudioNetworkServer>();
+            server.StartServerToggle.TurnOn();
+            TelepathyVTS.Client phone = new TelepathyVTS.Client();
+            phone.Connect("127.0.0.1", server.GetActualPort());
+            byte[] face = System.Text.Encoding.UTF8.GetBytes(VTubeStudioNetworkMessage.JSONSerialize(new VTubeStudioNetworkMessage
+            {
+                Type = VTubeStudioNetworkMessage.MessageType.FaceTrackingUpdate, found = true, Data = new List<NetworkFaceTrackingParamDTO>()
+            }));
+            void FramesUntil(Func<bool> done)
+            {
+                for (int i = 0; i < 1000 && !done(); i++)
+                {
+                    phone.Send(face);
+                    desktop.Frames(1);
+                    System.Threading.Thread.Sleep(2);
+                    while (phone.GetNextMessage(out TelepathyVTS.Message message))
+                    {
+                        if (message.eventType == TelepathyVTS.EventType.Data)
+                        {
+                            packets.Add(VTubeStudioNetworkMessage.JSONDeserialize(System.Text.Encoding.UTF8.GetString(message.data)));
+                        }
+                    }
+                }
+            }
+            ModelSender sender = UnityEngine.Object.FindFirstObjectByType<ModelSender>();
+            FramesUntil(() => sender.networkRelay.IsReceivingWiFiDataFromRealSmartphone());
+            sender.sendButton.GetComponent<Lean.Gui.LeanButton>().OnClick.Invoke();
+            ItemSelectionWindow.Instance().selectionButton.OnClick.Invoke();
+            FramesUntil(() => packets.Any(p => p.ModelData.Final));
+            phone.Disconnect();
+            server.StartServerToggle.TurnOff();
+            sent = Files(desktop.PathOf("Live2DModels", "TestCat"));
         }
 
-        Assert.False(Directory.Exists(host.PathOf("Live2DModels", "Sent")));
-        receiver.OnItemSelectionEventOver(ItemSelectionWindow.ItemSelectionEvent + "ReceivedLocalNetworkData", true, 0, "");
+        using TestHost phoneApp = TestHost.Boot();
+        phoneApp.Frames(1);
+        ModelReceiver receiver = UnityEngine.Object.FindFirstObjectByType<ModelReceiver>();
+        // Handed over last first: the receiver puts packets that come in any order back in order.
+        foreach (VTubeStudioNetworkMessage packet in packets.AsEnumerable().Reverse())
+        {
+            receiver.ReceivedModelMessage(packet);
+        }
+        Assert.False(Directory.Exists(phoneApp.PathOf("Live2DModels", "TestCat")));
+        ItemSelectionWindow.Instance().selectionButton.OnClick.Invoke();
 
-        Assert.Equal("hello world", File.ReadAllText(host.PathOf("Live2DModels", "Sent", "a.txt")));
-        Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(host.PathOf("Live2DModels", "Sent", "b.txt")));
+        Assert.Equal(9, sent.Count);
+        Assert.Equal(sent, Files(phoneApp.PathOf("Live2DModels", "TestCat")));
     }
 }
 #endif
