@@ -86,6 +86,10 @@ public static partial class Program
         Create<VNetItemCrossPinningController>();
         Create<UploadDownloadByteCounter>();
         Create<VNetModelUploadDownload>();
+        // The join dialog's OK button, which allows asset sharing for the session.
+        LeanButton sharingOK = new GameObject("OK").AddComponent<LeanButton>();
+        sharingOK.transform.SetParent(MultiplayerJoinInfo.Instance().transform);
+        sharingOK.OnClick.AddListener(MultiplayerJoinInfo.Instance().Clicked_OK);
         Create<VNetStatusChecker>();
         Create<SteamStatusChecker>();
         Create<SteamFriendSelector>();

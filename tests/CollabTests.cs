@@ -168,6 +168,7 @@ public class CollabTests
         state.UserChanged(1, SteamUser(GuestID, "Guest"), 0);
         state.SetOwnUserType(CollabParticipantType.Host);
         state.SetPassword(new HashedPassword(password, HashedPasswordType.LocalDynamicallySalted));
+        state.SetPasswordForFileEncryption(new HashedPassword(password, HashedPasswordType.SendOverNetworkStaticSalted));
         VTSNetworkManager.Instance().StartSession();
         FramesUntil(host, () => NetworkClient.isConnected && NetworkClient.connection.isAuthenticated, 50);
         return host;
@@ -362,21 +363,7 @@ public class CollabTests
         public void Dispose() => listener.Close();
     }
 
-    // Runs async-void work so that an exception in it is kept instead of ending the process, as the
-    // engine's main-thread context does.
-    sealed class KeepingContext : SynchronizationContext
-    {
-        public readonly List<Exception> Errors = new List<Exception>();
-
-        public override void Post(SendOrPostCallback callback, object state)
-        {
-            ThreadPool.QueueUserWorkItem(_ =>
-            {
-                SetSynchronizationContext(this);
-                try { callback(state); } catch (Exception e) { lock (Errors) { Errors.Add(e); } }
-            });
-        }
-    }
+    static string SourceFile([System.Runtime.CompilerServices.CallerFilePath] string source = "") => source;
 
     static VNetAssetShareResult Wait(TestHost host, Func<VNetAssetShareResult> result)
     {
@@ -388,65 +375,67 @@ public class CollabTests
         return result();
     }
 
+    // The host's program shares the item put into its scene and its loaded model; the guest (a participant's machine)
+    // gets their download details and fetches the item with the program's download code; the host's quit ends the
+    // session and empties its storage folder.
     [Fact]
-    public void AssetSharing_ItemFilesRoundTripThroughStorageAndAWrongPasswordFails()
+    public void AssetSharing_TheHostsItemAndModelAreSharedTheGuestDownloadsWithThePasswordAndTheSessionsEndDeletesThem()
     {
         using StorageServer storage = new StorageServer();
-        using TestHost host = TestHost.Boot();
-        host.Frames(2);
-        R2Auth.BaseURL = storage.BaseURL;
-        CollabState state = CollabState.Instance();
-        state.GenerateNewSessionID();
-        state.SetActive(true);
-        state.SetPasswordForFileEncryption(new HashedPassword(Password, HashedPasswordType.SendOverNetworkStaticSalted));
-        byte[] image = Enumerable.Range(0, 5000).Select(i => (byte)(i % 7)).ToArray();
-        string imagePath = host.PathOf("cat.png");
-        File.WriteAllBytes(imagePath, image);
-
-        KeepingContext context = new KeepingContext();
-        SynchronizationContext previous = SynchronizationContext.Current;
-        SynchronizationContext.SetSynchronizationContext(context);
+        Environment.SetEnvironmentVariable("VTS_VNET_STORAGE_URL", storage.BaseURL);
         try
         {
-            VNetAssetShareResult uploaded = null;
-            new VNetShare_AmazonS3().Upload(new VNetAssetShareRequest(imagePath, "cat.png", "cat.png", "Cat", 0, HostID, state.GetSessionID(),
-                VNetAssetType.Item_Image, new VNetCompressor_GZip(System.IO.Compression.CompressionLevel.Optimal), new VNetEncryptor_AES(), r => uploaded = r));
-            Assert.True(Wait(host, () => uploaded).Success);
-            VNetAssetFile stored = uploaded.Files.Single();
-            Assert.True(storage.Objects.Values.Single().AsSpan().IndexOf(image.AsSpan(0, 64)) < 0);
+            using TestHost host = HostSession();
+            List<string> asyncErrors = new List<string>();
+            Application.logMessageReceivedThreaded += (text, stack, type) => { if (type == LogType.Exception && stack.Contains("VNet")) lock (asyncErrors) { asyncErrors.Add(text + stack); } };
+            byte[] image = Enumerable.Range(0, 5000).Select(i => (byte)(i % 7)).ToArray();
+            Directory.CreateDirectory(host.PathOf("Items"));
+            File.WriteAllBytes(host.PathOf("Items", "cat.png"), image);
+            string model = Path.Combine(Path.GetDirectoryName(SourceFile()), "Data", "Models", "Live2DModels", "TestCat");
+            foreach (string file in Directory.GetFiles(model, "*", SearchOption.AllDirectories))
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(host.PathOf("Live2DModels", "TestCat", Path.GetRelativePath(model, file))));
+                File.Copy(file, host.PathOf("Live2DModels", "TestCat", Path.GetRelativePath(model, file)));
+            }
+            NextClient guest = Join(host, Password);
+            guest.Send(new ReadyMessage());
+            guest.Send(new AddPlayerMessage());
+            guest.Send(new MessageHandler_ModelSharing.Message_ClientToServer_ModelSharing { AllowSharing = true });
+            guest.Send(new MessageHandler_Ping.Message_ClientToServer_Ping { Ping = 20 });
+            FramesUntil(host, MultiplayerJoinInfo.IsShown, 1000);
+            MultiplayerJoinInfo.Instance().GetComponentInChildren<Lean.Gui.LeanButton>().OnClick.Invoke();
+            ItemController.Instance().TryToQuickAddItemAtPath(host.PathOf("Items", "cat.png"));
+            VTubeStudioModelLoader.Instance().LoadModelByFileNameOrModelIDIfPossibleAtThisMoment("testcat0001", ModelLoadPositionType.LoadInCenterDefault);
+            VNetAssetShareResult Shared() => Received<MessageHandler_ItemUpdate.Message_ServerToClient_NewAssetInfoForClient>(guest).SingleOrDefault().SharedAssets?.Single();
+            bool ModelShared() => Received<MessageHandler_ModelChanged.Message_ServerToClient_ModelChanged>(guest).Any(m => m.SteamID == HostID && m.Model?.AssetName == "TestCat");
+            FramesUntil(host, () => Shared() != null && ModelShared(), 3000);
 
+            Assert.True(ModelShared());
+            Assert.Equal(("cat.png", HostID), (Shared().AssetID, Shared().Owner));
+            Assert.DoesNotContain(storage.Objects.Values, o => o.AsSpan().IndexOf(image.AsSpan(0, 64)) >= 0);
             VNetAssetShareResult Download()
             {
-                VNetAssetShareResult announced = new VNetAssetShareResult
-                {
-                    AssetType = uploaded.AssetType, AssetName = uploaded.AssetName, AssetID = uploaded.AssetID, Owner = uploaded.Owner, SizeBytes = uploaded.SizeBytes,
-                    Files = new List<VNetAssetFile>
-                    {
-                        new VNetAssetFile
-                        {
-                            RelativeFilePath = stored.RelativeFilePath, FileID = stored.FileID, AESEncryptionKey = stored.AESEncryptionKey,
-                            AESEncryptionIV = stored.AESEncryptionIV, AESEncryptionSessionIV = stored.AESEncryptionSessionIV
-                        }
-                    }
-                };
                 VNetAssetShareResult downloaded = null;
-                new VNetShare_AmazonS3().Download(new VNetAssetDownloadRequest(announced, state.GetSessionID(), announced.AssetType,
+                VNetAssetShareResult announced = Shared();
+                new VNetShare_AmazonS3().Download(new VNetAssetDownloadRequest(announced, announced.SessionID, announced.AssetType,
                     new VNetCompressor_GZip(System.IO.Compression.CompressionLevel.Optimal), new VNetEncryptor_AES(), r => downloaded = r));
                 return Wait(host, () => downloaded);
             }
+            Assert.Equal(image, VNetAssetLoader.ReadRawFileFromVNetAsset(Download(), Path.Combine("Items", "cat.png")));
+            CollabState.Instance().SetPasswordForFileEncryption(new HashedPassword("another password", HashedPasswordType.SendOverNetworkStaticSalted));
+            Assert.Null(Download().Files.Single().FileContentRaw);
 
-            VNetAssetShareResult downloaded = Download();
-            Assert.Equal(image, downloaded.Files.Single().FileContentRaw);
-            Assert.Equal(image, VNetAssetLoader.ReadRawFileFromVNetAsset(downloaded, Path.Combine("Items", "cat.png")));
-
-            state.SetPasswordForFileEncryption(new HashedPassword("another password", HashedPasswordType.SendOverNetworkStaticSalted));
-            VNetAssetShareResult withWrongPassword = Download();
-            Assert.Null(withWrongPassword.Files.Single().FileContentRaw);
+            EngineHost.Quit();
+            for (int i = 0; i < 500 && storage.Objects.Count > 0; i++)
+            {
+                Thread.Sleep(10);
+            }
+            Assert.Empty(storage.Objects);
+            Assert.Empty(asyncErrors);
         }
         finally
         {
-            SynchronizationContext.SetSynchronizationContext(previous);
-            R2Auth.BaseURL = null;
+            Environment.SetEnvironmentVariable("VTS_VNET_STORAGE_URL", null);
         }
     }
 

@@ -12,13 +12,17 @@ public class TestHost : IDisposable
     public string Data { get; }
     private readonly bool ownsData;
 
-    // Collab statics the program keeps for its whole run (event receivers it only adds to, the cached own Steam ID)
-    // and the open-window counts (a window a former test left open); a new process starts them empty.
+    // Collab statics the program keeps for its whole run (event receivers it only adds to, the cached own Steam ID,
+    // the asset deleter's quit hook and its list) and the open-window counts (a window a former test left open); a new
+    // process starts them empty.
     static TestHost() => EngineHost.Resetting += () =>
     {
         const System.Reflection.BindingFlags Static = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
         ((System.Collections.IList)typeof(VTSNetworkManager).GetField("networkEventReceivers", Static).GetValue(null)).Clear();
         typeof(CollabState).GetField("ownSteamID", Static).SetValue(null, 0UL);
+        typeof(VNetAssetDeleter).GetField("quitHooked", Static).SetValue(null, false);
+        typeof(VNetAssetDeleter).GetField("quitting", Static).SetValue(null, false);
+        ((System.Collections.IList)typeof(VNetAssetDeleter).GetField("registeredAssets", Static).GetValue(null)).Clear();
         typeof(Lean.Gui.LeanWindow).GetField("openWindows", Static).SetValue(null, 0);
         typeof(Lean.Gui.LeanWindow).GetField("openNonBlockingWindows", Static).SetValue(null, 0);
         ((System.Collections.IList)typeof(Lean.Gui.LeanWindow).GetField("openWindowList", Static).GetValue(null)).Clear();
