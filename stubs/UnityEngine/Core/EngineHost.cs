@@ -1,5 +1,5 @@
 // Stand-in only (not an engine name): the engine's player loop. Init sets the data folder and clock, RunFrame
-// runs FixedUpdate, Start, Update, coroutines, Invoke, LateUpdate, end-of-frame coroutines and deferred Destroy.
+// runs FixedUpdate, Start, Update, coroutines, the audio thread's filters, Invoke, LateUpdate, end-of-frame coroutines and deferred Destroy.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -54,10 +54,17 @@ namespace UnityEngine
             lastFrameClock = 0;
             fixedAccumulator = 0f;
             QuitRequested = false;
+            if (!threadExceptionsLogged)
+            {
+                // As in the engine's player: an exception no code catches on a thread the code started is logged, and
+                // the player goes on (the .NET runtime would end the process).
+                threadExceptionsLogged = true;
+                System.Runtime.ExceptionServices.ExceptionHandling.SetUnhandledExceptionHandler(e => { Debug.LogException(e); return true; });
+            }
             RunInitializeOnLoadMethods();
         }
 
-        static bool initializersRan;
+        static bool initializersRan, threadExceptionsLogged;
 
         static void RunInitializeOnLoadMethods()
         {
@@ -185,6 +192,7 @@ namespace UnityEngine
                 }
             }
             RunCoroutines(Coroutine.Phase.Update);
+            AudioThread.Run(Time.unscaledDeltaTime, list);
             mainContext?.ExecuteTasks();
             RunInvokes();
             foreach (Component c in list)

@@ -172,7 +172,8 @@ namespace UnityEngine
             }
         }
 
-        // The engine has no null for a nested [Serializable] class field: one missing from the text is a new object.
+        // The engine has no null for a nested [Serializable] class field: one missing from the text is a new object, also
+        // in the objects of a list or array.
         static object WithNestedObjects(object value, int depth)
         {
             if (value == null || depth > 7)
@@ -184,6 +185,14 @@ namespace UnityEngine
                 if (SceneFill.IsSerializableClass(f.FieldType) && f.FieldType != value.GetType())
                 {
                     f.SetValue(value, WithNestedObjects(f.GetValue(value) ?? Activator.CreateInstance(f.FieldType, true), depth + 1));
+                }
+                else if (f.GetValue(value) is IList list && SceneFill.IsSerializableClass(f.FieldType.IsArray ? f.FieldType.GetElementType()
+                    : f.FieldType.IsGenericType ? f.FieldType.GetGenericArguments()[0] : typeof(object)))
+                {
+                    foreach (object item in list)
+                    {
+                        WithNestedObjects(item, depth + 1);
+                    }
                 }
             }
             return value;

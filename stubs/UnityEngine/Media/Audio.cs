@@ -1,9 +1,12 @@
 // Stand-in for the engine's audio module (UnityEngine): AudioClip keeps real sample arrays, AudioSource keeps its
 // settings and tracks play position on the engine clock (no sound is output), AudioSettings keeps its configuration,
-// Microphone reports no devices unless a test connects one, which then records.
+// Microphone reports no devices unless a test connects one, which then records (the sound the test gives it).
+// The audio thread runs along the engine clock and hands each DSP buffer to the active OnAudioFilterRead filters.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
 using UnityEngine.Audio;
 
 namespace UnityEngine
@@ -224,6 +227,12 @@ namespace UnityEngine
                 this.data[(start + i) % total] = data[i];
             }
             return true;
+        }
+
+        // The audio thread's read: one sample of a frame (looping over the clip), a mono clip on every channel.
+        internal float Sample(long frame, int channel)
+        {
+            return data.Length == 0 ? 0f : data[(int)(frame % samples) * channels + channel % channels];
         }
 
         public bool LoadAudioData()
@@ -467,21 +476,76 @@ namespace UnityEngine
         }
     }
 
+    // Stand-in only (not an engine name): the engine's audio thread, run by the frame loop along the engine clock. Each
+    // DSP buffer (output rate and buffer size of AudioSettings, stereo unless the speaker mode is mono): a playing
+    // AudioSource's clip goes through the filters on its object, then into the mix at the source's volume; the
+    // filters on an AudioListener's object get that mix; any other active filter gets silence.
+    internal static class AudioThread
+    {
+        private static double pendingFrames;
+
+        internal static void Run(float seconds, Component[] live)
+        {
+            AudioConfiguration config = AudioSettings.GetConfiguration();
+            int channels = config.speakerMode == AudioSpeakerMode.Mono ? 1 : 2, size = config.dspBufferSize;
+            var filters = live.Where(c => c.enableCalled && !c.destroyed && c is MonoBehaviour && Filter(c) != null).GroupBy(c => c.gameObject).ToList();
+            pendingFrames = filters.Count == 0 ? 0 : pendingFrames + seconds * config.sampleRate;
+            for (int block = 0; pendingFrames >= size; block++, pendingFrames -= size)
+            {
+                float[] mix = new float[size * channels];
+                foreach (AudioSource source in live.OfType<AudioSource>().Where(s => s.enableCalled && !s.destroyed))
+                {
+                    bool playing = source.isPlaying;
+                    float[] data = new float[mix.Length];
+                    double step = playing ? (double)source.clip.frequency / config.sampleRate : 0;
+                    for (int i = 0; playing && i < data.Length; i++)
+                    {
+                        long frame = source.timeSamples + (long)((block * size + i / channels) * step);
+                        data[i] = source.loop || frame < source.clip.samples ? source.clip.Sample(frame, i % channels) : 0f;
+                    }
+                    Apply(filters.FirstOrDefault(g => g.Key == source.gameObject), data, channels);
+                    for (int i = 0; playing && !source.mute && i < mix.Length; i++)
+                    {
+                        mix[i] += data[i] * source.volume;
+                    }
+                }
+                foreach (var group in filters.Where(g => g.Key.GetComponent<AudioSource>() == null))
+                {
+                    bool listener = group.Key.GetComponent<AudioListener>() is AudioListener l && l.enableCalled;
+                    Apply(group, listener ? mix.Select(v => v * AudioListener.volume).ToArray() : new float[mix.Length], channels);
+                }
+            }
+        }
+
+        private static MethodInfo Filter(Component c) => Messages.Find(c.GetType(), "OnAudioFilterRead", 2);
+
+        private static void Apply(IEnumerable<Component> group, float[] data, int channels)
+        {
+            foreach (Component c in group ?? Enumerable.Empty<Component>())
+            {
+                Messages.Invoke(c, Filter(c), new object[] { data, channels });
+            }
+        }
+    }
+
     public sealed partial class Microphone
     {
         private static readonly List<string> present = new List<string>();
+        private static readonly Dictionary<string, float[]> sounds = new Dictionary<string, float[]>();
         // Recording devices: the clip's frequency and sample count and the engine time recording started.
         private static readonly Dictionary<string, (int frequency, int samples, double since)> recording = new Dictionary<string, (int, int, double)>();
 
         static Microphone()
         {
-            EngineHost.Resetting += () => { present.Clear(); recording.Clear(); };
+            EngineHost.Resetting += () => { present.Clear(); recording.Clear(); sounds.Clear(); };
         }
 
-        /// Stand-in only: a device the test plugs in (there is none otherwise).
-        public static void Connect(string deviceName)
+        /// Stand-in only: a device the test plugs in (there is none otherwise); it hears the given sound over and over
+        /// (mono samples), or silence.
+        public static void Connect(string deviceName, float[] sound = null)
         {
             present.Add(deviceName);
+            sounds[deviceName] = sound;
         }
 
         public static string[] devices { get { return present.ToArray(); } }
@@ -494,6 +558,10 @@ namespace UnityEngine
                 return null;
             }
             AudioClip clip = AudioClip.Create("Microphone", Math.Max(1, lengthSec * frequency), 1, frequency, false);
+            if (sounds.TryGetValue(string.IsNullOrEmpty(deviceName) ? present[0] : deviceName, out float[] sound) && sound?.Length > 0)
+            {
+                clip.SetData(Enumerable.Range(0, clip.samples).Select(i => sound[i % sound.Length]).ToArray(), 0);
+            }
             recording[deviceName ?? ""] = (frequency, clip.samples, Time.timeAsDouble);
             return clip;
         }

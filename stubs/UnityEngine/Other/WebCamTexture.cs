@@ -1,5 +1,7 @@
-// Stand-in for the engine's WebCamTexture and WebCamDevice (UnityEngine): no camera device is present, so devices is
-// empty and a texture never plays or updates.
+// Stand-in for the engine's WebCamTexture and WebCamDevice (UnityEngine): no camera device is present unless a test
+// plugs one in (it is then listed in devices), and a texture never plays or updates.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
     public enum WebCamKind { WideAngle = 1, Telephoto = 2, ColorAndDepth = 3, UltraWideAngle = 4 }
@@ -15,7 +17,20 @@ namespace UnityEngine
 
     public sealed partial class WebCamTexture : Texture
     {
-        public static WebCamDevice[] devices { get { return new WebCamDevice[0]; } }
+        private static readonly List<WebCamDevice> present = new List<WebCamDevice>();
+
+        static WebCamTexture()
+        {
+            EngineHost.Resetting += present.Clear;
+        }
+
+        /// Stand-in only: a camera the test plugs in (there is none otherwise).
+        public static void Connect(string deviceName)
+        {
+            present.Add(new WebCamDevice { name = deviceName });
+        }
+
+        public static WebCamDevice[] devices { get { return present.ToArray(); } }
 
         public string deviceName { get; set; }
         public float requestedFPS { get; set; }
