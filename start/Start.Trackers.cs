@@ -1,8 +1,11 @@
 // The trackers part of the start: the webcam tracker receiver (OpenSee stand-in) with the OpenSeeFace, MediaPipe
-// and hand consumers, the MX tracker, mocopi, Tobii, the microphone with its lipsync providers, and the
-// face-found checker, created in the order their scene references need.
+// and hand consumers and the webcam settings, the MX tracker, the phone's network and USB trackers, mocopi, Tobii,
+// the mouse region, the microphone with its lipsync providers, the audio capture, and the face-found checker,
+// created in the order their scene references need. The face trackers' data goes on to the model animator, the
+// face-found checker and the API's face-found answer; the hand gestures check the loaded model's hotkeys.
 using System.Linq;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 public static partial class Program
@@ -13,7 +16,15 @@ public static partial class Program
         {
             Create<ARCoreToLive2DConverterController>();
         }
-        Create<FaceFoundChecker>();
+        FaceFoundChecker faceFoundChecker = Create<FaceFoundChecker>();
+        Live2DModelAnimator animator = Object.FindFirstObjectByType<Live2DModelAnimator>();
+        Executor_FaceFoundRequest apiFaceFound = Object.FindFirstObjectByType<Executor_FaceFoundRequest>();
+        void JoinFace(UnityEvent<bool, FaceTrackingData, FaceParameters> faceTrackingEvent)
+        {
+            faceTrackingEvent.AddListener(animator.UpdateFaceTrackingData);
+            faceTrackingEvent.AddListener(faceFoundChecker.UpdateFaceTrackingData);
+            faceTrackingEvent.AddListener(apiFaceFound.UpdateFaceTrackingData);
+        }
         GameObject trackingConfigObject = new GameObject("GeneralTrackingConfig");
         trackingConfigObject.SetActive(false); // its Awake selects a radio button child: the scene's groups hold one toggle an option
         GeneralTrackingConfig trackingConfig = trackingConfigObject.AddComponent<GeneralTrackingConfig>();
@@ -36,12 +47,14 @@ public static partial class Program
         WT_OpenSeeFace openSeeFace = Create<WT_OpenSeeFace>();
         openSeeFace.OpenSeeDataManager = webcamTracker;
         openSeeFace.trackingConfig = trackingConfig;
+        JoinFace(openSeeFace.faceTrackingEvent);
 
         MediapipeFaceController mediapipe = Create<MediapipeFaceController>();
         mediapipe.WebcamTracker = webcamTracker;
         mediapipe.WebcamLauncher = webcamLauncher;
         mediapipe.TrackingConfig = trackingConfig;
         mediapipe.MediapipeFaceConverter = Create<MediapipeToLive2DConverter>();
+        JoinFace(mediapipe.FaceTrackingEvent);
 
         Create<MXTrackerDefaultCalibration>();
         MXTracker mxTracker = Create<MXTracker>();
@@ -49,6 +62,18 @@ public static partial class Program
         mxTracker.mxTrackerStarter = mxStarter;
         mxTracker.trackingConfig = trackingConfig;
         mxStarter.tracker = mxTracker;
+        JoinFace(mxTracker.faceTrackingEvent);
+
+        WebcamTrackingConfigItem webcamConfig = Create<WebcamTrackingConfigItem>();
+        webcamConfig.webcamLauncher = webcamLauncher;
+        webcamConfig.webcamAutostartOnOffToggle.OnOn.AddListener(() => webcamConfig.AutoStartWebcamToggled(true));
+        webcamConfig.webcamAutostartOnOffToggle.OnOff.AddListener(() => webcamConfig.AutoStartWebcamToggled(false));
+
+        IPhoneUSBClient usb = Create<IPhoneUSBClient>();
+        usb.USBConnectionConfigCard.AddComponent<RectTransform>(); // the scene's card is a UI object
+        usb.USBToggle.OnOn.AddListener(() => usb.USBSwitchToggled(true));
+        usb.USBToggle.OnOff.AddListener(() => usb.USBSwitchToggled(false));
+        JoinFace(Create<NetworkFaceTracker>().faceTrackingEvent); // reads the live tracking server and USB client
 
         GameObject gestures = new GameObject("HandGestureDetector");
         gestures.SetActive(false);
@@ -64,6 +89,7 @@ public static partial class Program
                 .SetValue(implementation, gesture.Name.Substring("Gesture_".Length));
         }
         gestures.SetActive(true);
+        Object.FindFirstObjectByType<VTubeStudioModelLoader>().modelLoaded.AddListener(gestureDetector.ModelLoaded);
         Log("started HandGestureDetector with " + gestures.transform.childCount + " gestures");
 
         HandMesh PalmMesh(string side) // the scene's palm mesh: front renderer on itself, back renderer on its first child
@@ -103,6 +129,7 @@ public static partial class Program
         mocopiReceiver.MocopiController = mocopi;
 
         Create<TobiiController>();
+        Create<MouseConfigItem>(); // its Awake gives the live MouseInput the saved region
 
         Lipsync_uLipSync uLipSyncProvider = Create<Lipsync_uLipSync>();
         uLipSyncProvider.lipSync = Create<uLipSync.uLipSync>();
@@ -137,6 +164,16 @@ public static partial class Program
         mic.MicConfigItem = micConfig;
         mic.audioSource = mic.gameObject.AddComponent<AudioSource>();
         occulusProvider.LipsyncContext = mic.gameObject.AddComponent<OVRLipSyncContext>(); // on the microphone's object, where VTSMicInput resets it
-        Create<VTSAudioCapture>();
+        VTSAudioCapture audioCapture = Create<VTSAudioCapture>();
+        audioCapture.gameObject.AddComponent<AudioListener>(); // on the scene's listener: it hears what the program plays
+        audioCapture.AudioIsOn = true; // the scene's setting: the audio sender (VBAN) runs
+
+        foreach (OpenSee.OpenSee blank in Object.FindObjectsOfType<OpenSee.OpenSee>())
+        {
+            if (blank != webcamTracker) // receivers the scene fill gave to blank consumers before the real ones came
+            {
+                Object.DestroyImmediate(blank.gameObject);
+            }
+        }
     }
 }

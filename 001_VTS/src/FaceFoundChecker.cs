@@ -6,8 +6,7 @@ using System.Linq;
 public class FaceFoundChecker : MonoBehaviour
 {
     /// <summary>
-    /// This value is passed as the repeat interval, so checkTimestamp runs every 10 seconds after a
-    /// 0.7 s delay.
+    /// checkTimestamp runs this many times a second, after a 0.7 s delay.
     /// </summary>
     private const float CHECK_TIMES_PER_SECOND = 10f;
     /// <summary>
