@@ -100,29 +100,30 @@ public class CollabTests
             Time = TimeHelper.UnixTimestampMilliseconds(),
             Type = VTubeStudioNetworkMessage.MessageType.FaceTrackingUpdate,
             found = found,
-            Data = new List<NetworkFaceTrackingParamDTO> { new NetworkFaceTrackingParamDTO(FaceTrackingParamInfo.FaceTrackingParam.FaceAngleX, angleX) }
+            Data = new List<NetworkFaceTrackingParamDTO> { new NetworkFaceTrackingParamDTO(FaceTrackingParamInfo.FaceTrackingParam.FaceAngleX, angleX),
+                new NetworkFaceTrackingParamDTO(FaceTrackingParamInfo.FaceTrackingParam.FacePositionX, 0f), new NetworkFaceTrackingParamDTO(FaceTrackingParamInfo.FaceTrackingParam.FacePositionY, 0f),
+                new NetworkFaceTrackingParamDTO(FaceTrackingParamInfo.FaceTrackingParam.FacePositionZ, 0f) } // a phone sends the face position too
         };
         return Encoding.UTF8.GetBytes(VTubeStudioNetworkMessage.JSONSerialize(message));
     }
 
     [Fact]
-    public void PhoneTracking_FaceDataFromPhoneReachesTheTrackingServer()
+    public void PhoneTracking_FaceDataFromPhoneReachesTheModel()
     {
-        using TestHost host = TestHost.Boot();
-        host.Frames(2);
+        using TestHost host = TestHost.Boot(TrackersTests.Settings("[]", (ConfigManager.C_START_SERVER, true)));
+        VTubeStudioModel cat = TrackersTests.LoadTestCat(host);
         VTubeStudioNetworkServer server = UnityEngine.Object.FindFirstObjectByType<VTubeStudioNetworkServer>();
-        server.StartServerToggle.TurnOn();
-        Assert.Equal(25565, server.GetActualPort());
+        FramesUntil(host, () => server.GetActualPort() == 25565, 300); // the server left on last time starts 4.63 s after the start
 
         Client phone = new Client();
         phone.Connect("127.0.0.1", 25565);
         FramesUntil(host, () => phone.Connected && server.IsRunningAndConnected(), 200);
         Assert.True(phone.Send(FaceMessage(true, 15f)));
-        FramesUntil(host, () => server.GetFaceFound());
+        FramesUntil(host, () => cat.NamedParams["ParamAngleX"].Value > 14.5f);
 
-        Assert.True(server.GetFaceFound());
-        Assert.True(server.GetFaceParameters().TryGetFaceTrackingParameterValue(FaceTrackingParamInfo.FaceTrackingParam.FaceAngleX, out float value));
+        Assert.True(UnityEngine.Object.FindFirstObjectByType<Live2DModelAnimator>().GetFaceParameters().TryGetFaceTrackingParameterValue(FaceTrackingParamInfo.FaceTrackingParam.FaceAngleX, out float value));
         Assert.Equal(15f, value);
+        Assert.InRange(cat.NamedParams["ParamAngleX"].Value, 14.5f, 15.5f);
 
         phone.Send(FaceMessage(false, 0f));
         FramesUntil(host, () => !server.GetFaceFound());

@@ -92,15 +92,12 @@ public class EffectsTests
         using UdpClient listener = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
         listener.Client.ReceiveTimeout = 3000;
         int port = ((IPEndPoint)listener.Client.LocalEndPoint).Port;
-        using TestHost host = TestHost.Boot();
-        VTSAudioCapture capture = Object.FindFirstObjectByType<VTSAudioCapture>();
-        capture.AudioIsOn = true;
-        capture.ChangedAutioSettings_SendToOBS(false, 1f);
-        Object.FindFirstObjectByType<VBANSender>().SetPort(port, false, false);
-        host.Frames(2);
-
-        float[] samples = Enumerable.Range(0, 512).Select(i => Mathf.Sin(i * 0.1f) * 0.5f).ToArray();
-        typeof(VTSAudioCapture).GetMethod("OnAudioFilterRead", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(capture, new object[] { samples, 2 });
+        using TestHost host = TestHost.Boot(TrackersTests.Settings(null, (ConfigManager.C_AUDIO_VBAN_DEST_PORT, port)));
+        for (int i = 0; i < 100 && listener.Available == 0; i++) // the audio thread's blocks reach the capture along the clock
+        {
+            host.Frames(1);
+            System.Threading.Thread.Sleep(2);
+        }
         IPEndPoint from = null;
         byte[] packet = listener.Receive(ref from);
 

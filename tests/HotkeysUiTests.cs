@@ -113,14 +113,13 @@ public class HotkeysUiTests
     [Fact]
     public void Job23_ControllerStickAndMousePosition_BecomeTheirParameters()
     {
-        using TestHost host = TestHost.Boot();
+        using TestHost host = TestHost.Boot(TrackersTests.Settings(null, (ConfigManager.C_MOUSE_X_MAX, 1000), (ConfigManager.C_MOUSE_Y_MAX, 800)));
         Joystick pad = new Joystick(0, "Test Pad", Guid.NewGuid());
         ReInput.controllers.Connect(pad);
         host.Frames(150);
         ControllerSelectionManager.Instance().UserSelectedControllerInDropdown(new ControllerListEntry { ControllerID = ControllerSelectionManager.ALL_CONTROLLER_ID });
         pad.SetActionValue(ControllerAction.Action_LeftStickX, 0.5f);
 
-        UnityEngine.Object.FindFirstObjectByType<MouseInput>().RegionUpdated(0, 1000, 0, 800);
         Input.mousePosition = new Vector3(750, Screen.height - 200, 0);
         host.Frames(5);
 
@@ -135,12 +134,16 @@ public class HotkeysUiTests
     [Fact]
     public void Mouse_OutsideTheRegionIsClampedToItsEdge()
     {
-        using TestHost host = TestHost.Boot();
-        UnityEngine.Object.FindFirstObjectByType<MouseInput>().RegionUpdated(100, 300, 0, 100);
+        using TestHost host = TestHost.Boot(TrackersTests.Settings(null, (ConfigManager.C_MOUSE_X_MIN, 100), (ConfigManager.C_MOUSE_X_MAX, 300), (ConfigManager.C_MOUSE_Y_MAX, 100)));
+        host.Frames(3); // an idle mouse at the screen's lower left corner: left of and below the region
+        SpecialParameters parameters = UnityEngine.Object.FindFirstObjectByType<SpecialParameters>();
+        parameters.TryGetFaceSpecialParameterValue(FaceTrackingParamInfo.FaceTrackingParam.MousePositionX, out float x);
+        parameters.TryGetFaceSpecialParameterValue(FaceTrackingParamInfo.FaceTrackingParam.MousePositionY, out float y);
+        Assert.Equal((-1f, -1f), (x, y));
+
         Input.mousePosition = new Vector3(5000, Screen.height - 50, 0);
         host.Frames(3);
-
-        UnityEngine.Object.FindFirstObjectByType<SpecialParameters>().TryGetFaceSpecialParameterValue(FaceTrackingParamInfo.FaceTrackingParam.MousePositionX, out float x);
+        parameters.TryGetFaceSpecialParameterValue(FaceTrackingParamInfo.FaceTrackingParam.MousePositionX, out x);
         Assert.Equal(1f, x, 3);
     }
 

@@ -2,8 +2,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using System.Text;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 using Param = FaceTrackingParamInfo.FaceTrackingParam;
@@ -12,6 +15,53 @@ using Param = FaceTrackingParamInfo.FaceTrackingParam;
 public class TrackersTests
 {
     private static T Live<T>() where T : UnityEngine.Object => UnityEngine.Object.FindFirstObjectByType<T>();
+
+    /// The settings a user's earlier run left, written to the config file before boot; given hotkeys (JSON), the test
+    /// cat with them is in the models folder.
+    internal static Action<string> Settings(string catHotkeys, params (string key, object value)[] settings) => data =>
+    {
+        if (catHotkeys != null)
+        {
+            string folder = Path.Combine(data, "Live2DModels", "TestCat");
+            foreach (string file in Directory.GetFiles(TestCatFolder(), "*", SearchOption.AllDirectories))
+            {
+                string target = Path.Combine(folder, Path.GetRelativePath(TestCatFolder(), file));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
+            }
+            JObject model = JObject.Parse(File.ReadAllText(Path.Combine(folder, "TestCat.vtube.json")));
+            model["Hotkeys"] = JArray.Parse(catHotkeys);
+            File.WriteAllText(Path.Combine(folder, "TestCat.vtube.json"), model.ToString());
+        }
+        JObject config = new JObject();
+        foreach ((string key, object value) in settings)
+        {
+            string group = value is bool ? "BoolData" : value is int ? "IntData" : "StringData";
+            ((JObject)(config[group] ??= new JObject()))[key] = JToken.FromObject(value);
+        }
+        Directory.CreateDirectory(Path.Combine(data, "Config"));
+        File.WriteAllText(Path.Combine(data, "Config", "vts_config.json"), config.ToString());
+    };
+
+    internal static VTubeStudioModel LoadTestCat(TestHost host)
+    {
+        host.Frames(1);
+        VTubeStudioModelLoader.Instance().LoadModelByFileNameOrModelIDIfPossibleAtThisMoment("testcat0001", ModelLoadPositionType.LoadInCenterDefault);
+        host.Frames(1);
+        return VTubeStudioModelLoader.GetMainModel();
+    }
+
+    private static string TestCatFolder([CallerFilePath] string source = "") => Path.Combine(Path.GetDirectoryName(source), "Data", "Models", "Live2DModels", "TestCat");
+
+    /// Sends a packet to the webcam tracker's port as the tracker program does, and waits (bounded) until it is read.
+    private static void Send(UdpClient tracker, byte[] packet, Func<bool> arrived)
+    {
+        tracker.Send(packet, packet.Length, "127.0.0.1", 11573);
+        for (int i = 0; i < 500 && !arrived(); i++)
+        {
+            System.Threading.Thread.Sleep(2);
+        }
+    }
 
     /// An OpenSeeFace packet: a face turned by yawDegrees, eyes open.
     private static byte[] OpenSeePacket(double time, float yawDegrees)
@@ -42,54 +92,37 @@ public class TrackersTests
     }
 
     [Fact]
-    public void Job19_WebcamFaceTrackerGivesFaceParametersAndCalibrationFile()
+    public void Job19_SavedWebcamStartsTracking_PacketsGiveFaceParametersAndCalibrationFile_FaceLostWhenTheyStop()
     {
-        using TestHost host = TestHost.Boot();
-        WT_OpenSeeFace face = Live<WT_OpenSeeFace>();
-        OpenSee.OpenSee receiver = Live<OpenSee.OpenSee>();
-        List<bool> found = new List<bool>();
-        FaceParameters last = null;
-        face.faceTrackingEvent.AddListener((gotFace, data, parameters) => { found.Add(gotFace); if (gotFace) last = parameters; });
-        host.Frames(1);
-        face.Reset();
-        face.SetOn(true);
-
-        for (int i = 1; i <= 30; i++)
+        using TestHost host = TestHost.Boot(data =>
         {
-            receiver.ReceivePacket(OpenSeePacket(i * 0.02, 20f));
+            Settings(null, (ConfigManager.C_WEBCAM_AUTOSTART, true), (ConfigManager.C_WEBCAM_NAME, "Test Cam"),
+                (ConfigManager.C_WEBCAM_RESOLUTION, "1280x720"), (ConfigManager.C_WEBCAM_FPS, "30"))(data);
+            WebCamTexture.Connect("Test Cam");
+        });
+        host.Frames(170); // the saved webcam is started 3.2 s after the start
+        OpenSee.OpenSee receiver = Live<OpenSee.OpenSee>();
+        using UdpClient tracker = new UdpClient();
+
+        for (int i = 1; i <= 30; i++) // calibrated on the 9th packet, facing ahead; then turned
+        {
+            double time = i * 0.02;
+            Send(tracker, OpenSeePacket(time, i <= 10 ? 0f : 20f), () => receiver.GetOpenSeeData()?.time == time);
             host.Frames(1);
+            Assert.True(i > 5 || !FaceFoundChecker.FaceCurrentlyFound(), "a face seen for a few frames only doesn't count as found yet");
         }
 
-        Assert.False(found[1], "a face seen for a few frames only doesn't count as found yet");
-        Assert.True(found[found.Count - 1]);
-        Assert.True(last.TryGetFaceTrackingParameterValue(Param.FaceAngleX, out float _));
-        Assert.True(last.TryGetFaceTrackingParameterValue(Param.EyeOpenLeft, out float _));
+        Assert.True(FaceFoundChecker.FaceCurrentlyFound());
+        FaceParameters face = Live<Live2DModelAnimator>().GetFaceParameters();
+        Assert.True(face.TryGetFaceTrackingParameterValue(Param.FaceAngleX, out float angle) && Math.Abs(angle) > 5f, "FaceAngleX " + angle);
+        Assert.True(face.TryGetFaceTrackingParameterValue(Param.EyeOpenLeft, out float _));
         string[] calibration = Directory.GetFiles(host.Data, WT_OpenSeeFace.WEBCAM_CALIB_FILE_NAME, SearchOption.AllDirectories);
         Assert.Single(calibration);
         WebcamCalibrationData saved = JSONSerializable<WebcamCalibrationData>.JSONDeserialize(File.ReadAllText(calibration[0]));
         Assert.Equal(OpenSeeData.POINTS_3D, saved.calibrationPoints.Length);
-    }
 
-    [Fact]
-    public void Job19_FaceLostAfterPacketsStop()
-    {
-        using TestHost host = TestHost.Boot();
-        WT_OpenSeeFace face = Live<WT_OpenSeeFace>();
-        OpenSee.OpenSee receiver = Live<OpenSee.OpenSee>();
-        bool lastFound = false;
-        face.faceTrackingEvent.AddListener((gotFace, data, parameters) => lastFound = gotFace);
-        host.Frames(1);
-        face.SetOn(true);
-        for (int i = 1; i <= 20; i++)
-        {
-            receiver.ReceivePacket(OpenSeePacket(i * 0.02, 0f));
-            host.Frames(1);
-        }
-        Assert.True(lastFound);
-
-        host.Frames(32);
-
-        Assert.False(lastFound);
+        host.Frames(40);
+        Assert.False(FaceFoundChecker.FaceCurrentlyFound());
     }
 
     /// A hand packet with the left hand only: wrist at 0, the index bent by indexBend degrees at its base, the other
@@ -123,26 +156,31 @@ public class TrackersTests
     }
 
     [Fact]
-    public void Job20_IndexUpOthersDownIsPointing()
+    public void Job20_IndexUpOthersDownIsPointing_FiresTheModelsGestureHotkey()
     {
-        using TestHost host = TestHost.Boot();
+        using TestHost host = TestHost.Boot(Settings(@"[{ ""HotkeyID"": ""hk-point"", ""Name"": ""Point"", ""Action"": ""ToggleExpression"", ""File"": ""closed_eyes.exp3.json"", ""IsActive"": true, ""Triggers"": { ""ScreenButton"": -1 }, ""HandGestureSettings"": { ""GestureLeft"": ""Pointing"", ""SecondsUntilDetection"": 0 } }]"));
+        VTubeStudioModel cat = LoadTestCat(host);
         OpenSee.OpenSee receiver = Live<OpenSee.OpenSee>();
         HandGestureImplementation gesture = HandGestureDetector.GetGestureByID("Pointing");
         SpecialParameters parameters = Live<SpecialParameters>();
+        using UdpClient tracker = new UdpClient();
 
         for (int i = 1; i <= 200; i++) // the gestures start checking 3 s after their start
         {
-            receiver.ReceivePacket(LeftHandPacket(i * 0.02, 0f));
+            double time = i * 0.02;
+            Send(tracker, LeftHandPacket(time, 0f), () => receiver.GetHandData()?.Timestamp == time);
             host.Frames(1);
         }
         Assert.True(gesture.GetLeftActive());
         Assert.False(gesture.GetRightActive());
         Assert.False(HandGestureDetector.GetGestureByID("Peace").GetLeftActive());
         Assert.True(parameters.TryGetFaceSpecialParameterValue(Param.HandLeftFinger_2_Index, out float index) && index > 0.78f, "index " + index);
+        Assert.True(cat.NamedParams["ParamEyeLOpen"].Value < 0.5f, "the Pointing hotkey turned closed_eyes on");
 
         for (int i = 201; i <= 300; i++) // index bent 60° at its base: about 0.74, below the 0.78 needed
         {
-            receiver.ReceivePacket(LeftHandPacket(i * 0.02, 60f));
+            double time = i * 0.02;
+            Send(tracker, LeftHandPacket(time, 60f), () => receiver.GetHandData()?.Timestamp == time);
             host.Frames(1);
         }
         Assert.False(gesture.GetLeftActive());
@@ -151,9 +189,8 @@ public class TrackersTests
     [Fact]
     public void Job21_MocopiPacketGivesBodyParameters()
     {
-        using TestHost host = TestHost.Boot();
-        host.Frames(1);
-        Live<VTSMocopiController>().Toggled_OnOff(true);
+        using TestHost host = TestHost.Boot(Settings(null, (ConfigManager.C_MOCOPI_CONNECT, true)));
+        host.Frames(250); // the receiver left on last time starts 4.81 s after the start
 
         List<byte> bones = new List<byte>();
         foreach (MocopiBoneID bone in Enum.GetValues(typeof(MocopiBoneID)))
@@ -188,38 +225,39 @@ public class TrackersTests
     }
 
     [Fact]
-    public void Job21_TobiiReportsNoDevice()
+    public void Job21_TobiiAndUsbReportNoDevice()
     {
-        using TestHost host = TestHost.Boot();
+        List<string> log = new List<string>();
+        using TestHost host = TestHost.Boot(Settings(null, (ConfigManager.C_USB_CONNECTION_ON_PC, true)));
+        Application.logMessageReceived += (text, stack, type) => log.Add(type == LogType.Exception ? stack : text);
         host.Frames(2);
         TobiiController.StartTobii();
-        host.Frames(2);
+        host.Frames(60); // the USB client left on last time starts 0.4 s after the start
+
         Assert.False(TobiiEyeTrackerData.FaceFound);
+        IPhoneUSBClient usb = Live<IPhoneUSBClient>();
+        Assert.False(usb.USBActivated());
+        Assert.False(usb.IsRunningAndConnected());
+        Assert.Contains(log, line => line.Contains("[USB]") && line.Contains("NoDevice"));
+        Assert.DoesNotContain(log, line => line.Contains("at IPhoneUSBClient."));
     }
 
     [Fact]
     public void Job22_MicrophoneSamplesGiveVoiceVolume()
     {
-        using TestHost host = TestHost.Boot();
-        Microphone.Connect("Test Mic");
-        ConfigManager.SetString(ConfigManager.C_MIC_LAST_MICROPHONE_NAME, "Test Mic");
-        ConfigManager.SetBool(ConfigManager.C_MIC_USE, true);
-        VTSMicInput mic = Live<VTSMicInput>();
-        float[] samples = new float[1024];
+        using TestHost host = TestHost.Boot(data =>
+        {
+            Settings(null, (ConfigManager.C_MIC_LAST_MICROPHONE_NAME, "Test Mic"), (ConfigManager.C_MIC_USE, true), (ConfigManager.C_LIPSYNC_TYPE, "ULipSync"))(data);
+            Microphone.Connect("Test Mic", Enumerable.Range(0, 1024).Select(s => 0.5f * Mathf.Sin(s * 0.2f)).ToArray());
+        });
         host.Frames(200); // the saved microphone is turned on 3.7 s after the start, its saved gain at 3 s
         Assert.True(LipsyncProvider.MicActive);
         Assert.True(Microphone.IsRecording("Test Mic"));
 
-        for (int i = 0; i < 20; i++) // the engine's audio thread hands each block of the playing source to its filters
-        {
-            for (int s = 0; s < samples.Length; s++) samples[s] = 0.5f * Mathf.Sin(s * 0.2f);
-            typeof(VTSMicInput).GetMethod("OnAudioFilterRead", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(mic, new object[] { samples, 1 });
-            host.Frames(1);
-        }
+        host.Frames(20); // the engine's audio thread hands each block of the playing microphone to its filters
 
         Assert.True(Live<SpecialParameters>().TryGetFaceSpecialParameterValue(Param.VoiceVolume, out float volume));
         Assert.True(volume > 0f);
-        Assert.Equal(0f, samples[1]); // the microphone isn't played back
     }
 }
 #endif
