@@ -1,6 +1,8 @@
 // The effects part of the start: the effects card, visual effects with their holder, particle systems and providers,
 // backgrounds, the colour overlay, sounds and the audio sender, the video outputs with their NDI toggles, and the
 // screenshot windows with the preview's Save button, as the scene holds them.
+// The post-processing stack (UPPS) and the background grabber come before the effects, UPPS with its volume's profile
+// holding the effect settings they drive; the background shifter's base is a UI object (it moves its RectTransform).
 // The card comes first, so at quit it saves the effect state while the effects still exist. The API's effect
 // update executor starts once the effects have started (its Start builds its table from them).
 using System;
@@ -9,6 +11,7 @@ using System.Reflection;
 using AlmostEngine.Screenshot;
 using Lean.Gui;
 using UnityEngine;
+using UnityEngine.Rendering.PostProcessing;
 
 public static partial class Program
 {
@@ -41,6 +44,17 @@ public static partial class Program
     {
         Create<PostProcessingUICard>();
         Create<PostProcessingController>();
+        GameObject stackObject = new GameObject(nameof(UPPS));
+        stackObject.SetActive(false);
+        UPPS stack = stackObject.AddComponent<UPPS>();
+        stack.PostProcessingVolume.sharedProfile = ScriptableObject.CreateInstance<PostProcessProfile>();
+        foreach (Type setting in new[] { typeof(ColorGrading), typeof(Invert), typeof(Grain), typeof(ChromaticAberration), typeof(Sharpen), typeof(Recolor) })
+        {
+            stack.PostProcessingVolume.sharedProfile.AddSettings(setting);
+        }
+        stackObject.SetActive(true);
+        Log("started UPPS");
+        Create<BackgroundGrabber>();
         Create<EffectProviderController>();
         GameObject effectHolder = new GameObject("Effects");
         foreach (Type effect in typeof(EffectControllerMonoBehaviour).Assembly.GetTypes()
@@ -57,6 +71,7 @@ public static partial class Program
         effectsObject.SetActive(false);
         effectsObject.AddComponent<PostProcessingEffects>().EffectHolder = effectHolder;
         effectsObject.SetActive(true);
+        UnityEngine.Object.FindFirstObjectByType<BackgroundShift>().ShiftBaseObject.AddComponent<RectTransform>();
         Log("started PostProcessingEffects with " + effectHolder.GetComponents<EffectControllerMonoBehaviour>().Length + " effects");
         Behaviour updateExecutor = UnityEngine.Object.FindFirstObjectByType<Executor_PostProcessingUpdateRequest>();
         updateExecutor.enabled = false;

@@ -1,5 +1,6 @@
 // Stand-in for the engine's post-processing package built-in effects (UnityEngine.Rendering.PostProcessing): their
-// settings classes with the parameters the project reads by field name; the renderers draw nothing.
+// settings classes with the parameters the project reads by field name; the renderers draw nothing. Also the added
+// effects the project's profile holds beside them (Recolor, Sharpen, Invert): their settings only, as UPPS finds them.
 using System;
 
 namespace UnityEngine.Rendering.PostProcessing
@@ -115,6 +116,26 @@ namespace UnityEngine.Rendering.PostProcessing
     {
         public FloatParameter shutterAngle = new FloatParameter { value = 270f };
         public IntParameter sampleCount = new IntParameter { value = 10 };
+    }
+
+    [Serializable]
+    public sealed partial class Recolor : PostProcessEffectSettings
+    {
+        public ColorParameter edgeColor = new ColorParameter { value = new Color(0f, 0f, 0f, 0f) };
+        public FloatParameter edgeThreshold = new FloatParameter { value = 0f };
+        public FloatParameter edgeContrast = new FloatParameter { value = 1f };
+    }
+
+    [Serializable]
+    public sealed partial class Sharpen : PostProcessEffectSettings
+    {
+        public FloatParameter strength = new FloatParameter { value = 0f };
+    }
+
+    [Serializable]
+    public sealed partial class Invert : PostProcessEffectSettings
+    {
+        public FloatParameter strength = new FloatParameter { value = 0f };
     }
 
     public sealed partial class GrainRenderer : PostProcessEffectRenderer<Grain>
