@@ -9,6 +9,7 @@ using Lean.Gui;
 using Live2D.Cubism.Core;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
+using UnityEngine.Rendering.PostProcessing;
 using UnityRawInput;
 using Xunit;
 
@@ -45,7 +46,8 @@ public class EffectsTests
 
     static string Preset(string strength, string vignette) => Newtonsoft.Json.JsonConvert.SerializeObject(new
     {
-        ConfigLists = new[] { new { ID = "post_processing", Configs = new JObject { ["post_processing-strength"] = strength } }, new { ID = "vignette", Configs = new JObject { ["vignette-strength"] = vignette } } }
+        ConfigLists = new[] { new { ID = "post_processing", Configs = new JObject { ["post_processing-strength"] = strength } }, new { ID = "vignette", Configs = new JObject { ["vignette-strength"] = vignette } },
+            new { ID = "color_grading", Configs = new JObject { ["color_grading-strength"] = vignette, ["color_grading-saturation"] = "50" } } }
     });
 
     // The test cat with keys 1 and 2 loading the effect presets "Bright" (saved on) and "Dark" (saved off), and key 3
@@ -80,13 +82,20 @@ public class EffectsTests
     public void Effects_APresetHotkeyFadesItIn_APresetSavedOffIsUndone_AndTheLastStateIsLoadedAfterARestart()
     {
         using TestHost host = BootWithEffectHotkeys();
+        VignetteEffect vignette = Object.FindFirstObjectByType<VignetteEffect>();
+        ColorGrading grading = Object.FindFirstObjectByType<UPPS>().PostProcessingVolume.profile.GetSetting<ColorGrading>();
         Press(host, RawKey.N1, 150);
         Assert.Equal(1f, PostProcessingEffects.GetCurrentStrength());
         Assert.Equal(0.6f, VignetteStrength().Target, 3);
+        Assert.True(vignette.enabled && grading.enabled.value); // both effects (27th and 10th of the update loop) applied
+        Assert.Equal(0.6f * 3, vignette.VignetteMaterial.GetVector("_Vignette_Settings").x, 3);
+        Assert.Equal(0.6f * 50, grading.saturation.value, 3);
 
         Press(host, RawKey.N2, 150);
         Assert.Equal(0f, PostProcessingEffects.GetCurrentStrength());
         Assert.Equal(0f, VignetteStrength().Target);
+        Assert.False(vignette.enabled || grading.enabled.value);
+        Assert.Equal(0f, grading.saturation.value);
 
         Press(host, RawKey.N1, 150);
         using TestHost again = host.Restart();
