@@ -1,4 +1,4 @@
-// The plugin API as the scene holds it: config, executors (the model ones with the Live2D camera), event controller
+// The plugin API as the scene holds it: config, executors (the model and item ones with the Live2D camera), event controller
 // with its handlers as children, the permission windows (UI objects with a RectTransform and CanvasGroup) with
 // their buttons, the colour controller, hull checker and outline painter the ArtMesh/tint executors and outline
 // event read, the discovery broadcast and VTubeStudioAPI with its toggle, port field and session listeners.
@@ -92,6 +92,9 @@ public static partial class Program
         VTubeStudioModelLoader loader = Object.FindFirstObjectByType<VTubeStudioModelLoader>();
         executors.ExecutorInstance_MoveModelRequest.cam = loader?.Live2DCamera;
         executors.ExecutorInstance_CurrentModelRequest.cam = loader?.Live2DCamera;
+        executors.ExecutorInstance_ItemLoadRequest.Live2DModelCamera = loader?.Live2DCamera;
+        executors.ExecutorInstance_ItemMoveRequest.Live2DModelCamera = loader?.Live2DCamera;
+        executors.ExecutorInstance_ItemPinRequest.Live2DModelCamera = loader?.Live2DCamera;
         join.executors = executors;
         Log("started APIExecutors with " + executorFields.Length + " executors");
 

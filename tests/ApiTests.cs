@@ -390,9 +390,10 @@ public class ApiTests : IDisposable
         });
 
         JObject before = Request("ItemListRequest", new { includeAvailableItemFiles = true, includeItemInstancesInScene = true });
-        JObject loaded = Request("ItemLoadRequest", new { fileName = "star.png", positionX = 0, positionY = 0, fadeTime = 0 });
+        JObject loaded = Request("ItemLoadRequest", new { fileName = "star.png", positionX = 0.5, positionY = -0.5, fadeTime = 0 });
         host.Frames(5);
         string instanceID = (string)loaded["data"]["instanceID"];
+        Vector3 itemPosition = ItemController.Instance().GetItemWithInstanceIDInCurrentScene(instanceID).transform.parent.parent.position; // the item's base
         JObject during = Request("ItemListRequest", new { includeItemInstancesInScene = true });
         JObject moved = Request("ItemMoveRequest", new { itemsToMove = new[] { new { itemInstanceID = instanceID, timeInSeconds = 0, positionX = 0.5 } } });
         JObject unloaded = Request("ItemUnloadRequest", new { instanceIDs = new[] { instanceID } });
@@ -401,6 +402,7 @@ public class ApiTests : IDisposable
         Assert.Equal(0, (int)before["data"]["itemsInSceneCount"]);
         Assert.Equal(1, (int)during["data"]["itemsInSceneCount"]);
         Assert.Equal(instanceID, (string)during["data"]["itemInstancesInScene"][0]["instanceID"]);
+        Assert.True(itemPosition.x > 0 && itemPosition.y < 0, "right and down on the model's camera: " + itemPosition);
         Assert.True((bool)moved["data"]["movedItems"][0]["success"]);
         Assert.Equal(instanceID, (string)unloaded["data"]["unloadedItems"][0]["instanceID"]);
         AssertError(Request("ItemLoadRequest", new { fileName = "missing.png" }), ErrorID.ItemFileNameNotFound);
