@@ -1,5 +1,5 @@
 // The trackers part of the start: the webcam tracker receiver (OpenSee stand-in) with the OpenSeeFace, MediaPipe
-// and hand consumers and the webcam settings, the MX tracker, the phone's network and USB trackers, mocopi, Tobii,
+// and hand consumers and the webcam settings, the MX tracker, the phone's network and USB trackers, mocopi, Tobii with its on/off toggle,
 // the mouse region, the microphone with its lipsync providers, the audio capture, and the face-found checker,
 // created in the order their scene references need. The face trackers' data goes on to the model animator, the
 // face-found checker and the API's face-found answer; the hand gestures check the loaded model's hotkeys.
@@ -129,6 +129,9 @@ public static partial class Program
         mocopiReceiver.MocopiController = mocopi;
 
         Create<TobiiController>();
+        TobiiControllerUI tobiiUI = Object.FindFirstObjectByType<TobiiControllerUI>() ?? Create<TobiiControllerUI>();
+        tobiiUI.TobiiOnOffToggle.OnOn.AddListener(() => tobiiUI.Toggled_TobiiEyeTrackerOnOff(true));
+        tobiiUI.TobiiOnOffToggle.OnOff.AddListener(() => tobiiUI.Toggled_TobiiEyeTrackerOnOff(false));
         Create<MouseConfigItem>(); // its Awake gives the live MouseInput the saved region
 
         Lipsync_uLipSync uLipSyncProvider = Create<Lipsync_uLipSync>();

@@ -142,12 +142,12 @@ public class CollabTests
             using TestHost host = TestHost.Boot();
             host.Frames(2);
             VTubeStudioNetworkServer server = UnityEngine.Object.FindFirstObjectByType<VTubeStudioNetworkServer>();
-            server.NetworkSwitchToggled(true);
+            server.StartServerToggle.TurnOn();
             FramesUntil(host, () => server.GetActualPort() == 25566, 200);
 
             Assert.Equal(25566, server.GetActualPort());
             Assert.Equal(25565, server.GetRequestedPort());
-            server.NetworkSwitchToggled(false);
+            server.StartServerToggle.TurnOff();
         }
         finally
         {

@@ -228,13 +228,12 @@ public class TrackersTests
     public void Job21_TobiiAndUsbReportNoDevice()
     {
         List<string> log = new List<string>();
-        using TestHost host = TestHost.Boot(Settings(null, (ConfigManager.C_USB_CONNECTION_ON_PC, true)));
+        using TestHost host = TestHost.Boot(Settings(null, (ConfigManager.C_USB_CONNECTION_ON_PC, true), (ConfigManager.C_TOBII_USE_EYE_TRACKING, true)));
         Application.logMessageReceived += (text, stack, type) => log.Add(type == LogType.Exception ? stack : text);
-        host.Frames(2);
-        TobiiController.StartTobii();
-        host.Frames(60); // the USB client left on last time starts 0.4 s after the start
+        host.Frames(280); // the USB client left on last time starts 0.4 s after the start, Tobii's saved state is read at 5.2 s
 
         Assert.False(TobiiEyeTrackerData.FaceFound);
+        Assert.Contains(log, line => line.Contains("no connected Tobii tracker was found"));
         IPhoneUSBClient usb = Live<IPhoneUSBClient>();
         Assert.False(usb.USBActivated());
         Assert.False(usb.IsRunningAndConnected());
