@@ -212,7 +212,13 @@ public class TwitchTests
     public void Job26_ChatCommandAndEventSubRaid_TriggerTheirModelHotkeys()
     {
         ForgetEventSubTypes();
-        using TestHost host = TestHost.Boot(TwitchCat);
+        using TestHost host = TestHost.Boot(data =>
+        {
+            TwitchCat(data);
+            // Twitch left on with a kept token: the start-up check turns the panel's toggle on at 0.38 s.
+            TrackersTests.Settings(null, (ConfigManager.C_TWITCH_INTERACTION_ON, true))(data);
+            File.WriteAllText(Path.Combine(data, "PlayerPrefs.json"), new JObject { [TwitchOAuthCredentials.CONFIG_TWITCH_VTS_OAUTH_PLAYER_PREFS_KEY] = "goodtoken123456" }.ToString());
+        });
         Application.isEditor = true;
         UnityEngine.Object.FindFirstObjectByType<TwitchEventSub>().shouldUseLocalServerInEditor = true;
         List<string> posted = new List<string>();
@@ -230,9 +236,6 @@ public class TwitchTests
             e.Response.Close();
         };
         eventSub.Start();
-        // Twitch left on with a kept token: the start-up check turns the panel's toggle on at 0.38 s.
-        ConfigManager.SetBool(ConfigManager.C_TWITCH_INTERACTION_ON, true);
-        PlayerPrefs.SetString(TwitchOAuthCredentials.CONFIG_TWITCH_VTS_OAUTH_PLAYER_PREFS_KEY, "goodtoken123456");
         try
         {
             host.Frames(1);
