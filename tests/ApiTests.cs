@@ -140,8 +140,7 @@ public class ApiTests : IDisposable
     [Fact]
     public void Server_AutostartsAndAnswersStateRequest()
     {
-        Boot();
-        ConfigManager.SetBool(ConfigManager.C_API_AUTOSTART, true);
+        Boot(TrackersTests.Settings(null, (ConfigManager.C_API_AUTOSTART, true)));
         host.Frames(340);
         Connect();
 
