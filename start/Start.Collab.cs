@@ -17,10 +17,22 @@ public static partial class Program
         Create<UpdateChecker>().checkForUpdate = true;
         SteamManager steam = Create<SteamManager>();
         Create<WorkshopAccessManager>();
-        Create<WorkshopUploadDownloadSelection>();
-        Create<WorkshopSearchWindow>();
+        WorkshopUploadDownloadSelection workshopSelection = Create<WorkshopUploadDownloadSelection>();
+        workshopSelection.Texture_downloadModel = workshopSelection.Texture_downloadItem = workshopSelection.Texture_shareModel =
+            workshopSelection.Texture_shareItem = workshopSelection.Texture_updateModel = workshopSelection.Texture_updateItem =
+            workshopSelection.Texture_deleteModel = workshopSelection.Texture_deleteItem = new Texture2D(8, 8);
+        Create<WorkshopSearchCat>();
+        // In the scene each of the search window's five dropdowns is its own button.
+        WorkshopSearchWindow search = CreateWindow<WorkshopSearchWindow>();
+        search.Selection_Uploader = Create<PlatformTests.DropdownButton>();
+        search.Selection_Filter = Create<PlatformTests.DropdownButton>();
+        search.Selection_Crediting = Create<PlatformTests.DropdownButton>();
+        search.Selection_SortMode = Create<PlatformTests.DropdownButton>();
+        search.Selection_ItemType = Create<PlatformTests.DropdownButton>();
+        CreateWindow<ImagePreviewReuse>();
         Create<WorkshopPreviewWindow>();
-        Create<NewWorkshopItemWindow>();
+        CreateWindow<WorkshopUploadDoneWindow>();
+        CreateWindow<NewWorkshopItemWindow>();
         Create<WorkshopCreditingManager>();
         Create<WorkshopRandomItemLoader>();
         Create<VerifiedCreators>();
@@ -39,7 +51,7 @@ public static partial class Program
         CollabNotification notification = Create<CollabNotification>();
         Create<NicknameInput>();
         Create<MultiplayerPasswordInput>();
-        MultiplayerSetupWindow setupWindow = Create<MultiplayerSetupWindow>();
+        MultiplayerSetupWindow setupWindow = CreateWindow<MultiplayerSetupWindow>();
         Create<MultiplayerGeneralConfigWindow>();
         Create<MultiplayerJoinInfo>();
 
@@ -56,7 +68,7 @@ public static partial class Program
         stateObject.SetActive(true);
         Log("started CollabState");
 
-        CollabControlWindow controlWindow = Create<CollabControlWindow>();
+        CollabControlWindow controlWindow = CreateWindow<CollabControlWindow>();
         // In the scene the row's "this is you" block carries the text it shows.
         controlWindow.ClientTemplate.YouBlockArea.AddComponent<TextMeshProUGUI>();
         Create<CollabControlClientArea>();

@@ -1,4 +1,6 @@
-// The start's core objects, created in the order the engine's first scene creates them.
+// The start's core objects, created in the order the engine's first scene creates them, after the data folder's
+// layout: the folders the engine's streaming-assets folder ships (empty here).
+using System.IO;
 using UnityEngine;
 
 public static partial class Program
@@ -7,6 +9,9 @@ public static partial class Program
 
     static partial void StartCore()
     {
+        Directory.CreateDirectory(IOHelper.GetModelFolderPath());
+        Directory.CreateDirectory(IOHelper.GetItemFolderPath());
+        Directory.CreateDirectory(IOHelper.GetBackgroundFolderPath());
         Create<Logger>();
         Create<ConfigManager>();
         Create<FileBasedPrefsQuitListener>();
@@ -24,8 +29,11 @@ public static partial class Program
         Log("started InitialFileCopy");
     }
 
+    // The model selection loads the remembered model in its Start, so it comes after the hotkey manager, whose Start
+    // readies what the loaded model's hotkeys go into.
     static partial void StartCoreLate()
     {
         Create<InitialVTSModelCreator>();
+        StartModelSelection();
     }
 }

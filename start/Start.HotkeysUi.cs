@@ -1,10 +1,18 @@
-// The hotkeys/UI part of the start: the dialogs and shared windows first (the managers look them up), the
-// settings window with its four tabs (ids 0-3 as its switch orders them), controller input on the controller
-// library's stand-in (its input manager starts disabled, as the selection manager enables it after 2.2 s),
-// mouse input, the model transform, the hotkey manager joined to the model loader, and the widgets.
+// The hotkeys/UI part of the start: the dialogs and shared windows first (the managers look them up), as UI objects
+// with a RectTransform and CanvasGroup and with the children their Start reads (the selection window's row template,
+// the multi-selection window's on/off badge, fill bars and drag list); the circle buttons with the settings button;
+// the settings window with its four tabs (ids 0-3 as its switch orders them; each tab's scroll view holds its slider
+// and its radio groups hold one toggle per setting, all there before the tab's Awake); controller input on the
+// controller library's stand-in (its input manager starts disabled, as the selection manager enables it after 2.2 s),
+// mouse input, the expression editor, the model transform, the model volume window, the hotkey manager joined to the
+// model loader, and the widgets (a template under the widget container and the widget prefab the windows copy).
 #if HOTKEYS_READY // until the hotkeys/UI part compiles in the build
+using System;
+using Lean.Gui;
 using Rewired;
 using Rewired.Data;
+using UnityEngine.Events;
+using UnityEngine.UI;
 #endif
 using UnityEngine;
 
@@ -15,28 +23,51 @@ public static partial class Program
 #if HOTKEYS_READY // until the hotkeys/UI part compiles in the build
         HotkeysUiOnce<InfoPushdown>();
         HotkeysUiOnce<LoadingWindow>();
-        HotkeysUiOnce<ProgressWindow>();
-        ItemSelectionWindow selectionWindow = HotkeysUiOnce<ItemSelectionWindow>();
+        CircleButtonController circleButtons = HotkeysUiOnce<CircleButtonController>();
+        LeanButton settingsButton = HotkeysUiChild<LeanButton>(circleButtons.transform, "Settings Button");
+        circleButtons.AllCircleButtons.Add(settingsButton.gameObject);
+        CreateWindow<ProgressWindow>();
+        CreateWindow<ModelSendWindow>();
+        ItemSelectionWindow selectionWindow = CreateWindow<ItemSelectionWindow>();
         selectionWindow.selectionButton.gameObject.AddComponent<TMPro.TextMeshProUGUI>();
         selectionWindow.cancelButton.gameObject.AddComponent<TMPro.TextMeshProUGUI>();
+        selectionWindow.selectionButton.OnClick.AddListener(selectionWindow.window.TurnOff);
+        selectionWindow.selectionButton.OnClick.AddListener(selectionWindow.SelectPressed);
+        selectionWindow.cancelButton.OnClick.AddListener(selectionWindow.window.TurnOff);
+        selectionWindow.cancelButton.OnClick.AddListener(selectionWindow.CancelPressed);
+        HotkeysUiSelectionRow(selectionWindow.ItemListItemTemplate.transform);
         Transform listViewport = new GameObject("Viewport").transform;
         listViewport.SetParent(new GameObject("Scroll View").transform);
         selectionWindow.ItemListItemContainer.transform.SetParent(listViewport);
-        new GameObject("All").AddComponent<Lean.Gui.LeanToggle>().transform.SetParent(selectionWindow.ItemTypeRadioButtonGroup.transform);
+        new GameObject("All").AddComponent<LeanToggle>().transform.SetParent(selectionWindow.ItemTypeRadioButtonGroup.transform);
         YesNo yesNo = HotkeysUiOnce<YesNo>();
         selectionWindow.itemSelected.AddListener(yesNo.OnItemSelectionEventOver);
         HotkeysUiOnce<ImageYesNo>();
-        HotkeysUiOnce<TextInputRequest>();
-        HotkeysUiOnce<QuickInput>();
-        CreateWindow<MultiSelectionWindow>();
-        HotkeysUiOnce<GenericColorSelectionWindow>();
+        CreateWindow<TextInputRequest>();
+        CreateWindow<QuickInput>();
+        HotkeysUiOnce<TopOnOffIndicator>();
+        HotkeysUiOnce<GenericFillBar>();
+        DragList dragList = HotkeysUiOnce<DragList>();
+        dragList.EntryTemplate.transform.SetParent(dragList.ListContentHolderTransform);
+        dragList.ListContentHolderTransform.SetParent(dragList.ListRect.transform);
+        MultiSelectionWindow multiSelection = CreateWindow<MultiSelectionWindow>();
+        multiSelection.FillBarB = HotkeysUiOnce<GenericFillBar>();
+        CreateWindow<GenericColorSelectionWindow>();
+        HotkeysUiOnce<UIBlurState>();
 
         HotkeysUiTab<ConfigTab_General>(0);
-        HotkeysUiTab<ConfigTab_Camera>(1);
+        ConfigTab_Camera cameraTab = HotkeysUiTab<ConfigTab_Camera>(1);
+        HotkeysUiRadio(cameraTab.FaceMaskShowSettingsGroup, typeof(ConfigTab_Camera.FaceMaskShowSetting), cameraTab.FaceMaskSettingChanged);
+        HotkeysUiRadio(cameraTab.CameraImageShowSettingsGroup, typeof(ConfigTab_Camera.CameraImageShowSetting), cameraTab.CameraImageShowSettingChanged);
+        HotkeysUiRadio(cameraTab.ModelTrackingLostBehaviourSettingsGroup, typeof(TrackingLostBehaviour), cameraTab.ModelTrackingLostBehaviour);
         HotkeysUiTab<ConfigTab_VTSModel>(2);
         HotkeysUiTab<ConfigTab_Hotkeys>(3);
         HotkeysUiOnce<DoubleTapOverlayController>();
-        HotkeysUiOnce<ConfigWindowController>();
+        ConfigWindowController settings = HotkeysUiOnce<ConfigWindowController>();
+        settings.ConfigWindowSwitch.OnChangedState.AddListener(settings.TabSelected);
+        settingsButton.OnClick.AddListener(circleButtons.AnyCircleButtonClicked);
+        settingsButton.OnClick.AddListener(settings.Show);
+        CreateWindow<ControlsExplanation>().gameObject.AddComponent<LeanWindow>();
 
         InputManager inputManager = new GameObject("Rewired Input Manager").AddComponent<InputManager>();
         inputManager.enabled = false;
@@ -45,16 +76,29 @@ public static partial class Program
         HotkeysUiOnce<ControllerParamCalculator>();
         HotkeysUiOnce<ControllerInputManager>();
         HotkeysUiOnce<MouseInput>();
+        ExpressionEditorWindow expressionEditor = CreateWindow<ExpressionEditorWindow>();
+        expressionEditor.NewExpressionTexture = expressionEditor.ExpressionOnOffTexture = expressionEditor.NewHotkeysForUnusedExpressionsTexture = new Texture2D(8, 8);
         HotkeysUiOnce<TransformController>();
+        CreateWindow<ModelVolumeConfig>();
+        VisemeDebug visemes = HotkeysUiOnce<VisemeDebug>();
+        visemes.visemeDebugImages = new RawImage[6];
+        for (int i = 0; i < visemes.visemeDebugImages.Length; i++)
+        {
+            visemes.visemeDebugImages[i] = HotkeysUiChild<RawImage>(visemes.transform, "Viseme " + i);
+        }
 
         HotkeyManager hotkeys = HotkeysUiOnce<HotkeyManager>();
-        VTubeStudioModelLoader loader = Object.FindFirstObjectByType<VTubeStudioModelLoader>();
+        VTubeStudioModelLoader loader = UnityEngine.Object.FindFirstObjectByType<VTubeStudioModelLoader>();
         if (loader != null)
         {
             loader.modelLoaded.AddListener(hotkeys.ModelLoaded);
         }
         HotkeysUiOnce<SoundHotkeyConfig>();
-        HotkeysUiOnce<WidgetController>();
+        GameObject widgets = new GameObject(nameof(WidgetController));
+        widgets.SetActive(false);
+        HotkeysUiChild<VTSWidget>(widgets.AddComponent<WidgetController>().WidgetContainer, "Widget Template");
+        widgets.SetActive(true);
+        Log("started WidgetController");
         Log("hotkeys: " + hotkeys.hotkeys.Count + " loaded; keys come through the raw key input stand-in");
 #endif
     }
@@ -65,13 +109,53 @@ public static partial class Program
         return Create<T>();
     }
 
-    static void HotkeysUiTab<T>(int windowId) where T : ConfigWindowTab
+    static T HotkeysUiChild<T>(Transform parent, string name) where T : Component
+    {
+        GameObject child = new GameObject(name);
+        child.AddComponent<RectTransform>();
+        child.transform.SetParent(parent);
+        return child.AddComponent<T>();
+    }
+
+    // The selection window's row: a button on its background, the title, subtitle, availability badge, tag and
+    // active-tag texts on their backgrounds, the icon holder with its icon, the icon background and the right icon,
+    // in the child order the window reads them by.
+    static void HotkeysUiSelectionRow(Transform row)
+    {
+        HotkeysUiChild<Image>(row, "Background").gameObject.AddComponent<Button>();
+        HotkeysUiChild<TMPro.TextMeshProUGUI>(row, "Title");
+        HotkeysUiChild<TMPro.TextMeshProUGUI>(row, "Subtitle");
+        foreach (string badge in new[] { "Availability", "Tag", "Active Tag" })
+        {
+            HotkeysUiChild<TMPro.TextMeshProUGUI>(HotkeysUiChild<Image>(row, badge).transform, badge + " Text");
+        }
+        HotkeysUiChild<RawImage>(HotkeysUiChild<RawImage>(row, "Icon Holder").transform, "Icon");
+        HotkeysUiChild<RawImage>(row, "Icon Background");
+        HotkeysUiChild<RawImage>(row, "Icon Right");
+    }
+
+    static T HotkeysUiTab<T>(int windowId) where T : ConfigWindowTab
     {
         GameObject tab = new GameObject(typeof(T).Name);
+        tab.SetActive(false);
+        tab.AddComponent<RectTransform>();
         tab.AddComponent<CanvasGroup>();
-        tab.AddComponent<UnityEngine.UI.GraphicRaycaster>();
-        tab.AddComponent<T>().WindowID = windowId;
+        tab.AddComponent<GraphicRaycaster>();
+        T component = tab.AddComponent<T>();
+        component.WindowID = windowId;
+        HotkeysUiChild<Slider>(component.scrollPosition, "Scrollbar");
+        tab.SetActive(true);
         Log("started " + typeof(T).Name);
+        return component;
+    }
+
+    // One toggle per setting, in the setting's order; turning one on sets the setting to its index.
+    static void HotkeysUiRadio(GameObject group, Type settings, UnityAction<int> settingChanged)
+    {
+        foreach (int id in Enum.GetValues(settings))
+        {
+            HotkeysUiChild<LeanToggle>(group.transform, Enum.GetName(settings, id)).OnOn.AddListener(() => settingChanged(id));
+        }
     }
 #endif
 }

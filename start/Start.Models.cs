@@ -1,6 +1,7 @@
 #if MODELS_READY // until the models part compiles in the build
 // The models part of the start: the model loader with its camera and animator, the parameter sources the animator
-// reads, and the model selection, which loads the last model at its Start when "remember last model" is set.
+// reads, and the model selection (created last), which loads the last model at its Start when "remember last model"
+// is set.
 using UnityEngine;
 
 public static partial class Program
@@ -20,11 +21,6 @@ public static partial class Program
         loader.modelLoaded.AddListener(backups.ModelLoaded);
         loader.modelSaved.AddListener(backups.ModelConfigModified);
 
-        VTubeStudioModelSelection selection = Create<VTubeStudioModelSelection>();
-        selection.vtsModelLoader = loader;
-        selection.modelSelectedEvent.AddListener(loader.LoadModel);
-        loader.modelLoaded.AddListener(selection.ModelLoaded);
-
         PhysicsCustomization physicsCustomization = Create<PhysicsCustomization>();
         physicsCustomization.ModelLoader = loader;
         loader.modelLoaded.AddListener(physicsCustomization.ModelLoaded);
@@ -40,10 +36,21 @@ public static partial class Program
         loader.modelLoaded.AddListener(sender.ModelLoaded);
         ModelReceiver receiver = Create<ModelReceiver>();
         receiver.ModelLoader = loader;
-        receiver.ModelSelectionBar = selection;
         loader.modelLoaded.AddListener(receiver.ModelLoaded);
 
         Log("models folder: " + IOHelper.GetModelFolderPath());
+    }
+
+    // Created last of the scene's objects (from StartCoreLate): its Start loads the remembered model, so the objects
+    // whose Start readies what a loaded model goes into have started before it. The receiver's reference to it is
+    // linked when it comes.
+    static void StartModelSelection()
+    {
+        VTubeStudioModelLoader loader = Object.FindFirstObjectByType<VTubeStudioModelLoader>();
+        VTubeStudioModelSelection selection = Create<VTubeStudioModelSelection>();
+        selection.vtsModelLoader = loader;
+        selection.modelSelectedEvent.AddListener(loader.LoadModel);
+        loader.modelLoaded.AddListener(selection.ModelLoaded);
     }
 }
 #endif

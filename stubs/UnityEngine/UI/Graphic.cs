@@ -1,4 +1,5 @@
-// Stand-in for the engine's Graphic (UnityEngine.UI): keeps colour, material and raycast flag; nothing is drawn.
+// Stand-in for the engine's Graphic (UnityEngine.UI): keeps colour, material (the default UI material when none is
+// set) and raycast flag; nothing is drawn.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -28,9 +29,26 @@ namespace UnityEngine.UI
         [SerializeField]
         private Material m_Material;
 
+        static Material s_DefaultUI;
+
+        // As in the engine: a graphic with no material of its own uses the default UI material.
+        public static Material defaultGraphicMaterial
+        {
+            get
+            {
+                if (s_DefaultUI == null)
+                {
+                    s_DefaultUI = new Material(Shader.Find("UI/Default"));
+                }
+                return s_DefaultUI;
+            }
+        }
+
+        public virtual Material defaultMaterial => defaultGraphicMaterial;
+
         public virtual Material material
         {
-            get { return m_Material; }
+            get { return m_Material != null ? m_Material : defaultMaterial; }
             set { m_Material = value; }
         }
 
