@@ -103,6 +103,8 @@ public static partial class Program
         APIPermissionWindow permissionWindow = CreateWindow<APIPermissionWindow>();
         PluginPermissionWindow pluginWindow = CreateWindow<PluginPermissionWindow>();
         pluginWindow.pluginPermissionChanged.AddListener(executors.ExecutorInstance_AuthenticationTokenRequest.OnAuthenticationEvent);
+        pluginWindow.allowButton.OnClick.AddListener(pluginWindow.AllowPressed);
+        pluginWindow.denyButton.OnClick.AddListener(pluginWindow.DenyPressed);
 
         VTubeStudioAPI api = Create<VTubeStudioAPI>();
         permissionWindow.APIController = api;

@@ -68,6 +68,8 @@ public static partial class Program
         stateObject.SetActive(true);
         Log("started CollabState");
 
+        // The participant row template, made now that the session state exists: its Awake takes the state it holds.
+        Create<CollabControlClient>();
         CollabControlWindow controlWindow = CreateWindow<CollabControlWindow>();
         // In the scene the row's "this is you" block carries the text it shows.
         controlWindow.ClientTemplate.YouBlockArea.AddComponent<TextMeshProUGUI>();

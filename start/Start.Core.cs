@@ -1,5 +1,5 @@
 // The start's core objects, created in the order the engine's first scene creates them, after the data folder's
-// layout: the folders the engine's streaming-assets folder ships (empty here).
+// layout (the folders the engine's streaming-assets folder ships, empty here) and the UI pieces they hold.
 using System.IO;
 using UnityEngine;
 
@@ -12,6 +12,7 @@ public static partial class Program
         Directory.CreateDirectory(IOHelper.GetModelFolderPath());
         Directory.CreateDirectory(IOHelper.GetItemFolderPath());
         Directory.CreateDirectory(IOHelper.GetBackgroundFolderPath());
+        StartUiHeld();
         Create<Logger>();
         Create<ConfigManager>();
         Create<FileBasedPrefsQuitListener>();

@@ -1,11 +1,12 @@
 // The hotkeys/UI part of the start: the dialogs and shared windows first (the managers look them up), as UI objects
-// with a RectTransform and CanvasGroup and with the children their Start reads (the selection window's row template,
-// the multi-selection window's on/off badge, fill bars and drag list); the circle buttons with the settings button;
-// the settings window with its four tabs (ids 0-3 as its switch orders them; each tab's scroll view holds its slider
-// and its radio groups hold one toggle per setting, all there before the tab's Awake); controller input on the
-// controller library's stand-in (its input manager starts disabled, as the selection manager enables it after 2.2 s),
-// mouse input, the expression editor, the model transform, the model volume window, the hotkey manager joined to the
-// model loader, and the widgets (a template under the widget container and the widget prefab the windows copy).
+// with a RectTransform and CanvasGroup, the children their Start reads (the selection window's row template, the
+// multi-selection window's drag list and second fill bar) and their OK/cancel buttons joined to their handlers; the
+// circle buttons with the settings button; the settings window with its tabs (ids 0-3 as its switch orders them; each
+// tab's scroll view holds its slider and the camera tab's radio groups one toggle per setting, all before the tab's
+// Awake); controller input on the controller library's stand-in (its input manager starts disabled, as the selection
+// manager enables it after 2.2 s), mouse input, the expression editor, the model transform, the model volume window,
+// the hotkey manager joined to the model loader, and the widget controller with a template under its container. The
+// pieces that earlier parts' objects hold (general tab, widget prefab, on/off badge, a fill bar) come first of all.
 #if HOTKEYS_READY // until the hotkeys/UI part compiles in the build
 using System;
 using Lean.Gui;
@@ -43,19 +44,21 @@ public static partial class Program
         YesNo yesNo = HotkeysUiOnce<YesNo>();
         selectionWindow.itemSelected.AddListener(yesNo.OnItemSelectionEventOver);
         HotkeysUiOnce<ImageYesNo>();
-        CreateWindow<TextInputRequest>();
-        CreateWindow<QuickInput>();
-        HotkeysUiOnce<TopOnOffIndicator>();
-        HotkeysUiOnce<GenericFillBar>();
+        TextInputRequest textInput = CreateWindow<TextInputRequest>();
+        HotkeysUiButton(textInput.transform, "OK Button", () => textInput.ButtonClicked(true));
+        textInput.CancelButton.AddComponent<LeanButton>().OnClick.AddListener(() => textInput.ButtonClicked(false));
+        QuickInput quickInput = CreateWindow<QuickInput>();
+        HotkeysUiButton(quickInput.transform, "OK Button", quickInput.ClickedButtonOK);
+        HotkeysUiButton(quickInput.transform, "Cancel Button", quickInput.ClickedButtonCancel);
         DragList dragList = HotkeysUiOnce<DragList>();
         dragList.EntryTemplate.transform.SetParent(dragList.ListContentHolderTransform);
         dragList.ListContentHolderTransform.SetParent(dragList.ListRect.transform);
-        MultiSelectionWindow multiSelection = CreateWindow<MultiSelectionWindow>();
-        multiSelection.FillBarB = HotkeysUiOnce<GenericFillBar>();
-        CreateWindow<GenericColorSelectionWindow>();
+        CreateWindow<MultiSelectionWindow>().FillBarB = HotkeysUiOnce<GenericFillBar>();
+        GenericColorSelectionWindow colorWindow = CreateWindow<GenericColorSelectionWindow>();
+        HotkeysUiButton(colorWindow.transform, "OK Button", colorWindow.ClickedButtonOK);
+        colorWindow.CancelButton.AddComponent<LeanButton>().OnClick.AddListener(colorWindow.ClickedButtonCancel);
         HotkeysUiOnce<UIBlurState>();
 
-        HotkeysUiTab<ConfigTab_General>(0);
         ConfigTab_Camera cameraTab = HotkeysUiTab<ConfigTab_Camera>(1);
         HotkeysUiRadio(cameraTab.FaceMaskShowSettingsGroup, typeof(ConfigTab_Camera.FaceMaskShowSetting), cameraTab.FaceMaskSettingChanged);
         HotkeysUiRadio(cameraTab.CameraImageShowSettingsGroup, typeof(ConfigTab_Camera.CameraImageShowSetting), cameraTab.CameraImageShowSettingChanged);
@@ -103,6 +106,22 @@ public static partial class Program
 #endif
     }
 
+    // The UI pieces that objects created before this part hold (the logger holds the general tab; the models part's
+    // objects reach the widget prefab and the multi-selection window's on/off badge and fill bar), created before
+    // them (from StartCore), so the scene fill links these instead of making blank copies whose Awake fails (no
+    // parent, no text). The widget prefab is an asset: active itself under an inactive holder, so only its copies run.
+    static void StartUiHeld()
+    {
+#if HOTKEYS_READY
+        GameObject prefabs = new GameObject("Prefabs");
+        prefabs.SetActive(false);
+        HotkeysUiChild<VTSWidget>(prefabs.transform, "Widget Prefab");
+        HotkeysUiOnce<TopOnOffIndicator>();
+        HotkeysUiOnce<GenericFillBar>();
+        HotkeysUiTab<ConfigTab_General>(0);
+#endif
+    }
+
 #if HOTKEYS_READY
     static T HotkeysUiOnce<T>() where T : Component
     {
@@ -115,6 +134,11 @@ public static partial class Program
         child.AddComponent<RectTransform>();
         child.transform.SetParent(parent);
         return child.AddComponent<T>();
+    }
+
+    static void HotkeysUiButton(Transform window, string name, UnityAction clicked)
+    {
+        HotkeysUiChild<LeanButton>(window, name).OnClick.AddListener(clicked);
     }
 
     // The selection window's row: a button on its background, the title, subtitle, availability badge, tag and

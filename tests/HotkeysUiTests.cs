@@ -2,8 +2,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json.Linq;
+using Lean.Gui;
 using Rewired;
 using UnityEngine;
 using UnityRawInput;
@@ -145,23 +147,35 @@ public class HotkeysUiTests
     }
 
     [Fact]
-    public void Job36_SettingsWindowAndYesNoDialog_OpenThroughTheirHandlersAndReturnAChoice()
+    public void Job36_SettingsWindowTabsAndYesNoDialog_WorkThroughTheirButtons()
     {
         using TestHost host = TestHost.Boot();
         host.Frames(2);
         ConfigWindowController settings = UnityEngine.Object.FindFirstObjectByType<ConfigWindowController>();
-        settings.Show();
+        ConfigWindowTab[] tabs = UnityEngine.Object.FindObjectsByType<ConfigWindowTab>(FindObjectsSortMode.None);
+        UnityEngine.Object.FindFirstObjectByType<CircleButtonController>().AllCircleButtons[0].GetComponent<LeanButton>().OnPointerClick(null);
         Assert.True(ConfigWindowController.IsConfigWindowVisible());
-        settings.Hide();
+        for (int id = 3; id >= 0; id--)
+        {
+            settings.ConfigWindowSwitch.State = id;
+            Assert.Equal(new[] { id }, tabs.Where(tab => tab.IsSelected()).Select(tab => tab.WindowID));
+        }
+        Input.SetKey(KeyCode.Escape, true);
+        host.Frames(1);
+        Input.SetKey(KeyCode.Escape, false);
         Assert.False(ConfigWindowController.IsConfigWindowVisible());
+        Assert.DoesNotContain(tabs, tab => tab.IsSelected());
 
         var answers = new List<YesNoResult>();
+        ItemSelectionWindow window = ItemSelectionWindow.Instance();
         Assert.True(YesNo.Instance().Ask(answers.Add, "Delete it?"));
         Assert.False(YesNo.Instance().Ask(answers.Add, "Again?"));
-        ItemSelectionWindow.Instance().CancelPressed();
-        host.Frames(1);
+        window.selectionButton.OnPointerClick(null);
+        Assert.True(YesNo.Instance().Ask(answers.Add, "And this?"));
+        window.cancelButton.OnPointerClick(null);
 
-        Assert.Equal(new[] { YesNoResult.No }, answers);
+        Assert.Equal(new[] { YesNoResult.Yes, YesNoResult.No }, answers);
+        Assert.False(window.IsOpen());
     }
 }
 #endif

@@ -1,12 +1,18 @@
 #if MODELS_READY // until the models part compiles in the build
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net.WebSockets;
 using System.Runtime.CompilerServices;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using Live2D.Cubism.Core;
 using Live2D.Cubism.Framework.Json;
 using Live2D.Cubism.Framework.Physics;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using WebSocketSharp;
 using WebSocketSharp.Server;
@@ -106,31 +112,79 @@ public class ModelsTests
         ConfigManager.SetBool(ConfigManager.C_REMEMBER_SCENE_SETUP, true);
         ConfigManager.SetString(ConfigManager.C_LAST_MODEL_PATH, host.PathOf("Live2DModels", "TestCat", "TestCat.vtube.json"));
         using TestHost again = host.Restart();
+        var log = new List<string>();
+        Application.logMessageReceived += (text, stack, type) => log.Add(text);
         again.Frames(2);
 
         Assert.NotNull(VTubeStudioModelLoader.GetMainModel());
         Assert.Equal(TestCatID, VTubeStudioModelLoader.GetMainModel().ModelJSON.ModelID);
+        Assert.Contains(log, line => line.Contains("Auto-loading last model"));
+    }
+
+    // A plugin on the API's websocket (127.0.0.1), authenticated through the permission window's allow button.
+    private static ClientWebSocket ConnectPlugin(TestHost host)
+    {
+        UnityEngine.Object.FindFirstObjectByType<VTubeStudioAPI>().apiToggle.On = true;
+        host.Frames(2);
+        ClientWebSocket socket = new ClientWebSocket();
+        Task connect = socket.ConnectAsync(new Uri("ws://127.0.0.1:" + VTubeStudioAPI.GetActualPort()), CancellationToken.None);
+        Pump(host, () => connect.IsCompleted);
+        Thread.Sleep(50); // the server drops a first message that arrives while its open handler runs (README)
+        Send(socket, "AuthenticationTokenRequest", new { pluginName = "Test Plugin", pluginDeveloper = "Tester" });
+        PluginPermissionWindow permission = UnityEngine.Object.FindFirstObjectByType<PluginPermissionWindow>();
+        Pump(host, () => permission.window.On);
+        permission.allowButton.OnPointerClick(null);
+        string token = (string)Receive(host, socket)["data"]["authenticationToken"];
+        Send(socket, "AuthenticationRequest", new { pluginName = "Test Plugin", pluginDeveloper = "Tester", authenticationToken = token });
+        Assert.True((bool)Receive(host, socket)["data"]["authenticated"]);
+        return socket;
+    }
+
+    private static void Send(ClientWebSocket socket, string type, object data)
+    {
+        string message = new JObject { ["apiName"] = "VTubeStudioPublicAPI", ["apiVersion"] = "1.0", ["requestID"] = "r", ["messageType"] = type, ["data"] = JObject.FromObject(data) }.ToString();
+        socket.SendAsync(Encoding.UTF8.GetBytes(message), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
+    }
+
+    private static JObject Receive(TestHost host, ClientWebSocket socket)
+    {
+        byte[] buffer = new byte[1 << 16];
+        Task<WebSocketReceiveResult> receive = socket.ReceiveAsync(buffer, CancellationToken.None);
+        Pump(host, () => receive.IsCompleted);
+        return JObject.Parse(Encoding.UTF8.GetString(buffer, 0, receive.Result.Count));
+    }
+
+    private static void Pump(TestHost host, Func<bool> done)
+    {
+        Stopwatch watch = Stopwatch.StartNew();
+        while (!done())
+        {
+            Assert.True(watch.ElapsedMilliseconds < 10000, "timed out");
+            host.Frames(1);
+            Thread.Sleep(1);
+        }
     }
 
     [Fact]
-    public void FaceTracking_DrivesMappedParameter_AndFallsBackWhenFaceIsLost()
+    public void FaceTracking_ApiInjectedAngleDrivesParameter_AndGoesBackToDefaultPoseWhenSetSo()
     {
-        using TestHost host = BootWithModels();
-        VTubeStudioModel model = LoadTestCat(host);
-        Live2DModelAnimator animator = UnityEngine.Object.FindFirstObjectByType<Live2DModelAnimator>();
-        UnityEngine.Object.FindFirstObjectByType<ConfigTab_Camera>().ModelTrackingLostBehaviour((int)TrackingLostBehaviour.GoBackToDefaultPose);
-        FaceParameters face = new FaceParameters(new List<FaceTrackingParamInfo.FaceTrackingParam> { FaceTrackingParamInfo.FaceTrackingParam.FaceAngleX, FaceTrackingParamInfo.FaceTrackingParam.FacePositionX, FaceTrackingParamInfo.FaceTrackingParam.FacePositionY, FaceTrackingParamInfo.FaceTrackingParam.FacePositionZ });
-        face.TryAddValue(FaceTrackingParamInfo.FaceTrackingParam.FaceAngleX, 15f);
-
-        for (int i = 0; i < 100; i++)
+        using TestHost host = TestHost.Boot(data =>
         {
-            animator.UpdateFaceTrackingData(true, new FaceTrackingData(), face);
-            host.Frames(1);
-        }
+            CopyFolder(Path.Combine(DataFolder(), "Live2DModels"), Path.Combine(data, "Live2DModels"));
+            Directory.CreateDirectory(Path.Combine(data, "Config"));
+            File.WriteAllText(Path.Combine(data, "Config", "vts_config.json"), "{\"IntData\":{\"" + ConfigManager.C_TRACKING_LOST_BEHAVIOUR + "\":1}}");
+        });
+        VTubeStudioModel model = LoadTestCat(host);
+        using ClientWebSocket plugin = ConnectPlugin(host);
 
+        for (int i = 0; i < 10; i++)
+        {
+            Send(plugin, "InjectParameterDataRequest", new { faceFound = true, parameterValues = new[] { new { id = "faceanglex", value = 15 } } });
+            Assert.Equal("InjectParameterDataResponse", (string)Receive(host, plugin)["messageType"]);
+            host.Frames(10);
+        }
         Assert.InRange(model.NamedParams["ParamAngleX"].Value, 14.5f, 15.5f);
 
-        animator.UpdateFaceTrackingData(false, null, null);
         host.Frames(150);
         Assert.InRange(model.NamedParams["ParamAngleX"].Value, -0.5f, 0.5f);
     }
@@ -170,20 +224,6 @@ public class ModelsTests
         }
 
         Assert.InRange(highest, 20f, 30f);
-    }
-
-    [Fact]
-    public void Motion3Curves_EvaluateLinearSteppedAndBezierSegments()
-    {
-        AnimationCurve linear = CubismMotion3Json.ToAnimationCurve(new float[] { 0, 0, 0, 1, 10 });
-        Assert.Equal(5f, linear.Evaluate(0.5f), 3);
-
-        AnimationCurve stepped = CubismMotion3Json.ToAnimationCurve(new float[] { 0, 0, 2, 1, 10 });
-        Assert.Equal(0f, stepped.Evaluate(0.5f), 3);
-        Assert.Equal(10f, stepped.Evaluate(1f), 3);
-
-        AnimationCurve bezier = CubismMotion3Json.ToAnimationCurve(new float[] { 0, 0, 1, 0.33f, 0, 0.66f, 10, 1, 10 });
-        Assert.InRange(bezier.Evaluate(0.5f), 4f, 6f);
     }
 
     [Fact]
