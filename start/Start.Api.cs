@@ -120,8 +120,6 @@ public static partial class Program
         pluginWindow.allowButton.OnClick.AddListener(pluginWindow.AllowPressed);
         pluginWindow.denyButton.OnClick.AddListener(pluginWindow.DenyPressed);
         pluginWindow.pluginPermissionChanged.AddListener(executors.ExecutorInstance_AuthenticationTokenRequest.OnAuthenticationEvent);
-        pluginWindow.allowButton.OnClick.AddListener(pluginWindow.AllowPressed);
-        pluginWindow.denyButton.OnClick.AddListener(pluginWindow.DenyPressed);
 
         VTubeStudioAPI api = Create<VTubeStudioAPI>();
         permissionWindow.APIController = api;

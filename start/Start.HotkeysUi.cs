@@ -31,7 +31,6 @@ public static partial class Program
         CreateWindow<ModelSendWindow>();
         ItemSelectionWindow selectionWindow = CreateWindow<ItemSelectionWindow>();
         selectionWindow.selectionButton.gameObject.AddComponent<TMPro.TextMeshProUGUI>();
-        selectionWindow.selectionButton.OnClick.AddListener(selectionWindow.SelectPressed);
         selectionWindow.cancelButton.gameObject.AddComponent<TMPro.TextMeshProUGUI>();
         selectionWindow.selectionButton.OnClick.AddListener(selectionWindow.window.TurnOff);
         selectionWindow.selectionButton.OnClick.AddListener(selectionWindow.SelectPressed);

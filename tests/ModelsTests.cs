@@ -179,7 +179,7 @@ public class ModelsTests
 
         for (int i = 0; i < 10; i++)
         {
-            Send(plugin, "InjectParameterDataRequest", new { faceFound = true, parameterValues = new[] { new { id = "faceanglex", value = 15 } } });
+            Send(plugin, "InjectParameterDataRequest", new { faceFound = true, parameterValues = new[] { new { id = "FaceAngleX", value = 15 } } });
             Assert.Equal("InjectParameterDataResponse", (string)Receive(host, plugin)["messageType"]);
             host.Frames(10);
         }
@@ -376,7 +376,7 @@ public class ModelsTests
         Assert.False(Directory.Exists(phoneApp.PathOf("Live2DModels", "TestCat")));
         ItemSelectionWindow.Instance().selectionButton.OnClick.Invoke();
 
-        Assert.Equal(9, sent.Count);
+        Assert.Equal(10, sent.Count); // the model's files and the pinned-items file its load writes
         Assert.Equal(sent, Files(phoneApp.PathOf("Live2DModels", "TestCat")));
     }
 }
