@@ -13,9 +13,9 @@ public class Executor_InjectParameterDataRequest : IAPIRequestExecutor<InjectPar
 
     /// <summary>
     /// Shared across all sessions; entries live until their timeout runs out in Update and are then
-    /// removed.
+    /// removed. Names match without regard to case (the readers look them up in lowercase).
     /// </summary>
-    public static Dictionary<string, ActiveAPITrackingDataParam> allTrackingParameters = new Dictionary<string, ActiveAPITrackingDataParam>();
+    public static Dictionary<string, ActiveAPITrackingDataParam> allTrackingParameters = new Dictionary<string, ActiveAPITrackingDataParam>(StringComparer.OrdinalIgnoreCase);
     private static List<string> allDefaultParamNames = null;
     private const int MAX_PARAM_VALUE = 1000000;
     private const float PARAM_TIMEOUT_SECONDS = 1.0f;
@@ -139,8 +139,8 @@ public class Executor_InjectParameterDataRequest : IAPIRequestExecutor<InjectPar
             // Built on every pass but only stored when no entry exists yet for this name.
             ActiveAPITrackingDataParam currentState = new ActiveAPITrackingDataParam(paramRequest.ParameterName, paramRequest.IsCustom);
 
-            // Keyed by the name as received, while the override check looks up the lowercased
-            // name; both agree only when the plugin sends lowercase.
+            // Keyed by the name as received; the override check and the readers look up the
+            // lowercased name, which the dictionary matches.
             if (allTrackingParameters.TryGetValue(paramRequest.ParameterName, out ActiveAPITrackingDataParam existingParam))
             {
                 existingParam.AddData(paramRequest, paramRequest.ParamMode);
