@@ -55,6 +55,7 @@ public static partial class Program
         stackObject.SetActive(true);
         Log("started UPPS");
         Create<BackgroundGrabber>();
+        Create<BackgroundShift>().ShiftBaseObject.AddComponent<RectTransform>();
         Create<EffectProviderController>();
         GameObject effectHolder = new GameObject("Effects");
         foreach (Type effect in typeof(EffectControllerMonoBehaviour).Assembly.GetTypes()
@@ -71,7 +72,6 @@ public static partial class Program
         effectsObject.SetActive(false);
         effectsObject.AddComponent<PostProcessingEffects>().EffectHolder = effectHolder;
         effectsObject.SetActive(true);
-        UnityEngine.Object.FindFirstObjectByType<BackgroundShift>().ShiftBaseObject.AddComponent<RectTransform>();
         Log("started PostProcessingEffects with " + effectHolder.GetComponents<EffectControllerMonoBehaviour>().Length + " effects");
         Behaviour updateExecutor = UnityEngine.Object.FindFirstObjectByType<Executor_PostProcessingUpdateRequest>();
         updateExecutor.enabled = false;
@@ -85,6 +85,11 @@ public static partial class Program
         backgroundImage.AddComponent<UnityEngine.UI.RawImage>();
         backgroundImage.transform.SetParent(backgroundPrefab.transform);
         System.IO.Directory.CreateDirectory(IOHelper.GetBackgroundFolderPath());
+        // The scene's own background beside the files: the colour picker (the one left shown when no file is chosen).
+        GameObject colorPicker = new GameObject("ColorPicker");
+        colorPicker.AddComponent<RectTransform>();
+        colorPicker.AddComponent<CanvasGroup>();
+        colorPicker.AddComponent<AnimatedBackground>().BackgroundName = "ColorPicker";
         Create<BackgroundLoader>().BackgroundPrefab = backgroundPrefab;
         Create<ScreenColorOverlay>();
 

@@ -499,7 +499,7 @@ public class CollabTests
     public void Purchases_StoreAnswersUnpaidAndAForgedLocalFlagDoesNotUnlock()
     {
         using TestHost host = TestHost.Boot();
-        host.Frames(2);
+        // Before the first frame: on desktop the subscription UI removes the store manager once the scene has loaded.
         IAPManager iap = UnityEngine.Object.FindFirstObjectByType<IAPManager>();
         iap.Initialize();
         Assert.False(iap.IsSubscribed());

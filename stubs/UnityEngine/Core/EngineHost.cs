@@ -142,6 +142,7 @@ namespace UnityEngine
             Time.time += Time.deltaTime;
             Time.smoothDeltaTime = Time.smoothDeltaTime == 0f ? Time.deltaTime : Time.smoothDeltaTime * 0.8f + Time.deltaTime * 0.2f;
 
+            SceneFill.WakeBlanks();
             Component[] list;
             lock (tracked)
             {

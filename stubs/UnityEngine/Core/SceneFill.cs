@@ -175,12 +175,36 @@ namespace UnityEngine
             {
                 return null;
             }
-            object blank = Creating(t, () => new GameObject(t.Name).AddComponent(t));
-            if (blank is Component made && !IsVendor(t))
+            if (IsVendor(t))
+            {
+                return Creating(t, () => new GameObject(t.Name).AddComponent(t));
+            }
+            // One of the project's components: it wakes (Awake, OnEnable) at the next frame, as a scene object does once
+            // the scene has loaded, unless the start adds the real one first.
+            GameObject holder = new GameObject(t.Name);
+            holder.SetActive(false);
+            object blank = Creating(t, () => holder.AddComponent(t));
+            if (blank is Component made)
             {
                 blanks.Add(made);
+                sleeping.Add(holder);
             }
             return blank;
+        }
+
+        static readonly List<GameObject> sleeping = new List<GameObject>();
+
+        internal static void WakeBlanks()
+        {
+            GameObject[] waking = sleeping.ToArray();
+            sleeping.Clear();
+            foreach (GameObject holder in waking)
+            {
+                if (!holder.destroyed)
+                {
+                    holder.SetActive(true);
+                }
+            }
         }
 
         // A blank stand-in of one of the project's components gives way when the start adds the real one: the blank
@@ -217,7 +241,11 @@ namespace UnityEngine
             }
         }
 
-        internal static void ClearBlanks() => blanks.Clear();
+        internal static void ClearBlanks()
+        {
+            blanks.Clear();
+            sleeping.Clear();
+        }
 
         static object Creating(Type t, Func<object> make)
         {
