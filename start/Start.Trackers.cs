@@ -14,6 +14,12 @@ public static partial class Program
     {
         if (Object.FindFirstObjectByType<ARCoreToLive2DConverterController>() == null)
         {
+            // The scene's Converters object holds each converter the controller selects by its type's name.
+            GameObject converters = new GameObject("Converters");
+            foreach (System.Type converter in typeof(IARCoreToLive2DConverter).Assembly.GetTypes().Where(t => typeof(IARCoreToLive2DConverter).IsAssignableFrom(t) && t.IsSubclassOf(typeof(Component))))
+            {
+                converters.AddComponent(converter);
+            }
             Create<ARCoreToLive2DConverterController>();
         }
         FaceFoundChecker faceFoundChecker = Create<FaceFoundChecker>();
@@ -66,6 +72,7 @@ public static partial class Program
 
         WebcamTrackingConfigItem webcamConfig = Create<WebcamTrackingConfigItem>();
         webcamConfig.webcamLauncher = webcamLauncher;
+        webcamConfig.mediapipeFaceVisualizer.FaceMeshObject.AddComponent<MeshFilter>(); // the scene's face mesh preview
         webcamConfig.webcamAutostartOnOffToggle.OnOn.AddListener(() => webcamConfig.AutoStartWebcamToggled(true));
         webcamConfig.webcamAutostartOnOffToggle.OnOff.AddListener(() => webcamConfig.AutoStartWebcamToggled(false));
 
