@@ -1,5 +1,5 @@
 // The start's core objects, created in the order the engine's first scene creates them, after the data folder's
-// layout (the folders the engine's streaming-assets folder ships, empty here) and the UI pieces they hold.
+// layout (the folders the engine's streaming-assets folder ships, empty here).
 using System.IO;
 using UnityEngine;
 
@@ -12,7 +12,6 @@ public static partial class Program
         Directory.CreateDirectory(IOHelper.GetModelFolderPath());
         Directory.CreateDirectory(IOHelper.GetItemFolderPath());
         Directory.CreateDirectory(IOHelper.GetBackgroundFolderPath());
-        StartUiHeld();
         Create<Logger>();
         Create<ConfigManager>();
         Create<FileBasedPrefsQuitListener>();

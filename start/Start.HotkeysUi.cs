@@ -6,7 +6,8 @@
 // Awake); controller input on the controller library's stand-in (its input manager starts disabled, as the selection
 // manager enables it after 2.2 s), mouse input, the expression editor, the model transform, the model volume window,
 // the hotkey manager joined to the model loader, and the widget controller with a template under its container. The
-// pieces that earlier parts' objects hold (general tab, widget prefab, on/off badge, a fill bar) come first of all.
+// pieces that earlier parts' objects hold (general tab, widget prefab, on/off badge, a fill bar) come first: they take
+// the place of the blanks the scene fill gave those objects.
 #if HOTKEYS_READY // until the hotkeys/UI part compiles in the build
 using System;
 using Lean.Gui;
@@ -22,6 +23,13 @@ public static partial class Program
     static partial void StartHotkeysUi()
     {
 #if HOTKEYS_READY // until the hotkeys/UI part compiles in the build
+        // The widget prefab is an asset: active itself under an inactive holder, so only its copies run.
+        GameObject prefabs = new GameObject("Prefabs");
+        prefabs.SetActive(false);
+        HotkeysUiChild<VTSWidget>(prefabs.transform, "Widget Prefab");
+        HotkeysUiOnce<TopOnOffIndicator>();
+        HotkeysUiOnce<GenericFillBar>();
+        HotkeysUiTab<ConfigTab_General>(0);
         HotkeysUiOnce<InfoPushdown>();
         HotkeysUiOnce<LoadingWindow>();
         CircleButtonController circleButtons = HotkeysUiOnce<CircleButtonController>();
@@ -103,22 +111,6 @@ public static partial class Program
         widgets.SetActive(true);
         Log("started WidgetController");
         Log("hotkeys: " + hotkeys.hotkeys.Count + " loaded; keys come through the raw key input stand-in");
-#endif
-    }
-
-    // The UI pieces that objects created before this part hold (the logger holds the general tab; the models part's
-    // objects reach the widget prefab and the multi-selection window's on/off badge and fill bar), created before
-    // them (from StartCore), so the scene fill links these instead of making blank copies whose Awake fails (no
-    // parent, no text). The widget prefab is an asset: active itself under an inactive holder, so only its copies run.
-    static void StartUiHeld()
-    {
-#if HOTKEYS_READY
-        GameObject prefabs = new GameObject("Prefabs");
-        prefabs.SetActive(false);
-        HotkeysUiChild<VTSWidget>(prefabs.transform, "Widget Prefab");
-        HotkeysUiOnce<TopOnOffIndicator>();
-        HotkeysUiOnce<GenericFillBar>();
-        HotkeysUiTab<ConfigTab_General>(0);
 #endif
     }
 
