@@ -1,5 +1,6 @@
 // Stand-in for the engine's Application (UnityEngine): paths under the data folder EngineHost.Init was given,
-// player facts (a Windows player, not the editor), quit requests and the log message events.
+// player facts (a Windows player, not the editor), quit requests and the log message events (logMessageReceived for
+// the main thread's messages, logMessageReceivedThreaded for all).
 using System;
 
 namespace UnityEngine
@@ -87,7 +88,10 @@ namespace UnityEngine
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {
             logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
-            logMessageReceived?.Invoke(condition, stackTrace, type);
+            if (System.Threading.Thread.CurrentThread == EngineHost.MainThread)
+            {
+                logMessageReceived?.Invoke(condition, stackTrace, type); // as in the engine: only for the main thread's messages
+            }
         }
 
         internal static bool HasLogListeners => logMessageReceived != null || logMessageReceivedThreaded != null;
