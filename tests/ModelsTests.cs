@@ -290,13 +290,14 @@ public class ModelsTests
         editor.Start();
         try
         {
-            using TestHost host = BootWithModels();
+            // The editor link left on last time, sending parameters, at the editor stand-in's port.
+            using TestHost host = TestHost.Boot(data =>
+            {
+                CopyFolder(Path.Combine(DataFolder(), "Live2DModels"), Path.Combine(data, "Live2DModels"));
+                TrackersTests.Settings(null, (ConfigManager.C_LIVE2D_API_ON, true), (ConfigManager.C_LIVE2D_API_SEND_PARAMS, true), (ConfigManager.C_LIVE2D_API_PORT, port))(data);
+            });
             VTubeStudioModel model = LoadTestCat(host);
             model.NamedParams["ParamAngleX"].Value = 12f;
-            Live2DEditorAPIController link = UnityEngine.Object.FindFirstObjectByType<Live2DEditorAPIController>();
-            link.TargetPortChanged(port.ToString());
-            link.Toggled_SendParams(true);
-            link.Toggled_APIActive(true);
 
             for (int i = 0; i < 300 && !EditorStandIn.Received.Any(m => m.Contains("SetParameterValues")); i++)
             {
