@@ -3,8 +3,8 @@
 // their buttons, the colour controller, hull checker and outline painter the ArtMesh/tint executors and outline
 // event read, the discovery broadcast and VTubeStudioAPI with its toggle, port field and session listeners.
 // The server binds to 127.0.0.1.
-// The API's references to objects that later parts create are joined once everything exists (first frame), so the
-// scene fill doesn't make a second, blank copy of those managers now.
+// The API's references to objects that later parts create are blanks of the scene fill until those parts create them;
+// the hotkey and item events are joined once everything exists (first frame).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -19,15 +19,10 @@ public static partial class Program
 {
     sealed class ApiSceneJoin : MonoBehaviour
     {
-        internal readonly List<(Component owner, FieldInfo field)> pending = new List<(Component, FieldInfo)>();
         internal APIExecutors executors;
 
         void Start()
         {
-            foreach ((Component owner, FieldInfo field) in pending)
-            {
-                field.SetValue(owner, Object.FindFirstObjectByType(field.FieldType) ?? new GameObject(field.Name).AddComponent(field.FieldType));
-            }
             HotkeyManager hotkeys = FindFirstObjectByType<HotkeyManager>();
             hotkeys?.hotkeyExecutionResultEvent.AddListener(executors.ExecutorInstance_HotkeyTriggerRequest.HotkeyExecutionFinished);
             ItemController items = FindFirstObjectByType<ItemController>();
@@ -58,9 +53,6 @@ public static partial class Program
         }
     }
 
-    static bool IsAppObject(MonoBehaviour component) =>
-        component.GetType().Namespace == null || component.GetType().Namespace == "InfoWindowNamespace";
-
     static partial void StartApi()
     {
         ApiSceneJoin join = new GameObject(nameof(ApiSceneJoin)).AddComponent<ApiSceneJoin>();
@@ -76,7 +68,6 @@ public static partial class Program
         {
             Create<CurveHelper>();
         }
-        var existing = new HashSet<Object>(Object.FindObjectsOfType(typeof(MonoBehaviour)));
 
         APIConfig config = Create<APIConfig>();
         config.Hostname = "127.0.0.1";
@@ -153,21 +144,6 @@ public static partial class Program
                 Listen(loader.modelLoaded, component, "ModelLoaded", "Trigger_Loaded");
                 Listen(loader.modelLoadStarted, component, "ModelLoadStarted");
                 Listen(loader.modelUnloaded, component, "ModelUnloaded", "Trigger_Unloaded");
-            }
-            foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-            {
-                if (field.GetValue(component) is MonoBehaviour value && IsAppObject(value) && !existing.Contains(value) && !apiObjects.Contains(value.gameObject))
-                {
-                    field.SetValue(component, null);
-                    join.pending.Add((component, field));
-                }
-            }
-        }
-        foreach (MonoBehaviour blank in Object.FindObjectsOfType(typeof(MonoBehaviour)))
-        {
-            if (!existing.Contains(blank) && !apiObjects.Contains(blank.gameObject) && blank != join && IsAppObject(blank))
-            {
-                Object.DestroyImmediate(blank.gameObject);
             }
         }
     }
