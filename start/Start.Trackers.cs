@@ -136,7 +136,7 @@ public static partial class Program
         mocopiReceiver.MocopiController = mocopi;
 
         Create<TobiiController>();
-        TobiiControllerUI tobiiUI = Object.FindFirstObjectByType<TobiiControllerUI>() ?? Create<TobiiControllerUI>();
+        TobiiControllerUI tobiiUI = Create<TobiiControllerUI>();
         tobiiUI.TobiiOnOffToggle.OnOn.AddListener(() => tobiiUI.Toggled_TobiiEyeTrackerOnOff(true));
         tobiiUI.TobiiOnOffToggle.OnOff.AddListener(() => tobiiUI.Toggled_TobiiEyeTrackerOnOff(false));
         Create<MouseConfigItem>(); // its Awake gives the live MouseInput the saved region
