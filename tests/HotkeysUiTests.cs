@@ -119,7 +119,6 @@ public class HotkeysUiTests
         Joystick pad = new Joystick(0, "Test Pad", Guid.NewGuid());
         ReInput.controllers.Connect(pad);
         host.Frames(150);
-        ControllerSelectionManager.Instance().UserSelectedControllerInDropdown(new ControllerListEntry { ControllerID = ControllerSelectionManager.ALL_CONTROLLER_ID });
         pad.SetActionValue(ControllerAction.Action_LeftStickX, 0.5f);
 
         Input.mousePosition = new Vector3(750, Screen.height - 200, 0);
