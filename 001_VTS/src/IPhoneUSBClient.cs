@@ -318,7 +318,7 @@ public class IPhoneUSBClient : MonoBehaviour
             if (!loadedLibraries)
             {
                 Debug.Log("[USB] Initializing USB...");
-                if (!NativeLibraries.LibraryFound)
+                if (NativeLibraries.LibraryFound)
                 {
                     Debug.LogError("[USB] Native libraries for USB connection not found.");
                     InformationWindow.ShowInfo(L.GetString("usb_connect_failed") + "\n\nError: Native libraries for USB connection not found.");

@@ -1,12 +1,13 @@
-// Stand-in for imobiledevice-net's NativeLibraries: the stand-in library is present (and lists no USB device).
+// Stand-in for imobiledevice-net's NativeLibraries: the stand-in library is found once loaded (and lists no USB device).
 namespace iMobileDevice
 {
     public static partial class NativeLibraries
     {
-        public static bool LibraryFound => true;
+        public static bool LibraryFound { get; private set; }
 
         public static void Load()
         {
+            LibraryFound = true;
         }
     }
 }
