@@ -412,6 +412,9 @@ public class CollabTests
             FramesUntil(host, () => Shared() != null && ModelShared(), 3000);
 
             Assert.True(ModelShared());
+            bool ModelDataSent() => Received<MessageHandler_ModelData.Message_ServerToClient_ModelStateData>(guest).Any(m => m.ModelData.Any(d => d.SteamID == HostID && d.ModelID == "testcat0001" && d.ParamData.Length > 0));
+            FramesUntil(host, ModelDataSent, 300);
+            Assert.True(ModelDataSent());
             Assert.Equal(("cat.png", HostID), (Shared().AssetID, Shared().Owner));
             Assert.DoesNotContain(storage.Objects.Values, o => o.AsSpan().IndexOf(image.AsSpan(0, 64)) >= 0);
             VNetAssetShareResult Download()

@@ -329,6 +329,7 @@ public class VTubeStudioModelLoader : SingletonMonoBehaviour<VTubeStudioModelLoa
         json.PhysicsCustomizationSettings.DraggingPhysicsMultipliersPerPhysicsGroup ??= new List<StringFloatTuple>();
         json.SavedActiveExpressions ??= new List<string>();
         json.ParameterCustomization ??= new ParameterDetails();
+        json.ParameterCustomization.ParametersExcludedFromVNetSmoothing ??= new List<string>();
         json.Hotkeys ??= new List<HotkeyEntry>();
         json.ArtMeshDetails ??= new ArtMeshDetails();
 
@@ -445,6 +446,8 @@ public class VTubeStudioModelLoader : SingletonMonoBehaviour<VTubeStudioModelLoa
         vtsModel.AnimationMixer.InitializeForModel(vtsModel);
         vtsModel.ExpressionMixer = expressionMixer;
         vtsModel.ExpressionMixer.InitializeForModel(vtsModel);
+        vtsModel.ParameterDataCompressor = go.AddComponent<ModelParameterDataCompressor>();
+        vtsModel.ParameterDataCompressor.Initialize(vtsModel);
         vtsModel.ParamSoundTriggerManager = go.AddComponent<ModelParameterSoundManager>();
         vtsModel.UserCustomizationHelper = go.AddComponent<UserCustomizationHelper>();
         go.AddComponent<CubismTextureReplacer>();
