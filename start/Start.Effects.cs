@@ -96,7 +96,6 @@ public static partial class Program
         Create<VolumeController>();
         Create<SoundDatabase>();
         Create<SoundPlaybackManager>();
-        Create<ModelParameterSoundManager>();
         Create<VBANSender>();
 
         GameObject ndiObject = new GameObject("NDI Sender");
