@@ -250,22 +250,6 @@ namespace UnityEngine
             results.AddRange(GetComponents(type));
         }
 
-        internal IEnumerable<GameObject> SelfAndDescendants(bool includeInactive)
-        {
-            if (!includeInactive && !activeInHierarchy)
-            {
-                yield break;
-            }
-            yield return this;
-            foreach (Transform child in transform.children.ToArray())
-            {
-                foreach (GameObject g in child.gameObject.SelfAndDescendants(includeInactive))
-                {
-                    yield return g;
-                }
-            }
-        }
-
         internal IEnumerable<GameObject> SelfAndAncestors(bool includeInactive)
         {
             for (Transform t = transform; t != null; t = t.parent)
@@ -277,7 +261,8 @@ namespace UnityEngine
             }
         }
 
-        // The engine always searches the object it is called on, and its children by their own active state below it.
+        // The engine always searches the object it is called on, and its children by their own active state below it
+        // (GetComponentInChildren and GetComponentsInChildren alike).
         IEnumerable<GameObject> SelfAndActiveBelow(bool includeInactive)
         {
             yield return this;
@@ -306,7 +291,7 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
 
         public T[] GetComponentsInChildren<T>(bool includeInactive) =>
-            SelfAndDescendants(includeInactive).SelectMany(g => g.components).OfType<T>().ToArray();
+            SelfAndActiveBelow(includeInactive).SelectMany(g => g.components).OfType<T>().ToArray();
 
         public void GetComponentsInChildren<T>(List<T> results) => GetComponentsInChildren(false, results);
 
@@ -317,7 +302,7 @@ namespace UnityEngine
         }
 
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) =>
-            SelfAndDescendants(includeInactive).SelectMany(g => g.components).Where(type.IsInstanceOfType).ToArray();
+            SelfAndActiveBelow(includeInactive).SelectMany(g => g.components).Where(type.IsInstanceOfType).ToArray();
 
         public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
 
