@@ -432,6 +432,8 @@ public class ApiTests : IDisposable
         Assert.True((bool)pinned["pinnedToModel"]);
         Assert.Equal("testcat0001", (string)pinned["pinnedModelID"]);
         Assert.Equal("ArtMeshFace", (string)pinned["pinnedArtMeshID"]);
+        JToken sorted = Request("ItemSortRequest", new { itemInstanceID = id, frontOn = true, setFrontOrder = "UseArtMeshID", withinModelOrderFront = "ArtMeshHair", setBackOrder = "Unchanged", setSplitPoint = "Unchanged" })["data"];
+        Assert.True((bool)sorted["modelLoaded"] && (bool)sorted["loadedModelHadRequestedFrontLayer"]);
         host.Frames(110); // past the model load cooldown; loading the model again keeps its pinned item and brings it back
         Request("ModelLoadRequest", new { modelID = "testcat0001" });
         host.Frames(20);

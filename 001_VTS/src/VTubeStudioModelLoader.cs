@@ -448,6 +448,9 @@ public class VTubeStudioModelLoader : SingletonMonoBehaviour<VTubeStudioModelLoa
         vtsModel.ExpressionMixer.InitializeForModel(vtsModel);
         vtsModel.ParameterDataCompressor = go.AddComponent<ModelParameterDataCompressor>();
         vtsModel.ParameterDataCompressor.Initialize(vtsModel);
+        vtsModel.ArtMeshOrders = go.AddComponent<ArtMeshOrderInfo>();
+        vtsModel.ArtMeshOrders.Initialize(vtsModel, type == VTubeStudioModelType.ItemModel);
+        vtsModel.VNetSyncFlags = new VNetModelDataSyncFlags();
         vtsModel.ParamSoundTriggerManager = go.AddComponent<ModelParameterSoundManager>();
         vtsModel.UserCustomizationHelper = go.AddComponent<UserCustomizationHelper>();
         go.AddComponent<CubismTextureReplacer>();
