@@ -62,7 +62,14 @@ public static partial class Program
         CollabNotification notification = Create<CollabNotification>();
         Create<NicknameInput>();
         Create<MultiplayerPasswordInput>();
-        MultiplayerSetupWindow setupWindow = CreateWindow<MultiplayerSetupWindow>();
+        // The setup window's data rate slider: a range of 1000, which its saved-rate position (+10, half a rate step) implies.
+        MultiplayerSetupWindow setupWindow = CreateWithSlider<MultiplayerSetupWindow>(1000, (window, slider) =>
+        {
+            window.MultiplayerFPSSlider = slider;
+            slider.SliderValueChangedEvent.AddListener(window.DataFPSSliderValueChanged);
+        });
+        // The main menu's collab button, which opens the setup window (its first opening looks up the saved users).
+        new GameObject("Collab Button").AddComponent<LeanButton>().OnClick.AddListener(setupWindow.ClickedShowWindowButton);
         Create<MultiplayerGeneralConfigWindow>();
         Create<MultiplayerJoinInfo>();
 
@@ -79,8 +86,9 @@ public static partial class Program
         stateObject.SetActive(true);
         Log("started CollabState");
 
-        // The participant row template, made now that the session state exists: its Awake takes the state it holds.
-        Create<CollabControlClient>();
+        // The participant row template, made now that the session state exists: its Awake takes the state it holds and
+        // its buffer slider (under it, so each row copy has its own).
+        CreateWithSlider<CollabControlClient>(100, (row, slider) => row.BufferSlider = slider);
         CollabControlWindow controlWindow = CreateWindow<CollabControlWindow>();
         // In the scene the row's "this is you" block carries the text it shows.
         controlWindow.ClientTemplate.YouBlockArea.AddComponent<TextMeshProUGUI>();
@@ -106,12 +114,17 @@ public static partial class Program
         sharingOK.OnClick.AddListener(MultiplayerJoinInfo.Instance().Clicked_OK);
         Create<VNetStatusChecker>();
         Create<SteamStatusChecker>();
-        Create<SteamFriendSelector>();
+        // The Steam user lookup registers each user's picture in the image database (a scene object no other part makes).
+        if (Object.FindFirstObjectByType<SelfDownloadingImagePreloadDatabase>() == null)
+        {
+            Create<SelfDownloadingImagePreloadDatabase>();
+        }
+        Create<SteamFriendSelector>().SteamAvatarFallback = new Texture2D(8, 8); // the picture of a user without an avatar
 
         Create<MessageHandler_Chat>();
         Create<MessageHandler_CollabParticipantUpdate>();
         Create<MessageHandler_CrossPin>();
-        Create<MessageHandler_FPS>();
+        Create<MessageHandler_FPS>().MultiplayerFPSSlider = setupWindow.MultiplayerFPSSlider;
         Create<MessageHandler_ItemLoaded>();
         Create<MessageHandler_ItemPosition>();
         Create<MessageHandler_ItemUpdate>();
@@ -150,5 +163,25 @@ public static partial class Program
         GameObject gameObject = new GameObject(name);
         gameObject.SetActive(false);
         return gameObject;
+    }
+
+    // A UI part whose Awake reads its GenericSlider is made asleep and woken once the slider is under it. The fill gives
+    // the slider its handle, bar and texts; its range counts from zero, and it raises its value event when set as well
+    // as when dragged (the handlers that read it are joined in link).
+    static T CreateWithSlider<T>(int range, System.Action<T, GenericSlider> link) where T : Component
+    {
+        GameObject holder = CollabInactive(typeof(T).Name);
+        holder.AddComponent<RectTransform>();
+        holder.AddComponent<CanvasGroup>();
+        T part = holder.AddComponent<T>();
+        GenericSlider slider = new GameObject(nameof(GenericSlider)).AddComponent<GenericSlider>();
+        slider.transform.SetParent(holder.transform);
+        slider.SliderRange = range;
+        slider.SliderRangeType = SliderType.StartingFromZero;
+        slider.UseSliderDraggingEvent = true;
+        link(part, slider);
+        holder.SetActive(true);
+        Log("started " + typeof(T).Name);
+        return part;
     }
 }

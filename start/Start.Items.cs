@@ -31,7 +31,12 @@ public static partial class Program
         items.RemoveAllItemsFromSceneTexture = items.Texture_loadModelAsLive2DItem = items.Texture_generalItemSettings =
             items.Texture_configLoadedItems = items.Texture_newWebItem = new Texture2D(8, 8);
 
-        ItemConfigWindow configWindow = CreateWindow<ItemConfigWindow>();
+        // The smoothing slider counts in hundredths, as the item list shows the smoothing.
+        ItemConfigWindow configWindow = CreateWithSlider<ItemConfigWindow>(100, (window, slider) =>
+        {
+            window.ItemSmoothingSlider = slider;
+            slider.SliderValueChangedEvent.AddListener(window.ItemSmoothingValueChanged);
+        });
         items.ItemConfig = configWindow;
         items.ItemChanged.AddListener(configWindow.ItemAdded);
         items.ItemChanged.AddListener(defaults.SceneItemChanged);

@@ -159,15 +159,19 @@ public class CollabTests
 
     static VTubeStudioSteamUser SteamUser(ulong id, string name) => new VTubeStudioSteamUser { SteamID = id, CurrentName = name, SteamUser = new Friend(id), ValidAndLoaded = true };
 
+    // The host starts the session as a user would: once the setup window has loaded the saved session (5 s after the
+    // start: the host's role and data rate) and shows its status, the user opens it (it puts them in the host's slot).
     static TestHost HostSession(string password = Password)
     {
-        TestHost host = TestHost.Boot(data => SteamClient.StandInLogOff());
+        TestHost host = TestHost.Boot(data => { SteamClient.StandInLogOff();
+            TrackersTests.Settings(null, (ConfigManager.C_MULTIPLAYER_TYPE, (int)CollabParticipantType.Host), (ConfigManager.C_MULTIPLAYER_FPS, 20))(data); });
         SteamClient.StandInLogOn(HostID, "Host");
-        host.Frames(2);
+        MultiplayerSetupWindow setup = UnityEngine.Object.FindFirstObjectByType<MultiplayerSetupWindow>();
+        FramesUntil(host, () => setup.StatusText.text != "", 400);
+        GameObject.Find("Collab Button").GetComponent<Lean.Gui.LeanButton>().OnClick.Invoke();
+        FramesUntil(host, () => setup.BaseWindow.On, 2000); // the user lookup takes about 1.5 s
         CollabState state = CollabState.Instance();
-        state.UserChanged(0, SteamUser(HostID, "Host"), 0);
         state.UserChanged(1, SteamUser(GuestID, "Guest"), 0);
-        state.SetOwnUserType(CollabParticipantType.Host);
         state.SetPassword(new HashedPassword(password, HashedPasswordType.LocalDynamicallySalted));
         state.SetPasswordForFileEncryption(new HashedPassword(password, HashedPasswordType.SendOverNetworkStaticSalted));
         VTSNetworkManager.Instance().StartSession();
@@ -209,6 +213,7 @@ public class CollabTests
         NextClient guest = Join(host, Password);
         VTSNetAuthenticator.AuthResponseMessage answer = Received<VTSNetAuthenticator.AuthResponseMessage>(guest).Single();
         Assert.Equal(VTSNetAuthenticator.CODE_OK, answer.Code);
+        Assert.Equal(20, answer.DataFPS); // the saved data rate
         Assert.Equal(CollabState.Instance().GetSessionID(), answer.SessionKey);
 
         guest.Send(new ReadyMessage());
