@@ -30,7 +30,11 @@ public static partial class Program
         HotkeysUiOnce<TopOnOffIndicator>();
         HotkeysUiOnce<GenericFillBar>();
         HotkeysUiTab<ConfigTab_General>(0);
-        HotkeysUiOnce<InfoPushdown>();
+        // The pushdown's note template (kept asleep: each note shown is a woken copy) and default icon, as the scene holds them.
+        InfoPushdown pushdown = HotkeysUiOnce<InfoPushdown>();
+        pushdown.PushdownTemplate.SetActive(false);
+        pushdown.PushdownTemplate.AddComponent<InfoPushdownEntry>();
+        pushdown.Icons.Add(new InfoPushdownTypeIcon { PushdownIconTexture = new Texture2D(8, 8) });
         HotkeysUiOnce<LoadingWindow>();
         CircleButtonController circleButtons = HotkeysUiOnce<CircleButtonController>();
         LeanButton settingsButton = HotkeysUiChild<LeanButton>(circleButtons.transform, "Settings Button");
