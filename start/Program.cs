@@ -43,6 +43,7 @@ public static partial class Program
     {
         Directory.CreateDirectory(data);
         EngineHost.Init(Path.GetFullPath(data));
+        SceneFill.HeldMany.Add(typeof(VTS.GenericSlider)); // each window's slider is its own
         StartCore();
         StartModels();
         StartApi();

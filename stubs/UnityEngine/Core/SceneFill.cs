@@ -163,7 +163,7 @@ namespace UnityEngine
             {
                 return new GameObject(fieldName).transform;
             }
-            if (!IsVendor(t))
+            if (!IsVendor(t) && !HeldMany.Contains(t))
             {
                 Object live = Object.FindObjectOfType(t, true);
                 if (live != null)
@@ -211,8 +211,16 @@ namespace UnityEngine
         // is destroyed and the references to it are pointed at the new component, as if the scene had linked them.
         static readonly List<Component> blanks = new List<Component>();
 
+        // Types the scene holds many of, each field linked to its own (the start names them): a field gets a blank of
+        // its own, and a real one that the start adds takes no blank's place.
+        internal static readonly HashSet<Type> HeldMany = new HashSet<Type>();
+
         internal static List<Component> TakeBlanks(Type t)
         {
+            if (HeldMany.Contains(t))
+            {
+                return null;
+            }
             List<Component> taken = blanks.FindAll(b => b.GetType() == t && !b.destroyed);
             blanks.RemoveAll(b => b.destroyed || b.GetType() == t);
             foreach (Component b in taken)
