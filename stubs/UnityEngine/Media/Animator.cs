@@ -1,6 +1,7 @@
 // Stand-in for the engine's Animator, AnimatorStateInfo, RuntimeAnimatorController, AnimatorOverrideController and
 // StateMachineBehaviour (UnityEngine): parameters are kept by name, Play sets the current state and Update(dt)
-// advances its normalized time; there is no state graph.
+// advances its normalized time. A controller may hold a state graph (what the editor's controller asset holds): named
+// states with their clip length and behaviours, moved along each frame by bool-parameter or end-of-clip transitions.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -54,7 +55,29 @@ namespace UnityEngine
 
     public partial class RuntimeAnimatorController : Object
     {
+        internal sealed class State
+        {
+            internal string name;
+            internal float length;
+            internal StateMachineBehaviour[] behaviours;
+            internal readonly List<(string parameter, bool value, State to)> transitions = new List<(string, bool, State)>();
+        }
+
+        internal readonly List<State> states = new List<State>();
+
         public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
+
+        // The first state added is the default state.
+        public void AddState(string name, float length, params StateMachineBehaviour[] behaviours)
+        {
+            states.Add(new State { name = name, length = length, behaviours = behaviours });
+        }
+
+        // Taken when the bool parameter has the value; without a parameter, when the state's clip has played to its end.
+        public void AddTransition(string from, string to, string boolParameter = null, bool value = true)
+        {
+            states.Find(s => s.name == from).transitions.Add((boolParameter, value, states.Find(s => s.name == to)));
+        }
     }
 
     public partial class AnimatorOverrideController : RuntimeAnimatorController
@@ -121,8 +144,11 @@ namespace UnityEngine
         private readonly Dictionary<int, bool> bools = new Dictionary<int, bool>();
         private readonly Dictionary<int, AnimatorStateInfo> layers = new Dictionary<int, AnimatorStateInfo>();
         private static readonly Dictionary<int, string> hashNames = new Dictionary<int, string>();
+        [SerializeField] private RuntimeAnimatorController controller;
+        private RuntimeAnimatorController.State state;
+        private float stateTime;
 
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+        public RuntimeAnimatorController runtimeAnimatorController { get { return controller; } set { controller = value; } }
         public float speed { get; set; } = 1f;
         public bool applyRootMotion { get; set; }
         public bool keepAnimatorStateOnDisable { get; set; }
@@ -301,6 +327,49 @@ namespace UnityEngine
                 info.normalizedTime += deltaTime * speed / (info.length > 0f ? info.length : 1f);
                 layers[l] = info;
             }
+        }
+
+        // The engine's animation step each frame: the controller's state graph starts in its default state and follows the
+        // first transition that holds; the behaviours of a state get OnStateExit as it is left and OnStateEnter as it is entered.
+        private void Update()
+        {
+            if (controller == null || controller.states.Count == 0)
+            {
+                return;
+            }
+            if (state == null)
+            {
+                Enter(controller.states[0]);
+            }
+            else
+            {
+                stateTime += Time.deltaTime * speed;
+            }
+            RuntimeAnimatorController.State from = state;
+            RuntimeAnimatorController.State to = from.transitions.Find(t => t.parameter == null ? stateTime >= from.length : GetBool(t.parameter) == t.value).to;
+            if (to != null)
+            {
+                foreach (StateMachineBehaviour behaviour in from.behaviours)
+                {
+                    behaviour.OnStateExit(this, StateInfo(from), 0);
+                }
+                Enter(to);
+            }
+        }
+
+        private void Enter(RuntimeAnimatorController.State entered)
+        {
+            state = entered;
+            stateTime = 0f;
+            foreach (StateMachineBehaviour behaviour in entered.behaviours)
+            {
+                behaviour.OnStateEnter(this, StateInfo(entered), 0);
+            }
+        }
+
+        private AnimatorStateInfo StateInfo(RuntimeAnimatorController.State s)
+        {
+            return new AnimatorStateInfo { stateHash = StringToHash(s.name), normalizedTime = s.length > 0f ? stateTime / s.length : 1f, length = s.length, speed = 1f, speedMultiplier = 1f };
         }
 
         public T GetBehaviour<T>() where T : StateMachineBehaviour
