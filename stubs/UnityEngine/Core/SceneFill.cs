@@ -198,6 +198,7 @@ namespace UnityEngine
         {
             GameObject[] waking = sleeping.ToArray();
             sleeping.Clear();
+            blanks.Clear(); // awake, they are the scene's objects: a component added later no longer takes their place
             foreach (GameObject holder in waking)
             {
                 if (!holder.destroyed)
