@@ -1,6 +1,8 @@
 // The hotkeys/UI part of the start: the dialogs and shared windows first (the managers look them up), as UI objects
 // with a RectTransform and CanvasGroup, the children their Start reads (the selection window's row template, the
-// multi-selection window's drag list and second fill bar) and their OK/cancel buttons joined to their handlers; the
+// multi-selection window's drag list, second fill bar and freeze button animator, the image yes/no prompt's entry with
+// its buttons and fade animator) and their OK/cancel buttons joined to their handlers (at the first frame the
+// multi-selection window's graph area, row template and result event); the
 // circle buttons with the settings button; the settings window with its tabs (ids 0-3 as its switch orders them; each
 // tab's scroll view holds its slider and the camera tab's radio groups one toggle per setting, all before the tab's
 // Awake); controller input on the controller library's stand-in (its input manager starts disabled, as the selection
@@ -10,6 +12,8 @@
 // the place of the blanks the scene fill gave those objects.
 #if HOTKEYS_READY // until the hotkeys/UI part compiles in the build
 using System;
+using System.Linq;
+using System.Reflection;
 using Lean.Gui;
 using Rewired;
 using Rewired.Data;
@@ -51,7 +55,26 @@ public static partial class Program
         new GameObject("All").AddComponent<LeanToggle>().transform.SetParent(selectionWindow.ItemTypeRadioButtonGroup.transform);
         YesNo yesNo = HotkeysUiOnce<YesNo>();
         selectionWindow.itemSelected.AddListener(yesNo.OnItemSelectionEventOver);
-        HotkeysUiOnce<ImageYesNo>();
+        GameObject yesNoEntry = HotkeysUiOnce<ImageYesNo>().EntryTemplate;
+        ImageYesNoUIEntry entry = yesNoEntry.AddComponent<ImageYesNoUIEntry>();
+        HotkeysUiPrefabParts(entry);
+        HotkeysUiChild<LeanButton>(yesNoEntry.transform, "OK Button");
+        HotkeysUiChild<LeanButton>(yesNoEntry.transform, "Cancel Button");
+        yesNoEntry.AddComponent<HotkeysUiPrefabJoin>().Join = copy =>
+        {
+            ImageYesNoUIEntry shown = copy.GetComponent<ImageYesNoUIEntry>();
+            copy.transform.Find("OK Button").GetComponent<LeanButton>().OnClick.AddListener(shown.ClickedOK);
+            copy.transform.Find("Cancel Button").GetComponent<LeanButton>().OnClick.AddListener(shown.ClickedCancel);
+        };
+        RuntimeAnimatorController entryFade = new RuntimeAnimatorController();
+        entryFade.AddState("Hidden", 0f);
+        entryFade.AddState("Shown", 0.25f);
+        entryFade.AddState("Hide", 0.25f, ScriptableObject.CreateInstance<ImageYesNoUIHideDone>());
+        entryFade.AddTransition("Hidden", "Shown", "active", true);
+        entryFade.AddTransition("Shown", "Hide", "active", false);
+        entryFade.AddTransition("Hide", "Hidden");
+        entry.EntryAnimator = yesNoEntry.AddComponent<Animator>();
+        entry.EntryAnimator.runtimeAnimatorController = entryFade;
         TextInputRequest textInput = CreateWindow<TextInputRequest>();
         HotkeysUiButton(textInput.transform, "OK Button", () => textInput.ButtonClicked(true));
         textInput.CancelButton.AddComponent<LeanButton>().OnClick.AddListener(() => textInput.ButtonClicked(false));
@@ -61,7 +84,13 @@ public static partial class Program
         DragList dragList = HotkeysUiOnce<DragList>();
         dragList.EntryTemplate.transform.SetParent(dragList.ListContentHolderTransform);
         dragList.ListContentHolderTransform.SetParent(dragList.ListRect.transform);
-        CreateWindow<MultiSelectionWindow>().FillBarB = HotkeysUiOnce<GenericFillBar>();
+        MultiSelectionWindow multiSelection = CreateWindow<MultiSelectionWindow>();
+        multiSelection.FillBarB = HotkeysUiOnce<GenericFillBar>();
+        multiSelection.FreezeButton.AddComponent<Animator>();
+        multiSelection.ItemListItemContainer.AddComponent<RectTransform>();
+        HotkeysUiButton(multiSelection.transform, "OK Button", multiSelection.OKClicked);
+        multiSelection.CancelButton.OnClick.AddListener(multiSelection.CancelClicked);
+        new GameObject(nameof(HotkeysUiSceneJoin)).AddComponent<HotkeysUiSceneJoin>();
         GenericColorSelectionWindow colorWindow = CreateWindow<GenericColorSelectionWindow>();
         HotkeysUiButton(colorWindow.transform, "OK Button", colorWindow.ClickedButtonOK);
         colorWindow.CancelButton.AddComponent<LeanButton>().OnClick.AddListener(colorWindow.ClickedButtonCancel);
@@ -115,6 +144,44 @@ public static partial class Program
     }
 
 #if HOTKEYS_READY
+    // The multi-selection window's result event as the scene joins it: to each window that asks it for a choice (once all
+    // parts exist, at the first frame). Its animation preview's graph area and its row template come then too, each with
+    // its own slider: made at boot, these sliders would be what the scene fill gives the other parts' slider references.
+    sealed class HotkeysUiSceneJoin : MonoBehaviour
+    {
+        void Start()
+        {
+            MultiSelectionWindow window = MultiSelectionWindow.GetInstance();
+            GameObject graph = new GameObject(nameof(AnimationGraphArea));
+            graph.SetActive(false);
+            window.AnimationWindow.GraphArea = graph.AddComponent<AnimationGraphArea>();
+            window.AnimationWindow.GraphArea.speedSlider = HotkeysUiSlider(graph.transform);
+            graph.SetActive(true);
+            HotkeysUiMultiSelectionRow(window);
+            MultiSelectionWindow.UIEntryValueChangedEventType resultEvent = window.UIEntryValueChangedEvent;
+            foreach (MonoBehaviour receiver in FindObjectsByType<MonoBehaviour>(FindObjectsInactive.Include, FindObjectsSortMode.None))
+            {
+                MethodInfo received = receiver.GetType().GetMethod(nameof(IMultiSelectionWindowResultReceiver.MultiSelectWindowEvent), new[] { typeof(GenericRequestEventID), typeof(MultiSelectionRequestUIEntryInteraction) });
+                if (received != null)
+                {
+                    resultEvent.AddListener((UnityAction<GenericRequestEventID, MultiSelectionRequestUIEntryInteraction>)received.CreateDelegate(typeof(UnityAction<GenericRequestEventID, MultiSelectionRequestUIEntryInteraction>), receiver));
+                }
+            }
+            Destroy(this);
+        }
+    }
+
+    // A prefab's own listeners, which the engine joins to each copy's own parts: each copy joins itself when it wakes.
+    sealed class HotkeysUiPrefabJoin : MonoBehaviour
+    {
+        public Action<GameObject> Join;
+
+        void Awake()
+        {
+            Join(gameObject);
+        }
+    }
+
     static T HotkeysUiOnce<T>() where T : Component
     {
         return Create<T>();
@@ -126,6 +193,47 @@ public static partial class Program
         child.AddComponent<RectTransform>();
         child.transform.SetParent(parent);
         return child.AddComponent<T>();
+    }
+
+    // The parts of a prefab that the scene fill gave its component (new objects) become the prefab's children, so that
+    // each copy has its own; the named ones stay outside (prefabs, scene objects).
+    static void HotkeysUiPrefabParts(Component prefab, params string[] outside)
+    {
+        foreach (FieldInfo field in prefab.GetType().GetFields())
+        {
+            object part = field.GetValue(prefab);
+            if (!outside.Contains(field.Name))
+            {
+                (part as GameObject ?? (part as Component)?.gameObject)?.transform.SetParent(prefab.transform);
+            }
+        }
+    }
+
+    // The multi-selection window's row prefab: an inactive template in the list, the parts it reads as its children (the
+    // text input in an area of its own), and its toggle, which each copy joins to itself.
+    static void HotkeysUiMultiSelectionRow(MultiSelectionWindow window)
+    {
+        GameObject row = window.ListEntryTemplate;
+        row.SetActive(false);
+        row.transform.SetParent(window.ItemListItemContainer.transform);
+        MultiSelectionItem rowItem = row.AddComponent<MultiSelectionItem>();
+        HotkeysUiPrefabParts(rowItem, nameof(rowItem.LongListWidgetPrefab), nameof(rowItem.PreviewTextureBubblePrefab), nameof(rowItem.UICamera), nameof(rowItem.ScrollViewport), nameof(rowItem.Icon), nameof(rowItem.Slider));
+        rowItem.Text_Input.transform.SetParent(HotkeysUiChild<RectTransform>(row.transform, "Text Input Area").transform);
+        rowItem.Slider = HotkeysUiSlider(row.transform);
+        row.AddComponent<HotkeysUiPrefabJoin>().Join = copy =>
+        {
+            MultiSelectionItem shown = copy.GetComponent<MultiSelectionItem>();
+            shown.OnOffToggle.OnOn.AddListener(() => shown.ToggleOnOff(true));
+            shown.OnOffToggle.OnOff.AddListener(() => shown.ToggleOnOff(false));
+        };
+    }
+
+    static VTS.GenericSlider HotkeysUiSlider(Transform parent)
+    {
+        VTS.GenericSlider slider = HotkeysUiChild<VTS.GenericSlider>(parent, "Slider");
+        slider.SliderRange = 1000;
+        slider.SliderRangeType = SliderType.StartingFromZero;
+        return slider;
     }
 
     static void HotkeysUiButton(Transform window, string name, UnityAction clicked)

@@ -149,7 +149,7 @@ public class HotkeysUiTests
     }
 
     [Fact]
-    public void Job36_SettingsWindowTabsAndYesNoDialog_WorkThroughTheirButtons()
+    public void Job36_SettingsWindowTabsAndDialogs_WorkThroughTheirButtons()
     {
         using TestHost host = TestHost.Boot();
         host.Frames(2);
@@ -178,6 +178,31 @@ public class HotkeysUiTests
 
         Assert.Equal(new[] { YesNoResult.Yes, YesNoResult.No }, answers);
         Assert.False(window.IsOpen());
+
+        var closed = new List<MultiSelectionWindowCloseType>();
+        MultiSelectionWindow multiSelection = MultiSelectionWindow.GetInstance();
+        var request = new MultiSelectionWindowRequest { AllowedItems = -1, WindowClosedCallback = closed.Add };
+        MultiSelectionItemData eyes = request.AddNewItemWithIDFromBuilder().SetRequestType(MultiSelectionRequestUIEntryType.OnOff).SetFirstLine("Eyes");
+        Assert.True(multiSelection.ShowForResult(request));
+        eyes.UIEntryItem.OnOffToggle.TurnOn();
+        multiSelection.transform.Find("OK Button").GetComponent<LeanButton>().OnPointerClick(null);
+        host.Frames(12);
+        Assert.True(multiSelection.ShowForResult(new MultiSelectionWindowRequest { AllowedItems = -1, WindowClosedCallback = closed.Add }));
+        multiSelection.CancelButton.OnPointerClick(null);
+        Assert.Equal(new[] { MultiSelectionWindowCloseType.ClosedOK, MultiSelectionWindowCloseType.ClosedCancel }, closed);
+        Assert.True(eyes.CurrentlyOn);
+
+        var imageAnswers = new List<YesNoResult>();
+        foreach (string button in new[] { "OK Button", "Cancel Button" })
+        {
+            var ask = new YesNoImageRequest { MainText = "Load this image?", ResultCallback = result => imageAnswers.Add(result.Result) };
+            ask.CopyAndPrepareTextures(new Texture2D(8, 8));
+            Assert.True(ImageYesNo.Instance().Ask(ask));
+            host.Frames(1);
+            ask.UIEntry.transform.Find(button).GetComponent<LeanButton>().OnPointerClick(null);
+        }
+        host.Frames(20);
+        Assert.Equal(new[] { YesNoResult.Yes, YesNoResult.No }, imageAnswers);
     }
 }
 #endif
