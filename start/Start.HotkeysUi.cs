@@ -150,7 +150,7 @@ public static partial class Program
 #if HOTKEYS_READY
     // The multi-selection window's result event as the scene joins it: to each window that asks it for a choice (once all
     // parts exist, at the first frame). Its animation preview's graph area and its row template come then too, each with
-    // its own slider: made at boot, these sliders would be what the scene fill gives the other parts' slider references.
+    // its own slider.
     sealed class HotkeysUiSceneJoin : MonoBehaviour
     {
         void Start()
