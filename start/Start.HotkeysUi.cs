@@ -40,6 +40,7 @@ public static partial class Program
         pushdown.PushdownTemplate.AddComponent<InfoPushdownEntry>();
         pushdown.Icons.Add(new InfoPushdownTypeIcon { PushdownIconTexture = new Texture2D(8, 8) });
         HotkeysUiOnce<LoadingWindow>();
+        HotkeysUiOnce<InfoBar>(); // the bar that shows short notes (its animator and text as the scene fill gives them)
         CircleButtonController circleButtons = HotkeysUiOnce<CircleButtonController>();
         LeanButton settingsButton = HotkeysUiChild<LeanButton>(circleButtons.transform, "Settings Button");
         circleButtons.AllCircleButtons.Add(settingsButton.gameObject);
