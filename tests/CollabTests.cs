@@ -340,7 +340,9 @@ public class CollabTests
             {
                 HttpListenerContext context;
                 try { context = listener.GetContext(); } catch (HttpListenerException) { return; } catch (ObjectDisposedException) { return; }
-                string key = context.Request.Url.AbsolutePath;
+                // The storage keeps each file under the session folder its header names; a delete empties that folder.
+                string folder = context.Request.Headers[R2Folder.GetHeaderName()] + "/";
+                string key = folder + context.Request.Url.AbsolutePath;
                 lock (Objects)
                 {
                     if (context.Request.HttpMethod == "PUT")
@@ -355,7 +357,10 @@ public class CollabTests
                     }
                     else if (context.Request.HttpMethod == "DELETE")
                     {
-                        Objects.Clear();
+                        foreach (string stored in Objects.Keys.Where(stored => folder.Length > 1 && stored.StartsWith(folder)).ToList())
+                        {
+                            Objects.Remove(stored);
+                        }
                     }
                     else
                     {
