@@ -50,16 +50,21 @@ public class EffectsTests
             new { ID = "color_grading", Configs = new JObject { ["color_grading-strength"] = vignette, ["color_grading-saturation"] = "50" } } }
     });
 
-    // The test cat with keys 1 and 2 loading the effect presets "Bright" (saved on) and "Dark" (saved off), and key 3
-    // taking a screenshot; loaded once the effects card has set up its start state.
+    // The test cat with keys 1 and 2 loading the effect presets "Bright" (saved on) and "Dark" (saved off), key 3
+    // taking a screenshot and key 4 changing the background to "B"; loaded once the effects card has set up its start
+    // state. The backgrounds folder holds a.png and b.jpg.
     static TestHost BootWithEffectHotkeys()
     {
         TestHost host = TestHost.Boot(data =>
         {
             CopyTestCat(data, model => model["Hotkeys"] = JArray.FromObject(new[]
             {
-                KeyHotkey("bright", "LoadEffectPreset", "Bright", "N1"), KeyHotkey("dark", "LoadEffectPreset", "Dark", "N2"), KeyHotkey("shot", "TakeScreenshot", "", "N3")
+                KeyHotkey("bright", "LoadEffectPreset", "Bright", "N1"), KeyHotkey("dark", "LoadEffectPreset", "Dark", "N2"), KeyHotkey("shot", "TakeScreenshot", "", "N3"),
+                KeyHotkey("bg", "ChangeBackground", "B", "N4")
             }));
+            Directory.CreateDirectory(Path.Combine(data, "Backgrounds"));
+            File.WriteAllBytes(Path.Combine(data, "Backgrounds", "a.png"), new Texture2D(2, 2).EncodeToPNG());
+            File.WriteAllBytes(Path.Combine(data, "Backgrounds", "b.jpg"), new Texture2D(2, 2).EncodeToPNG());
             Directory.CreateDirectory(Path.Combine(data, "Effects"));
             File.WriteAllText(Path.Combine(data, "Effects", "Bright.effects.json"), Preset("1", "0.6"));
             File.WriteAllText(Path.Combine(data, "Effects", "Dark.effects.json"), Preset("0", "0.8"));
@@ -117,22 +122,15 @@ public class EffectsTests
     }
 
     [Fact]
-    public void Backgrounds_OneIsSelectedByNameAndRememberedForTheNextStart()
+    public void Backgrounds_OneIsSelectedByItsHotkeyAndRememberedForTheNextStart()
     {
-        System.Action<string> prepare = data =>
-        {
-            Directory.CreateDirectory(Path.Combine(data, "Backgrounds"));
-            File.WriteAllBytes(Path.Combine(data, "Backgrounds", "a.png"), new Texture2D(2, 2).EncodeToPNG());
-            File.WriteAllBytes(Path.Combine(data, "Backgrounds", "b.jpg"), new Texture2D(2, 2).EncodeToPNG());
-        };
-        using TestHost host = TestHost.Boot(prepare);
-        host.Frames(2);
+        using TestHost host = BootWithEffectHotkeys();
         BackgroundLoader loader = Object.FindFirstObjectByType<BackgroundLoader>();
         Assert.Equal(new[] { "a", "b" }, loader.GetAllBackgrounds().Take(2).Select(b => b.BackgroundName));
 
-        Assert.True(loader.TryToLoadBackgroundWithName("B"));
-        Assert.False(loader.TryToLoadBackgroundWithName("c"));
+        Press(host, RawKey.N4, 2);
         Assert.Equal("b", ConfigManager.GetString(ConfigManager.C_LAST_BACKGROUND_NAME));
+        Assert.False(loader.TryToLoadBackgroundWithName("c"));
 
         using TestHost again = host.Restart();
         again.Frames(2);
