@@ -42,6 +42,7 @@ public static class MathExtensions
 
     public static int ClampBetween(this int f, int min, int max)
     {
+        (min, max) = min > max ? (max, min) : (min, max); // reversed bounds swapped, as for floats
         return f < min ? min : (f > max ? max : f);
     }
 
