@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using Lean.Gui;
 using UnityEngine;
 using Xunit;
 
@@ -88,16 +89,27 @@ public class ItemsTests
         });
         host.Frames(5);
         ItemController items = ItemController.Instance();
+        ItemSelectionWindow list = ItemSelectionWindow.Instance();
+        LeanButton itemsButton = UnityEngine.Object.FindFirstObjectByType<CircleButtonController>().transform.Find("Items Button").GetComponent<LeanButton>();
+        Transform[] OpenList()
+        {
+            itemsButton.OnPointerClick(null);
+            host.Frames(1);
+            return list.ItemListItemContainer.transform.Cast<Transform>().ToArray();
+        }
+        string Title(Transform row) => row.GetComponentInChildren<TMPro.TextMeshProUGUI>().text.Trim();
 
-        List<ItemMetadata> catalogue = items.FindAvailableItems();
+        Assert.Equal(new[] { "cat<size=0%>LIVE2D</size>", "frames", "star", "wave" }, OpenList().TakeLast(4).Select(Title));
+        Assert.Equal(new[] { ItemAssetType.Live2D, ItemAssetType.AnimationFolder, ItemAssetType.Image, ItemAssetType.AnimationGIF }, items.AvailableItems.Select(i => i.AssetType));
 
-        Assert.Equal(new[] { "cat", "frames", "star", "wave" }, catalogue.Select(i => i.ItemName));
-        Assert.Equal(new[] { ItemAssetType.Live2D, ItemAssetType.AnimationFolder, ItemAssetType.Image, ItemAssetType.AnimationGIF }, catalogue.Select(i => i.AssetType));
-
-        items.TryToQuickAddItemAtPath(host.PathOf("Items", "star.png"));
-        items.TryToQuickAddItemAtPath(host.PathOf("Items", "frames"));
-        items.TryToQuickAddItemAtPath(host.PathOf("Items", "cat"));
-        host.Frames(10);
+        foreach (string name in new[] { "star", "frames", "cat" })
+        {
+            OpenList().Single(row => Title(row).StartsWith(name)).GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+            list.selectionButton.OnPointerClick(null);
+            host.Frames(5);
+            ItemConfigWindow.Instance().OrderSelectButton.OnPointerClick(null);
+            host.Frames(10);
+        }
         Assert.Equal(3, items.ItemCountInScene());
         Assert.Equal("TestCat", items.GetAllItemsInScene()[2].GetVTubeStudioModel().Live2DModel.name);
 
