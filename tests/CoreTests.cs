@@ -16,7 +16,6 @@ public class CoreTests
             File.WriteAllText(Path.Combine(data, "Live2DModels", "Cat", "Cat.model3.json"), "{\"Version\":3}");
         });
         host.Frames(2);
-        FileBasedPrefs.ManualySave();
 
         Assert.True(Directory.Exists(host.PathOf("Config", "Plugins")));
         Assert.True(File.Exists(host.PathOf("Config", "vts_config.json")));
@@ -46,6 +45,8 @@ public class CoreTests
     {
         TestHost host = TestHost.Boot();
         host.Frames(1);
+        Lean.Gui.LeanToggle GoBackToDefaultPose() => UnityEngine.Object.FindFirstObjectByType<ConfigTab_Camera>().ModelTrackingLostBehaviourSettingsGroup.transform.Find(nameof(TrackingLostBehaviour.GoBackToDefaultPose)).GetComponent<Lean.Gui.LeanToggle>();
+        GoBackToDefaultPose().TurnOn();
         ConfigManager.SetInt("TestInt", 42);
         ConfigManager.SetColor("TestColor", new Color(1f, 0f, 1f, 1f));
         ConfigManager.SetEnum("TestEnum", LogType.Warning);
@@ -53,6 +54,7 @@ public class CoreTests
         using TestHost again = host.Restart();
         again.Frames(1);
 
+        Assert.True(GoBackToDefaultPose().On);
         Assert.Equal(42, ConfigManager.GetInt("TestInt"));
         Assert.Equal(new Color(1f, 0f, 1f, 1f), ConfigManager.GetColor("TestColor"));
         Assert.Equal(LogType.Warning, ConfigManager.GetEnum("TestEnum", LogType.Log));

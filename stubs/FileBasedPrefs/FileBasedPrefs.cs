@@ -1,7 +1,7 @@
 // Stand-in for the FileBasedPrefs package: a small working replacement. Key/values of five types are
 // kept in one JSON file in the data folder's config folder (Config/vts_config.json; on smartphones
-// under the persistent data path) and written on ManualySave. A new data folder (a new start) reads
-// that folder's file again.
+// under the persistent data path) and written on ManualySave. A new data folder or a new start (the engine
+// stand-in's reset) reads the file again.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -24,6 +24,8 @@ public static partial class FileBasedPrefs
     private static readonly object sync = new object();
     private static SaveData data;
     private static string loadedPath;
+
+    static FileBasedPrefs() => UnityEngine.EngineHost.Resetting += () => { lock (sync) { data = null; } };
 
     public static string GetSaveFilePath()
     {
