@@ -95,6 +95,7 @@ public static partial class Program
         multiSelection.ItemListItemContainer.AddComponent<RectTransform>();
         HotkeysUiButton(multiSelection.transform, "OK Button", multiSelection.OKClicked);
         multiSelection.CancelButton.OnClick.AddListener(multiSelection.CancelClicked);
+        multiSelection.NameEntryField.onValueChanged.AddListener(multiSelection.NameTextInputModified);
         new GameObject(nameof(HotkeysUiSceneJoin)).AddComponent<HotkeysUiSceneJoin>();
         GenericColorSelectionWindow colorWindow = CreateWindow<GenericColorSelectionWindow>();
         HotkeysUiButton(colorWindow.transform, "OK Button", colorWindow.ClickedButtonOK);

@@ -1,7 +1,9 @@
 #if MODELS_READY // until the models part compiles in the build
 // The models part of the start: the model loader with its camera and animator, the parameter sources the animator
-// reads, and the model selection (created last), which loads the last model at its Start when "remember last model"
-// is set.
+// reads, the animation recorder with its record button, toggles and length slider and the animation creator it hands
+// a recording to (their curve fitter draws in the multi-selection window's animation graph, linked at the first frame),
+// and the model selection (created last), which loads the last model at its Start when "remember last model" is set.
+using Lean.Gui;
 using UnityEngine;
 
 public static partial class Program
@@ -40,7 +42,42 @@ public static partial class Program
         receiver.ModelLoader = loader;
         loader.modelLoaded.AddListener(receiver.ModelLoaded);
 
+        Motion3Creator creator = Create<Motion3Creator>();
+        creator.ModelLoader = loader;
+        loader.modelLoaded.AddListener(creator.ModelLoaded);
+        AnimationRecorder recorder = Create<AnimationRecorder>();
+        LeanButton recordButton = new GameObject("Record Button").AddComponent<LeanButton>();
+        recordButton.transform.SetParent(recorder.transform);
+        recordButton.OnClick.AddListener(recorder.ToggleRecord);
+        recorder.savePhysicsToggle.OnOn.AddListener(() => recorder.SavePhysicsParameters(true));
+        recorder.savePhysicsToggle.OnOff.AddListener(() => recorder.SavePhysicsParameters(false));
+        recorder.includeUnchangedToggle.OnOn.AddListener(() => recorder.IncludeUnchangedParameters(true));
+        recorder.includeUnchangedToggle.OnOff.AddListener(() => recorder.IncludeUnchangedParameters(false));
+        recorder.animationTimeSlider.SliderRangeType = SliderType.StartingFromZero;
+        recorder.animationTimeSlider.UseSliderDraggingEvent = true;
+        recorder.animationTimeSlider.SliderValueChangedEvent.AddListener(recorder.ChangedAnimationTime);
+        loader.modelLoadStarted.AddListener(recorder.ModelLoadStarted);
+        loader.modelLoaded.AddListener(recorder.ModelLoaded);
+
         Log("models folder: " + IOHelper.GetModelFolderPath());
+    }
+
+    // The multi-selection window's animation preview, which the animation creator shows: the curve fitter works while
+    // its graph (made by the hotkeys/UI part at the first frame) is shown, and its panel sits beside the window on the
+    // canvas.
+    sealed class ModelsSceneJoin : MonoBehaviour
+    {
+        void Start()
+        {
+            MultiSelectionWindow window = MultiSelectionWindow.GetInstance();
+            AnimationPreviewWindow preview = window.AnimationWindow;
+            FindFirstObjectByType<Motion3Creator>().Fitter.GraphArea = preview.GraphArea;
+            preview.MultiSelectionWindowTransform = (RectTransform)window.transform;
+            preview.MainTransform = preview.AnimationGraphWindow.AddComponent<RectTransform>();
+            preview.MainTransform.SetParent(window.transform);
+            preview.FrontCanvas = new GameObject("Canvas").AddComponent<RectTransform>();
+            Destroy(this);
+        }
     }
 
     // Created last of the scene's objects (from StartCoreLate): its Start loads the remembered model, so the objects
@@ -53,6 +90,7 @@ public static partial class Program
         selection.vtsModelLoader = loader;
         selection.modelSelectedEvent.AddListener(loader.LoadModel);
         loader.modelLoaded.AddListener(selection.ModelLoaded);
+        new GameObject(nameof(ModelsSceneJoin)).AddComponent<ModelsSceneJoin>();
     }
 }
 #endif
