@@ -6,7 +6,6 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Lean.Gui;
-using Live2D.Cubism.Core;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;
@@ -184,22 +183,22 @@ public class EffectsTests
     {
         using TestHost host = TestHost.Boot(data =>
         {
-            string folder = CopyTestCat(data, model => model["ParameterCustomization"] = JObject.FromObject(new { SoundTriggers = new[] { new ParameterSoundTrigger { ID = "pop", ParameterName = "ParamEyeLOpen", ValuePassLeftToRightTriggerOn = true, ValuePassLeftToRightTrigger = 0.5f, Sounds = { new SoundFile { FileName = "Pop.wav" } } } } }));
+            string folder = CopyTestCat(data, model => model["ParameterCustomization"] = JObject.FromObject(new { SoundTriggers = new[] { new ParameterSoundTrigger { ID = "pop", ParameterName = "ParamAngleX", ValuePassLeftToRightTriggerOn = true, ValuePassLeftToRightTrigger = 10f, Sounds = { new SoundFile { FileName = "Pop.wav" } } } } }));
             // one second of silence, 16-bit mono 44.1 kHz
             File.WriteAllBytes(Path.Combine(folder, "Pop.wav"), new byte[] { 82, 73, 70, 70, 44, 1, 0, 0, 87, 65, 86, 69, 102, 109, 116, 32, 16, 0, 0, 0, 1, 0, 1, 0, 68, 172, 0, 0, 136, 88, 1, 0, 2, 0, 16, 0, 100, 97, 116, 97 }
                 .Concat(System.BitConverter.GetBytes(88200)).Concat(new byte[88200]).ToArray());
         });
         host.Frames(300);
-        VTubeStudioModelLoader.Instance().LoadModelByFileNameOrModelIDIfPossibleAtThisMoment("testcat0001", ModelLoadPositionType.LoadInCenterDefault);
-        host.Frames(1);
-        CubismParameter eye = VTubeStudioModelLoader.GetMainModel().NamedParams["ParamEyeLOpen"];
-        eye.Value = 0f;
+        using System.Net.WebSockets.ClientWebSocket plugin = ModelsTests.ConnectPlugin(host);
+        ModelsTests.LoadTestCat(host, plugin);
         host.Frames(1);
         Assert.Empty(Object.FindObjectsByType<PlayingSound>(FindObjectsSortMode.None));
 
-        eye.Value = 1f;
+        // The face turned to 15 (the test cat's ParamAngleX follows FaceAngleX) crosses the trigger's 10.
         for (int i = 0; i < 40 && Object.FindFirstObjectByType<PlayingSound>() == null; i++) // the file loads off the main thread
         {
+            ModelsTests.Send(plugin, "InjectParameterDataRequest", new { faceFound = true, parameterValues = new[] { new { id = "FaceAngleX", value = 15 } } });
+            ModelsTests.Receive(host, plugin);
             host.Frames(1);
             System.Threading.Thread.Sleep(5);
         }

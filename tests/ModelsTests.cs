@@ -52,11 +52,21 @@ public class ModelsTests
         return VTubeStudioModelLoader.GetMainModel();
     }
 
+    // The test cat loaded as a plugin asks for it (ModelLoadRequest).
+    internal static VTubeStudioModel LoadTestCat(TestHost host, ClientWebSocket plugin)
+    {
+        Send(plugin, "ModelLoadRequest", new { modelID = TestCatID });
+        Assert.Equal(TestCatID, (string)Receive(host, plugin)["data"]["modelID"]);
+        Pump(host, () => VTubeStudioModelLoader.GetMainModel() != null);
+        return VTubeStudioModelLoader.GetMainModel();
+    }
+
     [Fact]
     public void LoadModel_ByID_BuildsModelFromItsFilesAndSavesItsJson()
     {
         using TestHost host = BootWithModels();
-        VTubeStudioModel model = LoadTestCat(host);
+        using ClientWebSocket plugin = ConnectPlugin(host);
+        VTubeStudioModel model = LoadTestCat(host, plugin);
 
         Assert.NotNull(model);
         Assert.Equal("TestCat", model.ModelJSON.Name);
@@ -122,8 +132,9 @@ public class ModelsTests
     }
 
     // A plugin on the API's websocket (127.0.0.1), authenticated through the permission window's allow button.
-    private static ClientWebSocket ConnectPlugin(TestHost host)
+    internal static ClientWebSocket ConnectPlugin(TestHost host)
     {
+        host.Frames(2); // the API's toggle works once its Start has found its config and executors
         UnityEngine.Object.FindFirstObjectByType<VTubeStudioAPI>().apiToggle.On = true;
         host.Frames(2);
         ClientWebSocket socket = new ClientWebSocket();
@@ -140,13 +151,13 @@ public class ModelsTests
         return socket;
     }
 
-    private static void Send(ClientWebSocket socket, string type, object data)
+    internal static void Send(ClientWebSocket socket, string type, object data)
     {
         string message = new JObject { ["apiName"] = "VTubeStudioPublicAPI", ["apiVersion"] = "1.0", ["requestID"] = "r", ["messageType"] = type, ["data"] = JObject.FromObject(data) }.ToString();
         socket.SendAsync(Encoding.UTF8.GetBytes(message), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
     }
 
-    private static JObject Receive(TestHost host, ClientWebSocket socket)
+    internal static JObject Receive(TestHost host, ClientWebSocket socket)
     {
         byte[] buffer = new byte[1 << 16];
         Task<WebSocketReceiveResult> receive = socket.ReceiveAsync(buffer, CancellationToken.None);
@@ -174,8 +185,8 @@ public class ModelsTests
             Directory.CreateDirectory(Path.Combine(data, "Config"));
             File.WriteAllText(Path.Combine(data, "Config", "vts_config.json"), "{\"IntData\":{\"" + ConfigManager.C_TRACKING_LOST_BEHAVIOUR + "\":1}}");
         });
-        VTubeStudioModel model = LoadTestCat(host);
         using ClientWebSocket plugin = ConnectPlugin(host);
+        VTubeStudioModel model = LoadTestCat(host, plugin);
 
         for (int i = 0; i < 10; i++)
         {
@@ -193,60 +204,62 @@ public class ModelsTests
     public void Expression_AddOnDefaultOne_GoesToZeroAndBackWhenRemoved()
     {
         using TestHost host = BootWithModels();
-        VTubeStudioModel model = LoadTestCat(host);
-        Live2DExpression expression = model.Expressions["closed_eyes.exp3.json"];
+        using ClientWebSocket plugin = ConnectPlugin(host);
+        VTubeStudioModel model = LoadTestCat(host, plugin);
 
-        model.ExpressionMixer.AddExpression(expression, false);
+        Send(plugin, "ExpressionActivationRequest", new { expressionFile = "closed_eyes.exp3.json", active = true });
+        Assert.Equal("ExpressionActivationResponse", (string)Receive(host, plugin)["messageType"]);
         host.Frames(100);
         Assert.InRange(model.NamedParams["ParamEyeLOpen"].Value, -0.01f, 0.05f);
 
-        model.ExpressionMixer.RemoveExpression(expression);
+        Send(plugin, "ExpressionActivationRequest", new { expressionFile = "closed_eyes.exp3.json", active = false });
+        Assert.Equal("ExpressionActivationResponse", (string)Receive(host, plugin)["messageType"]);
         host.Frames(100);
         Assert.InRange(model.NamedParams["ParamEyeLOpen"].Value, 0.95f, 1.01f);
     }
 
+    // Job 15. The remembered test cat with key 1 playing its wave; the recorder's length slider at its left end (2 s) and
+    // unchanged parameters left out. The record button starts a recording after its countdown, the key plays the wave
+    // into it, and the animation creator it opens saves it under the typed name.
     [Fact]
-    public void Animation_HasItsEventsInOrder_AndDrivesItsCurve()
+    public void Animation_PlaysByHotkeyWithItsEventsInOrder_AndARecordingOfItIsSavedAsAMotion3File()
     {
-        using TestHost host = BootWithModels();
-        VTubeStudioModel model = LoadTestCat(host);
+        using TestHost host = TestHost.Boot(data => TrackersTests.Settings(Newtonsoft.Json.JsonConvert.SerializeObject(new[] { new { HotkeyID = "wave", Action = "TriggerAnimation", File = "wave.motion3.json", IsGlobal = true, IsActive = true,
+            Triggers = new { Trigger1 = "N1", Trigger2 = "", Trigger3 = "", ScreenButton = -1 } } }),
+            (ConfigManager.C_REMEMBER_SCENE_SETUP, true), (ConfigManager.C_LAST_MODEL_PATH, Path.Combine(data, "Live2DModels", "TestCat", "TestCat.vtube.json")),
+            (ConfigManager.C_TIMER_SECONDS_WHEN_RECORDING_LIVE2D, 0), (ConfigManager.C_SAVE_UNCHANGED_PARAMS_WHEN_RECORDING_LIVE2D, false))(data));
+        host.Frames(2);
+        VTubeStudioModel model = VTubeStudioModelLoader.GetMainModel();
         Live2DAnimation wave = model.Animations["wave.motion3.json"];
-
         Assert.Equal(new[] { (Live2DAnimation.ANIM_START_EVENT, 0f), ("hit", 0.5f), (Live2DAnimation.ANIM_END_EVENT, 1f) }, wave.events.Select(e => (e.EventData, e.EventTime)));
         Assert.Equal(1f, wave.clip.length, 3);
 
-        model.ModelAnimator.PlayAnimation(model, wave, Live2DAnimationType.OneShotAnimation);
+        AnimationRecorder recorder = UnityEngine.Object.FindFirstObjectByType<AnimationRecorder>();
+        recorder.transform.Find("Record Button").GetComponent<Lean.Gui.LeanButton>().OnClick.Invoke();
+        Pump(host, () => recorder.statusText.text.Contains("[REC]"));
+        UnityRawInput.RawKeyInput.SetKeyState(UnityRawInput.RawKey.N1, true);
+        host.Frames(2);
+        UnityRawInput.RawKeyInput.SetKeyState(UnityRawInput.RawKey.N1, false);
         float highest = float.MinValue;
         for (int i = 0; i < 60; i++)
         {
             host.Frames(1);
             highest = Mathf.Max(highest, model.NamedParams["ParamAngleX"].Value);
         }
-
         Assert.InRange(highest, 20f, 30f);
-    }
 
-    [Fact]
-    public void Recording_SerializesToAMotion3FileThatReadsBack()
-    {
-        CubismParamTimeSeriesStore store = new CubismParamTimeSeriesStore { fps = 30, frames = 31, lengthSeconds = 1f };
-        CubismParamTimeSeries series = new CubismParamTimeSeries { store = store, paramName = "ParamAngleX" };
-        for (int i = 0; i <= 30; i++)
-        {
-            series.timestamps.Add(i / 30f);
-            series.values.Add(i < 15 ? i : 30 - i);
-        }
+        MultiSelectionWindow creator = MultiSelectionWindow.GetInstance();
+        Pump(host, () => creator.BaseWindow.On);
+        creator.NameEntryField.text = "rec";
+        Pump(host, () => creator.AnimationWindow.GraphArea.AnimationLines.Points.Length > 0); // the recorded curve is fitted and drawn
+        creator.transform.Find("OK Button").GetComponent<Lean.Gui.LeanButton>().OnClick.Invoke();
 
-        List<Vector2> points = series.values.Select((v, i) => new Vector2(i, v)).ToList();
-        series.curve = new burningmime.curves.Spline(burningmime.curves.CurveFit.Fit(points, 0.5f), 128, 1f);
-        store.parameters.Add(series);
-        store.parameterCount = 1;
-
-        Assert.True(Motion3JSONSerializer.TrySerialize(store, out string json));
-        CubismMotion3Json motion = CubismMotion3Json.LoadFrom(json);
-        Assert.Equal(1, motion.Meta.CurveCount);
-        Assert.Equal("ParamAngleX", motion.Curves[0].Id);
-        Assert.InRange(CubismMotion3Json.ToAnimationCurve(motion.Curves[0].Segments).Evaluate(0.5f), 13f, 15f);
+        CubismMotion3Json motion = CubismMotion3Json.LoadFrom(File.ReadAllText(Path.Combine(model.AnimationFolderPath, "rec.motion3.json")));
+        Assert.Equal("ParamAngleX", Assert.Single(motion.Curves).Id);
+        AnimationCurve curve = CubismMotion3Json.ToAnimationCurve(motion.Curves[0].Segments);
+        Assert.Equal(2f, motion.Meta.Duration, 2); // the recording's length
+        Assert.InRange(curve.Evaluate(0.5f), 25f, 30f); // the wave's peak, half a second after the key
+        Assert.Contains("rec.motion3.json", model.Animations.Keys);
     }
 
     [Fact]
