@@ -12,19 +12,120 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
-/// A plugin talking to the started program over a real websocket on 127.0.0.1 (run inside a loopback-only
-/// network namespace). Replies are answered on the engine's main thread, so waiting pumps frames.
+/// A plugin on the started program's API websocket on 127.0.0.1 (run inside a loopback-only network namespace).
+/// Replies are answered on the engine's main thread, so waiting pumps frames.
+sealed class Plugin : IDisposable
+{
+    readonly TestHost host;
+    readonly ClientWebSocket socket = new ClientWebSocket();
+    System.Threading.Tasks.Task<WebSocketReceiveResult> pending;
+    readonly byte[] buffer = new byte[1 << 20];
+
+    /// Connects to the API's port (the API is on).
+    internal Plugin(TestHost host)
+    {
+        this.host = host;
+        var task = socket.ConnectAsync(new Uri("ws://127.0.0.1:" + VTubeStudioAPI.GetActualPort()), CancellationToken.None);
+        Pump(host, () => task.IsCompleted);
+        task.GetAwaiter().GetResult();
+        Thread.Sleep(50); // the package's server drops a connection whose first message arrives while its open handler runs (README)
+    }
+
+    /// Turns the API on as its toggle would, connects and authenticates as "Test Plugin".
+    internal static Plugin Authenticated(TestHost host)
+    {
+        TurnOn(host);
+        Plugin plugin = new Plugin(host);
+        plugin.Authenticate();
+        return plugin;
+    }
+
+    public void Dispose() => socket.Dispose();
+
+    internal static void TurnOn(TestHost host)
+    {
+        host.Frames(2); // the API's toggle works once its Start has found its config and executors
+        UnityEngine.Object.FindFirstObjectByType<VTubeStudioAPI>().apiToggle.On = true;
+        host.Frames(2);
+    }
+
+    internal static void Pump(TestHost host, Func<bool> done, int timeoutMs = 10000)
+    {
+        Stopwatch watch = Stopwatch.StartNew();
+        while (!done())
+        {
+            Assert.True(watch.ElapsedMilliseconds < timeoutMs, "timed out");
+            host.Frames(1);
+            Thread.Sleep(1);
+        }
+    }
+
+    internal JObject Receive()
+    {
+        var text = new StringBuilder();
+        while (true)
+        {
+            pending ??= socket.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None);
+            Pump(host, () => pending.IsCompleted);
+            WebSocketReceiveResult result = pending.Result;
+            pending = null;
+            text.Append(Encoding.UTF8.GetString(buffer, 0, result.Count));
+            if (result.EndOfMessage)
+            {
+                return JObject.Parse(text.ToString());
+            }
+        }
+    }
+
+    internal void SendRaw(string text)
+    {
+        socket.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(text)), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
+    }
+
+    internal JObject Request(string type, object data = null, string requestID = "r1")
+    {
+        SendRaw(new JObject
+        {
+            ["apiName"] = "VTubeStudioPublicAPI",
+            ["apiVersion"] = "1.0",
+            ["requestID"] = requestID,
+            ["messageType"] = type,
+            ["data"] = JObject.FromObject(data ?? new { })
+        }.ToString());
+        return Receive();
+    }
+
+    /// A token asked for and allowed through the permission window's button.
+    internal string RequestToken(string plugin)
+    {
+        SendRaw(new JObject
+        {
+            ["apiName"] = "VTubeStudioPublicAPI", ["apiVersion"] = "1.0", ["requestID"] = "tok", ["messageType"] = "AuthenticationTokenRequest",
+            ["data"] = new JObject { ["pluginName"] = plugin, ["pluginDeveloper"] = "Tester" }
+        }.ToString());
+        PluginPermissionWindow window = UnityEngine.Object.FindFirstObjectByType<PluginPermissionWindow>();
+        Pump(host, () => window.window.On);
+        window.allowButton.OnPointerClick(null);
+        return (string)Receive()["data"]["authenticationToken"];
+    }
+
+    internal void Authenticate(string plugin = "Test Plugin")
+    {
+        string token = RequestToken(plugin);
+        JObject reply = Request("AuthenticationRequest", new { pluginName = plugin, pluginDeveloper = "Tester", authenticationToken = token });
+        Assert.True((bool)reply["data"]["authenticated"]);
+    }
+}
+
 [Collection("engine")]
 public class ApiTests : IDisposable
 {
     TestHost host;
-    ClientWebSocket socket;
-    System.Threading.Tasks.Task<WebSocketReceiveResult> pending;
-    readonly byte[] buffer = new byte[1 << 20];
+    Plugin plugin;
 
     public void Dispose()
     {
-        socket?.Dispose();
+        plugin?.Dispose();
         EngineHost.Quit();
         host?.Dispose();
     }
@@ -40,75 +141,21 @@ public class ApiTests : IDisposable
     void Start(bool authenticate = true, Action<string> prepare = null)
     {
         Boot(prepare);
-        TurnOn();
-        Connect();
+        Plugin.TurnOn(host);
+        plugin = new Plugin(host);
         if (authenticate)
         {
-            Authenticate();
+            plugin.Authenticate();
         }
     }
 
-    void TurnOn()
-    {
-        host.Frames(2);
-        UnityEngine.Object.FindFirstObjectByType<VTubeStudioAPI>().apiToggle.On = true;
-        host.Frames(2);
-    }
+    void Pump(Func<bool> done, int timeoutMs = 10000) => Plugin.Pump(host, done, timeoutMs);
 
-    void Connect()
-    {
-        socket = new ClientWebSocket();
-        var task = socket.ConnectAsync(new Uri("ws://127.0.0.1:" + VTubeStudioAPI.GetActualPort()), CancellationToken.None);
-        Pump(() => task.IsCompleted);
-        task.GetAwaiter().GetResult();
-        Thread.Sleep(50); // the package's server drops a connection whose first message arrives while its open handler runs (README)
-    }
+    JObject Receive() => plugin.Receive();
 
-    void Pump(Func<bool> done, int timeoutMs = 10000)
-    {
-        Stopwatch watch = Stopwatch.StartNew();
-        while (!done())
-        {
-            Assert.True(watch.ElapsedMilliseconds < timeoutMs, "timed out");
-            host.Frames(1);
-            Thread.Sleep(1);
-        }
-    }
+    void SendRaw(string text) => plugin.SendRaw(text);
 
-    JObject Receive()
-    {
-        var text = new StringBuilder();
-        while (true)
-        {
-            pending ??= socket.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None);
-            Pump(() => pending.IsCompleted);
-            WebSocketReceiveResult result = pending.Result;
-            pending = null;
-            text.Append(Encoding.UTF8.GetString(buffer, 0, result.Count));
-            if (result.EndOfMessage)
-            {
-                return JObject.Parse(text.ToString());
-            }
-        }
-    }
-
-    void SendRaw(string text)
-    {
-        socket.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(text)), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
-    }
-
-    JObject Request(string type, object data = null, string requestID = "r1")
-    {
-        SendRaw(new JObject
-        {
-            ["apiName"] = "VTubeStudioPublicAPI",
-            ["apiVersion"] = "1.0",
-            ["requestID"] = requestID,
-            ["messageType"] = type,
-            ["data"] = JObject.FromObject(data ?? new { })
-        }.ToString());
-        return Receive();
-    }
+    JObject Request(string type, object data = null, string requestID = "r1") => plugin.Request(type, data, requestID);
 
     static void AssertError(JObject reply, ErrorID expected)
     {
@@ -118,31 +165,12 @@ public class ApiTests : IDisposable
 
     PluginPermissionWindow PluginWindow => UnityEngine.Object.FindFirstObjectByType<PluginPermissionWindow>();
 
-    string RequestToken(string plugin)
-    {
-        SendRaw(new JObject
-        {
-            ["apiName"] = "VTubeStudioPublicAPI", ["apiVersion"] = "1.0", ["requestID"] = "tok", ["messageType"] = "AuthenticationTokenRequest",
-            ["data"] = new JObject { ["pluginName"] = plugin, ["pluginDeveloper"] = "Tester" }
-        }.ToString());
-        Pump(() => PluginWindow.window.On);
-        PluginWindow.allowButton.OnPointerClick(null);
-        return (string)Receive()["data"]["authenticationToken"];
-    }
-
-    void Authenticate(string plugin = "Test Plugin")
-    {
-        string token = RequestToken(plugin);
-        JObject reply = Request("AuthenticationRequest", new { pluginName = plugin, pluginDeveloper = "Tester", authenticationToken = token });
-        Assert.True((bool)reply["data"]["authenticated"]);
-    }
-
     [Fact]
     public void Server_AutostartsAndAnswersStateRequest()
     {
         Boot(TrackersTests.Settings(null, (ConfigManager.C_API_AUTOSTART, true)));
         host.Frames(340);
-        Connect();
+        plugin = new Plugin(host);
 
         JObject reply = Request("APIStateRequest", null, "state-1");
 
@@ -175,9 +203,9 @@ public class ApiTests : IDisposable
         try
         {
             Boot();
-            TurnOn();
+            Plugin.TurnOn(host);
             Assert.Equal(8002, VTubeStudioAPI.GetActualPort());
-            Connect();
+            plugin = new Plugin(host);
             Assert.True((bool)Request("APIStateRequest")["data"]["active"]);
         }
         finally
@@ -191,7 +219,7 @@ public class ApiTests : IDisposable
     {
         Start(false);
 
-        string token = RequestToken("Test Plugin");
+        string token = plugin.RequestToken("Test Plugin");
 
         Assert.Matches("^[0-9a-f]{64}$", token);
         Assert.Single(Directory.GetFiles(host.PathOf("Config", "Plugins"), "*.vtsauth"));
@@ -277,7 +305,7 @@ public class ApiTests : IDisposable
     {
         using var listener = new UdpClient(new IPEndPoint(IPAddress.Any, 47779));
         Boot();
-        TurnOn();
+        Plugin.TurnOn(host);
         var receive = listener.ReceiveAsync();
         Pump(() => receive.IsCompleted, 15000);
 

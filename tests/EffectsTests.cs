@@ -189,7 +189,7 @@ public class EffectsTests
                 .Concat(System.BitConverter.GetBytes(88200)).Concat(new byte[88200]).ToArray());
         });
         host.Frames(300);
-        using System.Net.WebSockets.ClientWebSocket plugin = ModelsTests.ConnectPlugin(host);
+        using Plugin plugin = Plugin.Authenticated(host);
         ModelsTests.LoadTestCat(host, plugin);
         host.Frames(1);
         Assert.Empty(Object.FindObjectsByType<PlayingSound>(FindObjectsSortMode.None));
@@ -197,8 +197,7 @@ public class EffectsTests
         // The face turned to 15 (the test cat's ParamAngleX follows FaceAngleX) crosses the trigger's 10.
         for (int i = 0; i < 40 && Object.FindFirstObjectByType<PlayingSound>() == null; i++) // the file loads off the main thread
         {
-            ModelsTests.Send(plugin, "InjectParameterDataRequest", new { faceFound = true, parameterValues = new[] { new { id = "FaceAngleX", value = 15 } } });
-            ModelsTests.Receive(host, plugin);
+            plugin.Request("InjectParameterDataRequest", new { faceFound = true, parameterValues = new[] { new { id = "FaceAngleX", value = 15 } } });
             host.Frames(1);
             System.Threading.Thread.Sleep(5);
         }

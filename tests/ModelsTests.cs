@@ -1,14 +1,11 @@
 #if MODELS_READY // until the models part compiles in the build
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net.WebSockets;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
 using Live2D.Cubism.Core;
 using Live2D.Cubism.Framework.Json;
 using Live2D.Cubism.Framework.Physics;
@@ -53,11 +50,10 @@ public class ModelsTests
     }
 
     // The test cat loaded as a plugin asks for it (ModelLoadRequest).
-    internal static VTubeStudioModel LoadTestCat(TestHost host, ClientWebSocket plugin)
+    internal static VTubeStudioModel LoadTestCat(TestHost host, Plugin plugin)
     {
-        Send(plugin, "ModelLoadRequest", new { modelID = TestCatID });
-        Assert.Equal(TestCatID, (string)Receive(host, plugin)["data"]["modelID"]);
-        Pump(host, () => VTubeStudioModelLoader.GetMainModel() != null);
+        Assert.Equal(TestCatID, (string)plugin.Request("ModelLoadRequest", new { modelID = TestCatID })["data"]["modelID"]);
+        Plugin.Pump(host, () => VTubeStudioModelLoader.GetMainModel() != null);
         return VTubeStudioModelLoader.GetMainModel();
     }
 
@@ -65,7 +61,7 @@ public class ModelsTests
     public void LoadModel_ByID_BuildsModelFromItsFilesAndSavesItsJson()
     {
         using TestHost host = BootWithModels();
-        using ClientWebSocket plugin = ConnectPlugin(host);
+        using Plugin plugin = Plugin.Authenticated(host);
         VTubeStudioModel model = LoadTestCat(host, plugin);
 
         Assert.NotNull(model);
@@ -131,51 +127,6 @@ public class ModelsTests
         Assert.Contains(log, line => line.Contains("Auto-loading last model"));
     }
 
-    // A plugin on the API's websocket (127.0.0.1), authenticated through the permission window's allow button.
-    internal static ClientWebSocket ConnectPlugin(TestHost host)
-    {
-        host.Frames(2); // the API's toggle works once its Start has found its config and executors
-        UnityEngine.Object.FindFirstObjectByType<VTubeStudioAPI>().apiToggle.On = true;
-        host.Frames(2);
-        ClientWebSocket socket = new ClientWebSocket();
-        Task connect = socket.ConnectAsync(new Uri("ws://127.0.0.1:" + VTubeStudioAPI.GetActualPort()), CancellationToken.None);
-        Pump(host, () => connect.IsCompleted);
-        Thread.Sleep(50); // the server drops a first message that arrives while its open handler runs (README)
-        Send(socket, "AuthenticationTokenRequest", new { pluginName = "Test Plugin", pluginDeveloper = "Tester" });
-        PluginPermissionWindow permission = UnityEngine.Object.FindFirstObjectByType<PluginPermissionWindow>();
-        Pump(host, () => permission.window.On);
-        permission.allowButton.OnPointerClick(null);
-        string token = (string)Receive(host, socket)["data"]["authenticationToken"];
-        Send(socket, "AuthenticationRequest", new { pluginName = "Test Plugin", pluginDeveloper = "Tester", authenticationToken = token });
-        Assert.True((bool)Receive(host, socket)["data"]["authenticated"]);
-        return socket;
-    }
-
-    internal static void Send(ClientWebSocket socket, string type, object data)
-    {
-        string message = new JObject { ["apiName"] = "VTubeStudioPublicAPI", ["apiVersion"] = "1.0", ["requestID"] = "r", ["messageType"] = type, ["data"] = JObject.FromObject(data) }.ToString();
-        socket.SendAsync(Encoding.UTF8.GetBytes(message), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
-    }
-
-    internal static JObject Receive(TestHost host, ClientWebSocket socket)
-    {
-        byte[] buffer = new byte[1 << 16];
-        Task<WebSocketReceiveResult> receive = socket.ReceiveAsync(buffer, CancellationToken.None);
-        Pump(host, () => receive.IsCompleted);
-        return JObject.Parse(Encoding.UTF8.GetString(buffer, 0, receive.Result.Count));
-    }
-
-    private static void Pump(TestHost host, Func<bool> done)
-    {
-        Stopwatch watch = Stopwatch.StartNew();
-        while (!done())
-        {
-            Assert.True(watch.ElapsedMilliseconds < 10000, "timed out");
-            host.Frames(1);
-            Thread.Sleep(1);
-        }
-    }
-
     [Fact]
     public void FaceTracking_ApiInjectedAngleDrivesParameter_AndGoesBackToDefaultPoseWhenSetSo()
     {
@@ -185,13 +136,12 @@ public class ModelsTests
             Directory.CreateDirectory(Path.Combine(data, "Config"));
             File.WriteAllText(Path.Combine(data, "Config", "vts_config.json"), "{\"IntData\":{\"" + ConfigManager.C_TRACKING_LOST_BEHAVIOUR + "\":1}}");
         });
-        using ClientWebSocket plugin = ConnectPlugin(host);
+        using Plugin plugin = Plugin.Authenticated(host);
         VTubeStudioModel model = LoadTestCat(host, plugin);
 
         for (int i = 0; i < 10; i++)
         {
-            Send(plugin, "InjectParameterDataRequest", new { faceFound = true, parameterValues = new[] { new { id = "FaceAngleX", value = 15 } } });
-            Assert.Equal("InjectParameterDataResponse", (string)Receive(host, plugin)["messageType"]);
+            Assert.Equal("InjectParameterDataResponse", (string)plugin.Request("InjectParameterDataRequest", new { faceFound = true, parameterValues = new[] { new { id = "FaceAngleX", value = 15 } } })["messageType"]);
             host.Frames(10);
         }
         Assert.InRange(model.NamedParams["ParamAngleX"].Value, 14.5f, 15.5f);
@@ -204,16 +154,14 @@ public class ModelsTests
     public void Expression_AddOnDefaultOne_GoesToZeroAndBackWhenRemoved()
     {
         using TestHost host = BootWithModels();
-        using ClientWebSocket plugin = ConnectPlugin(host);
+        using Plugin plugin = Plugin.Authenticated(host);
         VTubeStudioModel model = LoadTestCat(host, plugin);
 
-        Send(plugin, "ExpressionActivationRequest", new { expressionFile = "closed_eyes.exp3.json", active = true });
-        Assert.Equal("ExpressionActivationResponse", (string)Receive(host, plugin)["messageType"]);
+        Assert.Equal("ExpressionActivationResponse", (string)plugin.Request("ExpressionActivationRequest", new { expressionFile = "closed_eyes.exp3.json", active = true })["messageType"]);
         host.Frames(100);
         Assert.InRange(model.NamedParams["ParamEyeLOpen"].Value, -0.01f, 0.05f);
 
-        Send(plugin, "ExpressionActivationRequest", new { expressionFile = "closed_eyes.exp3.json", active = false });
-        Assert.Equal("ExpressionActivationResponse", (string)Receive(host, plugin)["messageType"]);
+        Assert.Equal("ExpressionActivationResponse", (string)plugin.Request("ExpressionActivationRequest", new { expressionFile = "closed_eyes.exp3.json", active = false })["messageType"]);
         host.Frames(100);
         Assert.InRange(model.NamedParams["ParamEyeLOpen"].Value, 0.95f, 1.01f);
     }
@@ -236,7 +184,7 @@ public class ModelsTests
 
         AnimationRecorder recorder = UnityEngine.Object.FindFirstObjectByType<AnimationRecorder>();
         recorder.transform.Find("Record Button").GetComponent<Lean.Gui.LeanButton>().OnClick.Invoke();
-        Pump(host, () => recorder.statusText.text.Contains("[REC]"));
+        Plugin.Pump(host, () => recorder.statusText.text.Contains("[REC]"));
         UnityRawInput.RawKeyInput.SetKeyState(UnityRawInput.RawKey.N1, true);
         host.Frames(2);
         UnityRawInput.RawKeyInput.SetKeyState(UnityRawInput.RawKey.N1, false);
@@ -249,9 +197,9 @@ public class ModelsTests
         Assert.InRange(highest, 20f, 30f);
 
         MultiSelectionWindow creator = MultiSelectionWindow.GetInstance();
-        Pump(host, () => creator.BaseWindow.On);
+        Plugin.Pump(host, () => creator.BaseWindow.On);
         creator.NameEntryField.text = "rec";
-        Pump(host, () => creator.AnimationWindow.GraphArea.AnimationLines.Points.Length > 0); // the recorded curve is fitted and drawn
+        Plugin.Pump(host, () => creator.AnimationWindow.GraphArea.AnimationLines.Points.Length > 0); // the recorded curve is fitted and drawn
         creator.transform.Find("OK Button").GetComponent<Lean.Gui.LeanButton>().OnClick.Invoke();
 
         CubismMotion3Json motion = CubismMotion3Json.LoadFrom(File.ReadAllText(Path.Combine(model.AnimationFolderPath, "rec.motion3.json")));
