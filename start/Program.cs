@@ -2,6 +2,7 @@
 // project's manager objects in the engine's order, then runs the engine stand-in's frame loop.
 using System;
 using System.IO;
+using Lean.Gui;
 using UnityEngine;
 
 public static partial class Program
@@ -37,6 +38,13 @@ public static partial class Program
         T component = new GameObject(name ?? typeof(T).Name).AddComponent<T>();
         Log("started " + typeof(T).Name);
         return component;
+    }
+
+    // A toggle joined as the scene joins it: turning it on or off calls the handler with true or false.
+    public static void JoinToggle(LeanToggle toggle, Action<bool> toggled)
+    {
+        toggle.OnOn.AddListener(() => toggled(true));
+        toggle.OnOff.AddListener(() => toggled(false));
     }
 
     public static void Boot(string data)

@@ -115,8 +115,7 @@ public static partial class Program
         VTubeStudioAPI api = Create<VTubeStudioAPI>();
         permissionWindow.APIController = api;
         api.portInputField.gameObject.AddComponent<TextMeshProUGUI>();
-        api.apiToggle.OnOn.AddListener(() => api.ToggleAPI(true));
-        api.apiToggle.OnOff.AddListener(() => api.ToggleAPI(false));
+        JoinToggle(api.apiToggle, api.ToggleAPI);
         api.apiSessionOpenedClosedEvent.AddListener(eventController.APISessionConnectedDisconnected);
         api.apiSessionOpenedClosedEvent.AddListener(executors.ExecutorInstance_ColorTintRequest.APISessionConnectedDisconnected);
         api.apiSessionOpenedClosedEvent.AddListener(executors.ExecutorInstance_ItemLoadRequest.APISessionConnectedDisconnected);

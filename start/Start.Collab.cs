@@ -44,8 +44,7 @@ public static partial class Program
         VTubeStudioNetworkServer trackingServer = Create<VTubeStudioNetworkServer>();
         // In the scene the port field's object also carries the text it shows.
         trackingServer.PortInputField.gameObject.AddComponent<TextMeshProUGUI>();
-        trackingServer.StartServerToggle.OnOn.AddListener(() => trackingServer.NetworkSwitchToggled(true));
-        trackingServer.StartServerToggle.OnOff.AddListener(() => trackingServer.NetworkSwitchToggled(false));
+        JoinToggle(trackingServer.StartServerToggle, trackingServer.NetworkSwitchToggled);
 
         // Sending the loaded model to the phone over this server: the sender's send button, the one window that its
         // progress window shows and its send loop reads, and the answers of the selection window that the sender and

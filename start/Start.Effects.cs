@@ -105,12 +105,9 @@ public static partial class Program
         webcamObject.SetActive(false);
         VirtualWebcam webcam = webcamObject.AddComponent<VirtualWebcam>();
         webcam.UseVirtualWebcam = true;
-        webcam.NDIToggle.OnOn.AddListener(() => webcam.ToggleActivateNDI(true));
-        webcam.NDIToggle.OnOff.AddListener(() => webcam.ToggleActivateNDI(false));
-        webcam.NDI5Toggle.OnOn.AddListener(() => webcam.ToggleUseNDI5(true));
-        webcam.NDI5Toggle.OnOff.AddListener(() => webcam.ToggleUseNDI5(false));
-        webcam.NDIResolutionToggle.OnOn.AddListener(() => webcam.UseManualNDIRes(true));
-        webcam.NDIResolutionToggle.OnOff.AddListener(() => webcam.UseManualNDIRes(false));
+        JoinToggle(webcam.NDIToggle, webcam.ToggleActivateNDI);
+        JoinToggle(webcam.NDI5Toggle, webcam.ToggleUseNDI5);
+        JoinToggle(webcam.NDIResolutionToggle, webcam.UseManualNDIRes);
         webcamObject.SetActive(true);
         Log("started VirtualWebcam");
 

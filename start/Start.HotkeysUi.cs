@@ -229,8 +229,7 @@ public static partial class Program
         row.AddComponent<HotkeysUiPrefabJoin>().Join = copy =>
         {
             MultiSelectionItem shown = copy.GetComponent<MultiSelectionItem>();
-            shown.OnOffToggle.OnOn.AddListener(() => shown.ToggleOnOff(true));
-            shown.OnOffToggle.OnOff.AddListener(() => shown.ToggleOnOff(false));
+            JoinToggle(shown.OnOffToggle, shown.ToggleOnOff);
         };
     }
 

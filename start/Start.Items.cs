@@ -99,8 +99,7 @@ public static partial class Program
 
         DiscordReactiveController discord = Create<DiscordReactiveController>();
         discord.WebItemManager = webItems;
-        discord.ReactiveOnToggle.OnOn.AddListener(() => discord.Toggled_LogIn(true));
-        discord.ReactiveOnToggle.OnOff.AddListener(() => discord.Toggled_LogIn(false));
+        JoinToggle(discord.ReactiveOnToggle, discord.Toggled_LogIn);
         discord.UserImage.gameObject.AddComponent<SelfDownloadingImage>();
         Log("items: folder " + Application.streamingAssetsPath + "/Items");
     }

@@ -31,10 +31,8 @@ public static partial class Program
 
         Live2DEditorAPIController editorLink = Create<Live2DEditorAPIController>();
         editorLink.SmallVTubeStudioLogo = new Texture2D(8, 8);
-        editorLink.Live2DCubismEditorAPIOnToggle.OnOn.AddListener(() => editorLink.Toggled_APIActive(true));
-        editorLink.Live2DCubismEditorAPIOnToggle.OnOff.AddListener(() => editorLink.Toggled_APIActive(false));
-        editorLink.SendParamToggle.OnOn.AddListener(() => editorLink.Toggled_SendParams(true));
-        editorLink.SendParamToggle.OnOff.AddListener(() => editorLink.Toggled_SendParams(false));
+        JoinToggle(editorLink.Live2DCubismEditorAPIOnToggle, editorLink.Toggled_APIActive);
+        JoinToggle(editorLink.SendParamToggle, editorLink.Toggled_SendParams);
 
         ModelSender sender = Create<ModelSender>();
         loader.modelLoaded.AddListener(sender.ModelLoaded);
@@ -49,10 +47,8 @@ public static partial class Program
         LeanButton recordButton = new GameObject("Record Button").AddComponent<LeanButton>();
         recordButton.transform.SetParent(recorder.transform);
         recordButton.OnClick.AddListener(recorder.ToggleRecord);
-        recorder.savePhysicsToggle.OnOn.AddListener(() => recorder.SavePhysicsParameters(true));
-        recorder.savePhysicsToggle.OnOff.AddListener(() => recorder.SavePhysicsParameters(false));
-        recorder.includeUnchangedToggle.OnOn.AddListener(() => recorder.IncludeUnchangedParameters(true));
-        recorder.includeUnchangedToggle.OnOff.AddListener(() => recorder.IncludeUnchangedParameters(false));
+        JoinToggle(recorder.savePhysicsToggle, recorder.SavePhysicsParameters);
+        JoinToggle(recorder.includeUnchangedToggle, recorder.IncludeUnchangedParameters);
         recorder.animationTimeSlider.SliderRangeType = SliderType.StartingFromZero;
         recorder.animationTimeSlider.UseSliderDraggingEvent = true;
         recorder.animationTimeSlider.SliderValueChangedEvent.AddListener(recorder.ChangedAnimationTime);

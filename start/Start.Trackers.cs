@@ -73,13 +73,11 @@ public static partial class Program
         WebcamTrackingConfigItem webcamConfig = Create<WebcamTrackingConfigItem>();
         webcamConfig.webcamLauncher = webcamLauncher;
         webcamConfig.mediapipeFaceVisualizer.FaceMeshObject.AddComponent<MeshFilter>(); // the scene's face mesh preview
-        webcamConfig.webcamAutostartOnOffToggle.OnOn.AddListener(() => webcamConfig.AutoStartWebcamToggled(true));
-        webcamConfig.webcamAutostartOnOffToggle.OnOff.AddListener(() => webcamConfig.AutoStartWebcamToggled(false));
+        JoinToggle(webcamConfig.webcamAutostartOnOffToggle, webcamConfig.AutoStartWebcamToggled);
 
         IPhoneUSBClient usb = Create<IPhoneUSBClient>();
         usb.USBConnectionConfigCard.AddComponent<RectTransform>(); // the scene's card is a UI object
-        usb.USBToggle.OnOn.AddListener(() => usb.USBSwitchToggled(true));
-        usb.USBToggle.OnOff.AddListener(() => usb.USBSwitchToggled(false));
+        JoinToggle(usb.USBToggle, usb.USBSwitchToggled);
         JoinFace(Create<NetworkFaceTracker>().faceTrackingEvent); // reads the live tracking server and USB client
 
         GameObject gestures = new GameObject("HandGestureDetector");
@@ -137,8 +135,7 @@ public static partial class Program
 
         Create<TobiiController>();
         TobiiControllerUI tobiiUI = Create<TobiiControllerUI>();
-        tobiiUI.TobiiOnOffToggle.OnOn.AddListener(() => tobiiUI.Toggled_TobiiEyeTrackerOnOff(true));
-        tobiiUI.TobiiOnOffToggle.OnOff.AddListener(() => tobiiUI.Toggled_TobiiEyeTrackerOnOff(false));
+        JoinToggle(tobiiUI.TobiiOnOffToggle, tobiiUI.Toggled_TobiiEyeTrackerOnOff);
         Create<MouseConfigItem>(); // its Awake gives the live MouseInput the saved region
 
         Lipsync_uLipSync uLipSyncProvider = Create<Lipsync_uLipSync>();

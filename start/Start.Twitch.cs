@@ -37,8 +37,7 @@ public static partial class Program
         Create<TwitchUserTypeFilterConfig>();
         Create<TwitchViewerSpawner>();
         TwitchConfigItem config = Create<TwitchConfigItem>();
-        config.TwitchLoginOnOffToggle.OnOn.AddListener(() => config.ToggledOnOff(true));
-        config.TwitchLoginOnOffToggle.OnOff.AddListener(() => config.ToggledOnOff(false));
+        JoinToggle(config.TwitchLoginOnOffToggle, config.ToggledOnOff);
         LeanButton signIn = new GameObject("Twitch Sign-In Button").AddComponent<LeanButton>();
         signIn.transform.SetParent(config.transform);
         signIn.OnClick.AddListener(config.RequestToken);
