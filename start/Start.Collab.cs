@@ -173,10 +173,7 @@ public static partial class Program
         holder.AddComponent<RectTransform>();
         holder.AddComponent<CanvasGroup>();
         T part = holder.AddComponent<T>();
-        GenericSlider slider = new GameObject(nameof(GenericSlider)).AddComponent<GenericSlider>();
-        slider.transform.SetParent(holder.transform);
-        slider.SliderRange = range;
-        slider.SliderRangeType = SliderType.StartingFromZero;
+        GenericSlider slider = HotkeysUiSlider(holder.transform, range);
         slider.UseSliderDraggingEvent = true;
         link(part, slider);
         holder.SetActive(true);

@@ -42,8 +42,6 @@ public static partial class Program
         HotkeysUiOnce<LoadingWindow>();
         HotkeysUiOnce<InfoBar>(); // the bar that shows short notes (its animator and text as the scene fill gives them)
         CircleButtonController circleButtons = HotkeysUiOnce<CircleButtonController>();
-        LeanButton settingsButton = HotkeysUiChild<LeanButton>(circleButtons.transform, "Settings Button");
-        circleButtons.AllCircleButtons.Add(settingsButton.gameObject);
         CreateWindow<ProgressWindow>();
         CreateWindow<ModelSendWindow>();
         ItemSelectionWindow selectionWindow = CreateWindow<ItemSelectionWindow>();
@@ -111,8 +109,7 @@ public static partial class Program
         HotkeysUiOnce<DoubleTapOverlayController>();
         ConfigWindowController settings = HotkeysUiOnce<ConfigWindowController>();
         settings.ConfigWindowSwitch.OnChangedState.AddListener(settings.TabSelected);
-        settingsButton.OnClick.AddListener(circleButtons.AnyCircleButtonClicked);
-        settingsButton.OnClick.AddListener(settings.Show);
+        HotkeysUiCircleButton(circleButtons, "Settings Button", settings.Show);
         CreateWindow<ControlsExplanation>().gameObject.AddComponent<LeanWindow>();
 
         InputManager inputManager = new GameObject("Rewired Input Manager").AddComponent<InputManager>();
@@ -233,12 +230,22 @@ public static partial class Program
         };
     }
 
-    static VTS.GenericSlider HotkeysUiSlider(Transform parent)
+    // A window's own slider, counting from zero.
+    static VTS.GenericSlider HotkeysUiSlider(Transform parent, int range = 1000)
     {
         VTS.GenericSlider slider = HotkeysUiChild<VTS.GenericSlider>(parent, "Slider");
-        slider.SliderRange = 1000;
+        slider.SliderRange = range;
         slider.SliderRangeType = SliderType.StartingFromZero;
         return slider;
+    }
+
+    // A main menu circle button: a click closes the other menus and opens its window.
+    static void HotkeysUiCircleButton(CircleButtonController circleButtons, string name, UnityAction open)
+    {
+        LeanButton button = HotkeysUiChild<LeanButton>(circleButtons.transform, name);
+        circleButtons.AllCircleButtons.Add(button.gameObject);
+        button.OnClick.AddListener(circleButtons.AnyCircleButtonClicked);
+        button.OnClick.AddListener(open);
     }
 
     static void HotkeysUiButton(Transform window, string name, UnityAction clicked)

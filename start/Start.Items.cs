@@ -4,7 +4,6 @@
 // loader's events keep the items pinned to each model; Discord reactive's on/off toggle is joined to its log-in.
 // The items circle button opens the item list, whose choice goes to the item controller; the configuration window
 // (its FPS field with the text it writes) spawns the chosen item by its order button and closes.
-using Lean.Gui;
 using UnityEngine;
 
 public static partial class Program
@@ -45,12 +44,7 @@ public static partial class Program
         configWindow.OrderSelectButton.OnClick.AddListener(configWindow.SpawnItemButtonClicked);
         configWindow.OrderSelectButton.OnClick.AddListener(configWindow.DisableWindow);
         items.ItemSelector.itemSelected.AddListener(items.OnItemSelectionEventOver);
-        CircleButtonController circleButtons = Object.FindFirstObjectByType<CircleButtonController>();
-        LeanButton itemsButton = new GameObject("Items Button").AddComponent<LeanButton>();
-        itemsButton.transform.SetParent(circleButtons.transform);
-        circleButtons.AllCircleButtons.Add(itemsButton.gameObject);
-        itemsButton.OnClick.AddListener(circleButtons.AnyCircleButtonClicked);
-        itemsButton.OnClick.AddListener(items.ShowItemLoadWindow);
+        HotkeysUiCircleButton(Object.FindFirstObjectByType<CircleButtonController>(), "Items Button", items.ShowItemLoadWindow);
         items.ItemChanged.AddListener(configWindow.ItemAdded);
         items.ItemChanged.AddListener(defaults.SceneItemChanged);
         items.ItemChanged.AddListener(recycleBin.ItemAdded);
