@@ -40,6 +40,24 @@ public static partial class Program
         return component;
     }
 
+    // Joins the scene holds that need every part's objects: they run at the first frame, with the Start of the objects
+    // made before them.
+    sealed class FirstFrameJoin : MonoBehaviour
+    {
+        internal Action join;
+
+        void Start()
+        {
+            join();
+            Destroy(this);
+        }
+    }
+
+    static void AtFirstFrame(string name, Action join)
+    {
+        new GameObject(name).AddComponent<FirstFrameJoin>().join = join;
+    }
+
     // A toggle joined as the scene joins it: turning it on or off calls the handler with true or false.
     public static void JoinToggle(LeanToggle toggle, Action<bool> toggled)
     {

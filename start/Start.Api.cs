@@ -17,21 +17,6 @@ using Object = UnityEngine.Object;
 
 public static partial class Program
 {
-    sealed class ApiSceneJoin : MonoBehaviour
-    {
-        internal APIExecutors executors;
-
-        void Start()
-        {
-            HotkeyManager hotkeys = FindFirstObjectByType<HotkeyManager>();
-            hotkeys?.hotkeyExecutionResultEvent.AddListener(executors.ExecutorInstance_HotkeyTriggerRequest.HotkeyExecutionFinished);
-            ItemController items = FindFirstObjectByType<ItemController>();
-            items?.ItemChanged.AddListener(executors.ExecutorInstance_ItemLoadRequest.ItemChangeEvent);
-            items?.ItemChanged.AddListener(Handler_ItemEvent.Instance().ItemChangeEvent);
-            Destroy(this);
-        }
-    }
-
     static T CreateWindow<T>() where T : Component
     {
         GameObject window = new GameObject(typeof(T).Name);
@@ -55,7 +40,6 @@ public static partial class Program
 
     static partial void StartApi()
     {
-        ApiSceneJoin join = new GameObject(nameof(ApiSceneJoin)).AddComponent<ApiSceneJoin>();
         if (Object.FindFirstObjectByType<CustomParamsChangedBroadcast>() == null)
         {
             Create<CustomParamsChangedBroadcast>();
@@ -86,7 +70,14 @@ public static partial class Program
         executors.ExecutorInstance_ItemLoadRequest.Live2DModelCamera = loader?.Live2DCamera;
         executors.ExecutorInstance_ItemMoveRequest.Live2DModelCamera = loader?.Live2DCamera;
         executors.ExecutorInstance_ItemPinRequest.Live2DModelCamera = loader?.Live2DCamera;
-        join.executors = executors;
+        AtFirstFrame("ApiSceneJoin", () =>
+        {
+            HotkeyManager hotkeys = Object.FindFirstObjectByType<HotkeyManager>();
+            hotkeys?.hotkeyExecutionResultEvent.AddListener(executors.ExecutorInstance_HotkeyTriggerRequest.HotkeyExecutionFinished);
+            ItemController items = Object.FindFirstObjectByType<ItemController>();
+            items?.ItemChanged.AddListener(executors.ExecutorInstance_ItemLoadRequest.ItemChangeEvent);
+            items?.ItemChanged.AddListener(Handler_ItemEvent.Instance().ItemChangeEvent);
+        });
         Log("started APIExecutors with " + executorFields.Length + " executors");
 
         APIEventController eventController = Create<APIEventController>();

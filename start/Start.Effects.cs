@@ -15,17 +15,6 @@ using UnityEngine.Rendering.PostProcessing;
 
 public static partial class Program
 {
-    sealed class EffectsSceneJoin : MonoBehaviour
-    {
-        internal Behaviour executor;
-
-        void Start()
-        {
-            executor.enabled = true;
-            Destroy(this);
-        }
-    }
-
     // A particle system of an effect: its own object with the engine's particle system and renderer (with a material).
     static VTSParticleSystem CreateParticles(string name)
     {
@@ -75,7 +64,7 @@ public static partial class Program
         Log("started PostProcessingEffects with " + effectHolder.GetComponents<EffectControllerMonoBehaviour>().Length + " effects");
         Behaviour updateExecutor = UnityEngine.Object.FindFirstObjectByType<Executor_PostProcessingUpdateRequest>();
         updateExecutor.enabled = false;
-        new GameObject(nameof(EffectsSceneJoin)).AddComponent<EffectsSceneJoin>().executor = updateExecutor;
+        AtFirstFrame("EffectsSceneJoin", () => updateExecutor.enabled = true);
 
         GameObject backgroundPrefab = new GameObject("Background Prefab");
         backgroundPrefab.AddComponent<RectTransform>();

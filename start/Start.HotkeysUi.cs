@@ -94,7 +94,7 @@ public static partial class Program
         HotkeysUiButton(multiSelection.transform, "OK Button", multiSelection.OKClicked);
         multiSelection.CancelButton.OnClick.AddListener(multiSelection.CancelClicked);
         multiSelection.NameEntryField.onValueChanged.AddListener(multiSelection.NameTextInputModified);
-        new GameObject(nameof(HotkeysUiSceneJoin)).AddComponent<HotkeysUiSceneJoin>();
+        AtFirstFrame(nameof(HotkeysUiSceneJoin), HotkeysUiSceneJoin);
         GenericColorSelectionWindow colorWindow = CreateWindow<GenericColorSelectionWindow>();
         HotkeysUiButton(colorWindow.transform, "OK Button", colorWindow.ClickedButtonOK);
         colorWindow.CancelButton.AddComponent<LeanButton>().OnClick.AddListener(colorWindow.ClickedButtonCancel);
@@ -150,27 +150,23 @@ public static partial class Program
     // The multi-selection window's result event as the scene joins it: to each window that asks it for a choice (once all
     // parts exist, at the first frame). Its animation preview's graph area and its row template come then too, each with
     // its own slider.
-    sealed class HotkeysUiSceneJoin : MonoBehaviour
+    static void HotkeysUiSceneJoin()
     {
-        void Start()
+        MultiSelectionWindow window = MultiSelectionWindow.GetInstance();
+        GameObject graph = new GameObject(nameof(AnimationGraphArea));
+        graph.SetActive(false);
+        window.AnimationWindow.GraphArea = graph.AddComponent<AnimationGraphArea>();
+        window.AnimationWindow.GraphArea.speedSlider = HotkeysUiSlider(graph.transform);
+        graph.SetActive(true);
+        HotkeysUiMultiSelectionRow(window);
+        MultiSelectionWindow.UIEntryValueChangedEventType resultEvent = window.UIEntryValueChangedEvent;
+        foreach (MonoBehaviour receiver in UnityEngine.Object.FindObjectsByType<MonoBehaviour>(FindObjectsInactive.Include, FindObjectsSortMode.None))
         {
-            MultiSelectionWindow window = MultiSelectionWindow.GetInstance();
-            GameObject graph = new GameObject(nameof(AnimationGraphArea));
-            graph.SetActive(false);
-            window.AnimationWindow.GraphArea = graph.AddComponent<AnimationGraphArea>();
-            window.AnimationWindow.GraphArea.speedSlider = HotkeysUiSlider(graph.transform);
-            graph.SetActive(true);
-            HotkeysUiMultiSelectionRow(window);
-            MultiSelectionWindow.UIEntryValueChangedEventType resultEvent = window.UIEntryValueChangedEvent;
-            foreach (MonoBehaviour receiver in FindObjectsByType<MonoBehaviour>(FindObjectsInactive.Include, FindObjectsSortMode.None))
+            MethodInfo received = receiver.GetType().GetMethod(nameof(IMultiSelectionWindowResultReceiver.MultiSelectWindowEvent), new[] { typeof(GenericRequestEventID), typeof(MultiSelectionRequestUIEntryInteraction) });
+            if (received != null)
             {
-                MethodInfo received = receiver.GetType().GetMethod(nameof(IMultiSelectionWindowResultReceiver.MultiSelectWindowEvent), new[] { typeof(GenericRequestEventID), typeof(MultiSelectionRequestUIEntryInteraction) });
-                if (received != null)
-                {
-                    resultEvent.AddListener((UnityAction<GenericRequestEventID, MultiSelectionRequestUIEntryInteraction>)received.CreateDelegate(typeof(UnityAction<GenericRequestEventID, MultiSelectionRequestUIEntryInteraction>), receiver));
-                }
+                resultEvent.AddListener((UnityAction<GenericRequestEventID, MultiSelectionRequestUIEntryInteraction>)received.CreateDelegate(typeof(UnityAction<GenericRequestEventID, MultiSelectionRequestUIEntryInteraction>), receiver));
             }
-            Destroy(this);
         }
     }
 

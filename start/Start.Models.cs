@@ -61,19 +61,15 @@ public static partial class Program
     // The multi-selection window's animation preview, which the animation creator shows: the curve fitter works while
     // its graph (made by the hotkeys/UI part at the first frame) is shown, and its panel sits beside the window on the
     // canvas.
-    sealed class ModelsSceneJoin : MonoBehaviour
+    static void ModelsSceneJoin()
     {
-        void Start()
-        {
-            MultiSelectionWindow window = MultiSelectionWindow.GetInstance();
-            AnimationPreviewWindow preview = window.AnimationWindow;
-            FindFirstObjectByType<Motion3Creator>().Fitter.GraphArea = preview.GraphArea;
-            preview.MultiSelectionWindowTransform = (RectTransform)window.transform;
-            preview.MainTransform = preview.AnimationGraphWindow.AddComponent<RectTransform>();
-            preview.MainTransform.SetParent(window.transform);
-            preview.FrontCanvas = new GameObject("Canvas").AddComponent<RectTransform>();
-            Destroy(this);
-        }
+        MultiSelectionWindow window = MultiSelectionWindow.GetInstance();
+        AnimationPreviewWindow preview = window.AnimationWindow;
+        Object.FindFirstObjectByType<Motion3Creator>().Fitter.GraphArea = preview.GraphArea;
+        preview.MultiSelectionWindowTransform = (RectTransform)window.transform;
+        preview.MainTransform = preview.AnimationGraphWindow.AddComponent<RectTransform>();
+        preview.MainTransform.SetParent(window.transform);
+        preview.FrontCanvas = new GameObject("Canvas").AddComponent<RectTransform>();
     }
 
     // Created last of the scene's objects (from StartCoreLate): its Start loads the remembered model, so the objects
@@ -86,7 +82,7 @@ public static partial class Program
         selection.vtsModelLoader = loader;
         selection.modelSelectedEvent.AddListener(loader.LoadModel);
         loader.modelLoaded.AddListener(selection.ModelLoaded);
-        new GameObject(nameof(ModelsSceneJoin)).AddComponent<ModelsSceneJoin>();
+        AtFirstFrame(nameof(ModelsSceneJoin), ModelsSceneJoin);
     }
 }
 #endif
