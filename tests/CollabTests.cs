@@ -78,8 +78,10 @@ public class CollabTests
         Await(() => gzip.DecompressAsync(received));
         Assert.Equal(original, received.FileContentRaw);
 
-        Assert.ThrowsAny<System.Security.Cryptography.CryptographicException>(() =>
-            Await(() => AESHelper.DecryptBytes(sealedFile.EncryptedBytes, CryptoHelper.GetRandomBytesLength32Crypto(), sealedFile.InitializationVector, true)));
+        byte[] withWrongKey = null; // a wrong key throws, or (when its padding happens to look valid) gives other bytes
+        try { withWrongKey = Await(() => AESHelper.DecryptBytes(sealedFile.EncryptedBytes, CryptoHelper.GetRandomBytesLength32Crypto(), sealedFile.InitializationVector, true)); }
+        catch (System.Security.Cryptography.CryptographicException) { }
+        Assert.NotEqual(file.FileContentCompressed, withWrongKey);
         VNetAssetFile garbage = new VNetAssetFile { FileContentCompressed = new byte[] { 1, 2, 3 } };
         Await(() => gzip.DecompressAsync(garbage));
         Assert.Null(garbage.FileContentRaw);
