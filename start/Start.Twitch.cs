@@ -12,6 +12,8 @@ public static partial class Program
 {
     static partial void StartTwitch()
     {
+        // The token check address follows VTS_URL_REDIRECTS as the engine's web requests do (the check is sent by System.Net).
+        TwitchOAuthCredentials.VALIDATE_URL = UnityEngine.Networking.UnityWebRequest.Redirected(TwitchOAuthCredentials.validationURL);
         OAuthDonePage page = Create<OAuthDonePage>();
         page.AuthReturnPage = new TextAsset(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "001_VTS", "Assets", "OAuthDonePage.html")));
         Create<TwitchColors>();

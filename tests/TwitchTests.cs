@@ -79,12 +79,11 @@ public class TwitchTests
     [Fact]
     public void SignIn_ListenerTakesTheTokenAndKeepsItOnceTheCheckPasses()
     {
-        using TestHost host = TestHost.Boot();
+        using TestHost host = TestHost.Boot(data => Environment.SetEnvironmentVariable("VTS_URL_REDIRECTS", "https://id.twitch.tv=http://127.0.0.1:9697"));
         List<string> log = new List<string>();
         Application.logMessageReceivedThreaded += (text, stack, type) => { lock (log) log.Add(text); };
         List<string> seenAuth = new List<string>();
-        HttpListener validation = StartValidationServer("http://127.0.0.1:9697/validate/", 90000, seenAuth);
-        TwitchOAuthCredentials.VALIDATE_URL = "http://127.0.0.1:9697/validate/";
+        HttpListener validation = StartValidationServer("http://127.0.0.1:9697/", 90000, seenAuth);
         try
         {
             TwitchConfigItem.Instance().GetComponentInChildren<Lean.Gui.LeanButton>().OnClick.Invoke(); // the sign-in button
@@ -106,7 +105,7 @@ public class TwitchTests
         finally
         {
             validation.Stop();
-            TwitchOAuthCredentials.VALIDATE_URL = TwitchOAuthCredentials.validationURL;
+            Environment.SetEnvironmentVariable("VTS_URL_REDIRECTS", null);
         }
     }
 
@@ -218,16 +217,15 @@ public class TwitchTests
             // Twitch left on with a kept token: the start-up check turns the panel's toggle on at 0.38 s.
             TrackersTests.Settings(null, (ConfigManager.C_TWITCH_INTERACTION_ON, true))(data);
             File.WriteAllText(Path.Combine(data, "PlayerPrefs.json"), new JObject { [TwitchOAuthCredentials.CONFIG_TWITCH_VTS_OAUTH_PLAYER_PREFS_KEY] = "goodtoken123456" }.ToString());
+            // The token check, the EventSub socket and its subscriptions go to the local servers.
+            Environment.SetEnvironmentVariable("VTS_URL_REDIRECTS", "https://id.twitch.tv=http://127.0.0.1:9698;wss://eventsub.wss.twitch.tv=ws://127.0.0.1:9701;https://api.twitch.tv=http://127.0.0.1:9701");
         });
-        Application.isEditor = true;
-        UnityEngine.Object.FindFirstObjectByType<TwitchEventSub>().shouldUseLocalServerInEditor = true;
         List<string> posted = new List<string>();
-        HttpListener validation = StartValidationServer("http://127.0.0.1:9698/validate/", 90000, new List<string>());
-        TwitchOAuthCredentials.VALIDATE_URL = "http://127.0.0.1:9698/validate/";
+        HttpListener validation = StartValidationServer("http://127.0.0.1:9698/", 90000, new List<string>());
         ChatServer chat = new ChatServer("http://127.0.0.1:9699/");
         string chatAddress = TwitchLib.Communication.Clients.WebSocketClient.Address;
         TwitchLib.Communication.Clients.WebSocketClient.Address = "ws://127.0.0.1:9699";
-        HttpServer eventSub = new HttpServer(IPAddress.Loopback, 8080);
+        HttpServer eventSub = new HttpServer(IPAddress.Loopback, 9701);
         eventSub.AddWebSocketService<EventSubSocket>("/ws");
         eventSub.OnPost += (sender, e) =>
         {
@@ -263,7 +261,7 @@ public class TwitchTests
             chat.Dispose();
             eventSub.Stop();
             validation.Stop();
-            TwitchOAuthCredentials.VALIDATE_URL = TwitchOAuthCredentials.validationURL;
+            Environment.SetEnvironmentVariable("VTS_URL_REDIRECTS", null);
             TwitchLib.Communication.Clients.WebSocketClient.Address = chatAddress;
         }
     }

@@ -81,7 +81,7 @@ public class TwitchEventSubWebSocket
             ws = null;
         }
 
-        ws = new WebSocket(webSocketURL);
+        ws = new WebSocket(UnityEngine.Networking.UnityWebRequest.Redirected(webSocketURL));
         // Limits the connection to TLS 1.2; a ws:// address (the local server) has no TLS settings.
         if (ws.IsSecure)
             ws.SslConfiguration.EnabledSslProtocols = System.Security.Authentication.SslProtocols.Tls12;

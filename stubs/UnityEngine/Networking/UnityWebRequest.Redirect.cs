@@ -1,6 +1,7 @@
 // Stand-in for the engine's UnityWebRequest (UnityEngine.Networking), address redirect part (stand-in only):
 // the environment variable VTS_URL_REDIRECTS ("https://host.example=http://127.0.0.1:8080;…") sends requests
-// for an internet address written in the code to a local server instead.
+// for an internet address written in the code to a local server instead. The Twitch token check (set by the start)
+// and the Twitch EventSub socket read the same table.
 using System;
 
 namespace UnityEngine.Networking
