@@ -1,6 +1,7 @@
 // The trackers part of the start: the webcam tracker receiver (OpenSee stand-in) with the OpenSeeFace, MediaPipe
-// and hand consumers and the webcam settings, the MX tracker, the phone's network and USB trackers, mocopi, Tobii with its on/off toggle,
-// the mouse region, the microphone with its lipsync providers, the audio capture, and the face-found checker,
+// and hand consumers and the webcam settings, the MX tracker, the phone's network and USB trackers, mocopi, Tobii
+// with its on/off toggle, the mouse region, the controller widget loader with its widget prefab, the microphone with
+// its lipsync providers, the audio capture, and the face-found checker,
 // created in the order their scene references need. The face trackers' data goes on to the model animator, the
 // face-found checker and the API's face-found answer; the hand gestures check the loaded model's hotkeys.
 using System.Linq;
@@ -137,6 +138,20 @@ public static partial class Program
         TobiiControllerUI tobiiUI = Create<TobiiControllerUI>();
         JoinToggle(tobiiUI.TobiiOnOffToggle, tobiiUI.Toggled_TobiiEyeTrackerOnOff);
         Create<MouseConfigItem>(); // its Awake gives the live MouseInput the saved region
+
+        // The controller widget prefab (an asset: active itself under an inactive holder): a widget whose main script
+        // object holds the controller widget, and the widget's, its controller animator's and its dropdown's parts as
+        // their children, so each opened copy has its own (the drag hint stays the widgets' shared one).
+        GameObject controllerPrefabs = new GameObject("Controller Widget Prefabs");
+        controllerPrefabs.SetActive(false);
+        VTSWidget controllerWidgetPrefab = HotkeysUiChild<VTSWidget>(controllerPrefabs.transform, "Controller Widget");
+        HotkeysUiPrefabParts(controllerWidgetPrefab, nameof(VTSWidget.WidgetDragIndicator));
+        controllerWidgetPrefab.WidgetMainScriptObject.AddComponent<RectTransform>();
+        ControllerWidget controllerWidget = controllerWidgetPrefab.WidgetMainScriptObject.AddComponent<ControllerWidget>();
+        HotkeysUiPrefabParts(controllerWidget);
+        HotkeysUiPrefabParts(controllerWidget.GameControllerAnimator, nameof(ControllerAnimator.MainWidget));
+        HotkeysUiPrefabParts(controllerWidget.ControllerSelectionDropdown);
+        Create<ControllerWidgetLoader>().ControllerWidgetPrefab = controllerWidgetPrefab;
 
         Lipsync_uLipSync uLipSyncProvider = Create<Lipsync_uLipSync>();
         uLipSyncProvider.lipSync = Create<uLipSync.uLipSync>();

@@ -112,13 +112,20 @@ public class HotkeysUiTests
         Assert.Equal(3, hotkey.ScreenButtonID);
     }
 
+    // A controller plugged into the controller library's stand-in, listed once the selection manager has started it.
+    private static Joystick PlugInPad(TestHost host)
+    {
+        Joystick pad = new Joystick(0, "Test Pad", Guid.NewGuid());
+        ReInput.controllers.Connect(pad);
+        host.Frames(150);
+        return pad;
+    }
+
     [Fact]
     public void Job23_ControllerStickAndMousePosition_BecomeTheirParameters()
     {
         using TestHost host = TestHost.Boot(TrackersTests.Settings(null, (ConfigManager.C_MOUSE_X_MAX, 1000), (ConfigManager.C_MOUSE_Y_MAX, 800)));
-        Joystick pad = new Joystick(0, "Test Pad", Guid.NewGuid());
-        ReInput.controllers.Connect(pad);
-        host.Frames(150);
+        Joystick pad = PlugInPad(host);
         pad.SetActionValue(ControllerAction.Action_LeftStickX, 0.5f);
 
         Input.mousePosition = new Vector3(750, Screen.height - 200, 0);
@@ -130,6 +137,44 @@ public class HotkeysUiTests
         Assert.True(parameters.TryGetFaceSpecialParameterValue(FaceTrackingParamInfo.FaceTrackingParam.MousePositionX, out float x));
         Assert.True(parameters.TryGetFaceSpecialParameterValue(FaceTrackingParamInfo.FaceTrackingParam.MousePositionY, out float y));
         Assert.Equal((0.5f, 0.5f), ((float) Math.Round(x, 3), (float) Math.Round(y, 3)));
+    }
+
+    [Fact]
+    public void Job23_ControllerWidget_SetupMapsThePadAndSavesIt_ResetClearsIt()
+    {
+        using TestHost host = TestHost.Boot();
+        Joystick pad = PlugInPad(host);
+        ControllerWidgetLoader.Instance().ToggleOpen(); // the settings card's controller input button
+        host.Frames(2);
+        Assert.True(ControllerWidgetLoader.Instance().IsControllerWidgetOpen());
+        ControllerWidget widget = UnityEngine.Object.FindFirstObjectByType<ControllerWidget>();
+        TMPro.TMP_Dropdown dropdown = widget.ControllerSelectionDropdown.MainDropdown;
+        Assert.False(widget.SetupButton.interactable); // "any controller" is chosen by default
+        dropdown.value = dropdown.options.FindIndex(option => option.text.Contains("Test Pad"));
+        Assert.True(widget.SetupButton.interactable);
+
+        ItemSelectionWindow yesNo = ItemSelectionWindow.Instance();
+        widget.ClickedStartControllerSetup();
+        yesNo.selectionButton.OnPointerClick(null); // yes to the question
+        foreach (string element in new[] { "Button 3", "Axis 0" }) // the first two steps (cross, circle) answered on the pad
+        {
+            host.Frames(20);
+            pad.SetActionValue(element, 1f);
+            host.Frames(2);
+            pad.SetActionValue(element, 0f);
+        }
+        string saved = host.PathOf("Config", ControllerSetup.CONTROLLER_SETUP_FILE_NAME);
+        for (int i = 0; i < 200 && !File.Exists(saved); i++) // the others skipped
+        {
+            host.Frames(2);
+            widget.ClickedSkipSetupStep();
+        }
+        JArray Mapped() => (JArray)JObject.Parse(File.ReadAllText(saved))["MainPlayer"][pad.deviceInstanceGuid + "/Default/Default"];
+        Assert.Equal(new[] { "ButtonX=Button 3", "ButtonCircle=Axis 0" }, Mapped().Select(map => map["action"] + "=" + map["element"]));
+
+        widget.ResetSetupClicked();
+        yesNo.selectionButton.OnPointerClick(null); // yes to the question
+        Assert.Empty(Mapped());
     }
 
     [Fact]

@@ -1,5 +1,6 @@
 // Stand-in for the controller input library's controllers (Rewired.Controller, Joystick): a joystick holds
-// the values a test gives its actions, and optional extensions (e.g. a motion/touch pad extension).
+// the values a test gives its actions, and optional extensions (e.g. a motion/touch pad extension); a controller map
+// holds the elements the input mapper mapped to actions.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -78,6 +79,19 @@ namespace Rewired
 
         public float GetLastTimeAnyAxisActive() => lastTimeAnyAxisActive;
 
+        // The first element moved in the range, for the input mapper.
+        internal string MovedElement(AxisRange range)
+        {
+            foreach (KeyValuePair<string, float> v in actionValues)
+            {
+                if (range == AxisRange.Full ? v.Value != 0f : range == AxisRange.Positive ? v.Value > 0f : v.Value < 0f)
+                {
+                    return v.Key;
+                }
+            }
+            return null;
+        }
+
         public bool GetAnyButton()
         {
             foreach (float v in actionValues.Values)
@@ -107,13 +121,16 @@ namespace Rewired
     public partial class ControllerMap
     {
         public int id { get; }
+        public int controllerId { get; }
         public string categoryName { get; }
         public string layoutName { get; }
         public bool enabled = true;
+        internal readonly List<(string action, string element, AxisRange range)> elementMaps = new List<(string, string, AxisRange)>();
 
-        public ControllerMap(int id, string categoryName, string layoutName)
+        public ControllerMap(int id, int controllerId, string categoryName, string layoutName)
         {
             this.id = id;
+            this.controllerId = controllerId;
             this.categoryName = categoryName;
             this.layoutName = layoutName;
         }

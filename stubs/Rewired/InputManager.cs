@@ -1,5 +1,5 @@
 // Stand-in for the controller input library's scene manager component (Rewired.InputManager): the library counts
-// as ready while an enabled one exists.
+// as ready while an enabled one exists, and it runs the listening input mappers each frame.
 using UnityEngine;
 
 namespace Rewired
@@ -11,5 +11,7 @@ namespace Rewired
         private void OnEnable() => IsEnabled = true;
 
         private void OnDisable() => IsEnabled = false;
+
+        private void Update() => InputMapper.MapMovedElements();
     }
 }

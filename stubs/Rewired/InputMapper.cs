@@ -1,6 +1,10 @@
-// Stand-in for the controller input library's interactive mapper (Rewired.InputMapper): with no physical input
-// it waits until stopped; Start/Stop report through its events as the library does.
+// Stand-in for the controller input library's interactive mapper (Rewired.InputMapper): once started it listens
+// until an element of its map's joystick moves in the asked range (checked each frame by the input manager), maps
+// that element to the asked action and reports it, or until stopped; Start/Stop report through its events as the
+// library does.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace Rewired
 {
@@ -46,9 +50,14 @@ namespace Rewired
         public event Action<StoppedEventData> StoppedEvent;
         public event Action<ConflictFoundEventData> ConflictFoundEvent;
 
+        internal static readonly List<InputMapper> listening = new List<InputMapper>();
+        private Context context;
+
         public bool Start(Context context)
         {
+            this.context = context;
             status = Status.Listening;
+            listening.Add(this);
             return true;
         }
 
@@ -59,7 +68,24 @@ namespace Rewired
                 return;
             }
             status = Status.Idle;
+            listening.Remove(this);
             StoppedEvent?.Invoke(new StoppedEventData());
+        }
+
+        internal static void MapMovedElements()
+        {
+            foreach (InputMapper mapper in listening.ToArray())
+            {
+                ControllerMap map = mapper.context.controllerMap;
+                string element = ReInput.controllers.Joysticks.FirstOrDefault(j => j.id == map.controllerId)?.MovedElement(mapper.context.actionRange);
+                if (element != null)
+                {
+                    map.elementMaps.Add((mapper.context.actionName, element, mapper.context.actionRange));
+                    mapper.status = Status.Idle;
+                    listening.Remove(mapper);
+                    mapper.InputMappedEvent?.Invoke(new InputMappedEventData());
+                }
+            }
         }
     }
 }

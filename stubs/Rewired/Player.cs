@@ -54,6 +54,8 @@ namespace Rewired
                 private readonly List<(int controllerId, string category, string layout, ControllerMap map)> maps = new List<(int, string, string, ControllerMap)>();
                 private int nextMapId = 1;
 
+                internal IEnumerable<ControllerMap> All => maps.ConvertAll(m => m.map);
+
                 public ControllerMap GetMap(Controller controller, string categoryName, string layoutName)
                 {
                     return maps.Find(m => m.controllerId == controller.id && m.category == categoryName && m.layout == layoutName).map;
@@ -66,7 +68,7 @@ namespace Rewired
 
                 public void AddEmptyMap(ControllerType controllerType, int controllerId, string categoryName, string layoutName)
                 {
-                    maps.Add((controllerId, categoryName, layoutName, new ControllerMap(nextMapId++, categoryName, layoutName)));
+                    maps.Add((controllerId, categoryName, layoutName, new ControllerMap(nextMapId++, controllerId, categoryName, layoutName)));
                 }
 
                 public void ClearMapsForController(ControllerType controllerType, int controllerId, bool userAssignableOnly)
@@ -77,7 +79,7 @@ namespace Rewired
                 public void LoadMap(ControllerType controllerType, int controllerId, string categoryName, string layoutName)
                 {
                     RemoveMapsOf(controllerId, categoryName, layoutName);
-                    maps.Add((controllerId, categoryName, layoutName, new ControllerMap(nextMapId++, categoryName, layoutName)));
+                    maps.Add((controllerId, categoryName, layoutName, new ControllerMap(nextMapId++, controllerId, categoryName, layoutName)));
                 }
 
                 private void RemoveMapsOf(int controllerId, string categoryName, string layoutName)

@@ -26,6 +26,7 @@ namespace Rewired
                 players.Clear();
                 controllers.Clear();
                 userDataStore = null;
+                InputMapper.listening.Clear();
                 ControllerConnectedEvent = null;
                 ControllerPreDisconnectEvent = null;
                 ControllerDisconnectedEvent = null;
@@ -45,6 +46,8 @@ namespace Rewired
                 }
                 return player;
             }
+
+            internal IEnumerable<Player> All => byName.Values;
 
             internal void Clear() => byName.Clear();
         }

@@ -1,6 +1,9 @@
 // Stand-in for the controller input library's saved-mapping store (Rewired.Data.UserDataStore_File): keeps the
-// mappings file in the given folder; with no real mappings to persist it writes and reads an empty record.
+// mappings file in the given folder: Save writes each player's joystick maps (under the joystick's device GUID,
+// category and layout) with the elements mapped to actions; Load reads the file and applies nothing.
 using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 
 namespace Rewired
@@ -28,7 +31,19 @@ namespace Rewired.Data
         {
             if (isEnabled)
             {
-                File.WriteAllText(FilePath, "{}");
+                JObject saved = new JObject();
+                foreach (Player player in ReInput.players.All)
+                {
+                    JObject maps = new JObject();
+                    foreach (ControllerMap map in player.controllers.maps.All)
+                    {
+                        Joystick joystick = ReInput.controllers.Joysticks.FirstOrDefault(j => j.id == map.controllerId);
+                        maps[joystick?.deviceInstanceGuid + "/" + map.categoryName + "/" + map.layoutName] = new JArray(map.elementMaps.Select(e =>
+                            new JObject { ["action"] = e.action, ["element"] = e.element, ["range"] = e.range.ToString() }));
+                    }
+                    saved[player.name] = maps;
+                }
+                File.WriteAllText(FilePath, saved.ToString());
             }
         }
 
