@@ -1,7 +1,7 @@
 // The trackers part of the start: the webcam tracker receiver (OpenSee stand-in) with the OpenSeeFace, MediaPipe
-// and hand consumers and the webcam settings, the MX tracker, the phone's network and USB trackers, mocopi, Tobii
-// with its on/off toggle, the mouse region, the controller widget loader with its widget prefab, the microphone with
-// its lipsync providers, the audio capture, and the face-found checker,
+// and hand consumers and the webcam settings, the MX tracker, the phone's network and USB trackers (each card's
+// toggle turning the other's off), mocopi, Tobii with its on/off toggle, the mouse region, the controller widget
+// loader with its widget prefab, the microphone with its lipsync providers, the audio capture, and the face-found checker,
 // created in the order their scene references need. The face trackers' data goes on to the model animator, the
 // face-found checker and the API's face-found answer; the hand gestures check the loaded model's hotkeys.
 using System.Linq;
@@ -79,6 +79,9 @@ public static partial class Program
         IPhoneUSBClient usb = Create<IPhoneUSBClient>();
         usb.USBConnectionConfigCard.AddComponent<RectTransform>(); // the scene's card is a UI object
         JoinToggle(usb.USBToggle, usb.USBSwitchToggled);
+        VTubeStudioNetworkServer trackingServer = Object.FindFirstObjectByType<VTubeStudioNetworkServer>();
+        trackingServer.USBToggle = usb.USBToggle; // each phone connection card turns the other card's toggle off
+        usb.NetworkToggle = trackingServer.StartServerToggle;
         JoinFace(Create<NetworkFaceTracker>().faceTrackingEvent); // reads the live tracking server and USB client
 
         GameObject gestures = new GameObject("HandGestureDetector");

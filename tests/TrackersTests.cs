@@ -242,6 +242,25 @@ public class TrackersTests
     }
 
     [Fact]
+    public void Job21_TurningUsbOrNetworkOnTurnsTheOtherOff()
+    {
+        using TestHost host = TestHost.Boot();
+        host.Frames(2);
+        VTubeStudioNetworkServer server = Live<VTubeStudioNetworkServer>();
+        IPhoneUSBClient usb = Live<IPhoneUSBClient>();
+        iMobileDevice.iDevice.iDeviceApi.StandInServiceRunning = true; // the phone USB service runs, no phone is attached
+        server.StartServerToggle.TurnOn();
+        usb.USBToggle.TurnOn();
+        host.Frames(30); // the USB client starts 0.4 s after its switch
+        Assert.False(server.StartServerToggle.On);
+        Assert.True(usb.USBToggle.On);
+
+        server.StartServerToggle.TurnOn();
+        Assert.False(usb.USBToggle.On);
+        server.StartServerToggle.TurnOff();
+    }
+
+    [Fact]
     public void Job22_MicrophoneSamplesGiveVoiceVolume()
     {
         using TestHost host = TestHost.Boot(data =>

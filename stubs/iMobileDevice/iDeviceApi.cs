@@ -1,4 +1,6 @@
-// Stand-in for imobiledevice-net's iDevice API: no USB device is attached, so every call reports NoDevice.
+// Stand-in for imobiledevice-net's iDevice API: no USB device is attached, so every call reports NoDevice; the device
+// list too, as when the phone USB service isn't running, unless a test starts it (StandInServiceRunning: the list is
+// read, and is empty).
 using System.Collections.ObjectModel;
 
 namespace iMobileDevice.iDevice
@@ -39,6 +41,10 @@ namespace iMobileDevice.iDevice
 
     public partial class iDeviceApi : IiDeviceApi
     {
+        public static bool StandInServiceRunning;
+
+        static iDeviceApi() => UnityEngine.EngineHost.Resetting += () => StandInServiceRunning = false;
+
         public void idevice_set_debug_callback(iDeviceDebugCallBack callback)
         {
         }
@@ -47,7 +53,7 @@ namespace iMobileDevice.iDevice
         {
             devices = new ReadOnlyCollection<string>(new string[0]);
             count = 0;
-            return iDeviceError.NoDevice;
+            return StandInServiceRunning ? iDeviceError.Success : iDeviceError.NoDevice;
         }
 
         public iDeviceError idevice_new(out iDeviceHandle device, string udid)
