@@ -453,6 +453,7 @@ public class VTubeStudioModelLoader : SingletonMonoBehaviour<VTubeStudioModelLoa
         vtsModel.VNetSyncFlags = new VNetModelDataSyncFlags();
         vtsModel.ParamSoundTriggerManager = go.AddComponent<ModelParameterSoundManager>();
         vtsModel.UserCustomizationHelper = go.AddComponent<UserCustomizationHelper>();
+        vtsModel.UserCustomizationHelper.SanityCheckLocalizationInfo(vtsModel, json.UserCustomization);
         go.AddComponent<CubismTextureReplacer>();
 
         UpdateExpressionsForModel(vtsModel);
