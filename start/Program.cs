@@ -70,6 +70,8 @@ public static partial class Program
         Directory.CreateDirectory(data);
         EngineHost.Init(Path.GetFullPath(data));
         SceneFill.HeldMany.Add(typeof(VTS.GenericSlider)); // each window's slider is its own
+        SceneFill.HeldMany.Add(typeof(StatusIndicator)); // and its status light and tooltip
+        SceneFill.HeldMany.Add(typeof(VTS.SimpleTooltip));
         StartCore();
         StartModels();
         StartApi();

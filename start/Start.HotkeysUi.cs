@@ -104,8 +104,8 @@ public static partial class Program
         HotkeysUiRadio(cameraTab.FaceMaskShowSettingsGroup, typeof(ConfigTab_Camera.FaceMaskShowSetting), cameraTab.FaceMaskSettingChanged);
         HotkeysUiRadio(cameraTab.CameraImageShowSettingsGroup, typeof(ConfigTab_Camera.CameraImageShowSetting), cameraTab.CameraImageShowSettingChanged);
         HotkeysUiRadio(cameraTab.ModelTrackingLostBehaviourSettingsGroup, typeof(TrackingLostBehaviour), cameraTab.ModelTrackingLostBehaviour);
-        HotkeysUiTab<ConfigTab_VTSModel>(2);
-        HotkeysUiTab<ConfigTab_Hotkeys>(3);
+        HotkeysUiModelTab();
+        HotkeysUiHotkeysTab();
         HotkeysUiOnce<DoubleTapOverlayController>();
         ConfigWindowController settings = HotkeysUiOnce<ConfigWindowController>();
         settings.ConfigWindowSwitch.OnChangedState.AddListener(settings.TabSelected);
@@ -121,6 +121,7 @@ public static partial class Program
         HotkeysUiOnce<MouseInput>();
         ExpressionEditorWindow expressionEditor = CreateWindow<ExpressionEditorWindow>();
         expressionEditor.NewExpressionTexture = expressionEditor.ExpressionOnOffTexture = expressionEditor.NewHotkeysForUnusedExpressionsTexture = new Texture2D(8, 8);
+        HotkeysUiExpressionEditor(expressionEditor);
         HotkeysUiOnce<TransformController>();
         CreateWindow<ModelVolumeConfig>();
         VisemeDebug visemes = HotkeysUiOnce<VisemeDebug>();
@@ -288,6 +289,83 @@ public static partial class Program
         {
             HotkeysUiChild<LeanToggle>(group.transform, Enum.GetName(settings, id)).OnOn.AddListener(() => settingChanged(id));
         }
+    }
+#endif
+
+#if HOTKEYS_READY
+    // The model tab as the scene holds it: the filtered-list note's text, the row template (its folder checkmark and
+    // parameter mapping its own; the scene's objects it refers to stay outside), the model data item at the list's end.
+    // Each change the tab reports is saved to the file of the model it configures.
+    static void HotkeysUiModelTab()
+    {
+        ConfigTab_VTSModel tab = HotkeysUiTab<ConfigTab_VTSModel>(2);
+        HotkeysUiChild<TMPro.TextMeshProUGUI>(tab.VTSConfigListFilteredIndicator.transform, "Text");
+        ModelConfigItem item = HotkeysUiRowTemplate<ModelConfigItem>(tab.VTSConfigItemTemplate, tab.VTSConfigListContainer);
+        item.folderCheck = HotkeysUiChild<UIFolderCheckmark>(item.transform, "Folder Check");
+        item.paramMappingController = HotkeysUiChild<ParamMappingController>(item.transform, "Parameter Mapping");
+        HotkeysUiPrefabParts(item, nameof(item.configTab), nameof(item.UICamera), nameof(item.converterController), nameof(item.ItemSelectionWindow), nameof(item.SpecialParams));
+        tab.VTSConfigListModelMetaData.AddComponent<ModelMetaDataItem>();
+        tab.currentModelConfigUpdatedEventIncludingModel.AddListener(model => VTubeStudioModelLoader.Instance().SaveModel(model.ModelJSON));
+    }
+
+    // The hotkeys tab as the scene holds it, after the windows its rows open: the key recorder (its three key slots,
+    // each with its text) and the gesture window. Then the filtered-list note's text and the row template (its folder
+    // checkmark, its time fields' texts and its on/off button's image and text; the scene's objects it refers to stay
+    // outside). Each change the tab reports is saved to the loaded model's file.
+    static void HotkeysUiHotkeysTab()
+    {
+        RecordHotkeyWindow recorder = CreateWindow<RecordHotkeyWindow>();
+        ClearableHotkeyUI[] keys = new ClearableHotkeyUI[3];
+        for (int i = 0; i < keys.Length; i++)
+        {
+            keys[i] = HotkeysUiChild<ClearableHotkeyUI>(recorder.HotkeyUIHolder.transform, "HotkeyUI" + (i + 1));
+            keys[i].KeyText = HotkeysUiChild<TMPro.TextMeshProUGUI>(keys[i].transform, "KeyText");
+        }
+        (recorder.HotkeyUI1, recorder.HotkeyUI2, recorder.HotkeyUI3) = (keys[0], keys[1], keys[2]);
+        CreateWindow<GestureSelectionWindow>();
+        ConfigTab_Hotkeys tab = HotkeysUiTab<ConfigTab_Hotkeys>(3);
+        HotkeysUiChild<TMPro.TextMeshProUGUI>(tab.VTSHotkeyListFilteredIndicator.transform, "Text");
+        HotkeyConfigItem item = HotkeysUiRowTemplate<HotkeyConfigItem>(tab.HotkeyConfigItemTemplate, tab.HotkeyConfigListContainer);
+        item.folderCheck = HotkeysUiChild<UIFolderCheckmark>(item.transform, "Folder Check");
+        item.fadeSecondsInput.gameObject.AddComponent<TMPro.TextMeshProUGUI>();
+        item.deactivateAfterSecondsInput.gameObject.AddComponent<TMPro.TextMeshProUGUI>();
+        item.hotkeyOnOffButton.AddComponent<RawImage>();
+        HotkeysUiChild<TMPro.TextMeshProUGUI>(item.hotkeyOnOffButton.transform, "Text");
+        HotkeysUiPrefabParts(item, nameof(item.hotkeyManager), nameof(item.recordHotkeyWindow), nameof(item.gestureWindow), nameof(item.vtsModelLoader), nameof(item.itemSceneWindow),
+            nameof(item.itemController), nameof(item.UICamera), nameof(item.hotkeyTab), nameof(item.transformController), nameof(item.colorOverlay), nameof(item.backgroundLoader),
+            nameof(item.itemSelectionWindow), nameof(item.infoWindow), nameof(item.PostProcessingUI), nameof(item.TwitchHotkeyTriggers), nameof(item.SoundHotkeyConfigWindow));
+        tab.currentModelConfigUpdatedEvent.AddListener(() => VTubeStudioModelLoader.Instance().SaveModel(VTubeStudioModelLoader.GetMainModel().ModelJSON));
+    }
+
+    // A tab's row template: an inactive row in its list, with its rectangle, animator and row component.
+    static T HotkeysUiRowTemplate<T>(GameObject row, GameObject list) where T : Component
+    {
+        row.SetActive(false);
+        row.transform.SetParent(list.transform);
+        row.AddComponent<RectTransform>();
+        row.AddComponent<Animator>();
+        return row.AddComponent<T>();
+    }
+
+    // The expression editor's icon cache and its list's four cell prefabs (assets: active themselves under an inactive
+    // holder), each with its own view and the parts its SetData reads.
+    static void HotkeysUiExpressionEditor(ExpressionEditorWindow editor)
+    {
+        HotkeysUiOnce<ExpressionEditorIconCache>();
+        Transform cells = new GameObject("Expression Editor Cells").transform;
+        cells.gameObject.SetActive(false);
+        ExpressionParamView parameter = HotkeysUiChild<ExpressionParamView>(cells, "ExpressionItemPrefab");
+        parameter.Slider = HotkeysUiSlider(parameter.transform);
+        parameter.InfoButtonTooltip = HotkeysUiChild<VTS.SimpleTooltip>(parameter.transform, "Info Tooltip");
+        parameter.LocalizationStatusIndicator = HotkeysUiChild<StatusIndicator>(parameter.transform, "Localization Status");
+        HeaderView header = HotkeysUiChild<HeaderView>(cells, "HeaderItemPrefab");
+        header.LocalizationStatusIndicator = HotkeysUiChild<StatusIndicator>(header.transform, "Localization Status");
+        EnhancedUI.EnhancedScroller.EnhancedScrollerCellView[] views = { parameter, header, HotkeysUiChild<RattoAnimationView>(cells, "RatItemPrefab"), HotkeysUiChild<SpacerView>(cells, "SpacerItemPrefab") };
+        foreach (EnhancedUI.EnhancedScroller.EnhancedScrollerCellView view in views)
+        {
+            HotkeysUiPrefabParts(view);
+        }
+        (editor.ExpressionItemPrefab, editor.HeaderItemPrefab, editor.RatItemPrefab, editor.SpacerItemPrefab) = (views[0], views[1], views[2], views[3]);
     }
 #endif
 }

@@ -2,9 +2,16 @@
 // The models part of the start: the model loader with its camera and animator, the parameter sources the animator
 // reads, the animation recorder with its record button, toggles and length slider and the animation creator it hands
 // a recording to (their curve fitter draws in the multi-selection window's animation graph, linked at the first frame),
-// and the model selection (created last), which loads the last model at its Start when "remember last model" is set.
+// and the model selection (created last), which loads the last model at its Start when "remember last model" is set,
+// with its bar's entry prefabs and the UI camera its entries look for. The loader's model event reaches the other
+// parts' listeners (the model and hotkeys tabs, the expression editor, ...) after their own joins, and at the first
+// frame the item selection window's answer reaches each object that asks it for a choice.
+using System.Linq;
+using System.Reflection;
 using Lean.Gui;
 using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
 
 public static partial class Program
 {
@@ -70,6 +77,35 @@ public static partial class Program
         preview.MainTransform = preview.AnimationGraphWindow.AddComponent<RectTransform>();
         preview.MainTransform.SetParent(window.transform);
         preview.FrontCanvas = new GameObject("Canvas").AddComponent<RectTransform>();
+
+        // The item selection window's answer, to each object that asks it for a choice (the config rows hear it through
+        // their tab; the yes/no prompt, the item controller and the phone model sender and receiver are joined by their
+        // parts).
+        ItemSelectionWindow.ItemSelectedEvent itemSelected = ItemSelectionWindow.Instance().itemSelected;
+        System.Type[] answeredElsewhere = { typeof(ModelConfigItem), typeof(HotkeyConfigItem), typeof(YesNo), typeof(ItemController), typeof(ModelSender), typeof(ModelReceiver) };
+        foreach (MonoBehaviour receiver in Object.FindObjectsByType<MonoBehaviour>(FindObjectsInactive.Include, FindObjectsSortMode.None))
+        {
+            MethodInfo over = receiver.GetType().GetMethod(nameof(YesNo.OnItemSelectionEventOver), new[] { typeof(string), typeof(bool), typeof(int), typeof(string) });
+            if (over != null && !over.IsStatic && !answeredElsewhere.Contains(receiver.GetType()))
+            {
+                itemSelected.AddListener((UnityAction<string, bool, int, string>)over.CreateDelegate(typeof(UnityAction<string, bool, int, string>), receiver));
+            }
+        }
+    }
+
+    // A model selection bar entry's prefab (an asset: active itself under an inactive holder): its animator, the button
+    // with the model's icon, the name (with-text prefab) and the loaded-model marker with its own animator.
+    static GameObject ModelSelectionEntryPrefab(Transform holder, bool withText)
+    {
+        GameObject entry = HotkeysUiChild<Animator>(holder, withText ? "ModelSelectionPrefabWithText" : "ModelSelectionPrefab").gameObject;
+        HotkeysUiChild<Button>(entry.transform, "Button");
+        HotkeysUiChild<RawImage>(entry.transform, "Icon");
+        if (withText)
+        {
+            HotkeysUiChild<TMPro.TextMeshProUGUI>(entry.transform, "Name");
+        }
+        HotkeysUiChild<Animator>(entry.transform, "Loaded Model Marker");
+        return entry;
     }
 
     // Created last of the scene's objects (from StartCoreLate): its Start loads the remembered model, so the objects
@@ -80,8 +116,20 @@ public static partial class Program
         VTubeStudioModelLoader loader = Object.FindFirstObjectByType<VTubeStudioModelLoader>();
         VTubeStudioModelSelection selection = Create<VTubeStudioModelSelection>();
         selection.vtsModelLoader = loader;
+        new GameObject("UI Front Camera").AddComponent<Camera>();
+        GameObject prefabs = new GameObject("Model Selection Prefabs");
+        prefabs.SetActive(false);
+        selection.ModelSelectionPrefabWithText = ModelSelectionEntryPrefab(prefabs.transform, true);
+        selection.ModelSelectionPrefab = ModelSelectionEntryPrefab(prefabs.transform, false);
         selection.modelSelectedEvent.AddListener(loader.LoadModel);
         loader.modelLoaded.AddListener(selection.ModelLoaded);
+        // The other objects the scene joins to the loaded model, after the hotkey manager (the hotkeys tab lists the
+        // hotkeys it has read).
+        foreach (System.Type listener in new[] { typeof(ConfigTab_VTSModel), typeof(ModelMetaDataItem), typeof(ConfigTab_Hotkeys), typeof(ExpressionEditorWindow), typeof(ModelVolumeConfig),
+            typeof(TransformController), typeof(AnimationWindowLive2DParameterOverride), typeof(MessageHandler_Recolor), typeof(WorkshopCreditingManager), typeof(WorkshopUploadDownloadSelection) })
+        {
+            Listen(loader.modelLoaded, Object.FindFirstObjectByType(listener), "ModelLoaded", "UpdateModel");
+        }
         AtFirstFrame(nameof(ModelsSceneJoin), ModelsSceneJoin);
     }
 }

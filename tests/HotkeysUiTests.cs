@@ -78,6 +78,35 @@ public class HotkeysUiTests
         Assert.True(VTubeStudioModelLoader.GetMainModel().NamedParams["ParamEyeLOpen"].Value > 0.5f);
     }
 
+    // Job 17. In the hotkeys tab a new hotkey of the remembered cat gets its action and expression from the lists and
+    // key 1 from the record window (pressed on the keyboard stand-in, then Done): the model file keeps it, and key 1
+    // then switches closed_eyes on.
+    [Fact]
+    public void HotkeysTab_NewExpressionHotkeyWithARecordedKey_IsSavedAndTheKeyTogglesTheExpression()
+    {
+        using TestHost host = ModelsTests.BootWithRememberedCat();
+        host.Frames(2);
+        ConfigTab_Hotkeys tab = UnityEngine.Object.FindFirstObjectByType<ConfigTab_Hotkeys>();
+        tab.AddItem();
+        HotkeyConfigItem row = tab.HotkeyConfigListContainer.GetComponentsInChildren<HotkeyConfigItem>().Single();
+        row.HotkeyTypeButtonClicked();
+        ModelsTests.Choose(host, "change_expression");
+        row.HotkeyAnimationButtonClicked();
+        ModelsTests.Choose(host, "closed_eyes");
+        row.RecordKeyComboButtonClicked();
+        Key(host, RawKey.N1, true);
+        Key(host, RawKey.N1, false);
+        RecordHotkeyWindow.Instance().DoneClicked();
+        host.Frames(20); // keys go to the recorder until a moment after Done
+
+        HotkeyEntry saved = Assert.Single(ModelsTests.SavedCat(host).Hotkeys);
+        Assert.Equal(("ToggleExpression", "closed_eyes.exp3.json", "N1"), (saved.Action, saved.File, saved.Triggers.Trigger1));
+        Key(host, RawKey.N1, true);
+        Key(host, RawKey.N1, false);
+        host.Frames(50);
+        Assert.True(VTubeStudioModelLoader.GetMainModel().NamedParams["ParamEyeLOpen"].Value < 0.5f);
+    }
+
     [Fact]
     public void Keys_OnlyTheKeyboardRangeIsHeld_AndKeyUpReleasesIt()
     {

@@ -49,6 +49,31 @@ public class ModelsTests
         return VTubeStudioModelLoader.GetMainModel();
     }
 
+    // The test cat, remembered as the last model: it loads at start.
+    internal static TestHost BootWithRememberedCat()
+    {
+        return TestHost.Boot(data =>
+        {
+            CopyFolder(Path.Combine(DataFolder(), "Live2DModels"), Path.Combine(data, "Live2DModels"));
+            TrackersTests.Settings(null, (ConfigManager.C_LAST_MODEL_PATH, Path.Combine(data, "Live2DModels", "TestCat", "TestCat.vtube.json")))(data);
+        });
+    }
+
+    // The selection window's row with this title clicked, then its Select button.
+    internal static void Choose(TestHost host, string title)
+    {
+        host.Frames(1);
+        ItemSelectionWindow list = ItemSelectionWindow.Instance();
+        list.ItemListItemContainer.transform.Cast<Transform>().First(row => row.GetComponentInChildren<TMPro.TextMeshProUGUI>().text.Trim().StartsWith(title)).GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+        list.selectionButton.OnPointerClick(null);
+        host.Frames(1);
+    }
+
+    internal static ModelDefinitionJSON SavedCat(TestHost host)
+    {
+        return ModelDefinitionJSON.FromJson(File.ReadAllText(host.PathOf("Live2DModels", "TestCat", "TestCat.vtube.json")));
+    }
+
     // The test cat loaded as a plugin asks for it (ModelLoadRequest).
     internal static VTubeStudioModel LoadTestCat(TestHost host, Plugin plugin)
     {
@@ -125,6 +150,66 @@ public class ModelsTests
         Assert.NotNull(VTubeStudioModelLoader.GetMainModel());
         Assert.Equal(TestCatID, VTubeStudioModelLoader.GetMainModel().ModelJSON.ModelID);
         Assert.Contains(log, line => line.Contains("Auto-loading last model"));
+    }
+
+    // Job 12. The model selection bar opened as its button opens it, and the test cat's entry clicked: the cat loads, and
+    // loads again at the next start.
+    [Fact]
+    public void ModelSelectionBar_ChosenModelLoads_AndLoadsAgainAtTheNextStart()
+    {
+        using TestHost host = BootWithModels();
+        host.Frames(1);
+        VTubeStudioModelSelection selection = UnityEngine.Object.FindFirstObjectByType<VTubeStudioModelSelection>();
+        selection.ToggleModelSelectionBar();
+        host.Frames(20); // the bar's show animation
+        VTubeStudioModelSelectionEntry cat = selection.GetComponentsInChildren<VTubeStudioModelSelectionEntry>().Single(entry => entry.ModelName == "TestCat");
+        cat.GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+        Assert.Equal(TestCatID, VTubeStudioModelLoader.GetMainModel()?.ModelJSON.ModelID);
+
+        using TestHost again = host.Restart();
+        again.Frames(2);
+        Assert.Equal(TestCatID, VTubeStudioModelLoader.GetMainModel()?.ModelJSON.ModelID);
+    }
+
+    // Job 12. In the model tab the idle animation button opens the list of the remembered cat's animations; "wave" is
+    // chosen and kept in the model's file.
+    [Fact]
+    public void ModelTab_IdleAnimationChosenFromTheList_IsSavedInTheModelFile()
+    {
+        using TestHost host = BootWithRememberedCat();
+        host.Frames(2);
+        UnityEngine.Object.FindFirstObjectByType<ModelMetaDataItem>().ClickedAnimationSelectionButton(false);
+        Choose(host, "wave");
+
+        Assert.Equal("wave.motion3.json", SavedCat(host).FileReferences.IdleAnimation);
+    }
+
+    // Job 14. The expression button opens the editor's list and "new" is chosen; in the new expression's list
+    // ParamEyeLOpen is switched on and set to 0.3. An empty name keeps Save blocked; with "smile" Save writes
+    // smile.exp3.json with that parameter (0.3 as an offset from its default 1).
+    [Fact]
+    public void ExpressionEditor_ParameterSetInANewExpression_IsSavedUnderItsName_AndAnEmptyNameIsRefused()
+    {
+        using TestHost host = BootWithRememberedCat();
+        host.Frames(2);
+        ExpressionEditorWindow editor = UnityEngine.Object.FindFirstObjectByType<ExpressionEditorWindow>();
+        editor.ShowExpressionConfigForMainModel();
+        Choose(host, "expr_selection_new");
+        ExpressionParamView EyeRow() => editor.Scroller.GetComponentsInChildren<ExpressionParamView>().Single(row => row.ParameterName.text == "Eye L Open");
+        EyeRow().CellButton_Clicked();
+        EyeRow().SetValueFromTextField("0.3");
+
+        editor.ExpressionNameInputText.text = "";
+        editor.ExpressionNameChanged("");
+        Assert.True(editor.SaveButtonClickBlocker.activeSelf);
+        editor.ExpressionNameInputText.text = "smile";
+        editor.ExpressionNameChanged("smile");
+        Assert.False(editor.SaveButtonClickBlocker.activeSelf);
+        editor.SaveClicked();
+
+        JToken saved = Assert.Single(JObject.Parse(File.ReadAllText(host.PathOf("Live2DModels", "TestCat", "smile.exp3.json")))["Parameters"]);
+        Assert.Equal("ParamEyeLOpen", (string)saved["Id"]);
+        Assert.Equal(-0.7f, (float)saved["Value"], 3);
     }
 
     [Fact]
