@@ -33,7 +33,13 @@ public static partial class Program
         CreateWindow<ImagePreviewReuse>();
         Create<WorkshopPreviewWindow>();
         CreateWindow<WorkshopUploadDoneWindow>();
-        CreateWindow<NewWorkshopItemWindow>();
+        // The workshop upload window's description text lies in its field's text area, beside the caret the field makes
+        // (the window puts both back to the area's start when it opens).
+        NewWorkshopItemWindow workshopWindow = CreateWindow<NewWorkshopItemWindow>();
+        RectTransform descriptionArea = new GameObject("Text Area").AddComponent<RectTransform>();
+        descriptionArea.SetParent(workshopWindow.InputField_Description.transform);
+        workshopWindow.InputField_Description_Text.transform.SetParent(descriptionArea);
+        new GameObject("Caret").AddComponent<RectTransform>().SetParent(descriptionArea);
         Create<WorkshopCreditingManager>();
         Create<WorkshopRandomItemLoader>();
         Create<VerifiedCreators>();

@@ -7,9 +7,10 @@
 // tab's scroll view holds its slider and the camera tab's radio groups one toggle per setting, all before the tab's
 // Awake); controller input on the controller library's stand-in (its input manager starts disabled, as the selection
 // manager enables it after 2.2 s), mouse input, the expression editor, the model transform, the model volume window,
-// the hotkey manager joined to the model loader, and the widget controller with a template under its container. The
-// pieces that earlier parts' objects hold (general tab, widget prefab, on/off badge, a fill bar) come first: they take
-// the place of the blanks the scene fill gave those objects.
+// the hotkey manager joined to the model loader, and the widget controller with a template under its container; each
+// tab's folder filter, the folder creator and the ArtMesh group windows; a widget prefab for each widget opener. The
+// pieces that earlier parts' objects hold (general tab, long list widget prefab, on/off badge, a fill bar) come first:
+// they take the place of the blanks the scene fill gave those objects.
 #if HOTKEYS_READY // until the hotkeys/UI part compiles in the build
 using System;
 using System.Linq;
@@ -27,10 +28,14 @@ public static partial class Program
     static partial void StartHotkeysUi()
     {
 #if HOTKEYS_READY // until the hotkeys/UI part compiles in the build
-        // The widget prefab is an asset: active itself under an inactive holder, so only its copies run.
+        // The widget prefabs are assets: active themselves under an inactive holder, so only their copies run.
         GameObject prefabs = new GameObject("Prefabs");
         prefabs.SetActive(false);
-        HotkeysUiChild<VTSWidget>(prefabs.transform, "Widget Prefab");
+        // The long list widget comes first: it takes the place of the blank widget prefabs of earlier parts' objects, and
+        // the scene fill gives it to the later ones (the item pin settings, the multi-selection rows); the other openers
+        // get their own.
+        HotkeysUiLongListWidgetPrefab(prefabs.transform);
+        UnityEngine.Object.FindFirstObjectByType<ParameterSoundTriggerSetup>().ParamVeloWidgetPrefab = HotkeysUiParamVelocityWidgetPrefab(prefabs.transform);
         HotkeysUiOnce<TopOnOffIndicator>();
         HotkeysUiOnce<GenericFillBar>();
         HotkeysUiTab<ConfigTab_General>(0);
@@ -106,6 +111,8 @@ public static partial class Program
         HotkeysUiRadio(cameraTab.ModelTrackingLostBehaviourSettingsGroup, typeof(TrackingLostBehaviour), cameraTab.ModelTrackingLostBehaviour);
         HotkeysUiModelTab();
         HotkeysUiHotkeysTab();
+        HotkeysUiFolderFilters();
+        HotkeysUiArtMeshGroups();
         HotkeysUiOnce<DoubleTapOverlayController>();
         ConfigWindowController settings = HotkeysUiOnce<ConfigWindowController>();
         settings.ConfigWindowSwitch.OnChangedState.AddListener(settings.TabSelected);
@@ -116,12 +123,13 @@ public static partial class Program
         inputManager.enabled = false;
         HotkeysUiOnce<ControllerSelectionManager>().ReInputInputManager = inputManager;
         HotkeysUiOnce<ControllerSetup>().ReInputUserDataStore = new GameObject("Rewired User Data").AddComponent<UserDataStore_File>();
-        HotkeysUiOnce<ControllerParamCalculator>();
+        HotkeysUiOnce<ControllerParamCalculator>().TextWidgetPrefab = HotkeysUiTextWidgetPrefab(prefabs.transform);
         HotkeysUiOnce<ControllerInputManager>();
         HotkeysUiOnce<MouseInput>();
         ExpressionEditorWindow expressionEditor = CreateWindow<ExpressionEditorWindow>();
         expressionEditor.NewExpressionTexture = expressionEditor.ExpressionOnOffTexture = expressionEditor.NewHotkeysForUnusedExpressionsTexture = new Texture2D(8, 8);
         HotkeysUiExpressionEditor(expressionEditor);
+        expressionEditor.ParamEditorWidgetPrefab = HotkeysUiParamEditorWidgetPrefab(prefabs.transform);
         HotkeysUiOnce<TransformController>();
         CreateWindow<ModelVolumeConfig>();
         VisemeDebug visemes = HotkeysUiOnce<VisemeDebug>();
@@ -210,7 +218,7 @@ public static partial class Program
     }
 
     // The multi-selection window's row prefab: an inactive template in the list, the parts it reads as its children (the
-    // text input in an area of its own), and its toggle, which each copy joins to itself.
+    // text input in an area of its own), and its toggle, which each copy joins to itself. Also its section title template.
     static void HotkeysUiMultiSelectionRow(MultiSelectionWindow window)
     {
         GameObject row = window.ListEntryTemplate;
@@ -220,11 +228,15 @@ public static partial class Program
         HotkeysUiPrefabParts(rowItem, nameof(rowItem.LongListWidgetPrefab), nameof(rowItem.PreviewTextureBubblePrefab), nameof(rowItem.UICamera), nameof(rowItem.ScrollViewport), nameof(rowItem.Icon), nameof(rowItem.Slider));
         rowItem.Text_Input.transform.SetParent(HotkeysUiChild<RectTransform>(row.transform, "Text Input Area").transform);
         rowItem.Slider = HotkeysUiSlider(row.transform);
+        HotkeysUiPrefabParts(rowItem.ColorSelectorGameObject.AddComponent<MultiSelectionColorEntry>()); // its colour selector
         row.AddComponent<HotkeysUiPrefabJoin>().Join = copy =>
         {
             MultiSelectionItem shown = copy.GetComponent<MultiSelectionItem>();
             JoinToggle(shown.OnOffToggle, shown.ToggleOnOff);
         };
+        // The section title template in the list, its parts as its children (its Awake drops its background and hides it).
+        window.SectionTitleTemplate = HotkeysUiChild<MultiSelectionItemSectionDivider>(window.ItemListItemContainer.transform, "Section Title Template");
+        HotkeysUiPrefabParts(window.SectionTitleTemplate);
     }
 
     // A window's own slider, counting from zero.
@@ -366,6 +378,127 @@ public static partial class Program
             HotkeysUiPrefabParts(view);
         }
         (editor.ExpressionItemPrefab, editor.HeaderItemPrefab, editor.RatItemPrefab, editor.SpacerItemPrefab) = (views[0], views[1], views[2], views[3]);
+    }
+#endif
+
+#if HOTKEYS_READY
+    // A widget prefab (an asset: active itself under the prefabs holder) whose own object is its main-script object and
+    // carries the widget's script, as its openers read the script from the loaded widget; the widget's parts are its
+    // children, so each opened copy has its own (the drag hint stays the widgets' shared one).
+    static T HotkeysUiWidgetPrefab<T>(Transform prefabs, string name) where T : IVTSWidgetMainScript
+    {
+        VTSWidget widget = HotkeysUiChild<VTSWidget>(prefabs, name);
+        UnityEngine.Object.DestroyImmediate(widget.WidgetMainScriptObject);
+        widget.WidgetMainScriptObject = widget.gameObject;
+        HotkeysUiPrefabParts(widget, nameof(VTSWidget.WidgetDragIndicator), nameof(VTSWidget.WidgetMainScriptObject));
+        return widget.gameObject.AddComponent<T>();
+    }
+
+    // The long list widget (the ArtMesh list, the multi-selection rows' button lists, the item pin list): its save and
+    // cancel buttons with their button data (text, blocker, image), its toggle, slider and search bar its own, and its
+    // cell prefab (an asset beside it) with the texts, images and sliders a cell shows.
+    static void HotkeysUiLongListWidgetPrefab(Transform prefabs)
+    {
+        LongListWidget list = HotkeysUiWidgetPrefab<LongListWidget>(prefabs, "Long List Widget");
+        (LeanButtonData, GameObject) Button(string name)
+        {
+            LeanButton button = HotkeysUiChild<LeanButton>(list.transform, name);
+            LeanButtonData data = button.gameObject.AddComponent<LeanButtonData>();
+            data.Button = button;
+            HotkeysUiPrefabParts(data, nameof(data.Button));
+            return (data, button.gameObject);
+        }
+        (list.SaveButtonData, list.SaveButton) = Button("Save Button");
+        (list.CancelButtonData, list.CancelButton) = Button("Cancel Button");
+        list.GeneralToggle = HotkeysUiChild<LeanToggle>(list.transform, "Toggle");
+        list.ListSlider = HotkeysUiSlider(list.transform);
+        list.FilterBar = HotkeysUiChild<VTS.SearchBarReuse>(list.transform, "Search Bar");
+        HotkeysUiPrefabParts(list.FilterBar);
+        LongListSimpleTextCell_View cell = HotkeysUiChild<LongListSimpleTextCell_View>(prefabs, "Long List Cell");
+        HotkeysUiPrefabParts(cell);
+        list.SimpleCellViewPrefab = cell;
+        HotkeysUiPrefabParts(list, nameof(list.SimpleCellViewPrefab));
+    }
+
+    // The parameter editor widget of the expression editor: its parts, and its localization line template (with its
+    // texts, input and field images) under the lines' holder, and its add/remove line buttons with their image and button.
+    static VTSWidget HotkeysUiParamEditorWidgetPrefab(Transform prefabs)
+    {
+        ParamEditorWidget editor = HotkeysUiWidgetPrefab<ParamEditorWidget>(prefabs, "Parameter Editor Widget");
+        HotkeysUiPrefabParts(editor);
+        editor.LocalizationLineTemplate.transform.SetParent(editor.LocalizationLineHolder.transform);
+        HotkeysUiPrefabParts(editor.LocalizationLineTemplate.AddComponent<LocalizationLineUI>());
+        foreach (GameObject button in new[] { editor.AddLocLineButton, editor.RemoveLocLineButton })
+        {
+            button.AddComponent<RawImage>();
+            button.AddComponent<Button>();
+        }
+        return editor.GetComponent<VTSWidget>();
+    }
+
+    // The text widget (the controller's values): its controller text type, shown through its canvas group, with each
+    // section its own, holding the section's texts.
+    static VTSWidget HotkeysUiTextWidgetPrefab(Transform prefabs)
+    {
+        SimpleTextWidget text = HotkeysUiWidgetPrefab<SimpleTextWidget>(prefabs, "Text Widget");
+        HotkeysUiPrefabParts(text);
+        SimpleTextWidget_Controller controller = HotkeysUiChild<SimpleTextWidget_Controller>(text.transform, "Controller Text");
+        foreach (FieldInfo section in typeof(SimpleTextWidget_Controller).GetFields().Where(field => field.FieldType == typeof(SimpleTextWidgetSection)))
+        {
+            SimpleTextWidgetSection made = HotkeysUiChild<SimpleTextWidgetSection>(controller.transform, section.Name);
+            HotkeysUiPrefabParts(made);
+            section.SetValue(controller, made);
+        }
+        HotkeysUiPrefabParts(controller);
+        text.TextWidgetUIs.Add(controller);
+        return text.GetComponent<VTSWidget>();
+    }
+
+    // The parameter velocity widget of the parameter sound trigger editor, with its texts, bars and canvas groups.
+    static VTSWidget HotkeysUiParamVelocityWidgetPrefab(Transform prefabs)
+    {
+        ParameterVelocityWidget velocity = HotkeysUiWidgetPrefab<ParameterVelocityWidget>(prefabs, "Parameter Velocity Widget");
+        HotkeysUiPrefabParts(velocity);
+        return velocity.GetComponent<VTSWidget>();
+    }
+
+    // Each tab's folder filter (the model tab's of config items, the hotkeys tab's of hotkeys), with both tabs, whose
+    // folder checkmarks it updates, and its quick folder list's holder with the button template in it (kept asleep by the
+    // filter's Awake: each listed folder is a woken copy); and the folder creator a filter's "add or modify" opens.
+    static void HotkeysUiFolderFilters()
+    {
+        ConfigTab_VTSModel modelTab = UnityEngine.Object.FindFirstObjectByType<ConfigTab_VTSModel>();
+        ConfigTab_Hotkeys hotkeyTab = UnityEngine.Object.FindFirstObjectByType<ConfigTab_Hotkeys>();
+        UIFolderFilter Filter(ConfigWindowTab tab, UIFolderFilterType type)
+        {
+            GameObject holder = new GameObject("Folder Filter");
+            holder.SetActive(false);
+            holder.AddComponent<RectTransform>();
+            holder.transform.SetParent(tab.transform);
+            UIFolderFilter filter = holder.AddComponent<UIFolderFilter>();
+            (filter.FilterType, filter.ModelTab, filter.HotkeyTab) = (type, modelTab, hotkeyTab);
+            filter.QuickFolderSelectionButtonHolder.SetParent(filter.transform);
+            filter.FolderButtonTemplate = HotkeysUiChild<UIFolderEntryButton>(filter.QuickFolderSelectionButtonHolder, "Folder Button");
+            HotkeysUiPrefabParts(filter.FolderButtonTemplate);
+            holder.SetActive(true);
+            return filter;
+        }
+        modelTab.FolderFilter = Filter(modelTab, UIFolderFilterType.ModelConfigItems);
+        hotkeyTab.FolderFilter = Filter(hotkeyTab, UIFolderFilterType.Hotkeys);
+        HotkeysUiOnce<UIFolderCreator>();
+        DragList.Instance().ListRect.gameObject.AddComponent<Image>(); // the folder creator's drag list: its scroll area's image
+    }
+
+    // The ArtMesh windows of the model tab: the list of what to do with the model's ArtMeshes (unless the model config
+    // windows made it) and the ArtMesh group editor it opens (its group list comes through the selection proxy, made by
+    // the models part; its ArtMesh list widget, made by the items part, shows the long list widget).
+    static void HotkeysUiArtMeshGroups()
+    {
+        if (UnityEngine.Object.FindFirstObjectByType<ArtMeshDataAdder>() == null)
+        {
+            HotkeysUiOnce<ArtMeshDataAdder>();
+        }
+        HotkeysUiOnce<ArtMeshGroupSetup>();
     }
 #endif
 }

@@ -126,9 +126,18 @@ public static partial class Program
         // The other objects the scene joins to the loaded model, after the hotkey manager (the hotkeys tab lists the
         // hotkeys it has read).
         foreach (System.Type listener in new[] { typeof(ConfigTab_VTSModel), typeof(ModelMetaDataItem), typeof(ConfigTab_Hotkeys), typeof(ExpressionEditorWindow), typeof(ModelVolumeConfig),
-            typeof(TransformController), typeof(AnimationWindowLive2DParameterOverride), typeof(MessageHandler_Recolor), typeof(WorkshopCreditingManager), typeof(WorkshopUploadDownloadSelection) })
+            typeof(TransformController), typeof(AnimationWindowLive2DParameterOverride), typeof(MessageHandler_Recolor), typeof(WorkshopCreditingManager), typeof(WorkshopUploadDownloadSelection),
+            typeof(UIFolderCreator), typeof(ArtMeshDataAdder) })
         {
             Listen(loader.modelLoaded, Object.FindFirstObjectByType(listener), "ModelLoaded", "UpdateModel");
+        }
+        foreach (UIFolderFilter folderFilter in Object.FindObjectsByType<UIFolderFilter>(FindObjectsInactive.Include, FindObjectsSortMode.None))
+        {
+            loader.modelLoaded.AddListener(folderFilter.ModelLoaded); // each tab's own
+        }
+        if (Object.FindFirstObjectByType<ItemSelectionProxy>() == null)
+        {
+            Create<ItemSelectionProxy>(); // the selection window's front for generic lists (the ArtMesh groups'), unless the items part made it
         }
         AtFirstFrame(nameof(ModelsSceneJoin), ModelsSceneJoin);
     }

@@ -150,8 +150,10 @@ public class HotkeysUiTests
         return pad;
     }
 
+    // Job 23. The pad's left stick at 0.5 and the mouse at ¾,¼ of its region become their parameters; the controller's
+    // text widget opens from its button and shows the stick.
     [Fact]
-    public void Job23_ControllerStickAndMousePosition_BecomeTheirParameters()
+    public void Job23_ControllerStickAndMousePosition_BecomeTheirParameters_AndTheTextWidgetShowsThem()
     {
         using TestHost host = TestHost.Boot(TrackersTests.Settings(null, (ConfigManager.C_MOUSE_X_MAX, 1000), (ConfigManager.C_MOUSE_Y_MAX, 800)));
         Joystick pad = PlugInPad(host);
@@ -166,6 +168,11 @@ public class HotkeysUiTests
         Assert.True(parameters.TryGetFaceSpecialParameterValue(FaceTrackingParamInfo.FaceTrackingParam.MousePositionX, out float x));
         Assert.True(parameters.TryGetFaceSpecialParameterValue(FaceTrackingParamInfo.FaceTrackingParam.MousePositionY, out float y));
         Assert.Equal((0.5f, 0.5f), ((float) Math.Round(x, 3), (float) Math.Round(y, 3)));
+
+        ControllerParamCalculator.Instance().ShowParametersClicked(); // the controller card's button for its parameters
+        host.Frames(3);
+        SimpleTextWidget_Controller shown = UnityEngine.Object.FindFirstObjectByType<SimpleTextWidget_Controller>();
+        Assert.EndsWith("0.50", shown.Section_Sticks.Text_ValueDouble1_1.text);
     }
 
     [Fact]

@@ -185,8 +185,9 @@ public class ModelsTests
     }
 
     // Job 14. The expression button opens the editor's list and "new" is chosen; in the new expression's list
-    // ParamEyeLOpen is switched on and set to 0.3. An empty name keeps Save blocked; with "smile" Save writes
-    // smile.exp3.json with that parameter (0.3 as an offset from its default 1).
+    // ParamEyeLOpen is switched on and set to 0.3, and hidden in the list from its parameter editor widget. An empty
+    // name keeps Save blocked; with "smile" Save writes smile.exp3.json with that parameter (0.3 as an offset from its
+    // default 1); the model's file keeps the parameter hidden.
     [Fact]
     public void ExpressionEditor_ParameterSetInANewExpression_IsSavedUnderItsName_AndAnEmptyNameIsRefused()
     {
@@ -198,6 +199,8 @@ public class ModelsTests
         ExpressionParamView EyeRow() => editor.Scroller.GetComponentsInChildren<ExpressionParamView>().Single(row => row.ParameterName.text == "Eye L Open");
         EyeRow().CellButton_Clicked();
         EyeRow().SetValueFromTextField("0.3");
+        EyeRow().Clicked_EditButton(); // the row's edit button opens the parameter editor widget, where it is hidden
+        UnityEngine.Object.FindFirstObjectByType<ParamEditorWidget>().Toggled_HiddenToggle(true);
 
         editor.ExpressionNameInputText.text = "";
         editor.ExpressionNameChanged("");
@@ -210,6 +213,52 @@ public class ModelsTests
         JToken saved = Assert.Single(JObject.Parse(File.ReadAllText(host.PathOf("Live2DModels", "TestCat", "smile.exp3.json")))["Parameters"]);
         Assert.Equal("ParamEyeLOpen", (string)saved["Id"]);
         Assert.Equal(-0.7f, (float)saved["Value"], 3);
+        Assert.True(SavedCat(host).UserCustomization.UserParamInfo.Single(param => param.ID == "ParamEyeLOpen").HideInList);
+    }
+
+    // Job 12. The model tab's ArtMesh button opens the list of what to do; ArtMesh groups, then a new group, are chosen.
+    // The group is named "Face" and ArtMeshFace is clicked in the ArtMesh list beside the window; OK saves the group
+    // with it in the model's file.
+    [Fact]
+    public void ArtMeshGroup_MadeFromTheModelTab_IsSavedWithTheClickedArtMesh()
+    {
+        using TestHost host = BootWithRememberedCat();
+        host.Frames(2);
+        UnityEngine.Object.FindFirstObjectByType<ArtMeshDataAdder>().ShowArtMeshDataAdderActionList();
+        Choose(host, "artm_grp_set_up_groups");
+        Choose(host, "artm_grp_add_new_group");
+        MultiSelectionWindow window = MultiSelectionWindow.GetInstance();
+        window.ItemListItemContainer.GetComponentsInChildren<MultiSelectionItem>().Single(row => row.FirstTextLine.text == "artm_grp_group_name").SetFreeTextInput("Face");
+        host.Frames(2);
+        UnityEngine.Object.FindObjectsByType<LongListSimpleTextCell_View>(FindObjectsSortMode.None).Single(cell => cell.TextA.text.EndsWith("ArtMeshFace")).ItemClicked();
+        window.transform.Find("OK Button").GetComponent<Lean.Gui.LeanButton>().OnClick.Invoke();
+
+        ArtMeshGroup saved = Assert.Single(SavedCat(host).ArtMeshDetails.ModelArtMeshGroups);
+        Assert.Equal("Face", saved.Name);
+        Assert.Equal(new[] { "ArtMeshFace" }, saved.Entries);
+    }
+
+    // Job 12. The model tab's folder button: "add or modify folders" opens the folder list, where a folder is added and
+    // named "Head", and OK keeps it. The parameter row's folder button then puts the row in "Head": the model's file has
+    // the folder with the row in it.
+    [Fact]
+    public void ModelTab_ParameterFolderMadeWithTheFolderButton_HoldsTheParameterRowAndIsSaved()
+    {
+        using TestHost host = BootWithRememberedCat();
+        host.Frames(2);
+        ConfigTab_VTSModel tab = UnityEngine.Object.FindFirstObjectByType<ConfigTab_VTSModel>();
+        tab.FolderFilter.FolderButtonClicked();
+        Choose(host, "<color=#FF00AA>folder_g_add");
+        DragList.Instance().AddItemButtonClicked();
+        DragList.Instance().GetCurrentListData().Single().NameTextEditChanged("Head");
+        MultiSelectionWindow.GetInstance().transform.Find("OK Button").GetComponent<Lean.Gui.LeanButton>().OnClick.Invoke();
+        host.Frames(2);
+        tab.FolderButtonClickedForItem(tab.VTSConfigListContainer.GetComponentsInChildren<ModelConfigItem>().Single());
+        Choose(host, "<size=102%>Head");
+
+        ModelDefinitionJSON saved = SavedCat(host);
+        Assert.Equal("Head", Assert.Single(saved.FolderInfo.ConfigItemFolders).Name);
+        Assert.Equal("Head", Assert.Single(saved.ParameterSettings).Folder);
     }
 
     [Fact]

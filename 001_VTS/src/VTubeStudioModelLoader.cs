@@ -332,6 +332,10 @@ public class VTubeStudioModelLoader : SingletonMonoBehaviour<VTubeStudioModelLoa
         json.ParameterCustomization.ParametersExcludedFromVNetSmoothing ??= new List<string>();
         json.Hotkeys ??= new List<HotkeyEntry>();
         json.ArtMeshDetails ??= new ArtMeshDetails();
+        json.ArtMeshDetails.ModelArtMeshGroups ??= new List<ArtMeshGroup>();
+        json.FolderInfo ??= new FolderInfo();
+        json.FolderInfo.HotkeyFolders ??= new List<Folder>();
+        json.FolderInfo.ConfigItemFolders ??= new List<Folder>();
 
         CubismModel live2DModel = result.model;
         GameObject go = live2DModel.gameObject;

@@ -2,7 +2,7 @@
 // that asks its Delegate for the cell count and sizes on ReloadData and for a view of each cell in
 // the visible range (the rect's height plus lookAheadBefore/After around ScrollPosition). Views
 // leaving the range are recycled and handed out again by GetCellView for a prefab of the same
-// identifier and type. No drawing.
+// identifier and type. A new Delegate reloads at the next Update unless ReloadData comes first. No drawing.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -37,7 +37,19 @@ namespace EnhancedUI.EnhancedScroller
 
         public float lookAheadAfter;
 
-        public IEnhancedScrollerDelegate Delegate;
+        private IEnhancedScrollerDelegate scrollerDelegate;
+
+        private bool reloadData;
+
+        public IEnhancedScrollerDelegate Delegate
+        {
+            get { return scrollerDelegate; }
+            set
+            {
+                scrollerDelegate = value;
+                reloadData = true;
+            }
+        }
 
         private readonly List<float> cellSizes = new List<float>();
 
@@ -79,6 +91,7 @@ namespace EnhancedUI.EnhancedScroller
 
         public void ReloadData(float scrollPositionFactor = 0f)
         {
+            reloadData = false;
             cellSizes.Clear();
             cellOffsets.Clear();
             for (int i = activeCellViews.Count - 1; i >= 0; i--)
@@ -103,6 +116,14 @@ namespace EnhancedUI.EnhancedScroller
             }
             scrollPosition = Mathf.Clamp(scrollPositionFactor * ScrollSize, 0f, ScrollSize);
             ShowVisibleCells();
+        }
+
+        protected virtual void Update()
+        {
+            if (reloadData)
+            {
+                ReloadData();
+            }
         }
 
         public void RefreshActiveCellViews()

@@ -158,6 +158,7 @@ namespace Live2D.Cubism.Framework.Json
                 MeshFilter filter = go.AddComponent<MeshFilter>();
                 filter.mesh = new Mesh { vertices = drawable.VertexPositions, uv = drawable.VertexUvs, triangles = drawable.Indices };
                 MeshRenderer meshRenderer = go.AddComponent<MeshRenderer>();
+                meshRenderer.sharedMaterial = new Material(Shader.Find("Live2D Cubism/Unlit")); // the SDK's built-in drawable material
                 CubismRenderer renderer = go.AddComponent<CubismRenderer>();
                 renderer.Mesh = filter.mesh;
                 renderer.MeshRenderer = meshRenderer;
