@@ -77,6 +77,9 @@ public static partial class Program
             ItemController items = Object.FindFirstObjectByType<ItemController>();
             items?.ItemChanged.AddListener(executors.ExecutorInstance_ItemLoadRequest.ItemChangeEvent);
             items?.ItemChanged.AddListener(Handler_ItemEvent.Instance().ItemChangeEvent);
+            // A change in the model tab or the hotkeys tab is reported to plugins (ModelConfigChangedEvent).
+            Object.FindFirstObjectByType<ConfigTab_VTSModel>()?.currentModelConfigUpdatedEvent.AddListener(Handler_ModelConfigChangedEvent.Instance().ModelConfigUpdatedGeneral);
+            Object.FindFirstObjectByType<ConfigTab_Hotkeys>()?.currentModelConfigUpdatedEvent.AddListener(Handler_ModelConfigChangedEvent.Instance().ModelConfigUpdatedHotkeys);
         });
         Log("started APIExecutors with " + executorFields.Length + " executors");
 

@@ -300,6 +300,25 @@ public class ApiTests : IDisposable
         Assert.Equal(0, (int)reply["data"]["subscribedEventCount"]);
     }
 
+    // A change made in the model tab (an idle animation chosen) and one in the hotkeys tab (a hotkey added) each reach a
+    // subscribed plugin as ModelConfigChangedEvent, the second marked as a hotkey change.
+    [Fact]
+    public void Events_ModelConfigChangesInTheTabsArePushed()
+    {
+        host = ModelsTests.BootWithRememberedCat();
+        plugin = Plugin.Authenticated(host);
+        Request("EventSubscriptionRequest", new { eventName = "ModelConfigChangedEvent", subscribe = true });
+
+        UnityEngine.Object.FindFirstObjectByType<ModelMetaDataItem>().ClickedAnimationSelectionButton(false);
+        ModelsTests.Choose(host, "wave");
+        JObject general = Receive();
+        UnityEngine.Object.FindFirstObjectByType<ConfigTab_Hotkeys>().AddItem();
+        JObject hotkeys = Receive();
+
+        Assert.Equal(("ModelConfigChangedEvent", "TestCat", false), ((string)general["messageType"], (string)general["data"]["modelName"], (bool)general["data"]["hotkeyConfigChanged"]));
+        Assert.True((bool)hotkeys["data"]["hotkeyConfigChanged"]);
+    }
+
     [Fact]
     public void Discovery_BroadcastCarriesTheApiState()
     {
