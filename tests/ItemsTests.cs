@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Lean.Gui;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -74,6 +75,36 @@ public class ItemsTests
         }
     }
 
+    // The selection window's rows and a row's title.
+    static Transform[] Rows() => ItemSelectionWindow.Instance().ItemListItemContainer.transform.Cast<Transform>().ToArray();
+
+    static string Title(Transform row) => row.GetComponentInChildren<TMPro.TextMeshProUGUI>().text.Trim();
+
+    // Clicks the selection window's row whose title starts with `title` and presses Select.
+    internal static void Choose(TestHost host, string title)
+    {
+        Rows().Single(row => Title(row).StartsWith(title)).GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+        ItemSelectionWindow.Instance().selectionButton.OnPointerClick(null);
+        host.Frames(5);
+    }
+
+    // The items circle button opens the item list.
+    static Transform[] OpenItemList(TestHost host)
+    {
+        UnityEngine.Object.FindFirstObjectByType<CircleButtonController>().transform.Find("Items Button").GetComponent<LeanButton>().OnPointerClick(null);
+        host.Frames(1);
+        return Rows();
+    }
+
+    // The item chosen in the item list and ordered from the configuration window.
+    static void OrderItem(TestHost host, string name)
+    {
+        OpenItemList(host);
+        Choose(host, name);
+        ItemConfigWindow.Instance().OrderSelectButton.OnPointerClick(null);
+        host.Frames(10);
+    }
+
     [Fact]
     public void ItemsFolder_BuildsTheCatalogue_AndItemsAddedToTheSceneAreSavedAndLoadedBackOnRestart()
     {
@@ -89,37 +120,35 @@ public class ItemsTests
         });
         host.Frames(5);
         ItemController items = ItemController.Instance();
-        ItemSelectionWindow list = ItemSelectionWindow.Instance();
-        LeanButton itemsButton = UnityEngine.Object.FindFirstObjectByType<CircleButtonController>().transform.Find("Items Button").GetComponent<LeanButton>();
-        Transform[] OpenList()
-        {
-            itemsButton.OnPointerClick(null);
-            host.Frames(1);
-            return list.ItemListItemContainer.transform.Cast<Transform>().ToArray();
-        }
-        string Title(Transform row) => row.GetComponentInChildren<TMPro.TextMeshProUGUI>().text.Trim();
 
-        Assert.Equal(new[] { "cat<size=0%>LIVE2D</size>", "frames", "star", "wave" }, OpenList().TakeLast(4).Select(Title));
+        Assert.Equal(new[] { "cat<size=0%>LIVE2D</size>", "frames", "star", "wave" }, OpenItemList(host).TakeLast(4).Select(Title));
         Assert.Equal(new[] { ItemAssetType.Live2D, ItemAssetType.AnimationFolder, ItemAssetType.Image, ItemAssetType.AnimationGIF }, items.AvailableItems.Select(i => i.AssetType));
 
-        foreach (string name in new[] { "star", "frames", "cat" })
+        foreach (string name in new[] { "star", "wave", "frames", "cat" })
         {
-            OpenList().Single(row => Title(row).StartsWith(name)).GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
-            list.selectionButton.OnPointerClick(null);
-            host.Frames(5);
-            ItemConfigWindow.Instance().OrderSelectButton.OnPointerClick(null);
-            host.Frames(10);
+            OrderItem(host, name);
         }
-        Assert.Equal(3, items.ItemCountInScene());
-        Assert.Equal("TestCat", items.GetAllItemsInScene()[2].GetVTubeStudioModel().Live2DModel.name);
+        Assert.Equal(4, items.ItemCountInScene());
+        Assert.Equal("TestCat", items.GetAllItemsInScene()[3].GetVTubeStudioModel().Live2DModel.name);
 
         using TestHost restarted = host.Restart();
         restarted.Frames(10);
 
         List<ItemMetadata> back = ItemController.Instance().CurrentItemsInSceneMetadata;
-        Assert.Equal(new[] { "star", "frames", "cat" }, back.Select(i => i.ItemName));
-        Assert.Equal(new[] { ItemAssetType.Image, ItemAssetType.AnimationFolder, ItemAssetType.Live2D }, back.Select(i => i.AssetType));
-        Assert.Equal("TestCat", ItemController.Instance().GetAllItemsInScene()[2].GetVTubeStudioModel().Live2DModel.name);
+        Assert.Equal(new[] { "star", "wave", "frames", "cat" }, back.Select(i => i.ItemName));
+        Assert.Equal(new[] { ItemAssetType.Image, ItemAssetType.AnimationGIF, ItemAssetType.AnimationFolder, ItemAssetType.Live2D }, back.Select(i => i.AssetType));
+        Assert.Equal("TestCat", ItemController.Instance().GetAllItemsInScene()[3].GetVTubeStudioModel().Live2DModel.name);
+    }
+
+    // The item configuration window reads its FPS in the en-US culture: the tests run with the program's globalization
+    // settings (its runtime config, beside them), so they meet the cultures the program meets.
+    [Fact]
+    public void Globalization_TheTestsRunWithTheProgramsSettings()
+    {
+        JObject program = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "VTS.runtimeconfig.json")));
+        JProperty[] settings = ((JObject)program["runtimeOptions"]["configProperties"]).Properties().Where(p => p.Name.StartsWith("System.Globalization.")).ToArray();
+        Assert.NotEmpty(settings);
+        Assert.All(settings, setting => Assert.Equal(setting.Value.ToString(), AppContext.GetData(setting.Name)?.ToString(), ignoreCase: true));
     }
 
     static string Members(params string[] ids) =>
