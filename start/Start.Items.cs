@@ -21,6 +21,15 @@ public static partial class Program
         ItemPinSettings pinSettings = Create<ItemPinSettings>();
         ItemSceneWindow sceneWindow = CreateWindow<ItemSceneWindow>();
         sceneWindow.NewItemSceneTexture = new Texture2D(8, 8);
+        // The parts its scene form reads around them: the delete button two levels inside its area, the name field in
+        // its area (a RectTransform) on its background (an Image), and the row template's parts as its children, the
+        // FPS text on its badge. Its choices (create new or a scene) come back from the selection window.
+        sceneWindow.DeleteSceneButton.transform.SetParent(HotkeysUiChild<RectTransform>(HotkeysUiChild<RectTransform>(sceneWindow.transform, "Delete Area").transform, "Delete Button Holder").transform);
+        sceneWindow.TextInputSceneName.transform.SetParent(HotkeysUiChild<RectTransform>(HotkeysUiChild<UnityEngine.UI.Image>(sceneWindow.transform, "Scene Name Background").transform, "Scene Name Area").transform);
+        sceneWindow.ItemListItemContainer.AddComponent<RectTransform>();
+        HotkeysUiPrefabParts(sceneWindow.ItemTemplate, nameof(SceneItemListUIEntry.ItemSceneConfigWindow));
+        sceneWindow.ItemTemplate.ItemFPSText.transform.SetParent(HotkeysUiChild<RectTransform>(sceneWindow.ItemTemplate.transform, "FPS Badge").transform);
+        sceneWindow.SelectionWindow.itemSelected.AddListener(sceneWindow.OnItemSelectionEventOver); // issue 25 joins every such receiver in one place: keep one
         Live2DItemManager live2DItems = Create<Live2DItemManager>();
         new GameObject("SceneObjects"); // where Live2D items put their models
         WebItemController webItems = Create<WebItemController>();

@@ -26,7 +26,7 @@ public class EffectsTests
     }
 
     // The models part's test cat, with its model file changed by `edit`.
-    static string CopyTestCat(string data, System.Action<JObject> edit)
+    internal static string CopyTestCat(string data, System.Action<JObject> edit)
     {
         string folder = Path.Combine(data, "Live2DModels", "TestCat");
         Directory.CreateDirectory(Path.Combine(folder, "TestCat.1024"));
@@ -40,7 +40,7 @@ public class EffectsTests
         return folder;
     }
 
-    static object KeyHotkey(string id, string action, string file, string key) =>
+    internal static object KeyHotkey(string id, string action, string file, string key) =>
         new { HotkeyID = id, Name = id, Action = action, File = file, IsGlobal = true, IsActive = true, Triggers = new { Trigger1 = key, Trigger2 = "", Trigger3 = "", ScreenButton = -1 } };
 
     static string Preset(string strength, string vignette) => Newtonsoft.Json.JsonConvert.SerializeObject(new
@@ -74,7 +74,7 @@ public class EffectsTests
         return host;
     }
 
-    static void Press(TestHost host, RawKey key, int framesAfter)
+    internal static void Press(TestHost host, RawKey key, int framesAfter)
     {
         RawKeyInput.SetKeyState(key, true);
         host.Frames(2);

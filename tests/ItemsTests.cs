@@ -199,6 +199,47 @@ public class ItemsTests
         Assert.Equal(new[] { "star.png___" + new FileInfo(host.PathOf("Items", "star.png")).Length + ".png" }, Thumbnails());
     }
 
+    // Star and wave in the items folder, and the test cat with key 1 toggling the item scene "Stream A".
+    static TestHost BootWithItemsAndModel() => TestHost.Boot(data =>
+    {
+        WriteStarItem(data);
+        WriteGif(Path.Combine(data, "Items", "wave.gif"), 10, 10);
+        EffectsTests.CopyTestCat(data, model => model["Hotkeys"] = JArray.FromObject(new[] { EffectsTests.KeyHotkey("scene", "ToggleItemScene", "Stream A", "N1") }));
+    });
+
+    [Fact]
+    public void ItemScene_TheItemsSavedAsAScene_ComeBackByItsHotkeyAfterRemoveAll_AndAnEmptyNameIsRefused()
+    {
+        using TestHost host = BootWithItemsAndModel();
+        using Plugin plugin = Plugin.Authenticated(host);
+        ModelsTests.LoadTestCat(host, plugin);
+        OrderItem(host, "star");
+        OrderItem(host, "wave");
+        ItemSceneWindow scenes = UnityEngine.Object.FindFirstObjectByType<ItemSceneWindow>();
+        scenes.ShowItemSceneList();
+        host.Frames(1);
+        Choose(host, "item_scene_create_new");
+        Assert.Equal(new[] { "star", "wave" }, scenes.ItemListItemContainer.GetComponentsInChildren<SceneItemListUIEntry>().Select(row => row.ItemNameText.text).OrderBy(n => n));
+
+        scenes.SaveClicked();
+        Assert.True(scenes.SaveButtonClickBlocker.activeSelf);
+        Assert.False(Directory.Exists(IOHelper.GetItemScenesFolderPath()));
+
+        scenes.TextInputSceneName.text = "Stream A";
+        scenes.SceneNameEditDone("Stream A");
+        Assert.False(scenes.SaveButtonClickBlocker.activeSelf);
+        scenes.SaveClicked();
+        ItemScene saved = JsonUtility.FromJson<ItemScene>(File.ReadAllText(Path.Combine(IOHelper.GetItemScenesFolderPath(), "Stream A.itemscene.json")));
+        Assert.Equal(new[] { "star", "wave" }, saved.Items.Select(i => i.ItemName).OrderBy(n => n));
+
+        OpenItemList(host);
+        Choose(host, "remove_all_items_from_scene");
+        host.Frames(150);
+        Assert.Equal(0, ItemController.Instance().ItemCountInScene());
+        EffectsTests.Press(host, UnityRawInput.RawKey.N1, 20);
+        Assert.Equal(new[] { "star", "wave" }, ItemController.Instance().GetAllItemsInScene().Select(i => i.ItemInfo.ItemName).OrderBy(n => n));
+    }
+
     [Fact]
     public void ItemDefaults_AConfiguredItemFileGivesItsPinSettingsToItsNextCopy()
     {
