@@ -209,7 +209,7 @@ public static partial class Program
     }
 
     // The multi-selection window's row prefab: an inactive template in the list, the parts it reads as its children (the
-    // text input in an area of its own), and its toggle, which each copy joins to itself.
+    // text input in an area of its own), and its toggle, which each copy joins to itself. Also its section title template.
     static void HotkeysUiMultiSelectionRow(MultiSelectionWindow window)
     {
         GameObject row = window.ListEntryTemplate;
@@ -224,6 +224,9 @@ public static partial class Program
             MultiSelectionItem shown = copy.GetComponent<MultiSelectionItem>();
             JoinToggle(shown.OnOffToggle, shown.ToggleOnOff);
         };
+        // The section title template in the list, its parts as its children (its Awake drops its background and hides it).
+        window.SectionTitleTemplate = HotkeysUiChild<MultiSelectionItemSectionDivider>(window.ItemListItemContainer.transform, "Section Title Template");
+        HotkeysUiPrefabParts(window.SectionTitleTemplate);
     }
 
     // A window's own slider, counting from zero.

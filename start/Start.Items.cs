@@ -19,6 +19,7 @@ public static partial class Program
         ItemDefaultsController defaults = Create<ItemDefaultsController>();
         GeneralItemSettings generalSettings = Create<GeneralItemSettings>();
         ItemPinSettings pinSettings = Create<ItemPinSettings>();
+        Create<ArtMeshLongListWidget>(); // the art mesh list the item settings window closes with it
         ItemSceneWindow sceneWindow = CreateWindow<ItemSceneWindow>();
         sceneWindow.NewItemSceneTexture = new Texture2D(8, 8);
         // The parts its scene form reads around them: the delete button two levels inside its area, the name field in

@@ -241,22 +241,26 @@ public class ItemsTests
     }
 
     [Fact]
-    public void ItemDefaults_AConfiguredItemFileGivesItsPinSettingsToItsNextCopy()
+    public void ItemSettings_OpenedByALongClick_KeepWithinModelPinTurnedOnForTheItemAndItsNextCopy()
     {
-        using TestHost host = TestHost.Boot(WriteStarItem);
-        host.Frames(5);
+        using TestHost host = BootWithItemsAndModel();
+        using Plugin plugin = Plugin.Authenticated(host);
+        ModelsTests.LoadTestCat(host, plugin);
+        OrderItem(host, "star");
         ItemController items = ItemController.Instance();
-        items.TryToQuickAddItemAtPath(host.PathOf("Items", "star.png"));
-        SceneItem star = items.GetFirstItemInList();
-        star.ItemInfo.WithinModelPin_On = true;
-        star.ItemInfo.WithinModelPin_ArtMeshID = "Mouth";
-        ItemDefaultsController.Instance().ItemConfigurationDone(star);
-        items.RemoveAllItemsFromScene();
-        host.Frames(150);
-
-        items.TryToQuickAddItemAtPath(host.PathOf("Items", "star.png"));
-
+        items.GetFirstItemInList().OpenSettingsForThisItem();
+        host.Frames(20);
+        MultiSelectionWindow window = MultiSelectionWindow.GetInstance();
+        Assert.Equal("wip_feature_name_a", window.ItemListItemContainer.GetComponentsInChildren<MultiSelectionItemSectionDivider>().First().MainTitleText.text);
+        window.ItemListItemContainer.GetComponentsInChildren<MultiSelectionItem>().Single(row => row.FirstTextLine.text == "wip_insert_into_model_general_a").OnOffToggle.TurnOn();
+        window.transform.Find("OK Button").GetComponent<LeanButton>().OnClick.Invoke();
+        host.Frames(20);
         Assert.True(items.GetFirstItemInList().ItemInfo.WithinModelPin_On);
-        Assert.Equal("Mouth", items.GetFirstItemInList().ItemInfo.WithinModelPin_ArtMeshID);
+
+        OpenItemList(host);
+        Choose(host, "remove_all_items_from_scene");
+        host.Frames(150);
+        OrderItem(host, "star");
+        Assert.True(items.GetFirstItemInList().ItemInfo.WithinModelPin_On);
     }
 }
