@@ -31,7 +31,8 @@ public static partial class Program
 
     static partial void StartEffects()
     {
-        Create<PostProcessingUICard>();
+        PostProcessingUICard card = Create<PostProcessingUICard>();
+        ItemSelectionWindow.Instance().itemSelected.AddListener(card.OnItemSelectionEventOver); // the effect chosen to configure; issue 25 joins every such receiver in one place: keep one
         Create<PostProcessingController>();
         GameObject stackObject = new GameObject(nameof(UPPS));
         stackObject.SetActive(false);

@@ -219,6 +219,10 @@ public static partial class Program
         HotkeysUiPrefabParts(rowItem, nameof(rowItem.LongListWidgetPrefab), nameof(rowItem.PreviewTextureBubblePrefab), nameof(rowItem.UICamera), nameof(rowItem.ScrollViewport), nameof(rowItem.Icon), nameof(rowItem.Slider));
         rowItem.Text_Input.transform.SetParent(HotkeysUiChild<RectTransform>(row.transform, "Text Input Area").transform);
         rowItem.Slider = HotkeysUiSlider(row.transform);
+        // Its slider's values go to the window (outside the row: each copy keeps the listener); its colour selector.
+        rowItem.Slider.UseSliderDraggingEvent = true;
+        rowItem.Slider.SliderValueChangedEvent.AddListener(window.ItemValueWasChangedCallback);
+        HotkeysUiPrefabParts(rowItem.ColorSelectorGameObject.AddComponent<MultiSelectionColorEntry>());
         row.AddComponent<HotkeysUiPrefabJoin>().Join = copy =>
         {
             MultiSelectionItem shown = copy.GetComponent<MultiSelectionItem>();

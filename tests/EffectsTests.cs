@@ -108,6 +108,25 @@ public class EffectsTests
     }
 
     [Fact]
+    public void EffectsWindow_VignetteChosenWithAStrengthTypedInItsRow_ReachesTheEffect()
+    {
+        using TestHost host = TestHost.Boot();
+        host.Frames(200);
+        PostProcessingUICard card = Object.FindFirstObjectByType<PostProcessingUICard>();
+        card.PostProcessingToggled(true);
+        card.SelectPostProcessingEffectsButtonClicked();
+        host.Frames(1);
+        ItemsTests.Choose(host, "eff_vignette_a");
+        host.Frames(20);
+
+        MultiSelectionWindow.GetInstance().ItemListItemContainer.GetComponentsInChildren<MultiSelectionItem>().Single(row => row.FirstTextLine.text == VignetteStrength().Name).SetValueFromTextField("0.5");
+        host.Frames(150);
+        VignetteEffect vignette = Object.FindFirstObjectByType<VignetteEffect>();
+        Assert.True(vignette.enabled);
+        Assert.Equal(0.5f * 3, vignette.VignetteMaterial.GetVector("_Vignette_Settings").x, 3);
+    }
+
+    [Fact]
     public void Screenshot_TakenByHotkey_IsSavedAsPngByThePreviewWindowsSaveButton()
     {
         using TestHost host = BootWithEffectHotkeys();
