@@ -210,7 +210,7 @@ public static partial class Program
     }
 
     // The multi-selection window's row prefab: an inactive template in the list, the parts it reads as its children (the
-    // text input in an area of its own), and its toggle, which each copy joins to itself.
+    // text input in an area of its own), and its toggle, which each copy joins to itself. Also its section title template.
     static void HotkeysUiMultiSelectionRow(MultiSelectionWindow window)
     {
         GameObject row = window.ListEntryTemplate;
@@ -220,11 +220,18 @@ public static partial class Program
         HotkeysUiPrefabParts(rowItem, nameof(rowItem.LongListWidgetPrefab), nameof(rowItem.PreviewTextureBubblePrefab), nameof(rowItem.UICamera), nameof(rowItem.ScrollViewport), nameof(rowItem.Icon), nameof(rowItem.Slider));
         rowItem.Text_Input.transform.SetParent(HotkeysUiChild<RectTransform>(row.transform, "Text Input Area").transform);
         rowItem.Slider = HotkeysUiSlider(row.transform);
+        // Its slider's values go to the window (outside the row: each copy keeps the listener); its colour selector.
+        rowItem.Slider.UseSliderDraggingEvent = true;
+        rowItem.Slider.SliderValueChangedEvent.AddListener(window.ItemValueWasChangedCallback);
+        HotkeysUiPrefabParts(rowItem.ColorSelectorGameObject.AddComponent<MultiSelectionColorEntry>());
         row.AddComponent<HotkeysUiPrefabJoin>().Join = copy =>
         {
             MultiSelectionItem shown = copy.GetComponent<MultiSelectionItem>();
             JoinToggle(shown.OnOffToggle, shown.ToggleOnOff);
         };
+        // The section title template in the list, its parts as its children (its Awake drops its background and hides it).
+        window.SectionTitleTemplate = HotkeysUiChild<MultiSelectionItemSectionDivider>(window.ItemListItemContainer.transform, "Section Title Template");
+        HotkeysUiPrefabParts(window.SectionTitleTemplate);
     }
 
     // A window's own slider, counting from zero.
