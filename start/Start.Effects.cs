@@ -31,8 +31,7 @@ public static partial class Program
 
     static partial void StartEffects()
     {
-        PostProcessingUICard card = Create<PostProcessingUICard>();
-        ItemSelectionWindow.Instance().itemSelected.AddListener(card.OnItemSelectionEventOver); // the effect chosen to configure; issue 25 joins every such receiver in one place: keep one
+        Create<PostProcessingUICard>();
         Create<PostProcessingController>();
         GameObject stackObject = new GameObject(nameof(UPPS));
         stackObject.SetActive(false);
@@ -50,7 +49,7 @@ public static partial class Program
         GameObject effectHolder = new GameObject("Effects");
         foreach (Type effect in typeof(EffectControllerMonoBehaviour).Assembly.GetTypes()
             .Where(t => t.IsSubclassOf(typeof(EffectControllerMonoBehaviour)) && typeof(IConfigurableEntity).IsAssignableFrom(t))
-            .OrderBy(t => t.Name))
+            .OrderBy(t => t == typeof(Effect_ModelGlitch)).ThenBy(t => t.Name)) // the experimental effect last: the effects list leaves it out and counts rows from the top
         {
             Component component = effectHolder.AddComponent(effect);
             foreach (FieldInfo field in effect.GetFields().Where(f => f.FieldType == typeof(VTSParticleSystem)))

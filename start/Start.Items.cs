@@ -30,7 +30,6 @@ public static partial class Program
         sceneWindow.ItemListItemContainer.AddComponent<RectTransform>();
         HotkeysUiPrefabParts(sceneWindow.ItemTemplate, nameof(SceneItemListUIEntry.ItemSceneConfigWindow));
         sceneWindow.ItemTemplate.ItemFPSText.transform.SetParent(HotkeysUiChild<RectTransform>(sceneWindow.ItemTemplate.transform, "FPS Badge").transform);
-        sceneWindow.SelectionWindow.itemSelected.AddListener(sceneWindow.OnItemSelectionEventOver); // issue 25 joins every such receiver in one place: keep one
         Live2DItemManager live2DItems = Create<Live2DItemManager>();
         new GameObject("SceneObjects"); // where Live2D items put their models
         WebItemController webItems = Create<WebItemController>();

@@ -13,7 +13,7 @@ public class TestHost : IDisposable
     private readonly bool ownsData;
 
     // Collab statics the program keeps for its whole run (event receivers it only adds to, the cached own Steam ID,
-    // the asset deleter's quit hook and its list), the open-window counts and the effects card's open-list flag (a window
+    // the asset deleter's quit hook and its list), the open-window counts, the settings window's shown flag and the effects card's open-list flag (a window
     // a former test left open) and the API's server (a test that turned it on without quitting); a new process starts
     // them empty.
     static TestHost() => EngineHost.Resetting += () =>
@@ -25,6 +25,7 @@ public class TestHost : IDisposable
         typeof(VNetAssetDeleter).GetField("quitHooked", Static).SetValue(null, false);
         typeof(VNetAssetDeleter).GetField("quitting", Static).SetValue(null, false);
         ((System.Collections.IList)typeof(VNetAssetDeleter).GetField("registeredAssets", Static).GetValue(null)).Clear();
+        typeof(ConfigWindowController).GetField("configWindowShown", Static).SetValue(null, false);
         typeof(Lean.Gui.LeanWindow).GetField("openWindows", Static).SetValue(null, 0);
         typeof(Lean.Gui.LeanWindow).GetField("openNonBlockingWindows", Static).SetValue(null, 0);
         ((System.Collections.IList)typeof(Lean.Gui.LeanWindow).GetField("openWindowList", Static).GetValue(null)).Clear();

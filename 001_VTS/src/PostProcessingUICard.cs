@@ -303,9 +303,9 @@ public class PostProcessingUICard : SingletonMonoBehaviour<PostProcessingUICard>
         {
             if (success)
             {
-                // Entry 0 is the "deactivate all" item. An effect entry is found by its title, as
-                // an effect left out of the list (the experimental one) shifts the rows after it
-                // against CurrentConfigs.
+                // Entry 0 is the "deactivate all" item. Effect entries therefore start at 1, hence
+                // selectedID - 1 below. This offset only holds while every effect in
+                // CurrentConfigs is listed, because any filtered-out effect shifts the indices.
                 if (selectedID == 0)
                 {
                     PresetNoLongerActive();
@@ -319,7 +319,7 @@ public class PostProcessingUICard : SingletonMonoBehaviour<PostProcessingUICard>
                     return;
                 }
 
-                postProcessingEffects.SelectedEffectToConfigure(postProcessingEffects.EffectState.CurrentConfigs.FindIndex(effect => effect.Name == selectedString));
+                postProcessingEffects.SelectedEffectToConfigure(selectedID - 1);
             }
             else
             {
