@@ -62,6 +62,7 @@ public static partial class Program
         effectsObject.AddComponent<PostProcessingEffects>().EffectHolder = effectHolder;
         effectsObject.SetActive(true);
         Log("started PostProcessingEffects with " + effectHolder.GetComponents<EffectControllerMonoBehaviour>().Length + " effects");
+        Create<GeneralPostProcessingConfig>(); // the effects' general settings window, with the model glitch effect it updates
         Behaviour updateExecutor = UnityEngine.Object.FindFirstObjectByType<Executor_PostProcessingUpdateRequest>();
         updateExecutor.enabled = false;
         AtFirstFrame("EffectsSceneJoin", () => updateExecutor.enabled = true);

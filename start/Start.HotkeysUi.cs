@@ -105,6 +105,7 @@ public static partial class Program
         HotkeysUiRadio(cameraTab.CameraImageShowSettingsGroup, typeof(ConfigTab_Camera.CameraImageShowSetting), cameraTab.CameraImageShowSettingChanged);
         HotkeysUiRadio(cameraTab.ModelTrackingLostBehaviourSettingsGroup, typeof(TrackingLostBehaviour), cameraTab.ModelTrackingLostBehaviour);
         HotkeysUiModelTab();
+        HotkeysUiModelConfigWindows();
         HotkeysUiHotkeysTab();
         HotkeysUiOnce<DoubleTapOverlayController>();
         ConfigWindowController settings = HotkeysUiOnce<ConfigWindowController>();
@@ -366,6 +367,30 @@ public static partial class Program
             HotkeysUiPrefabParts(view);
         }
         (editor.ExpressionItemPrefab, editor.HeaderItemPrefab, editor.RatItemPrefab, editor.SpacerItemPrefab) = (views[0], views[1], views[2], views[3]);
+    }
+#endif
+
+#if HOTKEYS_READY
+    // The model tab's physics and movement panels (each with its canvas group; the physics FPS group holds one toggle an
+    // option, which shows the model's option; each movement slider's handle lies on its bar, narrower than it), the window that
+    // copies another model's settings and the ArtMesh action list (it opens the sound-trigger list). The panels' changes
+    // reach the tab, which saves the model; the loaded model reaches them all from the loader (models part).
+    static void HotkeysUiModelConfigWindows()
+    {
+        VTubeStudioPhysicsConfig physics = CreateWindow<VTubeStudioPhysicsConfig>();
+        foreach (string option in Enum.GetNames(typeof(VTubeStudioPhysicsConfig.Live2DPhysicsFPSOption)))
+        {
+            HotkeysUiChild<LeanToggle>(physics.PhysicsFPSOptionSelectionGroup.transform, option);
+        }
+        ModelMovementConfig movement = CreateWindow<ModelMovementConfig>();
+        foreach ((RectTransform bar, RectTransform handle) in new[] { (movement.barX, movement.sliderX), (movement.barY, movement.sliderY), (movement.barZ, movement.sliderZ) })
+        {
+            bar.sizeDelta = new Vector2(400f, 20f);
+            handle.sizeDelta = new Vector2(20f, 20f);
+            handle.SetParent(bar);
+        }
+        Create<ModelSetupCopy>();
+        Create<ArtMeshDataAdder>();
     }
 #endif
 }

@@ -95,7 +95,16 @@ public static partial class Program
         discord.WebItemManager = webItems;
         JoinToggle(discord.ReactiveOnToggle, discord.Toggled_LogIn);
         discord.UserImage.gameObject.AddComponent<SelfDownloadingImage>();
+        ItemsSelectionWindows(items);
         Log("items: folder " + Application.streamingAssetsPath + "/Items");
+    }
+
+    // The selection window's front for lists of scene items, files and other choices (the window, the item controller
+    // and the thumbnails are the scene's), and the Live2D item window, which hears the item changes.
+    static void ItemsSelectionWindows(ItemController items)
+    {
+        Create<ItemSelectionProxy>();
+        items.ItemChanged.AddListener(Create<Live2DItemConfiguration>().ItemLoadedUnloaded);
     }
 }
 #endif

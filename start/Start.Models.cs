@@ -126,7 +126,8 @@ public static partial class Program
         // The other objects the scene joins to the loaded model, after the hotkey manager (the hotkeys tab lists the
         // hotkeys it has read).
         foreach (System.Type listener in new[] { typeof(ConfigTab_VTSModel), typeof(ModelMetaDataItem), typeof(ConfigTab_Hotkeys), typeof(ExpressionEditorWindow), typeof(ModelVolumeConfig),
-            typeof(TransformController), typeof(AnimationWindowLive2DParameterOverride), typeof(MessageHandler_Recolor), typeof(WorkshopCreditingManager), typeof(WorkshopUploadDownloadSelection) })
+            typeof(TransformController), typeof(AnimationWindowLive2DParameterOverride), typeof(MessageHandler_Recolor), typeof(WorkshopCreditingManager), typeof(WorkshopUploadDownloadSelection),
+            typeof(VTubeStudioPhysicsConfig), typeof(ModelMovementConfig), typeof(ModelSetupCopy), typeof(ArtMeshDataAdder) })
         {
             Listen(loader.modelLoaded, Object.FindFirstObjectByType(listener), "ModelLoaded", "UpdateModel");
         }

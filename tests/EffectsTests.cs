@@ -176,6 +176,24 @@ public class EffectsTests
         Assert.True(webcam.RequestNDISettingsFromAPI(new NDISettings(false, false, true, -1, 720, false, false, false), false).InvalidResolution);
         Assert.True(webcam.RequestNDISettingsFromAPI(new NDISettings(false, false, true, -1, -1, false, false, false), false).WasSetSuccessfully);
     }
+    // Job 30. The effects card's general settings button opens their window; experimental effects are switched on there
+    // and the window closed: the setting is kept for the next start.
+    [Fact]
+    public void GeneralEffectSettings_OpenFromTheCard_AndTheirSettingIsKept()
+    {
+        using TestHost host = TestHost.Boot();
+        host.Frames(2);
+        SingletonMonoBehaviour<PostProcessingUICard>.Instance().Clicked_GeneralConfig();
+        Assert.True(GeneralPostProcessingConfig.GeneralPostProcessingWindowShown());
+        ModelsTests.Row("eff_general_experimental_a").OnOffToggle.TurnOn();
+        MultiSelectionWindow.GetInstance().transform.Find("OK Button").GetComponent<LeanButton>().OnPointerClick(null);
+        Assert.False(GeneralPostProcessingConfig.GeneralPostProcessingWindowShown());
+
+        using TestHost again = host.Restart();
+        again.Frames(2);
+        Assert.True(GeneralPostProcessingConfig.USE_EXPERIMENTAL_EFFECTS);
+    }
+
     static string TestCat([CallerFilePath] string source = "") => Path.Combine(Path.GetDirectoryName(source), "Data", "Models", "Live2DModels", "TestCat");
 
     [Fact]
@@ -193,6 +211,16 @@ public class EffectsTests
         ModelsTests.LoadTestCat(host, plugin);
         host.Frames(1);
         Assert.Empty(Object.FindObjectsByType<PlayingSound>(FindObjectsSortMode.None));
+
+        // Sound triggers chosen in the ArtMesh action list: their list (through the selection proxy) has the new-trigger
+        // row and "pop" on ParamAngleX; cancelled, it goes back to the action list.
+        string[] Titles() => ItemSelectionWindow.Instance().ItemListItemContainer.transform.Cast<Transform>().Select(row => row.GetComponentInChildren<TMPro.TextMeshProUGUI>().text).ToArray();
+        Object.FindFirstObjectByType<ArtMeshDataAdder>().ShowArtMeshDataAdderActionList();
+        ModelsTests.Choose(host, "sfx_conf_param_sound_trigger");
+        Assert.Equal("sfx_new_param_sound_trigger", Titles()[0]);
+        Assert.Contains("ParamAngleX", Assert.Single(Titles().Skip(1)));
+        ItemSelectionWindow.Instance().cancelButton.OnPointerClick(null);
+        Assert.Contains("sfx_conf_param_sound_trigger", Titles());
 
         // The face turned to 15 (the test cat's ParamAngleX follows FaceAngleX) crosses the trigger's 10.
         for (int i = 0; i < 40 && Object.FindFirstObjectByType<PlayingSound>() == null; i++) // the file loads off the main thread

@@ -189,4 +189,21 @@ public class ItemsTests
         Assert.True(items.GetFirstItemInList().ItemInfo.WithinModelPin_On);
         Assert.Equal("Mouth", items.GetFirstItemInList().ItemInfo.WithinModelPin_ArtMeshID);
     }
+
+    // Job 24. In the item list the remembered cat is loaded as a Live2D item (its question answered yes); in the Live2D
+    // item window that opens, "return to default when not pinned" is switched on and saved into the item's model file.
+    [Fact]
+    public void Live2DItemWindow_ASettingOfTheModelLoadedAsAnItem_IsSavedInTheItemsModelFile()
+    {
+        using TestHost host = ModelsTests.BootWithRememberedCat();
+        host.Frames(2);
+        ItemController.Instance().ShowItemLoadWindow();
+        ModelsTests.Choose(host, "load_current_model_as_l2d_item");
+        ItemSelectionWindow.Instance().selectionButton.OnPointerClick(null);
+        host.Frames(2);
+        ModelsTests.Row("return_default_when_not_pinned").OnOffToggle.TurnOn();
+        MultiSelectionWindow.GetInstance().transform.Find("OK Button").GetComponent<LeanButton>().OnPointerClick(null);
+
+        Assert.True(ModelDefinitionJSON.FromJson(File.ReadAllText(host.PathOf("Items", "TestCat", "TestCat.vtube.json"))).ItemSettings.OnlyMoveWhenPinned);
+    }
 }

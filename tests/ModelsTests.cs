@@ -49,13 +49,14 @@ public class ModelsTests
         return VTubeStudioModelLoader.GetMainModel();
     }
 
-    // The test cat, remembered as the last model: it loads at start.
-    internal static TestHost BootWithRememberedCat()
+    // The test cat, remembered as the last model: it loads at start (after `more` has added to the data folder).
+    internal static TestHost BootWithRememberedCat(Action<string> more = null)
     {
         return TestHost.Boot(data =>
         {
             CopyFolder(Path.Combine(DataFolder(), "Live2DModels"), Path.Combine(data, "Live2DModels"));
             TrackersTests.Settings(null, (ConfigManager.C_LAST_MODEL_PATH, Path.Combine(data, "Live2DModels", "TestCat", "TestCat.vtube.json")))(data);
+            more?.Invoke(data);
         });
     }
 
@@ -67,6 +68,12 @@ public class ModelsTests
         list.ItemListItemContainer.transform.Cast<Transform>().First(row => row.GetComponentInChildren<TMPro.TextMeshProUGUI>().text.Trim().StartsWith(title)).GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
         list.selectionButton.OnPointerClick(null);
         host.Frames(1);
+    }
+
+    // The multi-selection window's shown row with this first line.
+    internal static MultiSelectionItem Row(string firstLine)
+    {
+        return MultiSelectionWindow.GetInstance().ItemListItemContainer.GetComponentsInChildren<MultiSelectionItem>().First(row => row.GetData().FirstLine == firstLine);
     }
 
     internal static ModelDefinitionJSON SavedCat(TestHost host)
@@ -210,6 +217,57 @@ public class ModelsTests
         JToken saved = Assert.Single(JObject.Parse(File.ReadAllText(host.PathOf("Live2DModels", "TestCat", "smile.exp3.json")))["Parameters"]);
         Assert.Equal("ParamEyeLOpen", (string)saved["Id"]);
         Assert.Equal(-0.7f, (float)saved["Value"], 3);
+    }
+
+    // Job 16. The model tab's physics panel shows the remembered cat's FPS option (the fourth, the app's rate); its
+    // 60 FPS option (the second) is clicked, and in the movement panel the X slider's handle is dragged to three
+    // quarters of its bar: both reach the cat and its file.
+    [Fact]
+    public void ModelTab_PhysicsFpsOptionAndMovementMultiplier_AreAppliedAndSaved()
+    {
+        using TestHost host = BootWithRememberedCat();
+        host.Frames(2);
+        VTubeStudioModel model = VTubeStudioModelLoader.GetMainModel();
+        VTubeStudioPhysicsConfig physics = UnityEngine.Object.FindFirstObjectByType<VTubeStudioPhysicsConfig>();
+        Assert.True(physics.PhysicsFPSOptionSelectionGroup.GetComponentsInChildren<Lean.Gui.LeanToggle>()[3].On);
+        physics.SetPhysicsFPS(1);
+        ModelMovementConfig movement = UnityEngine.Object.FindFirstObjectByType<ModelMovementConfig>();
+        movement.MovementSliderDragStarted("X");
+        movement.sliderX.anchoredPosition = new Vector2(95f, 0f);
+        host.Frames(1);
+        movement.MovementSliderDragEnded("X");
+
+        Assert.Equal(VTubeStudioPhysicsConfig.Live2DPhysicsFPSOption.FPS_60, model.GetComponentInChildren<CubismPhysicsController>().GetPhysicsFPSSetting());
+        Assert.Equal(new Vector3Int(15, 8, 11), model.PositionMovementMultiplier);
+        ModelDefinitionJSON saved = SavedCat(host);
+        Assert.Equal(1, saved.PhysicsSettings.Live2DPhysicsFPS);
+        Assert.Equal(15, saved.ModelPositionMovement.X);
+    }
+
+    // Job 12. A second model, OtherCat (the cat's files with a physics strength of 77), is chosen in the copy window of
+    // the remembered cat; its physics row is switched on and the copy confirmed: the cat is saved and reloaded with it.
+    [Fact]
+    public void ModelSetupCopy_OtherModelsPhysicsSettings_AreCopiedOntoTheLoadedModel()
+    {
+        using TestHost host = BootWithRememberedCat(data =>
+        {
+            CopyFolder(Path.Combine(DataFolder(), "Live2DModels", "TestCat"), Path.Combine(data, "Live2DModels", "OtherCat"));
+            string other = Path.Combine(data, "Live2DModels", "OtherCat");
+            JObject json = JObject.Parse(File.ReadAllText(Path.Combine(other, "TestCat.vtube.json")));
+            (json["Name"], json["ModelID"], json["PhysicsSettings"]["PhysicsStrength"]) = ("OtherCat", "othercat0001", 77);
+            File.Delete(Path.Combine(other, "TestCat.vtube.json"));
+            File.WriteAllText(Path.Combine(other, "OtherCat.vtube.json"), json.ToString());
+        });
+        host.Frames(2);
+        UnityEngine.Object.FindFirstObjectByType<ModelSetupCopy>().AutoSetupCopyFromModelClicked();
+        Choose(host, "<size=104%>OtherCat");
+        Row("copy_setup_x_physics_wind").OnOffToggle.TurnOn();
+        MultiSelectionWindow.GetInstance().transform.Find("OK Button").GetComponent<Lean.Gui.LeanButton>().OnPointerClick(null);
+        ItemSelectionWindow.Instance().selectionButton.OnPointerClick(null);
+        host.Frames(30);
+
+        Assert.Equal(77, SavedCat(host).PhysicsSettings.PhysicsStrength);
+        Assert.Equal(77, VTubeStudioModelLoader.GetMainModel().ModelJSON.PhysicsSettings.PhysicsStrength);
     }
 
     [Fact]
