@@ -122,7 +122,7 @@ public static partial class Program
         ExpressionEditorWindow expressionEditor = CreateWindow<ExpressionEditorWindow>();
         expressionEditor.NewExpressionTexture = expressionEditor.ExpressionOnOffTexture = expressionEditor.NewHotkeysForUnusedExpressionsTexture = new Texture2D(8, 8);
         HotkeysUiExpressionEditor(expressionEditor);
-        HotkeysUiOnce<TransformController>();
+        Create<TransformController>("ModelScaleTranslateRotate"); // the object the main model is loaded under
         CreateWindow<ModelVolumeConfig>();
         VisemeDebug visemes = HotkeysUiOnce<VisemeDebug>();
         visemes.visemeDebugImages = new RawImage[6];
@@ -334,6 +334,20 @@ public static partial class Program
         HotkeysUiPrefabParts(item, nameof(item.hotkeyManager), nameof(item.recordHotkeyWindow), nameof(item.gestureWindow), nameof(item.vtsModelLoader), nameof(item.itemSceneWindow),
             nameof(item.itemController), nameof(item.UICamera), nameof(item.hotkeyTab), nameof(item.transformController), nameof(item.colorOverlay), nameof(item.backgroundLoader),
             nameof(item.itemSelectionWindow), nameof(item.infoWindow), nameof(item.PostProcessingUI), nameof(item.TwitchHotkeyTriggers), nameof(item.SoundHotkeyConfigWindow));
+        // The eight on-screen hotkey buttons (each an animator with its image; a click names its number) and the row
+        // template's selector for each number.
+        for (int id = 1; id <= 8; id++)
+        {
+            int buttonId = id;
+            Animator button = HotkeysUiChild<Animator>(tab.OnScreenButtonHotkeyCanvasGroup.transform, "On-Screen Button " + id);
+            button.gameObject.AddComponent<RawImage>();
+            button.gameObject.AddComponent<LeanButton>().OnClick.AddListener(() => tab.OnScreenButtonWithIdClicked(buttonId));
+            tab.OnScreenButtonAnimators.Add(button);
+            OnScreenHotkeySelectionButton selector = HotkeysUiChild<OnScreenHotkeySelectionButton>(item.transform, "On-Screen Button Selector " + id);
+            selector.ButtonID = id;
+            HotkeysUiPrefabParts(selector);
+            item.hotkeyButtonSelectors.Add(selector);
+        }
         tab.currentModelConfigUpdatedEvent.AddListener(() => VTubeStudioModelLoader.Instance().SaveModel(VTubeStudioModelLoader.GetMainModel().ModelJSON));
     }
 

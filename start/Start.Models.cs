@@ -130,6 +130,11 @@ public static partial class Program
         {
             Listen(loader.modelLoaded, Object.FindFirstObjectByType(listener), "ModelLoaded", "UpdateModel");
         }
+        // The model slides out while the next one loads and in once it has loaded; a model loaded at start then comes
+        // back at its saved position.
+        TransformController transformController = Object.FindFirstObjectByType<TransformController>();
+        loader.modelLoadStarted.AddListener(model => transformController.MoveModelOut());
+        loader.modelLoaded.AddListener(model => transformController.MoveModelIn());
         AtFirstFrame(nameof(ModelsSceneJoin), ModelsSceneJoin);
     }
 }

@@ -107,6 +107,30 @@ public class HotkeysUiTests
         Assert.True(VTubeStudioModelLoader.GetMainModel().NamedParams["ParamEyeLOpen"].Value < 0.5f);
     }
 
+    // Job 17. The remembered cat with a hotkey on on-screen button 1 that toggles closed_eyes, and on-screen hotkeys
+    // switched on in the hotkeys tab: button 2, which no hotkey has, runs nothing; button 1 closes the eyes.
+    [Fact]
+    public void OnScreenButton_OfAnExpressionHotkey_TogglesIt_AndAButtonNoHotkeyHasDoesNothing()
+    {
+        using TestHost host = TestHost.Boot(data => TrackersTests.Settings(Newtonsoft.Json.JsonConvert.SerializeObject(new[] { new { HotkeyID = "hk-eyes", Name = "Eyes", Action = "ToggleExpression", File = "closed_eyes.exp3.json", IsGlobal = true, IsActive = true,
+            Triggers = new { Trigger1 = "", Trigger2 = "", Trigger3 = "", ScreenButton = 1 } } }), (ConfigManager.C_LAST_MODEL_PATH, Path.Combine(data, "Live2DModels", "TestCat", "TestCat.vtube.json")))(data));
+        host.Frames(2);
+        ConfigTab_Hotkeys tab = UnityEngine.Object.FindFirstObjectByType<ConfigTab_Hotkeys>();
+        tab.UseOnScreenHotkeysToggled(true);
+        var results = RecordResults(UnityEngine.Object.FindFirstObjectByType<HotkeyManager>());
+        LeanButton Button(int id) => tab.OnScreenButtonHotkeyCanvasGroup.transform.Find("On-Screen Button " + id).GetComponent<LeanButton>();
+
+        Button(2).OnPointerClick(null);
+        host.Frames(50);
+        Assert.Empty(results);
+        Assert.True(VTubeStudioModelLoader.GetMainModel().NamedParams["ParamEyeLOpen"].Value > 0.5f);
+
+        Button(1).OnPointerClick(null);
+        host.Frames(50);
+        Assert.Contains(results, r => r.entry.HotkeyID == "hk-eyes" && r.result == HotkeyManager.HotkeyEventExecutionResult.OK);
+        Assert.True(VTubeStudioModelLoader.GetMainModel().NamedParams["ParamEyeLOpen"].Value < 0.5f);
+    }
+
     [Fact]
     public void Keys_OnlyTheKeyboardRangeIsHeld_AndKeyUpReleasesIt()
     {

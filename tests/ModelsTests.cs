@@ -184,6 +184,69 @@ public class ModelsTests
         Assert.Equal("wave.motion3.json", SavedCat(host).FileReferences.IdleAnimation);
     }
 
+    // The mouse as the engine reads it: the left button held while the touch library drags the model's transform object
+    // (moved here in its place), or a wheel step, with Ctrl held when given.
+    private static void Drag(TestHost host, Vector3 to)
+    {
+        Input.SetKey(KeyCode.Mouse0, true);
+        UnityEngine.Object.FindFirstObjectByType<TransformController>().transform.localPosition = to;
+        host.Frames(1);
+        Input.SetKey(KeyCode.Mouse0, false);
+        host.Frames(1);
+    }
+
+    private static void Wheel(TestHost host, bool ctrl)
+    {
+        Input.SetKey(KeyCode.LeftControl, ctrl);
+        Input.mouseScrollDelta = new Vector2(0, 1);
+        host.Frames(1);
+        Input.mouseScrollDelta = Vector2.zero;
+        host.Frames(60); // the wheel's smoothing settles
+        Input.SetKey(KeyCode.LeftControl, false);
+    }
+
+    // Job 8. The remembered cat, once it has slid in, is dragged to (1, 0.3), scaled by a wheel step and turned by
+    // Ctrl+wheel; locked with the lock button, neither moves it.
+    [Fact]
+    public void Model_FollowsADragTheWheelAndCtrlWheel_AndTheLockStopsThem()
+    {
+        using TestHost host = BootWithRememberedCat();
+        host.Frames(200);
+        Transform model = VTubeStudioModelLoader.GetMainModel().transform;
+        Drag(host, new Vector3(1, 0.3f, 0));
+        Wheel(host, false);
+        Wheel(host, true);
+        (Vector3 position, float scale, float angle) moved = (model.position, model.lossyScale.x, model.eulerAngles.z);
+
+        Assert.Equal((1f, 0.3f), ((float)Math.Round(moved.position.x, 3), (float)Math.Round(moved.position.y, 3)));
+        Assert.InRange(moved.scale, 1.03f, 1.2f);
+        Assert.InRange(moved.angle, 2f, 6f);
+
+        UnityEngine.Object.FindFirstObjectByType<TransformController>().ToggleTransformAllowed();
+        Drag(host, new Vector3(-1, 0, 0));
+        Wheel(host, false);
+        Wheel(host, true);
+        Assert.Equal(moved, (model.position, model.lossyScale.x, model.eulerAngles.z));
+    }
+
+    // Job 8. The remembered cat dragged to (1, 0.3) keeps that position in its model file after quit, and comes back
+    // there at the next start.
+    [Fact]
+    public void Model_DraggedPosition_IsSavedAtQuit_AndTheModelLoadsThereAtTheNextStart()
+    {
+        using TestHost host = BootWithRememberedCat();
+        host.Frames(200);
+        Drag(host, new Vector3(1, 0.3f, 0));
+        host.Frames(60); // the position is taken into the model once a second
+
+        using TestHost again = host.Restart();
+        Vector3 saved = SavedCat(again).SavedModelPosition.Position;
+        Assert.Equal((1f, 0.3f), ((float)Math.Round(saved.x, 3), (float)Math.Round(saved.y, 3)));
+        again.Frames(200);
+        Vector3 position = VTubeStudioModelLoader.GetMainModel().transform.position;
+        Assert.Equal((1f, 0.3f), ((float)Math.Round(position.x, 3), (float)Math.Round(position.y, 3)));
+    }
+
     // Job 14. The expression button opens the editor's list and "new" is chosen; in the new expression's list
     // ParamEyeLOpen is switched on and set to 0.3. An empty name keeps Save blocked; with "smile" Save writes
     // smile.exp3.json with that parameter (0.3 as an offset from its default 1).

@@ -13,8 +13,9 @@ public class TestHost : IDisposable
     private readonly bool ownsData;
 
     // Collab statics the program keeps for its whole run (event receivers it only adds to, the cached own Steam ID,
-    // the asset deleter's quit hook and its list), the open-window counts (a window a former test left open) and the
-    // API's server (a test that turned it on without quitting); a new process starts them empty.
+    // the asset deleter's quit hook and its list), the open-window counts and the settings window's shown flag (a window
+    // a former test left open) and the API's server (a test that turned it on without quitting); a new process starts
+    // them empty.
     static TestHost() => EngineHost.Resetting += () =>
     {
         const System.Reflection.BindingFlags Static = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
@@ -27,6 +28,7 @@ public class TestHost : IDisposable
         typeof(Lean.Gui.LeanWindow).GetField("openWindows", Static).SetValue(null, 0);
         typeof(Lean.Gui.LeanWindow).GetField("openNonBlockingWindows", Static).SetValue(null, 0);
         ((System.Collections.IList)typeof(Lean.Gui.LeanWindow).GetField("openWindowList", Static).GetValue(null)).Clear();
+        typeof(ConfigWindowController).GetField("configWindowShown", Static).SetValue(null, false);
         ((WebSocketSharp.Server.WebSocketServer)typeof(VTubeStudioAPI).GetField("wssv", Static).GetValue(null))?.Stop(); // the API's server, which only a quit stops
     };
 

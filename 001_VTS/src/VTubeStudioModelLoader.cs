@@ -240,10 +240,6 @@ public class VTubeStudioModelLoader : SingletonMonoBehaviour<VTubeStudioModelLoa
         }
 
         loadingMainModel = true;
-        Transform previous = mainModel != null ? mainModel.transform : null;
-        Vector3 previousPosition = previous != null ? previous.localPosition : Vector3.zero;
-        Quaternion previousRotation = previous != null ? previous.localRotation : Quaternion.identity;
-        Vector3 previousScale = previous != null ? previous.localScale : Vector3.one;
 
         Debug.Log($"{LOG_TAG} Loading model \"{model.Name}\" from \"{model.FilePath}\".");
         PlayerPrefs.SetString(IOHelper.LOADING_MODEL_PP_KEY, model.Name ?? string.Empty);
@@ -275,19 +271,10 @@ public class VTubeStudioModelLoader : SingletonMonoBehaviour<VTubeStudioModelLoa
             return null;
         }
 
+        // The main model sits under the TransformController's object, which moves, scales and turns it and restores
+        // its saved position.
         Transform t = vtsModel.transform;
-        if (positionType == ModelLoadPositionType.LoadAtPositionOfCurrentlyLoadedModel && previous != null)
-        {
-            t.localPosition = previousPosition;
-            t.localRotation = previousRotation;
-            t.localScale = previousScale;
-        }
-        else if (positionType == ModelLoadPositionType.LoadAtPreviousPositionForThisModel && model.SavedModelPosition != null)
-        {
-            t.localPosition = model.SavedModelPosition.Position;
-            t.localRotation = model.SavedModelPosition.Rotation;
-            t.localScale = model.SavedModelPosition.Scale;
-        }
+        t.SetParent(TransformController.Instance.transform, false);
 
         vtsModel.InitialPosition = t.localPosition;
         vtsModel.CurrentPosition = t.localPosition;
@@ -566,6 +553,12 @@ public class VTubeStudioModelLoader : SingletonMonoBehaviour<VTubeStudioModelLoa
         modelUnloaded?.Invoke(unloaded);
         Destroy(unloaded.gameObject);
         Debug.Log($"{LOG_TAG} Unloaded model \"{unloaded.ModelJSON?.Name}\".");
+    }
+
+    // The main model's file keeps what changed in memory, such as the position the TransformController stored.
+    public void OnApplicationQuit()
+    {
+        SaveModelNoLog(mainModel?.ModelJSON);
     }
 
     public void OnDestroy()
