@@ -49,7 +49,7 @@ public static partial class Program
         GameObject effectHolder = new GameObject("Effects");
         foreach (Type effect in typeof(EffectControllerMonoBehaviour).Assembly.GetTypes()
             .Where(t => t.IsSubclassOf(typeof(EffectControllerMonoBehaviour)) && typeof(IConfigurableEntity).IsAssignableFrom(t))
-            .OrderBy(t => t.Name))
+            .OrderBy(t => t == typeof(Effect_ModelGlitch)).ThenBy(t => t.Name)) // the experimental effect last: the effects list leaves it out and counts rows from the top
         {
             Component component = effectHolder.AddComponent(effect);
             foreach (FieldInfo field in effect.GetFields().Where(f => f.FieldType == typeof(VTSParticleSystem)))
@@ -62,6 +62,7 @@ public static partial class Program
         effectsObject.AddComponent<PostProcessingEffects>().EffectHolder = effectHolder;
         effectsObject.SetActive(true);
         Log("started PostProcessingEffects with " + effectHolder.GetComponents<EffectControllerMonoBehaviour>().Length + " effects");
+        Create<GeneralPostProcessingConfig>(); // the effects' general settings window, with the model glitch effect it updates
         Behaviour updateExecutor = UnityEngine.Object.FindFirstObjectByType<Executor_PostProcessingUpdateRequest>();
         updateExecutor.enabled = false;
         AtFirstFrame("EffectsSceneJoin", () => updateExecutor.enabled = true);

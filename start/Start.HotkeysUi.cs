@@ -8,7 +8,7 @@
 // Awake); controller input on the controller library's stand-in (its input manager starts disabled, as the selection
 // manager enables it after 2.2 s), mouse input, the expression editor, the model transform, the model volume window,
 // the hotkey manager joined to the model loader, and the widget controller with a template under its container; each
-// tab's folder filter, the folder creator and the ArtMesh group windows; a widget prefab for each widget opener. The
+// tab's folder filter, the folder creator and the ArtMesh group editor; a widget prefab for each widget opener. The
 // pieces that earlier parts' objects hold (general tab, long list widget prefab, on/off badge, a fill bar) come first:
 // they take the place of the blanks the scene fill gave those objects.
 #if HOTKEYS_READY // until the hotkeys/UI part compiles in the build
@@ -110,9 +110,10 @@ public static partial class Program
         HotkeysUiRadio(cameraTab.CameraImageShowSettingsGroup, typeof(ConfigTab_Camera.CameraImageShowSetting), cameraTab.CameraImageShowSettingChanged);
         HotkeysUiRadio(cameraTab.ModelTrackingLostBehaviourSettingsGroup, typeof(TrackingLostBehaviour), cameraTab.ModelTrackingLostBehaviour);
         HotkeysUiModelTab();
+        HotkeysUiModelConfigWindows();
         HotkeysUiHotkeysTab();
         HotkeysUiFolderFilters();
-        HotkeysUiArtMeshGroups();
+        HotkeysUiOnce<ArtMeshGroupSetup>(); // the ArtMesh group editor the ArtMesh action list opens
         HotkeysUiOnce<DoubleTapOverlayController>();
         ConfigWindowController settings = HotkeysUiOnce<ConfigWindowController>();
         settings.ConfigWindowSwitch.OnChangedState.AddListener(settings.TabSelected);
@@ -130,7 +131,7 @@ public static partial class Program
         expressionEditor.NewExpressionTexture = expressionEditor.ExpressionOnOffTexture = expressionEditor.NewHotkeysForUnusedExpressionsTexture = new Texture2D(8, 8);
         HotkeysUiExpressionEditor(expressionEditor);
         expressionEditor.ParamEditorWidgetPrefab = HotkeysUiParamEditorWidgetPrefab(prefabs.transform);
-        HotkeysUiOnce<TransformController>();
+        Create<TransformController>("ModelScaleTranslateRotate"); // the object the main model is loaded under
         CreateWindow<ModelVolumeConfig>();
         VisemeDebug visemes = HotkeysUiOnce<VisemeDebug>();
         visemes.visemeDebugImages = new RawImage[6];
@@ -228,7 +229,10 @@ public static partial class Program
         HotkeysUiPrefabParts(rowItem, nameof(rowItem.LongListWidgetPrefab), nameof(rowItem.PreviewTextureBubblePrefab), nameof(rowItem.UICamera), nameof(rowItem.ScrollViewport), nameof(rowItem.Icon), nameof(rowItem.Slider));
         rowItem.Text_Input.transform.SetParent(HotkeysUiChild<RectTransform>(row.transform, "Text Input Area").transform);
         rowItem.Slider = HotkeysUiSlider(row.transform);
-        HotkeysUiPrefabParts(rowItem.ColorSelectorGameObject.AddComponent<MultiSelectionColorEntry>()); // its colour selector
+        // Its slider's values go to the window (outside the row: each copy keeps the listener); its colour selector.
+        rowItem.Slider.UseSliderDraggingEvent = true;
+        rowItem.Slider.SliderValueChangedEvent.AddListener(window.ItemValueWasChangedCallback);
+        HotkeysUiPrefabParts(rowItem.ColorSelectorGameObject.AddComponent<MultiSelectionColorEntry>());
         row.AddComponent<HotkeysUiPrefabJoin>().Join = copy =>
         {
             MultiSelectionItem shown = copy.GetComponent<MultiSelectionItem>();
@@ -346,6 +350,20 @@ public static partial class Program
         HotkeysUiPrefabParts(item, nameof(item.hotkeyManager), nameof(item.recordHotkeyWindow), nameof(item.gestureWindow), nameof(item.vtsModelLoader), nameof(item.itemSceneWindow),
             nameof(item.itemController), nameof(item.UICamera), nameof(item.hotkeyTab), nameof(item.transformController), nameof(item.colorOverlay), nameof(item.backgroundLoader),
             nameof(item.itemSelectionWindow), nameof(item.infoWindow), nameof(item.PostProcessingUI), nameof(item.TwitchHotkeyTriggers), nameof(item.SoundHotkeyConfigWindow));
+        // The eight on-screen hotkey buttons (each an animator with its image; a click names its number) and the row
+        // template's selector for each number.
+        for (int id = 1; id <= 8; id++)
+        {
+            int buttonId = id;
+            Animator button = HotkeysUiChild<Animator>(tab.OnScreenButtonHotkeyCanvasGroup.transform, "On-Screen Button " + id);
+            button.gameObject.AddComponent<RawImage>();
+            button.gameObject.AddComponent<LeanButton>().OnClick.AddListener(() => tab.OnScreenButtonWithIdClicked(buttonId));
+            tab.OnScreenButtonAnimators.Add(button);
+            OnScreenHotkeySelectionButton selector = HotkeysUiChild<OnScreenHotkeySelectionButton>(item.transform, "On-Screen Button Selector " + id);
+            selector.ButtonID = id;
+            HotkeysUiPrefabParts(selector);
+            item.hotkeyButtonSelectors.Add(selector);
+        }
         tab.currentModelConfigUpdatedEvent.AddListener(() => VTubeStudioModelLoader.Instance().SaveModel(VTubeStudioModelLoader.GetMainModel().ModelJSON));
     }
 
@@ -489,16 +507,26 @@ public static partial class Program
         DragList.Instance().ListRect.gameObject.AddComponent<Image>(); // the folder creator's drag list: its scroll area's image
     }
 
-    // The ArtMesh windows of the model tab: the list of what to do with the model's ArtMeshes (unless the model config
-    // windows made it) and the ArtMesh group editor it opens (its group list comes through the selection proxy, made by
-    // the models part; its ArtMesh list widget, made by the items part, shows the long list widget).
-    static void HotkeysUiArtMeshGroups()
+    // The model tab's physics and movement panels (each with its canvas group; the physics FPS group holds one toggle an
+    // option, which shows the model's option; each movement slider's handle lies on its bar, narrower than it), the window that
+    // copies another model's settings and the ArtMesh action list (it opens the sound-trigger list). The panels' changes
+    // reach the tab, which saves the model; the loaded model reaches them all from the loader (models part).
+    static void HotkeysUiModelConfigWindows()
     {
-        if (UnityEngine.Object.FindFirstObjectByType<ArtMeshDataAdder>() == null)
+        VTubeStudioPhysicsConfig physics = CreateWindow<VTubeStudioPhysicsConfig>();
+        foreach (string option in Enum.GetNames(typeof(VTubeStudioPhysicsConfig.Live2DPhysicsFPSOption)))
         {
-            HotkeysUiOnce<ArtMeshDataAdder>();
+            HotkeysUiChild<LeanToggle>(physics.PhysicsFPSOptionSelectionGroup.transform, option);
         }
-        HotkeysUiOnce<ArtMeshGroupSetup>();
+        ModelMovementConfig movement = CreateWindow<ModelMovementConfig>();
+        foreach ((RectTransform bar, RectTransform handle) in new[] { (movement.barX, movement.sliderX), (movement.barY, movement.sliderY), (movement.barZ, movement.sliderZ) })
+        {
+            bar.sizeDelta = new Vector2(400f, 20f);
+            handle.sizeDelta = new Vector2(20f, 20f);
+            handle.SetParent(bar);
+        }
+        Create<ModelSetupCopy>();
+        Create<ArtMeshDataAdder>();
     }
 #endif
 }

@@ -22,6 +22,14 @@ public static partial class Program
         Create<ArtMeshLongListWidget>(); // the art mesh list the item settings window closes with it
         ItemSceneWindow sceneWindow = CreateWindow<ItemSceneWindow>();
         sceneWindow.NewItemSceneTexture = new Texture2D(8, 8);
+        // The parts its scene form reads around them: the delete button two levels inside its area, the name field in
+        // its area (a RectTransform) on its background (an Image), and the row template's parts as its children, the
+        // FPS text on its badge. Its choices (create new or a scene) come back from the selection window.
+        sceneWindow.DeleteSceneButton.transform.SetParent(HotkeysUiChild<RectTransform>(HotkeysUiChild<RectTransform>(sceneWindow.transform, "Delete Area").transform, "Delete Button Holder").transform);
+        sceneWindow.TextInputSceneName.transform.SetParent(HotkeysUiChild<RectTransform>(HotkeysUiChild<UnityEngine.UI.Image>(sceneWindow.transform, "Scene Name Background").transform, "Scene Name Area").transform);
+        sceneWindow.ItemListItemContainer.AddComponent<RectTransform>();
+        HotkeysUiPrefabParts(sceneWindow.ItemTemplate, nameof(SceneItemListUIEntry.ItemSceneConfigWindow));
+        sceneWindow.ItemTemplate.ItemFPSText.transform.SetParent(HotkeysUiChild<RectTransform>(sceneWindow.ItemTemplate.transform, "FPS Badge").transform);
         Live2DItemManager live2DItems = Create<Live2DItemManager>();
         new GameObject("SceneObjects"); // where Live2D items put their models
         WebItemController webItems = Create<WebItemController>();
@@ -96,7 +104,16 @@ public static partial class Program
         discord.WebItemManager = webItems;
         JoinToggle(discord.ReactiveOnToggle, discord.Toggled_LogIn);
         discord.UserImage.gameObject.AddComponent<SelfDownloadingImage>();
+        ItemsSelectionWindows(items);
         Log("items: folder " + Application.streamingAssetsPath + "/Items");
+    }
+
+    // The selection window's front for lists of scene items, files and other choices (the window, the item controller
+    // and the thumbnails are the scene's), and the Live2D item window, which hears the item changes.
+    static void ItemsSelectionWindows(ItemController items)
+    {
+        Create<ItemSelectionProxy>();
+        items.ItemChanged.AddListener(Create<Live2DItemConfiguration>().ItemLoadedUnloaded);
     }
 }
 #endif

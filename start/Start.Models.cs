@@ -127,7 +127,7 @@ public static partial class Program
         // hotkeys it has read).
         foreach (System.Type listener in new[] { typeof(ConfigTab_VTSModel), typeof(ModelMetaDataItem), typeof(ConfigTab_Hotkeys), typeof(ExpressionEditorWindow), typeof(ModelVolumeConfig),
             typeof(TransformController), typeof(AnimationWindowLive2DParameterOverride), typeof(MessageHandler_Recolor), typeof(WorkshopCreditingManager), typeof(WorkshopUploadDownloadSelection),
-            typeof(UIFolderCreator), typeof(ArtMeshDataAdder) })
+            typeof(VTubeStudioPhysicsConfig), typeof(ModelMovementConfig), typeof(ModelSetupCopy), typeof(ArtMeshDataAdder), typeof(UIFolderCreator) })
         {
             Listen(loader.modelLoaded, Object.FindFirstObjectByType(listener), "ModelLoaded", "UpdateModel");
         }
@@ -135,10 +135,11 @@ public static partial class Program
         {
             loader.modelLoaded.AddListener(folderFilter.ModelLoaded); // each tab's own
         }
-        if (Object.FindFirstObjectByType<ItemSelectionProxy>() == null)
-        {
-            Create<ItemSelectionProxy>(); // the selection window's front for generic lists (the ArtMesh groups'), unless the items part made it
-        }
+        // The model slides out while the next one loads and in once it has loaded; a model loaded at start then comes
+        // back at its saved position.
+        TransformController transformController = Object.FindFirstObjectByType<TransformController>();
+        loader.modelLoadStarted.AddListener(model => transformController.MoveModelOut());
+        loader.modelLoaded.AddListener(model => transformController.MoveModelIn());
         AtFirstFrame(nameof(ModelsSceneJoin), ModelsSceneJoin);
     }
 }

@@ -26,7 +26,7 @@ public class EffectsTests
     }
 
     // The models part's test cat, with its model file changed by `edit`.
-    static string CopyTestCat(string data, System.Action<JObject> edit)
+    internal static string CopyTestCat(string data, System.Action<JObject> edit)
     {
         string folder = Path.Combine(data, "Live2DModels", "TestCat");
         Directory.CreateDirectory(Path.Combine(folder, "TestCat.1024"));
@@ -40,7 +40,7 @@ public class EffectsTests
         return folder;
     }
 
-    static object KeyHotkey(string id, string action, string file, string key) =>
+    internal static object KeyHotkey(string id, string action, string file, string key) =>
         new { HotkeyID = id, Name = id, Action = action, File = file, IsGlobal = true, IsActive = true, Triggers = new { Trigger1 = key, Trigger2 = "", Trigger3 = "", ScreenButton = -1 } };
 
     static string Preset(string strength, string vignette) => Newtonsoft.Json.JsonConvert.SerializeObject(new
@@ -74,7 +74,7 @@ public class EffectsTests
         return host;
     }
 
-    static void Press(TestHost host, RawKey key, int framesAfter)
+    internal static void Press(TestHost host, RawKey key, int framesAfter)
     {
         RawKeyInput.SetKeyState(key, true);
         host.Frames(2);
@@ -105,6 +105,25 @@ public class EffectsTests
         using TestHost again = host.Restart();
         again.Frames(200);
         Assert.Equal(0.6f, VignetteStrength().Target, 3);
+    }
+
+    [Fact]
+    public void EffectsWindow_VignetteChosenWithAStrengthTypedInItsRow_ReachesTheEffect()
+    {
+        using TestHost host = TestHost.Boot();
+        host.Frames(200);
+        PostProcessingUICard card = Object.FindFirstObjectByType<PostProcessingUICard>();
+        card.PostProcessingToggled(true);
+        card.SelectPostProcessingEffectsButtonClicked();
+        host.Frames(1);
+        ItemsTests.Choose(host, "eff_vignette_a");
+        host.Frames(20);
+
+        MultiSelectionWindow.GetInstance().ItemListItemContainer.GetComponentsInChildren<MultiSelectionItem>().Single(row => row.FirstTextLine.text == VignetteStrength().Name).SetValueFromTextField("0.5");
+        host.Frames(150);
+        VignetteEffect vignette = Object.FindFirstObjectByType<VignetteEffect>();
+        Assert.True(vignette.enabled);
+        Assert.Equal(0.5f * 3, vignette.VignetteMaterial.GetVector("_Vignette_Settings").x, 3);
     }
 
     [Fact]
@@ -176,6 +195,24 @@ public class EffectsTests
         Assert.True(webcam.RequestNDISettingsFromAPI(new NDISettings(false, false, true, -1, 720, false, false, false), false).InvalidResolution);
         Assert.True(webcam.RequestNDISettingsFromAPI(new NDISettings(false, false, true, -1, -1, false, false, false), false).WasSetSuccessfully);
     }
+    // Job 30. The effects card's general settings button opens their window; experimental effects are switched on there
+    // and the window closed: the setting is kept for the next start.
+    [Fact]
+    public void GeneralEffectSettings_OpenFromTheCard_AndTheirSettingIsKept()
+    {
+        using TestHost host = TestHost.Boot();
+        host.Frames(2);
+        SingletonMonoBehaviour<PostProcessingUICard>.Instance().Clicked_GeneralConfig();
+        Assert.True(GeneralPostProcessingConfig.GeneralPostProcessingWindowShown());
+        ModelsTests.Row("eff_general_experimental_a").OnOffToggle.TurnOn();
+        MultiSelectionWindow.GetInstance().transform.Find("OK Button").GetComponent<LeanButton>().OnPointerClick(null);
+        Assert.False(GeneralPostProcessingConfig.GeneralPostProcessingWindowShown());
+
+        using TestHost again = host.Restart();
+        again.Frames(2);
+        Assert.True(GeneralPostProcessingConfig.USE_EXPERIMENTAL_EFFECTS);
+    }
+
     static string TestCat([CallerFilePath] string source = "") => Path.Combine(Path.GetDirectoryName(source), "Data", "Models", "Live2DModels", "TestCat");
 
     [Fact]
@@ -193,6 +230,16 @@ public class EffectsTests
         ModelsTests.LoadTestCat(host, plugin);
         host.Frames(1);
         Assert.Empty(Object.FindObjectsByType<PlayingSound>(FindObjectsSortMode.None));
+
+        // Sound triggers chosen in the ArtMesh action list: their list (through the selection proxy) has the new-trigger
+        // row and "pop" on ParamAngleX; cancelled, it goes back to the action list.
+        string[] Titles() => ItemSelectionWindow.Instance().ItemListItemContainer.transform.Cast<Transform>().Select(row => row.GetComponentInChildren<TMPro.TextMeshProUGUI>().text).ToArray();
+        Object.FindFirstObjectByType<ArtMeshDataAdder>().ShowArtMeshDataAdderActionList();
+        ModelsTests.Choose(host, "sfx_conf_param_sound_trigger");
+        Assert.Equal("sfx_new_param_sound_trigger", Titles()[0]);
+        Assert.Contains("ParamAngleX", Assert.Single(Titles().Skip(1)));
+        ItemSelectionWindow.Instance().cancelButton.OnPointerClick(null);
+        Assert.Contains("sfx_conf_param_sound_trigger", Titles());
 
         // The face turned to 15 (the test cat's ParamAngleX follows FaceAngleX) crosses the trigger's 10.
         for (int i = 0; i < 40 && Object.FindFirstObjectByType<PlayingSound>() == null; i++) // the file loads off the main thread

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Lean.Gui;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -74,6 +75,36 @@ public class ItemsTests
         }
     }
 
+    // The selection window's rows and a row's title.
+    static Transform[] Rows() => ItemSelectionWindow.Instance().ItemListItemContainer.transform.Cast<Transform>().ToArray();
+
+    static string Title(Transform row) => row.GetComponentInChildren<TMPro.TextMeshProUGUI>().text.Trim();
+
+    // Clicks the selection window's row whose title starts with `title` and presses Select.
+    internal static void Choose(TestHost host, string title)
+    {
+        Rows().Single(row => Title(row).StartsWith(title)).GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+        ItemSelectionWindow.Instance().selectionButton.OnPointerClick(null);
+        host.Frames(5);
+    }
+
+    // The items circle button opens the item list.
+    static Transform[] OpenItemList(TestHost host)
+    {
+        UnityEngine.Object.FindFirstObjectByType<CircleButtonController>().transform.Find("Items Button").GetComponent<LeanButton>().OnPointerClick(null);
+        host.Frames(1);
+        return Rows();
+    }
+
+    // The item chosen in the item list and ordered from the configuration window.
+    static void OrderItem(TestHost host, string name)
+    {
+        OpenItemList(host);
+        Choose(host, name);
+        ItemConfigWindow.Instance().OrderSelectButton.OnPointerClick(null);
+        host.Frames(10);
+    }
+
     [Fact]
     public void ItemsFolder_BuildsTheCatalogue_AndItemsAddedToTheSceneAreSavedAndLoadedBackOnRestart()
     {
@@ -89,37 +120,35 @@ public class ItemsTests
         });
         host.Frames(5);
         ItemController items = ItemController.Instance();
-        ItemSelectionWindow list = ItemSelectionWindow.Instance();
-        LeanButton itemsButton = UnityEngine.Object.FindFirstObjectByType<CircleButtonController>().transform.Find("Items Button").GetComponent<LeanButton>();
-        Transform[] OpenList()
-        {
-            itemsButton.OnPointerClick(null);
-            host.Frames(1);
-            return list.ItemListItemContainer.transform.Cast<Transform>().ToArray();
-        }
-        string Title(Transform row) => row.GetComponentInChildren<TMPro.TextMeshProUGUI>().text.Trim();
 
-        Assert.Equal(new[] { "cat<size=0%>LIVE2D</size>", "frames", "star", "wave" }, OpenList().TakeLast(4).Select(Title));
+        Assert.Equal(new[] { "cat<size=0%>LIVE2D</size>", "frames", "star", "wave" }, OpenItemList(host).TakeLast(4).Select(Title));
         Assert.Equal(new[] { ItemAssetType.Live2D, ItemAssetType.AnimationFolder, ItemAssetType.Image, ItemAssetType.AnimationGIF }, items.AvailableItems.Select(i => i.AssetType));
 
-        foreach (string name in new[] { "star", "frames", "cat" })
+        foreach (string name in new[] { "star", "wave", "frames", "cat" })
         {
-            OpenList().Single(row => Title(row).StartsWith(name)).GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
-            list.selectionButton.OnPointerClick(null);
-            host.Frames(5);
-            ItemConfigWindow.Instance().OrderSelectButton.OnPointerClick(null);
-            host.Frames(10);
+            OrderItem(host, name);
         }
-        Assert.Equal(3, items.ItemCountInScene());
-        Assert.Equal("TestCat", items.GetAllItemsInScene()[2].GetVTubeStudioModel().Live2DModel.name);
+        Assert.Equal(4, items.ItemCountInScene());
+        Assert.Equal("TestCat", items.GetAllItemsInScene()[3].GetVTubeStudioModel().Live2DModel.name);
 
         using TestHost restarted = host.Restart();
         restarted.Frames(10);
 
         List<ItemMetadata> back = ItemController.Instance().CurrentItemsInSceneMetadata;
-        Assert.Equal(new[] { "star", "frames", "cat" }, back.Select(i => i.ItemName));
-        Assert.Equal(new[] { ItemAssetType.Image, ItemAssetType.AnimationFolder, ItemAssetType.Live2D }, back.Select(i => i.AssetType));
-        Assert.Equal("TestCat", ItemController.Instance().GetAllItemsInScene()[2].GetVTubeStudioModel().Live2DModel.name);
+        Assert.Equal(new[] { "star", "wave", "frames", "cat" }, back.Select(i => i.ItemName));
+        Assert.Equal(new[] { ItemAssetType.Image, ItemAssetType.AnimationGIF, ItemAssetType.AnimationFolder, ItemAssetType.Live2D }, back.Select(i => i.AssetType));
+        Assert.Equal("TestCat", ItemController.Instance().GetAllItemsInScene()[3].GetVTubeStudioModel().Live2DModel.name);
+    }
+
+    // The item configuration window reads its FPS in the en-US culture: the tests run with the program's globalization
+    // settings (its runtime config, beside them), so they meet the cultures the program meets.
+    [Fact]
+    public void Globalization_TheTestsRunWithTheProgramsSettings()
+    {
+        JObject program = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "VTS.runtimeconfig.json")));
+        JProperty[] settings = ((JObject)program["runtimeOptions"]["configProperties"]).Properties().Where(p => p.Name.StartsWith("System.Globalization.")).ToArray();
+        Assert.NotEmpty(settings);
+        Assert.All(settings, setting => Assert.Equal(setting.Value.ToString(), AppContext.GetData(setting.Name)?.ToString(), ignoreCase: true));
     }
 
     static string Members(params string[] ids) =>
@@ -170,23 +199,85 @@ public class ItemsTests
         Assert.Equal(new[] { "star.png___" + new FileInfo(host.PathOf("Items", "star.png")).Length + ".png" }, Thumbnails());
     }
 
-    [Fact]
-    public void ItemDefaults_AConfiguredItemFileGivesItsPinSettingsToItsNextCopy()
+    // Star and wave in the items folder, and the test cat with key 1 toggling the item scene "Stream A".
+    static TestHost BootWithItemsAndModel() => TestHost.Boot(data =>
     {
-        using TestHost host = TestHost.Boot(WriteStarItem);
-        host.Frames(5);
-        ItemController items = ItemController.Instance();
-        items.TryToQuickAddItemAtPath(host.PathOf("Items", "star.png"));
-        SceneItem star = items.GetFirstItemInList();
-        star.ItemInfo.WithinModelPin_On = true;
-        star.ItemInfo.WithinModelPin_ArtMeshID = "Mouth";
-        ItemDefaultsController.Instance().ItemConfigurationDone(star);
-        items.RemoveAllItemsFromScene();
+        WriteStarItem(data);
+        WriteGif(Path.Combine(data, "Items", "wave.gif"), 10, 10);
+        EffectsTests.CopyTestCat(data, model => model["Hotkeys"] = JArray.FromObject(new[] { EffectsTests.KeyHotkey("scene", "ToggleItemScene", "Stream A", "N1") }));
+    });
+
+    [Fact]
+    public void ItemScene_TheItemsSavedAsAScene_ComeBackByItsHotkeyAfterRemoveAll_AndAnEmptyNameIsRefused()
+    {
+        using TestHost host = BootWithItemsAndModel();
+        using Plugin plugin = Plugin.Authenticated(host);
+        ModelsTests.LoadTestCat(host, plugin);
+        OrderItem(host, "star");
+        OrderItem(host, "wave");
+        ItemSceneWindow scenes = UnityEngine.Object.FindFirstObjectByType<ItemSceneWindow>();
+        scenes.ShowItemSceneList();
+        host.Frames(1);
+        Choose(host, "item_scene_create_new");
+        Assert.Equal(new[] { "star", "wave" }, scenes.ItemListItemContainer.GetComponentsInChildren<SceneItemListUIEntry>().Select(row => row.ItemNameText.text).OrderBy(n => n));
+
+        scenes.SaveClicked();
+        Assert.True(scenes.SaveButtonClickBlocker.activeSelf);
+        Assert.False(Directory.Exists(IOHelper.GetItemScenesFolderPath()));
+
+        scenes.TextInputSceneName.text = "Stream A";
+        scenes.SceneNameEditDone("Stream A");
+        Assert.False(scenes.SaveButtonClickBlocker.activeSelf);
+        scenes.SaveClicked();
+        ItemScene saved = JsonUtility.FromJson<ItemScene>(File.ReadAllText(Path.Combine(IOHelper.GetItemScenesFolderPath(), "Stream A.itemscene.json")));
+        Assert.Equal(new[] { "star", "wave" }, saved.Items.Select(i => i.ItemName).OrderBy(n => n));
+
+        OpenItemList(host);
+        Choose(host, "remove_all_items_from_scene");
         host.Frames(150);
+        Assert.Equal(0, ItemController.Instance().ItemCountInScene());
+        EffectsTests.Press(host, UnityRawInput.RawKey.N1, 20);
+        Assert.Equal(new[] { "star", "wave" }, ItemController.Instance().GetAllItemsInScene().Select(i => i.ItemInfo.ItemName).OrderBy(n => n));
+    }
 
-        items.TryToQuickAddItemAtPath(host.PathOf("Items", "star.png"));
-
+    [Fact]
+    public void ItemSettings_OpenedByALongClick_KeepWithinModelPinTurnedOnForTheItemAndItsNextCopy()
+    {
+        using TestHost host = BootWithItemsAndModel();
+        using Plugin plugin = Plugin.Authenticated(host);
+        ModelsTests.LoadTestCat(host, plugin);
+        OrderItem(host, "star");
+        ItemController items = ItemController.Instance();
+        items.GetFirstItemInList().OpenSettingsForThisItem();
+        host.Frames(20);
+        MultiSelectionWindow window = MultiSelectionWindow.GetInstance();
+        Assert.Equal("wip_feature_name_a", window.ItemListItemContainer.GetComponentsInChildren<MultiSelectionItemSectionDivider>().First().MainTitleText.text);
+        window.ItemListItemContainer.GetComponentsInChildren<MultiSelectionItem>().Single(row => row.FirstTextLine.text == "wip_insert_into_model_general_a").OnOffToggle.TurnOn();
+        window.transform.Find("OK Button").GetComponent<LeanButton>().OnClick.Invoke();
+        host.Frames(20);
         Assert.True(items.GetFirstItemInList().ItemInfo.WithinModelPin_On);
-        Assert.Equal("Mouth", items.GetFirstItemInList().ItemInfo.WithinModelPin_ArtMeshID);
+
+        OpenItemList(host);
+        Choose(host, "remove_all_items_from_scene");
+        host.Frames(150);
+        OrderItem(host, "star");
+        Assert.True(items.GetFirstItemInList().ItemInfo.WithinModelPin_On);
+    }
+
+    // Job 24. In the item list the remembered cat is loaded as a Live2D item (its question answered yes); in the Live2D
+    // item window that opens, "return to default when not pinned" is switched on and saved into the item's model file.
+    [Fact]
+    public void Live2DItemWindow_ASettingOfTheModelLoadedAsAnItem_IsSavedInTheItemsModelFile()
+    {
+        using TestHost host = ModelsTests.BootWithRememberedCat();
+        host.Frames(2);
+        ItemController.Instance().ShowItemLoadWindow();
+        ModelsTests.Choose(host, "load_current_model_as_l2d_item");
+        ItemSelectionWindow.Instance().selectionButton.OnPointerClick(null);
+        host.Frames(2);
+        ModelsTests.Row("return_default_when_not_pinned").OnOffToggle.TurnOn();
+        MultiSelectionWindow.GetInstance().transform.Find("OK Button").GetComponent<LeanButton>().OnPointerClick(null);
+
+        Assert.True(ModelDefinitionJSON.FromJson(File.ReadAllText(host.PathOf("Items", "TestCat", "TestCat.vtube.json"))).ItemSettings.OnlyMoveWhenPinned);
     }
 }

@@ -49,13 +49,14 @@ public class ModelsTests
         return VTubeStudioModelLoader.GetMainModel();
     }
 
-    // The test cat, remembered as the last model: it loads at start.
-    internal static TestHost BootWithRememberedCat()
+    // The test cat, remembered as the last model: it loads at start (after `more` has added to the data folder).
+    internal static TestHost BootWithRememberedCat(Action<string> more = null)
     {
         return TestHost.Boot(data =>
         {
             CopyFolder(Path.Combine(DataFolder(), "Live2DModels"), Path.Combine(data, "Live2DModels"));
             TrackersTests.Settings(null, (ConfigManager.C_LAST_MODEL_PATH, Path.Combine(data, "Live2DModels", "TestCat", "TestCat.vtube.json")))(data);
+            more?.Invoke(data);
         });
     }
 
@@ -67,6 +68,12 @@ public class ModelsTests
         list.ItemListItemContainer.transform.Cast<Transform>().First(row => row.GetComponentInChildren<TMPro.TextMeshProUGUI>().text.Trim().StartsWith(title)).GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
         list.selectionButton.OnPointerClick(null);
         host.Frames(1);
+    }
+
+    // The multi-selection window's shown row with this first line.
+    internal static MultiSelectionItem Row(string firstLine)
+    {
+        return MultiSelectionWindow.GetInstance().ItemListItemContainer.GetComponentsInChildren<MultiSelectionItem>().First(row => row.GetData().FirstLine == firstLine);
     }
 
     internal static ModelDefinitionJSON SavedCat(TestHost host)
@@ -184,6 +191,69 @@ public class ModelsTests
         Assert.Equal("wave.motion3.json", SavedCat(host).FileReferences.IdleAnimation);
     }
 
+    // The mouse as the engine reads it: the left button held while the touch library drags the model's transform object
+    // (moved here in its place), or a wheel step, with Ctrl held when given.
+    private static void Drag(TestHost host, Vector3 to)
+    {
+        Input.SetKey(KeyCode.Mouse0, true);
+        UnityEngine.Object.FindFirstObjectByType<TransformController>().transform.localPosition = to;
+        host.Frames(1);
+        Input.SetKey(KeyCode.Mouse0, false);
+        host.Frames(1);
+    }
+
+    private static void Wheel(TestHost host, bool ctrl)
+    {
+        Input.SetKey(KeyCode.LeftControl, ctrl);
+        Input.mouseScrollDelta = new Vector2(0, 1);
+        host.Frames(1);
+        Input.mouseScrollDelta = Vector2.zero;
+        host.Frames(60); // the wheel's smoothing settles
+        Input.SetKey(KeyCode.LeftControl, false);
+    }
+
+    // Job 8. The remembered cat, once it has slid in, is dragged to (1, 0.3), scaled by a wheel step and turned by
+    // Ctrl+wheel; locked with the lock button, neither moves it.
+    [Fact]
+    public void Model_FollowsADragTheWheelAndCtrlWheel_AndTheLockStopsThem()
+    {
+        using TestHost host = BootWithRememberedCat();
+        host.Frames(200);
+        Transform model = VTubeStudioModelLoader.GetMainModel().transform;
+        Drag(host, new Vector3(1, 0.3f, 0));
+        Wheel(host, false);
+        Wheel(host, true);
+        (Vector3 position, float scale, float angle) moved = (model.position, model.lossyScale.x, model.eulerAngles.z);
+
+        Assert.Equal((1f, 0.3f), ((float)Math.Round(moved.position.x, 3), (float)Math.Round(moved.position.y, 3)));
+        Assert.InRange(moved.scale, 1.03f, 1.2f);
+        Assert.InRange(moved.angle, 2f, 6f);
+
+        UnityEngine.Object.FindFirstObjectByType<TransformController>().ToggleTransformAllowed();
+        Drag(host, new Vector3(-1, 0, 0));
+        Wheel(host, false);
+        Wheel(host, true);
+        Assert.Equal(moved, (model.position, model.lossyScale.x, model.eulerAngles.z));
+    }
+
+    // Job 8. The remembered cat dragged to (1, 0.3) keeps that position in its model file after quit, and comes back
+    // there at the next start.
+    [Fact]
+    public void Model_DraggedPosition_IsSavedAtQuit_AndTheModelLoadsThereAtTheNextStart()
+    {
+        using TestHost host = BootWithRememberedCat();
+        host.Frames(200);
+        Drag(host, new Vector3(1, 0.3f, 0));
+        host.Frames(60); // the position is taken into the model once a second
+
+        using TestHost again = host.Restart();
+        Vector3 saved = SavedCat(again).SavedModelPosition.Position;
+        Assert.Equal((1f, 0.3f), ((float)Math.Round(saved.x, 3), (float)Math.Round(saved.y, 3)));
+        again.Frames(200);
+        Vector3 position = VTubeStudioModelLoader.GetMainModel().transform.position;
+        Assert.Equal((1f, 0.3f), ((float)Math.Round(position.x, 3), (float)Math.Round(position.y, 3)));
+    }
+
     // Job 14. The expression button opens the editor's list and "new" is chosen; in the new expression's list
     // ParamEyeLOpen is switched on and set to 0.3, and hidden in the list from its parameter editor widget. An empty
     // name keeps Save blocked; with "smile" Save writes smile.exp3.json with that parameter (0.3 as an offset from its
@@ -259,6 +329,57 @@ public class ModelsTests
         ModelDefinitionJSON saved = SavedCat(host);
         Assert.Equal("Head", Assert.Single(saved.FolderInfo.ConfigItemFolders).Name);
         Assert.Equal("Head", Assert.Single(saved.ParameterSettings).Folder);
+    }
+
+    // Job 16. The model tab's physics panel shows the remembered cat's FPS option (the fourth, the app's rate); its
+    // 60 FPS option (the second) is clicked, and in the movement panel the X slider's handle is dragged to three
+    // quarters of its bar: both reach the cat and its file.
+    [Fact]
+    public void ModelTab_PhysicsFpsOptionAndMovementMultiplier_AreAppliedAndSaved()
+    {
+        using TestHost host = BootWithRememberedCat();
+        host.Frames(2);
+        VTubeStudioModel model = VTubeStudioModelLoader.GetMainModel();
+        VTubeStudioPhysicsConfig physics = UnityEngine.Object.FindFirstObjectByType<VTubeStudioPhysicsConfig>();
+        Assert.True(physics.PhysicsFPSOptionSelectionGroup.GetComponentsInChildren<Lean.Gui.LeanToggle>()[3].On);
+        physics.SetPhysicsFPS(1);
+        ModelMovementConfig movement = UnityEngine.Object.FindFirstObjectByType<ModelMovementConfig>();
+        movement.MovementSliderDragStarted("X");
+        movement.sliderX.anchoredPosition = new Vector2(95f, 0f);
+        host.Frames(1);
+        movement.MovementSliderDragEnded("X");
+
+        Assert.Equal(VTubeStudioPhysicsConfig.Live2DPhysicsFPSOption.FPS_60, model.GetComponentInChildren<CubismPhysicsController>().GetPhysicsFPSSetting());
+        Assert.Equal(new Vector3Int(15, 8, 11), model.PositionMovementMultiplier);
+        ModelDefinitionJSON saved = SavedCat(host);
+        Assert.Equal(1, saved.PhysicsSettings.Live2DPhysicsFPS);
+        Assert.Equal(15, saved.ModelPositionMovement.X);
+    }
+
+    // Job 12. A second model, OtherCat (the cat's files with a physics strength of 77), is chosen in the copy window of
+    // the remembered cat; its physics row is switched on and the copy confirmed: the cat is saved and reloaded with it.
+    [Fact]
+    public void ModelSetupCopy_OtherModelsPhysicsSettings_AreCopiedOntoTheLoadedModel()
+    {
+        using TestHost host = BootWithRememberedCat(data =>
+        {
+            CopyFolder(Path.Combine(DataFolder(), "Live2DModels", "TestCat"), Path.Combine(data, "Live2DModels", "OtherCat"));
+            string other = Path.Combine(data, "Live2DModels", "OtherCat");
+            JObject json = JObject.Parse(File.ReadAllText(Path.Combine(other, "TestCat.vtube.json")));
+            (json["Name"], json["ModelID"], json["PhysicsSettings"]["PhysicsStrength"]) = ("OtherCat", "othercat0001", 77);
+            File.Delete(Path.Combine(other, "TestCat.vtube.json"));
+            File.WriteAllText(Path.Combine(other, "OtherCat.vtube.json"), json.ToString());
+        });
+        host.Frames(2);
+        UnityEngine.Object.FindFirstObjectByType<ModelSetupCopy>().AutoSetupCopyFromModelClicked();
+        Choose(host, "<size=104%>OtherCat");
+        Row("copy_setup_x_physics_wind").OnOffToggle.TurnOn();
+        MultiSelectionWindow.GetInstance().transform.Find("OK Button").GetComponent<Lean.Gui.LeanButton>().OnPointerClick(null);
+        ItemSelectionWindow.Instance().selectionButton.OnPointerClick(null);
+        host.Frames(30);
+
+        Assert.Equal(77, SavedCat(host).PhysicsSettings.PhysicsStrength);
+        Assert.Equal(77, VTubeStudioModelLoader.GetMainModel().ModelJSON.PhysicsSettings.PhysicsStrength);
     }
 
     [Fact]
