@@ -229,10 +229,12 @@ public static partial class Program
         HotkeysUiPrefabParts(rowItem, nameof(rowItem.LongListWidgetPrefab), nameof(rowItem.PreviewTextureBubblePrefab), nameof(rowItem.UICamera), nameof(rowItem.ScrollViewport), nameof(rowItem.Icon), nameof(rowItem.Slider));
         rowItem.Text_Input.transform.SetParent(HotkeysUiChild<RectTransform>(row.transform, "Text Input Area").transform);
         rowItem.Slider = HotkeysUiSlider(row.transform);
-        // Its slider's values go to the window (outside the row: each copy keeps the listener); its colour selector.
+        // Its slider's values go to the window (outside the row: each copy keeps the listener); its colour selector and
+        // its range selector's slider.
         rowItem.Slider.UseSliderDraggingEvent = true;
         rowItem.Slider.SliderValueChangedEvent.AddListener(window.ItemValueWasChangedCallback);
         HotkeysUiPrefabParts(rowItem.ColorSelectorGameObject.AddComponent<MultiSelectionColorEntry>());
+        HotkeysUiChild<MinMaxSlider>(rowItem.GenericRangeSelector.transform, "Min Max Slider");
         row.AddComponent<HotkeysUiPrefabJoin>().Join = copy =>
         {
             MultiSelectionItem shown = copy.GetComponent<MultiSelectionItem>();

@@ -215,12 +215,14 @@ public class EffectsTests
 
     static string TestCat([CallerFilePath] string source = "") => Path.Combine(Path.GetDirectoryName(source), "Data", "Models", "Live2DModels", "TestCat");
 
+    // Job 32. A sound trigger made in the ArtMesh action list's sound-trigger editor on ParamAngleX, with the model
+    // folder's sound file and a left-to-right threshold of 10, is saved; the face turned to 15 crosses it.
     [Fact]
     public void ParameterSound_CrossingItsThresholdRequestsItsSound()
     {
         using TestHost host = TestHost.Boot(data =>
         {
-            string folder = CopyTestCat(data, model => model["ParameterCustomization"] = JObject.FromObject(new { SoundTriggers = new[] { new ParameterSoundTrigger { ID = "pop", ParameterName = "ParamAngleX", ValuePassLeftToRightTriggerOn = true, ValuePassLeftToRightTrigger = 10f, Sounds = { new SoundFile { FileName = "Pop.wav" } } } } }));
+            string folder = CopyTestCat(data, model => { });
             // one second of silence, 16-bit mono 44.1 kHz
             File.WriteAllBytes(Path.Combine(folder, "Pop.wav"), new byte[] { 82, 73, 70, 70, 44, 1, 0, 0, 87, 65, 86, 69, 102, 109, 116, 32, 16, 0, 0, 0, 1, 0, 1, 0, 68, 172, 0, 0, 136, 88, 1, 0, 2, 0, 16, 0, 100, 97, 116, 97 }
                 .Concat(System.BitConverter.GetBytes(88200)).Concat(new byte[88200]).ToArray());
@@ -229,17 +231,31 @@ public class EffectsTests
         using Plugin plugin = Plugin.Authenticated(host);
         ModelsTests.LoadTestCat(host, plugin);
         host.Frames(1);
-        Assert.Empty(Object.FindObjectsByType<PlayingSound>(FindObjectsSortMode.None));
 
-        // Sound triggers chosen in the ArtMesh action list: their list (through the selection proxy) has the new-trigger
-        // row and "pop" on ParamAngleX; cancelled, it goes back to the action list.
-        string[] Titles() => ItemSelectionWindow.Instance().ItemListItemContainer.transform.Cast<Transform>().Select(row => row.GetComponentInChildren<TMPro.TextMeshProUGUI>().text).ToArray();
         Object.FindFirstObjectByType<ArtMeshDataAdder>().ShowArtMeshDataAdderActionList();
         ModelsTests.Choose(host, "sfx_conf_param_sound_trigger");
-        Assert.Equal("sfx_new_param_sound_trigger", Titles()[0]);
-        Assert.Contains("ParamAngleX", Assert.Single(Titles().Skip(1)));
-        ItemSelectionWindow.Instance().cancelButton.OnPointerClick(null);
-        Assert.Contains("sfx_conf_param_sound_trigger", Titles());
+        ModelsTests.Choose(host, "sfx_new_param_sound_trigger");
+        // The parameter and the sound file, each picked in its row's list and saved there.
+        void Pick(string row, string cell)
+        {
+            ModelsTests.Row(row).GenericButtonClickedInItem();
+            host.Frames(2);
+            LongListWidget list = Object.FindFirstObjectByType<LongListWidget>();
+            list.GetComponentsInChildren<LongListSimpleTextCell_View>().First(view => view.TextA.text.Contains(cell)).ItemClicked();
+            list.SaveClicked();
+            host.Frames(2);
+        }
+        Pick("g_live_parameter", "Angle X");
+        Pick("sfx_sound_files", "Pop");
+        MultiSelectionItem leftToRight = MultiSelectionWindow.GetInstance().ItemListItemContainer.GetComponentsInChildren<MultiSelectionItem>().First(row => row.GetData().FirstLine.Contains("→"));
+        leftToRight.OnOffToggle.TurnOn();
+        leftToRight.SetValueFromTextField("10");
+        MultiSelectionWindow.GetInstance().transform.Find("OK Button").GetComponent<LeanButton>().OnPointerClick(null);
+        host.Frames(2);
+        ParameterSoundTrigger saved = Assert.Single(ModelsTests.SavedCat(host).ParameterCustomization.SoundTriggers);
+        Assert.Equal(("ParamAngleX", true, "Pop.wav"), (saved.ParameterName, saved.ValuePassLeftToRightTriggerOn, Assert.Single(saved.Sounds).FileName));
+        Assert.Equal(10f, saved.ValuePassLeftToRightTrigger, 1); // the row's slider step on -30..30
+        Assert.Null(Object.FindFirstObjectByType<PlayingSound>());
 
         // The face turned to 15 (the test cat's ParamAngleX follows FaceAngleX) crosses the trigger's 10.
         for (int i = 0; i < 40 && Object.FindFirstObjectByType<PlayingSound>() == null; i++) // the file loads off the main thread
