@@ -142,19 +142,16 @@ public static partial class Program
         JoinToggle(tobiiUI.TobiiOnOffToggle, tobiiUI.Toggled_TobiiEyeTrackerOnOff);
         Create<MouseConfigItem>(); // its Awake gives the live MouseInput the saved region
 
-        // The controller widget prefab (an asset: active itself under an inactive holder): a widget whose main script
-        // object holds the controller widget, and the widget's, its controller animator's and its dropdown's parts as
-        // their children, so each opened copy has its own (the drag hint stays the widgets' shared one).
+        // The controller widget prefab (an asset: active itself under an inactive holder), made as the other widget
+        // prefabs are, with its controller animator's and its dropdown's parts as their children too, so each opened copy
+        // has its own.
         GameObject controllerPrefabs = new GameObject("Controller Widget Prefabs");
         controllerPrefabs.SetActive(false);
-        VTSWidget controllerWidgetPrefab = HotkeysUiChild<VTSWidget>(controllerPrefabs.transform, "Controller Widget");
-        HotkeysUiPrefabParts(controllerWidgetPrefab, nameof(VTSWidget.WidgetDragIndicator));
-        controllerWidgetPrefab.WidgetMainScriptObject.AddComponent<RectTransform>();
-        ControllerWidget controllerWidget = controllerWidgetPrefab.WidgetMainScriptObject.AddComponent<ControllerWidget>();
+        ControllerWidget controllerWidget = HotkeysUiWidgetPrefab<ControllerWidget>(controllerPrefabs.transform, "Controller Widget");
         HotkeysUiPrefabParts(controllerWidget);
         HotkeysUiPrefabParts(controllerWidget.GameControllerAnimator, nameof(ControllerAnimator.MainWidget));
         HotkeysUiPrefabParts(controllerWidget.ControllerSelectionDropdown);
-        Create<ControllerWidgetLoader>().ControllerWidgetPrefab = controllerWidgetPrefab;
+        Create<ControllerWidgetLoader>().ControllerWidgetPrefab = controllerWidget.GetComponent<VTSWidget>();
 
         Lipsync_uLipSync uLipSyncProvider = Create<Lipsync_uLipSync>();
         uLipSyncProvider.lipSync = Create<uLipSync.uLipSync>();
