@@ -116,7 +116,7 @@ public class EffectsTests
         card.PostProcessingToggled(true);
         card.SelectPostProcessingEffectsButtonClicked();
         host.Frames(1);
-        ItemsTests.Choose(host, "eff_vignette_a");
+        ModelsTests.Choose(host, "eff_vignette_a", 5);
         host.Frames(20);
 
         MultiSelectionWindow.GetInstance().ItemListItemContainer.GetComponentsInChildren<MultiSelectionItem>().Single(row => row.FirstTextLine.text == VignetteStrength().Name).SetValueFromTextField("0.5");

@@ -80,14 +80,6 @@ public class ItemsTests
 
     static string Title(Transform row) => row.GetComponentInChildren<TMPro.TextMeshProUGUI>().text.Trim();
 
-    // Clicks the selection window's row whose title starts with `title` and presses Select.
-    internal static void Choose(TestHost host, string title)
-    {
-        Rows().Single(row => Title(row).StartsWith(title)).GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
-        ItemSelectionWindow.Instance().selectionButton.OnPointerClick(null);
-        host.Frames(5);
-    }
-
     // The items circle button opens the item list.
     static Transform[] OpenItemList(TestHost host)
     {
@@ -100,7 +92,7 @@ public class ItemsTests
     static void OrderItem(TestHost host, string name)
     {
         OpenItemList(host);
-        Choose(host, name);
+        ModelsTests.Choose(host, name, 5);
         ItemConfigWindow.Instance().OrderSelectButton.OnPointerClick(null);
         host.Frames(10);
     }
@@ -218,7 +210,7 @@ public class ItemsTests
         ItemSceneWindow scenes = UnityEngine.Object.FindFirstObjectByType<ItemSceneWindow>();
         scenes.ShowItemSceneList();
         host.Frames(1);
-        Choose(host, "item_scene_create_new");
+        ModelsTests.Choose(host, "item_scene_create_new", 5);
         Assert.Equal(new[] { "star", "wave" }, scenes.ItemListItemContainer.GetComponentsInChildren<SceneItemListUIEntry>().Select(row => row.ItemNameText.text).OrderBy(n => n));
 
         scenes.SaveClicked();
@@ -233,7 +225,7 @@ public class ItemsTests
         Assert.Equal(new[] { "star", "wave" }, saved.Items.Select(i => i.ItemName).OrderBy(n => n));
 
         OpenItemList(host);
-        Choose(host, "remove_all_items_from_scene");
+        ModelsTests.Choose(host, "remove_all_items_from_scene", 5);
         host.Frames(150);
         Assert.Equal(0, ItemController.Instance().ItemCountInScene());
         EffectsTests.Press(host, UnityRawInput.RawKey.N1, 20);
@@ -258,7 +250,7 @@ public class ItemsTests
         Assert.True(items.GetFirstItemInList().ItemInfo.WithinModelPin_On);
 
         OpenItemList(host);
-        Choose(host, "remove_all_items_from_scene");
+        ModelsTests.Choose(host, "remove_all_items_from_scene", 5);
         host.Frames(150);
         OrderItem(host, "star");
         Assert.True(items.GetFirstItemInList().ItemInfo.WithinModelPin_On);

@@ -60,14 +60,15 @@ public class ModelsTests
         });
     }
 
-    // The selection window's row with this title clicked, then its Select button.
-    internal static void Choose(TestHost host, string title)
+    // The selection window's row whose title starts with this clicked, then its Select button (and the frames what it
+    // opens takes).
+    internal static void Choose(TestHost host, string title, int framesAfter = 1)
     {
         host.Frames(1);
         ItemSelectionWindow list = ItemSelectionWindow.Instance();
-        list.ItemListItemContainer.transform.Cast<Transform>().First(row => row.GetComponentInChildren<TMPro.TextMeshProUGUI>().text.Trim().StartsWith(title)).GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+        list.ItemListItemContainer.transform.Cast<Transform>().Single(row => row.GetComponentInChildren<TMPro.TextMeshProUGUI>().text.Trim().StartsWith(title)).GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
         list.selectionButton.OnPointerClick(null);
-        host.Frames(1);
+        host.Frames(framesAfter);
     }
 
     // The multi-selection window's shown row with this first line.
