@@ -65,14 +65,16 @@ public static partial class Program
         Create<NetworkDiscoveryScanner>();
 
         CollabNotification notification = Create<CollabNotification>();
-        Create<NicknameInput>();
-        Create<MultiplayerPasswordInput>();
+        NicknameInput nickname = Create<NicknameInput>();
+        MultiplayerPasswordInput password = Create<MultiplayerPasswordInput>();
         // The setup window's data rate slider: a range of 1000, which its saved-rate position (+10, half a rate step) implies.
         MultiplayerSetupWindow setupWindow = CreateWithSlider<MultiplayerSetupWindow>(1000, (window, slider) =>
         {
             window.MultiplayerFPSSlider = slider;
             slider.SliderValueChangedEvent.AddListener(window.DataFPSSliderValueChanged);
         });
+        nickname.NicknameChangedEvent.AddListener(setupWindow.NicknameUpdated);
+        password.PasswordChangedEvent.AddListener(setupWindow.PasswordUpdated);
         // The main menu's collab button, which opens the setup window (its first opening looks up the saved users).
         new GameObject("Collab Button").AddComponent<LeanButton>().OnClick.AddListener(setupWindow.ClickedShowWindowButton);
         Create<MultiplayerGeneralConfigWindow>();
@@ -106,7 +108,7 @@ public static partial class Program
         Create<VNetChatCommands>();
         Create<VNetOrderController>();
         Create<VNetAssetDatabase>();
-        Create<VNetModelLoader>();
+        Object.FindFirstObjectByType<VTubeStudioModelLoader>().modelLoadStarted.AddListener(Create<VNetModelLoader>().ModelLoadStarted);
         Create<VNetItemLoader>();
         Create<VNetLocalItemState>();
         Create<QuickSelection>();

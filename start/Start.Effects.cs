@@ -1,6 +1,7 @@
 // The effects part of the start: the effects card, visual effects with their holder, particle systems and providers,
-// backgrounds, the colour overlay, sounds and the audio sender, the video outputs with their NDI toggles, and the
-// screenshot windows with the preview's Save button, as the scene holds them.
+// backgrounds (the colour background opening the model transform's colour picker), the colour overlay, sounds and the
+// audio sender, the video outputs with their NDI toggles, and the screenshot windows with the preview's Save button,
+// as the scene holds them.
 // The post-processing stack (UPPS) and the background grabber come before the effects, UPPS with its volume's profile
 // holding the effect settings they drive; the background shifter's base is a UI object (it moves its RectTransform).
 // The card comes first, so at quit it saves the effect state while the effects still exist. The API's effect
@@ -79,7 +80,11 @@ public static partial class Program
         GameObject colorPicker = new GameObject("ColorPicker");
         colorPicker.AddComponent<RectTransform>();
         colorPicker.AddComponent<CanvasGroup>();
-        colorPicker.AddComponent<AnimatedBackground>().BackgroundName = "ColorPicker";
+        AnimatedBackground colorBackground = colorPicker.AddComponent<AnimatedBackground>();
+        colorBackground.BackgroundName = "ColorPicker";
+        ColorPickerBackground pickerPanel = UnityEngine.Object.FindFirstObjectByType<TransformController>().colorPickerBackground;
+        colorBackground.BackgroundSelected.AddListener(pickerPanel.BackgroundSelected);
+        colorBackground.BackgroundDeselected.AddListener(pickerPanel.BackgroundDeselected);
         Create<BackgroundLoader>().BackgroundPrefab = backgroundPrefab;
         Create<ScreenColorOverlay>();
 

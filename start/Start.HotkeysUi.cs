@@ -2,7 +2,7 @@
 // with a RectTransform and CanvasGroup, the children their Start reads (the selection window's row template, the
 // multi-selection window's drag list, second fill bar and freeze button animator, the image yes/no prompt's entry with
 // its buttons and fade animator) and their OK/cancel buttons joined to their handlers (at the first frame the
-// multi-selection window's graph area, row template and result event); the
+// multi-selection window's graph area, row template and result event, and the colour window's answer); the
 // circle buttons with the settings button; the settings window with its tabs (ids 0-3 as its switch orders them; each
 // tab's scroll view holds its slider and the camera tab's radio groups one toggle per setting, all before the tab's
 // Awake); controller input on the controller library's stand-in (its input manager starts disabled, as the selection
@@ -178,6 +178,11 @@ public static partial class Program
                 resultEvent.AddListener((UnityAction<GenericRequestEventID, MultiSelectionRequestUIEntryInteraction>)received.CreateDelegate(typeof(UnityAction<GenericRequestEventID, MultiSelectionRequestUIEntryInteraction>), receiver));
             }
         }
+        // The colour window's answer, to each object that asks it for a colour.
+        foreach (IColorSelectionWindowResultReceiver receiver in UnityEngine.Object.FindObjectsByType<MonoBehaviour>(FindObjectsInactive.Include, FindObjectsSortMode.None).OfType<IColorSelectionWindowResultReceiver>())
+        {
+            GenericColorSelectionWindow.GetInstance().ColorChangedEvent.AddListener(receiver.MultiSelectWindowEvent);
+        }
     }
 
     // A prefab's own listeners, which the engine joins to each copy's own parts: each copy joins itself when it wakes.
@@ -235,6 +240,7 @@ public static partial class Program
         rowItem.Slider.SliderValueChangedEvent.AddListener(window.ItemValueWasChangedCallback);
         HotkeysUiPrefabParts(rowItem.ColorSelectorGameObject.AddComponent<MultiSelectionColorEntry>());
         HotkeysUiChild<MinMaxSlider>(rowItem.GenericRangeSelector.transform, "Min Max Slider");
+        rowItem.OnOffToggle.SetWithoutNotify(true); // on in the prefab: a row that starts off turns it off
         row.AddComponent<HotkeysUiPrefabJoin>().Join = copy =>
         {
             MultiSelectionItem shown = copy.GetComponent<MultiSelectionItem>();
@@ -324,6 +330,8 @@ public static partial class Program
         HotkeysUiPrefabParts(item, nameof(item.configTab), nameof(item.UICamera), nameof(item.converterController), nameof(item.ItemSelectionWindow), nameof(item.SpecialParams));
         tab.VTSConfigListModelMetaData.AddComponent<ModelMetaDataItem>();
         tab.currentModelConfigUpdatedEventIncludingModel.AddListener(model => VTubeStudioModelLoader.Instance().SaveModel(model.ModelJSON));
+        UnityEngine.Object.FindFirstObjectByType<CustomParamsChangedBroadcast>().CustomParamsChanged.AddListener(tab.CustomParamsChanged);
+        Create<AutoSetup>().filterInputField = tab.filterInputField; // its selection window and model tab are the scene's
     }
 
     // The hotkeys tab as the scene holds it, after the windows its rows open: the key recorder (its three key slots,

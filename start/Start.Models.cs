@@ -127,9 +127,10 @@ public static partial class Program
         // hotkeys it has read).
         foreach (System.Type listener in new[] { typeof(ConfigTab_VTSModel), typeof(ModelMetaDataItem), typeof(ConfigTab_Hotkeys), typeof(ExpressionEditorWindow), typeof(ModelVolumeConfig),
             typeof(TransformController), typeof(AnimationWindowLive2DParameterOverride), typeof(MessageHandler_Recolor), typeof(WorkshopCreditingManager), typeof(WorkshopUploadDownloadSelection),
-            typeof(VTubeStudioPhysicsConfig), typeof(ModelMovementConfig), typeof(ModelSetupCopy), typeof(ArtMeshDataAdder), typeof(UIFolderCreator) })
+            typeof(VTubeStudioPhysicsConfig), typeof(ModelMovementConfig), typeof(ModelSetupCopy), typeof(ArtMeshDataAdder), typeof(UIFolderCreator),
+            typeof(AutoSetup), typeof(Live2DExplode), typeof(VNetInterpolationCustomization) })
         {
-            Listen(loader.modelLoaded, Object.FindFirstObjectByType(listener), "ModelLoaded", "UpdateModel");
+            Listen(loader.modelLoaded, Object.FindFirstObjectByType(listener, FindObjectsInactive.Include), "ModelLoaded", "UpdateModel"); // some are still asleep (the blanks the scene fill made)
         }
         foreach (UIFolderFilter folderFilter in Object.FindObjectsByType<UIFolderFilter>(FindObjectsInactive.Include, FindObjectsSortMode.None))
         {

@@ -99,6 +99,7 @@ public static partial class Program
         }
         gestures.SetActive(true);
         Object.FindFirstObjectByType<VTubeStudioModelLoader>().modelLoaded.AddListener(gestureDetector.ModelLoaded);
+        gestureDetector.DetectedHotkeyGestureActivationStatesChanged.AddListener(Object.FindFirstObjectByType<ConfigTab_Hotkeys>().GestureActiveStateMayHaveChanged);
         Log("started HandGestureDetector with " + gestures.transform.childCount + " gestures");
 
         HandMesh PalmMesh(string side) // the scene's palm mesh: front renderer on itself, back renderer on its first child
@@ -136,6 +137,7 @@ public static partial class Program
         mocopi.VTSMocopiDataReceiver = mocopiReceiver;
         mocopi.ParamController = mocopiParams;
         mocopiReceiver.MocopiController = mocopi;
+        ConfigWindowController.Instance().ConfigOpenedOrClosedEvent.AddListener(opened => mocopi.ConfigOpenedClosed());
 
         Create<TobiiController>();
         TobiiControllerUI tobiiUI = Create<TobiiControllerUI>();

@@ -155,6 +155,45 @@ public class EffectsTests
         Assert.Equal("b", ConfigManager.GetString(ConfigManager.C_LAST_BACKGROUND_NAME));
     }
 
+    // Job 31. The colour background chosen in the background list (after the start's quiet time) opens its colour picker;
+    // another background closes it.
+    [Fact]
+    public void Backgrounds_TheColourBackgroundChosenInTheListOpensItsPicker()
+    {
+        using TestHost host = BootWithEffectHotkeys();
+        host.Frames(420); // past 12.2 s
+        BackgroundLoader loader = Object.FindFirstObjectByType<BackgroundLoader>();
+        ColorPickerBackground picker = Object.FindFirstObjectByType<TransformController>().colorPickerBackground;
+        loader.StartBackgroundSelection();
+        ModelsTests.Choose(host, "ColorPicker");
+        Assert.True(picker.IsColorPickerShown());
+
+        loader.StartBackgroundSelection();
+        ModelsTests.Choose(host, "a");
+        Assert.False(picker.IsColorPickerShown());
+    }
+
+    // Job 30. With experimental effects allowed, a plugin turns on the model glitch's liquify: the cat's drawables move.
+    [Fact]
+    public void ModelGlitch_TurnedOnByAPlugin_MovesTheModelsDrawables()
+    {
+        using TestHost host = TestHost.Boot(data =>
+        {
+            CopyTestCat(data, model => { });
+            TrackersTests.Settings(null, (ConfigManager.C_GENERAL_VFX_USE_EXPERIMENTAL, true))(data);
+        });
+        host.Frames(300);
+        using Plugin plugin = Plugin.Authenticated(host);
+        Transform face = ModelsTests.LoadTestCat(host, plugin).Live2DModel.Drawables[0].transform;
+        host.Frames(10);
+        Assert.Equal(Vector3.zero, face.localPosition);
+
+        Assert.Equal("PostProcessingUpdateResponse", (string)plugin.Request("PostProcessingUpdateRequest", new { postProcessingOn = true, setPostProcessingValues = true, usingRestrictedEffects = true,
+            postProcessingValues = new[] { new { configID = "model_glitch-strength_liquify", configValue = "1" } } })["messageType"]);
+        host.Frames(100);
+        Assert.NotEqual(Vector3.zero, face.localPosition);
+    }
+
     [Fact]
     public void Vban_CapturedAudioIsSentAsVbanPacketsToTheLocalPort()
     {

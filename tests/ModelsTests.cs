@@ -309,9 +309,9 @@ public class ModelsTests
         Assert.Equal(new[] { "ArtMeshFace" }, saved.Entries);
     }
 
-    // Job 12. The model tab's folder button: "add or modify folders" opens the folder list, where a folder is added and
-    // named "Head", and OK keeps it. The parameter row's folder button then puts the row in "Head": the model's file has
-    // the folder with the row in it.
+    // Job 12. The model tab's folder button: "add or modify folders" opens the folder list, where a folder is added,
+    // named "Head" and given red in the colour window (its OK), and OK keeps it. The parameter row's folder button then
+    // puts the row in "Head": the model's file has the red folder with the row in it.
     [Fact]
     public void ModelTab_ParameterFolderMadeWithTheFolderButton_HoldsTheParameterRowAndIsSaved()
     {
@@ -321,15 +321,55 @@ public class ModelsTests
         tab.FolderFilter.FolderButtonClicked();
         Choose(host, "<color=#FF00AA>folder_g_add");
         DragList.Instance().AddItemButtonClicked();
-        DragList.Instance().GetCurrentListData().Single().NameTextEditChanged("Head");
+        DragListEntry head = DragList.Instance().GetCurrentListData().Single();
+        head.NameTextEditChanged("Head");
+        MultiSelectionWindow.GetInstance().ColorButtonClickedInItem(head);
+        GenericColorSelectionWindow.GetInstance().ColorPicker.color = Color.red;
+        host.Frames(1);
+        GenericColorSelectionWindow.GetInstance().transform.Find("OK Button").GetComponent<Lean.Gui.LeanButton>().OnClick.Invoke();
         MultiSelectionWindow.GetInstance().transform.Find("OK Button").GetComponent<Lean.Gui.LeanButton>().OnClick.Invoke();
         host.Frames(2);
         tab.FolderButtonClickedForItem(tab.VTSConfigListContainer.GetComponentsInChildren<ModelConfigItem>().Single());
         Choose(host, "<size=102%>Head");
 
         ModelDefinitionJSON saved = SavedCat(host);
-        Assert.Equal("Head", Assert.Single(saved.FolderInfo.ConfigItemFolders).Name);
+        Assert.Equal(("Head", Color.red), (Assert.Single(saved.FolderInfo.ConfigItemFolders).Name, saved.FolderInfo.ConfigItemFolders[0].Color));
         Assert.Equal("Head", Assert.Single(saved.ParameterSettings).Folder);
+    }
+
+    // Job 12. The model tab's auto setup, answered No, keeps the cat's mapping; answered Yes, it makes one for each of the
+    // cat's default parameters in its place, saved in its file.
+    [Fact]
+    public void ModelTab_AutoSetup_YesReplacesTheMappingsWithOneForEachDefaultParameter()
+    {
+        using TestHost host = BootWithRememberedCat();
+        host.Frames(2);
+        AutoSetup autoSetup = UnityEngine.Object.FindFirstObjectByType<AutoSetup>();
+        autoSetup.AutoSetupClicked("generic");
+        host.Frames(1);
+        ItemSelectionWindow.Instance().cancelButton.OnPointerClick(null);
+        Assert.Equal(new[] { "FaceAngleX" }, VTubeStudioModelLoader.GetMainModel().ModelJSON.ParameterSettings.Select(p => p.Input));
+
+        autoSetup.AutoSetupClicked("generic");
+        host.Frames(1);
+        ItemSelectionWindow.Instance().selectionButton.OnPointerClick(null);
+        host.Frames(1);
+        Assert.Equal(new[] { "ParamAngleX", "ParamEyeLOpen" }, SavedCat(host).ParameterSettings.Select(p => p.OutputLive2D));
+    }
+
+    // Job 27. The ArtMesh action list's VNet parameter interpolation row opens the list of the cat's parameters; the eye
+    // switched off there and OK save it as excluded from collab smoothing.
+    [Fact]
+    public void VNetInterpolation_ParameterSwitchedOffFromTheArtMeshList_IsSavedAsExcluded()
+    {
+        using TestHost host = BootWithRememberedCat();
+        host.Frames(2);
+        UnityEngine.Object.FindFirstObjectByType<ArtMeshDataAdder>().ShowArtMeshDataAdderActionList();
+        Choose(host, "vnet_custom_param_interpolate_m");
+        Row("Eye L Open").OnOffToggle.TurnOff();
+        MultiSelectionWindow.GetInstance().transform.Find("OK Button").GetComponent<Lean.Gui.LeanButton>().OnPointerClick(null);
+
+        Assert.Equal(new[] { "ParamEyeLOpen" }, SavedCat(host).ParameterCustomization.ParametersExcludedFromVNetSmoothing);
     }
 
     // Job 16. The model tab's physics panel shows the remembered cat's FPS option (the fourth, the app's rate); its
