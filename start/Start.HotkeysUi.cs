@@ -170,7 +170,8 @@ public static partial class Program
         graph.SetActive(true);
         HotkeysUiMultiSelectionRow(window);
         MultiSelectionWindow.UIEntryValueChangedEventType resultEvent = window.UIEntryValueChangedEvent;
-        foreach (MonoBehaviour receiver in UnityEngine.Object.FindObjectsByType<MonoBehaviour>(FindObjectsInactive.Include, FindObjectsSortMode.None))
+        MonoBehaviour[] receivers = UnityEngine.Object.FindObjectsByType<MonoBehaviour>(FindObjectsInactive.Include, FindObjectsSortMode.None);
+        foreach (MonoBehaviour receiver in receivers)
         {
             MethodInfo received = receiver.GetType().GetMethod(nameof(IMultiSelectionWindowResultReceiver.MultiSelectWindowEvent), new[] { typeof(GenericRequestEventID), typeof(MultiSelectionRequestUIEntryInteraction) });
             if (received != null)
@@ -179,9 +180,10 @@ public static partial class Program
             }
         }
         // The colour window's answer, to each object that asks it for a colour.
-        foreach (IColorSelectionWindowResultReceiver receiver in UnityEngine.Object.FindObjectsByType<MonoBehaviour>(FindObjectsInactive.Include, FindObjectsSortMode.None).OfType<IColorSelectionWindowResultReceiver>())
+        GenericColorSelectionWindow.ColorChangedEventType colorChanged = GenericColorSelectionWindow.GetInstance().ColorChangedEvent;
+        foreach (IColorSelectionWindowResultReceiver receiver in receivers.OfType<IColorSelectionWindowResultReceiver>())
         {
-            GenericColorSelectionWindow.GetInstance().ColorChangedEvent.AddListener(receiver.MultiSelectWindowEvent);
+            colorChanged.AddListener(receiver.MultiSelectWindowEvent);
         }
     }
 
