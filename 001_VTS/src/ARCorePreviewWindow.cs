@@ -282,7 +282,9 @@ public class ARCorePreviewWindow : MonoBehaviour
 
             // Alpha is zeroed so the subtraction changes only RGB, never transparency.
             color.a = 0;
-            ARCorePreviewRawImage.color -= color;
+            var baseColor = Color.white;
+            baseColor.a = ARCorePreviewRawImage.color.a;
+            ARCorePreviewRawImage.color = baseColor - color;
         }
     }
 }
