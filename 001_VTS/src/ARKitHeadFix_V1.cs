@@ -209,11 +209,11 @@ public class ARKitHeadFix_V1 : MonoBehaviour
 
     private void doBlend(FaceParameters faceParameters, float currentValue, Queue<float> queue, bool includeVal, FaceTrackingParamInfo.FaceTrackingParam param)
     {
-        if (includeVal == true)
+        if (includeVal == true && queue.Count > 0)
         {
             // Clamp for un-pause blend out after blink detected.
             float blendClamped = Mathf.Clamp01(blend);
-            // Queue is non-empty here, because speed returned true only for at least two samples.
+            // Queue is non-empty here; after Clear an empty history leaves the live value untouched.
             float average = queue.Average();
             // Linear blend, e.g. current 10, average 4, blendClamped 0.25 gives 10·0.75 + 4·0.25 =
             // 8.5.
