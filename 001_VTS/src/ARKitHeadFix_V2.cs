@@ -92,8 +92,7 @@ public class ARKitHeadFix_V2: MonoBehaviour {
         }
         
         // Set before queuing so trimming uses this frame's window. Lowering it from 9 to 6 drops
-        // the six oldest frames at once. A value of 0 or less removes every item, and Average then
-        // throws on the empty list.
+        // the six oldest frames at once. A value of 0 or less keeps only the current frame.
         maxSmoothingItemsPlusMinus = smoothingOverride;
 
         addCurrentDataToLists();
@@ -157,7 +156,7 @@ public class ARKitHeadFix_V2: MonoBehaviour {
         // All six lists are filled and trimmed together, so the X position count stands for all of
         // them.
         var count = headPosX_Q.Count;
-        var smoothingLength = maxSmoothingItemsPlusMinus * 2;
+        var smoothingLength = Mathf.Max(1, maxSmoothingItemsPlusMinus * 2);
 
         while (count > smoothingLength) {
             var index = count - 1;
