@@ -223,7 +223,7 @@ float num14 = currentData.timestamps[j];
 float num15 = currentData.values[j];
 float num16 = Mathf.InverseLerp(num13, num14, num11);
 float num17 = 1f - num16;
-num12 = num12 * num17 + num15 * num16;
+num12 = currentData.values[j - 1] * num17 + num15 * num16;
 }
 value2 = j;
 break;
