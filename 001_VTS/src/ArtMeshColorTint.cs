@@ -166,7 +166,7 @@ public class ArtMeshColorTint : MonoBehaviour
 		// null or the mesh ignores lighting.
 		if (!sceneLightingBlockByItems && !ignoreSceneLighting && !isMultiply && ScreenColor != null && ScreenColor.IsOn() || hasDarken)
 		{
-			currentSceneLightingColor = ScreenColor.GetColor();
+			currentSceneLightingColor = ScreenColor != null ? ScreenColor.GetColor() : Color.white;
 
 			// Apply bloom's darkening after the screencolor multiply, before final mix
 			// Would do "currentSceneLightingColor *= (1 - darken)"  here but then no stacking effect can work
