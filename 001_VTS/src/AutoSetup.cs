@@ -49,8 +49,13 @@ public class AutoSetup : MonoBehaviour
 			autoSetupPlatform = AutoSetupPlatform.generic;
 		}
 
-		// Dereferences model without a null check, unlike LipSyncAutoSetupClicked, so a model must
-		// already be set.
+		// Like LipSyncAutoSetupClicked, shows a message and stops when no model is set.
+		if (model == null)
+		{
+			InfoWindow.Instance().ShowInfo(L.GetString("cannot_perform_no_model_loaded"), null, false, true);
+			return;
+		}
+
 		currentVTSParams = model.ModelJSON.ParameterSettings.Count;
 		newVTSParams = GetDefaultParamsInLive2DModel(model.Live2DModel);
 
