@@ -197,7 +197,7 @@ public class BackgroundLoader : MonoBehaviour
 
 	/// <summary>
 	/// Wraps to 0 past the end, then skips at most one unsupported entry per check. Each skip
-	/// assumes a further entry exists after it.
+	/// wraps to 0 past the end as well.
 	/// </summary>
 	public void ShowNextBackground()
 	{
@@ -207,11 +207,11 @@ public class BackgroundLoader : MonoBehaviour
 
 		// in smartphone, hide "special" BGs
 		if(PlatformHelper.IsSmartphone && this.backgrounds[this.currentBackgroundID].BackgroundName.Equals("ColorPicker"))
-			this.currentBackgroundID++;
+			this.currentBackgroundID = (this.currentBackgroundID + 1) % this.backgrounds.Count;
 		if(PlatformHelper.IsSmartphone && this.backgrounds[this.currentBackgroundID].BackgroundName.Equals(Spout2Background.SPOUT_INPUT_BG_NAME))
-			this.currentBackgroundID++;
+			this.currentBackgroundID = (this.currentBackgroundID + 1) % this.backgrounds.Count;
 		if(!CameraBackground.CameraBackgroundSupported() && this.backgrounds[this.currentBackgroundID].BackgroundName.Equals(CameraBackground.CAMERA_INPUT_BG_NAME))
-			this.currentBackgroundID++;
+			this.currentBackgroundID = (this.currentBackgroundID + 1) % this.backgrounds.Count;
 
 
 		// fix for when there are no normal image backgrounds but "special" ones instead
