@@ -98,7 +98,7 @@ public class BackgroundShift : MonoBehaviour {
         if (ranMovSpeed > 0.5f){
             // Speed above 0.5 grows 1.3 times faster, e.g. 1.0 becomes 0.5 + 0.65 = 1.15.
             float tooMuch = ranMovSpeed - 0.5f;
-            ranMovSpeed = ranMovSpeed - 0.5f + (tooMuch * 1.3f);
+            ranMovSpeed = 0.5f + (tooMuch * 1.3f);
         }
 
         float dTime = Time.deltaTime;
