@@ -132,6 +132,11 @@ public class CatFacePreviewAnimator : MonoBehaviour
             newZ = (0.6f * newZ) + (0.4f * prevSize);
             newRot = (0.6f * newRot) + (0.4f * prevRotation);
             newEyeX = (0.6f * newEyeX) + (0.4f * prevEyeX);
+            prevX = newX;
+            prevY = newY;
+            prevSize = newZ;
+            prevRotation = newRot;
+            prevEyeX = newEyeX;
 
             // Position is divided by 15 so the expected range fits the -1..1 input that setState
             // maps to anchors.
