@@ -323,8 +323,8 @@ public class ControllerAnimator : MonoBehaviour
     }
 
     /// <summary>
-    /// Returns every control to unpressed, centres the sticks and clears swipes; the front image
-    /// rotation is left as is.
+    /// Returns every control to unpressed, centres the sticks and clears swipes; the front and back
+    /// images are straightened.
     /// </summary>
     void resetControllerAndRotation()
     {
@@ -348,7 +348,8 @@ public class ControllerAnimator : MonoBehaviour
         ButtonDPad_Down.Reset();
         ButtonCenter.Reset();
         TouchpadButton.Reset();
-        // Only the back image is straightened; the front keeps its last nudge rotation.
+        // Both images are straightened so the front and back layers stay aligned.
+        FrontTransform.localRotation = Quaternion.identity;
         BackTransform.localRotation = Quaternion.identity;
         
         Swipe_Left.SetActive(false);
