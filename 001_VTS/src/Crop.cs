@@ -30,7 +30,11 @@ public class Crop : MonoBehaviour
             yield return new WaitForSeconds(1f);
             canvas.enabled = false;
             yield return new WaitForEndOfFrame();
-            renderTexture = new RenderTexture(Screen.width, Screen.height, 0);
+            if (renderTexture == null || renderTexture.width != Screen.width || renderTexture.height != Screen.height)
+            {
+                if (renderTexture != null) renderTexture.Release();
+                renderTexture = new RenderTexture(Screen.width, Screen.height, 0);
+            }
             ScreenCapture.CaptureScreenshotIntoRenderTexture(renderTexture);
             AsyncGPUReadback.Request(renderTexture, 0, TextureFormat.RGBA32, ReadbackCompleted);
         }
@@ -67,6 +71,8 @@ public class Crop : MonoBehaviour
             temp, 0, 0, 0, 0
         );
 
+        if (fliped != renderTexture) RenderTexture.ReleaseTemporary(fliped);
+        if (croppedRenderTexture != null) RenderTexture.ReleaseTemporary(croppedRenderTexture);
         croppedRenderTexture = temp;
         croppedImage.texture = croppedRenderTexture;
         croppedImage.GetComponent<RectTransform>().SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, (int)cropperscaleX);
