@@ -94,8 +94,8 @@ public class Effect_ModelGlitch : EffectControllerMonoBehaviour, IConfigurableEn
 
     public void ShowWarning()
     {
-        // Returns early only when post-processing is unsupported and a window instance exists.
-        if (!PlatformHelper.SupportsPostProcessing && APIPermissionWindow.Instance() != null) { return; }
+        // Returns early when post-processing is unsupported or no window instance exists.
+        if (APIPermissionWindow.Instance() == null || !PlatformHelper.SupportsPostProcessing) { return; }
         string l = "    • ";
 
         //Line 1
