@@ -66,7 +66,7 @@ public class Executor_ArtMeshSelectionRequest : IAPIRequestExecutor<ArtMeshSelec
         }
         foreach (string s in initialOn)
         {
-            if (s.Length > ARTMESH_ID_LEN_LIMIT)
+            if (s != null && s.Length > ARTMESH_ID_LEN_LIMIT)
             {
                 string artMeshLenError = string.Format("One if the provided ArtMesh IDs is too long ({0} characters, limit is {1}).", s.Length, ARTMESH_ID_LEN_LIMIT);
                 VTubeStudioAPI.SendError<ArtMeshSelectionRequest>(payload, ErrorID.ArtMeshSelectionRequestArtMeshIDListError, artMeshLenError);
