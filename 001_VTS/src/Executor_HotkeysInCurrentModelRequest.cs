@@ -98,8 +98,9 @@ public class Executor_HotkeysInCurrentModelRequest : IAPIRequestExecutor<Hotkeys
                     VTubeStudioAPI.APIDebug($"Refreshing VTS Live2D item model cache for \"{GetExecutorRequestName()}\". " +
                         $"Cache valid for {TIME_BETWEEN_INTERNAL_MODEL_REFRESH_SECONDS} seconds.");
 
-                    // vtsItems is not required by InitializeInternal. This line throws if there is
+                    // vtsItems is not required by InitializeInternal. The scan is skipped if there is
                     // no ItemController in the scene.
+                    if (vtsItems != null)
                     foreach (ItemMetadata itemMetadata in vtsItems.FindAvailableItemsOfType(ItemAssetType.Live2D, false))
                     {
                         // Item models are matched by their file name, which is stored in the model ID of the cached definition.
