@@ -190,6 +190,7 @@ public class Executor_ItemMoveRequest : IAPIRequestExecutor<ItemMoveRequest>
 		// The requested rotation is negated here, which makes the API's positive angle turn the
 		// opposite way to the item's stored rotation.
 		float num = (ignoreRot ? positionRotationScale.ItemRotation : (0f - newRot));
+		offScreenProtectionList[itemInstanceUUID] = new OngoingItemMovementFade(sceneItem, fadeMode, fadeTime + OFF_SCREEN_DELETION_PROTECTION_SECS, userCanStop, positionRotationScale.ItemPosition.x, val, positionRotationScale.ItemPosition.y, val2, positionRotationScale.ItemScale, itemScale, positionRotationScale.ItemRotation, num);
 		if (instant)
 		{
 			itemMovements.Remove(itemInstanceUUID);
