@@ -166,7 +166,7 @@ public class Executor_ItemPinRequest : IAPIRequestExecutor<ItemPinRequest>
 		int num4 = ((triangles != null) ? (triangles.Length / 3) : 0);
 		int count = vertices.Count;
 		ItemPinRequest_VertexPinType vertexPinType = value.data.GetVertexPinType();
-		if (vertexPinType == ItemPinRequest_VertexPinType.Random)
+		if (num4 > 0 && vertexPinType == ItemPinRequest_VertexPinType.Random)
 		{
 			System.Tuple<float, float, float> randomTuple = RandomHelper.ThreeFloatsThatAddUpToOne();
 			pinInfo.vertexWeight1 = randomTuple.Item1;
@@ -179,7 +179,7 @@ public class Executor_ItemPinRequest : IAPIRequestExecutor<ItemPinRequest>
 			pinInfo.vertexID2 = triangles[num5 + 1];
 			pinInfo.vertexID3 = triangles[num5 + 2];
 		}
-		else if (vertexPinType == ItemPinRequest_VertexPinType.Center)
+		else if (num4 > 0 && vertexPinType == ItemPinRequest_VertexPinType.Center)
 		{
 			pinInfo.vertexWeight1 = 0.33333334f;
 			pinInfo.vertexWeight2 = 0.33333334f;
@@ -194,7 +194,7 @@ public class Executor_ItemPinRequest : IAPIRequestExecutor<ItemPinRequest>
 		// With the Provided type, the caller's vertex IDs and weights are checked here. The three
 		// IDs must be distinct and in range, each weight must lie between 0 and 1, and the weights
 		// must sum to 1.
-		if (num4 <= 0 || pinInfo.vertexID1 == pinInfo.vertexID2 || pinInfo.vertexID1 == pinInfo.vertexID3 || pinInfo.vertexID2 == pinInfo.vertexID3 || !MathExtensions.IsValidNumberBetween(pinInfo.vertexWeight1) || !MathExtensions.IsValidNumberBetween(pinInfo.vertexWeight2) || !MathExtensions.IsValidNumberBetween(pinInfo.vertexWeight3) || !MathExtensions.FloatEquals(pinInfo.vertexWeight1 + pinInfo.vertexWeight2 + pinInfo.vertexWeight3, 1f) || pinInfo.vertexID1 >= count || pinInfo.vertexID2 >= count || pinInfo.vertexID3 >= count)
+		if (num4 <= 0 || pinInfo.vertexID1 < 0 || pinInfo.vertexID2 < 0 || pinInfo.vertexID3 < 0 || pinInfo.vertexID1 == pinInfo.vertexID2 || pinInfo.vertexID1 == pinInfo.vertexID3 || pinInfo.vertexID2 == pinInfo.vertexID3 || !MathExtensions.IsValidNumberBetween(pinInfo.vertexWeight1) || !MathExtensions.IsValidNumberBetween(pinInfo.vertexWeight2) || !MathExtensions.IsValidNumberBetween(pinInfo.vertexWeight3) || !MathExtensions.FloatEquals(pinInfo.vertexWeight1 + pinInfo.vertexWeight2 + pinInfo.vertexWeight3, 1f) || pinInfo.vertexID1 >= count || pinInfo.vertexID2 >= count || pinInfo.vertexID3 >= count)
 		{
 			VTubeStudioAPI.SendError(value, ErrorID.ItemPinRequestPinPositionInvalid, "Provided ArtMesh pin position is invalid.");
 			return false;
@@ -252,6 +252,7 @@ public class Executor_ItemPinRequest : IAPIRequestExecutor<ItemPinRequest>
 			// the delta is added, and the result is squared and mapped again. For example, a
 			// current size of 0.5 plus 0.2 gives 0.7, and 0.49 of the range.
 			num9 = Mathf.Sqrt(MathExtensions.MapAndClamp(positionRotationScale.ItemScale, ItemTemplate.ScaleLimit.Min, ItemTemplate.ScaleLimit.Max, 0f, 1f)) + MathExtensions.ClampBetween(pinInfo.size, -1f, 1f);
+			num9 = Mathf.Max(num9, 0f);
 			num9 = MathExtensions.MapAndClamp(Mathf.Pow(num9, 2f), 0f, 1f, ItemTemplate.ScaleLimit.Min, ItemTemplate.ScaleLimit.Max);
 			num9 = MathExtensions.ClampBetween(num9, ItemTemplate.ScaleLimit.Min, ItemTemplate.ScaleLimit.Max);
 		}
