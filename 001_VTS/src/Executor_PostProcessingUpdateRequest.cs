@@ -64,6 +64,10 @@ public class Executor_PostProcessingUpdateRequest : IAPIRequestExecutor<PostProc
             // Readiness latches true once the controller reports more than 10 effect config lists.
             // It never goes back to false.
             postProcessingReady = (effectState != null && effectState.CurrentConfigs != null && effectState.CurrentConfigs.Count > 10);
+            if(postProcessingReady) {
+                allConfigItems = null;
+                initConfigs();
+            }
         }
 
         if(!postProcessingController.CanChangePostProcessingConfigsRightNow() || !PlatformHelper.SupportsPostProcessing || !postProcessingReady) {
