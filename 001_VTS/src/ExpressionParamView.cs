@@ -259,7 +259,16 @@ public class ExpressionParamView : EnhancedScrollerCellView
 			data.CurrentValue)) 
 			* Slider.SliderRange);
 
+		// SetValueManual may call back into ExpressionParamValueChanged, so the entered value is
+		// restored afterward.
+		float valuePreChange = data.CurrentValue;
+
 		Slider.SetValueManual(pos);
+
+		data.CurrentValue = valuePreChange;
+		data.ValueCachePerBlendMode[data.BlendMode] = data.CurrentValue;
+		ValueText.text = data.CurrentValue.ToString("0.##");
+		ValueInputText.SetTextWithoutNotify(data.CurrentValue.ToString("0.####"));
 	}
 
 	public void InfoButtonClicked()
