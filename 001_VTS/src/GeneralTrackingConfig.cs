@@ -61,7 +61,7 @@ public class GeneralTrackingConfig : SingletonMonoBehaviour<GeneralTrackingConfi
 
         if (PlatformHelper.IsAndroid)
         {
-            ClickBlockerIOS.SetActive(true);
+            ClickBlockerAndroid.SetActive(true);
         }
         else if (PlatformHelper.IsIphone)
         {
