@@ -120,22 +120,24 @@ public class GenericColorSelectionWindow : MonoBehaviour
 		// The window closes before listeners run, so a listener may open a new request from its
 		// callback.
 		disableWindow();
+		GenericColorSelectionRequest request = currentRequest;
 		currentColor = ColorPicker.color;
-		ColorChangedEvent.Invoke(currentRequest.GetID(), GenericColorSelectionWindowInteractionType.Window_Done_Success, currentColor);
-		if (currentRequest.ColorUpdateCallback != null)
+		ColorChangedEvent.Invoke(request.GetID(), GenericColorSelectionWindowInteractionType.Window_Done_Success, currentColor);
+		if (request.ColorUpdateCallback != null)
 		{
-			currentRequest.ColorUpdateCallback(GenericColorSelectionWindowInteractionType.Window_Done_Success, currentColor);
+			request.ColorUpdateCallback(GenericColorSelectionWindowInteractionType.Window_Done_Success, currentColor);
 		}
 	}
 
 	public void ClickedButtonCancel()
 	{
 		disableWindow();
+		GenericColorSelectionRequest request = currentRequest;
 		currentColor = ColorPicker.color;
-		ColorChangedEvent.Invoke(currentRequest.GetID(), GenericColorSelectionWindowInteractionType.Window_Done_Cancel, currentColor);
-		if (currentRequest.ColorUpdateCallback != null)
+		ColorChangedEvent.Invoke(request.GetID(), GenericColorSelectionWindowInteractionType.Window_Done_Cancel, currentColor);
+		if (request.ColorUpdateCallback != null)
 		{
-			currentRequest.ColorUpdateCallback(GenericColorSelectionWindowInteractionType.Window_Done_Cancel, currentColor);
+			request.ColorUpdateCallback(GenericColorSelectionWindowInteractionType.Window_Done_Cancel, currentColor);
 		}
 	}
 
