@@ -166,7 +166,7 @@ public class GenericDropdown : MonoBehaviour
 
     private void dropdownValueChangedListener(int selectedListEntry)
     {
-        if (allDropdownEntriesList != null || dropdownContentObject != null && selectedListEntry >= 0 && selectedListEntry < allDropdownEntriesList.Count)
+        if (allDropdownEntriesList != null && dropdownContentObject != null && selectedListEntry >= 0 && selectedListEntry < allDropdownEntriesList.Count)
         {
             IGenericDropdownEntryCallback iteratedSelectedEntry = allDropdownEntriesList[selectedListEntry];
             dropdownContentObject.InvokeCallback(iteratedSelectedEntry);
