@@ -101,6 +101,9 @@ public abstract class HandGestureImplementation : MonoBehaviour
         gestureChangedThisFrame = bothActive != bothActiveLastFrame
                              || leftActive != leftActiveLastFrame
                              || rightActive != rightActiveLastFrame;
+        bothActiveLastFrame = bothActive;
+        leftActiveLastFrame = leftActive;
+        rightActiveLastFrame = rightActive;
         
         // Counts reset each tick, so each window covers only the samples since the previous check.
         leftCount = 0;
