@@ -77,8 +77,11 @@ public class HandMesh : MonoBehaviour
     private void OnDisable()
     {
         if (PlatformHelper.IsSmartphone) return;
-        handMeshRenderer.enabled = false;
-        handMeshRendererBack.enabled = false;
+        if (handMeshRenderer != null && handMeshRendererBack != null)
+        {
+            handMeshRenderer.enabled = false;
+            handMeshRendererBack.enabled = false;
+        }
 
     }
     public void SetVisibility(float visibility)
