@@ -448,8 +448,8 @@ public class HotkeyManager : MonoBehaviour {
 				// the same as an empty file.
 				bool fileParsedIsIdle = (hotkey.File != null) && StringHelper.TrimAndLower(hotkey.File).Equals("-");
 
-				Live2DAnimation anim;
-				bool fExists = model.Animations.TryGetValue(hotkey.File, out anim);
+				Live2DAnimation anim = null;
+				bool fExists = (hotkey.File != null) && model.Animations.TryGetValue(hotkey.File, out anim);
 
 				if ((fileIsWhiteSpace || fileParsedIsIdle) && hotkey.Action == HotkeyAction.ChangeIdleAnimation) {
 					//reset idle animation
@@ -1314,15 +1314,15 @@ public class HotkeyManager : MonoBehaviour {
 	/// </summary>
 	/// <param name="loadedModel"></param>
 	public void ModelLoaded(VTubeStudioModel loadedModel) {
-		// Main model hotkeys keep no model reference, so after a model change they are the entries
-		// with a null Model; item hotkeys always have one.
+		// Main model hotkeys can carry a model reference once triggered, so after a model change they
+		// are the entries not marked ForLive2DItem; item hotkeys always are.
 		mainModel = loadedModel;
 
 		//Hotkeys for models that were removed can't last any longer, empty timers and active sounds must be cleared from them
 		if (PlatformHelper.SupportsSound) {
 			// Sounds are stopped only for the old main model's hotkeys, not for hotkeys started by
 			// items.
-			List<HotkeyEntry> hotkeysThatAreOutDated = hotkeys.Where(x => (x.Model == null) && (!x.TriggeredByItemAction)).ToList();
+			List<HotkeyEntry> hotkeysThatAreOutDated = hotkeys.Where(x => (!x.ForLive2DItem) && (!x.TriggeredByItemAction)).ToList();
 
 			if (hotkeysThatAreOutDated.Count > 0) {
 				SingletonMonoBehaviour<SoundHotkeyConfig>.Instance().ModelUnloadedStopActiveHotkeySounds(hotkeysThatAreOutDated);
@@ -1330,7 +1330,7 @@ public class HotkeyManager : MonoBehaviour {
 		}
 
 		//Remove all hotkeys linked to other models
-		hotkeys = hotkeys.Where(x => (x.Model != null)).ToList();
+		hotkeys = hotkeys.Where(x => (x.Model != null) && x.ForLive2DItem).ToList();
 
 		// Pending timers and key-up or gesture deactivations from the old main model are dropped
 		// so they cannot act on the new one.
