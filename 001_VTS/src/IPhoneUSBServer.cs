@@ -255,6 +255,7 @@ public class IPhoneUSBServer : MonoBehaviour
     private void ClientConnected(Message msg)
     {
         Debug.Log($"USB client [{msg.connectionId}] connected.");
+        lastReceivedMessageTimestamp = Time.time;
         if (connectedClient == -1024)
         {
             connectedClient = msg.connectionId;
@@ -270,7 +271,10 @@ public class IPhoneUSBServer : MonoBehaviour
     private void ClientDisconnected(Message msg)
     {
         Debug.Log($"USB client [{msg.connectionId}] disconnected.");
-        connectedClient = -1024;
+        if (msg.connectionId == connectedClient)
+        {
+            connectedClient = -1024;
+        }
     }
 
 
