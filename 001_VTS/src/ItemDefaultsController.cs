@@ -185,6 +185,7 @@ public class ItemDefaultsController : SingletonMonoBehaviour<ItemDefaultsControl
             defaultEntry.ItemFileName = fileName;
             // Added to the list only; the save below rebuilds the dictionary, so later lookups
             // find it.
+            currentDefaults.ItemDefaultsList ??= new List<ItemDefaults.ItemDefault>();
             currentDefaults.ItemDefaultsList.Add(defaultEntry);
         }
 
