@@ -58,7 +58,7 @@ public class ItemThumbnailInfo
 
         FileInfo info = new FileInfo(filePath);
         ThumbnailCreationTime = info.LastWriteTime;
-        long fileSize = info.Length;
+        long fileSize = info.Exists ? info.Length : 0;
 
         // Files of 16 bytes or less are treated as invalid.
         IsValidFile = info.Exists && fileSize > 16;
