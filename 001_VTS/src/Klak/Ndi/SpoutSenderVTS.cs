@@ -78,7 +78,10 @@ namespace Klak.Ndi
                         ColorRepairMaterial.SetColor( "_Key", backgroundCamera.backgroundColor );
                         // Color repair runs as a second pass on the mirrored texture, keyed to the
                         // background camera color.
-                        Graphics.Blit( spoutRenderTexture, spoutRenderTexture, ColorRepairMaterial );
+                        RenderTexture mirroredTexture = RenderTexture.GetTemporary( spoutRenderTexture.descriptor );
+                        Graphics.Blit( spoutRenderTexture, mirroredTexture );
+                        Graphics.Blit( mirroredTexture, spoutRenderTexture, ColorRepairMaterial );
+                        RenderTexture.ReleaseTemporary( mirroredTexture );
                     }
                 }
                 else
