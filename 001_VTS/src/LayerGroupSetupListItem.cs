@@ -27,8 +27,8 @@ public class LayerGroupSetupListItem : MonoBehaviour
         // Shown without alpha, so the picked color reaches the swatch as chosen.
         GenericColorSelectionRequest request = new GenericColorSelectionRequest();
         request.AllowCancel = true;
-        request.InitialColor = Color.red;
-        request.PreviousColor = Color.green;
+        request.InitialColor = ColorImage.color;
+        request.PreviousColor = ColorImage.color;
         request.OnSide = true;
         request.PasteButtonText = null;
         request.IncludeAlpha = false;
