@@ -84,8 +84,8 @@ public class Live2DAnimationMixer : MonoBehaviour
     }
 
     /// <summary>
-    /// Part opacity curves are sampled on the raw timer with no looping or fading, so an idle
-    /// animation's parts keep evaluating at an ever-growing time.
+    /// Part opacity curves are sampled with no fading; an idle animation's timer is wrapped into
+    /// its loop length so its parts loop with it.
     /// </summary>
     private void StepPartOpacityCurves(Live2DAnimationType type)
     {
@@ -95,7 +95,7 @@ public class Live2DAnimationMixer : MonoBehaviour
         if (type == Live2DAnimationType.IdleAnimation && currentIdleAnimation != null)
         {
             data = currentIdleAnimation.data;
-            timer = idleAnimationTimer;
+            timer = idleAnimationTimer % currentIdleAnimation.clip.length;
         }
         else if (type == Live2DAnimationType.OneShotAnimation && currentAnimation != null)
         {
@@ -370,6 +370,7 @@ public class Live2DAnimationMixer : MonoBehaviour
         {
             currentAnimation = null;
             previousAnimation = null;
+            animationFadeOngoing = false;
         }
 
         vtsModel.ParamStateController.NewAnimationLoaded(null, type, null);
@@ -392,8 +393,9 @@ public class Live2DAnimationMixer : MonoBehaviour
             AnimationCurve curve = newIdleAnimation.data.ParameterCurves[i];
             string paramName = newIdleAnimation.data.ParameterIds[i];
 
-            // Add throws on a duplicate parameter ID, which differs from the one-shot path that
-            // tolerates duplicates.
+            // A duplicate parameter ID is skipped so the first curve wins, as on the one-shot
+            // path.
+            if (idleAnimationCurves.ContainsKey(paramName)) continue;
             idleAnimationCurves.Add(paramName, curve);
 
             WrapParamTracker paramTracker = new WrapParamTracker();
@@ -424,6 +426,7 @@ public class Live2DAnimationMixer : MonoBehaviour
         previousIdleAnimation = null;
 
         hasSetHoldAnimation = false;
+        animationFadeOngoing = false;
 
         if (PlatformHelper.SupportsSteam)
         {
