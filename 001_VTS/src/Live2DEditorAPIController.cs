@@ -200,6 +200,7 @@ public class Live2DEditorAPIController : MonoBehaviour
         if (websocket != null)
         {
             websocket.Dispose();
+            websocket = null;
         }
         onDisconnect();
     }
@@ -217,8 +218,12 @@ public class Live2DEditorAPIController : MonoBehaviour
         shouldSendDataNow = false;
         modelLoadedInEditor = false;
         modelUID = string.Empty;
-        // The socket is only dropped here, not disposed. setConnect disposes any socket it still
-        // holds before making a new one, and setDisconnect disposes it before calling this.
+        // The socket is disposed and dropped here. setConnect disposes any socket it still
+        // holds before making a new one, and setDisconnect disposes and drops it before calling this.
+        if (websocket != null)
+        {
+            websocket.Dispose();
+        }
         websocket = null;
         authenticated = false;
 
