@@ -179,8 +179,8 @@ public class Live2DExpressionMixer : MonoBehaviour
                     parameterTargetValues[id] = newParamVal;
                     // The full remaining distance is stored here; Update scales it per frame into
                     // a step.
-                    parameterDeltasOnLastUpdate[id] = newParamVal - defaultValue;
                     parameterCurrentExpressionValues[id] = shouldSaveCurrentVal ? defaultValue : parameterCurrentExpressionValues[id];
+                    parameterDeltasOnLastUpdate[id] = newParamVal - parameterCurrentExpressionValues[id];
                     parametersInActiveExpressions.Add(id);
                 }
                 else if (param.BlendMode == Live2DExpressionParamBlendMode.Multiply) {
@@ -319,6 +319,8 @@ public class Live2DExpressionMixer : MonoBehaviour
         activeExpressions.Clear();
         parameterTargetValues.Clear();
         parameterCurrentExpressionValues.Clear();
+        multiplyParameters.Clear();
+        addParameters.Clear();
         updateExpressionState();
         vtsModel = loadedModel;
         paramStateController = vtsModel == null ? null : vtsModel.ParamStateController;
