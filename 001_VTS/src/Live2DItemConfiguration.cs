@@ -55,6 +55,12 @@ public class Live2DItemConfiguration : SingletonMonoBehaviour<Live2DItemConfigur
     /// <param name="itemToConfigure"></param>
     public void InitializeItemConfigurationWindow(SceneItem itemToConfigure = null)
     {
+        // Only one configuration window at a time; the open window keeps its item and snapshot.
+        if (WindowActive)
+        {
+            return;
+        }
+
         // The last loaded item is the fallback; a passed item takes priority.
         configuringLive2DItem = ItemController.LastLoadedLive2DItem();
 
@@ -152,8 +158,7 @@ public class Live2DItemConfiguration : SingletonMonoBehaviour<Live2DItemConfigur
     /// </summary>
     private void initializeWindowWithNewestItem()
     {
-        // Only one configuration window at a time; a second call while open does nothing, though
-        // the snapshot and help text were already refreshed.
+        // Only one configuration window at a time; a second call while open does nothing.
         if (WindowActive)
         {
             return;
