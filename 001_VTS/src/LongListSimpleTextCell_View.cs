@@ -235,6 +235,8 @@ public class LongListSimpleTextCell_View : EnhancedScrollerCellView
         // per frame.
         sliderACallbackPending = true;
         updateSliderValueText(SliderAValueText, newValue, data.SliderADecimals);
+        // Keyboard / controller changes have no pointer-up, so they report at once.
+        if (!isPointerHeld(SliderA)) { sliderADragEnded(); }
     }
     public void SliderBValueChanged(float newValue)
     {
@@ -246,6 +248,7 @@ public class LongListSimpleTextCell_View : EnhancedScrollerCellView
         sliderInteractedWith = true;
         sliderBCallbackPending = true;
         updateSliderValueText(SliderBValueText, newValue, data.SliderBDecimals);
+        if (!isPointerHeld(SliderB)) { sliderBDragEnded(); }
     }
 
     /// <summary> Called by <see cref="SliderPointerUpHandler"/> when the user releases the A slider. </summary>
@@ -286,6 +289,12 @@ public class LongListSimpleTextCell_View : EnhancedScrollerCellView
         return value;
     }
 
+    private static bool isPointerHeld(Slider slider)
+    {
+        SliderPointerUpHandler handler = slider.GetComponent<SliderPointerUpHandler>();
+        return handler != null && handler.PointerHeld;
+    }
+
     private static void updateSliderValueText(TextMeshProUGUI textField, float value, int decimals)
     {
         if (textField != null)
@@ -299,13 +308,16 @@ public class LongListSimpleTextCell_View : EnhancedScrollerCellView
     #endregion
 }
 
-/// <summary> Minimal MonoBehaviour that forwards IPointerUpHandler to a callback. </summary>
-class SliderPointerUpHandler : MonoBehaviour, IPointerUpHandler
+/// <summary> Minimal MonoBehaviour that forwards IPointerUpHandler to a callback and tracks whether a pointer is held. </summary>
+class SliderPointerUpHandler : MonoBehaviour, IPointerUpHandler, IPointerDownHandler
 {
     public Action Callback;
+    public bool PointerHeld;
+
+    public void OnPointerDown(PointerEventData eventData) { PointerHeld = true; }
 
     /// <summary>
     /// Forwards the release of the pointer on the slider, which ends a drag.
     /// </summary>
-    public void OnPointerUp(PointerEventData eventData) { Callback?.Invoke(); }
+    public void OnPointerUp(PointerEventData eventData) { PointerHeld = false; Callback?.Invoke(); }
 }
