@@ -178,6 +178,10 @@ public class LongListWidget : IVTSWidgetMainScript, IEnhancedScrollerDelegate
             Scroller.ReloadData(0f);
             ItemListSlider.value = startingPercent;
         }
+        else
+        {
+            Scroller.ReloadData(0f);
+        }
 
         // In both cases, we want to scroll to the selected cell
         Scroller.JumpToDataIndex(indexOfFirstSelected, 0.38f, 0.0f, true, EnhancedScroller.TweenType.immediate, 0.0f, null, EnhancedScroller.LoopJumpDirectionEnum.Closest, false);
