@@ -18,6 +18,7 @@ public class MXStarter : SingletonMonoBehaviour<MXStarter>
 	private const int STARTUP_TRACK_TIME_SECS = 10;
 	private Process trackerProcess;
 	private StringBuilder trackerOutputStringBuilder;
+	private readonly object trackerOutputLock = new object();
 	private static MXParamFinetuning finetuningButton;
 	private bool trackerRunning = false;
 	private bool allowToggleShowTrackerWindow = true;
@@ -203,16 +204,22 @@ public class MXStarter : SingletonMonoBehaviour<MXStarter>
 			{
 				// Output and error events both write into one shared buffer, which Update drains
 				// on the main thread through checkOutput.
-				trackerOutputStringBuilder.Append(e.Data);
-				trackerOutputStringBuilder.Append("\n");
+				lock (trackerOutputLock)
+				{
+					trackerOutputStringBuilder.Append(e.Data);
+					trackerOutputStringBuilder.Append("\n");
+				}
 			}
 		);
 		trackerProcess.ErrorDataReceived += new DataReceivedEventHandler
 		(
 			delegate (object sender, DataReceivedEventArgs e)
 			{
-				trackerOutputStringBuilder.Append(e.Data);
-				trackerOutputStringBuilder.Append("\n");
+				lock (trackerOutputLock)
+				{
+					trackerOutputStringBuilder.Append(e.Data);
+					trackerOutputStringBuilder.Append("\n");
+				}
 			}
 		);
 
@@ -346,16 +353,22 @@ public class MXStarter : SingletonMonoBehaviour<MXStarter>
 		(
 			delegate (object sender, DataReceivedEventArgs e)
 			{
-				trackerOutputStringBuilder.Append(e.Data);
-				trackerOutputStringBuilder.Append("\n");
+				lock (trackerOutputLock)
+				{
+					trackerOutputStringBuilder.Append(e.Data);
+					trackerOutputStringBuilder.Append("\n");
+				}
 			}
 		);
 		trackerProcess.ErrorDataReceived += new DataReceivedEventHandler
 		(
 			delegate (object sender, DataReceivedEventArgs e)
 			{
-				trackerOutputStringBuilder.Append(e.Data);
-				trackerOutputStringBuilder.Append("\n");
+				lock (trackerOutputLock)
+				{
+					trackerOutputStringBuilder.Append(e.Data);
+					trackerOutputStringBuilder.Append("\n");
+				}
 			}
 		);
 
@@ -551,6 +564,7 @@ public class MXStarter : SingletonMonoBehaviour<MXStarter>
 		if (trackerOutputStringBuilder == null)
 			return;
 
+		lock (trackerOutputLock)
 		if (trackerOutputStringBuilder.Length > 0)
 		{
 			string trackerOutput = trackerOutputStringBuilder.ToString();
