@@ -42,6 +42,10 @@ public class MediapipeFaceVisualizer : SingletonMonoBehaviour<MediapipeFaceVisua
     }
     void Update()
     {
+        if (faceController == null)
+        {
+            return;
+        }
         // The face mesh is built lazily on the first frame and assigned as sharedMesh, so every
         // frame after that writes into this one instance.
         if (faceMesh == null)
