@@ -344,9 +344,9 @@ public class MediapipeToLive2DConverter : MonoBehaviour
         // The raw left-minus-average difference is recorded before EyeDiffCalibration is applied,
         // so calibration captures the uncorrected asymmetry.
         lastRecordedRawEyeDifference = eyeLfOpenness - eyeLidCacl;
-        // Mathf.Abs means the calibration always moves left up and right down, whatever its sign.
-        eyeLfOpenness += Mathf.Abs(calibrationData.EyeDiffCalibration) * 0.999f;
-        eyeRgOpenness -= Mathf.Abs(calibrationData.EyeDiffCalibration) * 0.999f;
+        // The signed calibration is removed from the left eye and added to the right, cancelling the recorded asymmetry.
+        eyeLfOpenness -= calibrationData.EyeDiffCalibration * 0.999f;
+        eyeRgOpenness += calibrationData.EyeDiffCalibration * 0.999f;
 
         eyeLfOpenness += MathExtensions.ClampBetween(mouthXQueue.AverageExact * 0.173f, -0.03f, 1.1f);
         eyeRgOpenness += MathExtensions.ClampBetween(mouthXQueue.AverageExact * 0.173f * -1f, -0.03f, 1.1f);
@@ -701,6 +701,11 @@ public class MediapipeToLive2DConverter : MonoBehaviour
 
         posFixQueue.Enqueue(eyeZBalance);
         eyeZBalance = posFixQueue.AverageExact;
+        posZ += eyeZBalance;
+
+        faceParameters.TryAddValue(FaceTrackingParam.FacePositionX, posX);
+        faceParameters.TryAddValue(FaceTrackingParam.FacePositionY, posY);
+        faceParameters.TryAddValue(FaceTrackingParam.FacePositionZ, posZ);
 
         float eyeLf = bs(MediapipeBlendshapes.eyeBlinkLeft);
         float eyeRg = bs(MediapipeBlendshapes.eyeBlinkRight);
