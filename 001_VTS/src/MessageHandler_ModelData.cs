@@ -292,6 +292,7 @@ public class MessageHandler_ModelData : VNetSingletonMonoBehaviour<MessageHandle
 
         if (steamID > 0)
         {
+            if (modelStateData.ModelData != null) modelStateData.ModelData.SteamID = steamID;
             this.participantModelDataToSendToClients[steamID] = modelStateData.ModelData;
         }
     }
@@ -306,6 +307,7 @@ public class MessageHandler_ModelData : VNetSingletonMonoBehaviour<MessageHandle
                 modelData.Parameters = ModelParameterDataCompressor.DecompressToFloats(modelData.ParamData);
                 modelData.Opacities = ModelParameterDataCompressor.DecompressToFloats(modelData.OpacityData);
 
+                if (modelData.Live2DItems != null)
                 for(int j = 0; j < modelData.Live2DItems.Count; ++j)
                 {
                     VNetModelStateData_Live2DItem live2DItemData = modelData.Live2DItems[j];
