@@ -22,13 +22,14 @@ public static class MiscExtensions
             if (child.TryGetComponent(out MeshFilter mesh))
             {
                 Bounds localSpaceBounds = mesh.sharedMesh.bounds;
-                // Both corners go to world space, then into the reference frame. This way the
+                // Every corner goes to world space, then into the reference frame. This way the
                 // child's own scale, rotation and offset are all applied.
-                Vector3 worldMin = child.TransformPoint(localSpaceBounds.center - localSpaceBounds.extents);
-                Vector3 worldMax = child.TransformPoint(localSpaceBounds.center + localSpaceBounds.extents);
-
-                bounds.Encapsulate(reference.InverseTransformPoint(worldMin));
-                bounds.Encapsulate(reference.InverseTransformPoint(worldMax));
+                for (int i = 0; i < 8; i++)
+                {
+                    Vector3 corner = localSpaceBounds.center + Vector3.Scale(localSpaceBounds.extents,
+                        new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1));
+                    bounds.Encapsulate(reference.InverseTransformPoint(child.TransformPoint(corner)));
+                }
 
                 /*
                  * At this point "bounds" can be thought of AABB in the "reference" frame 
@@ -272,7 +273,7 @@ public static class MiscExtensions
     /// </summary>
     public static bool EnumListsContainSameElementsIgnoreOrder<T>(List<T> list1, List<T> list2) where T : Enum
     {
-        if (list1 != null && list2 == null)
+        if (list1 == null && list2 == null)
         {
             return true;
         }
