@@ -323,7 +323,7 @@ public class Mocap4FaceToLive2DConverter : MonoBehaviour,
          // Resting smile of 0.22 even with no tracked smile.
          float mouthSmileValue = 0.22f;
          mouthSmileValue += MathExtensions.MapAndClamp(config.MouthSmileSensitivityValue, 0f, 1f, 0.8f, 1.2f) * ((getBlendshape(Mocap4FaceBlendshapes.mouthSmile_L) +
-             getBlendshape(Mocap4FaceBlendshapes.mouthSmile_L)) / 2f )* 0.86f;
+             getBlendshape(Mocap4FaceBlendshapes.mouthSmile_R)) / 2f )* 0.86f;
          mouthSmileValue += MathExtensions.MapAndClamp(config.MouthSmileSensitivityValue, 0f, 1f, 0.7f, 1.3f) *MouthSmileAdjuster;
 
 
@@ -334,7 +334,7 @@ public class Mocap4FaceToLive2DConverter : MonoBehaviour,
         );
 
         // Mouth open
-        var rawSmile = (getBlendshape(Mocap4FaceBlendshapes.mouthSmile_L) + getBlendshape(Mocap4FaceBlendshapes.mouthSmile_L)) / 2f;
+        var rawSmile = (getBlendshape(Mocap4FaceBlendshapes.mouthSmile_L) + getBlendshape(Mocap4FaceBlendshapes.mouthSmile_R)) / 2f;
         var mouthOpenMultiplier = MathExtensions.MapAndClamp(config.MouthOpenSensitivityValue, 0f, 1f, 0.6f, 1.4f);
 
 
