@@ -178,6 +178,15 @@ public class Mocap4FaceTracker : MonoBehaviour {
         // Listeners receive null data whenever the face is not stable.
         faceTrackingEvent.Invoke(faceIsActuallyFound, faceIsActuallyFound ? faceTrackingData : null, faceIsActuallyFound ? faceParameters : null);
 
+    }
+
+    private void OnGUI()
+    {
+        if (!PlatformHelper.IsAndroid || VTSAndroidMediaPipe.GetConfig().TrackingType != MobileTrackingType.Mocap4Face)
+        {
+            return;
+        }
+
         if (debugView)
         {
             drawDebug();
