@@ -138,6 +138,7 @@ public class ModelDataTimeInterpolate
 		current_Rotation = future_Rotation;
 		future_Rotation = Quaternion.Euler(0, 0, newData.Rotation); ;
 
+		if (newData.Live2DItems != null)
 		foreach (var item in newData.Live2DItems)
 		{
 			int itemIDZ = item.ItemID;
@@ -146,13 +147,13 @@ public class ModelDataTimeInterpolate
 			current_Parameters_Live2DItems[(itemIDZ)] = this.future_Parameters_Live2DItems.TryGetValue(itemIDZ, out curr) ? curr : new float[0];
 			future_Parameters_Live2DItems[(itemIDZ)] = (float[])item.Parameters.Clone();
 			float[] existingParams;
-            Parameters_Live2DItems[(itemIDZ)] = Parameters_Live2DItems.TryGetValue(itemIDZ, out existingParams) ? curr : new float[0];
+            Parameters_Live2DItems[(itemIDZ)] = Parameters_Live2DItems.TryGetValue(itemIDZ, out existingParams) ? (float[])curr.Clone() : new float[0];
 
             float[] currOpacs;
 			current_Opacities_Live2DItems[(itemIDZ)] = this.future_Opacities_Live2DItems.TryGetValue(itemIDZ, out currOpacs) ? currOpacs : new float[0];
 			future_Opacities_Live2DItems[(itemIDZ)] = (float[])item.Opacities.Clone();
             float[] existingOpacities;
-            Opacities_Live2DItems[(itemIDZ)] = Opacities_Live2DItems.TryGetValue(itemIDZ, out existingOpacities) ? currOpacs : new float[0];
+            Opacities_Live2DItems[(itemIDZ)] = Opacities_Live2DItems.TryGetValue(itemIDZ, out existingOpacities) ? (float[])currOpacs.Clone() : new float[0];
         }
 	}
 
