@@ -74,7 +74,9 @@ public class ModelMetaDataItem : MonoBehaviour
         
         // Kept in a field because the icon selection result is mapped back to a path by its list
         // index.
-        iconPaths = FindAllIconsForCurrentModelIfOneIsLoaded();
+        iconPaths = FindAllIconsForCurrentModelIfOneIsLoaded()
+            .Where(p => !Path.GetFileName(p).StartsWith("texture_", true, System.Globalization.CultureInfo.InvariantCulture))
+            .ToList();
         List<ItemSelectionWindowEntry> selectableEntries = new List<ItemSelectionWindowEntry>();
 
         // Entry 0 is always "none", so icon list index N maps to iconPaths[N - 1].
@@ -89,8 +91,8 @@ public class ModelMetaDataItem : MonoBehaviour
         foreach (string iconFile in iconPaths)
         {
             string iconFileName = Path.GetFileName(iconFile);
-            // Files starting with "texture_" (any case) are left out of the list, which shifts the
-            // list index away from the iconPaths index for every later file.
+            // Files starting with "texture_" (any case) are left out of the list. iconPaths already
+            // excludes them, so the list index stays in step with the iconPaths index.
             if (!iconFileName.StartsWith("texture_", true, System.Globalization.CultureInfo.InvariantCulture))
             {
                 ItemSelectionWindowEntry item = new ItemSelectionWindowEntry()
@@ -216,8 +218,7 @@ public class ModelMetaDataItem : MonoBehaviour
             {
                 if (!selectedString.Equals(L.GetString("no_list_entry")))
                 {
-                    // Subtract one for the leading "none" entry. This only matches iconPaths while
-                    // no "texture_" files were skipped before the chosen one.
+                    // Subtract one for the leading "none" entry.
                     int iconPathID = selectedID - 1;
                     UseIcon(iconPaths[iconPathID], selectedString, true);
                 }
@@ -432,20 +433,22 @@ public class ModelMetaDataItem : MonoBehaviour
         requestedAnim_trackingLost = null;
         currentAnimation = null;
         
-        // ContainsKey throws on null, so this relies on the stored names being non-null when a
-        // model is loaded.
-        if (vtsModel.Animations.ContainsKey(vtsModel.ModelJSON.FileReferences.IdleAnimationWhenTrackingLost))
+        // ContainsKey throws on null, so the lookup only runs when the stored name is set.
+        if (isTrackingLostIdleAnimationSet && vtsModel.Animations.ContainsKey(vtsModel.ModelJSON.FileReferences.IdleAnimationWhenTrackingLost))
         {
             requestedAnim_trackingLost = isTrackingLostIdleAnimationSet ? vtsModel.Animations[vtsModel.ModelJSON.FileReferences.IdleAnimationWhenTrackingLost] : null;
         }
 
-        if (vtsModel.Animations.ContainsKey(vtsModel.ModelJSON.FileReferences.IdleAnimation))
+        if (isIdleAnimationSet && vtsModel.Animations.ContainsKey(vtsModel.ModelJSON.FileReferences.IdleAnimation))
         {
             requestedAnim_simpleIdle = isIdleAnimationSet ? vtsModel.Animations[vtsModel.ModelJSON.FileReferences.IdleAnimation] : null;
         }
 
-        // Runs before the toggles are set, so GeneralSettings must already exist here or
-        // ValidateData throws.
+        // Runs before the toggles are set, so GeneralSettings is created here if it is missing.
+        if (vtsModel.ModelJSON.GeneralSettings == null)
+        {
+            vtsModel.ModelJSON.GeneralSettings = new GeneralSettings();
+        }
         ValidateData();
         // Checks every 0.1 seconds, starting 0.1 seconds after load, which face-state animation
         // should play.
