@@ -74,6 +74,7 @@ public class ModelParameterSoundManager : MonoBehaviour
     public void AddedByUserOrAtStartup(ParameterSoundTrigger soundTrigger)
     {
         ParameterSoundTriggerChecker checker = new ParameterSoundTriggerChecker(vtsModel, soundTrigger);
+        this.soundTriggerCheckers.RemoveAll(x => x != null && x.HasTriggerID(soundTrigger.ID));
         soundTrigger.Checker = checker;
         this.soundTriggerCheckers.AddIfNotContainedAndNotNull(checker);
     }
