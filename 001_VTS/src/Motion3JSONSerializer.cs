@@ -173,7 +173,7 @@ public class Motion3JSONSerializer
 		}
 
 		// using floats instead of ints, afraid of breaking of something
-		serializationResult = Regex.Replace(serializationResult, " 0.0,", " 0,");
-		serializationResult = Regex.Replace(serializationResult, " 1.0,", " 1,");
+		serializationResult = Regex.Replace(serializationResult, @" 0\.0,", " 0,");
+		serializationResult = Regex.Replace(serializationResult, @" 1\.0,", " 1,");
     }
 }
