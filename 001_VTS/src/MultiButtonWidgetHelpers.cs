@@ -80,7 +80,7 @@ public class MultiButtonWidget : IVTSWidgetMainScript
 
                 // Tracks the first entry that found a UI, in data order, as the fallback
                 // selection.
-                if(firstUI == null)
+                if(firstUI == null && matchedButtonUI.IsInitialized())
                     firstUI = matchedButtonUI;
             }
             else
@@ -191,7 +191,7 @@ public class MultiButtonWidget : IVTSWidgetMainScript
         foreach(MultiButtonWidgetButton button in AllButtons)
         {
             // In one-at-a-time mode the clicked button becomes the only selected one.
-            if(isInitialized && data != null && data.OnlyOneSelectedAtATimeAndAutoSwitchWhenClicked)
+            if(isInitialized && data != null && data.OnlyOneSelectedAtATimeAndAutoSwitchWhenClicked && button.IsInitialized())
             {
                 bool newSelectedState = button.ButtonNumber == buttonNumber;
                 button.SetSelected(newSelectedState);
