@@ -684,7 +684,7 @@ public class MultiSelectionItem : MonoBehaviour
 		// null newText throws here.
 		newText = newText.Trim();
 		Text_Input.SetTextWithoutNotify(newText);
-		window.ItemTextWasChangedCallback(this, newText);
+		SetFreeTextInput(newText);
 		textInputDone(newText);
 	}
 
