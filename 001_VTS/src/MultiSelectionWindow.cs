@@ -1227,9 +1227,8 @@ public class MultiSelectionWindow : AutoScaleWindow, IColorSelectionWindowResult
                         }
                     }
                 }
-                // The blockers are re-evaluated with empty text here, not with the name field's
-                // text.
-                updateClickBlockers(null);
+                // The blockers are re-evaluated with the name field's text here.
+                updateClickBlockers(NameEntryField.text);
             }
         }
 
