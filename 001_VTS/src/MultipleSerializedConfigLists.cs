@@ -20,7 +20,7 @@ public class MultipleSerializedConfigLists
             {
                 // Dictionary.Add throws on a duplicate key; AddItem logs duplicate IDs but adds
                 // them anyway.
-                this.Configs.Add(y.ID, y.Value);
+                this.Configs[y.ID] = y.Value;
             });
         }
 
