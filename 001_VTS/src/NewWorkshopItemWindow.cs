@@ -680,6 +680,7 @@ public class NewWorkshopItemWindow : MonoBehaviour, IMultiSelectionWindowResultR
         string modeler = InputField_Modeler.text; // already checked in the OK function
 
         currentRequest.Name = name;
+        currentUploadName = name;
         currentRequest.Description = description;
         currentRequest.Artist = artist;
         currentRequest.Modeler = modeler;
