@@ -43,6 +43,11 @@ namespace OpticalFlow.Demo {
         }
 
         protected void OnDestroy() {
+            if (webCamTexture != null) {
+                webCamTexture.Stop();
+                Destroy(webCamTexture);
+                webCamTexture = null;
+            }
         }
     }
 }
