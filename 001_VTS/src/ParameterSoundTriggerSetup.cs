@@ -2281,8 +2281,8 @@ public class ParameterSoundTriggerSetup : SingletonMonoBehaviour<ParameterSoundT
             WidgetID = PARAMETER_VELOCITY_WIDGET_ID,
             WidgetPrefab = ParamVeloWidgetPrefab,
             InitialPosition = new Vector2(60f, 60f),
-            Callback_WidgetInitialized = paramVelocityWidgetClose,
-            Callback_WidgetClosed = paramVelocityWidgetInit,
+            Callback_WidgetInitialized = paramVelocityWidgetInit,
+            Callback_WidgetClosed = paramVelocityWidgetClose,
             Show_CloseButton = false,
             Show_HelpButton = false,
             AllowDragging = false,
@@ -2303,11 +2303,11 @@ public class ParameterSoundTriggerSetup : SingletonMonoBehaviour<ParameterSoundT
     }
     
     /* -------------------------------------------------------------- */
-    private void paramVelocityWidgetInit(VTSWidget widget, Vector2 vector)
+    private void paramVelocityWidgetInit(VTSWidget widget)
         => paramVelocityWidgetReady = true;
     
     /* -------------------------------------------------------------- */
-    private void paramVelocityWidgetClose(VTSWidget widget)
+    private void paramVelocityWidgetClose(VTSWidget widget, Vector2 vector)
         => paramVelocityWidgetReady = false;
     
     /* -------------------------------------------------------------- */
