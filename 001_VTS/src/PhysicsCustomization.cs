@@ -214,7 +214,7 @@ public class PhysicsCustomization : MonoBehaviour, IMultiSelectionWindowResultRe
         if (loadedModelOrItem == null){ return; }
         var controller = loadedModelOrItem.GetComponent<CubismPhysicsController>();
         if (controller == null || controller.Rig == null){ return; }
-        // The name is only used for logging; below, ModelJSON is read without a null check.
+        // The name is only used for logging; without a ModelJSON every subrig is left neutral.
         string name = loadedModelOrItem.ModelJSON == null || loadedModelOrItem.ModelJSON.Name == null ? "" : loadedModelOrItem.ModelJSON.Name;
         Debug.Log($"{LOG_TAG} Setting up physics customization multipliers for Live2D model (this is{(isItem ? " " : " not ")}a Live2D item): \"{name}\"");
         CubismPhysicsRig rig = controller.Rig;
@@ -229,6 +229,7 @@ public class PhysicsCustomization : MonoBehaviour, IMultiSelectionWindowResultRe
                 subrigs.Add(subrig.SubRig_ID, subrig);
             }
         }
+        if (loadedModelOrItem.ModelJSON == null){ return; }
         // Saved entries for IDs that the rig no longer has are ignored, and values are clamped to
         // the same ranges the sliders use.
         foreach (StringFloatTuple multi in loadedModelOrItem.ModelJSON.PhysicsCustomizationSettings.PhysicsMultipliersPerPhysicsGroup)
