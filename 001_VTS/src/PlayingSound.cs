@@ -367,6 +367,7 @@ public class PlayingSound : MonoBehaviour
         }
 
         if (!collabState.IsActive() ||
+            soundInfo == null ||
             soundInfo.IsBuiltInSound ||
             playbackType == SoundPlaybackType.FromVNet ||
             playbackID == -1)
