@@ -304,8 +304,8 @@ public class PostProcessingUICard : SingletonMonoBehaviour<PostProcessingUICard>
             if (success)
             {
                 // Entry 0 is the "deactivate all" item. Effect entries therefore start at 1, hence
-                // selectedID - 1 below. This offset only holds while every effect in
-                // CurrentConfigs is listed, because any filtered-out effect shifts the indices.
+                // selectedID - 1 below. Filtered-out effects shift the indices, so the list index
+                // is mapped back to its position in CurrentConfigs.
                 if (selectedID == 0)
                 {
                     PresetNoLongerActive();
@@ -319,7 +319,7 @@ public class PostProcessingUICard : SingletonMonoBehaviour<PostProcessingUICard>
                     return;
                 }
 
-                postProcessingEffects.SelectedEffectToConfigure(selectedID - 1);
+                postProcessingEffects.SelectedEffectToConfigure(getConfigIndexForListIndex(selectedID - 1));
             }
             else
             {
@@ -418,6 +418,26 @@ public class PostProcessingUICard : SingletonMonoBehaviour<PostProcessingUICard>
             PPUIActiveState.Active_SelectPresetForOverwrite = false;
             PPUIActiveState.PostProcessingUIActiveCheck();
         }
+    }
+
+    private int getConfigIndexForListIndex(int listIndex)
+    {
+        int configIndex = 0;
+        int shown = 0;
+        foreach (ConfigItemList effect in postProcessingEffects.EffectState.CurrentConfigs)
+        {
+            bool glitchModelEffect = effect.ID != null && "model_glitch".Equals(effect.ID);
+            if (effect.ID != null && (GeneralPostProcessingConfig.USE_EXPERIMENTAL_EFFECTS || !glitchModelEffect))
+            {
+                if (shown == listIndex)
+                {
+                    return configIndex;
+                }
+                shown++;
+            }
+            configIndex++;
+        }
+        return listIndex;
     }
 
     public void PresetNoLongerActive()
@@ -661,6 +681,7 @@ public class PostProcessingUICard : SingletonMonoBehaviour<PostProcessingUICard>
             if (!shouldEffectsBeOnAfterLoading)
             {
                 currentPreset = presetToLoad;
+                presetMayHaveChanged();
             }
         }
         else
