@@ -108,7 +108,7 @@ public class PreviewBubble : MonoBehaviour
         bool isFiltered = representedItem.GetFiltered() || representedItem.gameObject.activeInHierarchy == false;
         // notFilteredLastFrame lets the bubble show only from the second frame in a row that the
         // item is unfiltered and active. A newly shown item therefore stays hidden for one frame.
-        bool showOffsetBubble = (representedData.CurrentlyOn || representedData.SelectionRequestType == MultiSelectionRequestUIEntryType.GenericButton) && isFiltered == false && notFilteredLastFrame && ImagePreview.texture != null && representedData.CurrentlyOn;
+        bool showOffsetBubble = (representedData.CurrentlyOn || representedData.SelectionRequestType == MultiSelectionRequestUIEntryType.GenericButton) && isFiltered == false && notFilteredLastFrame && ImagePreview.texture != null;
         // Must be written after showOffsetBubble is computed, because that test reads the previous
         // frame's value.
         notFilteredLastFrame = isFiltered == false;
