@@ -28,7 +28,10 @@ public static class RadioButtonGroupExtensions
             {
                 Debug.LogError($"Could not set ID \"{activateButtonId}\" for radio button group \"{group.name}\". " +
                     $"Will set maximum (\"{buttons.Length - 1}\") instead.");
-                buttons[buttons.Length - 1].On = true;
+                if (buttons.Length > 0)
+                {
+                    buttons[buttons.Length - 1].On = true;
+                }
             }
         }
         else
