@@ -30,6 +30,8 @@ public class RattoAnimationView : EnhancedUI.EnhancedScroller.EnhancedScrollerCe
     {
         if (!active) return;
 
+        RattoAnimator?.SetTrigger(RATTO_CLICKED_ANIMATION_TRIGGER_NAME);
+
         // Only one reset is pending at a time. Repeated clicks within 0.2 s do not queue more.
         if (!this.IsInvoking(nameof(clearRatAnimatorTrigger)))
         {
