@@ -34,12 +34,21 @@ public static class RunBatchFile
 		{
 			directory = overrideDir;
         }
+		string arguments = "";
 		if (doNotOpenShell)
 		{
+			// The arguments, if any, follow the file name after the first space.
+			int split = command.IndexOf(' ');
+			if (split >= 0 && !File.Exists(System.IO.Path.Combine(directory, command)))
+			{
+				arguments = command.Substring(split + 1);
+				command = command.Substring(0, split);
+			}
 			// Without the shell the file name must be a full path, so it is resolved against the
 			// directory.
 			command = new DirectoryInfo(System.IO.Path.Combine(directory, command)).FullName;
 		}
+		process.StartInfo.Arguments = arguments;
 		process.StartInfo.UseShellExecute = !doNotOpenShell;
 		process.StartInfo.CreateNoWindow = false;
 		process.StartInfo.FileName = command;
