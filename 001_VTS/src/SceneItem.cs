@@ -1868,6 +1868,15 @@ public class SceneItem : MonoBehaviour
         // Stops a queued pin from running on a destroyed object.
         CancelInvoke("StopDrag");
 
+        // Returns the temporary video render texture.
+        if (videoTexture != null)
+        {
+            if (video != null)
+                video.targetTexture = null;
+            RenderTexture.ReleaseTemporary(videoTexture);
+            videoTexture = null;
+        }
+
         // Make sure the rest of position data is stored in transform if item is destroyed - this makes the state available in frontend and API.
         if (ItemInfo.ItemObjectInScene != null && ItemInfo.ItemObjectInScene.transform != null)
         {
