@@ -30,6 +30,10 @@ public class SelfDownloadingImage : MonoBehaviour
     /// The Image GameObject to change.
     /// </summary>
     public Image ImageToUse = null;
+    /// <summary>
+    /// The per-instance material created for <see cref="ImageToUse"/> when it had no custom material.
+    /// </summary>
+    private Material ownImageMaterial = null;
     public bool DoNotUseMipMaps = false;
     /// <summary>
     /// The URI of the image to load.<br/>
@@ -264,7 +268,7 @@ public class SelfDownloadingImage : MonoBehaviour
             }
             if (ImageToUse != null)
             {
-                ImageToUse.material.mainTexture = downloadedTexture;
+                getOwnImageMaterial().mainTexture = downloadedTexture;
                 setScale(downloadedTexture, ImageToUse.gameObject);
             }
             // Only ever invoked with true.
@@ -317,6 +321,24 @@ public class SelfDownloadingImage : MonoBehaviour
         // instead of assigning it.
         destroyed = true;
         destroyCurrentTexture();
+        if (ownImageMaterial != null)
+        {
+            Destroy(ownImageMaterial);
+            ownImageMaterial = null;
+        }
+    }
+
+    /// <summary>
+    /// Returns the material of <see cref="ImageToUse"/>, giving it its own copy first if it uses the shared default material.
+    /// </summary>
+    private Material getOwnImageMaterial()
+    {
+        if (ImageToUse.material == ImageToUse.defaultMaterial)
+        {
+            ownImageMaterial = new Material(ImageToUse.defaultMaterial);
+            ImageToUse.material = ownImageMaterial;
+        }
+        return ImageToUse.material;
     }
     #endregion
 
@@ -338,7 +360,7 @@ public class SelfDownloadingImage : MonoBehaviour
         }
         if (ImageToUse != null)
         {
-            ImageToUse.material.mainTexture = textureToResetTo;
+            getOwnImageMaterial().mainTexture = textureToResetTo;
             setScale(textureToResetTo, ImageToUse.gameObject);
         }
     }
