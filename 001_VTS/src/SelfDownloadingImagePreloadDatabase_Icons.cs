@@ -73,8 +73,8 @@ public class SelfDownloadingImagePreloadDatabase : MonoBehaviour
             { SelfDownloadingImagePreloadDatabaseEntryID.Icon_File_Live2DSettingsPhysics, new System.Tuple<int, List<string>>(11, new List<string>() { ".physics3.json" }) },
             { SelfDownloadingImagePreloadDatabaseEntryID.Icon_File_Live2DSettingsUserData, new System.Tuple<int, List<string>>(12, new List<string>() { ".userdata3.json" }) },
             { SelfDownloadingImagePreloadDatabaseEntryID.Icon_File_Live2DSettingsDisplayInfo, new System.Tuple<int, List<string>>(13, new List<string>() { ".cdi3.json" }) },
-            { SelfDownloadingImagePreloadDatabaseEntryID.Icon_File_Live2DSettingsExpression, new System.Tuple<int, List<string>>(14, new List<string>() { ".motion3.json" }) },
-            { SelfDownloadingImagePreloadDatabaseEntryID.Icon_File_Live2DSettingsExpressionMotion, new System.Tuple<int, List<string>>(15, new List<string>() { ".exp3.json" }) },
+            { SelfDownloadingImagePreloadDatabaseEntryID.Icon_File_Live2DSettingsExpression, new System.Tuple<int, List<string>>(14, new List<string>() { ".exp3.json" }) },
+            { SelfDownloadingImagePreloadDatabaseEntryID.Icon_File_Live2DSettingsExpressionMotion, new System.Tuple<int, List<string>>(15, new List<string>() { ".motion3.json" }) },
             { SelfDownloadingImagePreloadDatabaseEntryID.Icon_File_Live2DOtherJson, new System.Tuple<int, List<string>>(16, new List<string>() { ".json" }) },
 
             { SelfDownloadingImagePreloadDatabaseEntryID.Image_Inset_Thumbnail, new System.Tuple<int, List<string>>(5, new List<string>() {
