@@ -21,7 +21,7 @@ public class SimpleImageBackground : Background
 	{
 		base.Awake();
 		this.gameObject.SetActive(false);
-		this.backgroundUIImage = this.GetComponentInChildren<RawImage>();
+		this.backgroundUIImage = this.GetComponentInChildren<RawImage>(true);
 
 		this.bgImageRectTransform = (RectTransform) this.backgroundUIImage.transform;
 		// Size from the prefab, kept as the reference box; every later resize derives from it
