@@ -324,8 +324,8 @@ public class SoundDatabase : SingletonMonoBehaviour<SoundDatabase>
             return;
         }
 
-        // This blocks the calling thread until the load completes.
-        GetCachedOrLoadAsync(soundToLoad).GetAwaiter().GetResult();
+        // The load is started without waiting, since the request needs the main thread to complete.
+        PreloadSound(soundToLoad);
     }
     
     
