@@ -22,8 +22,8 @@ public class SoundPlaybackManager : SingletonMonoBehaviour<SoundPlaybackManager>
 
     private static List<PlayingSound> currentlyPlayingSounds = new List<PlayingSound>();
     /// <summary>
-    /// This set holds one entry per GUID, so when one of several sounds from the same source stops,
-    /// the whole source is removed.
+    /// This set holds one entry per GUID; a source is removed only when its last playing sound
+    /// stops.
     /// </summary>
     private static HashSet<System.Guid> activeSoundSources = new HashSet<System.Guid>(); // Check to see if sounds from a particular item/source are playing
 
@@ -180,8 +180,12 @@ public class SoundPlaybackManager : SingletonMonoBehaviour<SoundPlaybackManager>
             return;
         }
 
-        activeSoundSources.Remove(playingSound.GetSourceID());
         ListHelper.RemoveIfContained(currentlyPlayingSounds, playingSound, true);
+        System.Guid sourceID = playingSound.GetSourceID();
+        if (!currentlyPlayingSounds.Any(p => p != null && p.GetSourceID() == sourceID))
+        {
+            activeSoundSources.Remove(sourceID);
+        }
 
         CurrentlyPlayingSoundCount = currentlyPlayingSounds.Count;
     }
