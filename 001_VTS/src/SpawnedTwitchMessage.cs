@@ -548,7 +548,11 @@ public class SpawnedTwitchMessage : MonoBehaviour
             Vector3 nextposition;
 
             // set new position based on the text alignment and text index:
+            // Measured as plain text so character indices match the string, as markup is shown literally later.
+            bool richTextBefore = MainText.richText;
+            MainText.richText = false;
             currentposition = MainText.GetTextInfo(taggedMessage).characterInfo[index + charOffsetCounter].bottomLeft;
+            MainText.richText = richTextBefore;
             nextposition = currentposition;
             nextposition.y = yOffset; // "correct" height of the y axis:
 
