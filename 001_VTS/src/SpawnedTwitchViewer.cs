@@ -374,8 +374,8 @@ public class SpawnedTwitchViewer : MonoBehaviour
                 {
                     Destroy(UserBadgeSprite1.gameObject);
                     UserBadgeSprite1 = null;
-                    // Badge 2 is dropped along with badge 1. It is never destroyed here, so it
-                    // keeps whatever state it had at spawn.
+                    // Badge 2 is destroyed along with badge 1.
+                    if (UserBadgeSprite2 != null) Destroy(UserBadgeSprite2.gameObject);
                     UserBadgeSprite2 = null;
                     rainbowEnabled = false;
                 }
