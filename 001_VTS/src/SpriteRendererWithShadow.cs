@@ -93,7 +93,7 @@ public class SpriteRendererWithShadow : MonoBehaviour
     private void checkIfShadowRendererCanBeDisabled()
     {
         //If distance is zero or opacity is zero, disable Shadow renderer
-        if (shadowOpacity <= 0.00001f || ((ShadowDistanceX * shadowPosMultiplier <= 0.00001f) && (ShadowDistanceY * shadowPosMultiplier <= 0.00001f)))
+        if (shadowOpacity <= 0.00001f || ((Mathf.Abs(ShadowDistanceX * shadowPosMultiplier) <= 0.00001f) && (Mathf.Abs(ShadowDistanceY * shadowPosMultiplier) <= 0.00001f)))
         {
             ShadowRenderer.enabled = false;
             return;
