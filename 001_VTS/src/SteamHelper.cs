@@ -97,7 +97,14 @@ public static class SteamHelper
                 //It might not work so it can be set to slow in case of any issues.
                 texture = new Texture2D((int)steamProfilePic.Width, (int)steamProfilePic.Height, TextureFormat.RGBA32, false, true);
                 texture.filterMode = FilterMode.Trilinear;
-                texture.LoadRawTextureData(steamProfilePic.Data);
+                int rowBytes = (int)steamProfilePic.Width * 4;
+                int height = (int)steamProfilePic.Height;
+                byte[] flipped = new byte[steamProfilePic.Data.Length];
+                for (int row = 0; row < height; row++)
+                {
+                    Buffer.BlockCopy(steamProfilePic.Data, row * rowBytes, flipped, (height - 1 - row) * rowBytes, rowBytes);
+                }
+                texture.LoadRawTextureData(flipped);
             }
             else
             {
