@@ -725,8 +725,8 @@ public class SteamUpload : MonoBehaviour
         // the file has different spacing, nothing matches and the file is written back unchanged.
         var pattern = new System.Text.RegularExpressions.Regex("(\\\"desc\\\" \\\")(.*?)(\\\")");
 
-        // A "$" in the comment would be read as a substitution token by Regex.Replace.
-        writeBuildFileText(pattern.Replace(getBuildFileText(), "$1" + comment + "$3"));
+        // The comment is inserted literally, so digits or "$" in it are not read as substitution tokens.
+        writeBuildFileText(pattern.Replace(getBuildFileText(), m => m.Groups[1].Value + comment + m.Groups[3].Value));
         
         Debug.Log($"Set build comment: \"{comment}\"");
     }
