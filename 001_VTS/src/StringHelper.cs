@@ -361,7 +361,10 @@ public static class StringHelper
         // Whole opening and closing tags are removed first, then any leftover bare "noparse", so
         // the input cannot close the wrapper early. Stripping the bare word first would turn
         // "</noparse>" into "</>". Example: "a</NoParse><b>x" becomes "<noparse>a<b>x</noparse>".
-        text = "<noparse>" + Regex.Replace(text.Trim(), "noparse", "", RegexOptions.IgnoreCase) + "</noparse>";
+        string inner = text.Trim();
+        while (Regex.IsMatch(inner, "noparse", RegexOptions.IgnoreCase))
+            inner = Regex.Replace(inner, "noparse", "", RegexOptions.IgnoreCase);
+        text = "<noparse>" + inner + "</noparse>";
 
         return text;
     }
