@@ -488,7 +488,7 @@ public class TextInputRequest : AutoScaleWindow
             Debug.Log(LOG_TAG + " " + requestLogID + " Result callback has been executed.");
 
             // Deactivates the object after the close animation has time to play.
-            startHideCountdown();
+            if (!isActive) { startHideCountdown(); }
         }
     }
 
