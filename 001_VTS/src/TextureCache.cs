@@ -56,6 +56,12 @@ public class TextureCache : MonoBehaviour
         // returns null and adds no reference.
         if (fileName != null && !StringHelper.IsNullOrEmptyOrWhitespace(fileName) && textureCache.TryGetValue(fileName, out TextureCacheEntry textureCacheEntry) && textureCacheEntry != null)
         {
+            if (textureCacheEntry.Dirty)
+            {
+                textureCache.Remove(fileName);
+                updateCacheCount();
+                return null;
+            }
             if (textureCacheEntry.CachedTexture != null || textureCacheEntry.CachedTexturesGif != null)
             {
                 textureCacheEntry.LastAccessed = Time.time;
@@ -114,7 +120,10 @@ public class TextureCache : MonoBehaviour
     public void DisposeOfDirtyTextureCacheEntry(TextureCacheEntry textureCacheEntry)
     {
         textureCacheEntry.Dispose();
-        textureCache.Remove(textureCacheEntry.Name);
+        if (textureCache.TryGetValue(textureCacheEntry.Name, out TextureCacheEntry currentEntry) && currentEntry == textureCacheEntry)
+        {
+            textureCache.Remove(textureCacheEntry.Name);
+        }
     }
 
     /// <summary>
