@@ -75,8 +75,7 @@ public class TextureHelper : MonoBehaviour {
         var texture = new Texture2D(2, 2);
         var success = false;
         try {
-            texture.LoadImage(iconBytes);
-            success = true;
+            success = texture.LoadImage(iconBytes);
         } catch {
             if (texture != null) {
                 Destroy(texture);
@@ -85,6 +84,7 @@ public class TextureHelper : MonoBehaviour {
 
         if (success && texture != null)
             return texture;
+        DestroyIfNonNull(texture);
         return null;
     }
 
@@ -139,6 +139,7 @@ public class TextureHelper : MonoBehaviour {
     */
     private static Texture2D resizeTexturePointFiltered(Texture2D texture2D, int width, int height) {
         var rt = new RenderTexture(width, height, 24);
+        var previousActive = RenderTexture.active;
         // Point filtering on both textures keeps hard pixel edges when scaling, with no blending
         // between pixels.
         rt.filterMode = FilterMode.Point;
@@ -150,6 +151,9 @@ public class TextureHelper : MonoBehaviour {
         result.filterMode = FilterMode.Point;
         result.ReadPixels(new Rect(0, 0, width, height), 0, 0);
         result.Apply();
+        RenderTexture.active = previousActive;
+        rt.Release();
+        Destroy(rt);
         result.filterMode = FilterMode.Point;
         return result;
     }
