@@ -242,7 +242,7 @@ public class TransformController : MonoBehaviour
             }
 
             // Shenanigan fail safe
-            float cappedScale = Mathf.Clamp(transform.localScale.x, ScaleLimit.Min, ScaleLimit.Max);
+            float cappedScale = Mathf.Clamp(transform.localScale.x, ScaleAbsoluteLimit.Min, ScaleAbsoluteLimit.Max);
             // Z stays at 1 when doNotScaleZ is set, so only x and y follow the clamped scale.
             transform.localScale = new Vector3(cappedScale, cappedScale, doNotScaleZ ? 1 : cappedScale);
 
