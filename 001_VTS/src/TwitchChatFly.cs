@@ -1863,6 +1863,8 @@ public class TwitchChatFly : SingletonMonoBehaviour<TwitchChatFly>, IMultiSelect
       return;
     }
 
+    IDsOfDeletedMessages.Add( deleteMessageID );
+
     // any messages to delete?
     var allMessagesToDelete = new List<SpawnedTwitchMessage>();
     foreach ( var message in allSpawnedMessages )
