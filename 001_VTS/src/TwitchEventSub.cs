@@ -113,6 +113,7 @@ public class TwitchEventSub : SingletonMonoBehaviour<TwitchEventSub>
             subscription.EventSubscribed = false;
         }
         // Repeating the one-second loop is scheduled again here.
+        CancelInvoke(nameof(twitchEventSubLoop_OneSecond));
         InvokeRepeating(nameof(twitchEventSubLoop_OneSecond), 1, 1);
     }
 
