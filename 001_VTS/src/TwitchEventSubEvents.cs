@@ -156,6 +156,10 @@ public class TwitchEventSubEvents
         // EventSub Events are structured with polymorphism. Each Event Type contains a common base, followed by whatever
         // type-specific fields are relevant. Using the above dictionaries, we can look up the type of an event based on
         // a received Event Type, and use that to interpret the incoming data.
+        if (EventTypes.TryGetByFirst(TwitchEventSubEventType.Unknown, out _))
+        {
+            return;
+        }
         EventTypes.Add(TwitchEventSubEventType.Unknown, "unknown");
 
         // Scan for all event info structs in this assembly and create the event type values needed to deserialize them.
@@ -180,8 +184,7 @@ public class TwitchEventSubEvents
             string eventName = info.GetEventName();
 
             // Add on a one-to-one map and Dictionary.Add both reject repeats, so two payload
-            // classes reporting the same event type or name, or a second call to Initialize,
-            // cannot register cleanly.
+            // classes reporting the same event type or name cannot register cleanly.
             EventTypes.Add(eventType, eventName);
             EventPayloads.Add(eventType, t);
             Debug.Log(
