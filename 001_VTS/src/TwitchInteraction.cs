@@ -128,8 +128,8 @@ public class TwitchInteraction : MonoBehaviour
 	{
 		twitchConnectionState = newState;
 		// twitchHotkeyTrigger is set only in Awake and only when Twitch is supported. If not,
-		// every state change here would dereference null.
-		twitchHotkeyTrigger.TwitchStatusChanged();
+		// it stays null and the notification is skipped.
+		twitchHotkeyTrigger?.TwitchStatusChanged();
 	}
 
 	private void Start()
@@ -331,7 +331,7 @@ public class TwitchInteraction : MonoBehaviour
 			}
 
 		}
-		twitchEventSub.SetOn(false);
+		twitchEventSub?.SetOn(false);
 	}
 
 	private void OnJoinedChannel(object sender, OnJoinedChannelArgs e)
