@@ -59,6 +59,7 @@ public class TwitchPowerupController : SingletonMonoBehaviour<TwitchPowerupContr
             // 8 steps of 0.1 s, rising from 0.1 to 0.8, about 0.8 s in all.
             if (!pullingPowerUps) i = steps;
         }
+        while (pullingPowerUps) await AsyncHelper.WaitSecondsAsync(0.1f);
         await AsyncHelper.WaitSecondsAsync(0.03f);
         progWind.SetProgress(0.99f);
         await AsyncHelper.WaitSecondsAsync(0.03f);
@@ -66,8 +67,8 @@ public class TwitchPowerupController : SingletonMonoBehaviour<TwitchPowerupContr
         await AsyncHelper.WaitSecondsAsync(0.07f);
 
         progWind.QuitProgressWindow();
-        // The result is read from the shared cache, so if the fetch is still running after the
-        // wait, this reports whatever the previous fetch left, possibly zero.
+        // The result is read from the shared cache once the fetch has finished; a failed or empty
+        // fetch reports whatever the previous fetch left, possibly zero.
         doneGotNumPowerUps?.Invoke(channelPowerUps.Count > 0, channelPowerUps.Count);
     }
 
