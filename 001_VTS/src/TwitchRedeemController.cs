@@ -74,8 +74,7 @@ public class TwitchRedeemController : SingletonMonoBehaviour<TwitchRedeemControl
         StartCoroutine(getRedeemsForUser(TwitchOAuthCredentials.userID));
 
         // The progress bar advances 0.1 per 0.1 s tick: 0.1, 0.2 … 0.8 over at most 0.8 s. If the
-        // fetch takes longer, the window still closes and reports whatever channelRedeems holds at
-        // that moment.
+        // fetch takes longer, the window stays open at that progress until the fetch has finished.
         int steps = 8;
         for (int i = 0; i < steps; i = i + 1)
         {
@@ -85,6 +84,8 @@ public class TwitchRedeemController : SingletonMonoBehaviour<TwitchRedeemControl
             if (!pullingRedeems)
                 i = steps;
         }
+        while (pullingRedeems)
+            await AsyncHelper.WaitSecondsAsync(0.1f);
         await AsyncHelper.WaitSecondsAsync(0.03f);
         p.SetProgress(0.99f);
         await AsyncHelper.WaitSecondsAsync(0.03f);
