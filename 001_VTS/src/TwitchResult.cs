@@ -170,7 +170,7 @@ public class CustomPowerUp
     public GlobalCooldownSetting GlobalCooldownSetting { get; protected set; }
 
     [JsonProperty(PropertyName = "max_per_user_per_stream_setting")]
-    public MaxPerStreamSetting MaxPerUserPerStreamSetting { get; protected set; }
+    public MaxPerUserPerStreamSetting MaxPerUserPerStreamSetting { get; protected set; }
 
     [JsonProperty(PropertyName = "max_per_stream_setting")]
     public MaxPerStreamSetting MaxPerStreamSetting { get; protected set; }
