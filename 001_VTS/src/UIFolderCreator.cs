@@ -240,20 +240,22 @@ public class UIFolderCreator : SingletonMonoBehaviour<UIFolderCreator>, IMultiSe
         }
 
         // Update folder names in all hotkey entries that have a folder that still currently exist.
-        foreach (DragListEntryData iteratedChangedEntry in entriesThatStayAlive)
+        foreach (HotkeyEntry iteratedHotkeyEntry in vtsModel.ModelJSON.Hotkeys)
         {
-            foreach (HotkeyEntry iteratedHotkeyEntry in vtsModel.ModelJSON.Hotkeys)
+            if (iteratedHotkeyEntry.Folder == null || StringHelper.IsNullOrEmptyOrWhitespace(iteratedHotkeyEntry.Folder))
             {
-                if (iteratedHotkeyEntry.Folder == null || StringHelper.IsNullOrEmptyOrWhitespace(iteratedHotkeyEntry.Folder))
-                {
-                    continue;
-                }
+                continue;
+            }
 
+            foreach (DragListEntryData iteratedChangedEntry in entriesThatStayAlive)
+            {
                 // Entries that were not renamed map their name to itself, so their items stay
                 // unchanged.
-                iteratedHotkeyEntry.Folder = StringHelper.ExactMatchCaseSensitiveTrimmed(iteratedHotkeyEntry.Folder, iteratedChangedEntry.ItemName_Initial)
-                                                 ? iteratedChangedEntry.ItemName
-                                                 : iteratedHotkeyEntry.Folder;
+                if (StringHelper.ExactMatchCaseSensitiveTrimmed(iteratedHotkeyEntry.Folder, iteratedChangedEntry.ItemName_Initial))
+                {
+                    iteratedHotkeyEntry.Folder = iteratedChangedEntry.ItemName;
+                    break;
+                }
             }
         }
 
@@ -309,18 +311,20 @@ public class UIFolderCreator : SingletonMonoBehaviour<UIFolderCreator>, IMultiSe
         }
 
         // Update folder names in all model config items that have a folder that still currently exist.
-        foreach (DragListEntryData iteratedChangedEntry in entriesThatStayAlive)
+        foreach (ParameterSetting iteratedModelConfigItem in vtsModel.ModelJSON.ParameterSettings)
         {
-            foreach (ParameterSetting iteratedModelConfigItem in vtsModel.ModelJSON.ParameterSettings)
+            if (iteratedModelConfigItem.Folder == null || StringHelper.IsNullOrEmptyOrWhitespace(iteratedModelConfigItem.Folder))
             {
-                if (iteratedModelConfigItem.Folder == null || StringHelper.IsNullOrEmptyOrWhitespace(iteratedModelConfigItem.Folder))
-                {
-                    continue;
-                }
+                continue;
+            }
 
-                iteratedModelConfigItem.Folder = StringHelper.ExactMatchCaseSensitiveTrimmed(iteratedModelConfigItem.Folder, iteratedChangedEntry.ItemName_Initial)
-                                                     ? iteratedChangedEntry.ItemName
-                                                     : iteratedModelConfigItem.Folder;
+            foreach (DragListEntryData iteratedChangedEntry in entriesThatStayAlive)
+            {
+                if (StringHelper.ExactMatchCaseSensitiveTrimmed(iteratedModelConfigItem.Folder, iteratedChangedEntry.ItemName_Initial))
+                {
+                    iteratedModelConfigItem.Folder = iteratedChangedEntry.ItemName;
+                    break;
+                }
             }
         }
 
