@@ -148,11 +148,15 @@ public class VNetItemController : MonoBehaviour
 
         if (modelStateInterpolator == null)
         {
-            // Taken once and cached; if it comes back null, the later parameter check throws.
+            // Taken once and cached; while it is null, the lookup is tried again next frame.
             modelStateInterpolator = SingletonMonoBehaviour<MessageHandler_ModelData>.Instance().GetDataForSteamID(steamIDForUser);
         }
 
         ModelDataTimeInterpolate myModelData = modelStateInterpolator;
+        if (myModelData == null)
+        {
+            return;
+        }
         CubismModel model = vtsModelForItem.Live2DModel;
         if (model == null)
         {
