@@ -152,7 +152,7 @@ public class VNetShare_AmazonS3 : VNetShare
         bool success = Upload(testShareRequest);
         isFake = false;
 
-        collect();
+        Task.Run(() => collect()).GetAwaiter().GetResult();
 
         if(success == true)
         {
