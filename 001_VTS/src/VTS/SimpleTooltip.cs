@@ -277,6 +277,8 @@ namespace VTS
 
         private void OnDisable()
         {
+            CancelInvoke("showNow");
+
             if (showing)
             {
                 HideTooltip();
