@@ -97,7 +97,7 @@ namespace VTS
                 SimpleTooltip.IncreaseTooltipDelay(Time.deltaTime * 1.2417f * 1f);
             }
 
-            // The counter keeps decreasing past 0 while showing. showNow stays true until
+            // The counter stops at 0 while showing. showNow stays true until
             // HideTooltip resets it.
             if (showInFrames != -1)
             {
@@ -203,7 +203,10 @@ namespace VTS
                     }
                 }
 
-                showInFrames--;
+                if (showInFrames > 0)
+                {
+                    showInFrames--;
+                }
             }
         }
 
