@@ -65,18 +65,22 @@ public class VTSAudioCapture : MonoBehaviour {
     private static readonly List<Action<float[], int, float>> listeners = new List<Action<float[], int, float>>();
 
     public void RegisterListener(Action<float[], int, float> callback) {
-        if (!listeners.Contains(callback)) {
-            listeners.Add(callback);
-            Debug.Log($"{VTSAudioConstants.LOG_TAG} Listener registered ({listeners.Count} total)");
+        lock (listeners) {
+            if (!listeners.Contains(callback)) {
+                listeners.Add(callback);
+                Debug.Log($"{VTSAudioConstants.LOG_TAG} Listener registered ({listeners.Count} total)");
+            }
+            ActiveListenerCount = listeners.Count;
         }
-        ActiveListenerCount = listeners.Count;
     }
 
     public void UnregisterListener(Action<float[], int, float> callback) {
-        if (listeners.Remove(callback)) {
-            Debug.Log($"{VTSAudioConstants.LOG_TAG} Listener unregistered ({listeners.Count} total)");
+        lock (listeners) {
+            if (listeners.Remove(callback)) {
+                Debug.Log($"{VTSAudioConstants.LOG_TAG} Listener unregistered ({listeners.Count} total)");
+            }
+            ActiveListenerCount = listeners.Count;
         }
-        ActiveListenerCount = listeners.Count;
     }
 
     /// <summary>
@@ -90,9 +94,11 @@ public class VTSAudioCapture : MonoBehaviour {
 
         float outputVolume = sendToOBS ? volume_OBS : 0;
         // Listeners are skipped when output is off or its volume is effectively zero.
-        if (outputVolume > 0.000001f && listeners != null && listeners.Count > 0) {
-            foreach (var listener in listeners) {
-                listener(data, channels, volume_OBS);
+        if (outputVolume > 0.000001f && listeners != null) {
+            lock (listeners) {
+                foreach (var listener in listeners) {
+                    listener(data, channels, volume_OBS);
+                }
             }
         }
 
