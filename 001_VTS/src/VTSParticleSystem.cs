@@ -78,6 +78,7 @@ public class VTSParticleSystem : MonoBehaviour
 			InitialMaterial = particleRenderer.material;
 			if (InitialMaterial != null) InitialMaterial = new Material(InitialMaterial);
 			particleRenderer.material = InitialMaterial;
+			currentCustomParticleMaterial = InitialMaterial;
 			targetSortingLayer = particleRenderer.sortingLayerID;
 
 			// Each instance gets its own x and y force scale in 0.5–1.5, while z stays at 1.
@@ -142,7 +143,7 @@ public class VTSParticleSystem : MonoBehaviour
 	{
 		if (!valid) { return; }
 
-		bool forceOn = forceToApply.x >= 0.0001f || forceToApply.y >= 0.0001f;
+		bool forceOn = Mathf.Abs(forceToApply.x) >= 0.0001f || Mathf.Abs(forceToApply.y) >= 0.0001f;
 		if (forceOn != forceOverLifetime.enabled) forceOverLifetime.enabled = forceOn;
 		forceOverLifetime.x = forceToApply.x;
 		forceOverLifetime.y = forceToApply.y;
