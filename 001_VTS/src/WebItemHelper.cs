@@ -23,7 +23,7 @@ public static class WebItemHelper
 		}
 		
 		// Splits on every newline style so no raw line break ends up inside a script string
-		// literal. Quotes and backslashes in a line are not escaped here.
+		// literal. Backslashes and double quotes in a line are escaped below.
 		List<string> lines = html.Split(new string[] { "\r\n", "\r", "\n" }, StringSplitOptions.None).ToList();
 
 		string js = "";
@@ -31,7 +31,7 @@ public static class WebItemHelper
 
 		foreach(string s in lines)
 		{
-			js += "document.write(\"" + s + "\");";
+			js += "document.write(\"" + s.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\");";
 		}
 
 		js += "document.close();";
