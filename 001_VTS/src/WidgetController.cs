@@ -187,7 +187,7 @@ public class WidgetController : SingletonMonoBehaviour<WidgetController>
         if (!script.Initialize(widgetStartOptions))
         {
             if (newWidget != null)
-                Destroy(newWidget);
+                Destroy(newWidget.gameObject);
             
             Debug.Log("[WidgetController] Failed to load widget with ID \"" + widgetID + "\".");
             return null;
