@@ -141,6 +141,7 @@ public class WorkshopAccessManager : MonoBehaviour
             if (!updateResult.Success)
             {
                 doneCallback(updateResult);
+                return;
             }
         }
 
@@ -670,6 +671,14 @@ public class WorkshopAccessManager : MonoBehaviour
             // The entries are copied to a list once so the random index can be used on them.
             Item randomWorkshopItem = page.Value.Entries.ToList()[randomId];
             VTubeStudioSteamWorkshopItem randomWorkshopItemVTS = fillWorkshopItemFromResult(randomWorkshopItem);
+            if (randomWorkshopItemVTS == null)
+            {
+                WorkshopHelper.Log("The randomly selected item could not be loaded.");
+                WorkshopDownloadIndicator.SetActive(false);
+                randomDownloadProgressCallback(1);
+                randomDownloadDoneCallback(false, null);
+                return;
+            }
             randomWorkshopItemVTS.WorkshopItemType = VTubeStudioSteamWorkshopItemType.Item;
 
             WorkshopHelper.Log($"Selected random item on page: {randomId}. Item info: " +
