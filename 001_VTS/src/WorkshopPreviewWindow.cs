@@ -258,7 +258,7 @@ public class WorkshopPreviewWindow : MonoBehaviour
         {
             // This reads currentSteamWorkshopItem before its null check below, so it expects an
             // item to be shown.
-            if (currentSteamWorkshopItem.Live2DItem || (currentSteamWorkshopItem.WorkshopItemType == VTubeStudioSteamWorkshopItemType.Item))
+            if (currentSteamWorkshopItem.Live2DItem || (currentSteamWorkshopItem.WorkshopItemType == VTubeStudioSteamWorkshopItemType.Model))
             {
                 WorkshopHelper.ShowLive2DItemWarning();
                 return;
@@ -305,8 +305,9 @@ public class WorkshopPreviewWindow : MonoBehaviour
             lastQuickDownloadProgress = 0f;
             QuickDownloadButtonClickBlocker.SetActive(false);
             QuickDownloadButtonAnimator.SetFloat("Progress", 0f);
-            // The downloaded item is passed on even when success is false or it is null.
-            WorkshopUploadDownload.AddDownloadedItemToVTubeStudioAndLoadIntoScene(downloadedItem);
+            // The downloaded item is passed on only when success is true and it is not null.
+            if (success)
+                WorkshopUploadDownload.AddDownloadedItemToVTubeStudioAndLoadIntoScene(downloadedItem);
         }
     }
 
