@@ -601,9 +601,9 @@ public class BlendshapeUDPServer : MonoBehaviour
 
     public void ToggleActivateServer(bool activate)
     {
-        // Sockets and threads are created only the first time the server is switched on. Later
-        // toggles change only active, which gates status and sending.
-        if (activate && !hasBeenStartedBefore)
+        // Sockets and threads are created when the server is switched on and none are running.
+        // Other toggles change only active, which gates status and sending.
+        if (activate && (!hasBeenStartedBefore || udpSender == null))
         {
             StartForFirstTime();
             hasBeenStartedBefore = true;
