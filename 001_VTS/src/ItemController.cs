@@ -344,7 +344,7 @@ public class ItemController : MonoBehaviour
             {
 				// Items younger than 3 seconds are skipped so freshly spawned ones aren't removed
 				// before placement.
-				if(item.GetItemAgeSeconds() > 3f)
+				if(item.GetItemAgeSeconds() > 3f && Executor_ItemMoveRequest.CanBeDeletedIfOffScreen(item.ItemInfo.ItemInstanceUUID))
                 {
 					item.DeleteIfOffScreen(true);
                 }
