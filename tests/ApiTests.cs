@@ -491,6 +491,29 @@ public class ApiTests : IDisposable
     }
 
     [Fact]
+    public void Items_PinWithANegativeProvidedVertexIsRefused_AndTheNextPinStillRuns()
+    {
+        Start(true, data =>
+        {
+            CopyFolder(ModelsData(), Path.Combine(data, "Live2DModels"));
+            Directory.CreateDirectory(Path.Combine(data, "Items"));
+            File.WriteAllBytes(Path.Combine(data, "Items", "star.png"), new Texture2D(128, 128).EncodeToPNG());
+        });
+        Request("ModelLoadRequest", new { modelID = "testcat0001" });
+        host.Frames(5);
+        string id = (string)Request("ItemLoadRequest", new { fileName = "star.png", fadeTime = 0 })["data"]["instanceID"];
+        host.Frames(5);
+        JObject Pin(int vertexID1) => Request("ItemPinRequest", new
+        {
+            pin = true, itemInstanceID = id, angleRelativeTo = "RelativeToModel", sizeRelativeTo = "RelativeToWorld", vertexPinType = "Provided",
+            pinInfo = new { artMeshID = "ArtMeshFace", vertexID1, vertexID2 = 1, vertexID3 = 2, vertexWeight1 = 0.2, vertexWeight2 = 0.3, vertexWeight3 = 0.5, angle = 0, size = 0.3 }
+        });
+
+        AssertError(Pin(-1), ErrorID.ItemPinRequestPinPositionInvalid);
+        Assert.True((bool)Pin(0)["data"]["isPinned"]);
+    }
+
+    [Fact]
     public void SceneOutput_EffectsOverlayAndNdiSettingsAreReported()
     {
         Start();
