@@ -78,6 +78,30 @@ public class HotkeysUiTests
         Assert.True(VTubeStudioModelLoader.GetMainModel().NamedParams["ParamEyeLOpen"].Value > 0.5f);
     }
 
+    // Job 17. Key 1 has toggled closed_eyes, then the cat is loaded again: key 1 now runs the reloaded cat's hotkey
+    // once, and the entry of the cat before the reload is gone.
+    [Fact]
+    public void Job17_AfterTheModelIsLoadedAgain_TheKeyRunsItsHotkeyOnce()
+    {
+        using TestHost host = BootWithHotkeyCat();
+        host.Frames(1);
+        VTubeStudioModelLoader loader = VTubeStudioModelLoader.Instance();
+        Assert.Equal(ModelLoadRequestResult.LoadingStarted, loader.LoadModelByFileNameOrModelIDIfPossibleAtThisMoment(TestCatID, ModelLoadPositionType.LoadInCenterDefault));
+        host.Frames(2);
+        Key(host, RawKey.N1, true);
+        Key(host, RawKey.N1, false);
+        host.Frames(50);
+
+        Assert.Equal(ModelLoadRequestResult.LoadingStarted, loader.LoadModelByFileNameOrModelIDIfPossibleAtThisMoment(TestCatID, ModelLoadPositionType.LoadInCenterDefault));
+        host.Frames(50);
+        var results = RecordResults(UnityEngine.Object.FindFirstObjectByType<HotkeyManager>());
+        Key(host, RawKey.N1, true);
+        Key(host, RawKey.N1, false);
+        host.Frames(50);
+
+        Assert.Single(results, r => r.entry.HotkeyID == "hk-eyes");
+    }
+
     // Job 17. In the hotkeys tab a new hotkey of the remembered cat gets its action and expression from the lists and
     // key 1 from the record window (pressed on the keyboard stand-in, then Done): the model file keeps it, and key 1
     // then switches closed_eyes on.
