@@ -25,9 +25,9 @@ public class VideoBackground : Background
 	{
 		base.Awake();
 		this.gameObject.SetActive(false);
-		this.backgroundUIImage = this.GetComponentInChildren<RawImage>();
+		this.backgroundUIImage = this.GetComponentInChildren<RawImage>(true);
 
-		this.video = this.GetComponentInChildren<VideoPlayer>();
+		this.video = this.GetComponentInChildren<VideoPlayer>(true);
 
 		this.bgImageRectTransform = (RectTransform) this.backgroundUIImage.transform;
 		this.initialSize = this.bgImageRectTransform.sizeDelta;
