@@ -337,6 +337,34 @@ public class ModelsTests
         Assert.Equal("Head", Assert.Single(saved.ParameterSettings).Folder);
     }
 
+    // Job 12. The cat's parameter row sits in folder "A" of two, "A" and "B"; in the folder list "A" is renamed "B" and
+    // "B" renamed "C", and OK keeps it: the row follows its own folder to "B" and is not carried on into "C".
+    [Fact]
+    public void ModelTab_FoldersRenamedInTurn_EachRowFollowsOnlyItsOwnFolder()
+    {
+        using TestHost host = BootWithRememberedCat(data =>
+        {
+            string file = Path.Combine(data, "Live2DModels", "TestCat", "TestCat.vtube.json");
+            JObject json = JObject.Parse(File.ReadAllText(file));
+            json["FolderInfo"] = JObject.FromObject(new { HotkeyFolders = new object[0], ConfigItemFolders = new[] { new { Name = "A", FileCount = 1 }, new { Name = "B", FileCount = 0 } } });
+            json["ParameterSettings"][0]["Folder"] = "A";
+            File.WriteAllText(file, json.ToString());
+        });
+        host.Frames(2);
+        UnityEngine.Object.FindFirstObjectByType<ConfigTab_VTSModel>().FolderFilter.FolderButtonClicked();
+        Choose(host, "<color=#FF00AA>folder_g_add");
+        DragListEntry Entry(string name) => DragList.Instance().GetCurrentListData().Single(entry => entry.GetCurrentText() == name);
+        DragListEntry a = Entry("A"), b = Entry("B");
+        a.NameTextEditChanged("B");
+        b.NameTextEditChanged("C");
+        MultiSelectionWindow.GetInstance().transform.Find("OK Button").GetComponent<Lean.Gui.LeanButton>().OnClick.Invoke();
+        host.Frames(2);
+
+        ModelDefinitionJSON saved = SavedCat(host);
+        Assert.Equal(new[] { "B", "C" }, saved.FolderInfo.ConfigItemFolders.Select(folder => folder.Name));
+        Assert.Equal("B", Assert.Single(saved.ParameterSettings).Folder);
+    }
+
     // Job 12. The model tab's auto setup, answered No, keeps the cat's mapping; answered Yes, it makes one for each of the
     // cat's default parameters in its place, saved in its file.
     [Fact]
