@@ -53,38 +53,38 @@ return windowVisible;
 private void setWindowWidth()
 {
 // Only recomputes when the canvas width changes, so layout is not redone every frame.
-float width = FrontCanvas.rect.width;
-if (width != currentCanvasWidth)
+float canvasWidth = FrontCanvas.rect.width;
+if (canvasWidth != currentCanvasWidth)
 {
-currentCanvasWidth = width;
-float width2 = MultiSelectionWindowTransform.rect.width;
-float num = width - width2;
-float num2;
-int num3 = 500;
-int num4 = 3200;
-int num5 = 2000;
+currentCanvasWidth = canvasWidth;
+float selectionWindowWidth = MultiSelectionWindowTransform.rect.width;
+float availableWidth = canvasWidth - selectionWindowWidth;
+float graphWidth;
+int widthMargin = 500;
+int maxAvailableWidth = 3200;
+int minAvailableWidth = 2000;
 // Space beside the selection window is clamped to 2000..3200, then 500 is taken off, so the graph
 // is always 1500..2700 wide.
-if (num > (float)num4)
+if (availableWidth > maxAvailableWidth)
 {
-num2 = num4 - num3;
+graphWidth = maxAvailableWidth - widthMargin;
 }
-else if (num < (float)num5)
+else if (availableWidth < minAvailableWidth)
 {
-num2 = num5 - num3;
+graphWidth = minAvailableWidth - widthMargin;
 }
 else
 {
-num2 = num - num3;
+graphWidth = availableWidth - widthMargin;
 }
 // Placed at a negative inset from the parent's left edge so the window sits outside it, with a
 // further 60-unit gap.
-MainTransform.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Left, -60f - num2, num2);
-int num6 = (int)num2;
+MainTransform.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Left, -60f - graphWidth, graphWidth);
+int wholeGraphWidth = (int)graphWidth;
 // Graph points are only rebuilt when the whole-unit width changes, not on sub-unit drift.
-if (num6 != savedWidth)
+if (wholeGraphWidth != savedWidth)
 {
-savedWidth = num6;
+savedWidth = wholeGraphWidth;
 GraphArea.WidthChanged();
 }
 }
