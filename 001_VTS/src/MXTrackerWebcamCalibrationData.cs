@@ -52,63 +52,63 @@ public class MXTrackerWebcamCalibrationData : JSONSerializable<MXTrackerWebcamCa
 	/// </summary>
 	public bool LoadIfValid()
 	{
-		MXTrackerDefaultCalibration mXTrackerDefaultCalibration = MXTrackerDefaultCalibration.Instance();
-		bool flag = calibrationFileName != null && IOHelper.CheckIfFileExists(calibrationFileName);
-		bool flag2 = true;
-		bool flag3 = true;
-		bool flag4 = true;
+		MXTrackerDefaultCalibration defaultCalibration = MXTrackerDefaultCalibration.Instance();
+		bool fileExists = calibrationFileName != null && IOHelper.CheckIfFileExists(calibrationFileName);
+		bool offsetsMissing = true;
+		bool scalesMissing = true;
+		bool exponentsMissing = true;
 		bool result = false;
-		if (flag)
+		if (fileExists)
 		{
-			MXTrackerWebcamCalibrationData mXTrackerWebcamCalibrationData = null;
+			MXTrackerWebcamCalibrationData loadedData = null;
 			try
 			{
-				mXTrackerWebcamCalibrationData = JSONSerializable<MXTrackerWebcamCalibrationData>.JSONDeserialize(IOHelper.ReadTextFile(calibrationFileName));
+				loadedData = JSONSerializable<MXTrackerWebcamCalibrationData>.JSONDeserialize(IOHelper.ReadTextFile(calibrationFileName));
 			}
 			catch
 			{
-				Debug.LogError((object)(MXConfig.TAG + "[MXCalibration] Failed to read tracker calibration data file: " + calibrationFileName));
-				mXTrackerWebcamCalibrationData = null;
+				Debug.LogError(MXConfig.TAG + "[MXCalibration] Failed to read tracker calibration data file: " + calibrationFileName);
+				loadedData = null;
 			}
-			if (checkIfValid(mXTrackerWebcamCalibrationData))
+			if (checkIfValid(loadedData))
 			{
 				// Each array is checked separately, so a file can keep valid offsets while its
 				// scales or exponents fall back.
-				flag2 = mXTrackerWebcamCalibrationData.blendshapeCalibration == null || mXTrackerWebcamCalibrationData.blendshapeCalibration.Length != 53;
-				flag3 = mXTrackerWebcamCalibrationData.scaleCalibration == null || mXTrackerWebcamCalibrationData.scaleCalibration.Length != 53;
-				flag4 = mXTrackerWebcamCalibrationData.exponentCalibration == null || mXTrackerWebcamCalibrationData.exponentCalibration.Length != 53;
-				translationOffset = mXTrackerWebcamCalibrationData.translationOffset;
-				scaleCalibration = mXTrackerWebcamCalibrationData.scaleCalibration;
-				exponentCalibration = mXTrackerWebcamCalibrationData.exponentCalibration;
-				rotationOffsetQuaternion = mXTrackerWebcamCalibrationData.rotationOffsetQuaternion;
-				blendshapeCalibration = mXTrackerWebcamCalibrationData.blendshapeCalibration;
-				mouthOpenCalibration = mXTrackerWebcamCalibrationData.mouthOpenCalibration;
+				offsetsMissing = loadedData.blendshapeCalibration == null || loadedData.blendshapeCalibration.Length != MXConfig.MX_NUM_BLENDSHAPES;
+				scalesMissing = loadedData.scaleCalibration == null || loadedData.scaleCalibration.Length != MXConfig.MX_NUM_BLENDSHAPES;
+				exponentsMissing = loadedData.exponentCalibration == null || loadedData.exponentCalibration.Length != MXConfig.MX_NUM_BLENDSHAPES;
+				translationOffset = loadedData.translationOffset;
+				scaleCalibration = loadedData.scaleCalibration;
+				exponentCalibration = loadedData.exponentCalibration;
+				rotationOffsetQuaternion = loadedData.rotationOffsetQuaternion;
+				blendshapeCalibration = loadedData.blendshapeCalibration;
+				mouthOpenCalibration = loadedData.mouthOpenCalibration;
 				// Clamped so a corrupt or zero boost cannot cancel or blow up the expressions.
-				expressionBoostCalibration = MathExtensions.ClampBetween(mXTrackerWebcamCalibrationData.expressionBoostCalibration, 0.001f, 100f);
-				Debug.Log((object)(MXConfig.TAG + "[MXCalibration] Loaded calibration data file: " + calibrationFileName));
+				expressionBoostCalibration = MathExtensions.ClampBetween(loadedData.expressionBoostCalibration, 0.001f, 100f);
+				Debug.Log(MXConfig.TAG + "[MXCalibration] Loaded calibration data file: " + calibrationFileName);
 				result = true;
 			}
 		}
 		else
 		{
-			Debug.Log((object)(MXConfig.TAG + "[MXCalibration] Did not find any previous calibration file: " + calibrationFileName));
+			Debug.Log(MXConfig.TAG + "[MXCalibration] Did not find any previous calibration file: " + calibrationFileName);
 		}
-		if (flag2)
+		if (offsetsMissing)
 		{
-			Debug.Log((object)(MXConfig.TAG + "[MXCalibration] Calibration data: No blendshape offsets found. Using default offsets."));
-			blendshapeCalibration = mXTrackerDefaultCalibration.blendshapeCalibration_Default.Values.ToArray();
+			Debug.Log(MXConfig.TAG + "[MXCalibration] Calibration data: No blendshape offsets found. Using default offsets.");
+			blendshapeCalibration = defaultCalibration.blendshapeCalibration_Default.Values.ToArray();
 		}
-		if (flag3)
+		if (scalesMissing)
 		{
-			Debug.Log((object)(MXConfig.TAG + "[MXCalibration] Calibration data: No blendshape scales found. Calculating scales based on offsets."));
+			Debug.Log(MXConfig.TAG + "[MXCalibration] Calibration data: No blendshape scales found. Calculating scales based on offsets.");
 			// Scales are derived from the offsets already chosen, so offsets must be settled
 			// first.
-			scaleCalibration = mXTrackerDefaultCalibration.GetScalesBasedOnExpressionOffsets(blendshapeCalibration);
+			scaleCalibration = defaultCalibration.GetScalesBasedOnExpressionOffsets(blendshapeCalibration);
 		}
-		if (flag4)
+		if (exponentsMissing)
 		{
-			Debug.Log((object)(MXConfig.TAG + "[MXCalibration] Calibration data: No blendshape exponents found. Using default exponents."));
-			exponentCalibration = mXTrackerDefaultCalibration.exponentCalibration_Default.Values.ToArray();
+			Debug.Log(MXConfig.TAG + "[MXCalibration] Calibration data: No blendshape exponents found. Using default exponents.");
+			exponentCalibration = defaultCalibration.exponentCalibration_Default.Values.ToArray();
 		}
 		return result;
 	}
@@ -121,38 +121,38 @@ public class MXTrackerWebcamCalibrationData : JSONSerializable<MXTrackerWebcamCa
 	{
 		if (checkIfValid(this))
 		{
-			bool flag = blendshapeCalibration == null || blendshapeCalibration.Length != 53;
-			bool flag2 = exponentCalibration == null || exponentCalibration.Length != 53;
-			MXTrackerDefaultCalibration mXTrackerDefaultCalibration = MXTrackerDefaultCalibration.Instance();
-			if (flag)
+			bool offsetsMissing = blendshapeCalibration == null || blendshapeCalibration.Length != MXConfig.MX_NUM_BLENDSHAPES;
+			bool exponentsMissing = exponentCalibration == null || exponentCalibration.Length != MXConfig.MX_NUM_BLENDSHAPES;
+			MXTrackerDefaultCalibration defaultCalibration = MXTrackerDefaultCalibration.Instance();
+			if (offsetsMissing)
 			{
-				Debug.Log((object)(MXConfig.TAG + "[MXCalibration] Calibration data: No blendshape offsets found. Using default offsets."));
-				blendshapeCalibration = mXTrackerDefaultCalibration.blendshapeCalibration_Default.Values.ToArray();
+				Debug.Log(MXConfig.TAG + "[MXCalibration] Calibration data: No blendshape offsets found. Using default offsets.");
+				blendshapeCalibration = defaultCalibration.blendshapeCalibration_Default.Values.ToArray();
 			}
 			if (recalculateScalesBasedOnExpressionOffsets)
 			{
-				scaleCalibration = mXTrackerDefaultCalibration.GetScalesBasedOnExpressionOffsets(blendshapeCalibration);
+				scaleCalibration = defaultCalibration.GetScalesBasedOnExpressionOffsets(blendshapeCalibration);
 			}
-			if (flag2)
+			if (exponentsMissing)
 			{
-				Debug.Log((object)(MXConfig.TAG + "[MXCalibration] Calibration data: No blendshape exponents found. Using default exponents."));
-				exponentCalibration = mXTrackerDefaultCalibration.exponentCalibration_Default.Values.ToArray();
+				Debug.Log(MXConfig.TAG + "[MXCalibration] Calibration data: No blendshape exponents found. Using default exponents.");
+				exponentCalibration = defaultCalibration.exponentCalibration_Default.Values.ToArray();
 			}
 			try
 			{
-				string text = JSONSerialize(this, true);
-				IOHelper.WriteTextFile(calibrationFileName, text);
-				Debug.Log((object)(MXConfig.TAG + "[MXCalibration] Saved calibration data file: " + calibrationFileName));
+				string json = JSONSerialize(this, true);
+				IOHelper.WriteTextFile(calibrationFileName, json);
+				Debug.Log(MXConfig.TAG + "[MXCalibration] Saved calibration data file: " + calibrationFileName);
 				return true;
 			}
 			catch
 			{
-				Debug.LogError((object)(MXConfig.TAG + "[MXCalibration] Failed to write tracker calibration data file: " + calibrationFileName));
+				Debug.LogError(MXConfig.TAG + "[MXCalibration] Failed to write tracker calibration data file: " + calibrationFileName);
 			}
 		}
 		else
 		{
-			Debug.Log((object)(MXConfig.TAG + "[MXCalibration] Failed to save calibration data because data is invalid."));
+			Debug.Log(MXConfig.TAG + "[MXCalibration] Failed to save calibration data because data is invalid.");
 		}
 		return false;
 	}
