@@ -40,38 +40,38 @@ public class VTubeStudioExpressionFile
             return;
         }
 
-        var num = expressionParameters.Count((ExpEditorData_ExpressionParameterData param) => param.IsOn);
-        var num2 = 0;
+        var enabledCount = expressionParameters.Count((ExpEditorData_ExpressionParameterData param) => param.IsOn);
+        var index = 0;
 
-        // The array is sized by the same IsOn filter the loop uses, so num2 fills it exactly.
-        Parameters = new VTubeStudioSerializableExpressionParameter[num];
+        // The array is sized by the same IsOn filter the loop uses, so index fills it exactly.
+        Parameters = new VTubeStudioSerializableExpressionParameter[enabledCount];
 
         foreach (var item in expressionParameters.Where((ExpEditorData_ExpressionParameterData param) => param.IsOn))
         {
-            Parameters[num2] = new VTubeStudioSerializableExpressionParameter();
-            Parameters[num2].Id = item.ParamID;
+            Parameters[index] = new VTubeStudioSerializableExpressionParameter();
+            Parameters[index].Id = item.ParamID;
                 var blend = item.BlendMode;
             // The enum name replaces the "Add" default.
-            Parameters[num2].Blend = blend.ToString();
+            Parameters[index].Blend = blend.ToString();
 
             // it should be saved converted, so it matches how VTS saves their expression files
             if (blend == Live2DExpressionParamBlendMode.Add || blend == Live2DExpressionParamBlendMode.Overwrite)
             {
                 // Saved as an offset from the default. For example, current 0.8 with default 0.3
                 // saves 0.5.
-                Parameters[num2].Value = (item.CurrentValue - item.Live2DParameter.DefaultValue);
+                Parameters[index].Value = (item.CurrentValue - item.Live2DParameter.DefaultValue);
             }
             else if (blend == Live2DExpressionParamBlendMode.Multiply)
             {
                 // Multiply and VTS_Add keep the raw value. Any other mode leaves Value at 0 while
                 // Blend still names it.
-                Parameters[num2].Value = item.CurrentValue;
+                Parameters[index].Value = item.CurrentValue;
             }
             else if (blend == Live2DExpressionParamBlendMode.VTS_Add)
             {
-                Parameters[num2].Value = item.CurrentValue;
+                Parameters[index].Value = item.CurrentValue;
             }
-            num2++;
+            index++;
         }
     }
 }
