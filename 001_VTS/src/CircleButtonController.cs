@@ -105,9 +105,9 @@ public class CircleButtonController : MonoBehaviour
 	{
 		PointerEventData pointerEventData = new PointerEventData(EventSystem.current);
 		pointerEventData.position = Input.mousePosition;
-		List<RaycastResult> list = new List<RaycastResult>();
-		EventSystem.current.RaycastAll(pointerEventData, list);
-		return list;
+		List<RaycastResult> raycastResults = new List<RaycastResult>();
+		EventSystem.current.RaycastAll(pointerEventData, raycastResults);
+		return raycastResults;
 	}
 
 	public void HideCircleButtons()
@@ -163,19 +163,19 @@ public class CircleButtonController : MonoBehaviour
 		}
 		if (circleButtonsShown)
 		{
-			bool flag = ModelTransformController.ModelMovementLocked();
-			bool flag2 = ItemManager.GetAllItemsLockState();
-			bool flag3 = LockModelImage.texture == LockedLockTexture;
-			bool flag4 = LockItemImage.texture == LockedLockTexture;
+			bool modelLocked = ModelTransformController.ModelMovementLocked();
+			bool itemsLocked = ItemManager.GetAllItemsLockState();
+			bool modelIconLocked = LockModelImage.texture == LockedLockTexture;
+			bool itemIconLocked = LockItemImage.texture == LockedLockTexture;
 			// Lock icons are synced only while the ring is shown, and only written when the
 			// texture disagrees with the real lock state.
-			if (flag != flag3)
+			if (modelLocked != modelIconLocked)
 			{
-				LockModelImage.texture = (flag3 ? UnlockedLockTexture : LockedLockTexture);
+				LockModelImage.texture = (modelIconLocked ? UnlockedLockTexture : LockedLockTexture);
 			}
-			if (flag2 != flag4)
+			if (itemsLocked != itemIconLocked)
 			{
-				LockItemImage.texture = (flag4 ? UnlockedLockTexture : LockedLockTexture);
+				LockItemImage.texture = (itemIconLocked ? UnlockedLockTexture : LockedLockTexture);
 			}
 		}
 	}
@@ -196,9 +196,9 @@ public class CircleButtonController : MonoBehaviour
 
 	private string tooltipUpdate_ItemLock()
 	{
-		var (num, num2, num3, item) = ItemManager.GetLockedUnlockedCount();
+		var (lockedCount, unlockedCount, totalCount, allItemsLocked) = ItemManager.GetLockedUnlockedCount();
 		// Only the first two counts and the last flag of the lock count are used in the tooltip.
-		return (item ? L.GetString("tt_lock_item_b") : L.GetString("tt_lock_item_a")) + "\n\n" + string.Format(L.GetString("tt_lock_item_c"), StringHelper.EmphasisNonBold(num), StringHelper.EmphasisNonBold(num2));
+		return (allItemsLocked ? L.GetString("tt_lock_item_b") : L.GetString("tt_lock_item_a")) + "\n\n" + string.Format(L.GetString("tt_lock_item_c"), StringHelper.EmphasisNonBold(lockedCount), StringHelper.EmphasisNonBold(unlockedCount));
 	}
 
 	private void disableCircleButtonsDelayed()
@@ -211,32 +211,32 @@ public class CircleButtonController : MonoBehaviour
 
 	private void setCircleButtonsEnabled(bool enableButtons)
 	{
-		foreach (GameObject allCircleButton in AllCircleButtons)
+		foreach (GameObject circleButton in AllCircleButtons)
 		{
-			if (!(allCircleButton == null))
+			if (!(circleButton == null))
 			{
 				if (!enableButtons)
 				{
-					allCircleButton.SetActive(value: false);
+					circleButton.SetActive(value: false);
 					continue;
 				}
 				bool active = true;
 				// Untagged buttons are always enabled; a tag equal to the platform's deactivate
 				// tag hides that button on desktop or smartphone.
-				string text = ((allCircleButton.tag == null) ? string.Empty : allCircleButton.tag.Trim());
-				if (text.IsNullOrEmptyOrWhitespace())
+				string buttonTag = ((circleButton.tag == null) ? string.Empty : circleButton.tag.Trim());
+				if (buttonTag.IsNullOrEmptyOrWhitespace())
 				{
 					active = true;
 				}
-				else if (PlatformHelper.IsDesktop && SceneCleaningManager.deactivateOnDesktopTag != null && SceneCleaningManager.deactivateOnDesktopTag.EQ(text))
+				else if (PlatformHelper.IsDesktop && SceneCleaningManager.deactivateOnDesktopTag != null && SceneCleaningManager.deactivateOnDesktopTag.EQ(buttonTag))
 				{
 					active = false;
 				}
-				else if (PlatformHelper.IsSmartphone && SceneCleaningManager.deactivateOnSmartphoneTag != null && SceneCleaningManager.deactivateOnSmartphoneTag.EQ(text))
+				else if (PlatformHelper.IsSmartphone && SceneCleaningManager.deactivateOnSmartphoneTag != null && SceneCleaningManager.deactivateOnSmartphoneTag.EQ(buttonTag))
 				{
 					active = false;
 				}
-				allCircleButton.SetActive(active);
+				circleButton.SetActive(active);
 			}
 		}
 	}
