@@ -132,8 +132,8 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 	public void OpenGroupSelectionListWindowFor(VTubeStudioModel model)
 	{
 		vtsModel = model;
-		List<GenericSelectionItemMetadata<ArtMeshGroup>> list = new List<GenericSelectionItemMetadata<ArtMeshGroup>>();
-		GenericSelectionItemMetadata<ArtMeshGroup> item = new GenericSelectionItemMetadata<ArtMeshGroup>
+		List<GenericSelectionItemMetadata<ArtMeshGroup>> selectionItems = new List<GenericSelectionItemMetadata<ArtMeshGroup>>();
+		GenericSelectionItemMetadata<ArtMeshGroup> addNewGroupItem = new GenericSelectionItemMetadata<ArtMeshGroup>
 		{
 			ItemID = "AddNewGroup",
 			ItemText = L.GetString("artm_grp_add_new_group"),
@@ -142,25 +142,24 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 			IconRight = AddNewGroupIconTexture,
 			BackgroundColor = Colors.Color.SpecialSelectionListItemColor
 		};
-		list.Add(item);
-		string @string = L.GetString("artm_grp_edit_group");
-		string text = " ";
-		int num = addGroupsFromModel(list, vtsModel, @string + text);
+		selectionItems.Add(addNewGroupItem);
+		string editGroupPrefix = L.GetString("artm_grp_edit_group");
+		int groupCount = addGroupsFromModel(selectionItems, vtsModel, editGroupPrefix + " ");
 		List<ArtMeshGroup> modelArtMeshGroups = vtsModel.ModelJSON.ArtMeshDetails.ModelArtMeshGroups;
-		string text2 = L.GetString("select_what_to_do_general");
-		string text3 = L.GetString("artm_grp_main_help_info");
-		string text4 = "https://github.com/CalleLin/VTubeStudio/wiki/ArtMesh-Groups";
+		string selectionMessage = L.GetString("select_what_to_do_general");
+		string helpString = L.GetString("artm_grp_main_help_info");
+		string helpURL = "https://github.com/CalleLin/VTubeStudio/wiki/ArtMesh-Groups";
 		bool allowSearch = true;
-		string text5 = $"Model currently has {num} layer group{StringHelper.Plural(num)}.";
+		string groupCountInfo = $"Model currently has {groupCount} layer group{StringHelper.Plural(groupCount)}.";
 		if (vtsModel.IsItem())
 		{
-			Debug.Log("[ArtMeshGroups] Loading layer group list for item Live2D model \"" + (vtsModel.GetItemInfo().ItemName ?? "NO-NAME") + "\". " + text5);
+			Debug.Log("[ArtMeshGroups] Loading layer group list for item Live2D model \"" + (vtsModel.GetItemInfo().ItemName ?? "NO-NAME") + "\". " + groupCountInfo);
 		}
 		else
 		{
-			Debug.Log("[ArtMeshGroups] Loading layer group list for Live2D model \"" + (vtsModel.ModelJSON.Name ?? "NO-NAME") + "\". " + text5);
+			Debug.Log("[ArtMeshGroups] Loading layer group list for Live2D model \"" + (vtsModel.ModelJSON.Name ?? "NO-NAME") + "\". " + groupCountInfo);
 		}
-		SingletonMonoBehaviour<ItemSelectionProxy>.Instance().StartGenericListSelection(newGroupOrEditGroupSelected, list, text2, text3, text4, allowSearch);
+		SingletonMonoBehaviour<ItemSelectionProxy>.Instance().StartGenericListSelection(newGroupOrEditGroupSelected, selectionItems, selectionMessage, helpString, helpURL, allowSearch);
 	}
 
 	private void newGroupOrEditGroupSelected(bool success, int selectedItemOffsetInList, GenericSelectionItemMetadata<ArtMeshGroup> selectedItemMetadata)
@@ -181,12 +180,12 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 
 	private void artMeshGroupStuffAllDone()
 	{
-		bool num = vtsModel.IsItem();
-		SceneItem item = (num ? vtsModel.GetItemInfo().SceneItemComponent : null);
+		bool isItem = vtsModel.IsItem();
+		SceneItem sceneItem = (isItem ? vtsModel.GetItemInfo().SceneItemComponent : null);
 		vtsModel = null;
-		if (num)
+		if (isItem)
 		{
-			SingletonMonoBehaviour<ItemPinSettings>.Instance().ShowConfigForItem(item);
+			SingletonMonoBehaviour<ItemPinSettings>.Instance().ShowConfigForItem(sceneItem);
 			return;
 		}
 		ConfigWindowController.Instance().Show();
@@ -210,26 +209,26 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 		groupName = ((isEditingExistingGroup && groupToEdit.Name != null) ? groupToEdit.Name : string.Empty);
 		// Inclusion is only looked up for an existing group with entries. For a new group, every
 		// layer starts excluded.
-		bool flag = isEditingExistingGroup && groupToEdit.Entries != null && groupToEdit.Entries.Count > 0;
-		string name = vtsModel.ModelJSON.Name;
-		int count = vtsModel.IndexedArtMeshes.Count;
-		int num = 0;
+		bool groupHasEntries = isEditingExistingGroup && groupToEdit.Entries != null && groupToEdit.Entries.Count > 0;
+		string modelName = vtsModel.ModelJSON.Name;
+		int artMeshCount = vtsModel.IndexedArtMeshes.Count;
+		int includedCount = 0;
 		// The map is rebuilt with one key per indexed layer. Later lookups and the save loop rely
 		// on it covering every layer.
 		includedArtMeshesInCurrentlyEditingGroup.Clear();
 		foreach (KeyValuePair<string, int> indexedArtMesh in vtsModel.IndexedArtMeshes)
 		{
-			bool flag2 = flag && currentGroup.HasArtMesh(indexedArtMesh.Key);
-			includedArtMeshesInCurrentlyEditingGroup.Add(indexedArtMesh.Key, flag2);
-			if (flag2)
+			bool included = groupHasEntries && currentGroup.HasArtMesh(indexedArtMesh.Key);
+			includedArtMeshesInCurrentlyEditingGroup.Add(indexedArtMesh.Key, included);
+			if (included)
 			{
-				num++;
+				includedCount++;
 			}
 		}
-		string text = (vtsModel.IsItem() ? " (item)" : "");
-		string text2 = (isEditingExistingGroup ? string.Format("Editing existing group \"{0}\" with {1} included ArtMesh{2}.", groupName, num, (num == 1) ? "" : "es") : "Creating new group.");
-		Debug.Log(string.Format("{0} Opening ArtMesh group editor for model \"{1}\"{2} with {3} ArtMesh{4}.", "[ArtMeshGroups]", name, text, count, (count == 1) ? "" : "es"));
-		Debug.Log("[ArtMeshGroups] " + text2);
+		string itemSuffix = (vtsModel.IsItem() ? " (item)" : "");
+		string groupInfoLog = (isEditingExistingGroup ? string.Format("Editing existing group \"{0}\" with {1} included ArtMesh{2}.", groupName, includedCount, (includedCount == 1) ? "" : "es") : "Creating new group.");
+		Debug.Log(string.Format("{0} Opening ArtMesh group editor for model \"{1}\"{2} with {3} ArtMesh{4}.", "[ArtMeshGroups]", modelName, itemSuffix, artMeshCount, (artMeshCount == 1) ? "" : "es"));
+		Debug.Log("[ArtMeshGroups] " + groupInfoLog);
 		addRemoveArtMeshVisualizers(vtsModel, add: true, itemDeleted: false);
 		prepareUserDataTagMatcher(vtsModel);
 		MultiSelectionWindowRequest multiSelectionWindowRequest = new MultiSelectionWindowRequest
@@ -301,9 +300,9 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 			.SetResetButtonCallback(buttonClicked_RemoveByID);
 		multiSelectionWindowRequest.AddNewItemWithIDFromBuilder().SectionDivider_______________________________________________________________________________________("Add or remove by UserData").SetRequestType(MultiSelectionRequestUIEntryType.SectionTitleSpecial)
 			.SetFirstLine(L.GetString("artm_grp_section_add_remove_layer_b"));
-		string text3 = L.GetString("artm_grp_tag_info_1") + "\n\n" + L.GetString("artm_grp_tag_info_2") + "\n\n\n" + (currentModelHasTags ? (L.GetString("artm_grp_all_tags_list") + "\n\n" + allUserDataTagsFormattedString) : L.GetString("artm_grp_no_tags"));
+		string tagHelpLine = L.GetString("artm_grp_tag_info_1") + "\n\n" + L.GetString("artm_grp_tag_info_2") + "\n\n\n" + (currentModelHasTags ? (L.GetString("artm_grp_all_tags_list") + "\n\n" + allUserDataTagsFormattedString) : L.GetString("artm_grp_no_tags"));
 		uiItem_AddByUserData = multiSelectionWindowRequest.AddNewItemWithIDFromBuilder().SetRequestType(MultiSelectionRequestUIEntryType.TextRegular).SetInfoType(MultiSelectionRequestUIInfoType.Questionmark).SetHelpURLMoreInfo("https://github.com/CalleLin/VTubeStudio/wiki/ArtMesh-Groups#artmesh-userdata-tags")
-			.SetHelpLine(text3)
+			.SetHelpLine(tagHelpLine)
 			.SetFirstLine(L.GetString("artm_grp_add_by_userdata"))
 			.SetResetButtonTexture(PlusTexture)
 			.SetSecondLine(string.Empty)
@@ -317,7 +316,7 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 				buttonClicked_AddOrRemoveByUserData(AddOrRemoveLayer.Add);
 			});
 		uiItem_RemoveByUserData = multiSelectionWindowRequest.AddNewItemWithIDFromBuilder().SetRequestType(MultiSelectionRequestUIEntryType.TextRegular).SetInfoType(MultiSelectionRequestUIInfoType.Questionmark).SetHelpURLMoreInfo("https://github.com/CalleLin/VTubeStudio/wiki/ArtMesh-Groups#artmesh-userdata-tags")
-			.SetHelpLine(text3)
+			.SetHelpLine(tagHelpLine)
 			.SetFirstLine(L.GetString("artm_grp_remove_by_userdata"))
 			.SetResetButtonTexture(MinusTexture)
 			.SetSecondLine(string.Empty)
@@ -392,12 +391,12 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 		int count = vtsModel.IndexedArtMeshes.Count;
 		int numberOfShownArtMeshes = artMeshList.GetNumberOfShownArtMeshes();
 		int numberOfSelectedArtMeshes = artMeshList.GetNumberOfSelectedArtMeshes();
-		Color color = Colors.Color.ArtMeshGroupColor_Active;
-		Color color2 = Colors.Color.ArtMeshGroupColor_Inactive;
-		string inColor = StringHelper.GetInColor(numberOfSelectedArtMeshes, color);
-		string item = StringHelper.GetInColor($"{inColor}/{count}", color2);
-		string item2 = StringHelper.GetInColor($"{numberOfShownArtMeshes}/{count}", color2);
-		return new System.Tuple<string, string>(item, item2);
+		Color activeColor = Colors.Color.ArtMeshGroupColor_Active;
+		Color inactiveColor = Colors.Color.ArtMeshGroupColor_Inactive;
+		string selectedCountString = StringHelper.GetInColor(numberOfSelectedArtMeshes, activeColor);
+		string includedString = StringHelper.GetInColor($"{selectedCountString}/{count}", inactiveColor);
+		string shownString = StringHelper.GetInColor($"{numberOfShownArtMeshes}/{count}", inactiveColor);
+		return new System.Tuple<string, string>(includedString, shownString);
 	}
 
 	/// <summary>
@@ -424,10 +423,10 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 			{
 				// The ID is generated only for new groups, at submit time, so a cancelled creation
 				// leaves no trace in the model JSON.
-				string newArtMeshGroupIDForModel = getNewArtMeshGroupIDForModel(vtsModel);
+				string newGroupID = getNewArtMeshGroupIDForModel(vtsModel);
 				currentGroup = new ArtMeshGroup
 				{
-					ID = newArtMeshGroupIDForModel,
+					ID = newGroupID,
 					Name = groupName,
 					Entries = new List<string>()
 				};
@@ -440,29 +439,29 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 			// whitespace, deletes that other group. Example: saving "Eyes" removes an existing "
 			// eyes ". The are-you-sure prompt from shouldShowOverwriteWarning is what warns the
 			// user first.
-			foreach (ArtMeshGroup item in (from g in vtsModel.ModelJSON.ArtMeshDetails.ModelArtMeshGroups
+			foreach (ArtMeshGroup duplicateGroup in (from g in vtsModel.ModelJSON.ArtMeshDetails.ModelArtMeshGroups
 				where g != currentGroup && string.Equals(g.Name?.Trim(), currentGroup.Name, StringComparison.InvariantCultureIgnoreCase)
 				select g).ToList())
 			{
-				vtsModel.ModelJSON.ArtMeshDetails.ModelArtMeshGroups.Remove(item);
-				Debug.Log("[ArtMeshGroups] Removed existing group with name \"" + item.Name + "\" (" + item.ID + ") because a new group with the same name was created (" + currentGroup.ID + ").");
+				vtsModel.ModelJSON.ArtMeshDetails.ModelArtMeshGroups.Remove(duplicateGroup);
+				Debug.Log("[ArtMeshGroups] Removed existing group with name \"" + duplicateGroup.Name + "\" (" + duplicateGroup.ID + ") because a new group with the same name was created (" + currentGroup.ID + ").");
 			}
 			// Entries are rebuilt from the inclusion map instead of diffed, so they follow
 			// IndexedArtMeshes order. IDs not present on the model are dropped on save.
 			currentGroup.Entries.Clear();
-			foreach (KeyValuePair<string, bool> includedArtMeshesInCurrentlyEditingGroup in this.includedArtMeshesInCurrentlyEditingGroup)
+			foreach (KeyValuePair<string, bool> artMeshInclusion in includedArtMeshesInCurrentlyEditingGroup)
 			{
-				if (includedArtMeshesInCurrentlyEditingGroup.Value)
+				if (artMeshInclusion.Value)
 				{
-					currentGroup.Entries.Add(includedArtMeshesInCurrentlyEditingGroup.Key);
+					currentGroup.Entries.Add(artMeshInclusion.Key);
 				}
 			}
 			if (isEditingExistingGroup && !initialGroupName.Trim().Equals(groupName.Trim(), StringComparison.CurrentCultureIgnoreCase))
 			{
 				Debug.Log("[ArtMeshGroups] Changed layer group name from \"" + initialGroupName.Trim() + "\" to \"" + groupName.Trim() + "\" (" + currentGroup.ID + ").");
 			}
-			string text = StringHelper.CommaListPlusAfter(currentGroup.Entries, 120, "The following layers are included: ", "Group contains no layers");
-			Debug.Log(string.Format("{0} Saving group \"{1}\". Layer count is {2} and group ID is {3}. {4}.", "[ArtMeshGroups]", groupName.Trim(), currentGroup.Entries.Count, currentGroup.ID, text));
+			string includedLayersLog = StringHelper.CommaListPlusAfter(currentGroup.Entries, MAX_LAYER_COUNT_TO_LOG, "The following layers are included: ", "Group contains no layers");
+			Debug.Log(string.Format("{0} Saving group \"{1}\". Layer count is {2} and group ID is {3}. {4}.", "[ArtMeshGroups]", groupName.Trim(), currentGroup.Entries.Count, currentGroup.ID, includedLayersLog));
 			VTubeStudioModelLoader.Instance().SaveModel(vtsModel.ModelJSON);
 		}
 		else if (isEditingExistingGroup)
@@ -525,7 +524,7 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 				groups = artMeshDetails?.ModelArtMeshGroups;
 			}
 		}
-		string text;
+		string newID;
 		if (groups == null)
 		{
 			return HashHelper.GetRandomUUID();
@@ -534,21 +533,21 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 		// at all, the first UUID is returned unchecked.
 		do
 		{
-			text = HashHelper.GetRandomUUID();
+			newID = HashHelper.GetRandomUUID();
 		}
-		while (groups.Any((ArtMeshGroup group) => StringHelper.EQ(group.ID, text)));
-		return text;
+		while (groups.Any((ArtMeshGroup group) => StringHelper.EQ(group.ID, newID)));
+		return newID;
 	}
 
 	private void helpClickedInArtMeshList()
 	{
-		List<string> list = (from kv in includedArtMeshesInCurrentlyEditingGroup
+		List<string> includedIDs = (from kv in includedArtMeshesInCurrentlyEditingGroup
 			where kv.Value
 			select kv.Key).ToList();
-		int count = list.Count;
-		bool flag = count > 0;
-		string text = StringHelper.GetWithAlphaModified(StringHelper.CommaListPlusAfter(list, 120, string.Empty, string.Empty, ",  "), 0.7623f);
-		string infoString = (flag ? (string.Format(L.GetString("artm_grp_curr_sel_list"), StringHelper.EmphasisNonBold(count)) + "\n\n" + text) : (L.GetString("artm_grp_curr_sel_none") + "\n"));
+		int count = includedIDs.Count;
+		bool hasIncluded = count > 0;
+		string includedIDList = StringHelper.GetWithAlphaModified(StringHelper.CommaListPlusAfter(includedIDs, 120, string.Empty, string.Empty, ",  "), LIGHT_TEXT_ALPHA);
+		string infoString = (hasIncluded ? (string.Format(L.GetString("artm_grp_curr_sel_list"), StringHelper.EmphasisNonBold(count)) + "\n\n" + includedIDList) : (L.GetString("artm_grp_curr_sel_none") + "\n"));
 		InfoWindowNamespace.InfoWindow.Instance().ShowInfo(infoString, "https://github.com/CalleLin/VTubeStudio/wiki/ArtMesh-Groups");
 	}
 
@@ -589,9 +588,9 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 	private string getMultiSelectionListTopText()
 	{
 		System.Tuple<string, string> includedAndShownArtMeshStrings = getIncludedAndShownArtMeshStrings();
-		Color color = Colors.Color.ArtMeshGroupColor_Inactive;
-		string text = L.GetString("artm_grp_in_group") + " " + StringHelper.GetInColor(includedAndShownArtMeshStrings.Item1 ?? "", color);
-		return StringHelper.SizePercent(L.GetString("artm_grp_editor_top"), 117) + StringHelper.SizePercent("\n", 101) + StringHelper.SizePercent("\n", 54) + text;
+		Color inactiveColor = Colors.Color.ArtMeshGroupColor_Inactive;
+		string inGroupLine = L.GetString("artm_grp_in_group") + " " + StringHelper.GetInColor(includedAndShownArtMeshStrings.Item1 ?? "", inactiveColor);
+		return StringHelper.SizePercent(L.GetString("artm_grp_editor_top"), 117) + StringHelper.SizePercent("\n", 101) + StringHelper.SizePercent("\n", 54) + inGroupLine;
 	}
 
 	private void filterChangedUpdateUI()
@@ -607,33 +606,33 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 	private void updateUIItem_AddByID()
 	{
 		Tuple<List<CubismDrawable>, List<CubismDrawable>, List<string>> matching = getMatching(filter_AddByID, AddOrRemoveLayer.Add, AddOrRemoveBy.ArtMeshID);
-		int count = matching.Item1.Count;
-		int count2 = matching.Item2.Count;
-		uiItem_AddByID.UIEntryItem.SecondTextLine.text = string.Format(L.GetString("artm_grp_matching_adding"), count, StringHelper.EmphasisNonBold(count2));
+		int matchingCount = matching.Item1.Count;
+		int changingCount = matching.Item2.Count;
+		uiItem_AddByID.UIEntryItem.SecondTextLine.text = string.Format(L.GetString("artm_grp_matching_adding"), matchingCount, StringHelper.EmphasisNonBold(changingCount));
 	}
 
 	private void updateUIItem_RemoveByID()
 	{
 		Tuple<List<CubismDrawable>, List<CubismDrawable>, List<string>> matching = getMatching(filter_RemoveByID, AddOrRemoveLayer.Remove, AddOrRemoveBy.ArtMeshID);
-		int count = matching.Item1.Count;
-		int count2 = matching.Item2.Count;
-		uiItem_RemoveByID.UIEntryItem.SecondTextLine.text = string.Format(L.GetString("artm_grp_matching_removing"), count, StringHelper.EmphasisNonBold(count2));
+		int matchingCount = matching.Item1.Count;
+		int changingCount = matching.Item2.Count;
+		uiItem_RemoveByID.UIEntryItem.SecondTextLine.text = string.Format(L.GetString("artm_grp_matching_removing"), matchingCount, StringHelper.EmphasisNonBold(changingCount));
 	}
 
 	private void updateUIItem_AddByUserData()
 	{
 		Tuple<List<CubismDrawable>, List<CubismDrawable>, List<string>> matching = getMatching(filter_AddByUserData, AddOrRemoveLayer.Add, AddOrRemoveBy.ArtMeshUserData);
-		int count = matching.Item1.Count;
-		int count2 = matching.Item2.Count;
-		uiItem_AddByUserData.UIEntryItem.SecondTextLine.text = string.Format(L.GetString("artm_grp_matching_adding"), count, StringHelper.EmphasisNonBold(count2));
+		int matchingCount = matching.Item1.Count;
+		int changingCount = matching.Item2.Count;
+		uiItem_AddByUserData.UIEntryItem.SecondTextLine.text = string.Format(L.GetString("artm_grp_matching_adding"), matchingCount, StringHelper.EmphasisNonBold(changingCount));
 	}
 
 	private void updateUIItem_RemoveByUserData()
 	{
 		Tuple<List<CubismDrawable>, List<CubismDrawable>, List<string>> matching = getMatching(filter_RemoveByUserData, AddOrRemoveLayer.Remove, AddOrRemoveBy.ArtMeshUserData);
-		int count = matching.Item1.Count;
-		int count2 = matching.Item2.Count;
-		uiItem_RemoveByUserData.UIEntryItem.SecondTextLine.text = string.Format(L.GetString("artm_grp_matching_removing"), count, StringHelper.EmphasisNonBold(count2));
+		int matchingCount = matching.Item1.Count;
+		int changingCount = matching.Item2.Count;
+		uiItem_RemoveByUserData.UIEntryItem.SecondTextLine.text = string.Format(L.GetString("artm_grp_matching_removing"), matchingCount, StringHelper.EmphasisNonBold(changingCount));
 	}
 
 	/// <summary>
@@ -654,21 +653,21 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 			return;
 		}
 		isPressing = false;
-		float num = Vector3.Distance(mouseDownPosition, Input.mousePosition);
-		float num2 = Time.time - mouseDownTime;
-		if (!(num < clickThreshold) || !(num2 < timeThreshold))
+		float mouseMoveDistance = Vector3.Distance(mouseDownPosition, Input.mousePosition);
+		float pressDuration = Time.time - mouseDownTime;
+		if (!(mouseMoveDistance < clickThreshold) || !(pressDuration < timeThreshold))
 		{
 			return;
 		}
-		List<CubismDrawable> list = vtsModel.RaycastAtMousePosition(false);
+		List<CubismDrawable> hitDrawables = vtsModel.RaycastAtMousePosition(false);
 		// A click that hits nothing leaves the list filter unchanged.
-		if (list.Count > 0)
+		if (hitDrawables.Count > 0)
 		{
 			// The search bar input is hidden and labelled as a click filter.
 			// artMeshListFilterChanged shows it again when text filtering resumes.
 			artMeshList.GetSearchBar().SetInputHidden(true);
 			artMeshList.GetSearchBar().SetInputHiddenText(L.GetString("artm_grp_from_click"));
-			artMeshList.FilterArtMeshes(list.Select((CubismDrawable artMesh) => artMesh.Id).ToList());
+			artMeshList.FilterArtMeshes(hitDrawables.Select((CubismDrawable artMesh) => artMesh.Id).ToList());
 			filterChangedUpdateUI();
 		}
 	}
@@ -681,8 +680,8 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 		}
 		else
 		{
-			int num = ((artMeshIdentifiers == null) ? 0 : artMeshIdentifiers.Count);
-			Debug.Log(string.Format("{0} Removing ArtMesh visualizers ({1}).", "[ArtMeshGroups]", num));
+			int identifierCount = ((artMeshIdentifiers == null) ? 0 : artMeshIdentifiers.Count);
+			Debug.Log(string.Format("{0} Removing ArtMesh visualizers ({1}).", "[ArtMeshGroups]", identifierCount));
 		}
 		// Clearing before re-adding keeps exactly one identifier per drawable. Adding twice
 		// without a clear would throw on the duplicate dictionary key.
@@ -703,14 +702,14 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 				{
 					// A new component is added per drawable on every open. Removal on close is
 					// what keeps components from piling up across repeated edits.
-					ArtMeshIdentification_SingleColor component = cubismDrawable.gameObject.AddComponent<ArtMeshIdentification_SingleColor>();
-					artMeshIdentifiers.Add(cubismDrawable, component);
+					ArtMeshIdentification_SingleColor identifier = cubismDrawable.gameObject.AddComponent<ArtMeshIdentification_SingleColor>();
+					artMeshIdentifiers.Add(cubismDrawable, identifier);
 					continue;
 				}
-				ArtMeshIdentification_SingleColor component2 = cubismDrawable.gameObject.GetComponent<ArtMeshIdentification_SingleColor>();
-				if (component2 != null)
+				ArtMeshIdentification_SingleColor existingIdentifier = cubismDrawable.gameObject.GetComponent<ArtMeshIdentification_SingleColor>();
+				if (existingIdentifier != null)
 				{
-					UnityEngine.Object.Destroy(component2);
+					UnityEngine.Object.Destroy(existingIdentifier);
 				}
 			}
 		}
@@ -729,10 +728,10 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 		if (currentModelHasTags)
 		{
 			ListHelper.AddRangeIfNotNullOrEmptyOrWhitespace(allUserDataTags, uniqueArtMeshTags);
-			string text = StringHelper.CommaListPlusAfter(allUserDataTags, 60, string.Empty, string.Empty, ",  ");
-			allUserDataTagsFormattedString = StringHelper.GetWithAlphaModified(text, 0.7623f);
+			string tagList = StringHelper.CommaListPlusAfter(allUserDataTags, MAX_TAGS_SHOW, string.Empty, string.Empty, ",  ");
+			allUserDataTagsFormattedString = StringHelper.GetWithAlphaModified(tagList, LIGHT_TEXT_ALPHA);
 			int count = allUserDataTags.Count;
-			Debug.Log($"{"[ArtMeshGroups]"} The model has {count} UserData tag{StringHelper.Plural(count)}: {text}");
+			Debug.Log($"{"[ArtMeshGroups]"} The model has {count} UserData tag{StringHelper.Plural(count)}: {tagList}");
 		}
 		else
 		{
@@ -752,15 +751,15 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 						{
 							// Tags are trimmed before use as keys, so " hair" and "hair" map to
 							// one entry. Each drawable is stored at most once per tag.
-							string key = artMeshTag.Trim();
-							if (!artMeshTagsToArtMeshes.TryGetValue(key, out var value))
+							string tag = artMeshTag.Trim();
+							if (!artMeshTagsToArtMeshes.TryGetValue(tag, out var taggedDrawables))
 							{
-								value = new List<CubismDrawable>();
-								artMeshTagsToArtMeshes[key] = value;
+								taggedDrawables = new List<CubismDrawable>();
+								artMeshTagsToArtMeshes[tag] = taggedDrawables;
 							}
 							if (artMeshColorTint.ArtMeshDrawable != null && artMeshColorTint.ArtMeshID != null && !string.IsNullOrEmpty(artMeshColorTint.ArtMeshID.Trim()))
 							{
-								ListHelper.AddIfNotContainedAndNotNull(value, artMeshColorTint.ArtMeshDrawable);
+								ListHelper.AddIfNotContainedAndNotNull(taggedDrawables, artMeshColorTint.ArtMeshDrawable);
 							}
 						}
 					}
@@ -803,8 +802,8 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 
 	private void deleteCurrentlyEditingGroupButtonClicked()
 	{
-		string text = StringHelper.GetInQuotes(StringHelper.EmphasisNonBold((initialGroupName == null) ? string.Empty : initialGroupName.Trim()));
-		SingletonMonoBehaviour<YesNo>.Instance().Ask(userDecidedDeleteGroup, string.Format(L.GetString("artm_grp_ask_delete_group"), text));
+		string quotedGroupName = StringHelper.GetInQuotes(StringHelper.EmphasisNonBold((initialGroupName == null) ? string.Empty : initialGroupName.Trim()));
+		SingletonMonoBehaviour<YesNo>.Instance().Ask(userDecidedDeleteGroup, string.Format(L.GetString("artm_grp_ask_delete_group"), quotedGroupName));
 	}
 
 	private void userDecidedDeleteGroup(YesNoResult deleteRequestResult)
@@ -815,8 +814,8 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 			// window closes on Yes either way.
 			if (isEditingExistingGroup && vtsModel != null && vtsModel.ModelJSON != null && currentGroup != null)
 			{
-				string arg = initialGroupName ?? "<NO-GROUP-NAME>";
-				Debug.Log("[ArtMeshGroups] User decided to delete group \"" + arg + "\" (" + currentGroup.ID + ").");
+				string deletedGroupName = initialGroupName ?? "<NO-GROUP-NAME>";
+				Debug.Log("[ArtMeshGroups] User decided to delete group \"" + deletedGroupName + "\" (" + currentGroup.ID + ").");
 				vtsModel.ModelJSON.ArtMeshDetails.ModelArtMeshGroups.RemoveIfContained(currentGroup);
 				VTubeStudioModelLoader.Instance().SaveModel(vtsModel.ModelJSON);
 			}
@@ -837,30 +836,30 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 
 	private void artMeshListFilterChanged(string newFilter)
 	{
-		bool flag = newFilter == null || newFilter.IsNullOrEmptyOrWhitespace();
+		bool noFilter = newFilter == null || newFilter.IsNullOrEmptyOrWhitespace();
 		vtsModel.ArtMeshOrders.UpdateCachedOrders();
-		List<string> list = new List<string>();
+		List<string> filteredIDs = new List<string>();
 		// The cached order is reversed before filtering, so the list shows the layers in the
 		// reverse of the order returned by the order cache.
-		foreach (CubismDrawable item in vtsModel.ArtMeshOrders.GetOrderedArtMeshList_CACHED().AsEnumerable().Reverse())
+		foreach (CubismDrawable drawable in vtsModel.ArtMeshOrders.GetOrderedArtMeshList_CACHED().AsEnumerable().Reverse())
 		{
-			string text = ((item != null && item.Id != null) ? item.Id : "<INVALID ARTMESH>");
-			if (text != null && (flag || text.Contains(newFilter.Trim(), StringComparison.InvariantCultureIgnoreCase)))
+			string artMeshID = ((drawable != null && drawable.Id != null) ? drawable.Id : "<INVALID ARTMESH>");
+			if (artMeshID != null && (noFilter || artMeshID.Contains(newFilter.Trim(), StringComparison.InvariantCultureIgnoreCase)))
 			{
-				list.Add(text);
+				filteredIDs.Add(artMeshID);
 			}
 		}
 		// The trimmed filter is remembered so that sorting can rebuild the list with the same
 		// filter.
-		currentArtMeshListFilter = (flag ? string.Empty : newFilter.Trim());
+		currentArtMeshListFilter = (noFilter ? string.Empty : newFilter.Trim());
 		// The list is sorted alphabetically only for ByArtMeshID. Otherwise the reversed draw
 		// order is kept.
 		if (currentSortType != ArtMeshSortType.ByArtMeshOrder && currentSortType == ArtMeshSortType.ByArtMeshID)
 		{
-			list.Sort();
+			filteredIDs.Sort();
 		}
 		artMeshList.GetSearchBar().SetInputHidden(false);
-		artMeshList.FilterArtMeshes(list);
+		artMeshList.FilterArtMeshes(filteredIDs);
 		filterChangedUpdateUI();
 	}
 
@@ -874,9 +873,9 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 		// An empty filter matches every ID or tag, because Contains with an empty string is always
 		// true.
 		filter = ((filter == null || filter.IsNullOrEmptyOrWhitespace()) ? string.Empty : filter.Trim());
-		List<string> list = new List<string>();
-		List<CubismDrawable> list2 = new List<CubismDrawable>();
-		List<CubismDrawable> list3 = new List<CubismDrawable>();
+		List<string> matchedTags = new List<string>();
+		List<CubismDrawable> matchedDrawables = new List<CubismDrawable>();
+		List<CubismDrawable> changingDrawables = new List<CubismDrawable>();
 		if (addRemoveType == AddOrRemoveBy.ArtMeshID)
 		{
 			CubismDrawable[] drawables = vtsModel.Live2DModel.Drawables;
@@ -884,36 +883,36 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 			{
 				if (cubismDrawable.Id.Contains(filter, StringComparison.InvariantCultureIgnoreCase))
 				{
-					list2.Add(cubismDrawable);
+					matchedDrawables.Add(cubismDrawable);
 					if ((addOrRemove == AddOrRemoveLayer.Add && !artMeshList.IsArtMeshSelected(cubismDrawable)) || (addOrRemove == AddOrRemoveLayer.Remove && artMeshList.IsArtMeshSelected(cubismDrawable)))
 					{
-						list3.Add(cubismDrawable);
+						changingDrawables.Add(cubismDrawable);
 					}
 				}
 			}
 		}
 		else
 		{
-			foreach (KeyValuePair<string, List<CubismDrawable>> artMeshTagsToArtMesh in artMeshTagsToArtMeshes)
+			foreach (KeyValuePair<string, List<CubismDrawable>> tagToArtMeshes in artMeshTagsToArtMeshes)
 			{
-				if (!artMeshTagsToArtMesh.Key.Contains(filter, StringComparison.InvariantCultureIgnoreCase))
+				if (!tagToArtMeshes.Key.Contains(filter, StringComparison.InvariantCultureIgnoreCase))
 				{
 					continue;
 				}
-				list.AddIfNotContainedAndNotNull(artMeshTagsToArtMesh.Key);
-				foreach (CubismDrawable item in artMeshTagsToArtMesh.Value)
+				matchedTags.AddIfNotContainedAndNotNull(tagToArtMeshes.Key);
+				foreach (CubismDrawable drawable in tagToArtMeshes.Value)
 				{
 					// A layer carrying several matching tags is listed once per tag, so its counts
 					// can exceed the number of distinct layers.
-					list2.Add(item);
-					if ((addOrRemove == AddOrRemoveLayer.Add && !artMeshList.IsArtMeshSelected(item)) || (addOrRemove == AddOrRemoveLayer.Remove && artMeshList.IsArtMeshSelected(item)))
+					matchedDrawables.Add(drawable);
+					if ((addOrRemove == AddOrRemoveLayer.Add && !artMeshList.IsArtMeshSelected(drawable)) || (addOrRemove == AddOrRemoveLayer.Remove && artMeshList.IsArtMeshSelected(drawable)))
 					{
-						list3.Add(item);
+						changingDrawables.Add(drawable);
 					}
 				}
 			}
 		}
-		return new Tuple<List<CubismDrawable>, List<CubismDrawable>, List<string>>(list2, list3, list);
+		return new Tuple<List<CubismDrawable>, List<CubismDrawable>, List<string>>(matchedDrawables, changingDrawables, matchedTags);
 	}
 
 	private void textChanged_AddByID(MultiSelectionItem item, string newText)
@@ -945,9 +944,9 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 		Tuple<List<CubismDrawable>, List<CubismDrawable>, List<string>> matching = getMatching(filter_AddByID, AddOrRemoveLayer.Add, AddOrRemoveBy.ArtMeshID);
 		List<string> allArtMeshIDs_Filtered = matching.Item1.Select((CubismDrawable x) => x.Id).ToList();
 		List<string> artMeshIDs_Adding = matching.Item2.Select((CubismDrawable x) => x.Id).ToList();
-		string text = StringHelper.GetWithAlphaModified(StringHelper.CommaListPlusAfter(artMeshIDs_Adding, 50, string.Empty, string.Empty, ",  ", Colors.Color.EmphasisColor), 0.7623f);
-		string arg = string.Format(L.GetString("artm_group_matching_m"), allArtMeshIDs_Filtered.Count);
-		string infoString = L.GetString("artm_group_add_ask") + " " + StringHelper.EmphasisNonBold(artMeshIDs_Adding.Count) + "  " + arg + "\n\n" + text;
+		string addingIDList = StringHelper.GetWithAlphaModified(StringHelper.CommaListPlusAfter(artMeshIDs_Adding, 50, string.Empty, string.Empty, ",  ", Colors.Color.EmphasisColor), LIGHT_TEXT_ALPHA);
+		string matchingInfo = string.Format(L.GetString("artm_group_matching_m"), allArtMeshIDs_Filtered.Count);
+		string infoString = L.GetString("artm_group_add_ask") + " " + StringHelper.EmphasisNonBold(artMeshIDs_Adding.Count) + "  " + matchingInfo + "\n\n" + addingIDList;
 		bool adding = true;
 		SingletonMonoBehaviour<YesNo>.Instance().Ask(delegate(YesNoResult yesNoResult)
 		{
@@ -960,9 +959,9 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 		Tuple<List<CubismDrawable>, List<CubismDrawable>, List<string>> matching = getMatching(filter_RemoveByID, AddOrRemoveLayer.Remove, AddOrRemoveBy.ArtMeshID);
 		List<string> allArtMeshIDs_Filtered = matching.Item1.Select((CubismDrawable x) => x.Id).ToList();
 		List<string> artMeshIDs_Removing = matching.Item2.Select((CubismDrawable x) => x.Id).ToList();
-		string text = StringHelper.GetWithAlphaModified(StringHelper.CommaListPlusAfter(artMeshIDs_Removing, 50, string.Empty, string.Empty, ",  ", Colors.Color.EmphasisColor), 0.7623f);
-		string arg = string.Format(L.GetString("artm_group_matching_m"), allArtMeshIDs_Filtered.Count);
-		string infoString = L.GetString("artm_group_remove_ask") + " " + StringHelper.EmphasisNonBold(artMeshIDs_Removing.Count) + "  " + arg + "\n\n" + text;
+		string removingIDList = StringHelper.GetWithAlphaModified(StringHelper.CommaListPlusAfter(artMeshIDs_Removing, 50, string.Empty, string.Empty, ",  ", Colors.Color.EmphasisColor), LIGHT_TEXT_ALPHA);
+		string matchingInfo = string.Format(L.GetString("artm_group_matching_m"), allArtMeshIDs_Filtered.Count);
+		string infoString = L.GetString("artm_group_remove_ask") + " " + StringHelper.EmphasisNonBold(artMeshIDs_Removing.Count) + "  " + matchingInfo + "\n\n" + removingIDList;
 		bool adding = false;
 		SingletonMonoBehaviour<YesNo>.Instance().Ask(delegate(YesNoResult yesNoResult)
 		{
@@ -979,21 +978,21 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 		}
 		bool adding = addOrRemove == AddOrRemoveLayer.Add;
 		Tuple<List<CubismDrawable>, List<CubismDrawable>, List<string>> matching = getMatching(adding ? filter_AddByUserData : filter_RemoveByUserData, addOrRemove, AddOrRemoveBy.ArtMeshUserData);
-		List<string> item = matching.Item3;
-		string text = StringHelper.GetWithAlphaModified(StringHelper.CommaListPlusAfter(item, 60, string.Empty, string.Empty, ",  "), 0.7623f);
+		List<string> matchedTags = matching.Item3;
+		string matchedTagList = StringHelper.GetWithAlphaModified(StringHelper.CommaListPlusAfter(matchedTags, MAX_TAGS_SHOW, string.Empty, string.Empty, ",  "), LIGHT_TEXT_ALPHA);
 		// When the filter matches no tag, the full tag list is shown instead of a confirmation.
-		if (item.Count <= 0)
+		if (matchedTags.Count <= 0)
 		{
 			InfoWindowNamespace.InfoWindow.Instance().ShowInfo(L.GetString("artm_grp_filter_match_tag_none") + " " + L.GetString("artm_grp_all_tags_list") + "\n\n" + allUserDataTagsFormattedString, "https://github.com/CalleLin/VTubeStudio/wiki/ArtMesh-Groups#artmesh-userdata-tags");
 			return;
 		}
-		string text2 = L.GetString("artm_grp_filter_match_tag_list") + "\n\n" + text;
+		string tagInfo = L.GetString("artm_grp_filter_match_tag_list") + "\n\n" + matchedTagList;
 		List<string> allArtMeshIDs_Filtered = matching.Item1.Select((CubismDrawable x) => x.Id).ToList();
 		List<string> artMeshIDs_AddingOrRemoving = matching.Item2.Select((CubismDrawable x) => x.Id).ToList();
-		string text3 = (adding ? L.GetString("artm_group_add_ask") : L.GetString("artm_group_remove_ask"));
-		string text4 = StringHelper.GetWithAlphaModified(StringHelper.CommaListPlusAfter(artMeshIDs_AddingOrRemoving, 50, string.Empty, string.Empty, ",  ", Colors.Color.EmphasisColor), 0.7623f);
-		string arg = string.Format(L.GetString("artm_group_matching_m"), allArtMeshIDs_Filtered.Count);
-		string infoString = text2 + "\n\n" + text3 + " " + StringHelper.EmphasisNonBold(artMeshIDs_AddingOrRemoving.Count) + "  " + arg + "\n\n" + text4;
+		string askString = (adding ? L.GetString("artm_group_add_ask") : L.GetString("artm_group_remove_ask"));
+		string layerIDList = StringHelper.GetWithAlphaModified(StringHelper.CommaListPlusAfter(artMeshIDs_AddingOrRemoving, 50, string.Empty, string.Empty, ",  ", Colors.Color.EmphasisColor), LIGHT_TEXT_ALPHA);
+		string matchingInfo = string.Format(L.GetString("artm_group_matching_m"), allArtMeshIDs_Filtered.Count);
+		string infoString = tagInfo + "\n\n" + askString + " " + StringHelper.EmphasisNonBold(artMeshIDs_AddingOrRemoving.Count) + "  " + matchingInfo + "\n\n" + layerIDList;
 		SingletonMonoBehaviour<YesNo>.Instance().Ask(delegate(YesNoResult yesNoResult)
 		{
 			decided_AddOrRemoveByID(yesNoResult, adding, artMeshIDs_AddingOrRemoving);
@@ -1039,55 +1038,54 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 		// This assumes Live2DModel is set whenever the group list is non-empty. No null check
 		// guards it.
 		CubismDrawable[] drawables = modelToCheckGroupsFor.Live2DModel.Drawables;
-		HashSet<string> hashSet = new HashSet<string>();
-		CubismDrawable[] array = drawables;
-		foreach (CubismDrawable cubismDrawable in array)
+		HashSet<string> drawableIDs = new HashSet<string>();
+		foreach (CubismDrawable cubismDrawable in drawables)
 		{
-			hashSet.Add(cubismDrawable.Id);
+			drawableIDs.Add(cubismDrawable.Id);
 		}
-		List<string> list = new List<string>();
-		List<string> list2 = new List<string>();
-		foreach (ArtMeshGroup item in modelArtMeshGroups)
+		List<string> seenIDs = new List<string>();
+		List<string> seenNames = new List<string>();
+		foreach (ArtMeshGroup artMeshGroup in modelArtMeshGroups)
 		{
-			if (item != null && item.ID != null)
+			if (artMeshGroup != null && artMeshGroup.ID != null)
 			{
 				// A repeated ID gets a fresh one that is unique against all groups of the model,
 				// so later lookups by ID hit one group. The first group with that ID keeps it.
-				if (list.Contains(item.ID))
+				if (seenIDs.Contains(artMeshGroup.ID))
 				{
-					string oldID = item.ID;
-					item.ID = getNewArtMeshGroupIDForModel(modelToCheckGroupsFor);
-					Debug.LogWarning("[ArtMeshGroups] Detected duplicate ID: \"" + oldID + "\". Assigning new ID: \"" + item.ID + "\".");
+					string oldID = artMeshGroup.ID;
+					artMeshGroup.ID = getNewArtMeshGroupIDForModel(modelToCheckGroupsFor);
+					Debug.LogWarning("[ArtMeshGroups] Detected duplicate ID: \"" + oldID + "\". Assigning new ID: \"" + artMeshGroup.ID + "\".");
 				}
-				list.Add(item.ID);
+				seenIDs.Add(artMeshGroup.ID);
 			}
-			if (item != null && item.Name != null)
+			if (artMeshGroup != null && artMeshGroup.Name != null)
 			{
 				// Duplicate names here are compared exactly and case-sensitively, unlike the save
 				// path, which compares ignoring case. A suffix of four random uppercase characters
 				// is appended to the later group's name, e.g. "Mouth" becomes "Mouth DUP_NAME_"
 				// followed by four characters.
-				if (list2.Contains(item.Name))
+				if (seenNames.Contains(artMeshGroup.Name))
 				{
-					string oldName = item.Name;
-					item.Name = item.Name + " DUP_NAME_" + StringHelper.GetRandomString(4).ToUpperInvariant();
-					Debug.LogWarning("[ArtMeshGroups] Detected duplicate ID: \"" + oldName + "\". Assigning new ID: \"" + item.Name + "\".");
+					string oldName = artMeshGroup.Name;
+					artMeshGroup.Name = artMeshGroup.Name + " DUP_NAME_" + StringHelper.GetRandomString(4).ToUpperInvariant();
+					Debug.LogWarning("[ArtMeshGroups] Detected duplicate ID: \"" + oldName + "\". Assigning new ID: \"" + artMeshGroup.Name + "\".");
 				}
-				list2.Add(item.Name);
+				seenNames.Add(artMeshGroup.Name);
 			}
 			// Null groups and groups without entries skip the entry check. A null group is also
 			// skipped by the ID and name checks above.
-			if (item == null || item.Entries == null || item.Entries.Count <= 0)
+			if (artMeshGroup == null || artMeshGroup.Entries == null || artMeshGroup.Entries.Count <= 0)
 			{
 				continue;
 			}
 			List<string> groupEntriesToRemove = new List<string>();
-			foreach (string entry in item.Entries)
+			foreach (string entry in artMeshGroup.Entries)
 			{
 				// Entries whose IDs no longer exist among the model's drawables are collected and
 				// then removed all at once, because removing while iterating the same list would
 				// throw.
-				if (!hashSet.Contains(entry))
+				if (!drawableIDs.Contains(entry))
 				{
 					groupEntriesToRemove.Add(entry);
 				}
@@ -1095,9 +1093,9 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 			int count = groupEntriesToRemove.Count;
 			if (count > 0)
 			{
-				item.Entries.RemoveAll((string entryToRemove) => groupEntriesToRemove.Contains(entryToRemove));
-				string text3 = StringHelper.CommaListPlusAfter(groupEntriesToRemove, 40);
-				Debug.LogWarning(string.Format("{0} Removed {1} layer{2} from group \"{3}\" ({4}) because of missing ArtMesh IDs. ", "[ArtMeshGroups]", count, StringHelper.Plural(count), item.Name, item.ID) + "Removed layers: " + text3);
+				artMeshGroup.Entries.RemoveAll((string entryToRemove) => groupEntriesToRemove.Contains(entryToRemove));
+				string removedEntryList = StringHelper.CommaListPlusAfter(groupEntriesToRemove, 40);
+				Debug.LogWarning(string.Format("{0} Removed {1} layer{2} from group \"{3}\" ({4}) because of missing ArtMesh IDs. ", "[ArtMeshGroups]", count, StringHelper.Plural(count), artMeshGroup.Name, artMeshGroup.ID) + "Removed layers: " + removedEntryList);
 			}
 		}
 		Debug.Log("[ArtMeshGroups] Done running layer group sanity checks.");
@@ -1119,33 +1117,33 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 
 	public int GetArtMeshGroupCount(VTubeStudioModel vtsModelToGetGroupCountFor)
 	{
-		int? obj;
+		int? groupCount;
 		if (vtsModelToGetGroupCountFor == null)
 		{
-			obj = null;
+			groupCount = null;
 		}
 		else
 		{
 			ModelDefinitionJSON modelJSON = vtsModelToGetGroupCountFor.ModelJSON;
 			if (modelJSON == null)
 			{
-				obj = null;
+				groupCount = null;
 			}
 			else
 			{
 				ArtMeshDetails artMeshDetails = modelJSON.ArtMeshDetails;
 				if (artMeshDetails == null)
 				{
-					obj = null;
+					groupCount = null;
 				}
 				else
 				{
 					List<ArtMeshGroup> modelArtMeshGroups = artMeshDetails.ModelArtMeshGroups;
-					obj = ((modelArtMeshGroups != null) ? new int?(modelArtMeshGroups.Count) : ((int?)null));
+					groupCount = ((modelArtMeshGroups != null) ? new int?(modelArtMeshGroups.Count) : null);
 				}
 			}
 		}
-		return obj.GetValueOrDefault();
+		return groupCount.GetValueOrDefault();
 	}
 
 	public bool SelectArtMeshGroup(VTubeStudioModel vtsModelToQueryGroupsFor, Action<VTubeStudioModel, bool, ArtMeshGroup> groupSelectionDoneCallback, bool overrideGroupPrefix = false, string groupNamePrefixOverride = null, bool overrideMessage = false, string messageOverride = null, bool overrideHelp = false, string helpOverride = null, bool overrideHelpURL = false, string helpURLOverride = null)
@@ -1157,12 +1155,12 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 		{
 			return false;
 		}
-		bool flag = GetArtMeshGroupCount(vtsModelToQueryGroupsFor) > 0;
-		List<GenericSelectionItemMetadata<ArtMeshGroup>> list = new List<GenericSelectionItemMetadata<ArtMeshGroup>>();
-		if (flag)
+		bool hasGroups = GetArtMeshGroupCount(vtsModelToQueryGroupsFor) > 0;
+		List<GenericSelectionItemMetadata<ArtMeshGroup>> selectionItems = new List<GenericSelectionItemMetadata<ArtMeshGroup>>();
+		if (hasGroups)
 		{
 			string groupNamePrefix = (overrideGroupPrefix ? groupNamePrefixOverride : (L.GetString("artm_grp_layer_group") + " "));
-			addGroupsFromModel(list, vtsModelToQueryGroupsFor, groupNamePrefix);
+			addGroupsFromModel(selectionItems, vtsModelToQueryGroupsFor, groupNamePrefix);
 		}
 		string itemSelectionString = (overrideMessage ? messageOverride : L.GetString("artm_grp_select_one"));
 		string helpString = (overrideHelp ? helpOverride : L.GetString("artm_grp_main_help_info"));
@@ -1171,7 +1169,7 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 		genericSelection_vtsModel = vtsModelToQueryGroupsFor;
 		genericSelection_callback = groupSelectionDoneCallback;
 		bool allowSearch = true;
-		itemSelectionProxy.StartGenericListSelection(artMeshGroupSelected, list, itemSelectionString, helpString, helpURL, allowSearch);
+		itemSelectionProxy.StartGenericListSelection(artMeshGroupSelected, selectionItems, itemSelectionString, helpString, helpURL, allowSearch);
 		return true;
 	}
 
@@ -1179,15 +1177,15 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 	{
 		// The state is copied and cleared before the callback is invoked, so the callback may
 		// start a new selection.
-		VTubeStudioModel arg = genericSelection_vtsModel;
-		Action<VTubeStudioModel, bool, ArtMeshGroup> arg2 = genericSelection_callback;
+		VTubeStudioModel model = genericSelection_vtsModel;
+		Action<VTubeStudioModel, bool, ArtMeshGroup> callback = genericSelection_callback;
 		genericSelection_active = false;
 		genericSelection_vtsModel = null;
 		genericSelection_callback = null;
-		bool arg3 = success && selectedItem != null && selectedItem.ItemGenericObject != null;
-		if (arg2 != null)
+		bool hasSelection = success && selectedItem != null && selectedItem.ItemGenericObject != null;
+		if (callback != null)
 		{
-			arg2(arg, success, arg3 ? selectedItem.ItemGenericObject : null);
+			callback(model, success, hasSelection ? selectedItem.ItemGenericObject : null);
 		}
 	}
 
@@ -1202,31 +1200,31 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 			groupNamePrefix = string.Empty;
 		}
 		List<ArtMeshGroup> modelArtMeshGroups = modelToGetGroupsFrom.ModelJSON.ArtMeshDetails.ModelArtMeshGroups;
-		int num = 0;
-		foreach (ArtMeshGroup item3 in modelArtMeshGroups)
+		int addedCount = 0;
+		foreach (ArtMeshGroup artMeshGroup in modelArtMeshGroups)
 		{
 			float alpha = 0.73f;
 			// Names are cut with an ellipsis at 29 characters on desktop and 16 elsewhere.
-			int charLimit = (PlatformHelper.IsDesktop ? 29 : 16);
+			int charLimit = (PlatformHelper.IsDesktop ? MAX_CHARS_SHOW_GROUP_NAME_DESKTOP : MAX_CHARS_SHOW_GROUP_NAME_MOBILE);
 			// A null entry list counts as 0 layers. The count is clamped to 0 to 10,000,000 for
 			// display.
-			int value = ((item3.Entries == null) ? 0 : MathExtensions.ClampBetween(item3.Entries.Count, 0, 10000000));
-			string text = StringHelper.GetWithAlphaModified(L.GetString("artm_grp_group_size"), alpha) + " " + StringHelper.EmphasisNonBold(value);
-			string text2 = ((item3.Name == null) ? "?" : item3.Name.Trim());
-			text2 = StringHelper.EllipsisIfLongerThan(text2, charLimit);
-			text2 = StringHelper.GetWithAlphaModified(groupNamePrefix, alpha) + " " + StringHelper.EmphasisNonBold(text2);
-			text2 = text2 + StringHelper.SizePercent("\n", 42) + StringHelper.SizePercent("\n", 26) + StringHelper.SizePercent(text, 78);
-			GenericSelectionItemMetadata<ArtMeshGroup> item = new GenericSelectionItemMetadata<ArtMeshGroup>
+			int layerCount = ((artMeshGroup.Entries == null) ? 0 : MathExtensions.ClampBetween(artMeshGroup.Entries.Count, 0, 10000000));
+			string sizeLine = StringHelper.GetWithAlphaModified(L.GetString("artm_grp_group_size"), alpha) + " " + StringHelper.EmphasisNonBold(layerCount);
+			string itemText = ((artMeshGroup.Name == null) ? "?" : artMeshGroup.Name.Trim());
+			itemText = StringHelper.EllipsisIfLongerThan(itemText, charLimit);
+			itemText = StringHelper.GetWithAlphaModified(groupNamePrefix, alpha) + " " + StringHelper.EmphasisNonBold(itemText);
+			itemText = itemText + StringHelper.SizePercent("\n", 42) + StringHelper.SizePercent("\n", 26) + StringHelper.SizePercent(sizeLine, 78);
+			GenericSelectionItemMetadata<ArtMeshGroup> selectionItem = new GenericSelectionItemMetadata<ArtMeshGroup>
 			{
-				ItemID = item3.ID,
-				ItemText = text2,
+				ItemID = artMeshGroup.ID,
+				ItemText = itemText,
 				ItemSubText = string.Empty,
-				ItemGenericObject = item3
+				ItemGenericObject = artMeshGroup
 			};
-			selectionItemListToFillWithArtMeshGroupsFromModel.Add(item);
-			num++;
+			selectionItemListToFillWithArtMeshGroupsFromModel.Add(selectionItem);
+			addedCount++;
 		}
-		return num;
+		return addedCount;
 	}
 
 	public void ItemLoadedUnloaded(SceneItem deletedItem, ItemController.ItemAction action)
@@ -1245,8 +1243,8 @@ public class ArtMeshGroupSetup : SingletonMonoBehaviour<ArtMeshGroupSetup>
 		}
 		try
 		{
-			string text = itemInfo.ItemName ?? "NO-NAME";
-			Debug.Log("[ArtMeshGroups] Closing layer group editor for Live2D item \"" + text + "\" because the item was deleted.");
+			string itemName = itemInfo.ItemName ?? "NO-NAME";
+			Debug.Log("[ArtMeshGroups] Closing layer group editor for Live2D item \"" + itemName + "\" because the item was deleted.");
 			// The flag must be set before CancelFast so that closeArtMeshList, if it runs
 			// synchronously inside that call, skips destroying visualizers on the deleted item and
 			// does not reopen the group list. The finally block clears it again even if cancelling
