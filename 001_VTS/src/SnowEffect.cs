@@ -31,38 +31,38 @@ public class SnowEffect : PostEffectOverlay
 
 	public override void UpdateFrontBack(bool inFront)
 	{
-		int num = (inFront ? EffectControllerMonoBehaviour.LAYER_FRONT_ID : EffectControllerMonoBehaviour.LAYER_BACK_ID);
-		if (EffectParticles1_Renderer != null && EffectParticles1_Renderer.sortingLayerID != num)
+		int sortingLayerID = (inFront ? EffectControllerMonoBehaviour.LAYER_FRONT_ID : EffectControllerMonoBehaviour.LAYER_BACK_ID);
+		if (EffectParticles1_Renderer != null && EffectParticles1_Renderer.sortingLayerID != sortingLayerID)
 		{
-			EffectParticles1_Renderer.sortingLayerID = num;
+			EffectParticles1_Renderer.sortingLayerID = sortingLayerID;
 		}
-		if (EffectParticles2_Renderer != null && EffectParticles2_Renderer.sortingLayerID != num)
+		if (EffectParticles2_Renderer != null && EffectParticles2_Renderer.sortingLayerID != sortingLayerID)
 		{
-			EffectParticles2_Renderer.sortingLayerID = num;
+			EffectParticles2_Renderer.sortingLayerID = sortingLayerID;
 		}
-		if (EffectParticles3_Renderer != null && EffectParticles3_Renderer.sortingLayerID != num)
+		if (EffectParticles3_Renderer != null && EffectParticles3_Renderer.sortingLayerID != sortingLayerID)
 		{
-			EffectParticles3_Renderer.sortingLayerID = num;
+			EffectParticles3_Renderer.sortingLayerID = sortingLayerID;
 		}
 	}
 
 	public override void UpdateStrength(float newStrength)
 	{
 		Strength = newStrength;
-		bool flag = Strength >= 0.0001f;
-		bool flag2 = IsInvoking("disableParticles");
-		if (flag)
+		bool strengthOn = Strength >= 0.0001f;
+		bool disablePending = IsInvoking("disableParticles");
+		if (strengthOn)
 		{
-			if (flag2)
+			if (disablePending)
 			{
 				CancelInvoke("disableParticles");
 			}
 			ParentObject.SetActive(value: true);
 			OverlayActive = true;
 		}
-		else if (!flag2)
+		else if (!disablePending)
 		{
-			Invoke("disableParticles", 15f);
+			Invoke("disableParticles", DISABLE_DELAY_SECONDS);
 		}
 		ParticleSystem.EmissionModule emission = EffectParticles1.emission;
 		// At strength 0.5 the first two systems emit 8.5 per second and the third 550.
