@@ -35,18 +35,18 @@ public class RainEffect : PostEffectOverlay
 	{
 		// The sorting layer is written only when it differs, so calling this every frame leaves
 		// renderers untouched.
-		int num = (inFront ? EffectControllerMonoBehaviour.LAYER_FRONT_ID : EffectControllerMonoBehaviour.LAYER_BACK_ID);
-		if (EffectParticles1_Renderer != null && EffectParticles1_Renderer.sortingLayerID != num)
+		int sortingLayerID = (inFront ? EffectControllerMonoBehaviour.LAYER_FRONT_ID : EffectControllerMonoBehaviour.LAYER_BACK_ID);
+		if (EffectParticles1_Renderer != null && EffectParticles1_Renderer.sortingLayerID != sortingLayerID)
 		{
-			EffectParticles1_Renderer.sortingLayerID = num;
+			EffectParticles1_Renderer.sortingLayerID = sortingLayerID;
 		}
-		if (EffectParticles2_Renderer != null && EffectParticles2_Renderer.sortingLayerID != num)
+		if (EffectParticles2_Renderer != null && EffectParticles2_Renderer.sortingLayerID != sortingLayerID)
 		{
-			EffectParticles2_Renderer.sortingLayerID = num;
+			EffectParticles2_Renderer.sortingLayerID = sortingLayerID;
 		}
-		if (EffectParticles3_Renderer != null && EffectParticles3_Renderer.sortingLayerID != num)
+		if (EffectParticles3_Renderer != null && EffectParticles3_Renderer.sortingLayerID != sortingLayerID)
 		{
-			EffectParticles3_Renderer.sortingLayerID = num;
+			EffectParticles3_Renderer.sortingLayerID = sortingLayerID;
 		}
 	}
 
@@ -54,11 +54,11 @@ public class RainEffect : PostEffectOverlay
 	{
 		Strength = newStrength;
 		// Strengths below 0.0001 count as off.
-		bool flag = Strength >= 0.0001f;
-		bool flag2 = IsInvoking("disableParticles");
-		if (flag)
+		bool strengthOn = Strength >= 0.0001f;
+		bool disablePending = IsInvoking("disableParticles");
+		if (strengthOn)
 		{
-			if (flag2)
+			if (disablePending)
 			{
 				// Going back above the threshold cancels a pending shutdown so the overlay does
 				// not vanish mid-use.
@@ -67,11 +67,11 @@ public class RainEffect : PostEffectOverlay
 			ParentObject.SetActive(value: true);
 			OverlayActive = true;
 		}
-		else if (!flag2)
+		else if (!disablePending)
 		{
 			// Only scheduled if not already pending, so repeated zero frames do not push the
 			// shutdown further out.
-			Invoke("disableParticles", 3f);
+			Invoke("disableParticles", DISABLE_DELAY_SECONDS);
 		}
 		ParticleSystem.EmissionModule emission = EffectParticles1.emission;
 		// Emission scales linearly; at strength 0.5 this system emits 512 particles per second and
