@@ -218,10 +218,10 @@ public class ControllerWidget : IVTSWidgetMainScript {
     {
         SingletonMonoBehaviour<ControllerSetup>.Instance()?.CancelSetup();
 
-        bool controllerChanged = SingletonMonoBehaviour<ControllerSelectionManager>.Instance().UserSelectedControllerInDropdown(selectedControllerListEntry.Data);
+        bool selectedControllerConnected = SingletonMonoBehaviour<ControllerSelectionManager>.Instance().UserSelectedControllerInDropdown(selectedControllerListEntry.Data);
         
-        // The indicator is shown when the selection manager reports no change.
-        ControllerDisconnectedIndicator.SetActive(!controllerChanged);
+        // The indicator is shown when the chosen controller is not connected.
+        ControllerDisconnectedIndicator.SetActive(!selectedControllerConnected);
         updateButtons();
     }
 
