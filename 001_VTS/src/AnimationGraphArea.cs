@@ -136,7 +136,7 @@ private void fadeClickPosition()
 // fade is marked done and playback owns progressCurrent again.
 if (!graphDoneFading && !MathExtensions.FloatEquals(progressTarget, progressCurrent, 0.0001f))
 {
-progressCurrent = Mathf.SmoothDamp(progressCurrent, progressTarget, ref progressVelocity, 0.067f);
+progressCurrent = Mathf.SmoothDamp(progressCurrent, progressTarget, ref progressVelocity, GRAPH_SLIDER_SMOOTHING_TIME);
 }
 else
 {
@@ -148,25 +148,24 @@ private void playButtonProgressTime()
 {
 if (PlayButton.IsPlaying())
 {
-float num = Time.deltaTime * (animationSpeed * 1f);
+float elapsedSeconds = Time.deltaTime * (animationSpeed * 1f);
 // Progress is normalized, so seconds are divided by maxTime; at speed 1 and maxTime 30, one second
 // advances 1/30.
-progressCurrent += num / maxTime;
+progressCurrent += elapsedSeconds / maxTime;
 progressTarget = progressCurrent;
-_ = animationSpeed;
 // Wraps past the end back to the start, keeping the overshoot; a negative speed wraps from the
 // start to the end the same way.
 if (progressTarget > 1f)
 {
-float value = Mathf.Clamp01(progressTarget - 1f);
-progressCurrent = value;
-progressTarget = value;
+float overshootPastEnd = Mathf.Clamp01(progressTarget - 1f);
+progressCurrent = overshootPastEnd;
+progressTarget = overshootPastEnd;
 }
 if (progressTarget < 0f)
 {
-float value2 = Mathf.Clamp01(Mathf.Abs(progressTarget));
-progressCurrent = 1f - value2;
-progressTarget = 1f - value2;
+float overshootBeforeStart = Mathf.Clamp01(Mathf.Abs(progressTarget));
+progressCurrent = 1f - overshootBeforeStart;
+progressTarget = 1f - overshootBeforeStart;
 }
 }
 }
@@ -174,79 +173,79 @@ progressTarget = 1f - value2;
 private void updateGraph()
 {
 var rect = RectTransformUtility.PixelAdjustRect(AnimationGraphHolder, AnimationGraphCanvas);
-float num = rect.xMax - rect.xMin;
-float num2 = rect.yMax - rect.yMin;
-float num3 = num / 2f;
-float num4 = num2 / 2f;
-var colorGlobalSpace = new List<Vector2>();
-var colorGlobalSpace2 = new List<Vector2>();
-var colorGlobalSpace3 = new List<Vector2>();
+float graphWidth = rect.xMax - rect.xMin;
+float graphHeight = rect.yMax - rect.yMin;
+float halfGraphWidth = graphWidth / 2f;
+float halfGraphHeight = graphHeight / 2f;
+var fittedPoints = new List<Vector2>();
+var rawPoints = new List<Vector2>();
+var curveEndPoints = new List<Vector2>();
 // The fitted curve is drawn from 257 samples (0..256 inclusive), so both ends of the curve are
 // included.
-int num6 = 256;
-bool value = false;
-int value2 = 0;
-for (int i = 0; i <= num6; i++)
+int sampleSteps = 256;
+bool valueLabelSet = false;
+int rawKeyIndex = 0;
+for (int i = 0; i <= sampleSteps; i++)
 {
-float num7 = (float)i / (float)num6;
-var vector = currentData.Sample(CubismParamTimeSeries.CubismParamTimeSeriesSamplerType.Bezier, num7);
-float num8 = Mathf.InverseLerp(currentData.curve.GetCurveMinimumX(), currentData.curve.GetCurveMaximumX(), vector.x);
+float sampleProgress = (float)i / (float)sampleSteps;
+var fittedSample = currentData.Sample(CubismParamTimeSeries.CubismParamTimeSeriesSamplerType.Bezier, sampleProgress);
+float fittedXNormalized = Mathf.InverseLerp(currentData.curve.GetCurveMinimumX(), currentData.curve.GetCurveMaximumX(), fittedSample.x);
 // Clamped to minVal..maxVal rather than 0..1; if minVal is above 0 or maxVal below 1, points can
 // still leave the graph height.
-float t = MathExtensions.ClampBetween(Mathf.InverseLerp(minVal, maxVal, vector.y), minVal, maxVal);
-float num9 = num8 * num - num3;
-float num10 = t * num2 - num4;
-colorGlobalSpace.Add(new Vector2(num9, num10));
+float fittedYNormalized = MathExtensions.ClampBetween(Mathf.InverseLerp(minVal, maxVal, fittedSample.y), minVal, maxVal);
+float fittedPointX = fittedXNormalized * graphWidth - halfGraphWidth;
+float fittedPointY = fittedYNormalized * graphHeight - halfGraphHeight;
+fittedPoints.Add(new Vector2(fittedPointX, fittedPointY));
 // The value label shows the first fitted sample lying past the playhead, so it reads slightly
 // ahead of the exact position.
-if (num8 > progressCurrent && !value)
+if (fittedXNormalized > progressCurrent && !valueLabelSet)
 {
-value = true;
-currentValueSliderText.text = MathExtensions.ClampBetween(vector.y, minVal, maxVal).ToString("0.00");
+valueLabelSet = true;
+currentValueSliderText.text = MathExtensions.ClampBetween(fittedSample.y, minVal, maxVal).ToString("0.00");
 }
-// Raw curve: linear interpolation between recorded keys at this sample's time. value2 only moves
+// Raw curve: linear interpolation between recorded keys at this sample's time. rawKeyIndex only moves
 // forward because sample times rise, so the scan over timestamps stays linear overall.
-float num11 = num7 * currentData.GetLengthSeconds();
-float num12 = currentData.values[value2];
-for (int j = value2; j < currentData.timestamps.Count; j++)
+float sampleTime = sampleProgress * currentData.GetLengthSeconds();
+float rawValue = currentData.values[rawKeyIndex];
+for (int j = rawKeyIndex; j < currentData.timestamps.Count; j++)
 {
-if (currentData.timestamps[j] <= num11)
+if (currentData.timestamps[j] <= sampleTime)
 {
-num12 = currentData.values[j];
+rawValue = currentData.values[j];
 continue;
 }
 // Before the first key (j == 0) the first recorded value is held instead of interpolating.
 if (j >= 1)
 {
-float num13 = currentData.timestamps[j - 1];
-float num14 = currentData.timestamps[j];
-float num15 = currentData.values[j];
-float num16 = Mathf.InverseLerp(num13, num14, num11);
-float num17 = 1f - num16;
-num12 = currentData.values[j - 1] * num17 + num15 * num16;
+float previousKeyTime = currentData.timestamps[j - 1];
+float keyTime = currentData.timestamps[j];
+float keyValue = currentData.values[j];
+float keyWeight = Mathf.InverseLerp(previousKeyTime, keyTime, sampleTime);
+float previousKeyWeight = 1f - keyWeight;
+rawValue = currentData.values[j - 1] * previousKeyWeight + keyValue * keyWeight;
 }
-value2 = j;
+rawKeyIndex = j;
 break;
 }
-float num18 = Mathf.InverseLerp(minVal, maxVal, num12);
-float num19 = num7 * num - num3;
-float num20 = num18 * num2 - num4;
-colorGlobalSpace2.Add(new Vector2(num19, num20));
+float rawYNormalized = Mathf.InverseLerp(minVal, maxVal, rawValue);
+float rawPointX = sampleProgress * graphWidth - halfGraphWidth;
+float rawPointY = rawYNormalized * graphHeight - halfGraphHeight;
+rawPoints.Add(new Vector2(rawPointX, rawPointY));
 }
 var allCurveEndpoints = currentData.curve.GetAllCurveEndpoints();
 int count = allCurveEndpoints.Count;
 float curveMinimumX = currentData.curve.GetCurveMinimumX();
 float curveMaximumX = currentData.curve.GetCurveMaximumX();
-int num21 = 100;
+int maxEndpointDots = 100;
 // With more than 101 segment endpoints only the first and last dots are drawn, to keep the dot
 // renderer small.
-if (count > num21 + 1)
+if (count > maxEndpointDots + 1)
 {
-var item = allCurveEndpoints[0];
-var item2 = allCurveEndpoints[allCurveEndpoints.Count - 1];
+var firstEndpoint = allCurveEndpoints[0];
+var lastEndpoint = allCurveEndpoints[allCurveEndpoints.Count - 1];
 allCurveEndpoints.Clear();
-allCurveEndpoints.Add(item);
-allCurveEndpoints.Add(item2);
+allCurveEndpoints.Add(firstEndpoint);
+allCurveEndpoints.Add(lastEndpoint);
 }
 else if (count <= 0)
 {
@@ -255,18 +254,18 @@ else if (count <= 0)
 allCurveEndpoints.Add(new Vector2(0f, 0f));
 allCurveEndpoints.Add(new Vector2(0f, 0f));
 }
-foreach (var allCurveEndpoint in allCurveEndpoints)
+foreach (var curveEndpoint in allCurveEndpoints)
 {
-var vector2 = allCurveEndpoint;
-float num22 = Mathf.InverseLerp(curveMinimumX, curveMaximumX, vector2.x);
-float t2 = MathExtensions.ClampBetween(Mathf.InverseLerp(minVal, maxVal, vector2.y), minVal, maxVal);
-vector2 = new Vector2(num22 * num - num3, t2 * num2 - num4);
-colorGlobalSpace3.Add(vector2);
+var dotPoint = curveEndpoint;
+float endpointXNormalized = Mathf.InverseLerp(curveMinimumX, curveMaximumX, dotPoint.x);
+float endpointYNormalized = MathExtensions.ClampBetween(Mathf.InverseLerp(minVal, maxVal, dotPoint.y), minVal, maxVal);
+dotPoint = new Vector2(endpointXNormalized * graphWidth - halfGraphWidth, endpointYNormalized * graphHeight - halfGraphHeight);
+curveEndPoints.Add(dotPoint);
 // Each dot is a 0.3-unit vertical segment; the line renderer draws them as pairs of points.
-colorGlobalSpace3.Add(new Vector2(vector2.x, vector2.y + 0.3f));
+curveEndPoints.Add(new Vector2(dotPoint.x, dotPoint.y + 0.3f));
 }
 setMetaDataOfCurveOnUI();
-doGraphUpdateIfRequired(colorGlobalSpace, colorGlobalSpace2, colorGlobalSpace3);
+doGraphUpdateIfRequired(fittedPoints, rawPoints, curveEndPoints);
 }
 
 private void setMetaDataOfCurveOnUI()
@@ -319,8 +318,8 @@ parameter.curve = splineData;
 // parameters never are.
 if ((!soloModeOn || (soloModeOn && parameter.paramName.Equals(currentParameterID))) && parameter.included)
 {
-float num = parameter.SampleAtXPosition(progressCurrent);
-ParamOverrides.AddOverride(parameter.param, num);
+float sampledValue = parameter.SampleAtXPosition(progressCurrent);
+ParamOverrides.AddOverride(parameter.param, sampledValue);
 }
 }
 }
@@ -331,10 +330,10 @@ public void AnimationSpeedSliderDragged(string sliderName, int sliderRawValue, f
 sliderPercent = Mathf.Clamp01(sliderPercent);
 // The slider's lower half maps to negative speed: 0.5→±0.03 and the ends map to ±1, so 0 gives -1
 // and 1 gives 1. Playback never fully stops.
-bool num = sliderPercent >= 0.5f;
-float num2 = 0.03f;
-float num3 = 1f;
-animationSpeed = (num ? MathExtensions.MapAndClamp(sliderPercent, 0.5f, 1f, num2, num3) : MathExtensions.MapAndClamp(sliderPercent, 0.5f, 0f, 0f - num2, 0f - num3));
+bool isUpperHalf = sliderPercent >= 0.5f;
+float minSpeed = 0.03f;
+float maxSpeed = 1f;
+animationSpeed = (isUpperHalf ? MathExtensions.MapAndClamp(sliderPercent, 0.5f, 1f, minSpeed, maxSpeed) : MathExtensions.MapAndClamp(sliderPercent, 0.5f, 0f, 0f - minSpeed, 0f - maxSpeed));
 graphText_animationSpeedSlider.text = $"{animationSpeed:0.00}";
 }
 
@@ -404,29 +403,29 @@ private void setAnimationPositionOnUI(float normalizedPosition)
 {
 normalizedPosition = Mathf.Clamp01(normalizedPosition);
 AnimationGraphPositionIndicatorAnimator.SetFloat("Progress", normalizedPosition);
-float num = normalizedPosition * (maxTime - minTime);
-currentTimeSliderText.text = $"{num:0.00}s";
-float num2 = 0.034f;
-float num3 = 0.028f;
-float num4 = 0.09f;
-float num5 = 0.05f;
+float currentSeconds = normalizedPosition * (maxTime - minTime);
+currentTimeSliderText.text = $"{currentSeconds:0.00}s";
+float startLabelOffset = 0.034f;
+float endLabelOffset = 0.028f;
+float edgeMargin = 0.09f;
+float fadeWidth = 0.05f;
 // Fade bounds: fully visible for positions between 0.056 and 0.938, fading to zero over a further
 // 0.05 at each edge (0.006 and 0.988).
-float num6 = 0f + num4 - num2;
-float num7 = 1f - num4 + num3;
-float num8 = num6 - num5;
-float num9 = num7 + num5;
-if (normalizedPosition <= num7 && normalizedPosition >= num6)
+float fullyVisibleFrom = 0f + edgeMargin - startLabelOffset;
+float fullyVisibleTo = 1f - edgeMargin + endLabelOffset;
+float invisibleBelow = fullyVisibleFrom - fadeWidth;
+float invisibleAbove = fullyVisibleTo + fadeWidth;
+if (normalizedPosition <= fullyVisibleTo && normalizedPosition >= fullyVisibleFrom)
 {
 StringHelper.SetTextAlpha(currentTimeSliderText, 1f);
 }
-else if (normalizedPosition >= num7)
+else if (normalizedPosition >= fullyVisibleTo)
 {
-StringHelper.SetTextAlpha(currentTimeSliderText, MathExtensions.MapAndClamp(normalizedPosition, num7, num9, 1f, 0f));
+StringHelper.SetTextAlpha(currentTimeSliderText, MathExtensions.MapAndClamp(normalizedPosition, fullyVisibleTo, invisibleAbove, 1f, 0f));
 }
-else if (normalizedPosition <= num6)
+else if (normalizedPosition <= fullyVisibleFrom)
 {
-StringHelper.SetTextAlpha(currentTimeSliderText, MathExtensions.MapAndClamp(normalizedPosition, num8, num6, 0f, 1f));
+StringHelper.SetTextAlpha(currentTimeSliderText, MathExtensions.MapAndClamp(normalizedPosition, invisibleBelow, fullyVisibleFrom, 0f, 1f));
 }
 }
 
@@ -437,10 +436,10 @@ maxTime = maxGraphTime;
 minVal = min;
 maxVal = max;
 // With max == min the middle label shows that same value.
-float num = ((max == min) ? max : ((max + min) / 2f));
+float midValue = ((max == min) ? max : ((max + min) / 2f));
 graphText_top.text = max.ToString("0.##");
 graphText_bottom.text = min.ToString("0.##");
-graphText_mid.text = num.ToString("0.##");
+graphText_mid.text = midValue.ToString("0.##");
 graphText_startTime.text = minGraphTime.ToString("0.##") + "s";
 graphText_endTime.text = maxGraphTime.ToString("0.##") + "s";
 // An empty or whitespace name becomes a single space, so solo mode matches no parameter named
@@ -458,8 +457,8 @@ public void SetData(CubismParamTimeSeries data)
 {
 graphDataUpdateRequiredNextFrame = true;
 currentData = data;
-bool num = ConfigManager.GetBool(ConfigManager.C_SAVE_PHYSICS_PARAMS_WHEN_RECORDING_LIVE2D, false);
-ParamOverrides.SetPhysicsOverrideActive(num);
+bool savePhysicsParams = ConfigManager.GetBool(ConfigManager.C_SAVE_PHYSICS_PARAMS_WHEN_RECORDING_LIVE2D, false);
+ParamOverrides.SetPhysicsOverrideActive(savePhysicsParams);
 }
 
 public void SetTime(float currentTimeNormalized)
