@@ -39,8 +39,8 @@ public class Executor_ItemMoveRequest : IAPIRequestExecutor<ItemMoveRequest>
 		APIBaseMessage<ItemMoveResponse> basicResponse = VTubeStudioAPI.GetBasicResponse<ItemMoveResponse>(payload.websocketSessionID, payload.requestID, "ItemMoveResponse");
 		basicResponse.data = new ItemMoveResponse();
 		basicResponse.data.movedItems = null;
-		int num = 0;
-		List<ItemMoveResponse.ItemMoveResponseEntry> list = new List<ItemMoveResponse.ItemMoveResponseEntry>();
+		int processedCount = 0;
+		List<ItemMoveResponse.ItemMoveResponseEntry> responseEntries = new List<ItemMoveResponse.ItemMoveResponseEntry>();
 		if (payload.data != null && payload.data.itemsToMove != null && payload.data.itemsToMove.Length != 0)
 		{
 			ItemMoveRequest.ItemMoveRequestEntry[] itemsToMove = payload.data.itemsToMove;
@@ -50,16 +50,16 @@ public class Executor_ItemMoveRequest : IAPIRequestExecutor<ItemMoveRequest>
 				// A null entry still counts toward the limit but adds no response entry.
 				if (moveRequestEntry != null)
 				{
-					list.Add(itemMoveResponseEntry);
+					responseEntries.Add(itemMoveResponseEntry);
 				}
-				num++;
-				if (num >= MAX_ITEM_MOVEMENTS_PER_REQUEST)
+				processedCount++;
+				if (processedCount >= MAX_ITEM_MOVEMENTS_PER_REQUEST)
 				{
 					break;
 				}
 			}
 		}
-		basicResponse.data.movedItems = list.ToArray();
+		basicResponse.data.movedItems = responseEntries.ToArray();
 		VTubeStudioAPI.sendToSession(basicResponse);
 	}
 
@@ -84,11 +84,11 @@ public class Executor_ItemMoveRequest : IAPIRequestExecutor<ItemMoveRequest>
 			itemMoveResponseEntry.errorID = 900;
 			return itemMoveResponseEntry;
 		}
-		int num = 0;
-		bool flag = false;
+		int newOrder = 0;
+		bool setOrder = false;
 		// The order is changed only when it is above the "don't set" value of -1000 and differs
 		// from the current order. It is refused while any window is open.
-		if (moveRequestEntry.order > -1000 && moveRequestEntry.order != sceneItem.ItemInfo.Order)
+		if (moveRequestEntry.order > DO_NOT_SET_ORDER_VAL && moveRequestEntry.order != sceneItem.ItemInfo.Order)
 		{
 			if (!LeanWindow.NoWindowActive())
 			{
@@ -100,32 +100,32 @@ public class Executor_ItemMoveRequest : IAPIRequestExecutor<ItemMoveRequest>
 				itemMoveResponseEntry.errorID = 902;
 				return itemMoveResponseEntry;
 			}
-			num = moveRequestEntry.order;
-			flag = true;
+			newOrder = moveRequestEntry.order;
+			setOrder = true;
 		}
-		float num2;
-		bool flag2;
-		CurveFadeMode result2 = CurveFadeMode.linear;
+		float fadeTime;
+		bool instant;
+		CurveFadeMode fadeMode = CurveFadeMode.linear;
 		// Durations up to 0.005 s count as instant and skip fade-mode parsing, so a bad mode
 		// string is accepted here. Longer durations are clamped to 5 s.
-		if ((double)moveRequestEntry.timeInSeconds <= 0.005)
+		if (moveRequestEntry.timeInSeconds <= 0.005)
 		{
-			num2 = 0f;
-			flag2 = true;
-			result2 = CurveFadeMode.linear;
+			fadeTime = 0f;
+			instant = true;
+			fadeMode = CurveFadeMode.linear;
 		}
 		else
 		{
-			num2 = MathExtensions.ClampBetween(moveRequestEntry.timeInSeconds, 0f, 5f);
-			flag2 = false;
+			fadeTime = MathExtensions.ClampBetween(moveRequestEntry.timeInSeconds, 0f, MAX_FADE_TIME_SECS);
+			instant = false;
 		}
-		if (!flag2)
+		if (!instant)
 		{
 			if (moveRequestEntry.fadeMode == null)
 			{
-				result2 = CurveFadeMode.linear;
+				fadeMode = CurveFadeMode.linear;
 			}
-			else if (!System.Enum.TryParse<CurveFadeMode>(moveRequestEntry.fadeMode.Trim(), ignoreCase: true, out result2))
+			else if (!System.Enum.TryParse<CurveFadeMode>(moveRequestEntry.fadeMode.Trim(), ignoreCase: true, out fadeMode))
 			{
 				itemMoveResponseEntry.errorID = 901;
 				return itemMoveResponseEntry;
@@ -133,28 +133,27 @@ public class Executor_ItemMoveRequest : IAPIRequestExecutor<ItemMoveRequest>
 		}
 		float positionX = moveRequestEntry.positionX;
 		float positionY = moveRequestEntry.positionY;
-		float z = 100f;
 		// Request coordinates run from -1 to 1 and map to viewport 0 to 1. For example, x = -1
 		// gives 0, x = 0 gives 0.5 and x = 1 gives 1. The depth is a fixed 100.
-		Vector3 targetPosition = Live2DModelCamera.ViewportToWorldPoint(new Vector3(positionX / 2f + 0.5f, positionY / 2f + 0.5f, z));
+		Vector3 targetPosition = Live2DModelCamera.ViewportToWorldPoint(new Vector3(positionX / 2f + 0.5f, positionY / 2f + 0.5f, DEFAULT_NON_PINNED_Z));
 		float rotation = moveRequestEntry.rotation;
 		// Size is clamped to 0..1 and squared before being mapped onto the template scale range.
 		// For example, a size of 0.5 gives 0.25 of the way from Min to Max, which gives finer
 		// control at small sizes.
 		float newScale = MathExtensions.MapAndClamp(Mathf.Pow(MathExtensions.ClampBetween(moveRequestEntry.size, 0f, 1f), 2f), 0f, 1f, ItemTemplate.ScaleLimit.Min, ItemTemplate.ScaleLimit.Max);
 		bool userCanStop = moveRequestEntry.userCanStop;
-		bool flag3 = false;
+		bool shouldFlip = false;
 		if (moveRequestEntry.setFlip && sceneItem.ItemInfo.IsFlipped != moveRequestEntry.flip)
 		{
-			flag3 = true;
+			shouldFlip = true;
 		}
 		// Any value at or below -999.9 means "keep current" for that field. This check runs on the
 		// raw request values, before conversion.
-		bool ignorePosX = moveRequestEntry.positionX <= -999.9f;
-		bool ignorePosY = moveRequestEntry.positionY <= -999.9f;
-		bool ignoreScale = moveRequestEntry.size <= -999.9f;
-		bool ignoreRot = moveRequestEntry.rotation <= -999.9f;
-		startFade(sceneItem, targetPosition, rotation, newScale, num, flag, flag2, result2, num2, userCanStop, flag3, ignorePosX, ignorePosY, ignoreScale, ignoreRot);
+		bool ignorePosX = moveRequestEntry.positionX <= DO_NOT_FADE_VAL;
+		bool ignorePosY = moveRequestEntry.positionY <= DO_NOT_FADE_VAL;
+		bool ignoreScale = moveRequestEntry.size <= DO_NOT_FADE_VAL;
+		bool ignoreRot = moveRequestEntry.rotation <= DO_NOT_FADE_VAL;
+		startFade(sceneItem, targetPosition, rotation, newScale, newOrder, setOrder, instant, fadeMode, fadeTime, userCanStop, shouldFlip, ignorePosX, ignorePosY, ignoreScale, ignoreRot);
 		itemMoveResponseEntry.success = true;
 		return itemMoveResponseEntry;
 	}
@@ -184,29 +183,29 @@ public class Executor_ItemMoveRequest : IAPIRequestExecutor<ItemMoveRequest>
 			sceneItem.ChangeItemOrderIfPossible(newOrder);
 		}
 		SceneItemPosition positionRotationScale = sceneItem.GetPositionRotationScale();
-		float val = (ignorePosX ? positionRotationScale.ItemPosition.x : targetPosition.x);
-		float val2 = (ignorePosY ? positionRotationScale.ItemPosition.y : targetPosition.y);
+		float newPosX = (ignorePosX ? positionRotationScale.ItemPosition.x : targetPosition.x);
+		float newPosY = (ignorePosY ? positionRotationScale.ItemPosition.y : targetPosition.y);
 		float itemScale = (ignoreScale ? positionRotationScale.ItemScale : newScale);
 		// The requested rotation is negated here, which makes the API's positive angle turn the
 		// opposite way to the item's stored rotation.
-		float num = (ignoreRot ? positionRotationScale.ItemRotation : (0f - newRot));
-		offScreenProtectionList[itemInstanceUUID] = new OngoingItemMovementFade(sceneItem, fadeMode, fadeTime + OFF_SCREEN_DELETION_PROTECTION_SECS, userCanStop, positionRotationScale.ItemPosition.x, val, positionRotationScale.ItemPosition.y, val2, positionRotationScale.ItemScale, itemScale, positionRotationScale.ItemRotation, num);
+		float newRotation = (ignoreRot ? positionRotationScale.ItemRotation : (0f - newRot));
+		offScreenProtectionList[itemInstanceUUID] = new OngoingItemMovementFade(sceneItem, fadeMode, fadeTime + OFF_SCREEN_DELETION_PROTECTION_SECS, userCanStop, positionRotationScale.ItemPosition.x, newPosX, positionRotationScale.ItemPosition.y, newPosY, positionRotationScale.ItemScale, itemScale, positionRotationScale.ItemRotation, newRotation);
 		if (instant)
 		{
 			itemMovements.Remove(itemInstanceUUID);
 			// An instant move cancels any running fade, so that fade cannot overwrite this
 			// position next frame.
-			sceneItem.ForceSetPositionRotationScaleImmediate(new Vector3(val, val2, targetPosition.z), num % 360f, itemScale);
+			sceneItem.ForceSetPositionRotationScaleImmediate(new Vector3(newPosX, newPosY, targetPosition.z), newRotation % 360f, itemScale);
 			return;
 		}
-		OngoingItemMovementFade value = new OngoingItemMovementFade(sceneItem, fadeMode, fadeTime, userCanStop, positionRotationScale.ItemPosition.x, val, positionRotationScale.ItemPosition.y, val2, positionRotationScale.ItemScale, itemScale, positionRotationScale.ItemRotation, num);
+		OngoingItemMovementFade movement = new OngoingItemMovementFade(sceneItem, fadeMode, fadeTime, userCanStop, positionRotationScale.ItemPosition.x, newPosX, positionRotationScale.ItemPosition.y, newPosY, positionRotationScale.ItemScale, itemScale, positionRotationScale.ItemRotation, newRotation);
 		if (itemMovements.ContainsKey(itemInstanceUUID))
 		{
-			itemMovements[itemInstanceUUID] = value;
+			itemMovements[itemInstanceUUID] = movement;
 		}
 		else
 		{
-			itemMovements.Add(itemInstanceUUID, value);
+			itemMovements.Add(itemInstanceUUID, movement);
 		}
 	}
 
@@ -242,33 +241,33 @@ public class Executor_ItemMoveRequest : IAPIRequestExecutor<ItemMoveRequest>
 		{
 			return;
 		}
-		List<string> list = new List<string>();
-		List<OngoingItemMovementFade> list2 = new List<OngoingItemMovementFade>();
+		List<string> itemIDsToRemove = new List<string>();
+		List<OngoingItemMovementFade> movementsToApply = new List<OngoingItemMovementFade>();
 		foreach (KeyValuePair<string, OngoingItemMovementFade> itemMovement in itemMovements)
 		{
-			OngoingItemMovementFade value = itemMovement.Value;
+			OngoingItemMovementFade movement = itemMovement.Value;
 			// A user drag cancels a stoppable fade without applying this frame's step.
-			if (value.canBeStoppedByUser && value.item.IsDragging())
+			if (movement.canBeStoppedByUser && movement.item.IsDragging())
 			{
-				list.Add(itemMovement.Key);
+				itemIDsToRemove.Add(itemMovement.Key);
 				continue;
 			}
-			list2.Add(value);
+			movementsToApply.Add(movement);
 			// The finishing frame is still applied below before the entry is removed, so the item
 			// lands exactly on its target.
-			if (value.Progress(deltaTime, true))
+			if (movement.Progress(deltaTime, true))
 			{
-				list.Add(itemMovement.Key);
+				itemIDsToRemove.Add(itemMovement.Key);
 			}
 		}
-		foreach (OngoingItemMovementFade item in list2)
+		foreach (OngoingItemMovementFade movement in movementsToApply)
 		{
-			Vector3 targetPosition = new Vector3(item.posX, item.posY, 100f);
-			item.item.ForceSetPositionRotationScaleImmediate(targetPosition, item.rotation % 360f, item.size);
+			Vector3 targetPosition = new Vector3(movement.posX, movement.posY, DEFAULT_NON_PINNED_Z);
+			movement.item.ForceSetPositionRotationScaleImmediate(targetPosition, movement.rotation % 360f, movement.size);
 		}
-		foreach (string item2 in list)
+		foreach (string itemIDToRemove in itemIDsToRemove)
 		{
-			itemMovements.Remove(item2);
+			itemMovements.Remove(itemIDToRemove);
 		}
 	}
 
@@ -281,7 +280,7 @@ public class Executor_ItemMoveRequest : IAPIRequestExecutor<ItemMoveRequest>
 		{
 			return false;
 		}
-		if (itemMovements.TryGetValue(itemInstanceID, out var value) && value != null && !value.canBeStoppedByUser)
+		if (itemMovements.TryGetValue(itemInstanceID, out var movement) && movement != null && !movement.canBeStoppedByUser)
 		{
 			return true;
 		}
