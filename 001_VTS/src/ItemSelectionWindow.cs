@@ -42,12 +42,12 @@ public class ItemSelectionWindow : AutoScaleWindow
     /// <summary>
     /// Index of the previous click while the double-click window is open, or -1 once it has closed.
     /// </summary>
-    private int lastClickedItem = -1;
+    private int lastClickedItem = NO_ITEM;
 
     /// <summary>
     /// Holds the first child of each row, in the same order as items.
     /// </summary>
-    private List<GameObject> items2;
+    private List<GameObject> rowFirstChildren;
     private List<Image> buttonBGImages;
     private List<ItemSelectionWindowEntry> selectionItems;
 
@@ -152,11 +152,11 @@ public class ItemSelectionWindow : AutoScaleWindow
     private void createList()
     {
         // The first call allocates the row lists; later calls destroy the old rows and reuse the
-        // lists, so items, items2, buttonBGImages and selectionItems stay index-aligned.
+        // lists, so items, rowFirstChildren, buttonBGImages and selectionItems stay index-aligned.
         if (this.items == null)
         {
             this.items = new List<GameObject>();
-            this.items2 = new List<GameObject>();
+            this.rowFirstChildren = new List<GameObject>();
             this.buttonBGImages = new List<Image>();
         }
         else
@@ -169,47 +169,47 @@ public class ItemSelectionWindow : AutoScaleWindow
                 }
             }
             this.items.Clear();
-            this.items2.Clear();
+            this.rowFirstChildren.Clear();
             this.buttonBGImages.Clear();
         }
 
         // Each row's index in selectionItems is its position here; ItemSelected and the selection
         // event rely on that index.
-        int num = 0;
-        int item = -1;
-        ItemSelectionWindowEntry itemSelect = null;
+        int rowIndex = 0;
+        int preSelectedIndex = NO_ITEM;
+        ItemSelectionWindowEntry preSelectedEntry = null;
         using (List<ItemSelectionWindowEntry>.Enumerator enumerator2 = this.selectionItems.GetEnumerator())
         {
             while (enumerator2.MoveNext())
             {
                 ItemSelectionWindowEntry listItem = enumerator2.Current;
-                GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.ItemListItemTemplate, this.ItemListItemContainer.transform);
-                Button componentInChildren = gameObject.GetComponentInChildren<Button>();
+                GameObject row = UnityEngine.Object.Instantiate<GameObject>(this.ItemListItemTemplate, this.ItemListItemContainer.transform);
+                Button rowButton = row.GetComponentInChildren<Button>();
                 // These child lookups depend on the template's child order; reordering the
                 // prefab's Images, texts or RawImages moves which element each variable gets.
-                TextMeshProUGUI component = gameObject.GetComponentsInChildren<TextMeshProUGUI>()[0];
-                TextMeshProUGUI component2 = gameObject.GetComponentsInChildren<TextMeshProUGUI>()[1];
-                TextMeshProUGUI component3 = gameObject.GetComponentsInChildren<TextMeshProUGUI>()[3];
-                Image component4 = gameObject.GetComponentsInChildren<Image>()[0];
-                Image component5 = gameObject.GetComponentsInChildren<Image>()[1];
-                Image component6 = gameObject.GetComponentsInChildren<Image>()[2];
-                Image component7 = gameObject.GetComponentsInChildren<Image>()[3];
-                TextMeshProUGUI component8 = gameObject.GetComponentsInChildren<TextMeshProUGUI>()[4];
-                GameObject gameObject2 = gameObject.GetComponentsInChildren<RawImage>()[0].gameObject;
-                RawImage component9 = gameObject2.GetComponent<RawImage>();
-                RawImage component10 = gameObject2.GetComponentsInChildren<RawImage>()[1];
+                TextMeshProUGUI titleText = row.GetComponentsInChildren<TextMeshProUGUI>()[0];
+                TextMeshProUGUI subTitleText = row.GetComponentsInChildren<TextMeshProUGUI>()[1];
+                TextMeshProUGUI tagText = row.GetComponentsInChildren<TextMeshProUGUI>()[3];
+                Image rowBackground = row.GetComponentsInChildren<Image>()[0];
+                Image availabilityBadge = row.GetComponentsInChildren<Image>()[1];
+                Image tagBackground = row.GetComponentsInChildren<Image>()[2];
+                Image activeTagBackground = row.GetComponentsInChildren<Image>()[3];
+                TextMeshProUGUI activeTagText = row.GetComponentsInChildren<TextMeshProUGUI>()[4];
+                GameObject iconHolder = row.GetComponentsInChildren<RawImage>()[0].gameObject;
+                RawImage iconHolderImage = iconHolder.GetComponent<RawImage>();
+                RawImage iconImage = iconHolder.GetComponentsInChildren<RawImage>()[1];
 
-                RawImage component11 = gameObject.GetComponentsInChildren<RawImage>()[2];
-                RawImage component12 = gameObject.GetComponentsInChildren<RawImage>()[3];
+                RawImage iconBackground = row.GetComponentsInChildren<RawImage>()[2];
+                RawImage rightIconImage = row.GetComponentsInChildren<RawImage>()[3];
 
                 // Unselectable rows get their own background, and a colorOverride set on the entry
                 // replaces either colour.
                 var useColor = listItem.selectable ? deselectedColor : UnselectableColor;
-                component4.color = useColor;
-                if (component9 != null && listItem.iconBackgroundColor.HasValue)
+                rowBackground.color = useColor;
+                if (iconHolderImage != null && listItem.iconBackgroundColor.HasValue)
                 {
                     useColor = listItem.iconBackgroundColor.Value;
-                    component9.color = listItem.iconBackgroundColor.Value;
+                    iconHolderImage.color = listItem.iconBackgroundColor.Value;
                 }
 
                 //
@@ -217,142 +217,142 @@ public class ItemSelectionWindow : AutoScaleWindow
                 //
                 if (listItem.colorOverride.HasValue)
                 {
-                    component4.color = listItem.colorOverride.GetValueOrDefault(component4.color);
+                    rowBackground.color = listItem.colorOverride.GetValueOrDefault(rowBackground.color);
                 }
 
                 if (listItem.wrapping)
                 {
-                    component.textWrappingMode = TextWrappingModes.Normal;
+                    titleText.textWrappingMode = TextWrappingModes.Normal;
                 }
 
                 if (listItem.addLeftIconSpace)
                 {
-                    component.transform.SetLeft(180f);
+                    titleText.transform.SetLeft(180f);
                 }
 
-                component.overflowMode = listItem.overflow;
+                titleText.overflowMode = listItem.overflow;
 
                 // The badge is only shown for entries that are not always available; an unlisted
                 // value shows a badge with empty text.
                 bool hasIndicator = (listItem.availableOn != TrackingParameterAvailability.All);
-                component5.gameObject.SetActive(hasIndicator);
+                availabilityBadge.gameObject.SetActive(hasIndicator);
                 if (hasIndicator)
                 {
-                    TextMeshProUGUI compInChild = component5.GetComponentInChildren<TextMeshProUGUI>();
+                    TextMeshProUGUI availabilityText = availabilityBadge.GetComponentInChildren<TextMeshProUGUI>();
                     switch (listItem.availableOn)
                     {
                         case TrackingParameterAvailability.iOSOnly:
-                            compInChild.text = "iOS only";
+                            availabilityText.text = "iOS only";
                             break;
 
                         case TrackingParameterAvailability.WebcamOnly:
-                            compInChild.text = "Webcam only";
+                            availabilityText.text = "Webcam only";
                             break;
 
                         case TrackingParameterAvailability.iOSAndWebcam:
-                            compInChild.text = "iOS and Webcam only";
+                            availabilityText.text = "iOS and Webcam only";
                             break;
 
                         case TrackingParameterAvailability.iOSAndAndroid:
-                            compInChild.text = "iOS and Android only";
+                            availabilityText.text = "iOS and Android only";
                             break;
                         
                         case TrackingParameterAvailability.DesktopOnly:
-                            compInChild.text = "PC/Mac only";
+                            availabilityText.text = "PC/Mac only";
                             break;
                         
                         case TrackingParameterAvailability.WindowsOnly:
-                            compInChild.text = "Windows only";
+                            availabilityText.text = "Windows only";
                             break;
 
                         case TrackingParameterAvailability.None:
-                            compInChild.text = "Unavailable";
+                            availabilityText.text = "Unavailable";
                             break;
 
                         case TrackingParameterAvailability.iOSAndroidRTX:
-                            compInChild.text = "iOS, Android and RTX";
+                            availabilityText.text = "iOS, Android and RTX";
                             break;
 
                         case TrackingParameterAvailability.RequiresMocopi:
-                            compInChild.text = "Mocopi";
+                            availabilityText.text = "Mocopi";
                             break;
 
                         case TrackingParameterAvailability.RequiresController:
-                            compInChild.text = "Controller";
+                            availabilityText.text = "Controller";
                             break;
 
                         default:
-                            compInChild.text = "";
+                            availabilityText.text = "";
                             break;
                     }
                 }
-                component.text = selectionItems[num].title;
-                component2.text = selectionItems[num].subTitle;
+                titleText.text = selectionItems[rowIndex].title;
+                subTitleText.text = selectionItems[rowIndex].subTitle;
                 if (StringHelper.IsNotNullOrEmpty(listItem.tag))
                 {
-                    component3.text = listItem.tag;
+                    tagText.text = listItem.tag;
                 }
                 else
                 {
                     // With no tag, the tag background is hidden; the text is left as the template
                     // has it.
-                    component6.gameObject.SetActive(false);
+                    tagBackground.gameObject.SetActive(false);
                 }
                 if (StringHelper.IsNotNullOrEmpty(listItem.activeTag))
                 {
-                    component8.text = listItem.activeTag;
+                    activeTagText.text = listItem.activeTag;
                 }
                 else
                 {
-                    component7.gameObject.SetActive(false);
+                    activeTagBackground.gameObject.SetActive(false);
                 }
 
                 // A cached icon comes first, then base64 data, then a URL; with none of these,
                 // both the icon holder and its background are removed.
                 if (listItem.cachedIcon != null)
                 {
-                    component10.texture = listItem.cachedIcon;
+                    iconImage.texture = listItem.cachedIcon;
                     if (listItem.cachedIconRemoveBackground)
                     {
                         // With cachedIconRemoveBackground, the holder's own RawImage is hidden and
                         // the background image is destroyed, leaving only the icon.
-                        gameObject2.GetComponent<RawImage>().enabled = false;
-                        Destroy(component11.gameObject);
+                        iconHolder.GetComponent<RawImage>().enabled = false;
+                        Destroy(iconBackground.gameObject);
                     }
                 }
                 else
                 {
                     if (StringHelper.IsNotNullOrEmpty(listItem.base64Icon))
                     {
-                        byte[] array = null;
+                        byte[] iconBytes = null;
                         try
                         {
-                            array = Convert.FromBase64String(listItem.base64Icon);
-                            Texture2D texture2D = new Texture2D(2, 2);
-                            if (array != null && array.Length >= 1)
+                            iconBytes = Convert.FromBase64String(listItem.base64Icon);
+                            Texture2D iconTexture = new Texture2D(2, 2);
+                            if (iconBytes != null && iconBytes.Length >= 1)
                             {
-                                texture2D.LoadImage(array);
-                                component10.texture = texture2D;
+                                iconTexture.LoadImage(iconBytes);
+                                iconImage.texture = iconTexture;
                                 // Decoded textures are kept so the next ShowForResult can destroy
                                 // them. Cached icons are not added, because this window does not
                                 // own them.
-                                listIcons.Add(texture2D);
+                                listIcons.Add(iconTexture);
                             }
                             else
                             {
-                                if (texture2D != null)
+                                if (iconTexture != null)
                                 {
-                                    UnityEngine.Object.Destroy(texture2D);
+                                    UnityEngine.Object.Destroy(iconTexture);
                                 }
 
-                                UnityEngine.Object.Destroy(gameObject2);
+                                UnityEngine.Object.Destroy(iconHolder);
                             }
                         }
                         catch (Exception)
                         {
                             // Base64 that does not decode removes only the icon holder, so a bad
                             // icon never stops the row from being built.
-                            UnityEngine.Object.Destroy(gameObject2);
+                            UnityEngine.Object.Destroy(iconHolder);
                         }
                     }
                     else
@@ -362,8 +362,8 @@ public class ItemSelectionWindow : AutoScaleWindow
                         //
                         if (StringHelper.IsNotNullOrEmpty(listItem.selfDownloadingURL) && listItem.selfDownloadingURL.StartsWith("http", System.StringComparison.InvariantCultureIgnoreCase))
                         {
-                            SelfDownloadingImage selfDownloadingImage = component10.gameObject.AddComponent<SelfDownloadingImage>();
-                            selfDownloadingImage.RawImageToUse = component10;
+                            SelfDownloadingImage selfDownloadingImage = iconImage.gameObject.AddComponent<SelfDownloadingImage>();
+                            selfDownloadingImage.RawImageToUse = iconImage;
                             selfDownloadingImage.LoadTextureAsync(listItem.selfDownloadingURL, 0, SelfDownloadingImageScaling.ScaleDownAccordingToResolution);
                         }
                         else
@@ -371,73 +371,73 @@ public class ItemSelectionWindow : AutoScaleWindow
                              //
                              // No icon was found, so get rid of the holder we added for it.
                              //
-                             UnityEngine.Object.Destroy(gameObject2);
-                            UnityEngine.Object.Destroy(component11.gameObject);
+                             UnityEngine.Object.Destroy(iconHolder);
+                            UnityEngine.Object.Destroy(iconBackground.gameObject);
                         }
                     }
                 }
                 if (StringHelper.IsNotNullOrEmpty(listItem.base64IconRight))
                 {
-                    byte[] array = null;
+                    byte[] iconBytes = null;
                     try
                     {
-                        array = Convert.FromBase64String(listItem.base64IconRight);
-                        Texture2D texture2D = new Texture2D(2, 2);
-                        if (array != null && array.Length >= 1)
+                        iconBytes = Convert.FromBase64String(listItem.base64IconRight);
+                        Texture2D iconTexture = new Texture2D(2, 2);
+                        if (iconBytes != null && iconBytes.Length >= 1)
                         {
-                            texture2D.LoadImage(array);
-                           component12.texture = texture2D;
-                            listIconsRight.Add(texture2D);
+                            iconTexture.LoadImage(iconBytes);
+                           rightIconImage.texture = iconTexture;
+                            listIconsRight.Add(iconTexture);
                         }
                         else
                         {
-                            if (texture2D != null)
+                            if (iconTexture != null)
                             {
-                                UnityEngine.Object.Destroy(texture2D);
+                                UnityEngine.Object.Destroy(iconTexture);
                             }
-                            UnityEngine.Object.Destroy(component12.gameObject);
+                            UnityEngine.Object.Destroy(rightIconImage.gameObject);
                         }
                     }
                     catch (Exception)
                     {
-                        UnityEngine.Object.Destroy(component12.gameObject);
+                        UnityEngine.Object.Destroy(rightIconImage.gameObject);
                     }
                 }
                 else
                 {
-                    UnityEngine.Object.Destroy(component12.gameObject);
+                    UnityEngine.Object.Destroy(rightIconImage.gameObject);
                 }
 
                 // Copies the index for the closure so each row's listener keeps its own index and
-                // not the final value of num.
-                int j = num;
-                componentInChildren.onClick.AddListener(() => {
-                    this.ItemSelected(j, listItem);
+                // not the final value of rowIndex.
+                int entryIndex = rowIndex;
+                rowButton.onClick.AddListener(() => {
+                    this.ItemSelected(entryIndex, listItem);
                 });
 
                 if (listItem.preSelected)
                 {
                     // If several entries are preSelected, the last one wins.
-                    item = j;
-                    itemSelect = listItem;
+                    preSelectedIndex = entryIndex;
+                    preSelectedEntry = listItem;
                 }
 
-                gameObject.SetActive(true);
-                this.items.Add(gameObject);
-                this.items2.Add(gameObject.transform.GetChild(0).gameObject);
-                this.buttonBGImages.Add(component4);
+                row.SetActive(true);
+                this.items.Add(row);
+                this.rowFirstChildren.Add(row.transform.GetChild(0).gameObject);
+                this.buttonBGImages.Add(rowBackground);
 
-                listItem.gameObject = gameObject;
-                num++;
+                listItem.gameObject = row;
+                rowIndex++;
             }
         }
 
         // The Select button starts disabled until a row is picked; the preselected row, if any,
         // enables it through ItemSelected.
         this.SetSelectionButtonInteractable(false);
-        if (item != -1) 
+        if (preSelectedIndex != NO_ITEM) 
         {
-            this.ItemSelected(item, itemSelect);
+            this.ItemSelected(preSelectedIndex, preSelectedEntry);
         }
     }
 
@@ -452,35 +452,35 @@ public class ItemSelectionWindow : AutoScaleWindow
         {
             return;
         }
-        int num = 0;
+        int rowIndex = 0;
         using (List<Image>.Enumerator enumerator = this.buttonBGImages.GetEnumerator())
         {
             while (enumerator.MoveNext())
             {
-                Image current = enumerator.Current;
+                Image rowBackground = enumerator.Current;
                 // All rows go back to their base colour first, so only the row chosen below shows
                 // SelectionColor.
-                var useColor = selectionItems[num].selectable ? deselectedColor : UnselectableColor;
-                current.color = useColor;
-                current.color = selectionItems[num].colorOverride.GetValueOrDefault(current.color);
-                num++;
+                var useColor = selectionItems[rowIndex].selectable ? deselectedColor : UnselectableColor;
+                rowBackground.color = useColor;
+                rowBackground.color = selectionItems[rowIndex].colorOverride.GetValueOrDefault(rowBackground.color);
+                rowIndex++;
             }
         }
 
         CircleButtons.OnScreenButtonHotkeyOrOtherUIButtonWasClicked();
         // False when the same row is clicked again, which deselects it on the single-click path.
-        bool flag = this.currentlySelectedItemID != selectedItemId;
+        bool isNewSelection = this.currentlySelectedItemID != selectedItemId;
         base.CancelInvoke("endDoubleClickCountdown");
         // Restarts the 0.5 s window, so each click extends the chance of a double-click from that
         // moment.
-        base.Invoke("endDoubleClickCountdown", 0.5f);
+        base.Invoke("endDoubleClickCountdown", DOUBLE_CLICK_COOLDOWN_SECONDS);
 
         //
         // Look for a second press to have a "Double- Click" workflow on the item list for Desktop
         // Mobile users have to use the Select button to confirm.
         if (selectedItemId == lastClickedItem && PlatformHelper.IsDesktop)
         {
-            if (lastClickedItem == -1)
+            if (lastClickedItem == NO_ITEM)
                 currentlySelectedItemID = selectedItemId;
             else
                 currentlySelectedItemID = lastClickedItem;
@@ -498,25 +498,25 @@ public class ItemSelectionWindow : AutoScaleWindow
             lastClickedItem = selectedItemId;
             // A second click outside the double-click window clears the choice: ID -1, empty text,
             // and Select disabled.
-            currentlySelectedItemID = flag ? selectedItemId : -1;
-            currentlySelectedItemText = flag ? selectionItems[selectedItemId].title : string.Empty;
-            itemWasSelectedInThisEvent = flag;
+            currentlySelectedItemID = isNewSelection ? selectedItemId : NO_ITEM;
+            currentlySelectedItemText = isNewSelection ? selectionItems[selectedItemId].title : string.Empty;
+            itemWasSelectedInThisEvent = isNewSelection;
 
             //
             // Change the BG color of the selected item.
             //
-            this.items[selectedItemId].GetComponentInChildren<Image>().color = flag ? SelectionColor : deselectedColor;
+            this.items[selectedItemId].GetComponentInChildren<Image>().color = isNewSelection ? SelectionColor : deselectedColor;
 
             //
             // Set the interactability of the Select button.
             //
-            this.SetSelectionButtonInteractable(flag);
+            this.SetSelectionButtonInteractable(isNewSelection);
         }
     }
 
     private void endDoubleClickCountdown()
     {
-        lastClickedItem = -1;
+        lastClickedItem = NO_ITEM;
     }
 
     private void SetSelectionButtonInteractable(bool interactable)
@@ -573,7 +573,7 @@ public class ItemSelectionWindow : AutoScaleWindow
         // this one.
         this.endDoubleClickCountdown();
 
-        currentlySelectedItemID = -1;
+        currentlySelectedItemID = NO_ITEM;
         currentlyActiveSelectionEventID = itemSelectionEventID;
         currentlySelectedItemText = string.Empty;
 
@@ -756,7 +756,7 @@ public class ItemSelectionWindow : AutoScaleWindow
         this.toggleInfo = null;
         // Cancel always reports nothing chosen: false, -1 and an empty title, whatever was picked
         // before.
-        this.itemSelected.Invoke(this.currentlyActiveSelectionEventID, false, -1, string.Empty);
+        this.itemSelected.Invoke(this.currentlyActiveSelectionEventID, false, NO_ITEM, string.Empty);
     }
 
     internal static string EventID(string eventIDString)
@@ -805,9 +805,9 @@ public class ItemSelectionWindow : AutoScaleWindow
         foreach (ItemSelectionWindowEntry item in this.selectionItems)
         {
             // Only titles are searched, case-insensitive, and subtitles are ignored.
-            string hotkeyString = item.title.ToLowerInvariant();
+            string lowerCaseTitle = item.title.ToLowerInvariant();
 
-            bool wasFound = StringHelper.CheckPattern_Simple(hotkeyString, searchPattern);
+            bool wasFound = StringHelper.CheckPattern_Simple(lowerCaseTitle, searchPattern);
             bool matchesFilter = true;
 
             if (this.currentFilterType != SceneItemItemFilterType.ALL)
