@@ -138,47 +138,47 @@ public class MXTrackingDataTimeInterpolator
 
 	public float GetLandmarkDistance(MXLandmarkDistance distanceType)
 	{
-		float num = 0f;
+		float distance = 0f;
 		// A first coordinate of exactly 0 is treated as no landmarks, and every distance returns
 		// 0.
 		if (TrackingDots == null || TrackingDots.Count < 1 || TrackingDots[0] == 0f)
 		{
-			return num;
+			return distance;
 		}
 		if (distanceType == MXLandmarkDistance.EyeLeft)
 		{
-			num += 0.33333334f * (Vector2.Distance(new Vector2(TrackingDots[130], TrackingDots[131]), new Vector2(TrackingDots[142], TrackingDots[143])) + Vector2.Distance(new Vector2(TrackingDots[132], TrackingDots[133]), new Vector2(TrackingDots[140], TrackingDots[141])) + Vector2.Distance(new Vector2(TrackingDots[134], TrackingDots[135]), new Vector2(TrackingDots[138], TrackingDots[139])));
+			distance += 0.33333334f * (Vector2.Distance(new Vector2(TrackingDots[130], TrackingDots[131]), new Vector2(TrackingDots[142], TrackingDots[143])) + Vector2.Distance(new Vector2(TrackingDots[132], TrackingDots[133]), new Vector2(TrackingDots[140], TrackingDots[141])) + Vector2.Distance(new Vector2(TrackingDots[134], TrackingDots[135]), new Vector2(TrackingDots[138], TrackingDots[139])));
 		}
 		else if (distanceType == MXLandmarkDistance.EyeRight)
 		{
-			num += 0.33333334f * (Vector2.Distance(new Vector2(TrackingDots[164], TrackingDots[165]), new Vector2(TrackingDots[176], TrackingDots[177])) + Vector2.Distance(new Vector2(TrackingDots[166], TrackingDots[167]), new Vector2(TrackingDots[174], TrackingDots[175])) + Vector2.Distance(new Vector2(TrackingDots[168], TrackingDots[169]), new Vector2(TrackingDots[172], TrackingDots[173])));
+			distance += 0.33333334f * (Vector2.Distance(new Vector2(TrackingDots[164], TrackingDots[165]), new Vector2(TrackingDots[176], TrackingDots[177])) + Vector2.Distance(new Vector2(TrackingDots[166], TrackingDots[167]), new Vector2(TrackingDots[174], TrackingDots[175])) + Vector2.Distance(new Vector2(TrackingDots[168], TrackingDots[169]), new Vector2(TrackingDots[172], TrackingDots[173])));
 		}
 		else if (distanceType == MXLandmarkDistance.Mouth)
 		{
-			num += 0.33333334f * (Vector2.Distance(new Vector2(TrackingDots[222], TrackingDots[223]), new Vector2(TrackingDots[234], TrackingDots[235])) + Vector2.Distance(new Vector2(TrackingDots[224], TrackingDots[225]), new Vector2(TrackingDots[232], TrackingDots[233])) + Vector2.Distance(new Vector2(TrackingDots[226], TrackingDots[227]), new Vector2(TrackingDots[230], TrackingDots[231])));
+			distance += 0.33333334f * (Vector2.Distance(new Vector2(TrackingDots[222], TrackingDots[223]), new Vector2(TrackingDots[234], TrackingDots[235])) + Vector2.Distance(new Vector2(TrackingDots[224], TrackingDots[225]), new Vector2(TrackingDots[232], TrackingDots[233])) + Vector2.Distance(new Vector2(TrackingDots[226], TrackingDots[227]), new Vector2(TrackingDots[230], TrackingDots[231])));
 		}
 		else if (distanceType == MXLandmarkDistance.Mouth_Outer)
 		{
-			num += 0.33333334f * (Vector2.Distance(new Vector2(TrackingDots[200], TrackingDots[201]), new Vector2(TrackingDots[216], TrackingDots[217])) + Vector2.Distance(new Vector2(TrackingDots[202], TrackingDots[203]), new Vector2(TrackingDots[214], TrackingDots[215])) + Vector2.Distance(new Vector2(TrackingDots[204], TrackingDots[205]), new Vector2(TrackingDots[212], TrackingDots[213])));
+			distance += 0.33333334f * (Vector2.Distance(new Vector2(TrackingDots[200], TrackingDots[201]), new Vector2(TrackingDots[216], TrackingDots[217])) + Vector2.Distance(new Vector2(TrackingDots[202], TrackingDots[203]), new Vector2(TrackingDots[214], TrackingDots[215])) + Vector2.Distance(new Vector2(TrackingDots[204], TrackingDots[205]), new Vector2(TrackingDots[212], TrackingDots[213])));
 		}
 		else if (distanceType == MXLandmarkDistance.Mouth_TopBottomAll)
 		{
-			num += 0.33333334f * (Vector2.Distance(new Vector2(TrackingDots[200], TrackingDots[201]), new Vector2(TrackingDots[218], TrackingDots[219])) + Vector2.Distance(new Vector2(TrackingDots[202], TrackingDots[203]), new Vector2(TrackingDots[214], TrackingDots[215])) + Vector2.Distance(new Vector2(TrackingDots[204], TrackingDots[205]), new Vector2(TrackingDots[212], TrackingDots[213])));
+			distance += 0.33333334f * (Vector2.Distance(new Vector2(TrackingDots[200], TrackingDots[201]), new Vector2(TrackingDots[218], TrackingDots[219])) + Vector2.Distance(new Vector2(TrackingDots[202], TrackingDots[203]), new Vector2(TrackingDots[214], TrackingDots[215])) + Vector2.Distance(new Vector2(TrackingDots[204], TrackingDots[205]), new Vector2(TrackingDots[212], TrackingDots[213])));
 		}
 		else if (distanceType == MXLandmarkDistance.EyeLeft_Open)
 		{
 			// Eyelid gap over another landmark span gives a scale-free openness ratio; if that
 			// span is zero the division gives Infinity or NaN.
-			num += 1f * (Vector2.Distance(new Vector2(TrackingDots[132], TrackingDots[133]), new Vector2(TrackingDots[140], TrackingDots[141])) / Vector2.Distance(new Vector2(TrackingDots[144], TrackingDots[145]), new Vector2(TrackingDots[152], TrackingDots[153])));
+			distance += 1f * (Vector2.Distance(new Vector2(TrackingDots[132], TrackingDots[133]), new Vector2(TrackingDots[140], TrackingDots[141])) / Vector2.Distance(new Vector2(TrackingDots[144], TrackingDots[145]), new Vector2(TrackingDots[152], TrackingDots[153])));
 		}
 		else if (distanceType == MXLandmarkDistance.EyeRight_Open)
 		{
-			num += 1f * (Vector2.Distance(new Vector2(TrackingDots[166], TrackingDots[167]), new Vector2(TrackingDots[174], TrackingDots[175])) / Vector2.Distance(new Vector2(TrackingDots[178], TrackingDots[179]), new Vector2(TrackingDots[186], TrackingDots[187])));
+			distance += 1f * (Vector2.Distance(new Vector2(TrackingDots[166], TrackingDots[167]), new Vector2(TrackingDots[174], TrackingDots[175])) / Vector2.Distance(new Vector2(TrackingDots[178], TrackingDots[179]), new Vector2(TrackingDots[186], TrackingDots[187])));
 		}
 		else
 		{
-			num = 0f;
+			distance = 0f;
 		}
-		return Mathf.Abs(num);
+		return Mathf.Abs(distance);
 	}
 }
