@@ -55,7 +55,7 @@ public class Executor_InputParameterListRequest : IAPIRequestExecutor<InputParam
         var specialParameters = modelAnimator.GetSpecialParameter();
         var trackingParams = Executor_InjectParameterDataRequest.GetCurrentTrackingData();
 
-        int num = 0;
+        int entryIndex = 0;
         foreach (var pair in FaceTrackingParamInfo.paramNameDictionary)
         {
             FaceTrackingParamInfo.FaceTrackingParam key = pair.Key;
@@ -94,13 +94,13 @@ public class Executor_InputParameterListRequest : IAPIRequestExecutor<InputParam
             availableInModelDefaultParam.max = metaData.max;
             availableInModelDefaultParam.defaultValue = 0f;
 
-            apiResponse.data.defaultParameters[num] = availableInModelDefaultParam;
-            num++;
+            apiResponse.data.defaultParameters[entryIndex] = availableInModelDefaultParam;
+            entryIndex++;
         }
 
         Dictionary<string, CustomParam> customParams = Executor_ParameterCreationRequest.GetCustomParams();
         apiResponse.data.customParameters = new InputParameterListResponse.AvailableInputParamsInModel[customParams.Count];
-        num = 0;
+        entryIndex = 0;
         foreach (var pair in customParams)
         {
             string customParamName = pair.Key;
@@ -120,8 +120,8 @@ public class Executor_InputParameterListRequest : IAPIRequestExecutor<InputParam
             availableInModelCustomParam.max = param.MaximumValue;
             availableInModelCustomParam.defaultValue = param.DefaultValue;
 
-            apiResponse.data.customParameters[num] = availableInModelCustomParam;
-            num++;
+            apiResponse.data.customParameters[entryIndex] = availableInModelCustomParam;
+            entryIndex++;
         }
 
         VTubeStudioAPI.sendToSession(apiResponse);
