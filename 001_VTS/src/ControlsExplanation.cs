@@ -19,11 +19,11 @@ public class ControlsExplanation : MonoBehaviour
 			Object.Destroy(base.gameObject);
 			return;
 		}
-		RectTransform component = (RectTransform)base.transform;
-		CanvasGroup component2 = GetComponent<CanvasGroup>();
-		component.SetLeft(0f);
-		component.SetRight(0f);
-		component2.alpha = 0f;
+		RectTransform rectTransform = (RectTransform)base.transform;
+		CanvasGroup canvasGroup = GetComponent<CanvasGroup>();
+		rectTransform.SetLeft(0f);
+		rectTransform.SetRight(0f);
+		canvasGroup.alpha = 0f;
 		Hide();
 	}
 
@@ -42,13 +42,13 @@ public class ControlsExplanation : MonoBehaviour
 					return;
 				}
 			}
-			CanvasGroup component = GetComponent<CanvasGroup>();
-			LeanWindow component2 = GetComponent<LeanWindow>();
+			CanvasGroup canvasGroup = GetComponent<CanvasGroup>();
+			LeanWindow window = GetComponent<LeanWindow>();
 			// The hint is shown at most twice per session and not while already visible.
-			if (!component2.On && showCounter < showHowManyTimes)
+			if (!window.On && showCounter < showHowManyTimes)
 			{
-				component.alpha = 1f;
-				component2.TurnOn();
+				canvasGroup.alpha = 1f;
+				window.TurnOn();
 				showCounter++;
 			}
 		}
