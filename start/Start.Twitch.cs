@@ -1,5 +1,6 @@
 // The start's Twitch and Discord objects, as the scene holds them: the Twitch panel's on/off toggle and sign-in
-// button are joined to its handlers, so a kept token with Twitch left on logs in at start.
+// button are joined to its handlers, so a kept token with Twitch left on logs in at start. The chat overlay's message
+// template holds the parts each message shown reads.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -35,7 +36,9 @@ public static partial class Program
         Create<TwitchPowerupController>();
         Create<TwitchProfilePicFetcher>();
         Create<TwitchDropper>();
-        Create<TwitchChatFly>().TwitchChatOverlayRenderer.Mat = new Material(Shader.Find("Chat Overlay Blit"));
+        TwitchChatFly chatFly = Create<TwitchChatFly>();
+        chatFly.TwitchChatOverlayRenderer.Mat = new Material(Shader.Find("Chat Overlay Blit"));
+        TwitchChatMessageTemplate(chatFly);
         Create<TwitchUserTypeFilterConfig>();
         Create<TwitchViewerSpawner>();
         TwitchConfigItem config = Create<TwitchConfigItem>();
@@ -80,6 +83,49 @@ public static partial class Program
             loader.modelLoaded.AddListener(triggers.ModelLoaded);
             loader.modelUnloaded.AddListener(triggers.ModelUnloaded);
         }
+    }
+
+    // The chat overlay's message prefab (the overlay keeps it asleep: each message shown is a woken copy): its
+    // SpawnedTwitchMessage, placed in the overlay camera's view, with the parts each copy has its own as children: the
+    // text with its shake, the emote template (its emote, animation and sprite) and the badge stack with its badge
+    // template; and the seven user-type badges it picks from (VIP, moderator, broadcaster, VTS, partner, founder,
+    // artist). The parts added for real take the place of the blanks the scene fill gave.
+    static void TwitchChatMessageTemplate(TwitchChatFly chatFly)
+    {
+        SpawnedTwitchMessage message = chatFly.TwitchMessageTemplate.AddComponent<SpawnedTwitchMessage>();
+        message.TwitchMessageCamera = chatFly.TwitchChatCamera;
+        message.MainText.transform.SetParent(message.transform);
+        message.TextShakeAnim = message.MainText.gameObject.AddComponent<TextShakeAnimation>();
+        for (int i = 0; i < 7; i++)
+        {
+            message.UserTypeSprites.Add(Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), new Vector2(0.5f, 0.5f)));
+        }
+        GameObject emote = message.MessageEmoteTemplate;
+        emote.transform.SetParent(message.transform);
+        SpawnedTwitchMessageEmote emoteParts = emote.AddComponent<SpawnedTwitchMessageEmote>();
+        emoteParts.RendererWithShadow = TwitchChatSprite(emote);
+        emoteParts.MainRenderer = emoteParts.RendererWithShadow.MainRenderer;
+        emoteParts.ShadowRenderer = emoteParts.RendererWithShadow.ShadowRenderer;
+        TwitchEmoteAnimation animation = emoteParts.RendererWithShadow.EmoteAnimation = emote.AddComponent<TwitchEmoteAnimation>();
+        animation.EmoteObject_A = emoteParts.MainRenderer.transform;
+        animation.EmoteObject_B = emoteParts.ShadowRenderer.transform;
+        GameObject badges = new GameObject("Badges");
+        badges.transform.SetParent(message.transform);
+        message.MessageBadgeStack = badges.AddComponent<TwitchBadgeStack>();
+        GameObject badge = new GameObject("Badge Template");
+        badge.transform.SetParent(badges.transform);
+        badge.SetActive(false);
+        message.MessageBadgeStack.Template = TwitchChatSprite(badge);
+        message.MessageBadgeStack.Template.EmoteAnimation = null; // a badge has no emote animation (the fill gave it the emote's)
+    }
+
+    // A chat sprite with its shadow: the sprite's and its shadow's renderers (the scene fill's) as children of its object.
+    static SpriteRendererWithShadow TwitchChatSprite(GameObject holder)
+    {
+        SpriteRendererWithShadow sprite = holder.AddComponent<SpriteRendererWithShadow>();
+        sprite.MainRenderer.transform.SetParent(holder.transform);
+        sprite.ShadowRenderer.transform.SetParent(holder.transform);
+        return sprite;
     }
 
     static TwitchEventSub.TwitchEventSubSubscription Subscription(TwitchEventSubEventType type, TwitchEventSubEventVersion version)
