@@ -267,6 +267,54 @@ public class TwitchTests
     }
 
     [Fact]
+    public void ChatOverlay_ShowsAChatMessage_ButNotOneAModeratorDeletesWhileItIsPending()
+    {
+        ForgetEventSubTypes();
+        using TestHost host = TestHost.Boot(data =>
+        {
+            // Twitch and the chat overlay left on, with a kept token: the overlay turns on a few seconds after start.
+            TrackersTests.Settings(null, (ConfigManager.C_TWITCH_INTERACTION_ON, true), (ConfigManager.C_TW_F_SCROLL_ONOFF, true))(data);
+            File.WriteAllText(Path.Combine(data, "PlayerPrefs.json"), new JObject { [TwitchOAuthCredentials.CONFIG_TWITCH_VTS_OAUTH_PLAYER_PREFS_KEY] = "goodtoken123456" }.ToString());
+            Environment.SetEnvironmentVariable("VTS_URL_REDIRECTS", "https://id.twitch.tv=http://127.0.0.1:9702;wss://eventsub.wss.twitch.tv=ws://127.0.0.1:9704;https://api.twitch.tv=http://127.0.0.1:9704");
+        });
+        List<string> log = new List<string>();
+        Application.logMessageReceivedThreaded += (text, stack, type) => { lock (log) log.Add(text); };
+        HttpListener validation = StartValidationServer("http://127.0.0.1:9702/", 90000, new List<string>());
+        ChatServer chat = new ChatServer("http://127.0.0.1:9703/");
+        string chatAddress = TwitchLib.Communication.Clients.WebSocketClient.Address;
+        TwitchLib.Communication.Clients.WebSocketClient.Address = "ws://127.0.0.1:9703";
+        HttpServer eventSub = new HttpServer(IPAddress.Loopback, 9704);
+        eventSub.AddWebSocketService<EventSubSocket>("/ws");
+        eventSub.OnPost += (sender, e) => { e.Response.StatusCode = 202; e.Response.Close(); };
+        eventSub.Start();
+        try
+        {
+            for (int i = 0; i < 1500 && TwitchInteraction.Instance().GetState() != TwitchConnectionState.BothConnected; i++) { host.Frames(1); Thread.Sleep(5); }
+            Assert.NotNull(WaitForLogged(log, new Regex(@"Turning (on) Twitch Chat Scroll")));
+
+            // A message, and a second one that a moderator deletes right after it was sent (one read of the socket).
+            chat.Broadcast("@color=#1E90FF;display-name=Fan;id=msg-1;user-id=77 :fan!fan@fan.tmi.twitch.tv PRIVMSG #streamer :hello overlay\r\n"
+                + "@color=#1E90FF;display-name=Fan;id=msg-2;user-id=77 :fan!fan@fan.tmi.twitch.tv PRIVMSG #streamer :deleted soon\r\n"
+                + "@login=fan;target-msg-id=msg-2 :tmi.twitch.tv CLEARMSG #streamer :deleted soon");
+            Transform overlay = TwitchChatFly.Instance().TwitchMessageContainer;
+            string[] Shown() => overlay.GetComponentsInChildren<SpawnedTwitchMessage>().Select(m => m.MainText.text).ToArray();
+            for (int i = 0; i < 500 && Shown().Length == 0; i++) { host.Frames(1); Thread.Sleep(5); }
+            host.Frames(10); // the second would spawn within these frames, and a deleted one takes longer than these to fade
+
+            Assert.Contains("hello overlay", Assert.Single(Shown()));
+        }
+        finally
+        {
+            TwitchInteraction.Instance()?.LogInOut(false);
+            chat.Dispose();
+            eventSub.Stop();
+            validation.Stop();
+            Environment.SetEnvironmentVariable("VTS_URL_REDIRECTS", null);
+            TwitchLib.Communication.Clients.WebSocketClient.Address = chatAddress;
+        }
+    }
+
+    [Fact]
     public void Cheer_ResolvesTheHighestTierItReaches_OnlyForWholeCaseExactWordsOfValidCheermotes()
     {
         using TestHost host = TestHost.Boot();
