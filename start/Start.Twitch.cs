@@ -17,7 +17,12 @@ public static partial class Program
         TwitchOAuthCredentials.VALIDATE_URL = UnityEngine.Networking.UnityWebRequest.Redirected(TwitchOAuthCredentials.validationURL);
         OAuthDonePage page = Create<OAuthDonePage>();
         page.AuthReturnPage = new TextAsset(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "001_VTS", "Assets", "OAuthDonePage.html")));
-        Create<TwitchColors>();
+        // The scene's chat name colours: a chatter with no colour set gets a preset picked by name; one plain preset.
+        GameObject colorsObject = new GameObject(nameof(TwitchColors));
+        colorsObject.SetActive(false);
+        colorsObject.AddComponent<TwitchColors>().ColorPresets.Add(new TwitchColors.TwitchColorPreset { Name = "White", NormalColor = Color.white, DarkModeColor = Color.white, LightModeColor = Color.black });
+        colorsObject.SetActive(true);
+        Log("started TwitchColors");
         Create<TwitchEmoteDatabase>();
         Create<ExtraEmoteChecker>();
         TwitchEventSub eventSub = Create<TwitchEventSub>();

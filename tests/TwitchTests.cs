@@ -292,8 +292,9 @@ public class TwitchTests
             for (int i = 0; i < 1500 && TwitchInteraction.Instance().GetState() != TwitchConnectionState.BothConnected; i++) { host.Frames(1); Thread.Sleep(5); }
             Assert.NotNull(WaitForLogged(log, new Regex(@"Turning (on) Twitch Chat Scroll")));
 
-            // A message, and a second one that a moderator deletes right after it was sent (one read of the socket).
-            chat.Broadcast("@color=#1E90FF;display-name=Fan;id=msg-1;user-id=77 :fan!fan@fan.tmi.twitch.tv PRIVMSG #streamer :hello overlay\r\n"
+            // A message from a chatter with no colour set, and a second one that a moderator deletes right after it was sent
+            // (one read of the socket).
+            chat.Broadcast("@color=;display-name=Fan;id=msg-1;user-id=77 :fan!fan@fan.tmi.twitch.tv PRIVMSG #streamer :hello overlay\r\n"
                 + "@color=#1E90FF;display-name=Fan;id=msg-2;user-id=77 :fan!fan@fan.tmi.twitch.tv PRIVMSG #streamer :deleted soon\r\n"
                 + "@login=fan;target-msg-id=msg-2 :tmi.twitch.tv CLEARMSG #streamer :deleted soon");
             Transform overlay = TwitchChatFly.Instance().TwitchMessageContainer;
