@@ -217,34 +217,7 @@ public class VTSMocopiParamController : SingletonMonoBehaviour<VTSMocopiParamCon
             rotations[entry.Key] = boneRotations[entry.Key];
             rotationsNormalized[entry.Key] = normalizeEuler(boneRotations[entry.Key].eulerAngles);
         }
-        //precalculate the torso and upper arm rotations here too, same as the bone data overload
-        if(rotations.Count > 10) {
-            Quaternion rootRot = rotations[MocopiBoneID.root];
-            Quaternion removedHipRot = Quaternion.Euler(rootRot.eulerAngles.x,0,rootRot.eulerAngles.z);
-
-            torsoRotation_precalculated = 
-                rotations[MocopiBoneID.torso_1] *
-                rotations[MocopiBoneID.torso_2] *
-                rotations[MocopiBoneID.torso_3] *
-                rotations[MocopiBoneID.torso_4] *
-                rotations[MocopiBoneID.torso_5] *
-                rotations[MocopiBoneID.torso_6] *
-                rotations[MocopiBoneID.torso_7];
-
-            torsoRotation_precalculated_30PercentWaist = 
-                Quaternion.Slerp(Quaternion.identity, removedHipRot, MOCOPI_CONNECTION_FADE_TIME_IN)
-                * 
-                torsoRotation_precalculated;
-
-            leftUpperArmRotation_precalculated = 
-                torsoRotation_precalculated *
-                rotations[MocopiBoneID.l_shoulder] *
-                rotations[MocopiBoneID.l_up_arm];
-            rightUpperArmRotation_precalculated = 
-                torsoRotation_precalculated *
-                rotations[MocopiBoneID.r_shoulder] *
-                rotations[MocopiBoneID.r_up_arm];
-        }
+        precalculateTorsoAndArmRotations();
         for(int i = 0; i < currentPose.muscles.Length; i++) {
             // Only muscle indices 0 to 54 are stored. Any further entries in the pose are ignored.
             if(i > 54)
@@ -260,6 +233,10 @@ public class VTSMocopiParamController : SingletonMonoBehaviour<VTSMocopiParamCon
             rotations[entry.Key] = bones[entry.Key].Rotation;
             rotationsNormalized[entry.Key] = bones[entry.Key].EulerNormalized;
         }
+        precalculateTorsoAndArmRotations();
+    }
+
+    private void precalculateTorsoAndArmRotations() {
         //once right here, precalculate the torso rotation for basically all future calculations, etc
         if(rotations.Count > 10) {
             //this is for hip z extra strong
