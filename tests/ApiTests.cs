@@ -454,8 +454,8 @@ public class ApiTests : IDisposable
         AssertError(Request("ItemLoadRequest", new { fileName = "missing.png" }), ErrorID.ItemFileNameNotFound);
     }
 
-    [Fact]
-    public void Items_PinnedToTheLoadedModelThroughTheApi_ComeBackWhenItLoadsAgain_AndUnpinned()
+    // The API on, the cat loaded through it and a star item loaded beside it: the star's instance ID.
+    string StartWithTheCatAndAStarLoaded()
     {
         Start(true, data =>
         {
@@ -467,6 +467,13 @@ public class ApiTests : IDisposable
         host.Frames(5);
         string id = (string)Request("ItemLoadRequest", new { fileName = "star.png", fadeTime = 0 })["data"]["instanceID"];
         host.Frames(5);
+        return id;
+    }
+
+    [Fact]
+    public void Items_PinnedToTheLoadedModelThroughTheApi_ComeBackWhenItLoadsAgain_AndUnpinned()
+    {
+        string id = StartWithTheCatAndAStarLoaded();
         JObject Pin(bool pin) => Request("ItemPinRequest", new
         {
             pin, itemInstanceID = id, angleRelativeTo = "RelativeToModel", sizeRelativeTo = "RelativeToWorld", vertexPinType = "Center",
@@ -493,16 +500,7 @@ public class ApiTests : IDisposable
     [Fact]
     public void Items_PinWithANegativeProvidedVertexIsRefused_AndTheNextPinStillRuns()
     {
-        Start(true, data =>
-        {
-            CopyFolder(ModelsData(), Path.Combine(data, "Live2DModels"));
-            Directory.CreateDirectory(Path.Combine(data, "Items"));
-            File.WriteAllBytes(Path.Combine(data, "Items", "star.png"), new Texture2D(128, 128).EncodeToPNG());
-        });
-        Request("ModelLoadRequest", new { modelID = "testcat0001" });
-        host.Frames(5);
-        string id = (string)Request("ItemLoadRequest", new { fileName = "star.png", fadeTime = 0 })["data"]["instanceID"];
-        host.Frames(5);
+        string id = StartWithTheCatAndAStarLoaded();
         JObject Pin(int vertexID1) => Request("ItemPinRequest", new
         {
             pin = true, itemInstanceID = id, angleRelativeTo = "RelativeToModel", sizeRelativeTo = "RelativeToWorld", vertexPinType = "Provided",

@@ -207,6 +207,51 @@ public class TwitchTests
         }
     }
 
+    // The local Twitch servers a start with a kept token talks to: the token check, the chat socket, and the EventSub
+    // socket with its subscriptions (each request's token and body kept in Posted). Disposing logs Twitch out, stops
+    // them and takes the redirects back.
+    sealed class LocalTwitch : IDisposable
+    {
+        public readonly List<string> Posted = new List<string>();
+        public readonly ChatServer Chat;
+        public readonly HttpServer EventSub;
+        readonly HttpListener validation;
+        readonly string chatAddress = TwitchLib.Communication.Clients.WebSocketClient.Address;
+
+        // Before boot: the kept token, and the token check, the EventSub socket and its subscriptions sent to the ports.
+        public static void KeepTokenAndRedirect(string data, int validationPort, int eventSubPort)
+        {
+            File.WriteAllText(Path.Combine(data, "PlayerPrefs.json"), new JObject { [TwitchOAuthCredentials.CONFIG_TWITCH_VTS_OAUTH_PLAYER_PREFS_KEY] = "goodtoken123456" }.ToString());
+            Environment.SetEnvironmentVariable("VTS_URL_REDIRECTS", $"https://id.twitch.tv=http://127.0.0.1:{validationPort};wss://eventsub.wss.twitch.tv=ws://127.0.0.1:{eventSubPort};https://api.twitch.tv=http://127.0.0.1:{eventSubPort}");
+        }
+
+        public LocalTwitch(int validationPort, int chatPort, int eventSubPort)
+        {
+            validation = StartValidationServer($"http://127.0.0.1:{validationPort}/", 90000, new List<string>());
+            Chat = new ChatServer($"http://127.0.0.1:{chatPort}/");
+            TwitchLib.Communication.Clients.WebSocketClient.Address = $"ws://127.0.0.1:{chatPort}";
+            EventSub = new HttpServer(IPAddress.Loopback, eventSubPort);
+            EventSub.AddWebSocketService<EventSubSocket>("/ws");
+            EventSub.OnPost += (sender, e) =>
+            {
+                lock (Posted) Posted.Add(e.Request.Headers["Authorization"] + " " + new StreamReader(e.Request.InputStream).ReadToEnd());
+                e.Response.StatusCode = 202;
+                e.Response.Close();
+            };
+            EventSub.Start();
+        }
+
+        public void Dispose()
+        {
+            TwitchInteraction.Instance()?.LogInOut(false);
+            Chat.Dispose();
+            EventSub.Stop();
+            validation.Stop();
+            Environment.SetEnvironmentVariable("VTS_URL_REDIRECTS", null);
+            TwitchLib.Communication.Clients.WebSocketClient.Address = chatAddress;
+        }
+    }
+
     [Fact]
     public void Job26_ChatCommandAndEventSubRaid_TriggerTheirModelHotkeys()
     {
@@ -216,54 +261,27 @@ public class TwitchTests
             TwitchCat(data);
             // Twitch left on with a kept token: the start-up check turns the panel's toggle on at 0.38 s.
             TrackersTests.Settings(null, (ConfigManager.C_TWITCH_INTERACTION_ON, true))(data);
-            File.WriteAllText(Path.Combine(data, "PlayerPrefs.json"), new JObject { [TwitchOAuthCredentials.CONFIG_TWITCH_VTS_OAUTH_PLAYER_PREFS_KEY] = "goodtoken123456" }.ToString());
-            // The token check, the EventSub socket and its subscriptions go to the local servers.
-            Environment.SetEnvironmentVariable("VTS_URL_REDIRECTS", "https://id.twitch.tv=http://127.0.0.1:9698;wss://eventsub.wss.twitch.tv=ws://127.0.0.1:9701;https://api.twitch.tv=http://127.0.0.1:9701");
+            LocalTwitch.KeepTokenAndRedirect(data, 9698, 9701);
         });
-        List<string> posted = new List<string>();
-        HttpListener validation = StartValidationServer("http://127.0.0.1:9698/", 90000, new List<string>());
-        ChatServer chat = new ChatServer("http://127.0.0.1:9699/");
-        string chatAddress = TwitchLib.Communication.Clients.WebSocketClient.Address;
-        TwitchLib.Communication.Clients.WebSocketClient.Address = "ws://127.0.0.1:9699";
-        HttpServer eventSub = new HttpServer(IPAddress.Loopback, 9701);
-        eventSub.AddWebSocketService<EventSubSocket>("/ws");
-        eventSub.OnPost += (sender, e) =>
-        {
-            lock (posted) posted.Add(e.Request.Headers["Authorization"] + " " + new StreamReader(e.Request.InputStream).ReadToEnd());
-            e.Response.StatusCode = 202;
-            e.Response.Close();
-        };
-        eventSub.Start();
-        try
-        {
-            host.Frames(1);
-            VTubeStudioModelLoader.Instance().LoadModelByFileNameOrModelIDIfPossibleAtThisMoment("testcat0001", ModelLoadPositionType.LoadInCenterDefault);
-            host.Frames(2);
-            var results = new List<string>();
-            UnityEngine.Object.FindFirstObjectByType<HotkeyManager>().hotkeyExecutionResultEvent.AddListener((apiEvent, entry, result, fromApi) => results.Add(entry.HotkeyID + " " + result));
-            TwitchInteraction twitch = TwitchInteraction.Instance();
-            for (int i = 0; i < 1500 && twitch.GetState() != TwitchConnectionState.BothConnected; i++) { host.Frames(1); Thread.Sleep(5); }
-            Assert.Equal(TwitchConnectionState.BothConnected, twitch.GetState());
-            lock (posted) Assert.Contains(posted, p => p.StartsWith("Bearer goodtoken123456 ") && p.Contains("\"type\":\"channel.raid\"") && p.Contains("\"session_id\":\"session-1\"") && p.Contains("\"to_broadcaster_user_id\":\"1234\""));
+        using LocalTwitch servers = new LocalTwitch(9698, 9699, 9701);
+        host.Frames(1);
+        VTubeStudioModelLoader.Instance().LoadModelByFileNameOrModelIDIfPossibleAtThisMoment("testcat0001", ModelLoadPositionType.LoadInCenterDefault);
+        host.Frames(2);
+        var results = new List<string>();
+        UnityEngine.Object.FindFirstObjectByType<HotkeyManager>().hotkeyExecutionResultEvent.AddListener((apiEvent, entry, result, fromApi) => results.Add(entry.HotkeyID + " " + result));
+        TwitchInteraction twitch = TwitchInteraction.Instance();
+        for (int i = 0; i < 1500 && twitch.GetState() != TwitchConnectionState.BothConnected; i++) { host.Frames(1); Thread.Sleep(5); }
+        Assert.Equal(TwitchConnectionState.BothConnected, twitch.GetState());
+        lock (servers.Posted) Assert.Contains(servers.Posted, p => p.StartsWith("Bearer goodtoken123456 ") && p.Contains("\"type\":\"channel.raid\"") && p.Contains("\"session_id\":\"session-1\"") && p.Contains("\"to_broadcaster_user_id\":\"1234\""));
 
-            chat.Broadcast("@user-id=77;display-name=Fan :fan!fan@fan.tmi.twitch.tv PRIVMSG #streamer :!wave ");
-            string raid = "{\"metadata\":{\"message_id\":\"r1\",\"message_type\":\"notification\",\"subscription_type\":\"channel.raid\",\"subscription_version\":\"1\"},\"payload\":{\"event\":{\"from_broadcaster_user_id\":\"55\",\"from_broadcaster_user_name\":\"Raider\",\"viewers\":9}}}";
-            eventSub.WebSocketServices["/ws"].Sessions.Broadcast(raid);
-            eventSub.WebSocketServices["/ws"].Sessions.Broadcast(raid);
-            for (int i = 0; i < 1000 && results.Count < 2; i++) { host.Frames(1); Thread.Sleep(5); }
-            for (int i = 0; i < 50; i++) { host.Frames(1); Thread.Sleep(5); } // time for the repeated raid to arrive
+        servers.Chat.Broadcast("@user-id=77;display-name=Fan :fan!fan@fan.tmi.twitch.tv PRIVMSG #streamer :!wave ");
+        string raid = "{\"metadata\":{\"message_id\":\"r1\",\"message_type\":\"notification\",\"subscription_type\":\"channel.raid\",\"subscription_version\":\"1\"},\"payload\":{\"event\":{\"from_broadcaster_user_id\":\"55\",\"from_broadcaster_user_name\":\"Raider\",\"viewers\":9}}}";
+        servers.EventSub.WebSocketServices["/ws"].Sessions.Broadcast(raid);
+        servers.EventSub.WebSocketServices["/ws"].Sessions.Broadcast(raid);
+        for (int i = 0; i < 1000 && results.Count < 2; i++) { host.Frames(1); Thread.Sleep(5); }
+        for (int i = 0; i < 50; i++) { host.Frames(1); Thread.Sleep(5); } // time for the repeated raid to arrive
 
-            Assert.Equal(new[] { "hk-raid OK", "hk-wave OK" }, results.OrderBy(r => r));
-        }
-        finally
-        {
-            TwitchInteraction.Instance()?.LogInOut(false);
-            chat.Dispose();
-            eventSub.Stop();
-            validation.Stop();
-            Environment.SetEnvironmentVariable("VTS_URL_REDIRECTS", null);
-            TwitchLib.Communication.Clients.WebSocketClient.Address = chatAddress;
-        }
+        Assert.Equal(new[] { "hk-raid OK", "hk-wave OK" }, results.OrderBy(r => r));
     }
 
     [Fact]
@@ -274,45 +292,25 @@ public class TwitchTests
         {
             // Twitch and the chat overlay left on, with a kept token: the overlay turns on a few seconds after start.
             TrackersTests.Settings(null, (ConfigManager.C_TWITCH_INTERACTION_ON, true), (ConfigManager.C_TW_F_SCROLL_ONOFF, true))(data);
-            File.WriteAllText(Path.Combine(data, "PlayerPrefs.json"), new JObject { [TwitchOAuthCredentials.CONFIG_TWITCH_VTS_OAUTH_PLAYER_PREFS_KEY] = "goodtoken123456" }.ToString());
-            Environment.SetEnvironmentVariable("VTS_URL_REDIRECTS", "https://id.twitch.tv=http://127.0.0.1:9702;wss://eventsub.wss.twitch.tv=ws://127.0.0.1:9704;https://api.twitch.tv=http://127.0.0.1:9704");
+            LocalTwitch.KeepTokenAndRedirect(data, 9702, 9704);
         });
         List<string> log = new List<string>();
         Application.logMessageReceivedThreaded += (text, stack, type) => { lock (log) log.Add(text); };
-        HttpListener validation = StartValidationServer("http://127.0.0.1:9702/", 90000, new List<string>());
-        ChatServer chat = new ChatServer("http://127.0.0.1:9703/");
-        string chatAddress = TwitchLib.Communication.Clients.WebSocketClient.Address;
-        TwitchLib.Communication.Clients.WebSocketClient.Address = "ws://127.0.0.1:9703";
-        HttpServer eventSub = new HttpServer(IPAddress.Loopback, 9704);
-        eventSub.AddWebSocketService<EventSubSocket>("/ws");
-        eventSub.OnPost += (sender, e) => { e.Response.StatusCode = 202; e.Response.Close(); };
-        eventSub.Start();
-        try
-        {
-            for (int i = 0; i < 1500 && TwitchInteraction.Instance().GetState() != TwitchConnectionState.BothConnected; i++) { host.Frames(1); Thread.Sleep(5); }
-            Assert.NotNull(WaitForLogged(log, new Regex(@"Turning (on) Twitch Chat Scroll")));
+        using LocalTwitch servers = new LocalTwitch(9702, 9703, 9704);
+        for (int i = 0; i < 1500 && TwitchInteraction.Instance().GetState() != TwitchConnectionState.BothConnected; i++) { host.Frames(1); Thread.Sleep(5); }
+        Assert.NotNull(WaitForLogged(log, new Regex(@"Turning (on) Twitch Chat Scroll")));
 
-            // A message from a chatter with no colour set, and a second one that a moderator deletes right after it was sent
-            // (one read of the socket).
-            chat.Broadcast("@color=;display-name=Fan;id=msg-1;user-id=77 :fan!fan@fan.tmi.twitch.tv PRIVMSG #streamer :hello overlay\r\n"
-                + "@color=#1E90FF;display-name=Fan;id=msg-2;user-id=77 :fan!fan@fan.tmi.twitch.tv PRIVMSG #streamer :deleted soon\r\n"
-                + "@login=fan;target-msg-id=msg-2 :tmi.twitch.tv CLEARMSG #streamer :deleted soon");
-            Transform overlay = TwitchChatFly.Instance().TwitchMessageContainer;
-            string[] Shown() => overlay.GetComponentsInChildren<SpawnedTwitchMessage>().Select(m => m.MainText.text).ToArray();
-            for (int i = 0; i < 500 && Shown().Length == 0; i++) { host.Frames(1); Thread.Sleep(5); }
-            host.Frames(10); // the second would spawn within these frames, and a deleted one takes longer than these to fade
+        // A message from a chatter with no colour set, and a second one that a moderator deletes right after it was sent
+        // (one read of the socket).
+        servers.Chat.Broadcast("@color=;display-name=Fan;id=msg-1;user-id=77 :fan!fan@fan.tmi.twitch.tv PRIVMSG #streamer :hello overlay\r\n"
+            + "@color=#1E90FF;display-name=Fan;id=msg-2;user-id=77 :fan!fan@fan.tmi.twitch.tv PRIVMSG #streamer :deleted soon\r\n"
+            + "@login=fan;target-msg-id=msg-2 :tmi.twitch.tv CLEARMSG #streamer :deleted soon");
+        Transform overlay = TwitchChatFly.Instance().TwitchMessageContainer;
+        string[] Shown() => overlay.GetComponentsInChildren<SpawnedTwitchMessage>().Select(m => m.MainText.text).ToArray();
+        for (int i = 0; i < 500 && Shown().Length == 0; i++) { host.Frames(1); Thread.Sleep(5); }
+        host.Frames(10); // the second would spawn within these frames, and a deleted one takes longer than these to fade
 
-            Assert.Contains("hello overlay", Assert.Single(Shown()));
-        }
-        finally
-        {
-            TwitchInteraction.Instance()?.LogInOut(false);
-            chat.Dispose();
-            eventSub.Stop();
-            validation.Stop();
-            Environment.SetEnvironmentVariable("VTS_URL_REDIRECTS", null);
-            TwitchLib.Communication.Clients.WebSocketClient.Address = chatAddress;
-        }
+        Assert.Contains("hello overlay", Assert.Single(Shown()));
     }
 
     [Fact]
