@@ -234,18 +234,7 @@ public class PostProcessingUICard : SingletonMonoBehaviour<PostProcessingUICard>
             // An effect is tagged as on when its entity's active value is above 0.
             string tag = (effect.EntityConfiguredByThisConfigList.GetActive() > 0.0f) ? PostProcessingCatAnimator.onString : null;
 
-            bool glitchModelEffect =
-                effect.ID != null
-                && "model_glitch".Equals(effect.ID);
-
-            // The "model_glitch" effect is listed only when experimental effects are enabled.
-            // Entries with a null ID are always left out.
-            if (
-                effect.ID != null
-                &&
-                    (GeneralPostProcessingConfig.USE_EXPERIMENTAL_EFFECTS
-                    || (!GeneralPostProcessingConfig.USE_EXPERIMENTAL_EFFECTS && !glitchModelEffect))
-            )
+            if (isListedForConfiguration(effect))
             {
                 items.Add(new ItemSelectionWindowEntry
                 {
@@ -420,14 +409,28 @@ public class PostProcessingUICard : SingletonMonoBehaviour<PostProcessingUICard>
         }
     }
 
+    private static bool isListedForConfiguration(ConfigItemList effect)
+    {
+        bool glitchModelEffect =
+            effect.ID != null
+            && "model_glitch".Equals(effect.ID);
+
+        // The "model_glitch" effect is listed only when experimental effects are enabled.
+        // Entries with a null ID are always left out.
+        return
+            effect.ID != null
+            &&
+                (GeneralPostProcessingConfig.USE_EXPERIMENTAL_EFFECTS
+                || (!GeneralPostProcessingConfig.USE_EXPERIMENTAL_EFFECTS && !glitchModelEffect));
+    }
+
     private int getConfigIndexForListIndex(int listIndex)
     {
         int configIndex = 0;
         int shown = 0;
         foreach (ConfigItemList effect in postProcessingEffects.EffectState.CurrentConfigs)
         {
-            bool glitchModelEffect = effect.ID != null && "model_glitch".Equals(effect.ID);
-            if (effect.ID != null && (GeneralPostProcessingConfig.USE_EXPERIMENTAL_EFFECTS || !glitchModelEffect))
+            if (isListedForConfiguration(effect))
             {
                 if (shown == listIndex)
                 {
