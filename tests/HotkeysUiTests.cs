@@ -240,6 +240,7 @@ public class HotkeysUiTests
         ItemSelectionWindow yesNo = ItemSelectionWindow.Instance();
         widget.ClickedStartControllerSetup();
         yesNo.selectionButton.OnPointerClick(null); // yes to the question
+        widget.ClickedSkipSetupStep(); // the first wait for released buttons skipped: the cross step comes next
         foreach (string element in new[] { "Button 3", "Axis 0" }) // the first two steps (cross, circle) answered on the pad
         {
             host.Frames(20);
@@ -291,6 +292,8 @@ public class HotkeysUiTests
             settings.ConfigWindowSwitch.State = id;
             Assert.Equal(new[] { id }, tabs.Where(tab => tab.IsSelected()).Select(tab => tab.WindowID));
         }
+        ConfigTab_General general = tabs.OfType<ConfigTab_General>().Single(); // on the desktop, only the desktop's network item
+        Assert.True(general.NetworkClientListItem != null && general.NetworkServerListItem == null);
         Input.SetKey(KeyCode.Escape, true);
         host.Frames(1);
         Input.SetKey(KeyCode.Escape, false);

@@ -161,15 +161,20 @@ public class ModelsTests
     }
 
     // Job 12. The model selection bar opened as its button opens it, and the test cat's entry clicked: the cat loads, and
-    // loads again at the next start.
+    // loads again at the next start. A model folder added while the app runs, with no settings file yet, is in the bar.
     [Fact]
     public void ModelSelectionBar_ChosenModelLoads_AndLoadsAgainAtTheNextStart()
     {
         using TestHost host = BootWithModels();
         host.Frames(1);
+        string newModel = host.PathOf("Live2DModels", "NewCat");
+        CopyFolder(host.PathOf("Live2DModels", "TestCat"), newModel);
+        File.Delete(Path.Combine(newModel, "TestCat.vtube.json"));
+        File.Move(Path.Combine(newModel, "TestCat.model3.json"), Path.Combine(newModel, "NewCat.model3.json"));
         VTubeStudioModelSelection selection = UnityEngine.Object.FindFirstObjectByType<VTubeStudioModelSelection>();
         selection.ToggleModelSelectionBar();
         host.Frames(20); // the bar's show animation
+        Assert.Contains(selection.GetComponentsInChildren<VTubeStudioModelSelectionEntry>(), entry => entry.ModelName == "NewCat");
         VTubeStudioModelSelectionEntry cat = selection.GetComponentsInChildren<VTubeStudioModelSelectionEntry>().Single(entry => entry.ModelName == "TestCat");
         cat.GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
         Assert.Equal(TestCatID, VTubeStudioModelLoader.GetMainModel()?.ModelJSON.ModelID);
@@ -423,6 +428,27 @@ public class ModelsTests
         ModelDefinitionJSON saved = SavedCat(host);
         Assert.Equal(1, saved.PhysicsSettings.Live2DPhysicsFPS);
         Assert.Equal(15, saved.ModelPositionMovement.X);
+    }
+
+    // Job 16. The remembered cat, saved with physics off and a wind of 50, has its physics switched on in the physics panel
+    // and a slider drag ended there: the wind is still 50, on the cat and in its file.
+    [Fact]
+    public void ModelTab_WindSavedWhilePhysicsWasOff_IsKeptWhenPhysicsIsSwitchedOn()
+    {
+        using TestHost host = BootWithRememberedCat(data =>
+        {
+            string file = Path.Combine(data, "Live2DModels", "TestCat", "TestCat.vtube.json");
+            File.WriteAllText(file, File.ReadAllText(file).Replace("\"Use\": true", "\"Use\": false").Replace("\"WindStrength\": 0", "\"WindStrength\": 50"));
+        });
+        host.Frames(2);
+        VTubeStudioPhysicsConfig physics = UnityEngine.Object.FindFirstObjectByType<VTubeStudioPhysicsConfig>();
+        physics.SetUsePhysics(true);
+        physics.PhysicsSliderDragStarted("PhysicsStrength");
+        host.Frames(1);
+        physics.PhysicsSliderDragEnded("PhysicsStrength");
+
+        Assert.Equal(50, VTubeStudioModelLoader.GetMainModel().WindStrength);
+        Assert.Equal(50, SavedCat(host).PhysicsSettings.WindStrength);
     }
 
     // Job 12. A second model, OtherCat (the cat's files with a physics strength of 77), is chosen in the copy window of

@@ -183,18 +183,18 @@ public class ConfigTab_General : ConfigWindowTab
     }
 
     /// <summary>
-    /// Desktop drops the network client item and smartphones drop the network server item; other
-    /// platforms keep both.
+    /// Desktop drops the smartphone's network server item and smartphones drop the desktop's network
+    /// client item; other platforms keep both.
     /// </summary>
     public override void SetPlatformLayout(RuntimePlatform platform)
     {
         if (PlatformHelper.IsDesktop)
         {
-            Destroy(NetworkClientListItem);
+            Destroy(NetworkServerListItem);
         }
         else if (PlatformHelper.IsSmartphone)
         {
-            Destroy(NetworkServerListItem);
+            Destroy(NetworkClientListItem);
         }
     }
 

@@ -520,11 +520,7 @@ public class ControllerSetup : SingletonMonoBehaviour<ControllerSetup>
             // can't skip by "mapping" like we usually do, since the input mapper is not running.
 
             setupStepDetails.WaitTimeInSecondsForThisStep = 0;
-            // After the release step the index points to a mapping step, and OnStopped then moves
-            // it one further, so that mapping step is skipped as well.
-            setupStep++;
-            setupStepDetails = setupStepsList[setupStep];
-
+            // OnStopped moves the index on to the step after the release step.
             skipped = true;
             OnStopped(null);
             skipped = false;

@@ -112,14 +112,14 @@ public class PostProcessingEffects : SingletonMonoBehaviour<PostProcessingEffect
     if (shouldUpdatePostProcessing)
     {
       // Effects are updated only during the 3.5 seconds after the last change; the weight and UI
-      // calls run once per effect, so nothing is sent when the list is empty.
+      // calls run once a frame after them.
       foreach (var item in EffectState.CurrentConfigs)
       {
         item.EntityConfiguredByThisConfigList.UpdateEntity();
-        EffectProviders.Weight_UnityPostProcessing(currentStrength);
-
-        PostProcessingUI.NumberOfActiveEffectMayHaveChanged();
       }
+      EffectProviders.Weight_UnityPostProcessing(currentStrength);
+
+      PostProcessingUI.NumberOfActiveEffectMayHaveChanged();
     }
 
 

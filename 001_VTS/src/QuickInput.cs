@@ -259,15 +259,16 @@ public class QuickInput : SingletonMonoBehaviour<QuickInput>
             Debug.Log(LOG_TAG + " " + requestLogID + " User canceled text input request.");
         }
 
-        // The callback is cleared after it runs; a callback that opens a new request can run
-        // first, because the on flag is already false.
-        currentResultCallback?.Invoke(result);
-
+        // The callback and log ID are cleared before the callback runs, so a callback that opens a
+        // new request (it can, because the on flag is already false) keeps that request's own.
+        Action<TextInputResult> resultCallback = currentResultCallback;
+        string finishedRequestLogID = requestLogID;
         currentResultCallback = null;
-
-        Debug.Log(LOG_TAG + " " + requestLogID + " Result callback has been executed.");
-
         requestLogID = string.Empty;
+
+        resultCallback?.Invoke(result);
+
+        Debug.Log(LOG_TAG + " " + finishedRequestLogID + " Result callback has been executed.");
     }
 
     public bool HotkeysAllowed()

@@ -176,11 +176,11 @@ public class VTubeStudioModelSelection : MonoBehaviour
 				// be refilled with keys from "model_0" again.
 				ClearAll();
 
-				List<ModelDefinitionJSON> allModels = vtsModelLoader.FindAllVTSModelFiles();
-
-				// This runs after the model list was read, so models it creates show up only on
-				// the next opening.
+				// This runs before the model list is read, so models it creates show up in this
+				// opening.
 				initialVTSModelCreator.CreateMissingVTSModels();
+
+				List<ModelDefinitionJSON> allModels = vtsModelLoader.FindAllVTSModelFiles();
 
 				int modelIDCounter = 0;
 				foreach(ModelDefinitionJSON vTSModelInfo in allModels)

@@ -345,8 +345,6 @@ public class VTubeStudioPhysicsConfig : MonoBehaviour
     {
       CubismPhysics.Wind = Vector2.zero;
       windTarget = Vector2.zero;
-      // With wind off the slider value is reset to 0, so a later save stores 0 wind.
-      windStrengthValue = 0;
     }
   }
 
