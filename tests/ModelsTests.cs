@@ -438,7 +438,9 @@ public class ModelsTests
         using TestHost host = BootWithRememberedCat(data =>
         {
             string file = Path.Combine(data, "Live2DModels", "TestCat", "TestCat.vtube.json");
-            File.WriteAllText(file, File.ReadAllText(file).Replace("\"Use\": true", "\"Use\": false").Replace("\"WindStrength\": 0", "\"WindStrength\": 50"));
+            JObject json = JObject.Parse(File.ReadAllText(file));
+            (json["PhysicsSettings"]["Use"], json["PhysicsSettings"]["WindStrength"]) = (false, 50);
+            File.WriteAllText(file, json.ToString());
         });
         host.Frames(2);
         VTubeStudioPhysicsConfig physics = UnityEngine.Object.FindFirstObjectByType<VTubeStudioPhysicsConfig>();
